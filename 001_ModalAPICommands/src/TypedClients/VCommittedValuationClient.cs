@@ -1,0 +1,23 @@
+#nullable enable
+#pragma warning disable // Disable all warnings
+namespace Modal.API.Commands.TypedClients {
+	using System.Collections.Immutable;
+
+	using System.Linq.Expressions;
+
+	using V.DB;
+	using V.DB.PubSub;
+	using V.Json;
+
+	using Modal.API.Commands.Models;
+	using Modal.API.Commands.Util;
+	using Modal.OMS.Models;
+	
+	/// <summary>Forms a contract between Suppliers and consumers of valuation data</summary>
+	public class VCommittedValuationClient: VValuationClient<CommittedValuationSummary> {
+		/// <summary>
+		/// Carries committed valuation summaries on the CommittedFlow hub type.
+		/// </summary>
+		public VCommittedValuationClient(IVClient baseClient, string? publishChannel = null, string? subscribeChannel = null): base(VHubType.CommittedFlow, baseClient, publishChannel, subscribeChannel) {}	}
+}
+#pragma warning restore

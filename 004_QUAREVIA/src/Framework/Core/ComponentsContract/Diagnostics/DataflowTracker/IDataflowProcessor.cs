@@ -1,0 +1,7 @@
+namespace QUAREVIA.Framework.Core.ComponentsContract.Diagnostics.DataflowTracker
+{
+    public interface IDataflowProcessor
+    {
+        void Process(Dataflow dataflow);
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUAREVIA.Framework.Core.Utility.Diagnostics
+{
+    internal enum PerformanceMetricCounterType
+    {
+        CallsPerSec,
+        AvgMicrosecPerCall,
+        AvgMicrosecPerCallBase
+    }
+}

@@ -1,0 +1,4 @@
+namespace QUAREVIA.Framework.Core.Utility.Processing
+{
+    public delegate void InitializationDelegate();
+}

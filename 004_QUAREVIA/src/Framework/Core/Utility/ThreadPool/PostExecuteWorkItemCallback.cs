@@ -1,0 +1,4 @@
+namespace QUAREVIA.Framework.Core.Utility.ThreadPool
+{
+    public delegate void PostExecuteWorkItemCallback(IWorkItemResult wir);
+}

@@ -1,0 +1,8 @@
+namespace QUAREVIA.Framework.Core.Utility.ThreadPool
+{
+    public enum TaskPriority
+    {
+        Low = 0,
+        Normal = 1
+    }
+}

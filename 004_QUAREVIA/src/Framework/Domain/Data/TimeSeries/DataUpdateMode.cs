@@ -1,0 +1,8 @@
+namespace QUAREVIA.Framework.Domain.Data.TimeSeries
+{
+    public enum DataUpdateMode : byte
+    {
+        Enable,
+        Disable
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUAREVIA.Framework.Domain.DataContract.Collections
+{
+    public enum ItemOperation
+    {
+        Insert,
+        Replace,
+        Remove
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUAREVIA.Framework.Domain.DataContract.Communication
+{
+    public interface IIdentifiable
+    {
+        object GetKey();
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUAREVIA.Framework.Domain.DataContract
+{
+    public interface IAssignable
+    {
+        void Assign(object obj);
+    }
+}

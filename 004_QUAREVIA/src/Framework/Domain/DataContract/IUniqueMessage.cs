@@ -1,0 +1,8 @@
+namespace QUAREVIA.Framework.Domain.DataContract
+{
+    public interface IUniqueMessage
+    {
+        byte[] UniqueKey { get; set; }
+        ushort PtlNewsSequenceNumber { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace QUAREVIA.Framework.Domain.DataContract.Metrics
+{
+    public enum AggregatorType : byte
+    {
+        ValueCurrent,
+        ValueAverage,
+        ValueCount,
+        ValueMax,
+        ValueMin,
+        ValueSum,
+        ValueText,
+        ValueMedian
+    }
+}

@@ -1,0 +1,7 @@
+namespace QUAREVIA.Framework.Domain.DataContract.Observers
+{
+    public interface IReleasable
+    {
+        void Release();
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUAREVIA.Market.Domain.Data
+{
+    public enum DefaultOrderType
+    {
+        Limit,
+        Stop,
+        SweepLimit
+    }
+}

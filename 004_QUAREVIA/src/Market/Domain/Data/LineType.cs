@@ -1,0 +1,10 @@
+namespace QUAREVIA.Market.Domain.Data
+{
+    public enum LineType : byte
+    {
+        Production,
+        ProductionBackup,
+        Stage,
+        Test
+    }
+}

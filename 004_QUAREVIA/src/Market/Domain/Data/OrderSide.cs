@@ -1,0 +1,8 @@
+namespace QUAREVIA.Market.Domain.Data
+{
+    public enum OrderSide
+    {
+        Buy,
+        Sell
+    }
+}

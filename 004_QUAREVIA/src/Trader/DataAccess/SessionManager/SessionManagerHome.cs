@@ -1,0 +1,11 @@
+using QUAREVIA.Trader.Core.ComponentFramework;
+
+namespace QUAREVIA.Trader.DataAccess.SessionManager
+{
+    public sealed class SessionManagerHome : ComponentHome<ISessionManager>
+    {
+        private SessionManagerHome()
+        {
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
+using QUAREVIA.Trader.Domain.OrderRouting.Position;
+
+namespace QUAREVIA.Trader.Domain.OrderRouting.InstrumentPosition
+{
+	[Serializable]
+	///<summary>
+	///Sorting comparer implementation for the <see cref="InstrumentPosition"/> objects.
+	///</summary>
+	[SuppressMessage("ReSharper", "StringCompareIsCultureSpecific.1"),
+	 SuppressMessage("Microsoft.Globalization", "CA1309:UseOrdinalStringComparison", MessageId = "System.String.Compare(System.String,System.String)")]
+	public sealed class InstrumentPositionByAccountAndShortSymbolSort : SortBase<IRealtimeInstrumentPosition>, ISortChangeable<IRealtimeInstrumentPosition>, IComparer<IRealtimeInstrumentPosition>
+	{
+		/// <summary/>
+		public InstrumentPositionByAccountAndShortSymbolSort()
+			: this(true)
+		{
+		}
+
+		/// <summary/>
+		public InstrumentPositionByAccountAndShortSymbolSort(bool isAscending)
+			: base(isAscending)
+		{
+		}
+
+		/// <summary>
+		/// Compares the specified instrument position.
+		/// </summary>
+		/// <param name="lhs">The left hand side.</param>
+		/// <param name="rhs">The right hand side.</param>
+		/// <returns>Integer that indicates whether lhs is less (&lt; 0), equal (= 0), or greater (&gt; 0) than rhs.</returns>
+		[SuppressMessage("Microsoft.Globalization", "CA1304:SpecifyCultureInfo", MessageId = "System.String.Compare(System.String,System.String,System.Boolean)"),
+		SuppressMessage("Microsoft.Globalization", "CA1309:UseOrdinalStringComparison", MessageId = "System.String.Compare(System.String,System.String)")]
+		public override int Compare(IRealtimeInstrumentPosition lhs, IRealtimeInstrumentPosition rhs)
+		{
+			// Account is the primary key, using the account's own CompareTo. The symbol, compared
+			// ordinally, breaks ties.
+			int result = lhs.Position.Account.CompareTo(rhs.Position.Account);
+			// ApplyOrdering reverses both keys together for a descending sort.
+			return ApplyOrdering(result == 0 ? String.CompareOrdinal(getSymbol(lhs), getSymbol(rhs)) : result);
+		}
+
+		/// <summary>
+		/// Gets a copy of this sort, with the specified order.
+		/// </summary>
+		/// <param name="isAscending">if set to <c>true</c> [is ascending].</param>
+		/// <returns>
+		/// The copy of this sort with the specified order.
+		/// </returns>
+		public ISortChangeable<IRealtimeInstrumentPosition> GetBySortOrder(bool isAscending)
+		{
+			// A new instance is returned, so this sort keeps its own order.
+			return new InstrumentPositionByAccountAndShortSymbolSort(isAscending);
+		}
+
+		/// <summary>
+		/// NameForSorting is used when it is present and not empty. Otherwise ShortSymbol is used,
+		/// which also covers positions with no instrument.
+		/// </summary>
+		private static string getSymbol(IRealtimeInstrumentPosition realtimeInstrumentPosition)
+		{
+			IInstrumentPosition position = realtimeInstrumentPosition.Position;
+			return position.Instrument != null && !String.IsNullOrEmpty(position.Instrument.NameForSorting) ?
+				position.Instrument.NameForSorting :
+				position.ShortSymbol;
+		}
+	}
+}

@@ -1,0 +1,581 @@
+#region Using declarations
+using System;
+using System.Collections;
+using System.Data;
+using System.Diagnostics;
+using System.Net;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.Adapter;
+using VeltaLia.Gain.com.efxnow.api;
+#endregion
+
+namespace VeltaLia.Gain
+{
+	/// <summary>
+	/// The platform calls Create to get one adapter per connection.
+	/// </summary>
+	[Serializable]
+	public class Loader : ILoader
+	{
+		public IAdapter Create(Connection connection)
+		{
+			return new GainAdapter(connection);
+		}
+	}
+}
+
+namespace VeltaLia.Gain
+{
+    /// <summary>
+    /// An interface adapter to the Gain FX service API.
+    /// </summary>
+    public class GainAdapter : IAdapter, IMarketData, IOrder, IOrderChange, IBars
+    {
+		#region Variables
+		
+		private const bool		TEST_MODE = false;
+		private Currency		accountCurrency;
+		private int				accountLotSize;
+        private string          accountName;
+        private Connection		connection;
+        private ConnectionConfig connectionConfig;
+        private object			connectionStatusLock = new object();
+        private bool			finished = false;
+        private string          gainBrand;
+		private GainOptions		gainOptions;
+        private string          gainPwd;
+        private Service gainService = null;
+		private string          gainUser;
+
+        private object          marketOrdersPendingLock = new object();
+        private int             marketOrdersPending = 0;
+
+		private int				maxTradeLots;
+        private bool            maxTradeLotsWarned;
+
+        Queue orders2Submit = new Queue();
+        private     object          orders2SubmitLock = new object();
+        private     object          orders2SubmitMaybeLock = new object();
+
+        private     Hashtable orderId2OrderRef = new Hashtable(); // orderId -> brokerOrderRef
+        private string          rateAuth;
+        private RateHandler     rateHandler = null;
+        Bars                    requestedBars = null;
+
+        private bool            doingUpdate = false;
+        private object          doingUpdateLock = new object();
+        private bool            updateNeeded = false;
+        private object          updateNeededLock = new object();
+
+        private AsyncCallback   cancelOrderByOrderIdCallback;
+        private AsyncCallback   dealRequestAtBestCallback;
+        private AsyncCallback   getRatesServerAuthCallback;
+        private AsyncCallback   historicRatesCallback;
+        private AsyncCallback   modifySingleOrderCallback;
+        private AsyncCallback   placeSingleOrderCallback;
+		#endregion
+
+		#region Public Properties
+		
+		internal Connection Connection
+		{
+			get { return connection; }
+		}
+		#endregion
+		
+		#region Public Methods  ----------------------
+		/// <summary>
+		/// An order still waiting in the local queue is only removed from it. Any other order is
+		/// cancelled at the broker using the reference stored under its name. An unknown name sends
+		/// an empty reference string.
+		/// </summary>
+		public void Cancel(VeltaLia.Cbi.Order order)
+		{
+            Trace.WriteLine("Cancel: " + order.Name);	
+			lock (orders2SubmitLock)
+			{
+                if (order.OrderState == OrderState.PendingSubmit) 
+				{
+					// The count is taken once so each entry is dequeued exactly once. Every entry
+					// with the same name is removed and the rest keep their order.
+					int count = orders2Submit.Count;
+					for (int i = 0; i < count; i++)
+					{
+						VeltaLia.Cbi.Order queueOrder = (VeltaLia.Cbi.Order) orders2Submit.Dequeue();
+						if (order.Name != queueOrder.Name)
+							orders2Submit.Enqueue(queueOrder);
+					}
+				}
+				else
+				{
+					gainService.cancelOrderByOrderIdAsync(
+                        Convert.ToString(orderId2OrderRef[order.Name]),
+                        "y",
+                        false, /* isAccountComplete */ 
+                        1,    /* accountReference    */
+                        0,    /* successfulCount    */
+                        30000 /* timeoutMs */,
+                        cancelOrderByOrderIdCallback, null
+                    );
+				}
+			}
+		}
+
+        public void Change(VeltaLia.Cbi.Order order)
+        {   // No such function exists, so simulate
+            // Only Working orders are sent to the broker. Otherwise the error is only traced and
+            // the order state is left as it is.
+            if (order.OrderState != OrderState.Working) 
+            {
+                ChangeOrderError(order, "Order is not working: " + order.Name, 0, order.OrderState);
+            }
+            else
+            {   try
+                {
+                    Trace.WriteLine("Change: " + order.Name);
+                    GainOrder gainOrder = CreateGainOrder( order );
+
+                    // -1 for the limit and trigger prices leaves them unchanged, so the new price
+                    // travels only in the rate argument.
+                    gainService.modifySingleOrderAsync(
+                        Convert.ToString(orderId2OrderRef[ order.Name]), /* orderConfirmation*/
+                        gainOrder.CurrencyPair,
+                        Convert.ToString( gainOrder.Quantity),
+                        gainOrder.Rate, /* orderRate */
+                        "",
+                        -1, /* don't change */ /* limit price*/
+                        -1, /* don't change */ /* trigger price*/
+                        gainService.Url,
+						0, /* applyNettingMethod */
+                        false, /*isAccountComplete*/
+                        gainService.Url,
+                        accountLotSize,
+                        30000, /* timeoutMs */
+						modifySingleOrderCallback, gainOrder.Order);
+                }
+                catch (Exception)
+                {
+                    // Only the order Id is reported and the original exception is not kept.
+                    throw new Exception("Error when trying to change order "   + order.Id);
+                }
+            }
+        }
+
+
+        private void ChangeOrderError(VeltaLia.Cbi.Order order, string errorMsg, int rollback, OrderState newState)
+        {
+            Trace.WriteLine(GetType().Name + " Error:  " +  errorMsg);
+
+            // Rollback levels 0 and 1 do nothing beyond the trace; any other level throws.
+            switch (rollback)
+            {
+                case 0: // no rollback
+                    break;
+                case 1: // partial rollback, only quantity is rolledback
+                    break;
+                default:
+                    throw new Exception("Unknown rollback level");
+            } 
+        }
+		
+		private void Cleanup()
+		{
+			if (rateHandler != null) 
+				{
+					rateHandler.Disconnect();
+					rateHandler = null;
+				}
+		}
+
+		public void Connect()
+		{
+			// Does nothing without a connection. Login is asynchronous with no callback, so the
+			// status shows Connecting straight away rather than after the broker answers.
+			if (connection == null)
+				return;
+			Trace.WriteLine("Connect");
+
+            gainOptions = (VeltaLia.Cbi.GainOptions) connection.Options;
+			gainUser = gainOptions.Login;
+            gainPwd = gainOptions.Password;
+			connectionConfig = ConnectionConfig.Get( gainOptions.Mode);
+			gainService = new VeltaLia.Gain.GainConnection(connectionConfig.Url, false);
+            // The cookie container lets cookies set by the login response go out with later calls
+            // on this proxy.
+            gainService.CookieContainer = new CookieContainer();
+
+            gainService.loginAsync( gainUser, gainPwd,
+                /* applicationReference */ -1, /*clientInfo*/ null,
+                false, 30000, null, null
+            );
+            SetConnectionStatus(ErrorCode.IERR_OK, "Requesting login to Gain", ConnectionStatus.Connecting);
+		}
+		
+        private GainOrder CreateGainOrder(VeltaLia.Cbi.Order order)
+        {
+            GainOrder gainOrder = new GainOrder(order, accountLotSize);
+			return gainOrder;
+       }
+        
+		public void Disconnect()
+		{
+			// Does nothing if already disconnected. The rate feed is stopped before the status is
+			// set.
+			if (connection == null || connection.Status == ConnectionStatus.Disconnected)
+				return;
+			Cleanup();
+			Trace.WriteLine("Disconnect");
+			SetConnectionStatus(ErrorCode.IERR_OK, "", ConnectionStatus.Disconnected);
+			return;
+		}
+
+		/// <summary>
+		/// Constructor of the GainAdapter
+		/// </summary>
+		internal GainAdapter(Connection connection)
+		{
+			this.connection = connection;
+			cancelOrderByOrderIdCallback = new AsyncCallback(OnCancelOrderByOrderId);
+			dealRequestAtBestCallback = new AsyncCallback(OnDealRequestAtBest);
+			getRatesServerAuthCallback = new AsyncCallback(OnGetRatesServerAuth);
+			historicRatesCallback = new AsyncCallback(OnHistoricRates);
+			modifySingleOrderCallback = new AsyncCallback(OnModifySingleOrder);
+			placeSingleOrderCallback = new AsyncCallback(OnPlaceSingleOrder);
+		}
+		
+		private Account GetAccount()
+		{
+			try
+			{
+                    gainService.accountListAsync(
+                        gainService.Url,
+                        false, // IsAcountComplete
+                        gainService.Url,  // requestSource,
+                        30000, // timeoutMs
+				        null, null
+                    );
+			}
+			catch (Exception e)
+			{
+				Trace.WriteLine(e.Message);
+                return null;
+			}
+            return null;
+        }
+
+        private void InitializeAccount()
+        {
+            UpdateOrders();
+            UpdateExecutions(); 
+        }
+
+        public void InstrumentLookup(Instrument instrumentTemplate)
+        {
+            gainService.symbolDetailsAsync(
+                instrumentTemplate.FullName, gainService.Url, false,
+                gainService.Url, -1 /*applicationReference*/, 30000 /* timeoutMs*/, 
+                null, null
+            );
+        }
+		
+        /// <summary>
+        /// Only one market order may be pending at a time.
+        /// </summary>  
+		private bool MarketOrdersEntry( VeltaLia.Cbi.Order order ) 
+		{
+			// The counter acts as a one-slot gate. While one market order is pending, a second one
+			// gets false and Submit does not send it.
+			lock (marketOrdersPendingLock)
+			{
+                if (marketOrdersPending < 1 )
+				{
+					marketOrdersPending++;
+				}
+				else 
+				{
+					return false;
+				}
+			}
+            return true;
+		}
+
+		private void MarketOrdersExit() 
+		{
+			// Each successful entry must be matched by exactly one exit, made in
+			// OnDealRequestAtBest. An exit with nothing pending throws.
+			lock (marketOrdersPendingLock)
+			{
+				if (marketOrdersPending > 0) 
+				{
+					marketOrdersPending--;
+				} 
+				else
+					throw new Exception("500 ");
+			}
+		}
+
+		public void Request(Bars bars)
+		{
+        }
+
+		internal void SetConnectionStatus(ErrorCode errorCode, string errorMsg, ConnectionStatus connectionStatus)
+		{
+			// Status and reconnect are handled under one lock, and nothing happens when the status
+			// is unchanged.
+			lock (connectionStatusLock)
+			{
+                if (connection == null || connection.Status != connectionStatus)
+				{
+                    if (connection != null)
+						connection.Status = connectionStatus;
+					Trace.WriteLine(errorMsg);
+					
+					// On connection, server, timeout or TCP errors that do not lead to
+					// Disconnected, it logs in again and requests a full refresh while still
+					// holding the lock.
+					if ((errorCode == ErrorCode.IERR_CONN_BROKEN || errorCode == ErrorCode.IERR_SERVER || errorCode == ErrorCode.IERR_TIMEOUT || errorCode == ErrorCode.IERR_TCP_ERROR)
+						&& connectionStatus != ConnectionStatus.Disconnected)
+					{
+						gainService.loginAsync( gainUser, gainPwd,
+													// applicationReference
+													-1,
+													null,
+													false,
+													// timeoutMs = 30,000
+													30000,
+													null,
+													null);
+						UpdateAll();
+					}
+				}
+			}
+		}
+
+        private void SetupAccountFeatures()
+        {
+            gainService.accountFeaturesAsync(gainService.Url, false, gainService.Url, 30000, null, null);
+        }
+
+        public void Submit(VeltaLia.Cbi.Order order)
+        {
+            Trace.WriteLine("Submit: " + order.Name);
+            // Market orders go through the one-at-a-time gate; limit and stop orders are sent
+            // directly.
+            if (order.OrderType == OrderType.Market)
+            {
+                if (MarketOrdersEntry(order))
+                    SubmitMarketOrder(order);
+            }
+            else
+                SubmitLimitOrStopOrder(order);
+        }
+
+        private void UpdateAccount()
+        {
+            gainService.accountInformationAsync(gainService.Url, false, gainService.Url, 30000, null, null);
+        }
+
+		private void SubmitLimitOrStopOrder(VeltaLia.Cbi.Order order)
+		{
+            string wantsWhen = "time";
+            string triggerCondition = "crossing"; 
+            GainOrder gainOrder = CreateGainOrder(order);
+            
+            // The order name is passed as the async state for the completion callback.
+            gainService.placeSingleOrderAsync(wantsWhen,  gainOrder.OrderBasis,  gainOrder.BuySell,  gainOrder.Amount,  gainOrder.CurrencyPair,   
+                "",  gainOrder.Rate, gainOrder.StopPrice, gainOrder.LimitPrice, "stoploss",
+                triggerCondition, gainService.Url, gainService.Url, gainOrder.Expiry, gainOrder.BuySell,
+                Convert.ToString(accountLotSize),
+                30000 /* timeoutMs*/,
+                placeSingleOrderCallback, order.Name
+                );
+        }
+		
+		private void SubmitMarketOrder(VeltaLia.Cbi.Order order)
+		{  	
+            GainOrder gainOrder = CreateGainOrder(order);
+            // Market deals use a 45 s timeout instead of the usual 30 s. The order is passed as
+            // the async state.
+            gainService.dealRequestAtBestAsync(
+                gainOrder.CurrencyPair,  Convert.ToString(gainOrder.Quantity),   gainOrder.BuySell,
+                gainService.Url,
+                Convert.ToString(accountLotSize), "", "", 0,
+                gainService.Url,  
+                gainOrder.Expiry, /*timeInForce*/
+                "0", "150" /*timeInForceDuration*/,
+                false /* isAccountComplete*/,
+                gainService.Url, 
+                -1,
+                45000, dealRequestAtBestCallback, gainOrder.Order
+            );
+		}
+
+		public void Subscribe(MarketData marketData)
+		{
+			Trace.WriteLine("Subscribing to " + marketData.Instrument.FullName);
+
+            // rateHandler must exist before any subscription. Each subscribe calls Connect again
+            // after adding the symbol.
+            rateHandler.addSymbol(marketData.Instrument);
+            rateHandler.Connect();
+		}
+
+        private void UpdateAll()
+        {
+            // All four requests are asynchronous, so their replies may arrive in any order.
+            UpdateAccount();
+            UpdateOrders();
+            UpdatePositions();
+            UpdateExecutions();
+        }
+
+        private void UpdateOrders()
+        {
+            gainService.orderListAsync(gainUser, gainPwd, false /*isAccountComplete*/, gainService.Url, 0, -1,
+                -1, 30000, null, null );
+        }
+
+        private void UpdateExecutions()
+        {
+            gainService.dealListAsync(gainService.Url, 
+             0,
+             0,
+			 false, -1, gainService.Url,
+			 30000, // 30 secs timeout
+			 null, null);
+        }
+
+        private void UpdateExecutionsForOrder(VeltaLia.Cbi.Order order)
+        {
+        }
+
+        private void UpdateExecutionFromDealRow(DataRow dealRow, VeltaLia.Cbi.Order updateOrder)
+        {
+        }
+
+        private void UpdatePositions()
+        {
+        }
+
+        public void Remap(VeltaLia.Cbi.Order oldOrder, VeltaLia.Cbi.Order newOrder)
+        {
+            // Taken under the queue lock so Cancel never sees the reference under both names or
+            // under neither.
+            lock (orders2SubmitLock)
+            {
+                if (orderId2OrderRef.Contains(oldOrder.Name))
+                {
+                    // Copied before the old key is removed, so the broker reference is never lost.
+                    orderId2OrderRef[newOrder.Name] = orderId2OrderRef[oldOrder.Name];
+                    orderId2OrderRef.Remove(oldOrder.Name);
+                }
+            }
+        }
+
+        public void Unsubscribe(MarketData marketData)
+        {
+            Trace.WriteLine("Unsubscribing from " + marketData.Instrument.FullName);
+        }
+
+        private void OnCancelOrderByOrderId(IAsyncResult ar)
+        {
+            UpdateOrders();
+        }
+
+        private void OnDealRequestAtBest(IAsyncResult ar)
+        {
+            // The market-order gate is released before the refresh so the next market order can be
+            // sent.
+            MarketOrdersExit();
+            UpdateAll();
+        }
+
+        private void OnGetRatesServerAuth(IAsyncResult ar)
+        {
+        }
+
+        private void OnHistoricRates(IAsyncResult ar)
+        {
+        }
+
+        private void OnModifySingleOrder(IAsyncResult ar)
+        {
+            UpdateOrders();
+        }
+
+        private void OnPlaceSingleOrder(IAsyncResult ar)
+        {
+            UpdateOrders();
+        }
+
+        internal void OnRateHandlerConnected()
+        {
+            OnRateHandlerConnectedProcess();
+        }
+
+        private void OnRateHandlerConnectedProcess()
+        {
+            UpdateAll();
+        }
+
+        internal void OnRateServiceDeal()
+        {
+            UpdateAll();
+        }
+		#endregion
+
+        /// <summary>
+        /// Per-mode settings stored in an array indexed by ModeType, with COUNT_ giving its size.
+        /// Any mode that was never assigned returns null from Get.
+        /// </summary>
+        private class ConnectionConfig
+        {
+            private static ConnectionConfig[] configs;
+            private string gainBrand;
+            private string gainUrl;
+            private string[] rateHosts;
+            private int ratePort;
+            private ModeType mode;
+
+            public string Brand { get { return gainBrand; } }
+            public string Url { get { return gainUrl; } }
+            public string[] RateHosts { get { return rateHosts; } }
+            public int RatePort { get { return ratePort; } }
+            public ModeType Mode { get { return mode; } }
+
+            static ConnectionConfig()
+            {
+                configs = new ConnectionConfig[(int)ModeType.COUNT_];
+            }
+
+            private ConnectionConfig(ModeType mode, string gainUrl, string gainBrand, string[] rateHosts, int ratePort)
+            {
+                this.mode = mode;
+                this.gainUrl = gainUrl;
+                this.gainBrand = gainBrand;
+                this.rateHosts = rateHosts;
+                this.ratePort = ratePort;
+            }
+
+            public static ConnectionConfig Get(ModeType mode)
+            {
+                return configs[(int)mode];
+            }
+
+            public static ConnectionConfig Get(VeltaLia.Cbi.Mode mode)
+            {
+                // Every mode other than Live maps to DEMO; TEST is never chosen here.
+                return Get(mode == VeltaLia.Cbi.Mode.Live ? ModeType.LIVE : ModeType.DEMO);
+            }
+
+            public enum ModeType
+            {
+                TEST = 0,
+                DEMO = 1,
+                LIVE = 2,
+                COUNT_ = 3,
+            }
+        }
+    }
+}
