@@ -1580,21 +1580,16 @@ namespace VeltaLia.Cbi
 			}
 		}
 		
-		/// <summary>
-		/// Static field initializers run in text order, so the fields below autoTrade are assigned
-		/// after its constructor has already run. Anything the constructor reads from them sees
-		/// their initial values, which are the same as these.
-		/// </summary>
 		private static bool				logged					= false;
-		/// <summary>
-		/// Created during static initialization, so the constructor runs once per process; a second
-		/// AutoTrade instance throws because fsw is already set.
-		/// </summary>
-		internal static AutoTrade 		autoTrade				= new AutoTrade();
-			
 		private static bool				globalSimulationMode	= false;
 		private static int				ignoreDuplicateFiles	= -1;
 		private static string			separator				= ";";
 		private static bool				settingsLoaded			= false;
+		/// <summary>
+		/// Created during static initialization, after the fields above (initializers run in text
+		/// order), so the constructor runs once per process; a second AutoTrade instance throws
+		/// because fsw is already set.
+		/// </summary>
+		internal static AutoTrade 		autoTrade				= new AutoTrade();
 	}
 }

@@ -335,7 +335,7 @@ namespace VeltaLia.Cbi
 		public string PasswordEncrypted
 		{
 			get { return Globals.Encrypt(password, "ENCRYPTION_KEY_PLACEHOLDER"); }
-			set { password = Globals.Decrypt(value, ""); }
+			set { password = Globals.Decrypt(value, "ENCRYPTION_KEY_PLACEHOLDER"); }
 		}
 
 		/// <summary>

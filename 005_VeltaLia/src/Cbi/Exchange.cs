@@ -1,0 +1,63 @@
+namespace VeltaLia.Cbi
+{
+	/// <summary>
+	/// Exchanges an instrument trades on; kept by number in the database, so members are only
+	/// ever added at the end.
+	/// </summary>
+	public enum Exchange
+	{
+		Default,
+		Amex,
+		Arca,
+		Asx,
+		Belfox,
+		Bovespa,
+		Box,
+		Brut,
+		Cboe,
+		Cbot,
+		Cme,
+		Comex,
+		ECbot,
+		Eurex,
+		EurexA,
+		EurexSW,
+		EurexUS,
+		Globex,
+		Hkex,
+		Hkfe,
+		IBIdeal,
+		IBIdealPro,
+		Ice,
+		Idem,
+		Ipe,
+		Ise,
+		Island,
+		Kse,
+		Liffe,
+		LiffeCommodities,
+		Lse,
+		Matif,
+		Me,
+		Meff,
+		Monep,
+		Nasdaq,
+		Nybot,
+		Nymex,
+		Nyse,
+		One,
+		OneChicago,
+		Ose,
+		Phlx,
+		Pse,
+		Sbf,
+		Sgx,
+		Snfe,
+		Soes,
+		Swb,
+		Tse,
+		Tsx,
+		VirtX,
+		Xetra
+	}
+}

@@ -1,0 +1,486 @@
+#region Using declarations
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Net.Mail;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml;
+using ICSharpCode.SharpZipLib.Zip;
+#endregion
+
+namespace VeltaLia.Cbi
+{
+	/// <summary>
+	/// Process wide settings and objects of the core: connections, accounts, configuration,
+	/// trace switch and the addresses of the servers the program talks to. Not static, so that
+	/// Gui.Globals can derive from it and code in VeltaLia.Gui reaches these members through the
+	/// same name.
+	/// </summary>
+	public class Globals
+	{
+		#region Variables
+		private static AccountCollection			accounts			= new AccountCollection();
+		private static AssemblyCollection			assemblies			= null;
+		private static AtiServer					atiServer			= new AtiServer();
+		private static InstrumentTypeCommissionDictionary commission	= new InstrumentTypeCommissionDictionary();
+		private static ConnectOptionsCollection		connectOptions		= null;
+		private static ConnectionCollection			connections			= new ConnectionCollection();
+		private static CultureInfo					currentCulture		= new CultureInfo("en-US", false);
+		private static TimeZoneInfo					est					= null;
+		private static Server.DataServer			dataServer			= null;
+		private static SynchronizeInvoke			synchronizeInvoke	= null;
+		private static NTTraceSwitch				traceSwitch			= new NTTraceSwitch("VeltaLia", "VeltaLia trace switch");
+
+		internal static Delegate					eventArgsHandler	= new Connection.WorkerArgs1(ProcessEventArgsNow);
+		internal static bool						GettingConnected	= false;
+		public static bool							KinetickCmeWaiver	= false;
+		internal static int							linkGenerationGlobal = 0;
+		internal static readonly double				maxNumeric			= 1E+15;
+		public static Connection					ReplayConnection	= null;
+		public static XmlDocument					RemoteConfigFile	= null;
+		public static bool							SupportSubSecond	= true;
+		#endregion
+
+		protected Globals()
+		{}
+
+		#region Properties
+		/// <summary>
+		/// All accounts of all connections.
+		/// </summary>
+		public static AccountCollection Accounts
+		{
+			get { return accounts; }
+		}
+
+		/// <summary>
+		/// The assemblies whose types the program looks up by name: the core itself (under the
+		/// product name) and the compiled custom/vendor assemblies.
+		/// </summary>
+		public static AssemblyCollection Assemblies
+		{
+			get
+			{
+				lock (typeof(AssemblyCollection))
+				{
+					if (assemblies == null)
+					{
+						assemblies = new AssemblyCollection();
+						assemblies[ProductName] = typeof(Globals).Assembly;
+					}
+					return assemblies;
+				}
+			}
+		}
+
+		public static AtiServer AtiServer
+		{
+			get { return atiServer; }
+		}
+
+		/// <summary>
+		/// Global commission table: instrument type, then provider.
+		/// </summary>
+		public static InstrumentTypeCommissionDictionary Commission
+		{
+			get { return commission; }
+		}
+
+		public static string CompanyName
+		{
+			get { return Core.ProductName; }
+		}
+
+		public static XmlDocument ConfigFile
+		{
+			get { return Core.ConfigFile; }
+		}
+
+		/// <summary>
+		/// The configured connections (Config.xml Options/ConnectOptions). Setting null makes the
+		/// next read load them again.
+		/// </summary>
+		public static ConnectOptionsCollection ConnectOptions
+		{
+			get
+			{
+				lock (typeof(ConnectOptionsCollection))
+				{
+					if (connectOptions == null)
+						try
+						{
+							connectOptions = (ConnectOptionsCollection) new ConfigDeserializer(new string[] { "Options", "ConnectOptions" }, typeof(ConnectOptionsCollection)).Deserialize();
+						}
+						catch
+						{
+							connectOptions = new ConnectOptionsCollection();
+						}
+					return connectOptions;
+				}
+			}
+			set { connectOptions = value; }
+		}
+
+		public static ConnectionCollection Connections
+		{
+			get { return connections; }
+		}
+
+		public static DateTime ContinousContractExpiry
+		{
+			get { return new DateTime(2099, 12, 1); }
+		}
+
+		/// <summary>
+		/// Culture of everything the core writes and parses (files, config, protocols).
+		/// </summary>
+		public static CultureInfo CurrentCulture
+		{
+			get { return currentCulture; }
+		}
+
+		public static Server.DataServer DataServer
+		{
+			get { return dataServer; }
+			set { dataServer = value; }
+		}
+
+		/// <summary>
+		/// Eastern time, the zone of the data server's times.
+		/// </summary>
+		public static TimeZoneInfo Est
+		{
+			get
+			{
+				if (est == null)
+					try { est = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time"); }
+					catch { est = TimeZoneInfo.FindSystemTimeZoneById("America/New_York"); }
+				return est;
+			}
+		}
+
+		public static DateTime MaxDate
+		{
+			get { return new DateTime(2099, 12, 31); }
+		}
+
+		public static DateTime MinDate
+		{
+			get { return new DateTime(1800, 1, 1); }
+		}
+
+		/// <summary>
+		/// Host of the product's own web services; a setting in Config.xml (Servers/PrimaryServer).
+		/// </summary>
+		public static string PrimaryServer
+		{
+			get { return Server2Address("PrimaryServer"); }
+		}
+
+		public static string PrimaryLicenseServer
+		{
+			get { return Server2Address("PrimaryLicenseServer"); }
+		}
+
+		public static int ProcessorsEnabled
+		{
+			get { return Math.Max(1, Environment.ProcessorCount); }
+		}
+
+		public static string ProductName
+		{
+			get { return Core.ProductName; }
+		}
+
+		public static string SecondaryLicenseServer
+		{
+			get { return Server2Address("SecondaryLicenseServer"); }
+		}
+
+		/// <summary>
+		/// Marshals calls to the thread that first asked for it (the UI thread).
+		/// </summary>
+		public static SynchronizeInvoke SynchronizeInvoke
+		{
+			get
+			{
+				lock (typeof(SynchronizeInvoke))
+				{
+					if (synchronizeInvoke == null)
+						synchronizeInvoke = new SynchronizeInvoke();
+					return synchronizeInvoke;
+				}
+			}
+		}
+
+		public static NTTraceSwitch TraceSwitch
+		{
+			get { return traceSwitch; }
+		}
+
+		public static string WebSite
+		{
+			get { return "http://" + Server2Address("WebSite") + "/"; }
+		}
+		#endregion
+
+		#region Methods
+		/// <summary>
+		/// Key material of Encrypt/Decrypt: the key text hashed to 24 bytes for triple DES.
+		/// </summary>
+		private static TripleDES CreateCipher(string key)
+		{
+			TripleDES	des		= TripleDES.Create();
+			byte[]		hash	= new SHA256Managed().ComputeHash(Encoding.UTF8.GetBytes(key == null ? string.Empty : key));
+			byte[]		desKey	= new byte[24];
+			byte[]		iv		= new byte[8];
+			Array.Copy(hash, 0, desKey, 0, 24);
+			Array.Copy(hash, 24, iv, 0, 8);
+			des.Key	= desKey;
+			des.IV	= iv;
+			return des;
+		}
+
+		/// <summary>
+		/// Reverses Encrypt with the same key; an empty text stays empty.
+		/// </summary>
+		public static string Decrypt(string text, string key)
+		{
+			if (text == null || text.Length == 0)
+				return string.Empty;
+			byte[] bytes = Convert.FromBase64String(text);
+			using (TripleDES des = CreateCipher(key))
+				return Encoding.UTF8.GetString(des.CreateDecryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+		}
+
+		/// <summary>
+		/// Encrypts a text with a key, as base 64; an empty text stays empty.
+		/// </summary>
+		public static string Encrypt(string text, string key)
+		{
+			if (text == null || text.Length == 0)
+				return string.Empty;
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			using (TripleDES des = CreateCipher(key))
+				return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
+		}
+
+		/// <summary>
+		/// True when type is baseType, derives from it or implements it.
+		/// </summary>
+		public static bool IsType(Type type, Type baseType)
+		{
+			return type != null && baseType != null && baseType.IsAssignableFrom(type);
+		}
+
+		/// <summary>
+		/// The provider whose brand name Provider2Brand gives; Unknown for any other text.
+		/// </summary>
+		public static Provider Brand2Provider(string brand)
+		{
+			foreach (Provider provider in Enum.GetValues(typeof(Provider)))
+				if (Provider2Brand(provider) == brand)
+					return provider;
+			return Provider.Unknown;
+		}
+
+		/// <summary>
+		/// The name a provider is shown under, which is also the name of its adapter assembly
+		/// (VeltaLia.&lt;brand&gt;) for the providers served by a plug-in.
+		/// </summary>
+		public static string Provider2Brand(Provider provider)
+		{
+			switch (provider)
+			{
+				case Provider.Provider1:			return "Teltabex";
+				case Provider.Provider2:			return "BarChart";
+				case Provider.Provider5:			return "Fxcm1";
+				case Provider.Provider6:			return "Gft";
+				case Provider.Provider8:			return "QUAREVIA";
+				case Provider.Provider10:			return "Fxcm";
+				case Provider.Provider11:			return "BigTick";
+				case Provider.Provider12:			return "Continuum";
+				case Provider.Provider13:			return "Clear";
+				case Provider.Provider14:			return "Rithmic";
+				case Provider.Provider16:			return "SharpPoint";
+				case Provider.Provider18:			return "VeltaLiaQUAREVIA";
+				case Provider.Provider19:			return "VeltaLiaRithmic";
+				case Provider.Provider21:			return "VeltaLiaFxcm";
+				case Provider.TradingTechnologies:	return "TT";
+				default:							return provider.ToString();
+			}
+		}
+
+		private static void ProcessEventArgsNow(object e)
+		{
+			((NTEventArgs) e).Process();
+		}
+
+		/// <summary>
+		/// Reads a whole file, also while another process writes it.
+		/// </summary>
+		public static byte[] ReadAllBytes(string fileName)
+		{
+			using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				byte[]	bytes	= new byte[stream.Length];
+				int		read	= 0;
+				while (read < bytes.Length)
+				{
+					int count = stream.Read(bytes, read, bytes.Length - read);
+					if (count <= 0)
+						break;
+					read += count;
+				}
+				return bytes;
+			}
+		}
+
+		/// <summary>
+		/// Rounds a positive value up to the next 1, 2 or 5 times a power of ten (axis steps).
+		/// </summary>
+		public static double RoundUpTo125(double value)
+		{
+			if (value <= 0 || double.IsNaN(value) || double.IsInfinity(value))
+				return value;
+			double magnitude = Math.Pow(10, Math.Floor(Math.Log10(value)));
+			double fraction = value / magnitude;
+			if (fraction <= 1 + 1E-9)	return magnitude;
+			if (fraction <= 2 + 1E-9)	return 2 * magnitude;
+			if (fraction <= 5 + 1E-9)	return 5 * magnitude;
+			return 10 * magnitude;
+		}
+
+		/// <summary>
+		/// Sends a mail through the SMTP server of Config.xml (Servers/MailServer, port
+		/// Servers/MailPort, default 25), attaching the given files.
+		/// </summary>
+		public static void SendMailNow(bool isHtml, string from, string to, string cc, string subject, string body, string[] files)
+		{
+			using (MailMessage message = new MailMessage(from, to, subject, body))
+			{
+				message.IsBodyHtml = isHtml;
+				if (cc != null && cc.Length > 0)
+					message.CC.Add(cc);
+				if (files != null)
+					foreach (string file in files)
+						message.Attachments.Add(new Attachment(file));
+
+				int port = 25;
+				XmlElement servers = ConfigFile[ProductName] == null ? null : ConfigFile[ProductName]["Servers"];
+				if (servers != null && servers["MailPort"] != null)
+					port = Convert.ToInt32(servers["MailPort"].InnerText, CultureInfo.InvariantCulture);
+				new SmtpClient(Server2Address("MailServer"), port).Send(message);
+			}
+		}
+
+		/// <summary>
+		/// Address of a server as set in Config.xml under Servers; this machine by default.
+		/// </summary>
+		internal static string Server2Address(string name)
+		{
+			XmlElement servers = ConfigFile[ProductName] == null ? null : ConfigFile[ProductName]["Servers"];
+			if (servers != null && servers[name] != null && servers[name].InnerText.Length > 0)
+				return servers[name].InnerText;
+			return "127.0.0.1";
+		}
+
+		/// <summary>
+		/// Copies a file into the current entry of a zip stream.
+		/// </summary>
+		public static void Write2ZipStream(ZipOutputStream stream, string fileName)
+		{
+			using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				byte[]	buffer	= new byte[4096];
+				int		count;
+				while ((count = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+					stream.Write(buffer, 0, count);
+			}
+		}
+		#endregion
+	}
+
+	/// <summary>
+	/// Assemblies by name, and type look-up across them.
+	/// </summary>
+	public class AssemblyCollection
+	{
+		private Hashtable assemblies = new Hashtable();
+
+		public Assembly this[string name]
+		{
+			get { lock (assemblies) return (Assembly) assemblies[name]; }
+			set { lock (assemblies) assemblies[name] = value; }
+		}
+
+		public void Add(string name, Assembly assembly)
+		{
+			this[name] = assembly;
+		}
+
+		public void Clear()
+		{
+			lock (assemblies)
+				assemblies.Clear();
+		}
+
+		/// <summary>
+		/// A type by full name from any of the assemblies; null when none holds it.
+		/// </summary>
+		public Type GetType(string typeName)
+		{
+			lock (assemblies)
+				foreach (Assembly assembly in assemblies.Values)
+				{
+					Type type = assembly.GetType(typeName, false);
+					if (type != null)
+						return type;
+				}
+			return null;
+		}
+
+		/// <summary>
+		/// The non-abstract types of all assemblies that are, derive from or implement baseType.
+		/// </summary>
+		public Type[] GetTypes(Type baseType)
+		{
+			ArrayList types = new ArrayList();
+			lock (assemblies)
+				foreach (Assembly assembly in assemblies.Values)
+				{
+					Type[] assemblyTypes;
+					try { assemblyTypes = assembly.GetTypes(); }
+					catch (ReflectionTypeLoadException ex) { assemblyTypes = ex.Types; }
+					foreach (Type type in assemblyTypes)
+						if (type != null && !type.IsAbstract && Globals.IsType(type, baseType) && !types.Contains(type))
+							types.Add(type);
+				}
+			return (Type[]) types.ToArray(typeof(Type));
+		}
+	}
+
+	/// <summary>
+	/// Values published to the automated trading interface's clients (order states, positions,
+	/// account values), by key such as "OrderStatus|orderId".
+	/// </summary>
+	public class AtiServer
+	{
+		private Hashtable values = new Hashtable();
+
+		public string GetValue(string key)
+		{
+			lock (values)
+				return (string) values[key];
+		}
+
+		public void SetValue(string key, string value)
+		{
+			lock (values)
+				values[key] = value;
+		}
+	}
+}
