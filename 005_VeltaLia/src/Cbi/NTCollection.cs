@@ -18,6 +18,11 @@ namespace VeltaLia.Cbi
 		private CollectionEventHandler removeComplete;
 
 		/// <summary>
+		/// While false, changes raise no completion events (bulk loads).
+		/// </summary>
+		public bool FireEvents = true;
+
+		/// <summary>
 		/// Creates a new instance of the runtime type by name, so subclasses need a public or
 		/// internal parameterless constructor. Items are shared, not copied.
 		/// </summary>
@@ -53,19 +58,19 @@ namespace VeltaLia.Cbi
 		/// </summary>
 		protected override void OnClearComplete()
 		{
-			if (clearComplete != null)
+			if (FireEvents && clearComplete != null)
 				Globals.SynchronizeInvoke.Invoke(clearComplete, new object[] { this, new CollectionEventArgs(-1, null) });
 		}
 
 		protected override void OnInsertComplete(int index, object value)
 		{
-			if (insertComplete != null)
+			if (FireEvents && insertComplete != null)
 				Globals.SynchronizeInvoke.Invoke(insertComplete, new object[] { this, new CollectionEventArgs(index, value) });
 		}
 
 		protected override void OnRemoveComplete(int index, object value)
 		{
-			if (removeComplete != null)
+			if (FireEvents && removeComplete != null)
 				Globals.SynchronizeInvoke.Invoke(removeComplete, new object[] { this, new CollectionEventArgs(index, value) });
 		}
 
