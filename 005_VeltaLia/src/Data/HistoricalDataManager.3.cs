@@ -2,12 +2,8 @@ namespace VeltaLia.Data
 {
 	public partial class HistoricalDataManager : System.Windows.Forms.Form, VeltaLia.Gui.IWorkspacePersistance
 	{
-		private VeltaLia.Gui.Grid.NTGrid2 grdEdit; 
-
 		private VeltaLia.Cbi.Instrument currentInstrument;
 		private bool editNode;
-		private VeltaLia.Data.PeriodType currentPeriodType;
-		private System.Collections.ArrayList tickChangesAfterUpdate;
 
 		private void OnAfterCellUpdate(object sender, Infragistics.Win.UltraWinGrid.CellEventArgs e)
 		{
