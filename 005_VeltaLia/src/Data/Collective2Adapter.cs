@@ -208,10 +208,9 @@ namespace VeltaLia.Data
 
 							lock (signals)
 							{
-								// Reads the queue from index i as well, so queued signals before
-								// that index are left out of the report before the queue is
-								// cleared.
-								for (int j = i; j < signals.Count; j++)
+								// Signals queued since the copy are reported too, before the
+								// queue is cleared.
+								for (int j = 0; j < signals.Count; j++)
 									orders += ((Signal) signals[j]).order + "\r\n";
 
 								// Set under the same lock that SendSignal checks, so no new signal

@@ -327,7 +327,7 @@ namespace VeltaLia.Data
 
 			// 0-9 represents two Keys (0 and D0), but Key.ToString only gives you the D0.  So, in this case we want to strip off the extra D so that you see 0 in the property grid.
 			if (keyValue.Length >= 2 && keyValue[keyValue.Length - 2] == 'D' && char.IsDigit(keyValue[keyValue.Length - 1]))
-				keyValue = modifiers.Substring(0, keyValue.Length - 2) + keyValue[keyValue.Length - 1];
+				keyValue = keyValue.Substring(0, keyValue.Length - 2) + keyValue[keyValue.Length - 1];
 
 			return modifiers + (modifiers.Length > 0 ? "+" : string.Empty) + keyValue;
 		}
