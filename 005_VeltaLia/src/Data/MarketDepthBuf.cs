@@ -1008,14 +1008,14 @@ namespace VeltaLia.Data
 				MarketDepthRow row = marketDepth.Ask[i];
 				Globals.SynchronizeInvoke.AsyncInvoke(Globals.eventArgsHandler, new object[] { new MarketDepthEventArgs(marketDepth,
 					ErrorCode.NoError, string.Empty, i, row.MarketMaker, Operation.Insert, MarketDataType.Ask, row.Price,
-					row.Volume, row.Time) });
+					row.Volume, row.Time) { notifyOnly = true } });
 			}
 			for (int i = 0; i < marketDepth.Bid.Count; ++i)
 			{
 				MarketDepthRow row = marketDepth.Bid[i];
 				Globals.SynchronizeInvoke.AsyncInvoke(Globals.eventArgsHandler, new object[] { new MarketDepthEventArgs(marketDepth,
 					ErrorCode.NoError, string.Empty, i, row.MarketMaker, Operation.Insert, MarketDataType.Bid, row.Price,
-					row.Volume, row.Time) });
+					row.Volume, row.Time) { notifyOnly = true } });
 			}
 		}
 
