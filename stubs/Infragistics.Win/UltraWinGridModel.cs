@@ -34,6 +34,7 @@ namespace Infragistics.Win.UltraWinGrid
 	public enum ButtonDisplayStyle { Default, Always, OnMouseEnter, OnCellActivate, OnRowActivate }
 	public enum ColumnStyle { Default, Edit, EditButton, CheckBox, TriStateCheckBox, DropDown, DropDownList, DropDownValidate, Button, DropDownCalendar, Date, DateTime, DateTimeWithoutDropDown, Time, TimeWithSpin, TimeWithSeconds, Integer, IntegerNonNegative, Double, DoubleNonNegative, Currency, URL, Color, Font, Image }
 	public enum ChildRow { First, Last, Next, Previous }
+	public enum ExcludeFromColumnChooser { Default, True, False }
 	public enum FilterComparisionOperator { Equals, NotEquals, LessThan, LessThanOrEqualTo, GreaterThan, GreaterThanOrEqualTo, Like, NotLike, Match, DoesNotMatch, StartsWith, DoesNotStartWith, EndsWith, DoesNotEndWith, Contains, DoesNotContain, Custom }
 	public enum FileLimitBehaviour { ThrowException, TruncateData }
 	[Flags] public enum PropertyCategories { None = 0, Bands = 1, Groups = 2, General = 4, AppearanceCollection = 8, ColumnFilters = 16, SortedColumns = 32, All = 63 }
@@ -232,6 +233,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public SortedColumnsCollection SortedColumns { get; private set; }
 		public bool Hidden { get; set; }
 		public bool ColHeadersVisible { get; set; } = true;
+		public BandHeader Header { get { return new BandHeader(this); } }
 
 		/// <summary>Columns that are shown, in their visible order.</summary>
 		internal ArrayList VisibleColumns()
@@ -249,6 +251,23 @@ namespace Infragistics.Win.UltraWinGrid
 				UltraGridColumn a = (UltraGridColumn) x, b = (UltraGridColumn) y;
 				int c = a.Header.VisiblePosition.CompareTo(b.Header.VisiblePosition);
 				return c != 0 ? c : a.Index.CompareTo(b.Index);
+			}
+		}
+	}
+
+	public class BandHeader
+	{
+		private readonly UltraGridBand band;
+		internal BandHeader(UltraGridBand band) { this.band = band; }
+		public string Caption { get { return band.Key; } }
+
+		/// <summary>The height of the band's column headers as shown (0 when hidden).</summary>
+		public int Height
+		{
+			get
+			{
+				UltraGrid grid = band.Layout.Grid;
+				return grid == null || !band.ColHeadersVisible ? 0 : grid.ColumnHeadersHeight;
 			}
 		}
 	}
@@ -299,7 +318,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public bool Fixed { get; set; }
 	}
 
-	public class UltraGridColumn
+	public class UltraGridColumn : Infragistics.Shared.KeyedSubObjectBase
 	{
 		private Appearance cellAppearance;
 		private int width = 100;
@@ -315,7 +334,7 @@ namespace Infragistics.Win.UltraWinGrid
 
 		internal UltraDataColumn DataColumn { get; private set; }
 		public UltraGridBand Band { get; private set; }
-		public string Key { get { return DataColumn.Key; } }
+		public override string Key { get { return DataColumn.Key; } }
 		public int Index { get { return Band.Columns.IndexOf(this); } }
 		public Type DataType { get { return DataColumn.DataType; } }
 		public ColumnHeader Header { get; private set; }
@@ -333,7 +352,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public CellClickAction CellClickAction { get; set; }
 		public SortIndicator SortIndicator { get; set; }
 		public IComparer SortComparer { get; set; }
-		public bool ExcludeFromColumnChooser { get; set; }
+		public ExcludeFromColumnChooser ExcludeFromColumnChooser { get; set; }
 		public int ColSpan { get; set; } = 1;
 		public bool AutoSizeEdit { get; set; }
 		public IValueAppearance ValueBasedAppearance { get; set; }
@@ -426,6 +445,8 @@ namespace Infragistics.Win.UltraWinGrid
 			return a;
 		}
 
+		public ChildBandsCollection ChildBands { get { return new ChildBandsCollection(this); } }
+
 		public bool HasChild() { return Band.DataBand.ChildBands.Count > 0 && DataRow.GetChildRows(0).Count > 0; }
 
 		/// <summary>The grid rows of a child band under this row.</summary>
@@ -485,6 +506,33 @@ namespace Infragistics.Win.UltraWinGrid
 		public void Refresh() { Grid.InvalidateRow(this); }
 		public void Refresh(RefreshRow refresh) { Grid.InvalidateRow(this); }
 		public bool Update() { return true; }
+	}
+
+	public class UltraGridChildBand
+	{
+		internal UltraGridChildBand(UltraGridRow parent, UltraGridBand band) { ParentRow = parent; Band = band; }
+		public UltraGridRow ParentRow { get; private set; }
+		public UltraGridBand Band { get; private set; }
+		public RowsCollection Rows { get { return ParentRow.GetChildRows(Band); } }
+		public string Key { get { return Band.Key; } }
+	}
+
+	public class ChildBandsCollection : IEnumerable
+	{
+		private readonly UltraGridRow row;
+		internal ChildBandsCollection(UltraGridRow row) { this.row = row; }
+
+		private ArrayList Bands()
+		{
+			ArrayList list = new ArrayList();
+			foreach (UltraGridBand b in row.Band.Layout.Bands) if (b.ParentBand == row.Band) list.Add(new UltraGridChildBand(row, b));
+			return list;
+		}
+
+		public int Count { get { return Bands().Count; } }
+		public UltraGridChildBand this[int index] { get { return (UltraGridChildBand) Bands()[index]; } }
+		public UltraGridChildBand this[string key] { get { foreach (UltraGridChildBand b in Bands()) if (b.Key == key) return b; return null; } }
+		public IEnumerator GetEnumerator() { return Bands().GetEnumerator(); }
 	}
 
 	public enum SiblingRow { First, Last, Next, Previous }
@@ -552,6 +600,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public bool IsInEditMode { get { return Row.Grid.ActiveCell == this && Row.Grid.IsCurrentCellInEditMode; } }
 		public bool Selected { get { return Row.Grid.Selected.Cells.Contains(this); } set { if (value && !Selected) Row.Grid.Selected.Cells.Add(this); else if (!value) Row.Grid.Selected.Cells.Remove(this); } }
 		public object Tag { get; set; }
+		public bool Disposed { get { return Row.Owner == null; } }
 
 		public bool Activated
 		{
@@ -601,6 +650,8 @@ namespace Infragistics.Win.UltraWinGrid
 			foreach (UltraGridRow row in list) if (row.ListIndex == listIndex) return row;
 			return null;
 		}
+
+		public object[] All { get { return (UltraGridRow[]) list.ToArray(typeof(UltraGridRow)); } }
 
 		public int VisibleRowCount { get { int n = 0; foreach (UltraGridRow r in list) if (!r.Hidden && !r.IsFilteredOut) n++; return n; } }
 

@@ -288,27 +288,27 @@ namespace Infragistics.Win
 	{
 		private UIElement element;
 		private Graphics graphics;
-		private AppearanceData appearance;
 		private Font font;
+		/// <summary>The colours and alignment the element is drawn with; a draw filter may change them.</summary>
+		public AppearanceData AppearanceData;
 
 		public UIElementDrawParams(UIElement element, Graphics graphics, AppearanceData appearance, Font font)
 		{
 			this.element = element;
 			this.graphics = graphics;
-			this.appearance = appearance;
+			this.AppearanceData = appearance;
 			this.font = font;
 		}
 
 		public UIElement Element { get { return element; } }
 		public Graphics Graphics { get { return graphics; } }
-		public AppearanceData AppearanceData { get { return appearance; } set { appearance = value; } }
 		public Font Font { get { return font; } }
-		public Color BackColor { get { return appearance.BackColor; } }
+		public Color BackColor { get { return AppearanceData.BackColor; } }
 		public Rectangle ElementDrawingRect { get { return element.Rect; } }
 
 		public void DrawBackColor(Rectangle rect)
 		{
-			using (Brush brush = new SolidBrush(appearance.BackColor.IsEmpty ? SystemColors.Window : appearance.BackColor))
+			using (Brush brush = new SolidBrush(AppearanceData.BackColor.IsEmpty ? SystemColors.Window : AppearanceData.BackColor))
 				graphics.FillRectangle(brush, rect);
 		}
 	}
