@@ -591,7 +591,7 @@ namespace Infragistics.Win.UltraWinGrid
 			if (cell == null || !CanEdit(cell.Column, cell)) { e.Cancel = true; return; }
 			CancelEventArgs args = new CancelEventArgs();
 			if (BeforeEnterEditMode != null) BeforeEnterEditMode(this, args);
-			if (args.Cancel) { e.Cancel = true; return; }
+			if (args.Cancel || (cell.Column.HasEditor && !cell.Column.ActiveEditor.RaiseBeforeEnterEditMode())) { e.Cancel = true; return; }
 			base.OnCellBeginEdit(e);
 			if (cell.Column.HasEditor) cell.Column.ActiveEditor.RaiseEnterEditMode();
 		}
@@ -924,6 +924,7 @@ namespace Infragistics.Win.UltraWinGrid
 			if (DrawFilter == null) return false;
 			DrawPhase phases = DrawFilter.GetPhasesToFilter(ref drawParams);
 			if ((phases & phase) == 0) return false;
+			drawParams.DrawPhase = phase;
 			return DrawFilter.DrawElement(phase, ref drawParams);
 		}
 

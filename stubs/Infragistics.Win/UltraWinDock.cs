@@ -11,6 +11,7 @@ namespace Infragistics.Win.UltraWinDock
 {
 	public enum DockedLocation { Floating, DockedLeft, DockedRight, DockedTop, DockedBottom }
 	public enum ChildPaneStyle { HorizontalSplit, VerticalSplit, TabGroup, SlidingGroup }
+	public enum DockedState { Docked, Floating }
 
 	public delegate void ControlPaneEventHandler(object sender, ControlPaneEventArgs e);
 
@@ -24,6 +25,7 @@ namespace Infragistics.Win.UltraWinDock
 	{
 		public DefaultableBoolean AllowClose { get; set; }
 		public DefaultableBoolean AllowPin { get; set; }
+		public DefaultableBoolean AllowFloating { get; set; }
 	}
 
 	public abstract class DockablePaneBase
@@ -82,6 +84,8 @@ namespace Infragistics.Win.UltraWinDock
 		public Size FlyoutSize { get; set; }
 		public Size MinimumSize { get; set; }
 		public Rectangle OriginalControlBounds { get; set; }
+		/// <summary>Panes stay docked here: floating windows are not offered.</summary>
+		public DockedState DockedState { get { return DockedState.Docked; } }
 		public bool IsFlyoutPaneDisplayed { get { return Manager != null && Manager.FlyoutPane == this; } }
 
 		public bool Pinned
@@ -210,6 +214,46 @@ namespace Infragistics.Win.UltraWinDock
 		public DockAreasCollection DockAreas { get; private set; }
 		public ControlPanesCollection ControlPanes { get; private set; }
 		public DockableControlPane FlyoutPane { get; private set; }
+		public PaneSettings DefaultPaneSettings { get; } = new PaneSettings();
+
+		/// <summary>Writes each control pane's text, pinned state and flyout size.</summary>
+		public void SaveAsXML(System.IO.Stream stream)
+		{
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			System.Xml.XmlElement root = doc.CreateElement("DockManager");
+			doc.AppendChild(root);
+			foreach (DockableControlPane pane in ControlPanes)
+			{
+				System.Xml.XmlElement e = doc.CreateElement("Pane");
+				e.SetAttribute("Id", pane.Id.ToString());
+				e.SetAttribute("Text", pane.Text ?? string.Empty);
+				e.SetAttribute("Pinned", pane.Pinned ? "true" : "false");
+				e.SetAttribute("FlyoutWidth", pane.FlyoutSize.Width.ToString());
+				e.SetAttribute("FlyoutHeight", pane.FlyoutSize.Height.ToString());
+				root.AppendChild(e);
+			}
+			// Written as UTF-16 text, as the layout is kept as a string by its callers.
+			System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(stream, new System.Text.UnicodeEncoding(false, false));
+			doc.Save(writer);
+			writer.Flush();
+		}
+
+		/// <summary>Restores what SaveAsXML wrote, for the panes that exist (matched by position).</summary>
+		public void LoadFromXML(System.IO.Stream stream)
+		{
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.Load(stream);
+			int i = 0;
+			foreach (System.Xml.XmlElement e in doc.DocumentElement.GetElementsByTagName("Pane"))
+			{
+				if (i >= ControlPanes.Count) break;
+				DockableControlPane pane = ControlPanes[i++];
+				pane.Text = e.GetAttribute("Text");
+				pane.FlyoutSize = new Size(int.Parse(e.GetAttribute("FlyoutWidth")), int.Parse(e.GetAttribute("FlyoutHeight")));
+				pane.Pinned = e.GetAttribute("Pinned") == "true";
+			}
+			Arrange();
+		}
 		public event ControlPaneEventHandler AfterHideFlyout;
 		public event ControlPaneEventHandler BeforeShowFlyout;
 

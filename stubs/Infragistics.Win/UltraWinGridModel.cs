@@ -23,8 +23,8 @@ namespace Infragistics.Win.UltraWinGrid
 	public enum AllowAddNew { Default, No, Yes, FixedAddRowOnTop, FixedAddRowOnBottom, TemplateOnTop, TemplateOnBottom }
 	public enum AllowRowSummaries { Default, False, True, SingleSummary, BasedOnDataType }
 	public enum CellClickAction { Default, Edit, RowSelect, CellSelect, EditAndSelectText }
-	public enum ColumnAutoSizeMode { Default, None, VisibleRows, SiblingRowsOnly, AllRowsInBand }
-	public enum HeaderClickAction { Default, Select, SortSingle, SortMulti, ExternalSortSingle, ExternalSortMulti }
+	public enum ColumnAutoSizeMode { Default, None, VisibleRows, SiblingRowsOnly, AllRowsInBand, WhenItemsChange }
+	public enum HeaderClickAction { Default, Select, SortSingle, SortMulti, ExternalSortSingle, ExternalSortMulti, CycleExpansion }
 	public enum SelectType { Default, None, Single, Extended, SingleAutoDrag, ExtendedAutoDrag }
 	public enum ShowExpansionIndicator { Default, Always, Never, CheckOnExpand, CheckOnDisplay }
 	public enum ColumnSizingArea { Default, HeadersOnly, CellsOnly, EntireColumn }
@@ -233,7 +233,8 @@ namespace Infragistics.Win.UltraWinGrid
 		public SortedColumnsCollection SortedColumns { get; private set; }
 		public bool Hidden { get; set; }
 		public bool ColHeadersVisible { get; set; } = true;
-		public BandHeader Header { get { return new BandHeader(this); } }
+		public BandHeader Header { get { return header ?? (header = new BandHeader(this)); } }
+		private BandHeader header;
 
 		/// <summary>Columns that are shown, in their visible order.</summary>
 		internal ArrayList VisibleColumns()
@@ -260,6 +261,7 @@ namespace Infragistics.Win.UltraWinGrid
 		private readonly UltraGridBand band;
 		internal BandHeader(UltraGridBand band) { this.band = band; }
 		public string Caption { get { return band.Key; } }
+		public Appearance Appearance { get; set; } = new Appearance();
 
 		/// <summary>The height of the band's column headers as shown (0 when hidden).</summary>
 		public int Height
@@ -548,6 +550,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public int Count { get { return row.Band.Columns.Count; } }
 		public UltraGridCell this[int index] { get { return this[row.Band.Columns[index]]; } }
 		public UltraGridCell this[string key] { get { return this[row.Band.Columns[key]]; } }
+		public bool Exists(string key) { return row.Band.Columns.Exists(key); }
 
 		public UltraGridCell this[UltraGridColumn column]
 		{
@@ -745,6 +748,7 @@ namespace Infragistics.Win.UltraWinGrid
 		public int Count { get { return list.Count; } }
 		public UltraGridColumn this[int index] { get { return (UltraGridColumn) list[index]; } }
 		public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
+		public bool Exists(string key) { foreach (UltraGridColumn c in list) if (string.Equals(c.Key, key, StringComparison.OrdinalIgnoreCase)) return true; return false; }
 
 		public int Add(string key, bool descending) { return Add(band.Columns[key], descending); }
 

@@ -6,13 +6,13 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using ShowExpansionIndicator = Infragistics.Win.UltraWinGrid.ShowExpansionIndicator;
 
 namespace Infragistics.Win.UltraWinTree
 {
 	public enum SortType { Default, None, Ascending, Descending }
 	public enum SelectType { Default, None, Single, Extended, SingleAutoDrag, ExtendedAutoDrag }
 	public enum ScrollBounds { ScrollToLastItem, ScrollToFill }
-	public enum ShowExpansionIndicator { Default, Always, Never, CheckOnExpand, CheckOnDisplay }
 	public enum NodePosition { First, Last, Next, Previous }
 
 	public delegate void AfterNodeChangedEventHandler(object sender, NodeEventArgs e);
@@ -211,6 +211,11 @@ namespace Infragistics.Win.UltraWinTree
 				return Tree == null ? null : Tree.Nodes;
 			}
 		}
+
+		public new UltraTreeNode Parent { get { return base.Parent as UltraTreeNode; } }
+
+		/// <summary>Collapses this node and every node below it.</summary>
+		public void CollapseAll() { Collapse(false); }
 
 		public UltraTreeNode RootNode
 		{

@@ -303,6 +303,8 @@ namespace Infragistics.Win
 		public UIElement Element { get { return element; } }
 		public Graphics Graphics { get { return graphics; } }
 		public Font Font { get { return font; } }
+		/// <summary>The phase being drawn (set before each call of the draw filter).</summary>
+		public DrawPhase DrawPhase { get; internal set; }
 		public Color BackColor { get { return AppearanceData.BackColor; } }
 		public Rectangle ElementDrawingRect { get { return element.Rect; } }
 
@@ -372,6 +374,14 @@ namespace Infragistics.Win
 		public IEditorDataFilter DataFilter { get; set; }
 		public event EventHandler AfterExitEditMode;
 		public event EventHandler AfterEnterEditMode;
+		public event CancelEventHandler BeforeEnterEditMode;
+
+		internal bool RaiseBeforeEnterEditMode()
+		{
+			CancelEventArgs args = new CancelEventArgs();
+			if (BeforeEnterEditMode != null) BeforeEnterEditMode(this, args);
+			return !args.Cancel;
+		}
 
 		/// <summary>Runs the data filter; returns false when the filter left the value to the default conversion.</summary>
 		public bool Convert(object context, ConversionDirection direction, ref object value)

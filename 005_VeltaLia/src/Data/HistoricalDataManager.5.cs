@@ -15,7 +15,6 @@ using VeltaLia.Gui.Tools;
 using UtilityLibrary;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinDataSource;
 #endregion
 

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using UtilityLibrary.Wizards;
-using ZenFire.Enums;
-using ZenFire.Interop;
 
 namespace VeltaLia.Gui
 {

@@ -14,7 +14,6 @@ using Infragistics.Win.UltraWinTree;
 using Infragistics.Win.UltraWinDock;
 using System.Collections.Generic;
 using Infragistics.Win;
-using Infragistics.Win.UltraWinTabbedMdi;
 
 #endregion
 

@@ -15,7 +15,6 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinDataSource;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabs;
 using Infragistics.Win.UltraWinTree;
 using VeltaLia.Db;
 using VeltaLia.Gui;

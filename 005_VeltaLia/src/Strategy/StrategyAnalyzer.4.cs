@@ -10,7 +10,6 @@ namespace VeltaLia.Strategy
 	using System.Windows.Forms;
 	using Infragistics.Win.UltraWinGrid;
 	using Infragistics.Win.UltraWinTree;
-	using Infragistics.Win.UltraWinTabControl;
 	using VeltaLia.Cbi;
 	using VeltaLia.Code;
 	using VeltaLia.Data;

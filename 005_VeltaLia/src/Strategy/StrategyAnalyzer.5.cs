@@ -15,7 +15,6 @@ using System.Xml.Serialization;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Code;

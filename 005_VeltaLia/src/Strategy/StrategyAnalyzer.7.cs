@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
-using Infragistics.Win.UltraWinTabbedMdi;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui;

@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using Infragistics.Win.UltraWinGrid.ExcelExport;
 using Infragistics.Win.UltraWinEditors;
 using Infragistics.Win;
-using Infragistics.Win.UltraWinTabbedMdi;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui;

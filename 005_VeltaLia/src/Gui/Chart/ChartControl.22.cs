@@ -18,7 +18,6 @@ using Infragistics.Win.UltraWinDock;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTree;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Wilson.ORMapper;
 using VeltaLia.Cbi;
 using VeltaLia.Data;

@@ -12,7 +12,6 @@ using System.Xml;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
-using Infragistics.Win.Misc;
 using VeltaLia.Gui;
 using Cursors = System.Windows.Forms.Cursors;
 

@@ -14,7 +14,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinEditors;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Design;
@@ -25,7 +24,6 @@ using VeltaLia.Indicator;
 using VeltaLia.Strategy;
 // custom usings
 using StringBuilder = System.Text.StringBuilder;
-using Infragistics.Win.UltraWinToolTip;
 #endregion
 
 namespace VeltaLia.Gui.Chart

@@ -11,7 +11,6 @@ using VeltaLia.Indicator;
 using VeltaLia.NinjaScript;
 using VeltaLia.Strategy;
 using VeltaLia.Gui.Design;
-using Infragistics.Win.UltraWinTabbedMdi;
 #endregion
 
 namespace VeltaLia.Gui.Chart

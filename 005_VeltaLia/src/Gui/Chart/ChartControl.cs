@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinDock;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Data;

@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinDataSource;
 using VeltaLia.Cbi;

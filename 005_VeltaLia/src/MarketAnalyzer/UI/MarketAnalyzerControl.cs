@@ -14,7 +14,6 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinDataSource;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinGrid.ExcelExport;
-using Infragistics.Win.UltraWinTabbedMdi;
 using System.Xml;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
