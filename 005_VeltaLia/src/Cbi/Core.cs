@@ -8,7 +8,6 @@ using System.Web;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Xml;
-using UtilityLibrary;
 using Microsoft.Win32;
 
 namespace VeltaLia.Cbi

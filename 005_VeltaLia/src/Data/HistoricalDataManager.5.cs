@@ -12,7 +12,6 @@ using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Gui.Tools;
 
-using UtilityLibrary;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
 using Infragistics.Win.UltraWinDataSource;

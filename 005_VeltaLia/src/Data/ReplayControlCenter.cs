@@ -22,7 +22,6 @@ using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Tools;
 using VeltaLia.Strategy;
-using UtilityLibrary;
 #endregion
 namespace VeltaLia.Data
 {

@@ -26,7 +26,6 @@ using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Strategy;
 using VeltaLia.Indicator;
-using UtilityLibrary;
 #endregion
 
 // This namespace holds all chart objects in this project. Use this namespace for all chart object related

@@ -6,7 +6,6 @@ using System.Drawing;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win;
 using UtilityLibrary.WinControls;
-using UtilityLibrary.Classes;
 #endregion
 
 namespace VeltaLia.Gui.Chart
