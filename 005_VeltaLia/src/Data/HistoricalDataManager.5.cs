@@ -12,10 +12,8 @@ using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Gui.Tools;
 
-using UtilityLibrary;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinDataSource;
 #endregion
 
