@@ -1581,9 +1581,9 @@ namespace VeltaLia.Db
 
 			// create special accounts
 			IList accounts;
-			// The search asks for Backtest mode on Access and Simulation mode elsewhere, but a new
-			// account is always created in Simulation mode.
-			accounts = Engine.GetObjectSet(typeof(Account), "name = '" + Cbi.Connection.BacktestAccountName + "' and provider = " + (int) CP.Simulator + " and mode = " + (providerStr == "Access" ? (int) Mode.Backtest : (int) Mode.Simulation));
+			// Each special account is looked up in Simulation mode, the mode it is created in, so a
+			// later start finds it instead of inserting it again.
+			accounts = Engine.GetObjectSet(typeof(Account), "name = '" + Cbi.Connection.BacktestAccountName + "' and provider = " + (int) CP.Simulator + " and mode = " + (int) Mode.Simulation);
 			if (accounts.Count == 0)
 			{
 				Account account = new Account();
@@ -1593,7 +1593,7 @@ namespace VeltaLia.Db
 				Engine.StartTracking(account, InitialState.Inserted);
 				Engine.PersistChanges(account);
 			}
-			accounts = Engine.GetObjectSet(typeof(Account), "name = '" + Cbi.Connection.ReplayAccountName + "' and provider = " + (int) CP.Simulator + " and mode = " + (providerStr == "Access" ? (int) Mode.Backtest : (int) Mode.Simulation));
+			accounts = Engine.GetObjectSet(typeof(Account), "name = '" + Cbi.Connection.ReplayAccountName + "' and provider = " + (int) CP.Simulator + " and mode = " + (int) Mode.Simulation);
 			if (accounts.Count == 0)
 			{
 				Account account = new Account();
@@ -1603,7 +1603,7 @@ namespace VeltaLia.Db
 				Engine.StartTracking(account, InitialState.Inserted);
 				Engine.PersistChanges(account);
 			}
-			accounts = Engine.GetObjectSet(typeof(Account), "name = '" + Cbi.Connection.SimulationAccountName + "' and provider = " + (int) CP.Simulator + " and mode = " + (providerStr == "Access" ? (int) Mode.Backtest : (int) Mode.Simulation));
+			accounts = Engine.GetObjectSet(typeof(Account), "name = '" + Cbi.Connection.SimulationAccountName + "' and provider = " + (int) CP.Simulator + " and mode = " + (int) Mode.Simulation);
 			if (accounts.Count == 0)
 			{
 				Account account = new Account();
