@@ -109,7 +109,8 @@ namespace VeltaLia.Db
 								{
 									// Quotes are doubled because the id goes into the SQL text.
 									string id	= ("" + strategy.StrategyData.Id).Replace("'", "''");
-									int c		= (int)transaction.GetDataSet("select count(*) from nt_strategy where id = '" + id + "'").Tables[0].Rows[0][0];
+									// count(*) comes back as a long on MySql, so it is converted rather than unboxed.
+									int c		= Convert.ToInt32(transaction.GetDataSet("select count(*) from nt_strategy where id = '" + id + "'").Tables[0].Rows[0][0]);
 									// An existing row means Changed (update), none means New
 									// (insert).
 									Globals.Engine.StartTracking(strategy.StrategyData, (c>0) ? InitialState.Changed : InitialState.New);
