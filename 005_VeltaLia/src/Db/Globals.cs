@@ -638,6 +638,9 @@ namespace VeltaLia.Db
 					cmdString = cmdString.Replace("%guid%", "varchar(36)");
 					cmdString = cmdString.Replace("%long%", "bigint");
 					cmdString = cmdString.Replace("%varchar%", "varchar");
+					// A plain MySql datetime drops the fraction of a second, so an order's updates
+					// within one second would read back out of order; datetime(6) keeps it.
+					cmdString = cmdString.Replace(" datetime", " datetime(6)");
 					break;
 				case Dbms.SqlServerCe:
 					cmdString = cmdString.Replace("%alter%", "alter");
