@@ -57,7 +57,7 @@ namespace VeltaLia.Cbi
 		internal System.Timers.Timer			recorderTimer;
 		private ConnectionStatus				status					= Cbi.ConnectionStatus.Disconnected;
 		private object							syncLookup				= new object();
-		internal object							syncExecutionsLog		= new object();
+		internal static readonly object			syncExecutionsLog		= new object();
 		internal System.Windows.Forms.Timer		timer;
 		internal TimerEventHandler				timerEventHandler;
 		internal PositionCollection				trackedPositions		= new PositionCollection();
@@ -292,9 +292,9 @@ namespace VeltaLia.Cbi
 
 		/// <summary>
 		/// Rate that converts amounts in the instrument's currency into US dollars, from the
-		/// currency pair streamed on this connection; 1 when none is.
+		/// currency pair streamed on any connection; 1 when none is.
 		/// </summary>
-		public double GetConversionRate(Instrument instrument, MarketDataType marketDataType)
+		public static double GetConversionRate(Instrument instrument, MarketDataType marketDataType)
 		{
 			string code;
 			switch (instrument.MasterInstrument.Currency)
@@ -307,17 +307,18 @@ namespace VeltaLia.Cbi
 				case Currency.SwissFranc:		code = "CHF"; break;
 				default:						return 1;
 			}
-			lock (marketDataStreams)
-				foreach (MarketData data in marketDataStreams.Values)
-				{
-					MarketDataEventArgs price = marketDataType == MarketDataType.Ask ? data.Ask : marketDataType == MarketDataType.Bid ? data.Bid : data.Last;
-					if (price == null || price.Price <= 0)
-						continue;
-					if (data.Instrument.MasterInstrument.Name == code + "USD")
-						return price.Price;
-					if (data.Instrument.MasterInstrument.Name == "USD" + code)
-						return 1 / price.Price;
-				}
+			foreach (Connection connection in (ConnectionCollection) Globals.Connections.Clone())
+				lock (connection.marketDataStreams)
+					foreach (MarketData data in connection.marketDataStreams.Values)
+					{
+						MarketDataEventArgs price = marketDataType == MarketDataType.Ask ? data.Ask : marketDataType == MarketDataType.Bid ? data.Bid : data.Last;
+						if (price == null || price.Price <= 0)
+							continue;
+						if (data.Instrument.MasterInstrument.Name == code + "USD")
+							return price.Price;
+						if (data.Instrument.MasterInstrument.Name == "USD" + code)
+							return 1 / price.Price;
+					}
 			return 1;
 		}
 

@@ -158,6 +158,12 @@ namespace VeltaLia.Cbi
 		/// <summary>
 		/// Returns an execution object that has a matching id to the argument
 		/// </summary>
+		public void Sort(IComparer comparer)
+		{
+			lock (this)
+				InnerList.Sort(comparer);
+		}
+
 		public Execution FindByExecId(string execId)
 		{
 			lock (this)

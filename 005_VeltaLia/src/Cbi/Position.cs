@@ -1116,7 +1116,7 @@ namespace VeltaLia.Cbi
 					multiplier			= MasterInstrument.SubPipSupport == SubPipSupport.TenthPip ? Instrument.MasterInstrument.TickSize : (MasterInstrument.SubPipSupport == SubPipSupport.HalfPip ? Instrument.MasterInstrument.TickSize / 5 : Instrument.MasterInstrument.TickSize / 10);
 			}
 
-			double commission	= Instrument.MasterInstrument.GetCommission(Quantity , (Account.Connection != null) ? Account.Connection.Options.Provider : Provider.None);
+			double commission	= Instrument.MasterInstrument.GetCommission(Quantity , (Account.Connection != null) ? Account.Connection.Options.Provider : Provider.Unknown);
 			double cRate		= Connection.GetConversionRate(Instrument, MarketPosition == MarketPosition.Long ? MarketDataType.Bid : MarketDataType.Ask);
 
 			// Profit per unit of price: sign flips for shorts, and commission is turned into

@@ -15,7 +15,7 @@ namespace VeltaLia.SampleAdapter
 	/// - order execution
 	/// - historical data downloads
 	/// </remarks>
-	public class SampleAdapter : IAdapter, IMarketData, IMarketDepth, IBars, IFundamentalData, IOrder, IOrderChange
+	public class SampleAdapter : IAdapter, IMarketData, IMarketDepth, IBars, IFundamentalData, Adapter.IOrder, IOrderChange
 	{
 		private LegacyApi		api;
 		private Connection		connection;
@@ -111,7 +111,7 @@ namespace VeltaLia.SampleAdapter
 			
 			// These capability lists must be set before the account loop below, because that loop
 			// walks connection.AccountItems and the block is gated on connection.Features.
-			connection.AccountItems = new AccountItem[4] {AccountItem.AmountDeposit, AccountItem.CashValue, AccountItem.ExcessEquity, AccountItem.InitialMargin};
+			connection.AccountItems = new AccountItem[4] {AccountItem.TotalCashBalance, AccountItem.CashValue, AccountItem.ExcessEquity, AccountItem.InitialMargin};
 			connection.Actions = new OrderAction[4] {OrderAction.Buy, OrderAction.BuyToCover, OrderAction.Sell, OrderAction.SellShort};
 			connection.Currencies = new Currency[2] {Currency.Unknown, Currency.UsDollar};
 			connection.Exchanges = new Exchange[1] {Exchange.Default};
@@ -121,7 +121,7 @@ namespace VeltaLia.SampleAdapter
 			connection.MarketDataTypes = new MarketDataType[8] {MarketDataType.Ask, MarketDataType.Bid, MarketDataType.DailyHigh, MarketDataType.DailyLow, MarketDataType.DailyVolume, MarketDataType.Last, MarketDataType.LastClose, MarketDataType.Opening};
 			connection.MarketPositions = new MarketPosition[3] {MarketPosition.Flat, MarketPosition.Long, MarketPosition.Short};
 			connection.NewsProviders = new NewsProvider[1] {NewsProvider.Reuters};
-			connection.OrderStates = new OrderState[10] {OrderState.Cancelled, OrderState.Filled, OrderState.Initialized, OrderState.PartFilled, OrderState.PendingChange, OrderState.PendingCancel, OrderState.PendingSubmit, OrderState.PriceCondition, OrderState.Rejected, OrderState.Working};
+			connection.OrderStates = new OrderState[10] {OrderState.Cancelled, OrderState.Filled, OrderState.Initialized, OrderState.PartFilled, OrderState.PendingChange, OrderState.PendingCancel, OrderState.PendingSubmit, OrderState.Accepted, OrderState.Rejected, OrderState.Working};
 			connection.OrderTypes = new OrderType[4] {OrderType.Limit, OrderType.Market, OrderType.Stop, OrderType.StopLimit};
 			connection.TimeInForces = new TimeInForce[3] {TimeInForce.Day, TimeInForce.Gtc, TimeInForce.Gtd};
 			
@@ -686,7 +686,7 @@ namespace VeltaLia.SampleAdapter
 				// Only Add and Update must carry a positive price and volume. A Remove goes
 				// through with whatever values came in, so a zero-volume removal still clears its
 				// level.
-				if (operation == Operation.Add || operation == Operation.Update)
+				if (operation == Operation.Insert || operation == Operation.Update)
 				{				
 					switch (marketDataType)
 					{
