@@ -26,11 +26,9 @@ using VeltaLia.Data;
 using VeltaLia.Indicator;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Design;
-using VeltaLia.Gui.Editor;
 using VeltaLia.Gui.Grid;
-using VeltaLia.Gui.MarketAnalyzer;
-using VeltaLia.MarketAnalyzerColumns;
 using VeltaLia.Strategy;
+using Globals = VeltaLia.Gui.Globals;
 
 namespace VeltaLia.Code
 {
