@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Xml.Serialization;
 using VeltaLia.Data;
-using VeltaLia.Gains;
-using VeltaLia.FBS;
 using VeltaLia.Gui;
 using MarketDataType = VeltaLia.Data.MarketDataType;
 

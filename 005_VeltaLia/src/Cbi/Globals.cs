@@ -23,6 +23,7 @@ namespace VeltaLia.Cbi
 	{
 		#region Variables
 		private static AccountCollection			accounts			= new AccountCollection();
+		private static AlertCollection				alerts				= new AlertCollection();
 		private static AssemblyCollection			assemblies			= null;
 		private static AtiServer					atiServer			= new AtiServer();
 		private static InstrumentTypeCommissionDictionary commission	= new InstrumentTypeCommissionDictionary();
@@ -54,6 +55,11 @@ namespace VeltaLia.Cbi
 		public static AccountCollection Accounts
 		{
 			get { return accounts; }
+		}
+
+		public static AlertCollection Alerts
+		{
+			get { return alerts; }
 		}
 
 		/// <summary>
