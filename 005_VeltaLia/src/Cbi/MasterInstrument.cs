@@ -815,7 +815,7 @@ namespace VeltaLia.Cbi
         [TypeConverter(typeof(RollOverCollectionConverter))]
         [Category("Contract months (expirations and rollover dates)")]
         [Description("The collection of expirations and rollover dates.")]
-        [DisplayName("Contract months")]
+        [Gui.Design.DisplayName("Contract months")]
         [RefreshProperties(RefreshProperties.All)]
         public RollOverCollection RollOverCollection
         {

@@ -15,7 +15,7 @@ namespace VeltaLia.Cbi
 	/// stop is reached. Each fill is reported as an OrderStatusEventArgs and an
 	/// ExecutionUpdateEventArgs.
 	/// </summary>
-	internal class Simulator
+	internal class Simulator : IDisposable
 	{
 		private MarketData	marketData;
 		private Order		order;
@@ -24,6 +24,14 @@ namespace VeltaLia.Cbi
 		internal Simulator(Order order)
 		{
 			this.order = order;
+		}
+
+		/// <summary>
+		/// Stops watching the market data (simulation account reset).
+		/// </summary>
+		public void Dispose()
+		{
+			Unsubscribe();
 		}
 
 		private Connection Connection
