@@ -22,7 +22,6 @@ using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Gui.NinjaScript;
 using VeltaLia.Gui.PerformanceGraphs;
-using ActiproSoftware.SyntaxEditor.Addons.DotNet;
 using ICSharpCode.SharpZipLib.Zip;
 using Infragistics.Shared;
 #endregion

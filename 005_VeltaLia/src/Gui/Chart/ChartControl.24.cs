@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Timers;
 using System.Windows.Forms;
 using System.Xml;
-using ActiproSoftware.SyntaxEditor;
 using Infragistics.Win.UltraWinDataSource;
 using Infragistics.Win.UltraWinGrid.ExcelExport;
 using Infragistics.Win.UltraWinTree;
