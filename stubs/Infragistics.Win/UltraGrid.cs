@@ -98,6 +98,8 @@ namespace Infragistics.Win.UltraWinGrid
 		public IUIElementCreationFilter CreationFilter { get; set; }
 		public RowScrollRegion ActiveRowScrollRegion { get { return rowScrollRegion; } }
 		public bool IsUpdating { get { return updating > 0; } }
+		/// <summary>Kept for the designer: the grid binds UltraDataSource rows, not a currency manager's position.</summary>
+		public bool SyncWithCurrencyManager { get; set; }
 		internal UltraGridColumn ActiveColumn { get { return activeColumn; } }
 		internal int DisplayRowCount { get { return displayRows.Count; } }
 		internal UltraGridRow DisplayRowAt(int index) { return (UltraGridRow) displayRows[index]; }

@@ -7,7 +7,6 @@ using VeltaLia.Data;
 using VeltaLia.FloatingPoint;
 using VeltaLia.Gui.SuperDom;
 using UtilityLibrary.Wizards;
-using ProgressBar=UtilityLibrary.Wizards.ProgressBar;
 #endregion
 
 namespace VeltaLia.Gui
