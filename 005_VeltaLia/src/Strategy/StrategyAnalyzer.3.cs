@@ -15,7 +15,6 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinDataSource;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabs;
 using Infragistics.Win.UltraWinTree;
 using VeltaLia.Db;
 using VeltaLia.Gui;
@@ -23,7 +22,6 @@ using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Gui.NinjaScript;
 using VeltaLia.Gui.PerformanceGraphs;
-using ActiproSoftware.SyntaxEditor.Addons.DotNet;
 using ICSharpCode.SharpZipLib.Zip;
 using Infragistics.Shared;
 #endregion
