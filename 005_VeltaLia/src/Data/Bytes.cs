@@ -26,6 +26,19 @@ namespace VeltaLia.Data
 			this.inBufs = inBufs;
 		}
 
+		/// <summary>
+		/// Input in blocks of 8192 bytes, the block size the .ntd reader (BarsBytes.FromBytes) expects.
+		/// </summary>
+		public Bytes(byte[] inBuf)
+		{
+			inBufs = new byte[(inBuf.Length + 8191) / 8192][];
+			for (int i = 0; i < inBufs.Length; i++)
+			{
+				inBufs[i] = new byte[Math.Min(8192, inBuf.Length - i * 8192)];
+				Array.Copy(inBuf, i * 8192, inBufs[i], 0, inBufs[i].Length);
+			}
+		}
+
 		/// <summary>Input blocks</summary>
 		internal byte[][] InBufs { get { return inBufs; } }
 

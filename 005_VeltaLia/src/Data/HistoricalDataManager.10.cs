@@ -12,6 +12,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia; 
 using VeltaLia.Gui;
+using Globals = VeltaLia.Cbi.Globals;
 using VeltaLia.Gui.Tools;
 using VeltaLia.Gui.Grid; 
 using VeltaLia.Server;

@@ -13,6 +13,7 @@ using Infragistics.Win.UltraWinDock;
 using Infragistics.Shared;
 using VeltaLia.Cbi;
 using VeltaLia.Gui;
+using Globals = VeltaLia.Cbi.Globals;
 using VeltaLia.Gui.Grid; 
 using VeltaLia.Gui.TabControl;
 #endregion

@@ -12,6 +12,7 @@ using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui;
+using Globals = VeltaLia.Cbi.Globals;
 using VeltaLia.Gui.Grid;
 
 #endregion

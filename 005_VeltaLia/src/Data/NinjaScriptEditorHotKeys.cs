@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using VeltaLia.Gui.Design;
+using DisplayNameAttribute = VeltaLia.Gui.Design.DisplayNameAttribute;
 
 namespace VeltaLia.Data
 {

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using VeltaLia.Cbi;
+using License = VeltaLia.Cbi.License;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Server;

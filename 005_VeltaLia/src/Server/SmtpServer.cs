@@ -12,6 +12,7 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
+using License = VeltaLia.Cbi.License;
 using VeltaLia.Data;
 using VeltaLia.Gui;
 using VeltaLia.Strategy;
