@@ -8,7 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Chart;
-using VeltaLia.Gui.Globals;
+using static VeltaLia.Gui.Globals;
 #endregion
 
 namespace VeltaLia.Data

@@ -126,7 +126,7 @@ namespace VeltaLia.Data
 				DateTime sessionEnd;
 
 				// use cache
-				if (this.cacheBars && !VeltaLia.Cbi.License.IsServer && this.Session != null && this.Session.TemplateName.Length > 0 && barsType.IsIntraday)
+				if (cacheBars && !VeltaLia.Cbi.License.IsServer && this.Session != null && this.Session.TemplateName.Length > 0 && barsType.IsIntraday)
 				{
 					try
 					{
@@ -308,7 +308,7 @@ namespace VeltaLia.Data
 				}
 
 				// cache data if we're not on server, we have template and data type allows caching
-				if (this.cacheBars && !VeltaLia.Cbi.License.IsServer && this.Session != null && this.Session.TemplateName.Length > 0 && barsType.IsIntraday && sessionBars.Count > 0 && Count > 0)
+				if (cacheBars && !VeltaLia.Cbi.License.IsServer && this.Session != null && this.Session.TemplateName.Length > 0 && barsType.IsIntraday && sessionBars.Count > 0 && Count > 0)
 				{
 					lock (DataServer.syncBarsBytesFiles)
 						lock (syncCacheFiles)

@@ -221,7 +221,7 @@ namespace VeltaLia.Data
 							
 							// The error form is created on the UI thread through AsyncInvoke,
 							// because this worker thread must not touch Windows Forms controls.
-							Globals.SynchronizeInvoke.AsyncInvoke(new VeltaLia.Cbi.Connection.WorkerArgs1(ShowFormNow), orders);
+							Globals.SynchronizeInvoke.AsyncInvoke(new VeltaLia.Cbi.Connection.WorkerArgs1(ShowFormNow), new object[] { orders });
 							break;
 						}
 					}

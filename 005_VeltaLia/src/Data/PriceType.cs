@@ -14,6 +14,10 @@ namespace VeltaLia.Data
 		Median,
 		Open,
 		Typical,
-		Weighted
+		Weighted,
+		/// <summary>
+		/// No price type given (an input that is not a price series)
+		/// </summary>
+		Unknown
 	}
 }

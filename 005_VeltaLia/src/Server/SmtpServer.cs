@@ -463,7 +463,7 @@ namespace VeltaLia.Server
 			{
 				string	errorStr			= String.Empty;
 				// Order handling options
-				if (TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitAsMarket))
+				if (TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitMarketOrder))
 				{
 					// we have a eMailed new order execution from TS but we are in a state
 					// where we only submit market order from email notification,
@@ -562,7 +562,7 @@ namespace VeltaLia.Server
 				// break out prices in order
 				if (splitOrder.Length > 4)
 				{
-					if (TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitAsMarket))
+					if (TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitMarketOrder))
 					{
 						type = OrderType.Market;
 					}
@@ -720,7 +720,7 @@ namespace VeltaLia.Server
 					}
 				}
 				
-				if (TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitAsMarket) &&
+				if (TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitMarketOrder) &&
 					subject.ToUpper().IndexOf("FILLED ORDER") >= 0 ||
 					TSOptions.OrderHandling.Equals(TSOrderHandling.SubmitAndForget) &&
 					subject.ToUpper().IndexOf("ACTIVE ORDER") >= 0 ||
