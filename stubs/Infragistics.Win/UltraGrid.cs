@@ -885,6 +885,7 @@ namespace Infragistics.Win.UltraWinGrid
 			if (!Filter(DrawPhase.BeforeDrawBackColor, ref back))
 				using (Brush brush = new SolidBrush(Opaque(back.AppearanceData.BackColor, SystemColors.Window)))
 					g.FillRectangle(brush, rect);
+			Filter(DrawPhase.AfterDrawBackColor, ref back);
 			if (IsButton(cell))
 				ControlPaint.DrawButton(g, Rectangle.Inflate(rect, -1, -1), ButtonState.Normal);
 			// Grid lines
@@ -911,6 +912,7 @@ namespace Infragistics.Win.UltraWinGrid
 				flags |= v == VAlign.Top ? TextFormatFlags.Top : v == VAlign.Bottom ? TextFormatFlags.Bottom : TextFormatFlags.VerticalCenter;
 				TextRenderer.DrawText(g, textElement.Text, font, textRect, Opaque(fore.AppearanceData.ForeColor, SystemColors.ControlText), flags);
 			}
+			Filter(DrawPhase.AfterDrawForeground, ref fore);
 			if (activeCell == cell && Focused)
 				ControlPaint.DrawFocusRectangle(g, Rectangle.Inflate(rect, -1, -1));
 			e.Handled = true;
