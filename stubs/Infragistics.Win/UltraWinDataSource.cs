@@ -41,10 +41,12 @@ namespace Infragistics.Win.UltraWinDataSource
 		/// <summary>Raised for every change, so bound grids follow the data.</summary>
 		internal event Action<DataSourceChange, UltraDataRow, int> Changed;
 
-		internal void Notify(DataSourceChange change, UltraDataRow row, int column)
+		internal void Notify(DataSourceChange change, UltraDataRow row, int column) { Notify(change, row, column, true); }
+
+		internal void Notify(DataSourceChange change, UltraDataRow row, int column, bool raiseEvents)
 		{
 			if (Changed != null) Changed(change, row, column);
-			if (change == DataSourceChange.RowAdded && RowAdded != null) RowAdded(this, new RowAddedEventArgs(row));
+			if (raiseEvents && change == DataSourceChange.RowAdded && RowAdded != null) RowAdded(this, new RowAddedEventArgs(row));
 		}
 
 		void ISupportInitialize.BeginInit() { }
@@ -253,7 +255,7 @@ namespace Infragistics.Win.UltraWinDataSource
 				for (int i = 0; i < values.Length && i < Band.Columns.Count; i++)
 					row.SetCellValue(i, values[i]);
 			list.Insert(index, row);
-			source.Notify(DataSourceChange.RowAdded, row, -1);
+			source.Notify(DataSourceChange.RowAdded, row, -1, raiseEvents);
 			return row;
 		}
 
