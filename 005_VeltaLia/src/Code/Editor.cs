@@ -1552,6 +1552,20 @@ namespace VeltaLia.Code
 				pressedControlK = false;
 		}
 
+		/// <summary>
+		/// Keeps the accessor and operator methods behind properties, events and operators out of
+		/// the member list; the script sees those through their own names.
+		/// </summary>
+		private void OnSyntaxEditorIntelliPromptMemberListPreFilter(object sender, ActiproSoftware.SyntaxEditor.Addons.DotNet.IntelliPromptMemberListPreFilterEventArgs e)
+		{
+			ArrayList hidden = new ArrayList();
+			foreach (string name in e.Items.Keys)
+				if (name.StartsWith("get_") || name.StartsWith("set_") || name.StartsWith("add_") || name.StartsWith("remove_") || name.StartsWith("op_"))
+					hidden.Add(name);
+			foreach (string name in hidden)
+				e.Items.Remove(name);
+		}
+
 		private void OnLoad(object sender, EventArgs e)
 		{
             grdErrors.WorkspaceOptions = new Gui.WorkspaceOptions("Grid-DE326D5E-DC74-4231-993E-A4902CDF08DE");
