@@ -350,17 +350,23 @@ namespace VeltaLia.Cbi
 					ProcessConnectionStatus((ConnectionStatusEventArgs) e);
 				else if (e is AccountEventArgs)
 				{
-					Account account = ((AccountEventArgs) e).Account;
+					Account	account	= ((AccountEventArgs) e).Account;
+					bool	added	= false;
 					account.Connection = this;
 					lock (accounts)
 						if (accounts.FindByName(account.Name) == null)
+						{
 							accounts.Add(account);
+							added = true;
+						}
 					lock (Globals.Accounts)
 						if (!Globals.Accounts.Contains(account))
 							Globals.Accounts.Add(account);
-					e.Process();
-					if (account.Mode == Mode.Simulation)
+					// the executions that make up the open positions, which realized P/L is
+					// computed from
+					if (added)
 						account.RestorePositionExecutions(new ArrayList());
+					e.Process();
 				}
 				else if (e is AccountUpdateEventArgs)
 				{

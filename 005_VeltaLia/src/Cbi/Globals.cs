@@ -32,6 +32,7 @@ namespace VeltaLia.Cbi
 		private static CultureInfo					currentCulture		= new CultureInfo("en-US", false);
 		private static TimeZoneInfo					est					= null;
 		private static Server.DataServer			dataServer			= null;
+		private static XmlDocument					remoteConfigFile	= null;
 		private static SynchronizeInvoke			synchronizeInvoke	= null;
 		private static NTTraceSwitch				traceSwitch			= new NTTraceSwitch("VeltaLia", "VeltaLia trace switch");
 
@@ -41,7 +42,6 @@ namespace VeltaLia.Cbi
 		internal static int							linkGenerationGlobal = 0;
 		internal static readonly double				maxNumeric			= 1E+15;
 		public static Connection					ReplayConnection	= null;
-		public static XmlDocument					RemoteConfigFile	= null;
 		public static bool							SupportSubSecond	= true;
 		#endregion
 
@@ -201,6 +201,42 @@ namespace VeltaLia.Cbi
 			get { return Core.ProductName; }
 		}
 
+		/// <summary>
+		/// The settings the product's servers hand out (data server hosts and ports):
+		/// RemoteConfig.xml of the user data folder, else the data servers at the address of
+		/// Config.xml's Servers/DataServer (this machine by default).
+		/// </summary>
+		public static XmlDocument RemoteConfigFile
+		{
+			get
+			{
+				lock (typeof(Core))
+				{
+					if (remoteConfigFile == null)
+					{
+						remoteConfigFile = new XmlDocument();
+						if (File.Exists(Core.UserDataDir + "RemoteConfig.xml"))
+							remoteConfigFile.Load(Core.UserDataDir + "RemoteConfig.xml");
+						else
+						{
+							XmlElement root = remoteConfigFile.CreateElement(ProductName);
+							remoteConfigFile.AppendChild(root);
+							foreach (string name in new string[] { "DataServersNT7", "DataServersNT7Quarevia", "DataServersNT7Fxcm" })
+							{
+								XmlElement servers	= remoteConfigFile.CreateElement(name);
+								XmlElement server	= remoteConfigFile.CreateElement("DataServer");
+								server.SetAttribute("Host", Server2Address("DataServer"));
+								servers.AppendChild(server);
+								root.AppendChild(servers);
+							}
+						}
+					}
+					return remoteConfigFile;
+				}
+			}
+			set { remoteConfigFile = value; }
+		}
+
 		public static string SecondaryLicenseServer
 		{
 			get { return Server2Address("SecondaryLicenseServer"); }
@@ -318,6 +354,17 @@ namespace VeltaLia.Cbi
 				case Provider.TradingTechnologies:	return "TT";
 				default:							return provider.ToString();
 			}
+		}
+
+		/// <summary>
+		/// Takes a Config.xml restored from a backup into use: the configuration and the settings
+		/// read from it are read again on their next use.
+		/// </summary>
+		public static void MigrateConfigFile()
+		{
+			Core.ConfigFile		= null;
+			connectOptions		= null;
+			remoteConfigFile	= null;
 		}
 
 		private static void ProcessEventArgsNow(object e)

@@ -145,6 +145,8 @@ namespace VeltaLia.Gui
 					return uiFile;
 				}
 			}
+			// Assigning null makes the next read load UI.xml again.
+			set { uiFile = value; }
 		}
 		#endregion
 
