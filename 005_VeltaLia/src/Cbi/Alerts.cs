@@ -11,6 +11,11 @@ namespace VeltaLia.Cbi
 	/// </summary>
 	public class AlertEventArgs : EventArgs
 	{
+		/// <summary>
+		/// Next number for an alert id (conditions number their alerts).
+		/// </summary>
+		internal static int	nextId		= 0;
+
 		private Color		backColor;
 		private Color		foreColor;
 		private string		id;

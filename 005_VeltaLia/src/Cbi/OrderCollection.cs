@@ -46,14 +46,75 @@ namespace VeltaLia.Cbi
 			return null;
 		}
 
+		/// <summary>
+		/// Lowers the outstanding quantity of the working orders by the given amount, from the
+		/// last order back: orders that would keep nothing are cancelled, the last one reached
+		/// is changed.
+		/// </summary>
+		public void DecreaseQuantity(int quantity)
+		{
+			ArrayList orders;
+			lock (this)
+				orders = new ArrayList(InnerList);
+			for (int i = orders.Count - 1; i >= 0 && quantity > 0; i--)
+			{
+				Order order = (Order) orders[i];
+				if (order.TerminatedState)
+					continue;
+				int outstanding = order.Quantity - order.Filled;
+				if (outstanding <= quantity)
+				{
+					order.Cancel();
+					quantity -= outstanding;
+				}
+				else
+				{
+					order.Quantity -= quantity;
+					order.Change();
+					quantity = 0;
+				}
+			}
+		}
+
+		public Order FindByToken(string token)
+		{
+			lock (this)
+				foreach (Order order in List)
+					if (order.Token == token)
+						return order;
+			return null;
+		}
+
 		public int IndexOf(Order order)
 		{
 			return List.IndexOf(order);
 		}
 
+		/// <summary>
+		/// Quantity still to be filled over the orders that are not in a final state.
+		/// </summary>
+		public int OutstandingQuantity
+		{
+			get
+			{
+				int quantity = 0;
+				lock (this)
+					foreach (Order order in List)
+						if (!order.TerminatedState)
+							quantity += order.Quantity - order.Filled;
+				return quantity;
+			}
+		}
+
 		public void Remove(Order order)
 		{
 			List.Remove(order);
+		}
+
+		public void Sort(IComparer comparer)
+		{
+			lock (this)
+				InnerList.Sort(comparer);
 		}
 
 		public Order this[int index]

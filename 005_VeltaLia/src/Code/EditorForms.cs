@@ -98,6 +98,47 @@ namespace VeltaLia.Code
 			Load			+= delegate { FillFiles(); };
 		}
 
+		/// <summary>
+		/// Lets the user pick an indicator and opens it in the script editor.
+		/// </summary>
+		public static void EditIndicator()
+		{
+			Edit("Indicator");
+		}
+
+		/// <summary>
+		/// Lets the user pick a strategy and opens it in the script editor.
+		/// </summary>
+		public static void EditStrategy()
+		{
+			Edit("Strategy");
+		}
+
+		private static void Edit(string documentType)
+		{
+			OpenFileForm form = new OpenFileForm();
+			form.DocumentType	= documentType;
+			form.Text			= "Open " + documentType + "...";
+			if (form.ShowDialog() != DialogResult.OK)
+				return;
+
+			string name = Path.GetFileNameWithoutExtension(form.FileName);
+			lock (Editor.Document2Instance)
+				if (Editor.Document2Instance.Contains(documentType + "/" + name))
+				{
+					((Form) Editor.Document2Instance[documentType + "/" + name]).BringToFront();
+					return;
+				}
+
+			Editor editor = new Editor();
+			using (StreamReader reader = new StreamReader(form.FileName))
+				editor.Code		= reader.ReadToEnd();
+			editor.DocumentName	= name;
+			editor.DocumentType	= documentType;
+			editor.Modified		= false;
+			editor.Show();
+		}
+
 		private string Folder
 		{
 			get { return Core.UserDataDir + "bin\\Custom\\" + documentType + "\\"; }
