@@ -51,7 +51,7 @@ namespace VeltaLia.Cbi
 		public override ClassId ClassId	{ get { return ClassId.OrderStatusEventArgs; } }
 		public int Filled				{ get { return filled; } }
 		public double LimitPrice		{ get { return limitPrice; } }
-		public Order Order				{ get { return order; } }
+		public Order Order				{ get { return order; } set { order = value; } }
 		public string OrderId			{ get { return orderId; } }
 		public OrderState OrderState	{ get { return orderState; } }
 		public int Quantity				{ get { return quantity; } }

@@ -13,7 +13,7 @@ namespace VeltaLia.Gui.Design
 	/// </summary>
 	public class DynamicPropertyDescriptor : PropertyDescriptor
 	{
-		private string					displayName;
+		internal string					displayName;
 		private GetTrueObjectDelegate	getTrueObject;
 		private PropertyDescriptor		propertyDescriptor;
 		private bool					readOnly;
