@@ -13,9 +13,10 @@ namespace VeltaLia.Cbi
 
 		public AccountEventArgs(Connection connection, ErrorCode errorCode, string nativeError, string name, Mode mode) : base(connection, errorCode, nativeError)
 		{
-			// Simulation accounts always use Provider11 whatever the connection's provider is, so
-			// simulated and live accounts with the same name stay separate records.
-			Provider provider = (mode == Mode.Simulation) ? Provider.Provider11 : ((Provider) connection.Options.Provider);
+			// Simulation accounts always use the Simulator provider (as Db.Globals creates the special
+			// accounts) whatever the connection's provider is, so simulated and live accounts with
+			// the same name stay separate records.
+			Provider provider = (mode == Mode.Simulation) ? Provider.Simulator : ((Provider) connection.Options.Provider);
 			// Single quotes are doubled because the name is put into the query text; a null name
 			// stays null and becomes an empty quoted string.
 			string escapedName = (name == null) ? null : name.Replace("'", "''");
@@ -97,7 +98,7 @@ namespace VeltaLia.Cbi
 		protected internal override void Process()
 		{
 			// Cash value updates from the simulation provider are left out of the trace.
-			if (VeltaLia.Cbi.Globals.TraceSwitch.Order && ((this.Account.Provider != Provider.Provider11) || (this.ItemType != AccountItem.CashValue)))
+			if (VeltaLia.Cbi.Globals.TraceSwitch.Order && ((this.Account.Provider != Provider.Simulator) || (this.ItemType != AccountItem.CashValue)))
 			{
 				System.Diagnostics.Trace.WriteLine("(" + this.Account.Connection.Name + ") Cbi.AccountUpdateEventArgs.Process: " + this.ToString());
 			}
