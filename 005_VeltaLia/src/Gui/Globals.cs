@@ -42,7 +42,6 @@ namespace VeltaLia.Gui
 		internal static CrossHairChangedEventHandler			crossHairChangedEventHandler;
 		private static CustomAssemblyCompiledEventHandler		customAssemblyCompiled;
 		public static Form										DummyHelpForm			= new Form();
-		private static bool										globalSimulationMode	= false;
 		private static GlobalSimulationModeChangedEventHandler	globalSimulationModeChanged;
 		public static Data.HistoricalDataManager				HistoricalDataManager	= null;
 		public static int										LoadingUICounter		= 0;
@@ -93,17 +92,17 @@ namespace VeltaLia.Gui
 
 		#region Properties
 		/// <summary>
-		/// While on, orders go to simulation accounts only. Setting it tells the subscribers of
-		/// GlobalSimulationModeChanged.
+		/// While on, orders go to simulation accounts only; kept in SimOptions, which the core
+		/// reads. Setting it tells the subscribers of GlobalSimulationModeChanged.
 		/// </summary>
 		public static bool GlobalSimulationMode
 		{
-			get { return globalSimulationMode; }
+			get { return Cbi.SimOptions.Options.GlobalSimulationMode; }
 			set
 			{
-				if (globalSimulationMode == value)
+				if (Cbi.SimOptions.Options.GlobalSimulationMode == value)
 					return;
-				globalSimulationMode = value;
+				Cbi.SimOptions.Options.GlobalSimulationMode = value;
 				GlobalSimulationModeChangedEventHandler handler = globalSimulationModeChanged;
 				if (handler != null)
 					handler(null, new GlobalSimulationModeChangedEventArgs(value));
