@@ -8,6 +8,7 @@ namespace VeltaLia.Indicator
 	using System.Xml.Serialization;
 	using VeltaLia.Cbi;
 	using VeltaLia.Data;
+	using VeltaLia.Strategy;
 
 	/// <summary>
 	/// Base of all indicators, data side: the bars the indicator runs on, its input, its values
@@ -31,8 +32,10 @@ namespace VeltaLia.Indicator
 		private Instrument[]			instruments				= new Instrument[] { null };
 		private int						lastBarProcessed		= -1;
 		private MaximumBarsLookBack		maximumBarsLookBack		= MaximumBarsLookBack.TwoHundredFiftySix;
+		private bool					multiThreadSupport;
 		private string					name					= string.Empty;
 		private bool					setup;
+		private StrategyBase			strategy;
 		private ArrayList				values					= new ArrayList();
 
 		/// <summary>
@@ -203,9 +206,21 @@ namespace VeltaLia.Indicator
 			}
 		}
 
+		/// <summary>
+		/// Starts the processing over, for bars loaded anew: every bar is processed again.
+		/// </summary>
+		internal void InputInitialize()
+		{
+			lastBarProcessed = -1;
+		}
+
 		[Browsable(false)]
 		[XmlIgnore]
 		public IDataSeries[] Inputs { get { return new IDataSeries[] { Input }; } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public Instrument Instrument { get { return instruments[0]; } }
 
 		[Browsable(false)]
 		[XmlIgnore]
@@ -226,6 +241,15 @@ namespace VeltaLia.Indicator
 		{
 			get { return maximumBarsLookBack; }
 			set { maximumBarsLookBack = value; }
+		}
+
+		/// <summary>True if the chart may compute the indicator on another thread</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public bool MultiThreadSupport
+		{
+			get { return multiThreadSupport; }
+			set { multiThreadSupport = value; }
 		}
 
 		[Browsable(false)]
@@ -299,6 +323,15 @@ namespace VeltaLia.Indicator
 				hadException = true;
 				LogEventArgs.ProcessEventArgs(new LogEventArgs("Failed to call method 'Initialize' for indicator '" + Name + "': " + ex.Message, LogLevel.Error));
 			}
+		}
+
+		/// <summary>The strategy that created the indicator, or null</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public StrategyBase Strategy
+		{
+			get { return strategy; }
+			set { strategy = value; }
 		}
 
 		public double this[int barsAgo]
