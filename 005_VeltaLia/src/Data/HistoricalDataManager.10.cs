@@ -13,7 +13,6 @@ using VeltaLia.Data;
 using VeltaLia; 
 using VeltaLia.Gui;
 using Globals = VeltaLia.Cbi.Globals;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Gui.Grid; 
 using VeltaLia.Server;
 using VeltaLia.Strategy;

@@ -15,7 +15,6 @@ using VeltaLia.Cbi;
 using VeltaLia.Gui;
 using Globals = VeltaLia.Cbi.Globals;
 using VeltaLia.Gui.Grid; 
-using VeltaLia.Gui.TabControl;
 #endregion
 
 namespace VeltaLia.Data

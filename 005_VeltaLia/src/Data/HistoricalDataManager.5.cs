@@ -6,16 +6,12 @@ using System.IO;
 using System.Windows.Forms;
 
 using VeltaLia.Cbi;
-using VeltaLia.Data.Transfer;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
-using VeltaLia.Gui.Tools;
 
-using UtilityLibrary;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Infragistics.Win.UltraWinDataSource;
 #endregion
 

@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Grid;
-using VeltaLia.Providers;
 using VeltaLia.Data;
 using VeltaLia.Gui;
 using Infragistics.Win.UltraWinGrid;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
-using Infragistics.Excel;
 using Infragistics.Win.UltraWinGrid.ExcelExport;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinGrid;

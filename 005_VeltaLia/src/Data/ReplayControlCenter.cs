@@ -20,9 +20,7 @@ using VeltaLia.Indicator;
 using VeltaLia.Data;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Strategy;
-using UtilityLibrary;
 #endregion
 namespace VeltaLia.Data
 {
