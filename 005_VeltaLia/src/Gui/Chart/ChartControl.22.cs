@@ -18,7 +18,6 @@ using Infragistics.Win.UltraWinDock;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTree;
 using Infragistics.Win.UltraWinGrid;
-using Infragistics.Win.UltraWinTabbedMdi;
 using Wilson.ORMapper;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
@@ -27,7 +26,6 @@ using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Strategy;
 using VeltaLia.Indicator;
-using UtilityLibrary;
 #endregion
 
 // This namespace holds all chart objects in this project. Use this namespace for all chart object related
