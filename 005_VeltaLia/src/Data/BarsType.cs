@@ -114,7 +114,11 @@ namespace VeltaLia.Data
 			set { operation = value; }
 		}
 
-		public Period Period { get { return period; } }
+		public Period Period
+		{
+			get { return period; }
+			set { period = value; }
+		}
 
 		/// <summary>Makes a bars type available for its period type.</summary>
 		public static void Register(BarsType barsType)

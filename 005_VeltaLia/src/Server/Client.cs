@@ -357,7 +357,7 @@ namespace VeltaLia.Server
                     while (true)
                     {
                         byte[][] inList = Receive();
-                        bytes = new Bytes(inList);
+                        Bytes bytes = new Bytes(inList);
 
                         INTSerializable replyBase = bytes.ReadSerializable();
                         if (replyBase.ClassId == ClassId.RollOverReply)
