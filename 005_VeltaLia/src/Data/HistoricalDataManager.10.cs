@@ -12,7 +12,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia; 
 using VeltaLia.Gui;
-using VeltaLia.Gui.Tools;
+using Globals = VeltaLia.Cbi.Globals;
 using VeltaLia.Gui.Grid; 
 using VeltaLia.Server;
 using VeltaLia.Strategy;

@@ -13,8 +13,8 @@ using Infragistics.Win.UltraWinDock;
 using Infragistics.Shared;
 using VeltaLia.Cbi;
 using VeltaLia.Gui;
+using Globals = VeltaLia.Cbi.Globals;
 using VeltaLia.Gui.Grid; 
-using VeltaLia.Gui.TabControl;
 #endregion
 
 namespace VeltaLia.Data
