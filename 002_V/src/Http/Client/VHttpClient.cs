@@ -162,7 +162,7 @@ namespace V.Http.Client
                 });
             }
 
-            ReceiveTask = Task.Factory.StartNew(ReceiveFromWS, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default);
+            ReceiveTask = Task.Factory.StartNew(ReceiveFromWS, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default).Unwrap();
         }
 
         public void Dispose()
@@ -277,9 +277,9 @@ namespace V.Http.Client
                         }
                     }
 
-                    // A ping is echoed back as a header plus the same payload. The header is sent
-                    // with endOfMessage false so the payload goes out as the final frame of the
-                    // same message.
+                    // A ping is echoed back as a header plus the same payload. The header ends the
+                    // message when there is no payload; otherwise the payload goes out as the final
+                    // frame of the same message.
                     if (_messageType == MessageTypes.Ping)
                     {
                         Protocol.WriteByte(clientHeader.Array, V.DB.Protocol.ClientFields.MessageType, ((byte)_messageType));
@@ -288,7 +288,7 @@ namespace V.Http.Client
 
                         try
                         {
-                            await WSocket.SendAsync(clientHeader, WebSocketMessageType.Binary, false, CancellationToken.None);
+                            await WSocket.SendAsync(clientHeader, WebSocketMessageType.Binary, _payload == null, CancellationToken.None);
 
                             if (_payload != null)
                             {
@@ -537,7 +537,7 @@ namespace V.Http.Client
                         return;
                     }
 
-                    Adapter.ReceiveTask = Task.Factory.StartNew(Adapter.ReceiveFromREST, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default);
+                    Adapter.ReceiveTask = Task.Factory.StartNew(Adapter.ReceiveFromREST, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default).Unwrap();
                 }
             }
             public async Task<IDictionary<int, string[]>> Unsubscribe(VTypes type, int id, string[] path)
@@ -606,7 +606,7 @@ namespace V.Http.Client
 
                 // Cookies are read before the success check. They are stored as default headers on
                 // the shared HttpClient, so every later request carries the session.
-                var cookies = response.Cookies(client.BaseAddress);
+                var cookies = response.Cookies(baseAddress);
 
                 var authResponse = await response.EnsureSuccessStatusCode().Content.ReadAsJsonAsync<VAuthResponse>();
 
