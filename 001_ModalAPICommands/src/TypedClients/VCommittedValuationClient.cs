@@ -16,8 +16,8 @@ namespace Modal.API.Commands.TypedClients {
 	/// <summary>Forms a contract between Suppliers and consumers of valuation data</summary>
 	public class VCommittedValuationClient: VValuationClient<CommittedValuationSummary> {
 		/// <summary>
-		/// Carries committed valuation summaries on the CommittedFlow hub type.
+		/// Carries committed valuation summaries on the CommittedValuation hub type.
 		/// </summary>
-		public VCommittedValuationClient(IVClient baseClient, string? publishChannel = null, string? subscribeChannel = null): base(VHubType.CommittedFlow, baseClient, publishChannel, subscribeChannel) {}	}
+		public VCommittedValuationClient(IVClient baseClient, string? publishChannel = null, string? subscribeChannel = null): base(VHubType.CommittedValuation, baseClient, publishChannel, subscribeChannel) {}	}
 }
 #pragma warning restore

@@ -110,7 +110,7 @@ namespace Modal.API.Commands.TypedClients
         public Task<IVSubscription<BookChannelReset>> Subscribe(Func<Token<BookChannelReset>, Task> dataHandler)
         {
             return BaseClient.Subscribe.ToAsyncValue(VTypes.Pulse, dataHandler,
-                nameof(BookChannelReset), SubscribeChannel);
+                "ChannelReset", SubscribeChannel);
         }
 
         public Task<IVSubscription<BookReset>> Subscribe(Func<Token<BookReset>, Task> dataHandler, string symbol = "*")

@@ -16,8 +16,8 @@ namespace Modal.API.Commands.TypedClients {
 	/// <summary>Forms a contract between Suppliers and consumers of valuation data</summary>
 	public class VProjectedValuationClient: VValuationClient<ProjectedValuationSummary> {
 		/// <summary>
-		/// Carries projected valuation summaries on the ProjectedFlow hub type.
+		/// Carries projected valuation summaries on the ProjectedValuation hub type.
 		/// </summary>
-		public VProjectedValuationClient(IVClient baseClient, string? publishChannel = null, string? subscribeChannel = null): base(VHubType.ProjectedFlow, baseClient, publishChannel, subscribeChannel) {}	}
+		public VProjectedValuationClient(IVClient baseClient, string? publishChannel = null, string? subscribeChannel = null): base(VHubType.ProjectedValuation, baseClient, publishChannel, subscribeChannel) {}	}
 }
 #pragma warning restore

@@ -46,10 +46,10 @@ namespace Modal.Tests.V
             await using var hub = new VHub();
             using var client = await hub.Connect("Test", webSockets);
             client.State(1, "p", "A");
-            var states = new Inbox<int>();
-            var pulses = new Inbox<string>();
-            var sub = await client.Subscribe.ToAsyncValue<int>(VTypes.State, states.Handler, "p", "*");
-            await client.Subscribe.ToAsyncValue<string>(VTypes.Pulse, pulses.Handler, "beat");
+            var states = new Inbox<Token<int>>();
+            var pulses = new Inbox<Token<string>>();
+            var sub = await client.Subscribe.ToAsyncValue<int>(VTypes.State, states.Add, "p", "*");
+            await client.Subscribe.ToAsyncValue<string>(VTypes.Pulse, pulses.Add, "beat");
             await sub.SnapshotComplete();
             Assert.Equal(1, (await states.Next()).Value);
             await Task.Delay(400); // past several hub pings

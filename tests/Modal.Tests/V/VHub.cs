@@ -33,14 +33,14 @@ namespace Modal.Tests.V
         public ValueTask DisposeAsync() => App.DisposeAsync();
     }
 
-    /// <summary>Collects what a subscription delivers.</summary>
+    /// <summary>Collects what a handler is given.</summary>
     public sealed class Inbox<T>
     {
-        readonly Channel<Token<T>> _tokens = Channel.CreateUnbounded<Token<T>>();
+        readonly Channel<T> _tokens = Channel.CreateUnbounded<T>();
 
-        public Task Handler(Token<T> token) => _tokens.Writer.WriteAsync(token).AsTask();
+        public Task Add(T item) => _tokens.Writer.WriteAsync(item).AsTask();
 
-        public async Task<Token<T>> Next(int timeout = 5000)
+        public async Task<T> Next(int timeout = 5000)
         {
             var read = _tokens.Reader.ReadAsync().AsTask();
             return await Task.WhenAny(read, Task.Delay(timeout)) == read ? read.Result : throw new TimeoutException("nothing delivered");
