@@ -9,19 +9,16 @@ namespace V.DB
     /// </summary>
     public interface IVClient : IDisposable
     {
-        string Name { get; }
         string User { get; }
         IVSubscriptionManager Subscribe { get; }
 
         Task<T> PeekState<T>(params string[] path);
-        Task<T[]> PeekRequest<T>(params string[] path);
 
         void State<T>(T data, params string[] path);
         void Pulse<T>(T data, params string[] path);
         void Request<T>(T data, params string[] path);
 
         void DeleteState(params string[] path);
-        Task<string> DeleteStateAsync(params string[] path);
         void Dequeue(int count, params string[] path);
     }
 }

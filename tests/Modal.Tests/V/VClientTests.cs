@@ -89,6 +89,17 @@ namespace Modal.Tests.V
         }
 
         [Fact]
+        public async Task ReportsALostHubAtOnce()
+        {
+            var hub = new VHub();
+            var lost = new TaskCompletionSource();
+            var client = await VHttpClient.Create(hub.Uri, new UserCredentials { User = "tester", TargetHubName = "Test" }, e => { if (e.Info[0] == "ReadFromWS") lost.TrySetResult(); });
+            await client.Subscribe.ToAsyncValue<int>(VTypes.State, t => Task.CompletedTask, "x");
+            await hub.DisposeAsync();
+            Assert.Same(lost.Task, await Task.WhenAny(lost.Task, Task.Delay(5000)));
+        }
+
+        [Fact]
         public async Task CommandHelperPeeksThroughAFreshClient()
         {
             await using var hub = new VHub();

@@ -38,7 +38,6 @@ namespace V.DB.PubSub
     {
         string HubName { get; }
         Task Subscribe(VTypes type, string[] path, Action<int> next);
-        Task Subscribe(SubscriptionOptions parameters, Action<int> next);
         Task<System.Collections.Generic.IDictionary<int, string[]>> Unsubscribe(VTypes type, int id, string[] path);
     }
 

@@ -32,6 +32,9 @@ namespace V.Http.Client
 
         V.DB.Messages.UserCredentials CachedCredentials;
         Task ReceiveTask;
+        // True inside the receive loops (and the handlers they call), where Dispose must not wait for
+        // the loop it is called from.
+        static readonly AsyncLocal<bool> InReceiveLoop = new AsyncLocal<bool>();
         int DisposedState;
         VAuthResponse AuthResponse;
 
@@ -197,7 +200,7 @@ namespace V.Http.Client
             {
                 // Wait for the receive loop to end after the socket and client are killed. The
                 // loop is given up to 30 seconds before a timeout is reported.
-                if (ReceiveTask != null && !ReceiveTask.Wait(30000))
+                if (ReceiveTask != null && !InReceiveLoop.Value && !ReceiveTask.Wait(30000))
                 {
                     OnException(new ExceptionReport { Info = new string[] { $"{nameof(Dispose)}.{nameof(ReceiveTask)}", "Timeout" } });
                 }
@@ -209,6 +212,7 @@ namespace V.Http.Client
         }
         async Task ReceiveFromWS()
         {
+            InReceiveLoop.Value = true;
             ArraySegment serverHeader = new ArraySegment(new byte[Protocol.ServerHeaderSize]),
                 clientHeader = new ArraySegment(new byte[Protocol.ClientHeaderSize]);
 
@@ -350,6 +354,7 @@ namespace V.Http.Client
         }
         async Task ReceiveFromREST()
         {
+            InReceiveLoop.Value = true;
             try
             {
                 var uri = new Uri(BaseAddress, "read");
