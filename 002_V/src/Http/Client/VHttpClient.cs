@@ -32,6 +32,9 @@ namespace V.Http.Client
 
         V.DB.Messages.UserCredentials CachedCredentials;
         Task ReceiveTask;
+        // True inside the receive loops (and the handlers they call), where Dispose must not wait for
+        // the loop it is called from.
+        static readonly AsyncLocal<bool> InReceiveLoop = new AsyncLocal<bool>();
         int DisposedState;
         VAuthResponse AuthResponse;
 
@@ -162,7 +165,7 @@ namespace V.Http.Client
                 });
             }
 
-            ReceiveTask = Task.Factory.StartNew(ReceiveFromWS, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default);
+            ReceiveTask = Task.Factory.StartNew(ReceiveFromWS, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default).Unwrap();
         }
 
         public void Dispose()
@@ -197,7 +200,7 @@ namespace V.Http.Client
             {
                 // Wait for the receive loop to end after the socket and client are killed. The
                 // loop is given up to 30 seconds before a timeout is reported.
-                if (ReceiveTask != null && !ReceiveTask.Wait(30000))
+                if (ReceiveTask != null && !InReceiveLoop.Value && !ReceiveTask.Wait(30000))
                 {
                     OnException(new ExceptionReport { Info = new string[] { $"{nameof(Dispose)}.{nameof(ReceiveTask)}", "Timeout" } });
                 }
@@ -209,6 +212,7 @@ namespace V.Http.Client
         }
         async Task ReceiveFromWS()
         {
+            InReceiveLoop.Value = true;
             ArraySegment serverHeader = new ArraySegment(new byte[Protocol.ServerHeaderSize]),
                 clientHeader = new ArraySegment(new byte[Protocol.ClientHeaderSize]);
 
@@ -277,9 +281,9 @@ namespace V.Http.Client
                         }
                     }
 
-                    // A ping is echoed back as a header plus the same payload. The header is sent
-                    // with endOfMessage false so the payload goes out as the final frame of the
-                    // same message.
+                    // A ping is echoed back as a header plus the same payload. The header ends the
+                    // message when there is no payload; otherwise the payload goes out as the final
+                    // frame of the same message.
                     if (_messageType == MessageTypes.Ping)
                     {
                         Protocol.WriteByte(clientHeader.Array, V.DB.Protocol.ClientFields.MessageType, ((byte)_messageType));
@@ -288,7 +292,7 @@ namespace V.Http.Client
 
                         try
                         {
-                            await WSocket.SendAsync(clientHeader, WebSocketMessageType.Binary, false, CancellationToken.None);
+                            await WSocket.SendAsync(clientHeader, WebSocketMessageType.Binary, _payload == null, CancellationToken.None);
 
                             if (_payload != null)
                             {
@@ -350,6 +354,7 @@ namespace V.Http.Client
         }
         async Task ReceiveFromREST()
         {
+            InReceiveLoop.Value = true;
             try
             {
                 var uri = new Uri(BaseAddress, "read");
@@ -537,7 +542,7 @@ namespace V.Http.Client
                         return;
                     }
 
-                    Adapter.ReceiveTask = Task.Factory.StartNew(Adapter.ReceiveFromREST, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default);
+                    Adapter.ReceiveTask = Task.Factory.StartNew(Adapter.ReceiveFromREST, CancellationToken.None, TaskCreationOptions.PreferFairness, TaskScheduler.Default).Unwrap();
                 }
             }
             public async Task<IDictionary<int, string[]>> Unsubscribe(VTypes type, int id, string[] path)
@@ -606,7 +611,7 @@ namespace V.Http.Client
 
                 // Cookies are read before the success check. They are stored as default headers on
                 // the shared HttpClient, so every later request carries the session.
-                var cookies = response.Cookies(client.BaseAddress);
+                var cookies = response.Cookies(baseAddress);
 
                 var authResponse = await response.EnsureSuccessStatusCode().Content.ReadAsJsonAsync<VAuthResponse>();
 
