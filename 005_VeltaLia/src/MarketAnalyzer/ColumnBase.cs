@@ -367,7 +367,7 @@ namespace VeltaLia.MarketAnalyzer
 					foreach (CellCondition cellCondition in CellConditions)
 					{
 						bool condition =
-							(cellCondition.Condition == Condition.Equal && Math.Abs(Value - cellCondition.Value) <= double.Epsilon)
+							(cellCondition.Condition == Condition.Equals && Math.Abs(Value - cellCondition.Value) <= double.Epsilon)
 							|| (cellCondition.Condition == Condition.NotEqual && Math.Abs(Value - cellCondition.Value) > double.Epsilon)
 							|| (cellCondition.Condition == Condition.Greater && Value > cellCondition.Value + double.Epsilon)
 							|| (cellCondition.Condition == Condition.GreaterEqual && Value >= cellCondition.Value - double.Epsilon)
@@ -420,7 +420,7 @@ namespace VeltaLia.MarketAnalyzer
 				foreach (FilterCondition filterCondition in FilterConditions)
 				{
 					bool condition =
-						   (filterCondition.Condition == Condition.Equal && Math.Abs(Value - filterCondition.Value) <= double.Epsilon)
+						   (filterCondition.Condition == Condition.Equals && Math.Abs(Value - filterCondition.Value) <= double.Epsilon)
 						|| (filterCondition.Condition == Condition.NotEqual && Math.Abs(Value - filterCondition.Value) > double.Epsilon)
 						|| (filterCondition.Condition == Condition.Greater && Value > filterCondition.Value + double.Epsilon)
 						|| (filterCondition.Condition == Condition.GreaterEqual && Value >= filterCondition.Value - double.Epsilon)
@@ -2230,7 +2230,7 @@ namespace VeltaLia.MarketAnalyzer
 						// after MinValue never fires a cross. Only the first matching condition
 						// fires.
 						bool condition =
-							(alertCondition.Condition == Condition.Equal && Math.Abs(Value - alertCondition.Value) <= double.Epsilon)
+							(alertCondition.Condition == Condition.Equals && Math.Abs(Value - alertCondition.Value) <= double.Epsilon)
 							|| (alertCondition.Condition == Condition.NotEqual && Math.Abs(Value - alertCondition.Value) > double.Epsilon)
 							|| (alertCondition.Condition == Condition.Greater && Value > alertCondition.Value + double.Epsilon)
 							|| (alertCondition.Condition == Condition.GreaterEqual && Value >= alertCondition.Value - double.Epsilon)

@@ -81,10 +81,10 @@ namespace VeltaLia.MarketAnalyzer
                     (pd.Name == "ForeColor"))
                     continue;
 
-                // The alternate bar colour is only used when the bar graph grows, so it is hidden
-                // while the growth type is Off.
+                // The alternate bar colour is only used for negative values of a centred bar
+                // graph, so it is hidden for the other growth types.
                 if ((((ColumnBase)(component)).ColumnType == ColumnType.BarGraph) &&
-                    (((ColumnBase)(component)).BarGraphGrowthType == BarGraphGrowthType.Off) &&
+                    (((ColumnBase)(component)).BarGraphGrowthType != BarGraphGrowthType.Center) &&
                     (pd.Name == "AltBarColor"))
                     continue;
 
@@ -205,7 +205,7 @@ namespace VeltaLia.MarketAnalyzer
                     }
                 }
                 else if ((component is IndicatorColumn) &&
-                    (pd.Name == "DataSeries"))
+                    (pd.Name == "DataSeriesName"))
                 {
                     // The series picker is shown only when the indicator offers more than one
                     // series, because a single option leaves nothing to choose.

@@ -186,7 +186,7 @@ namespace VeltaLia.Gui.BasicEntry
 			{
 				BasicEntry basicEntry = (BasicEntry)this.Parent.Parent;
 				
-				if (basicEntry.EntryParameters.cboExitStrategy.Text != "<None>" && basicEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmChartTab)
+				if (basicEntry.EntryParameters.cboExitStrategy.Text != "<None>" && basicEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				{
 					foreach (OrderGroup group in this.orderGroupCollection)
 						if (group.OrderCollection.Contains(order))
@@ -219,7 +219,7 @@ namespace VeltaLia.Gui.BasicEntry
 			{
 				VeltaLia.Gui.FXEntry.FXEntry fxEntry = (VeltaLia.Gui.FXEntry.FXEntry)this.Parent.Parent;
 				
-				if (fxEntry.EntryParameters.cboExitStrategy.Text != "<None>" && fxEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmChartTab)
+				if (fxEntry.EntryParameters.cboExitStrategy.Text != "<None>" && fxEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				{
 					foreach (OrderGroup group in this.orderGroupCollection)
 						if (group.OrderCollection.Contains(order))
@@ -251,7 +251,7 @@ namespace VeltaLia.Gui.BasicEntry
 			{
 				VeltaLia.Gui.FXPro.FXPro fxPro = (VeltaLia.Gui.FXPro.FXPro)this.Parent.Parent.Parent;
 				
-				if (fxPro.EntryParameters!=null && fxPro.EntryParameters.cboExitStrategy.Text != "<None>" && fxPro.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmChartTab)
+				if (fxPro.EntryParameters!=null && fxPro.EntryParameters.cboExitStrategy.Text != "<None>" && fxPro.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				{
 					foreach (OrderGroup group in this.orderGroupCollection)
 						if (group.OrderCollection.Contains(order))

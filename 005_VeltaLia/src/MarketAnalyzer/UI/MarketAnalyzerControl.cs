@@ -849,7 +849,7 @@ namespace VeltaLia.MarketAnalyzer.UI
 			// bars.
 			column.Running		= !column.RequiresBars;
 
-			if (column.DataType == typeof(double) && column.ColumnType == ColumnType.Price)
+			if (column.DataType == typeof(double) && column.ColumnType == ColumnType.BarGraph)
 			{
 				// The total row only gets a bar graph for columns that opt in with ShowInTotalRow.
 				if (instrument != totalRowInstrument || (instrument == totalRowInstrument && template.ShowInTotalRow))
@@ -2932,6 +2932,10 @@ namespace VeltaLia.MarketAnalyzer.UI
 				this.marketAnalyzerControl	= marketAnalyzerControl;
 			}
 		
+			public void AfterCreateChildElements(UIElement parent)
+			{
+			}
+
 			public bool BeforeCreateChildElements(UIElement parent)
 			{
 				if (parent is CellUIElement)
