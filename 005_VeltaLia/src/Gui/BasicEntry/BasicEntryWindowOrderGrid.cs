@@ -16,6 +16,7 @@ namespace VeltaLia.Gui.BasicEntry
 	using VeltaLia.Gui.Chart;
 	using VeltaLia.Gui.Grid;
 	using VeltaLia.Gui.SuperDom;
+	using Globals = VeltaLia.Gui.Globals;
 	#endregion                  
 	
 	public class BasicEntryWindowOrderGrid : System.Windows.Forms.UserControl
@@ -1166,7 +1167,7 @@ namespace VeltaLia.Gui.BasicEntry
 					menuItemOrder.DropDown.Items.Add(new ToolStripSeparator());
 
 					// we only want to see the AM options in user menu
-					if (Array.IndexOf(License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0)
+					if (Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0)
 					{
 						// auto chase order
 						if (order.OrderType == OrderType.Limit && order.LegacyName.Length > 0 && order.OrderState != OrderState.Initialized) 

@@ -11,7 +11,6 @@ namespace VeltaLia.Gui.FXPro
     using VeltaLia.Data;
     using VeltaLia.Gui.Chart;
     using VeltaLia.Gui.Design;
-    using VeltaLia.Gui.Generator;
     using VeltaLia.Gui.Level2;
     using VeltaLia.Gui.BasicEntry;
     using VeltaLia.Gui.SuperDom;
@@ -943,7 +942,7 @@ namespace VeltaLia.Gui.FXPro
         {
 			// The license check runs before any control is built, so an unlicensed construction
 			// fails without creating a window.
-			if (Array.IndexOf(License.LicensedFeatures, LicensedFeature.BasicEntry) < 0)
+			if (Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.BasicEntry) < 0)
 				throw new Exception("FX Pro window is not licensed");
 
 			InitializeComponent();
@@ -976,7 +975,7 @@ namespace VeltaLia.Gui.FXPro
             EntryParameters.StrategiesChanged            += new EventHandler(OnEntryParametersStrategiesChanged);
             Account.Reset                                += new EventHandler(OnAccountReset);
             Globals.Connections.ConnectionStatus         += new ConnectionStatusEventHandler(OnConnectionStatus);
-            License.LicenseChanged                       += new EventHandler(OnLicenseChanged);
+            Cbi.License.LicenseChanged                       += new EventHandler(OnLicenseChanged);
             level2Control.PriceSelected                  += new PriceSelectedEventHandler(OnLevel2ControlPriceSelected);
             StrategyBase.StatusChanged                   += new StatusChangedEventHandler(OnStrategyStatus);
 			cboAccount.DisplayMember                      = "Name";
@@ -1827,7 +1826,7 @@ namespace VeltaLia.Gui.FXPro
 			(marketDataType == MarketDataType.Ask ? lblAskVolume : lblBidVolume).Text = VeltaLia.Gui.Globals.FormatQuantity(volume, true);
             // The sub-pip labels only make sense when the instrument quotes finer than a whole
             // pip.
-            lblAskSubPip.Visible     = lblBidSubPip.Visible = !(MasterInstrument.SubPipSupport == SubPipSupport.Pip);
+            lblAskSubPip.Visible     = lblBidSubPip.Visible = !(MasterInstrument.SubPipSupport == SubPipSupport.None);
 
             if (marketData != null && marketData.Ask != null && marketData.Bid != null)
             {
@@ -1836,7 +1835,7 @@ namespace VeltaLia.Gui.FXPro
                 // 0.0002 × 10000 = 2. Each branch checks both the SubPipSupport mode and the tick
                 // size, so an instrument that matches none of them leaves the previous spread text
                 // in place.
-                if (MasterInstrument.SubPipSupport == SubPipSupport.Pip && Math.Abs(Instrument.MasterInstrument.TickSize - 0.0001) < 0.00001) // 4 dec
+                if (MasterInstrument.SubPipSupport == SubPipSupport.None && Math.Abs(Instrument.MasterInstrument.TickSize - 0.0001) < 0.00001) // 4 dec
                     lblSpread.Text = ((int)Math.Round((marketData.Ask.Price - marketData.Bid.Price) * 10000)).ToString();
                 else if (MasterInstrument.SubPipSupport == SubPipSupport.HalfPip && Math.Abs(Instrument.MasterInstrument.TickSize - 0.00005) < 0.000005) // 5 dec
                 {
@@ -1854,7 +1853,7 @@ namespace VeltaLia.Gui.FXPro
                     double displayTick = Math.Round((marketData.Ask.Price - marketData.Bid.Price) * 100000);
                     lblSpread.Text     = ((int)Math.Floor(displayTick / 10)).ToString() + " '" + displayTick % 10;
                 }
-                else if (MasterInstrument.SubPipSupport == SubPipSupport.Pip && Math.Abs(Instrument.MasterInstrument.TickSize - 0.01) < 0.001) // 2 dec
+                else if (MasterInstrument.SubPipSupport == SubPipSupport.None && Math.Abs(Instrument.MasterInstrument.TickSize - 0.01) < 0.001) // 2 dec
                     lblSpread.Text = ((int)Math.Round((marketData.Ask.Price - marketData.Bid.Price) * 100)).ToString();
                 else if (MasterInstrument.SubPipSupport == SubPipSupport.HalfPip && Math.Abs(Instrument.MasterInstrument.TickSize - 0.005) < 0.0005) // 3 dec
                 {
@@ -1921,7 +1920,7 @@ namespace VeltaLia.Gui.FXPro
 			// is already through its stop: a buy limit below the stop, or a sell limit above it.
 			// The second is a live exchange account whose connection cannot hold stops, and this
 			// case does not depend on the license.
-			if (Array.IndexOf(License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0 &&
+			if (Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0 &&
 				(orderType == OrderType.Stop && EntryParameters.SimulatedOrder
 				||
 				orderType == OrderType.StopLimit &&
@@ -2397,7 +2396,7 @@ namespace VeltaLia.Gui.FXPro
             lock (this.GetType())
 			    if (!logged)
                 {
-                    License.Log(this.GetType().Name);
+                    Cbi.License.Log(this.GetType().Name);
 				    logged = true;
 			    }
 
@@ -2406,7 +2405,7 @@ namespace VeltaLia.Gui.FXPro
 				workspaceOptions = new WorkspaceOptions(this.GetType().Name + "-" + Guid.NewGuid().ToString("N"), this);
 			toolTip.Active = VeltaLia.Gui.Globals.ShowToolTips;
 
-            lblAskSubPip.Visible = lblBidSubPip.Visible = !(MasterInstrument.SubPipSupport == SubPipSupport.Pip);
+            lblAskSubPip.Visible = lblBidSubPip.Visible = !(MasterInstrument.SubPipSupport == SubPipSupport.None);
 
 			// The default order type is set here rather than in the designer, so
 			// OnOrderTypeChanged runs and enables the matching price fields.
@@ -2601,8 +2600,8 @@ namespace VeltaLia.Gui.FXPro
 
 		private void OnLicenseChanged(object sender, EventArgs e)
         {
-			cboStrategy.Enabled   = Array.IndexOf(License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0;
-			btnSelectStrategy.Enabled = Array.IndexOf(License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0;
+			cboStrategy.Enabled   = Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0;
+			btnSelectStrategy.Enabled = Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0;
 		}
 
 		private void OnFormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
@@ -2613,7 +2612,7 @@ namespace VeltaLia.Gui.FXPro
             Instrument                               = null;
             Account.Reset                               -= new EventHandler(OnAccountReset);
             Globals.Connections.ConnectionStatus        -= new ConnectionStatusEventHandler(OnConnectionStatus);
-            License.LicenseChanged                      -= new EventHandler(OnLicenseChanged);
+            Cbi.License.LicenseChanged                      -= new EventHandler(OnLicenseChanged);
             InstrumentList.Updated                      -= new EventHandler(OnInstrumentListUpdated);
 		}
 
@@ -2632,7 +2631,7 @@ namespace VeltaLia.Gui.FXPro
             {
 				mnuOcoOrder.Checked       = EntryParameters.Oco;
 				mnuSimulatedOrder.Checked = EntryParameters.SimulatedOrder;
-                if (Array.IndexOf(License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0)
+                if (Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0)
                 {
                     mnuCloseAtTime.Enabled    = true;
 					mnuOcoOrder.Enabled       = true;

@@ -10,7 +10,6 @@ using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Design;
-using VeltaLia.Gui.Tools;
 
 namespace VeltaLia.Gui.News
 {

@@ -233,7 +233,7 @@ namespace VeltaLia.Gui.News
 			{
 				if (!logged)
 				{
-					License.Log("News");
+					Cbi.License.Log("News");
 					logged = true;
 				}
 			}

@@ -2704,7 +2704,7 @@ namespace VeltaLia.Gui.SuperDom
 				DisplayLastWithPrice = Convert.ToBoolean(element["DisplayLastWithPrice"].InnerText);
 				// The Juice element restores Dynamic only with a SuperDom licence. Without one,
 				// Dynamic is forced on.
-				Dynamic = Array.IndexOf(License.LicensedFeatures, LicensedFeature.SuperDom) >= 0 ? Convert.ToBoolean(element["Juice"].InnerText) : true;
+				Dynamic = Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.SuperDom) >= 0 ? Convert.ToBoolean(element["Juice"].InnerText) : true;
 				EntryPriceBackColor = SerializableColor.FromString(element["EntryPriceBackColor"].InnerText);
 				Font = SerializableFont.FromString(element["Font"].InnerText);
 				ForeColor = SerializableColor.FromString(element["ForeColor"].InnerText);

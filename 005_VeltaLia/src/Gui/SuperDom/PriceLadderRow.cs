@@ -1036,7 +1036,7 @@ namespace VeltaLia.Gui.SuperDom
 				double subPip						= 0;
 
 				Instrument.MasterInstrument.DeConstructCurrencyPrice(price, ref currencyMajor, ref currencyMinor, ref subPip, ref currencyBouncingFinalDecimal);
-				if (MasterInstrument.SubPipSupport == SubPipSupport.IBFX)
+				if (MasterInstrument.SubPipSupport != SubPipSupport.None)
 					priceString = (currencyMinor < 10 ? "0" + currencyMinor.ToString(Globals.CurrentCulture) : currencyMinor.ToString(Globals.CurrentCulture)) + "'" + (subPip > 0 ? subPip.ToString(Globals.CurrentCulture) : "0");
 				else priceString = currencyMinor < 10 ? "0" + currencyMinor.ToString(Globals.CurrentCulture) : currencyMinor.ToString(Globals.CurrentCulture);
 			}

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.Dom;
 using VeltaLia.Strategy;
 #endregion
 
