@@ -752,8 +752,8 @@ namespace VeltaLia.Gui.SuperDom
 				if (strategy.Category != Category.StopTemplate)
 					return;
 
-				// Initialized or UpdatedAtmTemplate
-				if (e.StatusChange == StatusChange.Initialized
+				// A stop template inserted or updated
+				if (e.StatusChange == StatusChange.InsertedAtmTemplate
 					|| e.StatusChange == StatusChange.UpdatedAtmTemplate)
 				{
 				    stopStrategyName = strategy.Name;
