@@ -167,7 +167,7 @@ namespace VeltaLia.Data
 								
 								foreach (string cacheFile in inRange)
 								{
-									byte[][] fileBytes		= null;
+									byte[] fileBytes		= null;
 									string cachedFilePath	= cacheDir + @"\" + cacheFile;
 									lock (syncCacheFiles)
 										if (File.Exists(cachedFilePath))

@@ -293,7 +293,7 @@ namespace VeltaLia.Data
                         {						
                             // The reload is posted asynchronously, so it runs on the synchronizing
                             // thread after this handler returns.
-                            Globals.SynchronizeInvoke.AsyncInvoke(new Connection.WorkerArgs2(Bars.BarsReloadNow), bars.Instrument , BarsType.GetInstance(bars.Period).BuiltFrom);
+                            Globals.SynchronizeInvoke.AsyncInvoke(new Connection.WorkerArgs2(Bars.BarsReloadNow), new object[] { bars.Instrument, BarsType.GetInstance(bars.Period).BuiltFrom });
 						
                             // bars are cached server side - we must refresh server cache after the chart item has been initialized!						
                             bars.Dispose();

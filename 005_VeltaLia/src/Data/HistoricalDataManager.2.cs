@@ -62,7 +62,7 @@ namespace VeltaLia.Data
 			GridResetColumns();
 
 			grdEdit.DisplayLayout.Override.CellClickAction = CellClickAction.RowSelect;
-			grdEdit.DisplayLayout.Override.SelectTypeRow = SelectType.Extended;
+			grdEdit.DisplayLayout.Override.SelectTypeRow = Infragistics.Win.UltraWinGrid.SelectType.Extended;
 			// Tick data uses the long time format "T" so seconds are shown. Bars use the short
 			// format "t".
 			grdEdit.DisplayLayout.Bands[0].Columns["Time"].Format = (currentPeriodType == PeriodType.Tick) ? "T" : "t";
