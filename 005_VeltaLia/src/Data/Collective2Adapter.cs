@@ -127,8 +127,9 @@ namespace VeltaLia.Data
 					// loop early.
 					for (int retryCount = 1; retryCount <= 5; retryCount++)
 					{
+						// The signal host is a setting (Config.xml Servers/api.collective2.com), this machine by default.
 						string requestString =
-							@"https://api.collective2.com/cgi-perl/signal.mpl?cmd=signal&"
+							@"http://" + Globals.Server2Address("api.collective2.com") + @"/cgi-perl/signal.mpl?cmd=signal&"
 							+ @"systemid=" + signal.systemId
 							+ @"&pw=" + signal.password
 							+ @"&action=" + (signal.order.OrderAction == OrderAction.Buy ? @"BTO" :

@@ -160,7 +160,9 @@ namespace VeltaLia.Data
 
 			try
 			{
-				System.Net.WebRequest request				= System.Net.WebRequest.Create(feedURL);
+				// Each feed host is a setting (Config.xml Servers/<host>), this machine by default.
+				System.Uri uri								= new System.Uri(feedURL);
+				System.Net.WebRequest request				= System.Net.WebRequest.Create("http://" + VeltaLia.Cbi.Globals.Server2Address(uri.Host) + uri.PathAndQuery);
 				// A 10 second limit, so one unresponsive feed cannot stall the whole run for long.
 				request.Timeout								= 10000;
 				System.Net.HttpWebResponse response			= (System.Net.HttpWebResponse) request.GetResponse();
