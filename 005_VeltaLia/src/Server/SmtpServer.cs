@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Timers;
+using System.Xml;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using License = VeltaLia.Cbi.License;
@@ -32,7 +33,7 @@ namespace VeltaLia.Server
 		internal static int		maxMessageSize		= 1000000;
 		ArrayList				orders2Convert		= new ArrayList();
 		Hashtable				orders2Sync			= new Hashtable();
-		int						port				= 25;
+		int						port				= GetPort();
 		int						recoveryWaitSecs	= 10;
 		Socket					listener;
 		SmtpSlotCollection		slots				= new SmtpSlotCollection();
@@ -42,6 +43,17 @@ namespace VeltaLia.Server
 		private static TSOptions tsOptions			= null;
 		#endregion
 		
+		/// <summary>
+		/// Port to listen on: Config.xml Servers/SmtpPort, 25 by default.
+		/// </summary>
+		private static int GetPort()
+		{
+			XmlElement servers = Globals.ConfigFile[Globals.ProductName] == null ? null : Globals.ConfigFile[Globals.ProductName]["Servers"];
+			if (servers != null && servers["SmtpPort"] != null)
+				return Convert.ToInt32(servers["SmtpPort"].InnerText, CultureInfo.InvariantCulture);
+			return 25;
+		}
+
 		public void Close()
 		{
 			lock (this)
