@@ -37,13 +37,26 @@ namespace VeltaLia.Data
 				if (name != fileName)
 				{
 					Flush();
+					// The imported data replaces the file: BarsBytes writes a new header and
+					// appends one-tick records, so an older file would not match it.
 					Directory.CreateDirectory(BarsBytes.GetDataDir(BarsType.GetInstance(period).BuiltFrom, instrument));
+					if (File.Exists(name))
+						File.Delete(name);
 					barsBytes	= new BarsBytes(period, instrument, true);
 					fileName	= name;
 				}
 
 				if (asTick)
+				{
+					// Bars generated from bars take their open, high and low as ticks without volume.
+					if (open != close || high != close || low != close)
+					{
+						barsBytes.OnMarketDataNow(open, 0, time);
+						barsBytes.OnMarketDataNow(high, 0, time);
+						barsBytes.OnMarketDataNow(low, 0, time);
+					}
 					barsBytes.OnMarketDataNow(close, volume, time);
+				}
 				else
 					barsBytes.ToBytes(open, high, low, close, volume, time);
 			}
