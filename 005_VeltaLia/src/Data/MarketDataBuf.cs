@@ -112,7 +112,7 @@ namespace VeltaLia.Data
 
 
 		/// <summary>
-		/// Resets the read and write state and then loads headers and makers from the day file, if
+		/// Resets the read and write state and then loads the headers from the day file, if
 		/// one exists. Any unwritten buffer content is discarded.
 		/// </summary>
 		private void Init()
