@@ -26,7 +26,7 @@ namespace VeltaLia.Gui.Chart
 	#region ChartControl
 	// --------- Core
 	[TypeConverter(typeof(ChartControlConverter)), CLSCompliant(true)]
-	public class ChartControl : UserControl, ICloneable, IChartData, IHotKeyProcessor {
+	public partial class ChartControl : UserControl, ICloneable, IChartData, IHotKeyProcessor {
 		internal ChartTraderControl			ctrChartTraderControl;
 		internal ChartCanvas				pnlChart;
 		private System.ComponentModel.IContainer components;
@@ -40,51 +40,7 @@ namespace VeltaLia.Gui.Chart
 		internal Bitmap						seriesHitTestBitmap;
 		private System.Windows.Forms.Timer	updateDataBoxTimer;
 		
-		#region Brushes & Pens
-		[NonSerialized]
-		internal SolidBrush					axisBrush;
-		[NonSerialized]
-		internal SolidBrush					axisBrushBlack;
-		[NonSerialized]
-		internal SolidBrush					axisBrushWhite;
-		[NonSerialized]
-		internal Pen						axisPen;
-		[NonSerialized]
-		internal SolidBrush					backBrush;
-		internal ChartData					chartData;
-		private ChartObjectCollection		chartObjects;
-		[NonSerialized]
-		internal SolidBrush					crossHairLabelBrush;			
-		[NonSerialized]
-		internal Pen						crossHairPenBlack;
-		[NonSerialized]
-		internal Pen						crossHairPenWhite;
-		[NonSerialized]
-		internal Plot						defaultPlot;
-		[NonSerialized]
-		internal StringFormat				executionStringFormat;
-		[NonSerialized]
-		internal StringFormat				headerStringFormat;
-		private IndicatorBase[]				indicators;
-		private ChartPanel[]				panels;
-		[NonSerialized]
-		internal StringFormat				stringFormatAxisX;
-		[NonSerialized]
-		internal StringFormat				stringFormatAxisYRight;
-		[NonSerialized]
-		internal StringFormat				stringFormatAxisYLeft;
-		[NonSerialized]
-		internal Pen						zoomFramePenBlack;
-		[NonSerialized]
-		internal Pen						zoomFramePenWhite;
-		#endregion
-
 		#region Element Accessors
-		public override Color BackColor { get { return chartData.BackColor; } set { chartData.BackColor = value; } }
-		public Bars[]	Bars { get { return chartData.Bars; } }
-		public Bars[]	BarsArray { set { chartData.BarsArray = value; } get { return chartData.BarsArray; } }
-		public int CanvasLeft { get { return chartData.CanvasLeft; } }
-		public Panel	ChartPanel { get { return pnlChart; } }
 		[VeltaLia.Gui.Design.DisplayName("Allow the selection or drag/drop of chart series"), Description("Sets whether or not data series and indicators can be selected via mouse click."), Category("Window")]
 		public bool		ChartObjectSelection { 
 			set { chartData.ChartObjectSelection = value; }
@@ -95,10 +51,6 @@ namespace VeltaLia.Gui.Chart
 			set { chartData.ChartOpenedInMR = value; }
 			get { return chartData.ChartOpenedInMR; }
 		}
-		public override Font Font { get { return chartData.Font; } set { chartData.Font = value; } }
-		public bool HasLeftYAxis { get { return chartData.HasLeftYAxis; } }
-		public IndicatorBase[] Indicators { get { return indicators; } }
-		internal StrategyBase[] Strategies { get { return chartData.Strategies; } set { chartData.Strategies = value; } }
 		#endregion			
 
 		internal void DisplayLoadingMessage(Graphics graphics)
