@@ -6,11 +6,9 @@ using System.IO;
 using System.Windows.Forms;
 
 using VeltaLia.Cbi;
-using VeltaLia.Data.Transfer;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
-using VeltaLia.Gui.Tools;
 
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;

@@ -20,7 +20,6 @@ using VeltaLia.Indicator;
 using VeltaLia.Data;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Strategy;
 #endregion
 namespace VeltaLia.Data
