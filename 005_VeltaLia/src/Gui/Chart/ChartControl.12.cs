@@ -213,7 +213,7 @@ namespace VeltaLia.Gui.Chart
 			Bars bars;
 			// Days ranges load a count of bars back from To. Other range types load the explicit
 			// From to To span.
-			if (barsData.RangeType == ChartRangeType.Days)
+			if (barsData.RangeType == RangeType.Days)
 				bars = Bars.GetBarsAgo(instrument, barsData.Period, barsData.BarsBack, barsData.To, Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted, false);
 			else
 				bars = Bars.GetBars(instrument, barsData.Period, barsData.From, barsData.To, Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted);

@@ -2434,7 +2434,7 @@ namespace VeltaLia.Gui.Chart
 										{
 											// Executions are hittable when the menu is restricted,
 											// or when their series plots executions.
-											if (co is ChartExecution && (RestrictedMenu || (co as ChartExecution).globalObjectBarSeries.barsData.PlotExecutions != PlotExecutions.None) && co.IsOutlineVisible(this, e.X, e.Y))
+											if (co is ChartExecution && (RestrictedMenu || (co as ChartExecution).globalObjectBarSeries.barsData.PlotExecutions != ChartExecutionStyle.DoNotPlot) && co.IsOutlineVisible(this, e.X, e.Y))
 											{
 												currentExecution = (ChartExecution) co;
 												// The break leaves only the inner loop, so a later

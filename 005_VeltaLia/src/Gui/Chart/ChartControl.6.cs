@@ -533,7 +533,7 @@ namespace VeltaLia.Gui.Chart
 									// In Auto mode a price above the last traded price labels
 									// Sell, and a price at or below it labels Buy; the Buy and
 									// Sell modes force the label.
-									if (OrderEntryMode == OrderEntryModes.Auto && price > barsPrimarySeries.MarketData.Last.Price || OrderEntryMode == OrderEntryModes.Sell)
+									if (OrderEntryMode == OrderEntryModeType.Dynamic && price > barsPrimarySeries.MarketData.Last.Price || OrderEntryMode == OrderEntryModeType.Sell)
 									{
 										buyOrSell = "Sell";
 										pen = chartData.crossHairSellPen;
