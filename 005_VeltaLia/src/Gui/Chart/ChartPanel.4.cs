@@ -253,11 +253,11 @@ namespace VeltaLia.Gui.Chart
 		/// </summary>
 		internal double GetHorizontalGridlineUI(ScaleJustification scaleJustification)
 		{
-			if (scaleJustification == ScaleJustification.Right && chartControl.chartData.panelData[panel].HorizontalGridLinesIntervalTypeRight == HorizontalGridlinesIntervalType.Points)
+			if (scaleJustification == ScaleJustification.Right && this.PanelData.HorizontalGridLinesIntervalTypeRight == HorizontalGridlinesIntervalType.Points)
 				return this.PanelData.HorizontalGridLinesIntervalRight;
-			else if (scaleJustification == ScaleJustification.Right && chartControl.chartData.panelData[panel].HorizontalGridLinesIntervalTypeRight == HorizontalGridlinesIntervalType.Ticks)
+			else if (scaleJustification == ScaleJustification.Right && this.PanelData.HorizontalGridLinesIntervalTypeRight == HorizontalGridlinesIntervalType.Ticks)
 				return barsArray.Length > 0 ? barsArray[0].Instrument.MasterInstrument.TickSize * this.PanelData.HorizontalGridLinesIntervalRight : 0;
-			else if (scaleJustification == ScaleJustification.Left && chartControl.chartData.panelData[panel].HorizontalGridLinesIntervalTypeLeft == HorizontalGridlinesIntervalType.Points)
+			else if (scaleJustification == ScaleJustification.Left && this.PanelData.HorizontalGridLinesIntervalTypeLeft == HorizontalGridlinesIntervalType.Points)
 				return this.PanelData.HorizontalGridLinesIntervalLeft;
 			else
 				return barsArray.Length > 0 ? barsArray[0].Instrument.MasterInstrument.TickSize * this.PanelData.HorizontalGridLinesIntervalLeft : 0;
