@@ -3,7 +3,6 @@ using System;
 using System.Windows.Forms;
 using VeltaLia.Data;
 using VeltaLia.Cbi;
-using VeltaLia.Core;
 using UtilityLibrary.Wizards;
 #endregion
 

@@ -641,7 +641,7 @@ namespace VeltaLia.Gui
 				// For Provider19 under a Lorbeza licence the combo is ignored. Otherwise the
 				// selected item is cast directly, and a SelectedIndex of -1 would throw on the
 				// indexer, so the combo must have a selection.
-				ho.RithmicConnection				= (options.Provider == Provider.Provider19 && VeltaLia.Cbi.License.IsLorbezaTrader) ? RithmicConnection.Lorbeza : (RithmicConnection)cbxHostedConnection.Items[cbxHostedConnection.SelectedIndex];
+				ho.RithmicConnection				= (options.Provider == Provider.Provider19 && VeltaLia.Cbi.License.IsLorbezaTrader) ? RithmicConnection.LorbezaTraderPaperTrading : (RithmicConnection)cbxHostedConnection.Items[cbxHostedConnection.SelectedIndex];
 				ho.User								= txtHostedUserName.Text.Trim();
 				
 				// The objects created in this block are never attached to "options". Only "ho"

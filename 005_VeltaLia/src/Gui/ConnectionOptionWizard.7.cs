@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.FloatingPoint;
 using VeltaLia.Gui.SuperDom;
+using License = VeltaLia.Cbi.License;
 using UtilityLibrary.Wizards;
 #endregion
 
@@ -213,7 +213,7 @@ namespace VeltaLia.Gui
 			{
 				// ho is only assigned here and never read afterwards; the fields below are read
 				// through the IHostedOptions view of options.
-				HostedOptions ho= new HostedOptions();
+				IHostedOptions ho= new HostedOptions();
 				if ( options.Provider == Provider.Provider4 )
 					ho= new VisionOptions();
 				else if (options.Provider == Provider.Provider5)
@@ -230,7 +230,7 @@ namespace VeltaLia.Gui
 				// With Provider19 and a license that carries DemoConnectionsOnly, the combo is
 				// forced to Demo whatever the stored value is, and the two lines below lock the
 				// controls so the user cannot pick another server.
-				cbxHostedConnection.SelectedItem = (RithmicConnection)(options.Provider == Provider.Provider19 && Array.IndexOf(License.LicensedFeatures, LicensedFeature.DemoConnectionsOnly) >= 0 ? RithmicConnection.Demo : tho.RithmicConnection);
+				cbxHostedConnection.SelectedItem = (RithmicConnection)(options.Provider == Provider.Provider19 && Array.IndexOf(License.LicensedFeatures, LicensedFeature.DemoConnectionsOnly) >= 0 ? RithmicConnection.Rithmic01PaperTrading : tho.RithmicConnection);
 				txtHostedUserName.Text= tho.User;
 				// Enabled unless the connection is Provider19 under a DemoConnectionsOnly license,
 				// the same condition that forced Demo above.

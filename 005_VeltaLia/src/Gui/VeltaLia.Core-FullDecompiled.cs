@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Collections;
 using VeltaLia.Cbi;
-using VeltaLia.Core;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Design;
 using VeltaLia.Gui.Chart;
