@@ -218,7 +218,7 @@ namespace VeltaLia.Gui.Chart
 			}
 			else
 			{
-				Gui.ScaleJustification	oldScaleJustification, newScaleJustification;
+				ScaleJustification	oldScaleJustification, newScaleJustification;
 				Globals.GetOldNewObjectJustification(chartControl, workFibonacciRetracements, (cboAttachTo.SelectedItem as ListBoxItem).Value, out oldScaleJustification, out newScaleJustification);
 
 				// When the scale side does not change, the stored prices already fit the target
