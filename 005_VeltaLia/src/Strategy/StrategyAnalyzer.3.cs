@@ -452,10 +452,10 @@ namespace VeltaLia.Strategy
 			
 			// The tab set follows the mode: Strategy shows only instruments, Optimizer adds the
 			// optimizer tab, WalkForward adds both.
-			if(strategy.BackTestMode == BackTestMode.Strategy && tbcSummary.TabPages.Contains(tbpOptimzer))
+			if(strategy.BackTestMode == BackTestMode.BackTest && tbcSummary.TabPages.Contains(tbpOptimzer))
 				tbcSummary.TabPages.Remove(tbpOptimzer);
 
-			if(strategy.BackTestMode == BackTestMode.Strategy && tbcSummary.TabPages.Contains(tbpWalkForward))
+			if(strategy.BackTestMode == BackTestMode.BackTest && tbcSummary.TabPages.Contains(tbpWalkForward))
 				tbcSummary.TabPages.Remove(tbpWalkForward);
 
 			if(strategy.BackTestMode == BackTestMode.Optimizer && !tbcSummary.TabPages.Contains(tbpOptimzer))
@@ -472,7 +472,7 @@ namespace VeltaLia.Strategy
 
 			// A single plain back test needs no grid, so the browser is hidden and the title names
 			// the instruments instead.
-			if(instrumentStrategies.Count <= 1 && strategy.BackTestMode == BackTestMode.Strategy)
+			if(instrumentStrategies.Count <= 1 && strategy.BackTestMode == BackTestMode.BackTest)
 			{
 				BrowserVisible = false;
 				Text = "Strategy Analyzer - " + GetInstrumentNames(strategy);
@@ -567,19 +567,19 @@ namespace VeltaLia.Strategy
 			// neither Optimizer nor Strategy go to the walk-forward list.
 			foreach(StrategyBase childStrategy in strategy.Strategies)
 			{
-				if(strategy.BackTestMode == BackTestMode.Strategy)
+				if(strategy.BackTestMode == BackTestMode.BackTest)
 					instrumentStrategies.Add(childStrategy);
 				else if(strategy.BackTestMode == BackTestMode.Optimizer)
 				{
 					optimizerStrategies.Add(childStrategy);
-					if(childStrategy.BackTestMode == BackTestMode.Strategy)
+					if(childStrategy.BackTestMode == BackTestMode.BackTest)
 						instrumentStrategies.Add(childStrategy);
 				}
 				else if(strategy.BackTestMode == BackTestMode.WalkForward)
 				{
 					if(childStrategy.BackTestMode == BackTestMode.Optimizer)
 						optimizerStrategies.Add(childStrategy);
-					else if(childStrategy.BackTestMode == BackTestMode.Strategy)
+					else if(childStrategy.BackTestMode == BackTestMode.BackTest)
 						instrumentStrategies.Add(childStrategy);
 					else
 						walkforwardStrategies.Add(childStrategy);
