@@ -237,7 +237,7 @@ namespace VeltaLia.Strategy
 				// The trace entry is written only on a transition from disabled to enabled.
 				if (!Enabled)
 				{
-					if (value && Globals.TraceSwitch.Strategy)
+					if (value && Cbi.Globals.TraceSwitch.Strategy)
 						Trace.WriteLine(GetType().Name + " enabled:" + ToString());
 				}
 

@@ -14,6 +14,7 @@ using VeltaLia.Data;
 using VeltaLia.Indicator;
 using VeltaLia.Strategy;
 using Wilson.ORMapper;
+using Provider = VeltaLia.Cbi.Provider;
 #endregion
 
 namespace VeltaLia.Strategy
@@ -156,7 +157,7 @@ namespace VeltaLia.Strategy
 	    Account account = null;
 	    if (!propertySelectAccount)
 	    {
-		IList backtestAccounts = VeltaLia.Db.Globals.Engine.GetObjectSet(new ObjectQuery(typeof(Account), "name = '" + ((VeltaLia.Cbi.Globals.ReplayConnection == null || propertyBacktest) ? VeltaLia.Cbi.Connection.BacktestAccountName : VeltaLia.Cbi.Connection.ReplayAccountName) + "' and provider = " + (int)Provider.Veltalia + " and mode = " + (int)OperationMode.BackTest, ""));
+		IList backtestAccounts = VeltaLia.Db.Globals.Engine.GetObjectSet(new ObjectQuery(typeof(Account), "name = '" + ((VeltaLia.Cbi.Globals.ReplayConnection == null || propertyBacktest) ? VeltaLia.Cbi.Connection.BacktestAccountName : VeltaLia.Cbi.Connection.ReplayAccountName) + "' and provider = " + (int)Provider.Simulator + " and mode = " + (int)Mode.Simulation, ""));
 		Trace.Assert(backtestAccounts.Count == 1, "backtest/replay account not found");
 		account = (Account)VeltaLia.Db.Globals.Engine.GetObject(typeof(Account), ((Account)backtestAccounts[0]).Id);
 	    }

@@ -71,8 +71,8 @@ namespace VeltaLia.Strategy
 			if (strategy.OptimizeDataSeries)
 				runs *= (1 + (int) Math.Round((strategy.BarsPeriodParameter.Max - Math.Min(strategy.BarsPeriodParameter.Max, strategy.BarsPeriodParameter.Min)) / strategy.BarsPeriodParameter.Increment, 0));
 
-			Globals.Progress.Initialize(runs, true, this);
-			Globals.Progress.Message			= "Running walk forward optimizer...";
+			Gui.Globals.Progress.Initialize(runs, true, this);
+			Gui.Globals.Progress.Message			= "Running walk forward optimizer...";
 			Application.DoEvents();
 
 			try 
@@ -243,7 +243,7 @@ namespace VeltaLia.Strategy
 			// This runs after both success and a caught error, so progress is always ended and
 			// partial results are shown.
 			AddTotalStrategy();
-			Globals.Progress.Terminate();
+			Gui.Globals.Progress.Terminate();
 			Display();
 			GC.Collect();
 			this.btnOk.Enabled = true;

@@ -71,7 +71,9 @@ namespace VeltaLia.Strategy
 			if (notify)
 				try
 				{
-					OnExecution(new ExecutionUpdateEventArgs(execution.ExecutionId, Operation.Insert, execution.Account, execution.Instrument, execution.Exchange, execution.Time, execution.MarketPosition, execution.OrderId, execution.Quantity, execution.Price));
+					ExecutionUpdateEventArgs e = new ExecutionUpdateEventArgs(execution.Account == null ? null : execution.Account.Connection, ErrorCode.NoError, string.Empty, Operation.Insert, execution.ExecutionId, execution.Account, execution.Instrument, execution.Exchange, execution.Time, execution.MarketPosition, execution.OrderId, execution.Quantity, execution.Price, false);
+					e.execution = execution;
+					OnExecution(e);
 				}
 				catch (Exception ex)
 				{

@@ -80,7 +80,7 @@ namespace VeltaLia.Strategy
 		internal bool					propertyOnChart;
 		internal bool					propertyOptimize;
 		internal bool					propertySelectAccount;
-		internal bool					propertySelectedInstruments;
+		internal int					propertySelectedInstruments;
 		internal bool					propertyUp2CurrentDate;
 		internal bool					propertyWalkForward;
 		private QuantityType			quantityType			= QuantityType.DefaultQuantity;

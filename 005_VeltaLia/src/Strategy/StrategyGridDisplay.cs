@@ -1028,8 +1028,8 @@ namespace VeltaLia.Strategy
                         // tracked as inserted.
                         if (!VeltaLia.Db.Globals.Engine.IsTracked(strategy.StrategyData))
                         {
-                            int count = (int)VeltaLia.Db.Globals.Engine.GetDataSet("select count(*) from nt_strategy where " +
-                                "id = '" + strategy.StrategyData.Id.Replace("'", "''") + "'").Tables[0].Rows[0][0];
+                            int count = Convert.ToInt32(VeltaLia.Db.Globals.Engine.GetDataSet("select count(*) from nt_strategy where " +
+                                "id = '" + strategy.StrategyData.Id.Replace("'", "''") + "'").Tables[0].Rows[0][0]);
 
                             VeltaLia.Db.Globals.Engine.StartTracking(strategy.StrategyData, count > 0 ? InitialState.Unchanged : InitialState.Inserted);
                         }
