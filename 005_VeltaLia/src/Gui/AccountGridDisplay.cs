@@ -267,8 +267,8 @@ namespace VeltaLia.Gui
 			if (e.Status == ConnectionStatus.Connecting && e.OldStatus != ConnectionStatus.ConnectionLost)
 				e.Connection.Accounts.Account += new AccountEventHandler(OnAccounts);
 			
-			// we need to remove the connection if it is removed from our list of managed connections
-			else if (e.Status == ConnectionStatus.Unmanaged)
+			// a disconnected connection no longer serves its accounts: drop them
+			else if (e.Status == ConnectionStatus.Disconnected)
 			{				
 				// The -= works with a new delegate because delegate removal matches on target and
 				// method, not on the delegate instance.

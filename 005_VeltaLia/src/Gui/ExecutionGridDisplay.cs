@@ -22,7 +22,6 @@ using VeltaLia.Gui.SuperDom;
 using VeltaLia.Gui.Tools;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Data;
-using VeltaLia.Gui.Tlb;
 using VeltaLia.Strategy;
 #endregion
 

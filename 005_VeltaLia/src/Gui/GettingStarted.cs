@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
+using License = VeltaLia.Cbi.License;
 
 namespace VeltaLia.Gui
 {

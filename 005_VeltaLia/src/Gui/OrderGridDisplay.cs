@@ -10,6 +10,7 @@ using System.Drawing;
 using VeltaLia.Gui.Grid;
 using System.Collections;
 using Order = VeltaLia.Cbi.Order;
+using ColumnStyle = Infragistics.Win.UltraWinGrid.ColumnStyle;
 using VeltaLia.Strategy;
 
 using System.Collections;

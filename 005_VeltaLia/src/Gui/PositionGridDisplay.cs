@@ -13,6 +13,7 @@ using VeltaLia.Gui.SuperDom;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinDataSource;
 using Infragistics.Win.UltraWinGrid;
+using Appearance = Infragistics.Win.Appearance;
 
 using VeltaLia.Strategy;
 #endregion

@@ -85,7 +85,7 @@ namespace VeltaLia.Gui
 			this.Controls.Add ( this.abortButton );
 			this.Controls.Add ( this.progressBar );
 			this.Controls.Add ( this.label );
-			this.BackgroundImage = VeltaLia.Gui.Gui.Ninja;
+			this.BackgroundImage = Properties.Resources.Ninja;
 			this.FormBorderStyle = FormBorderStyle.FixedDialog;
 			// Equal minimum and maximum sizes with a FixedDialog border keep the dialog from being
 			// resized.
@@ -298,7 +298,7 @@ namespace VeltaLia.Gui
 		private void ProgressForm_Load(object sender, EventArgs e)
 		{
 			#region
-			BackgroundImage = VeltaLia.Gui.Gui.Ninja;
+			BackgroundImage = Properties.Resources.Ninja;
 			#endregion
 		}
 		
