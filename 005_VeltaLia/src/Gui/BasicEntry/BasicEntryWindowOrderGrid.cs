@@ -16,6 +16,7 @@ namespace VeltaLia.Gui.BasicEntry
 	using VeltaLia.Gui.Chart;
 	using VeltaLia.Gui.Grid;
 	using VeltaLia.Gui.SuperDom;
+	using Globals = VeltaLia.Gui.Globals;
 	#endregion                  
 	
 	public class BasicEntryWindowOrderGrid : System.Windows.Forms.UserControl
@@ -186,7 +187,7 @@ namespace VeltaLia.Gui.BasicEntry
 			{
 				BasicEntry basicEntry = (BasicEntry)this.Parent.Parent;
 				
-				if (basicEntry.EntryParameters.cboExitStrategy.Text != "<None>" && basicEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmChartTab)
+				if (basicEntry.EntryParameters.cboExitStrategy.Text != "<None>" && basicEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				{
 					foreach (OrderGroup group in this.orderGroupCollection)
 						if (group.OrderCollection.Contains(order))
@@ -219,7 +220,7 @@ namespace VeltaLia.Gui.BasicEntry
 			{
 				VeltaLia.Gui.FXEntry.FXEntry fxEntry = (VeltaLia.Gui.FXEntry.FXEntry)this.Parent.Parent;
 				
-				if (fxEntry.EntryParameters.cboExitStrategy.Text != "<None>" && fxEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmChartTab)
+				if (fxEntry.EntryParameters.cboExitStrategy.Text != "<None>" && fxEntry.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				{
 					foreach (OrderGroup group in this.orderGroupCollection)
 						if (group.OrderCollection.Contains(order))
@@ -251,7 +252,7 @@ namespace VeltaLia.Gui.BasicEntry
 			{
 				VeltaLia.Gui.FXPro.FXPro fxPro = (VeltaLia.Gui.FXPro.FXPro)this.Parent.Parent.Parent;
 				
-				if (fxPro.EntryParameters!=null && fxPro.EntryParameters.cboExitStrategy.Text != "<None>" && fxPro.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmChartTab)
+				if (fxPro.EntryParameters!=null && fxPro.EntryParameters.cboExitStrategy.Text != "<None>" && fxPro.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				{
 					foreach (OrderGroup group in this.orderGroupCollection)
 						if (group.OrderCollection.Contains(order))
@@ -1166,7 +1167,7 @@ namespace VeltaLia.Gui.BasicEntry
 					menuItemOrder.DropDown.Items.Add(new ToolStripSeparator());
 
 					// we only want to see the AM options in user menu
-					if (Array.IndexOf(License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0)
+					if (Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.AdvancedStrategyManagement) >= 0)
 					{
 						// auto chase order
 						if (order.OrderType == OrderType.Limit && order.LegacyName.Length > 0 && order.OrderState != OrderState.Initialized) 
