@@ -129,7 +129,7 @@ namespace QUAREVIA.Trader.Core.AsyncCommand
         {
             lock (_syncLock) 
             {
-                if (_commandState != CommandState.NotStarted) {
+                if (_commandState != CommandState.Initialized) {
                     throw new InvalidOperationException("Operation has been already executed!");
                 }
                 _commandState = CommandState.Executing;

@@ -143,7 +143,7 @@ namespace QUAREVIA.Trader.Core.Utility
 	    /// <param name="message">Usage information.</param>
 	    public void SendReport(String message)
 	    {
-            SendReport(message, ReportLevel.Normal);
+            SendReport(message, ReportLevel.Info);
 	    }
 
         /// <summary>
