@@ -26,7 +26,7 @@ namespace QUAREVIA.Framework.Core.Utility
     /// <param name="seed">Seed value.</param>
     /// <param name="obj">Object to generate hash code from.</param>
     /// <returns>Generated hash code.</returns>
-    public static int hash(int seed, object obj)
+    public static int hash(this int seed, object obj)
     {
       // Null still mixes in the seed, so a null at a different position gives a different hash.
       if (obj == null)
