@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
-using QUAREVIA.Framework.Core.Logging;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Framework.Domain.DataContract.Exceptions;
 
@@ -180,7 +179,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
             if (fileMasks != null)
             {
-                string[] fileMasksArray = StringUtil.SplitAndTrim(fileMasks, new[] { ";", "\r\n", "\n" }, removeEmptyEntries: true);
+                string[] fileMasksArray = StringUtil.SplitAndTrim(fileMasks, new[] { ";", "\r\n", "\n" }, ignoreCase: true);
                 foreach (string fileMask in fileMasksArray)
                 {
                     regexs.Add(FileMaskToRegex(fileMask, fullTextMatch));

@@ -10,7 +10,6 @@ namespace QUAREVIA.Framework.Core.Utility
     using System.Security.Cryptography;
     using System.Text;
     using System.Xml;
-    using QUAREVIA.Framework.Core.Permissions;
     using QUAREVIA.Framework.Domain.DataContract;
     using QUAREVIA.Framework.Core.Utility.PendingCalls;
     using QUAREVIA.Framework.Core.Utility.ThreadPool;

@@ -1,6 +1,7 @@
 namespace QUAREVIA.Framework.Domain.DataContract
 {
     using System.Collections.Generic;
+    using System.ComponentModel.DataAnnotations;
 
     public interface IValidatableObject
     {

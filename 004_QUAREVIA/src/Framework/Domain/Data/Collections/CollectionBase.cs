@@ -9,7 +9,7 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
 	/// <summary>
 	/// Base class of collections, that raises events about various operatins applied to the collection
 	/// </summary>
-	public class CollectionBase<T> : Collection<T>, IReadOnlyCollection<T>
+	public class CollectionBase<T> : Collection<T>, DataContract.Collections.IReadOnlyCollection<T>
 	{
 		#region Events
 

@@ -13,13 +13,13 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
     /// ApplyFilter method could be called to re-filter collection with new filter or filter refreshed collection.
     /// Note: it's your responsibility to call Dispose method.
     /// </summary>
-    public sealed class FilteredCollectionWrapper<T> : IReadOnlyCollection<T>
+    public sealed class FilteredCollectionWrapper<T> : DataContract.Collections.IReadOnlyCollection<T>, IDisposable
     {
         /// <summary>
         /// Set to null on dispose; a null value is the disposed marker that checkDisposed and
         /// Dispose test.
         /// </summary>
-        private IReadOnlyCollection<T> _wrappedCollection;
+        private DataContract.Collections.IReadOnlyCollection<T> _wrappedCollection;
         /// <summary>
         /// Positions in the wrapped collection of the items that pass the filter, kept in ascending
         /// order so that filtered position i maps to wrapped index _filteredIndices[i].
@@ -28,7 +28,7 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
         private Predicate<T> _filter;
 
         #region ctor
-        public FilteredCollectionWrapper(IReadOnlyCollection<T> wrappedCollection)
+        public FilteredCollectionWrapper(DataContract.Collections.IReadOnlyCollection<T> wrappedCollection)
         {
             _wrappedCollection = QUAREVIAUtils.EnsureArgumentNotNull(wrappedCollection, "wrappedCollection");
             // Filters before subscribing, so the first CollectionReplaced is raised with an old
@@ -84,7 +84,7 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
                 return _wrappedCollection[idx];
             }
         }
-        int IReadOnlyCollection<T>.IndexOf(T item)
+        int DataContract.Collections.IReadOnlyCollection<T>.IndexOf(T item)
         {
             for (int i = 0; i < _filteredIndices.Count; ++i)
             {

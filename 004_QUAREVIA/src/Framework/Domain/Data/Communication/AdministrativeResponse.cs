@@ -1,3 +1,4 @@
+using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.DataContract;
 
 namespace QUAREVIA.Framework.Domain.Data.Communication
@@ -39,7 +40,7 @@ namespace QUAREVIA.Framework.Domain.Data.Communication
 
         public virtual IBitWriter Serialize(byte version)
         {
-            var writer = new BitWriter();
+            IBitWriter writer = new BitWriter();
             writer.WriteULong((ulong)_systemId, CommunicationWidths.ORIGINATOR_SYSTEM_ID);
             // No timestamp is sent, unlike the request. The layout is the 32-bit system id and
             // then a one-byte code.

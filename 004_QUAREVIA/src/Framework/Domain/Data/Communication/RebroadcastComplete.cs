@@ -1,3 +1,4 @@
+using QUAREVIA.Framework.Core.Utility;
 using System;
 using QUAREVIA.Framework.Domain.DataContract;
 
@@ -42,7 +43,7 @@ namespace QUAREVIA.Framework.Domain.Data.Communication
 
         public IBitWriter Serialize(byte serializationVersion)
         {
-            var writer = new BitWriter();
+            IBitWriter writer = new BitWriter();
             // Written with the EXCHANGE_ID width, 32 bits; deserialize must use the same width.
             writer.WriteULong((ulong)_dataFeedGroupId, CommunicationWidths.EXCHANGE_ID);
             // Range must be set before serializing; Start and then End follow the group id.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using QUAREVIA.Framework.Core.Diagnostics;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Framework.Domain.DataContract.Metrics;

@@ -9,7 +9,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
     /// Observer whose value and state are fixed at construction. It never raises its events, so
     /// listeners see only what GetState and GetLast return.
     /// </summary>
-    public class ConstantObserver<T> : IObserver<T>, IReleasable
+    public class ConstantObserver<T> : DataContract.Observers.IObserver<T>, IReleasable
     {
         #region Implementation
 

@@ -28,6 +28,15 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
             return _observer.GetState();
         }
 
+        /// <summary>
+        /// The observer's own StateChanged event.
+        /// </summary>
+        public event DataEventHandler<ObserverState> StateChanged
+        {
+            add { _observer.StateChanged += value; }
+            remove { _observer.StateChanged -= value; }
+        }
+
         public override string ToString()
         {
             var toStringUtility = new ToStringUtility(typeof(ObserverStateProvider<T>));

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using QUAREVIA.Framework.Core.Utility;
-using QUAREVIA.Framework.Core.Utility.MethodUtil;
 using QUAREVIA.Framework.Domain.Data.Observers;
 using QUAREVIA.Framework.Domain.DataContract.Observers;
 
@@ -15,14 +14,14 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
     ///     'changed'.</para>
     ///     <para><see cref="IRefreshable.Invalidated" /> event may be called on non-UI thread.</para>
     /// </remarks>
-    public sealed partial class RefreshableObserver<TData> : IRefreshable, IObserver<TData>, IReleasable, IUnsubscribable
+    public sealed partial class RefreshableObserver<TData> : IRefreshable, DataContract.Observers.IObserver<TData>, IReleasable, IUnsubscribable
     {
         #region Implementation
 
         private readonly object _syncRoot = new object();
 
         private readonly IRefreshableItemsRepository _refreshableItemsRepository;
-        private readonly IObserver<TData> _wrappedObserver;
+        private readonly DataContract.Observers.IObserver<TData> _wrappedObserver;
         private readonly ReleaseDelegate<TData> _releaseMethod;
 
         private TData _last;
@@ -44,7 +43,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
         /// All four arguments are required. Construction is private so that Create can run
         /// initialize afterward.
         /// </summary>
-        private RefreshableObserver(IObserver<TData> observer, IRefreshableItemsRepository refreshableItemsRepository,
+        private RefreshableObserver(DataContract.Observers.IObserver<TData> observer, IRefreshableItemsRepository refreshableItemsRepository,
                                     IObserverLastTransformation<TData> lastTransformation,
                                     ReleaseDelegate<TData> releaseMethod)
         {
@@ -63,7 +62,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
         /// <param name="observer">Instance of the <see cref="IObserver{T}" /> interface.</param>
         /// <param name="refreshableItemsRepository">Repository that should track if observer data content was changed.</param>
         /// <returns></returns>
-        public static RefreshableObserver<TData> Create(IObserver<TData> observer,
+        public static RefreshableObserver<TData> Create(DataContract.Observers.IObserver<TData> observer,
                                                         IRefreshableItemsRepository refreshableItemsRepository)
         {
             // The default release casts the observer to IUnsubscribable; it throws
@@ -77,7 +76,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
         /// <param name="refreshableItemsRepository">Repository that should track if observer data content was changed.</param>
         /// <param name="releaseMethod">A method to release wrapped observer.</param>
         /// <returns>New instance of the <see cref="RefreshableObserver{TData}" /> class.</returns>
-        public static RefreshableObserver<TData> Create(IObserver<TData> observer,
+        public static RefreshableObserver<TData> Create(DataContract.Observers.IObserver<TData> observer,
                                                         IRefreshableItemsRepository refreshableItemsRepository,
                                                         ReleaseDelegate<TData> releaseMethod)
         {
@@ -91,7 +90,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
         /// <param name="lastTransformation">Transformation of last values from <see cref="IObserver{T}" />.</param>
         /// <param name="releaseMethod">A method to release wrapped observer.</param>
         /// <returns>New instance of the <see cref="RefreshableObserver{TData}" /> class.</returns>
-        public static RefreshableObserver<TData> Create(IObserver<TData> observer,
+        public static RefreshableObserver<TData> Create(DataContract.Observers.IObserver<TData> observer,
                                                         IRefreshableItemsRepository refreshableItemsRepository,
                                                         IObserverLastTransformation<TData> lastTransformation,
                                                         ReleaseDelegate<TData> releaseMethod)
@@ -280,7 +279,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
             _refreshableItemsRepository.Unregister(this);
         }
 
-        private static void onObserverRelease(IObserver<TData> observer)
+        private static void onObserverRelease(DataContract.Observers.IObserver<TData> observer)
         {
             ((IUnsubscribable) observer).Unsubscribe();
         }

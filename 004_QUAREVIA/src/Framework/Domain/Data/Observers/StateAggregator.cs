@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using QUAREVIA.Framework.Core.Utility;
-using QUAREVIA.Framework.Core.Utility.MethodUtil;
+using System;
 using QUAREVIA.Framework.Domain.DataContract.Observers;
 
 namespace QUAREVIA.Framework.Domain.Data.Observers

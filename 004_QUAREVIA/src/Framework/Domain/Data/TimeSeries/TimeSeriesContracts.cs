@@ -228,12 +228,12 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
                 = new Dictionary<TimeIntervalCode, string>(7);
             // Minute has an empty term in this table, so a minutely interval with no continuation
             // formats as just the count.
-            noContinuationTerms.Add(TimeIntervalCode.Minute, string.Empty);
+            noContinuationTerms.Add(TimeIntervalCode.Minutely, string.Empty);
             noContinuationTerms.Add(TimeIntervalCode.Daily, "DD");
             noContinuationTerms.Add(TimeIntervalCode.Weekly, "WW");
             noContinuationTerms.Add(TimeIntervalCode.Monthly, "MM");
             noContinuationTerms.Add(TimeIntervalCode.Quarterly, "QQ");
-            noContinuationTerms.Add(TimeIntervalCode.SemiAnnually, "SS");
+            noContinuationTerms.Add(TimeIntervalCode.Semiannual, "SS");
             noContinuationTerms.Add(TimeIntervalCode.Yearly, "YY");
             return noContinuationTerms;
         }
@@ -242,12 +242,12 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
         {
             IDictionary<TimeIntervalCode, string> commodityContinuationTerms
                 = new Dictionary<TimeIntervalCode, string>(7);
-            commodityContinuationTerms.Add(TimeIntervalCode.Minute, "C");
+            commodityContinuationTerms.Add(TimeIntervalCode.Minutely, "C");
             commodityContinuationTerms.Add(TimeIntervalCode.Daily, "DC");
             commodityContinuationTerms.Add(TimeIntervalCode.Weekly, "W");
             commodityContinuationTerms.Add(TimeIntervalCode.Monthly, "M");
             commodityContinuationTerms.Add(TimeIntervalCode.Quarterly, "Q");
-            commodityContinuationTerms.Add(TimeIntervalCode.SemiAnnually, "S");
+            commodityContinuationTerms.Add(TimeIntervalCode.Semiannual, "S");
             commodityContinuationTerms.Add(TimeIntervalCode.Yearly, "Y");
             return commodityContinuationTerms;
         }
@@ -256,12 +256,12 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
         {
             IDictionary<TimeIntervalCode, string> contractContinuationTerms
                 = new Dictionary<TimeIntervalCode, string>(7);
-            contractContinuationTerms.Add(TimeIntervalCode.Minute, "CC");
+            contractContinuationTerms.Add(TimeIntervalCode.Minutely, "CC");
             contractContinuationTerms.Add(TimeIntervalCode.Daily, "DDC");
             contractContinuationTerms.Add(TimeIntervalCode.Weekly, "WWC");
             contractContinuationTerms.Add(TimeIntervalCode.Monthly, "MMC");
             contractContinuationTerms.Add(TimeIntervalCode.Quarterly, "QQC");
-            contractContinuationTerms.Add(TimeIntervalCode.SemiAnnually, "SSC");
+            contractContinuationTerms.Add(TimeIntervalCode.Semiannual, "SSC");
             contractContinuationTerms.Add(TimeIntervalCode.Yearly, "YYC");
             return contractContinuationTerms;
         }

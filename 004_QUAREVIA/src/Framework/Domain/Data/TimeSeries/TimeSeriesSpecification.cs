@@ -5,9 +5,7 @@ namespace QUAREVIA.Framework.Domain.Data.TimeSeries
 
   using QUAREVIA.Framework.Core.Utility;
   using QUAREVIA.Framework.Domain.DataContract;
-  using QUAREVIA.Framework.Domain.Utility;
 
-  using gdt = QUAREVIA.Framework.Core.GenericDataTypes;
 
   #region TimeSeriesSpecification -------------------------------------------
 
