@@ -7,6 +7,7 @@ namespace QUAREVIA.Framework.Domain.DataContract
     public enum MessageType : byte
     {
         Undefined = 0,
+        DomainDependedMessagesBegin = 1,
         Trade = 2,
         RawExchangeData = 8,
         MetricValue = 10,

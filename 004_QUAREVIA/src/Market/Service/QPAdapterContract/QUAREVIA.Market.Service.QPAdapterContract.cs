@@ -37,7 +37,30 @@ namespace QUAREVIA.Market.Service.QPAdapterContract
         MT24BitSettleBondMsg2005 = 0x45,
         MT24BitSettleEquityMsg2005 = 70,
         MT24BitSettleOptMsg2005 = 0x47,
-        MTIndicativeOpen = 0x48
+        MTIndicativeOpen = 0x48,
+
+        // The names the parsers register under, for the codes above.
+        ClearContract = MTClrMsg2005,
+        UpdateOption = MT24BitOptMsg2005,
+        UpdateFuture = MT24BitFutMsg2005,
+        UpdateCashStock = MT24BitCashMsg2005,
+        UpdateIOPV = MT24BitVolCashMsg2005,
+        UpdateStudy = MT24BitStudyMsg2005,
+        UpdateBond = MT24BitBondObjMsg2005,
+        UpdateEquities = MT24BitEquityMsg2005,
+        UpdateCompositeFutures = MT24BitSesFutMsg2005,
+        UpdateCompositeCashStock = MT24BitSesCashMsg2005,
+        UpdateCompositeContinuousDay = MT24BitSesVolCashMsg2005,
+        UpdateCompositeNearby = MT24BitSesBondMsg2005,
+        UpdateCompositeEquities = MT24BitSesEquityMsg2005,
+        UpdateCompositeStudy = MT24BitSesOptMsg2005,
+        Settle = MT24BitSettleFutMsg2005,
+        SettleRef = MT24BitSettleCashMsg2005,
+        IndexSettle = MT24BitSettleVolCashMsg2005,
+        SynthSettle = MT24BitSettleBondMsg2005,
+        IndexSynthSettle = MT24BitSettleEquityMsg2005,
+        SynthIndexSettle = MT24BitSettleOptMsg2005,
+        IndicativeOpen = MTIndicativeOpen
     }
 
     /// <summary>
@@ -98,7 +121,25 @@ namespace QUAREVIA.Market.Service.QPAdapterContract
         DOM_Header = 0x33,
         HeadEndVersion = 0xd5,
         Sys1PPEnablements = 0xf7,
-        ExMemoryImageTransmission2005 = 250
+        ExMemoryImageTransmission2005 = 250,
+
+        // The names the parsers register under, for the codes above.
+        CustTrade2 = CustTradeVol,
+        CustBAVol2 = CustBA,
+        CustQuoteTvol = CustQTVol,
+        CustQuoteTVol = CustQTVol,
+        SpecialTradeWorkup = Workup,
+        DomTrade = DOMUpdate,
+        DomQuote = DOMImpliedUpdate,
+        MTFieldUpdate = CustMTField,
+        MTFieldUpdate2 = CustMTField2005,
+        MTClearField = CustClearField2005,
+        MTFieldPairUpdate2 = CustMTFieldPair2005,
+        MTRealTimeData = FastMT,
+        QUAREVIA_2005_GV_FULL_CORRECTION = FullCorrect2005,
+        QUAREVIA_2005_GV_FULL_BIDASK_CORRECTION = FullBACorrect2005,
+        QUAREVIA_2005_V_SINGLE_PRICE_CORRECTION = CustCorrect,
+        QUAREVIA_2005_V_BIDASK_CUSTOMIZED_CORRECTION = CustBACorrect
     }
 
     public enum DataSource

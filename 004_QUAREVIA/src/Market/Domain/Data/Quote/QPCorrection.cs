@@ -206,7 +206,7 @@ namespace QUAREVIA.Market.Domain.Data.Quote
 			{
 				_correctionData = new Trade(version, reader.GetCountedReader());				
 			}
-			else if (_correctionQuoteType == CorrectionQuoteType.BestBidAsk)
+			else if (_correctionQuoteType == CorrectionQuoteType.Bba)
 			{
 				_correctionData = new BestBidAsk(version, reader.GetCountedReader());
 			}

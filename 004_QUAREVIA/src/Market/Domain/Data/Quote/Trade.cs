@@ -3,7 +3,6 @@ using System.Resources;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Market.Domain.Data.Exchange;
 
 namespace QUAREVIA.Market.Domain.Data.Quote
 {
