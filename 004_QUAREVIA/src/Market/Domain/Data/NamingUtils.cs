@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QUAREVIA.Domain.Data;
 using QUAREVIA.Framework.Core.Utility;
 using System.Text.RegularExpressions;
 

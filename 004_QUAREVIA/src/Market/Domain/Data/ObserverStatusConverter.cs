@@ -1,6 +1,5 @@
 using System;
 using QUAREVIA.Framework.Domain.DataContract.Observers;
-using QUAREVIA.Domain.Data;
 
 namespace QUAREVIA.Market.Domain.Data
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
+using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Instrument.EventArgs;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;

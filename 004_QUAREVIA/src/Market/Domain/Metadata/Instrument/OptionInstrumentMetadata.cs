@@ -2,7 +2,6 @@ using System;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Framework.Domain.DataContract.Internal;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QUAREVIA.Framework.Core.Collections;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;

@@ -1,5 +1,5 @@
 using System.Linq;
-using QUAREVIA.Framework.Core.Collections;
+using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
 

@@ -43,7 +43,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
 		/// <param name="underlyingPrice"><see cref="InstrumentResolutionRequest.UnderlyingPrice"/> </param>
 		/// <param name="dialectCode"><see cref="DialectCode" /></param>
 		/// <param name="instrumentResolutionMode">The mode how to resolve the instrument metadata.</param>
-		public InstrumentResolutionRequest (string symbol, SymbolType symbolType, InstrumentResolutionMode instrumentResolutionMode, double underlyingPrice, byte dialectCode) : this (symbol, symbolType, instrumentResolutionMode, underlyingPrice, InstrumentSubscriptionLevel.None, dialectCode)
+		public InstrumentResolutionRequest (string symbol, SymbolType symbolType, InstrumentResolutionMode instrumentResolutionMode, double underlyingPrice, byte dialectCode) : this (symbol, symbolType, instrumentResolutionMode, underlyingPrice, InstrumentSubscriptionLevel.Unknown, dialectCode)
 			{
 			}
 

@@ -28,7 +28,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
 		/// <param name="dialectCode">Defines dialect's protocol. Currently are available only two values - 0 (QUAREVIA) and 1 (SPAN). </param>
 		/// <param name="instrumentList">The list of instruments defined by the trading hours of the requested instrument.</param>
 		/// <exception cref="ArgumentNullException">Thrown if metadata is null and error is 0.</exception>
-		public InstrumentResolutionResponse (MetadataContainer metadata, int resolvedInstrumentId, InstrumentResolutionErrorLevel errorLevel, InstrumentResolutionRequest request, byte dialectCode, IList<int> instrumentList) : this (metadata, resolvedInstrumentId, errorLevel, request, InstrumentSubscriptionErrorLevel.NoError, ResolutionResponseFlags.None, dialectCode, instrumentList)
+		public InstrumentResolutionResponse (MetadataContainer metadata, int resolvedInstrumentId, InstrumentResolutionErrorLevel errorLevel, InstrumentResolutionRequest request, byte dialectCode, IList<int> instrumentList) : this (metadata, resolvedInstrumentId, errorLevel, request, InstrumentSubscriptionErrorLevel.None, ResolutionResponseFlags.None, dialectCode, instrumentList)
 			{
 			}
 
@@ -48,7 +48,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
 			{
 			// Metadata may be null only together with an error level. A successful response
 			// without metadata is rejected.
-			if (errorLevel == InstrumentResolutionErrorLevel.NoError && metadata == null)
+			if (errorLevel == InstrumentResolutionErrorLevel.None && metadata == null)
 				{
 				throw new ArgumentNullException ("metadata", "Metadata cannot be null if there is no resolution error.");
 				}

@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
@@ -24,10 +25,10 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
         #region Constructor
 
         /// <summary>
-        /// Defaults the subscription level to NoSubscription.
+        /// Defaults the subscription level to Unknown (no subscription).
         /// </summary>
         public ResolutionRequestItem(string proposedSymbol, SymbolType symbolType, InstrumentResolutionMode instrumentResolutionMode, double? underlyingPrice, byte dialectCode)
-            : this(proposedSymbol, symbolType, instrumentResolutionMode, underlyingPrice, InstrumentSubscriptionLevel.NoSubscription, dialectCode)
+            : this(proposedSymbol, symbolType, instrumentResolutionMode, underlyingPrice, InstrumentSubscriptionLevel.Unknown, dialectCode)
         {
         }
 
@@ -97,10 +98,10 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
             // Dialect code is read only when a whole byte remains; otherwise it defaults to 0.
             _dialectCode = protocolObjectReader.AvailableBits >= 8 ? protocolObjectReader.ReadByte() : (byte) 0;
             // The resolution mode is the last field. When nothing is left it becomes
-            // InstrumentDefinition, even though it comes first in the constructor.
+            // ResolveInstrument, even though it comes first in the constructor.
             _instrumentResolutionMode = protocolObjectReader.AvailableBits > 0
                 ? (InstrumentResolutionMode) (int) protocolObjectReader.ReadVarByteLong()
-                : InstrumentResolutionMode.InstrumentDefinition;
+                : InstrumentResolutionMode.ResolveInstrument;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
         /// Defaults to no subscription error and no response flags.
         /// </summary>
         public ResolutionResponseItem(ResolutionRequestItem requestItem, int instrumentId, InstrumentResolutionErrorLevel resolutionErrorLevel, byte dialectCode, IList<int> instrumentList)
-            : this(requestItem, instrumentId, resolutionErrorLevel, InstrumentSubscriptionErrorLevel.NoError, ResolutionResponseFlags.None, dialectCode, instrumentList)
+            : this(requestItem, instrumentId, resolutionErrorLevel, InstrumentSubscriptionErrorLevel.None, ResolutionResponseFlags.None, dialectCode, instrumentList)
         {
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using gw = QUAREVIA.Trader.DataAccess.Gateway;
 
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;

@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;
@@ -24,7 +25,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
 
 		private void checkValid()
 		{
-			if (_level == InstrumentSubscriptionLevel.ISL_INVALID)
+			if (_level == InstrumentSubscriptionLevel.Unknown)
 			{
 				throw new InvalidOperationException("Level must be set");
 			}

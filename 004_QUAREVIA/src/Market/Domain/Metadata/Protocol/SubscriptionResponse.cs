@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;

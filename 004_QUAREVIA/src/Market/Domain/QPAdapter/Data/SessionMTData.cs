@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 
 namespace QUAREVIA.Market.Domain.QPAdapter.Data

@@ -2,7 +2,7 @@ using System;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Market.Service.QPAdapterContract.InstrumentConfiguration;
 
-namespace QUAREVIA.Market.Service.QPAdapter.Helpers
+namespace QUAREVIA.Market.Service.QPAdapter
 {
     /// <summary>
     /// Turns the integer prices of the data feed into prices of the current instrument: a
