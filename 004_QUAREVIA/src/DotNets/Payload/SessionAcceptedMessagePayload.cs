@@ -14,6 +14,11 @@ namespace QUAREVIA.DotNets.Payload
         /// <summary>
         /// The message type number alone identifies this payload.
         /// </summary>
+        public SessionAcceptedMessagePayload(NetsMessage msg)
+        {
+            _nativeData = QUAREVIA.DotNets.Native.NETS_ConnectedData.FromBytes(msg.Data);
+        }
+
         public static bool IsValidMessage(NetsMessage msg)
         {
             return msg.MsgType == 61953;
