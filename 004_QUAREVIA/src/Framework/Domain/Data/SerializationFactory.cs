@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using QUAREVIA.Framework.Domain.DataContract;
 
 namespace QUAREVIA.Framework.Domain.Data
@@ -89,9 +90,20 @@ namespace QUAREVIA.Framework.Domain.Data
                     throw new InvalidOperationException(string.Format("No message registered for type {0}, subtype {1}.", messageType, messageSubtype));
                 }
             }
-            var message = (ISerializable)Activator.CreateInstance(type, true);
             reader.Align();
-            message.Deserialize(version, reader);
+            ISerializable message;
+            // Messages read themselves in a (version, reader) constructor where they have one.
+            ConstructorInfo reading = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                null, new[] { typeof(byte), typeof(IBitReader) }, null);
+            if (reading != null)
+            {
+                message = (ISerializable)reading.Invoke(new object[] { version, reader });
+            }
+            else
+            {
+                message = (ISerializable)Activator.CreateInstance(type, true);
+                message.Deserialize(version, reader);
+            }
             return new SerializationObject(messageType, messageSubtype, message);
         }
 

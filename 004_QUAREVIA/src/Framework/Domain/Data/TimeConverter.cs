@@ -9,8 +9,23 @@ namespace QUAREVIA.Framework.Domain.Data
         /// The zone is looked up once, when the class is first used. If the system has no zone with
         /// this id, the type initializer fails.
         /// </summary>
-        private static readonly TimeZoneInfo _lineTimeTimeZoneInfo =
-            TimeZoneInfo.FindSystemTimeZoneById(CENTRAL_STANDARD_TIME_ID);
+        /// <summary>
+        /// The same zone under the id that systems other than Windows (Mono on Linux) know.
+        /// </summary>
+        public const string CENTRAL_STANDARD_TIME_IANA_ID = "America/Chicago";
+        private static readonly TimeZoneInfo _lineTimeTimeZoneInfo = findLineTimeZone();
+
+        private static TimeZoneInfo findLineTimeZone()
+        {
+            try
+            {
+                return TimeZoneInfo.FindSystemTimeZoneById(CENTRAL_STANDARD_TIME_ID);
+            }
+            catch (TimeZoneNotFoundException)
+            {
+                return TimeZoneInfo.FindSystemTimeZoneById(CENTRAL_STANDARD_TIME_IANA_ID);
+            }
+        }
 
         public static DateTime ConvertLineTimeToUtc(DateTime linetime) 
         {

@@ -1,0 +1,119 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using QUAREVIA.Market.Domain.Data;
+using QUAREVIA.Market.Domain.Data.Quote;
+using QUAREVIA.Market.Service.QPAdapter;
+using QUAREVIA.Market.Service.QPAdapter.Messages;
+using QUAREVIA.Market.Service.QPAdapter.Parsers;
+using QUAREVIA.Market.Service.QPAdapterContract;
+using QUAREVIA.Market.Service.QPAdapterContract.InstrumentConfiguration;
+using Xunit;
+
+namespace QUAREVIA.Tests
+{
+    public class QuoteParserTests
+    {
+        [Fact]
+        public void BidAskWithVolumesIsParsedAndScaled()
+        {
+            var adapter = new CapturingAdapter();
+            var parser = new QUAREVIA2005QuoteParser(new OneInstrument(), adapter);
+            parser.Start();
+            // cnum 1234 (14 bits), 2 skipped bits, bid 10050 (18 bits), ask delta 25 (10 bits),
+            // bid volume 7 (10 bits), ask volume 12 (10 bits), most significant bit first.
+            byte[] message = pack(new[] { 1234L, 0, 10050, 25, 7, 12 }, new[] { 14, 2, 18, 10, 10, 10 });
+            var reader = new QUAREVIA2005MessageReader();
+            reader.SetMessage(message);
+            var time = new DateTime(2024, 3, 15, 14, 30, 5, DateTimeKind.Utc);
+            var args = new ParseMessageArgs(new QUAREVIA2005PacketHeader { Timestamp = time }, reader, new ArrayList())
+            {
+                MessageType = QUAREVIA2005MsgType.CustBAVol,
+                MessageLength = message.Length
+            };
+
+            adapter.Parsers[QUAREVIA2005MsgType.CustBAVol](args);
+
+            var quote = Assert.IsType<BestBidAsk>(Assert.Single(args.ParsedObjectList));
+            Assert.Equal(77, quote.InstrumentId);
+            Assert.Equal(time, quote.UtcDateTime);
+            Assert.Equal(100.50, quote.BestBid.Price, 10);
+            Assert.Equal(7UL, quote.BestBid.Volume);
+            Assert.Equal(100.75, quote.BestAsk.Price, 10);
+            Assert.Equal(12UL, quote.BestAsk.Volume);
+        }
+
+        private static byte[] pack(long[] values, int[] widths)
+        {
+            var bits = new List<bool>();
+            for (int i = 0; i < values.Length; i++)
+            {
+                for (int bit = widths[i] - 1; bit >= 0; bit--)
+                {
+                    bits.Add(((values[i] >> bit) & 1) != 0);
+                }
+            }
+            var result = new byte[(bits.Count + 7) / 8];
+            for (int i = 0; i < bits.Count; i++)
+            {
+                if (bits[i])
+                {
+                    result[i / 8] |= (byte)(0x80 >> (i % 8));
+                }
+            }
+            return result;
+        }
+
+        private sealed class CapturingAdapter : IQPAdapter
+        {
+            public readonly Dictionary<QUAREVIA2005MsgType, ParseMessageByType> Parsers = new Dictionary<QUAREVIA2005MsgType, ParseMessageByType>();
+
+            public void RegisterParseMessage(QUAREVIA2005MsgType messageType, ParseMessageByType messageParser)
+            {
+                Parsers[messageType] = messageParser;
+            }
+
+            public void RegisterParseMessage(QUAREVIA2005MsgType messageType, QUAREVIA2005MsgSubType messageSubType, ParseMessageBySubType messageParser)
+            {
+            }
+
+            public void UnregisterParseMessage(object owner)
+            {
+            }
+
+            public void RegisterParseInjectedPacket(ParseMessageByType messageParser)
+            {
+            }
+
+            public void UnregisterParseInjectedPacket()
+            {
+            }
+        }
+
+        private sealed class OneInstrument : IInstrumentParserContract, IInstrumentParser
+        {
+            public int InstrumentId { get { return 77; } }
+            public int ContractNumber { get { return 1234; } }
+            public int InvariantId { get { return 5; } }
+            public DisplayScale DisplayScale { get { return DisplayScale.TenMinusTwo; } }
+            public bool PriceCanBeNegative { get { return false; } }
+            public bool ContractVolumeForToday { get { return false; } }
+
+            public IInstrumentParser ResolveInstrumentByCNum(int contractNumber)
+            {
+                return contractNumber == ContractNumber ? this : null;
+            }
+
+            public IInstrumentParser ResolveInstrumentByInvariantId(int invariantId)
+            {
+                return invariantId == InvariantId ? this : null;
+            }
+
+            public void DeleteInstrument(int contractNumber)
+            {
+            }
+
+            public event EventHandler<ParserInstrumentChangedEventArgs> ParserInstrumentChanged;
+        }
+    }
+}
