@@ -97,25 +97,26 @@ namespace Microsoft.Practices.Unity.Configuration
                 XElement lifetime = register.Elements().FirstOrDefault(e => e.Name.LocalName == "lifetime");
                 bool singleton = lifetime != null && ((string)lifetime.Attribute("type")).IndexOf("singleton", StringComparison.OrdinalIgnoreCase) >= 0
                     || lifetime != null && ((string)lifetime.Attribute("type")).IndexOf("ContainerControlled", StringComparison.Ordinal) >= 0;
+                ConstructorInfo ctor = null;
                 object[] arguments = null;
                 XElement constructor = register.Elements().FirstOrDefault(e => e.Name.LocalName == "constructor");
                 if (constructor != null)
                 {
-                    arguments = ConstructorArguments(container, context, to, constructor.Elements().Where(e => e.Name.LocalName == "param").ToList());
+                    arguments = ConstructorArguments(container, context, to, constructor.Elements().Where(e => e.Name.LocalName == "param").ToList(), out ctor);
                 }
-                container.RegisterType(from, to, (string)register.Attribute("name"), singleton, arguments);
+                container.RegisterType(from, to, (string)register.Attribute("name"), singleton, ctor, arguments);
             }
         }
 
-        private static object[] ConstructorArguments(IUnityContainer container, SectionExtensionContext context, Type type, List<XElement> parameters)
+        private static object[] ConstructorArguments(IUnityContainer container, SectionExtensionContext context, Type type, List<XElement> parameters, out ConstructorInfo ctor)
         {
             var names = parameters.Select(p => (string)p.Attribute("name")).ToList();
-            ConstructorInfo ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Select(p => p.Name).SequenceEqual(names));
+            ctor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Select(p => p.Name).SequenceEqual(names));
             if (ctor == null)
             {
                 throw new ConfigurationErrorsException(string.Format(CultureInfo.InvariantCulture, "{0} has no constructor ({1})", type, string.Join(", ", names)));
             }
-            var result = new List<object> { ctor };
+            var result = new List<object>();
             ParameterInfo[] infos = ctor.GetParameters();
             for (int i = 0; i < infos.Length; i++)
             {

@@ -116,12 +116,13 @@ namespace Microsoft.Practices.Unity
         /// carries the old [InjectionConstructor]/[Dependency] attributes is handed on as an
         /// injection constructor unless the caller gives one.
         /// </summary>
-        public static IUnityContainer RegisterType(this IUnityContainer container, Type from, Type to, string name, bool singleton, object[] constructorArguments)
+        public static IUnityContainer RegisterType(this IUnityContainer container, Type from, Type to, string name, bool singleton,
+            ConstructorInfo constructor, object[] constructorArguments)
         {
             var members = new List<global::Unity.Injection.InjectionMember>();
-            if (constructorArguments != null)
+            if (constructor != null)
             {
-                members.Add(new global::Unity.Injection.InjectionConstructor(constructorArguments));
+                members.Add(new global::Unity.Injection.InjectionConstructor(constructor, constructorArguments));
             }
             else
             {
