@@ -9,7 +9,7 @@ namespace QUAREVIA.Trader.Core.Utility
         private const decimal _nullValue = decimal.MinValue;
 
         public static decimal NullValue { get { return _nullValue; } }
-        public static bool IsNull(decimal number)
+        public static bool IsNull(this decimal number)
         {
             return (number == _nullValue);
         }

@@ -7,7 +7,7 @@ namespace QUAREVIA.Trader.Core.Utility
 {
     public static class EnumerableUtility
     {
-        public static bool IsNullOrEmpty(IEnumerable value)
+        public static bool IsNullOrEmpty(this IEnumerable value)
         {
             if (value == null)
             {
@@ -19,7 +19,7 @@ namespace QUAREVIA.Trader.Core.Utility
             return !enumerator.MoveNext();
         }
 
-        public static bool IsNullOrEmpty<T>(T[] value)
+        public static bool IsNullOrEmpty<T>(this T[] value)
         {
             return value == null || value.Length == 0;
         }

@@ -87,7 +87,7 @@ namespace QUAREVIA.Trader.Core.Utility
         /// <param name="argument">The argument to check for null.</param>
         /// <param name="argumentName">The name of the argument. This parameter is passed to ArgumentNullException constructor.</param>
         [DebuggerStepThrough]
-        public static void VerifyArgumentNotNull(object argument, string argumentName)
+        public static void VerifyArgumentNotNull(this object argument, string argumentName)
         {
             // Only null is rejected. Empty strings and default values pass.
             if (argument == null)
@@ -102,7 +102,7 @@ namespace QUAREVIA.Trader.Core.Utility
         /// <param name="argument">The argument to check for null or empty.</param>
         /// <param name="argumentName">The name of the argument. This parameter is passed to ArgumentNullException constructor.</param>
         [DebuggerStepThrough]
-        public static void VerifyArgumentNotNullOrEmpty(string argument, string argumentName)
+        public static void VerifyArgumentNotNullOrEmpty(this string argument, string argumentName)
         {
             // An empty string is reported as ArgumentNullException too. It derives from
             // ArgumentException, so handlers for either type catch it.

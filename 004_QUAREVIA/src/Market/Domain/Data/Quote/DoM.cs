@@ -51,6 +51,22 @@ namespace QUAREVIA.Market.Domain.Data.Quote
 			get { return _asks; }
 		}
 
+		/// <summary>
+		/// The highest bid level, or null when there is none.
+		/// </summary>
+		public PriceVolumePair BestBid
+		{
+			get { return _bids.Count > 0 ? _bids[0] : null; }
+		}
+
+		/// <summary>
+		/// The lowest ask level, or null when there is none.
+		/// </summary>
+		public PriceVolumePair BestAsk
+		{
+			get { return _asks.Count > 0 ? _asks[0] : null; }
+		}
+
 		public bool IsSnapshot { get; set; }
 
 		public bool IsPartial { get; set; }
