@@ -387,7 +387,7 @@ namespace QUAREVIA.Framework.Core.Utility.Threading.Jobs
         
         #region Private Operations
 
-        private static JobRelationsAttribute getJobRelationsAttribute(MethodUtil.Func<JobRelationsAttribute, bool> predicate, Assembly jobsAssembly)
+        private static JobRelationsAttribute getJobRelationsAttribute(Func<JobRelationsAttribute, bool> predicate, Assembly jobsAssembly)
         {
             foreach (JobRelationsAttribute attr in GetJobRelationsAttributes(jobsAssembly))
             {
