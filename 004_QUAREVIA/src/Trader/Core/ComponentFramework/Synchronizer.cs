@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 
-namespace QUAREVIA.Trader.Core.Utility
+namespace QUAREVIA.Trader.Core.ComponentFramework
 {
     /// <summary>
     /// Holds the synchronization context that component callbacks and events are posted to.
