@@ -101,10 +101,14 @@ namespace VeltaLia.MarketAnalyzer
 						return;
 
 					IndicatorBase newIndicator = (IndicatorBase) type.Assembly.CreateInstance(type.FullName);
+					// A label that was the old indicator's name follows the new indicator.
+					bool defaultName = indicator == null || Name == indicator.ToString();
 					if (indicator != null)
 						newIndicator.SetBarsPeriodInstrument(indicator.BarsPeriods[0], indicator.Instruments[0]);
 					dataSeriesName = string.Empty;
 					Indicator = newIndicator;
+					if (defaultName)
+						Name = newIndicator.ToString();
 					return;
 				}
 			}
