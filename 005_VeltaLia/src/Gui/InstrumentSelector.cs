@@ -37,6 +37,7 @@ namespace VeltaLia.Gui
 		private bool							instantInstrumentValidation	= true;
 		private bool							selectInstrumentByList		= true;
 		private bool							triggerOnLeave				= true;
+		private bool							topMost;
 	
 	
 		public InstrumentSelector()
@@ -189,7 +190,7 @@ namespace VeltaLia.Gui
 				DateTime		expiry		= (instrumentType == InstrumentType.Future || instrumentType == InstrumentType.Option) && cbxExpiry.SelectedValue != null ? (DateTime)cbxExpiry.SelectedValue : Globals.MaxDate;
 				Exchange		exchange	= (Exchange)cbxExchange.SelectedItem;
 				MasterInstrument	mi		= MasterInstrument.GetObject(txtInstrumentName.Text, instrumentType);
-				VeltaLia.Cbi.Right	right		= instrumentType == InstrumentType.Option ? (cbxRight.Checked ? VeltaLia.Cbi.Right.Put : VeltaLia.Cbi.Right.Call) : VeltaLia.Cbi.Right.None;
+				VeltaLia.Cbi.Right	right		= instrumentType == InstrumentType.Option ? (cbxRight.Checked ? VeltaLia.Cbi.Right.Put : VeltaLia.Cbi.Right.Call) : VeltaLia.Cbi.Right.Unknown;
 				double			strikePrice	= instrumentType == InstrumentType.Option ? (double)pudStrikePrice.Value : 0;
 				if (mi == null)
 				{
@@ -306,7 +307,7 @@ namespace VeltaLia.Gui
 
 				if (trigger && ((prevInstrument == null && newInstrument != null) || (prevInstrument != null && newInstrument == null) || (prevInstrument != null && newInstrument != null && prevInstrument != newInstrument)))
 					if (instrumentNotifyEventHandler != null)
-						instrumentNotifyEventHandler(this, new InstrumentNotifyEventArgs(currentInstrument, KeyType.SingleKey));
+						instrumentNotifyEventHandler(this, new InstrumentNotifyEventArgs(currentInstrument, Cbi.Globals.linkGenerationGlobal));
 			}
 		}
 	
@@ -783,7 +784,7 @@ namespace VeltaLia.Gui
 			// always notified even if unchanged or null.
 			currentInstrument = Instrument.GetObject(mi.Name, mi.InstrumentType, (Exchange)cbxExchange.SelectedItem, (DateTime)cbxExpiry.SelectedValue, 0, VeltaLia.Cbi.Right.Put);
 			if (instrumentNotifyEventHandler != null)
-				instrumentNotifyEventHandler(this, new InstrumentNotifyEventArgs(currentInstrument, KeyType.SingleKey));
+				instrumentNotifyEventHandler(this, new InstrumentNotifyEventArgs(currentInstrument, Cbi.Globals.linkGenerationGlobal));
 		}
 
 		private void OnRightCheckedChanged(object sender, EventArgs e)
@@ -817,6 +818,77 @@ namespace VeltaLia.Gui
 			get { return triggerOnLeave; }
 			set { triggerOnLeave = value; }
 		}
-		
+
+		#region Dialog
+		/// <summary>
+		/// The selector itself, for the screens that open it as a dialog and preset its fields.
+		/// </summary>
+		internal InstrumentSelector instrumentSelector
+		{
+			get { return this; }
+		}
+
+		/// <summary>
+		/// Whether the dialog ShowDialog opens stays on top.
+		/// </summary>
+		public bool TopMost
+		{
+			get { return topMost; }
+			set { topMost = value; }
+		}
+
+		public DialogResult ShowDialog()
+		{
+			return ShowDialog(null);
+		}
+
+		/// <summary>
+		/// Shows the selector in a dialog with OK and Cancel. After Cancel, Instrument is null.
+		/// </summary>
+		public DialogResult ShowDialog(IWin32Window owner)
+		{
+			using (Form form = new Form())
+			{
+				Button btnOk		= new Button();
+				Button btnCancel	= new Button();
+				btnOk.DialogResult		= DialogResult.OK;
+				btnOk.Location			= new System.Drawing.Point(Width - 160, Height + 12);
+				btnOk.Size				= new System.Drawing.Size(75, 24);
+				btnOk.Text				= "OK";
+				btnCancel.DialogResult	= DialogResult.Cancel;
+				btnCancel.Location		= new System.Drawing.Point(Width - 80, Height + 12);
+				btnCancel.Size			= new System.Drawing.Size(75, 24);
+				btnCancel.Text			= "Cancel";
+
+				Location				= new System.Drawing.Point(0, 4);
+				form.AcceptButton		= btnOk;
+				form.CancelButton		= btnCancel;
+				form.ClientSize			= new System.Drawing.Size(Width + 4, Height + 48);
+				form.Controls.Add(this);
+				form.Controls.Add(btnOk);
+				form.Controls.Add(btnCancel);
+				form.FormBorderStyle	= FormBorderStyle.FixedDialog;
+				form.MaximizeBox		= false;
+				form.MinimizeBox		= false;
+				form.ShowInTaskbar		= false;
+				form.StartPosition		= owner == null ? FormStartPosition.CenterScreen : FormStartPosition.CenterParent;
+				form.Text				= "Select Instrument";
+				form.TopMost			= topMost;
+
+				DialogResult result = form.ShowDialog(owner);
+				// The selector outlives the dialog, so its caller can still read Instrument.
+				form.Controls.Remove(this);
+				if (result != DialogResult.OK)
+				{
+					updating					= true;
+					txtInstrumentName.Text		= string.Empty;
+					cbxInstrumentList.SelectedItem	= null;
+					currentInstrument			= null;
+					updating					= false;
+				}
+				return result;
+			}
+		}
+		#endregion
 	}
 }
