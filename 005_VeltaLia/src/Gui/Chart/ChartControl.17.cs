@@ -477,10 +477,10 @@ namespace VeltaLia.Gui.Chart
 									int newEndY = e.Y - mouseDownY + panel.GetYByValue(cl.orgEndValue, selectedObject.ScaleJustification);
 
 									// Check if object outside panel but ignore test for fixed scales
-									if ((cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.Start) && (newStartY < panel.Y || newStartY >= panel.Y + panel.Height) && cl.AutoScale && !isFixedScale)
+									if ((cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.Start) && (newStartY < panel.Y || newStartY >= panel.Y + panel.Height) && cl.AutoScale && !isFixedScale)
 										return;
 
-									if ((cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.End) && (newEndY < panel.Y || newEndY >= panel.Y + panel.Height) && cl.AutoScale && !isFixedScale)
+									if ((cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.End) && (newEndY < panel.Y || newEndY >= panel.Y + panel.Height) && cl.AutoScale && !isFixedScale)
 										return;
 
 									double newStartValue = 0;
@@ -499,15 +499,15 @@ namespace VeltaLia.Gui.Chart
 									if (EquidistantBars)
 									{
 										anchorOutside = newStartBarDouble < 0
-												&& (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.Start)
+												&& (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.Start)
 											|| newEndBarDouble < 0
-												&& (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.End);
+												&& (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.End);
 									}
 									else
 									{
-										anchorOutside = (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.Start)
+										anchorOutside = (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.Start)
 												&& isAnchorStartOutside
-											|| (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.End)
+											|| (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.End)
 												&& isAnchorEndOutside;
 									}
 
@@ -521,16 +521,16 @@ namespace VeltaLia.Gui.Chart
 									// auto scaling on a non-fixed axis.
 									if (!IsAnchorOnChart(newEndTime, newEndBarDouble, true)
 											&& (newEndValue < panel.GetMin(selectedObject.ScaleJustification) || newEndValue > panel.GetMax(selectedObject.ScaleJustification))
-											&& (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.End) && cl.AutoScale && !isFixedScale)
+											&& (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.End) && cl.AutoScale && !isFixedScale)
 										return;
 
 									if (!IsAnchorOnChart(newStartTime, newStartBarDouble, true)
 											&& (newStartValue < panel.GetMin(selectedObject.ScaleJustification) || newStartValue > panel.GetMax(selectedObject.ScaleJustification))
-											&& (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.Start) && cl.AutoScale && !isFixedScale)
+											&& (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.Start) && cl.AutoScale && !isFixedScale)
 										return;
 
 									// Update end coordinates
-									if (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.End)
+									if (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.End)
 									{
 										lock (ChartObjects)
 										{
@@ -551,7 +551,7 @@ namespace VeltaLia.Gui.Chart
 									}
 
 									// Also update start coordinates
-									if (cl.move == ChartLine.Move.All || cl.move == ChartLine.Move.Start)
+									if (cl.move == ChartLine.Move.Both || cl.move == ChartLine.Move.Start)
 									{
 										lock (ChartObjects)
 										{
@@ -1445,14 +1445,14 @@ namespace VeltaLia.Gui.Chart
 								if (EquidistantBars)
 								{
 									anchorOutside = newStartBarDouble < 0
-											&& (chartFib.move == FibonacciRetracements.Move.All || chartFib.move == FibonacciRetracements.Move.Start)
+											&& (chartFib.move == FibonacciRetracements.Move.Both || chartFib.move == FibonacciRetracements.Move.Start)
 										|| newEndBarDouble < 0
-											&& (chartFib.move == FibonacciRetracements.Move.All || chartFib.move == FibonacciRetracements.Move.End);
+											&& (chartFib.move == FibonacciRetracements.Move.Both || chartFib.move == FibonacciRetracements.Move.End);
 								}
 								else
 								{
-									anchorOutside = (chartFib.move == FibonacciRetracements.Move.All || chartFib.move == FibonacciRetracements.Move.Start) && isAnchorStartOutside
-										|| (chartFib.move == FibonacciRetracements.Move.All || chartFib.move == FibonacciRetracements.Move.End) && isAnchorEndOutside;
+									anchorOutside = (chartFib.move == FibonacciRetracements.Move.Both || chartFib.move == FibonacciRetracements.Move.Start) && isAnchorStartOutside
+										|| (chartFib.move == FibonacciRetracements.Move.Both || chartFib.move == FibonacciRetracements.Move.End) && isAnchorEndOutside;
 								}
 
 								// The whole-object flag passed to the snap is Move.Both here.
@@ -1465,7 +1465,7 @@ namespace VeltaLia.Gui.Chart
 									// In Move.All only the start is rounded. The end keeps the
 									// original start-to-end distance, so the levels keep their
 									// spacing.
-									if (chartFib.move == FibonacciRetracements.Move.All)
+									if (chartFib.move == FibonacciRetracements.Move.Both)
 									{
 										newStartValue = bars.Instrument.MasterInstrument.Round2TickDecimals(newStartValue);
 
@@ -1502,7 +1502,7 @@ namespace VeltaLia.Gui.Chart
 									{
 										doShow = false;
 									}
-									else if (chartFib.move == FibonacciRetracements.Move.All
+									else if (chartFib.move == FibonacciRetracements.Move.Both
 												&& circle.AutoScale
 												&& !isFixedScale
 												&& circle.IsResizedObjectOutOfChart(panel, newStartTime, newStartValue, newEndTime, newEndValue))
@@ -1523,7 +1523,7 @@ namespace VeltaLia.Gui.Chart
 											ChartObjects.Remove(chartFib);
 
 											// Potentially update end coordinates
-											if (chartFib.move == FibonacciRetracements.Move.All || chartFib.move == FibonacciRetracements.Move.End)
+											if (chartFib.move == FibonacciRetracements.Move.Both || chartFib.move == FibonacciRetracements.Move.End)
 											{
 												if (IsAnchorOnChart(newEndTime, newEndBarDouble, true))
 												{
@@ -1537,7 +1537,7 @@ namespace VeltaLia.Gui.Chart
 											}
 
 											// Also update start coordinates
-											if (chartFib.move == FibonacciRetracements.Move.All || chartFib.move == FibonacciRetracements.Move.Start)
+											if (chartFib.move == FibonacciRetracements.Move.Both || chartFib.move == FibonacciRetracements.Move.Start)
 											{
 												if (IsAnchorOnChart(newStartTime, newStartBarDouble, true))
 												{
@@ -1588,15 +1588,15 @@ namespace VeltaLia.Gui.Chart
 								if (EquidistantBars)
 								{
 									anchorOutside = newStartBarDouble < 0
-											&& (regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.Start)
+											&& (regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.Start)
 										|| newEndBarDouble < 0
-											&& (regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.End);
+											&& (regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.End);
 								}
 								else
 								{
-									anchorOutside = (regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.Start)
+									anchorOutside = (regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.Start)
 											&& isAnchorStartOutside
-										|| (regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.End)
+										|| (regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.End)
 											&& isAnchorEndOutside;
 								}
 
@@ -1609,8 +1609,8 @@ namespace VeltaLia.Gui.Chart
 								bool isModifiedTimeLastBar = newEndTime > regressionChannelBars.GetTime(regressionChannelBars.Count-1);
 								bool barBoundsOutsideReal = EquidistantBars
 										? (newStartBarDouble >= regressionChannelBars.Count || newEndBarDouble >= regressionChannelBars.Count)
-										: (((regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.Start) && isModifiedTimeFirstBar)
-												|| ((regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.End) && isModifiedTimeLastBar));
+										: (((regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.Start) && isModifiedTimeFirstBar)
+												|| ((regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.End) && isModifiedTimeLastBar));
 								// Tick rounding happens only in bar mode.
 								if (EquidistantBars)
 								{
@@ -1631,7 +1631,7 @@ namespace VeltaLia.Gui.Chart
 										// Each anchor is also written only while its value stays
 										// within the axis range and its position falls on actual
 										// bars.
-										if (regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.End)
+										if (regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.End)
 										{
 											if (panel.GetMin(regressionChannel.ScaleJustification) <= newEndValue && newEndValue <= panel.GetMax(regressionChannel.ScaleJustification) && IsAnchorOnBars(newEndTime, newEndBarDouble))
 											{
@@ -1644,7 +1644,7 @@ namespace VeltaLia.Gui.Chart
 											}
 										}
 
-										if (regressionChannel.move == RegressionChannel.Move.All || regressionChannel.move == RegressionChannel.Move.Start)
+										if (regressionChannel.move == RegressionChannel.Move.Both || regressionChannel.move == RegressionChannel.Move.Start)
 										{
 											if (panel.GetMin(regressionChannel.ScaleJustification) <= newStartValue && newStartValue <= panel.GetMax(regressionChannel.ScaleJustification) && IsAnchorOnBars(newStartTime, newStartBarDouble))
 											{

@@ -232,7 +232,7 @@ namespace VeltaLia.Gui.Chart
 
                 // The cursor is only swapped in Normal or GlobalCrossHair mode. Brightness of 0.5
                 // or more gives the black crosshair, and a new Cursor is built on every change.
-                if ((ChartCursor == ChartCursor.Normal) || (ChartCursor == ChartCursor.GlobalCrossHair))
+                if ((ChartCursor == ChartCursor.CrossHair) || (ChartCursor == ChartCursor.GlobalCrossHair))
                     pnlChart.Cursor = cursorBeforeEdit = currentCursor = 
 						(value.GetBrightness() >= 0.5) ?
 							// light back => black cursor

@@ -414,7 +414,7 @@ namespace VeltaLia.Gui.Chart
 
 				if (BarsArray.Length > 0)
 				{
-					if (ChartCursor == ChartCursor.Normal || ChartCursor == ChartCursor.GlobalCrossHair)
+					if (ChartCursor == ChartCursor.CrossHair || ChartCursor == ChartCursor.GlobalCrossHair)
 					{
 						if (CanvasLeft <= actualMouseX && actualMouseX <= CanvasRight)
 						{
@@ -594,7 +594,7 @@ namespace VeltaLia.Gui.Chart
 				// is located in the x axis area
 				if (BarsArray.Length > 0)
 				{
-					if (ChartCursor == ChartCursor.Normal || (ChartCursor == ChartCursor.GlobalCrossHair))
+					if (ChartCursor == ChartCursor.CrossHair || (ChartCursor == ChartCursor.GlobalCrossHair))
 					{
 						if (actualMouseX < CanvasLeft || actualMouseX > CanvasRight)
 						{

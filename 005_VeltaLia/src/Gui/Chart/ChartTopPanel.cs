@@ -84,6 +84,7 @@ namespace VeltaLia.Gui.Chart
 		/// Register fills a slot and GetInstance reads it.
 		/// </summary>
 		private static ChartStyle[] chartStyles = new ChartStyle[Enum.GetValues(typeof(ChartStyleType)).Length];
+		private static ArrayList assembliesRegistered = new ArrayList();
 		
 		private double				barWidth		= 2;
 		private ChartStyleType		chartStyleType	= ChartStyleType.CandleStick;
@@ -250,6 +251,7 @@ namespace VeltaLia.Gui.Chart
 		#region Static methods
 		public static ChartStyle GetInstance(ChartStyleType chartStyleType)
 		{
+			RegisterLoaded();
 			// Asking for a type that has not been registered throws instead of returning null.
 			if (chartStyles[(int) chartStyleType] == null)
 				throw new ArgumentException("ChartStyleType " + (int) chartStyleType + " not supported");
@@ -277,6 +279,28 @@ namespace VeltaLia.Gui.Chart
 			return cs;
 		}
 
+		/// <summary>
+		/// Each chart style registers itself from its type's initializer (a static field set by
+		/// Register); this runs the initializers of the styles in every assembly loaded so far,
+		/// the core's and the add-ons' (as 007's Line on Close), once per assembly.
+		/// </summary>
+		private static void RegisterLoaded()
+		{
+			lock (assembliesRegistered)
+				foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					if (assembliesRegistered.Contains(assembly) || assembly.IsDynamic)
+						continue;
+					assembliesRegistered.Add(assembly);
+					Type[] types;
+					try { types = assembly.GetTypes(); }
+					catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+					foreach (Type type in types)
+						if (type != null && type.IsSubclassOf(typeof(ChartStyle)) && !type.IsAbstract)
+							System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+				}
+		}
+
 		public static bool Register(ChartStyle chartStyle)
 		{
 			try
@@ -300,6 +324,7 @@ namespace VeltaLia.Gui.Chart
 		{
 			get
 			{
+				RegisterLoaded();
 				ArrayList styles = new ArrayList();
 				
 				// The result follows enum order and includes only registered types.

@@ -214,7 +214,7 @@ namespace VeltaLia.Gui.Chart
 					continue;
 				}
 
-				if (chart.YAxisRangeTypeLeft != YAxisRangeType.Auto)
+				if (chart.YAxisRangeTypeLeft != YAxisRangeType.Automatic)
 				{
 					if (descriptor.Name == "FixedPanelMaxLeft" || descriptor.Name == "FixedPanelMinLeft")
 					{
@@ -222,13 +222,13 @@ namespace VeltaLia.Gui.Chart
 					}
 				}
 				
-				if (chart.YAxisRangeTypeOverlay != YAxisRangeType.Auto)
+				if (chart.YAxisRangeTypeOverlay != YAxisRangeType.Automatic)
 				{
 					if (descriptor.Name == "FixedPanelMaxOverlay" || descriptor.Name == "FixedPanelMinOverlay")
 						continue;
 				}
 				
-				if (chart.YAxisRangeTypeRight != YAxisRangeType.Auto)
+				if (chart.YAxisRangeTypeRight != YAxisRangeType.Automatic)
 				{
 					if (descriptor.Name == "FixedPanelMaxRight" || descriptor.Name == "FixedPanelMinRight")
 						continue;
