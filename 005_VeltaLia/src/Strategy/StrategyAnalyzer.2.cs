@@ -7,7 +7,6 @@ using System.Collections;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Data;
 using VeltaLia.Gui;
-using VeltaLia.Tools;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Chart;
 using Infragistics.Win.UltraWinTree;

@@ -20,8 +20,6 @@ using VeltaLia.Db;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
-using VeltaLia.Gui.NinjaScript;
-using VeltaLia.Gui.PerformanceGraphs;
 using ICSharpCode.SharpZipLib.Zip;
 using Infragistics.Shared;
 #endregion

@@ -14,7 +14,6 @@ using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Strategy;
 using Cbi = VeltaLia.Cbi;
-using TextBox=VeltaLia.Gui.Tools.NTTextBox;
 #endregion
 
 namespace VeltaLia.Strategy

@@ -412,6 +412,68 @@ namespace VeltaLia.Strategy
 		public double TickSize { get { return Instruments[Math.Min(barsInProgress, Instruments.Length - 1)].MasterInstrument.TickSize; } }
 		#endregion
 
+		#region Price series
+		private Bars SeriesBars { get { return _BarsArray[Math.Min(barsInProgress, _BarsArray.Length - 1)]; } }
+
+		/// <summary>Closes of the bars in progress, [0] being the current bar</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Close { get { return new DataSeriesHelper(SeriesBars, PriceType.Close); } }
+
+		/// <summary>
+		/// Whether two inputs are the same series: the same price of the same bars, or the same object.
+		/// </summary>
+		public static bool EqualsInput(IDataSeries input1, IDataSeries input2)
+		{
+			DataSeriesHelper helper1 = input1 as DataSeriesHelper;
+			DataSeriesHelper helper2 = input2 as DataSeriesHelper;
+			if (helper1 != null && helper2 != null)
+				return helper1.PriceType == helper2.PriceType && EqualsInput(helper1.DataSeries, helper2.DataSeries);
+			if (helper1 != null && helper1.PriceType == PriceType.Close)
+				return EqualsInput(helper1.DataSeries, input2);
+			if (helper2 != null && helper2.PriceType == PriceType.Close)
+				return EqualsInput(input1, helper2.DataSeries);
+			return object.ReferenceEquals(input1, input2);
+		}
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries High { get { return new DataSeriesHelper(SeriesBars, PriceType.High); } }
+
+		/// <summary>The primary input of the strategy: the closes of the bars in progress</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Input { get { return Close; } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Low { get { return new DataSeriesHelper(SeriesBars, PriceType.Low); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Median { get { return new DataSeriesHelper(SeriesBars, PriceType.Median); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Open { get { return new DataSeriesHelper(SeriesBars, PriceType.Open); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public ITimeSeries Time { get { return new TimeSeriesHelper(SeriesBars); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Typical { get { return new DataSeriesHelper(SeriesBars, PriceType.Typical); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Volume { get { return new VolumeSeriesHelper(SeriesBars); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Weighted { get { return new DataSeriesHelper(SeriesBars, PriceType.Weighted); } }
+		#endregion
+
 		#region Chart
 		[Browsable(false)]
 		[XmlIgnore]
