@@ -153,6 +153,7 @@ namespace VeltaLia.Gui.BasicEntry
 			set
 			{
 				entryParameters.Instrument	= value;
+				entryParameters.cboInstrument_SelectedIndexChanged(this, EventArgs.Empty);
 				grdOrders.Instrument		= value;
 				Text						= (value == null ? "Basic Entry" : value.FullName);
 				if (value == null)
@@ -271,7 +272,7 @@ namespace VeltaLia.Gui.BasicEntry
 				LogEventArgs.ProcessEventArgs(new LogEventArgs("Submitting orders without strategies to '" + entryParameters.AccountGroup.Name + "' account group", LogLevel.Information, LogCategory.Order));
 				foreach (Account accountGroupAccount in entryParameters.AccountGroup.Accounts)
 				{
-					Account liveAccount = entryParameters.GetLiveAccountByAccountGroupAccount(accountGroupAccount);
+					Account liveAccount = EntryParameters.GetLiveAccountByAccountGroupAccount(accountGroupAccount);
 					if (liveAccount == null)
 					{
 						LogEventArgs.ProcessEventArgs(new LogEventArgs("Account " + accountGroupAccount.Name + " of account group " + entryParameters.AccountGroup.Name + " is not connected, can't place order.", LogLevel.Warning, LogCategory.Order));

@@ -128,6 +128,7 @@ namespace VeltaLia.Gui.SuperDom
 			set
 			{
 				entryParameters.Instrument	= value;
+				entryParameters.cboInstrument_SelectedIndexChanged(this, EventArgs.Empty);
 				priceLadder1.Instrument		= value;
 			}
 		}
