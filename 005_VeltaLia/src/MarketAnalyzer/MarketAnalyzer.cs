@@ -17,7 +17,6 @@ namespace VeltaLia.MarketAnalyzer
 	/// </summary>
 	public class MarketAnalyzer : Form, IWorkspacePersistance, IInstrumentProvider
 	{
-		private static bool					logged;
 		internal LinkButton					linkButton;
 		internal MarketAnalyzerControl		marketAnalyzerControl;
 		private WorkspaceOptions			workspaceOptions;
@@ -73,13 +72,6 @@ namespace VeltaLia.MarketAnalyzer
 
 		private void OnLoad(object sender, EventArgs e)
 		{
-			lock (typeof(MarketAnalyzer))
-				if (!logged)
-				{
-					Cbi.License.Log("MarketAnalyzer");
-					logged = true;
-				}
-
 			if (workspaceOptions == null)
 				workspaceOptions = new WorkspaceOptions("MarketAnalyzer-" + Guid.NewGuid().ToString("N"), this);
 		}

@@ -34,6 +34,10 @@ namespace VeltaLia.Gui.SuperDom
 			if (Application.ExecutablePath.ToLower().IndexOf("devenv.exe") > -1)
 				return;
 
+			// Without the SuperDom licence only the dynamic SuperDOM is available (as PriceLadder.Restore keeps it).
+			if (Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.SuperDom) < 0)
+				Dynamic = true;
+
 			priceLadder1.EntryParameters	= entryParameters;
 			entryParameters.Init();
 			entryParameters.cboAccount.SelectedIndexChanged += new EventHandler(OnAccountSelected);
@@ -102,8 +106,8 @@ namespace VeltaLia.Gui.SuperDom
 			get { return priceLadder1.Dynamic; }
 			set
 			{
-				priceLadder1.Dynamic	= value;
-				Text					= value ? "Dynamic SuperDOM" : "SuperDOM";
+				priceLadder1.Dynamic	= value || Array.IndexOf(Cbi.License.LicensedFeatures, LicensedFeature.SuperDom) < 0;
+				Text					= priceLadder1.Dynamic ? "Dynamic SuperDOM" : "SuperDOM";
 			}
 		}
 
