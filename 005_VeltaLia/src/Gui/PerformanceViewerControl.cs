@@ -18,6 +18,7 @@ using VeltaLia.Gui.SuperDom;
 using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
 using VeltaLia.Strategy;
+using License = VeltaLia.Cbi.License;
 #endregion
 
 namespace VeltaLia.Gui
