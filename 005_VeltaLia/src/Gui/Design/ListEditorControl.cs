@@ -671,7 +671,7 @@ namespace VeltaLia.Gui.Design
 								{
 									// Quotes in the account name are doubled because the name is
 									// written straight into the query text.
-									IList simAccountTemp = Db.Globals.Engine.GetObjectSet(new Wilson.ORMapper.ObjectQuery(typeof(Account), "name = '" + (Connection.BacktestAccountName ?? "").Replace("'", "''") + "' and provider = " + (int)PlatformProvider.VeltaLia + " and mode = " + (int)EngineMode.Backtest, ""));
+									IList simAccountTemp = Db.Globals.Engine.GetObjectSet(new Wilson.ORMapper.ObjectQuery(typeof(Account), "name = '" + (Connection.BacktestAccountName ?? "").Replace("'", "''") + "' and provider = " + (int)Provider.Simulator + " and mode = " + (int)Mode.Simulation, ""));
 									// An empty result still reaches the indexer below, which
 									// throws and is caught, so that type is left out of the
 									// picker.
