@@ -13,6 +13,7 @@ using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
 using VeltaLia.Strategy;
 using Wilson.ORMapper;
+using License = VeltaLia.Cbi.License;
 
 namespace VeltaLia.Gui.Chart
 {

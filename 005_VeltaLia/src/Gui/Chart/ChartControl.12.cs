@@ -214,9 +214,9 @@ namespace VeltaLia.Gui.Chart
 			// Days ranges load a count of bars back from To. Other range types load the explicit
 			// From to To span.
 			if (barsData.RangeType == RangeType.Days)
-				bars = Bars.GetBarsAgo(instrument, barsData.Period, barsData.BarsBack, barsData.To, Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted, false);
+				bars = Bars.GetBarsAgo(instrument, barsData.Period, barsData.BarsBack, barsData.To, VeltaLia.Data.Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted, false);
 			else
-				bars = Bars.GetBars(instrument, barsData.Period, barsData.From, barsData.To, Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted);
+				bars = Bars.GetBars(instrument, barsData.Period, barsData.From, barsData.To, VeltaLia.Data.Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted);
 
 			// Carries the request key and the prepared settings over to the freshly loaded series.
 			bars.clientBarsRequestKey = barsKey;

@@ -6,12 +6,10 @@ using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.ChartStyle;
 using DataSeries=VeltaLia.Data.DataSeries;
 using Rectangle=System.Drawing.Rectangle;
 using SystemColors=System.Drawing.SystemColors;
 using SystemPens=System.Drawing.SystemPens;
-using VeltaLia.Gui.DrawingTool;
 #endregion
 
 namespace VeltaLia.Gui.Chart 

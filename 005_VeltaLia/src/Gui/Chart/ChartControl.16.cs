@@ -2,14 +2,11 @@ using System;
 using System.Collections;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using VeltaLia.Core;
 using System.Windows.Forms.VisualStyles;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.DrawingTool;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Gui.SuperDom;
 
 namespace VeltaLia.Gui.Chart

@@ -13,13 +13,9 @@ using System.Threading;
 using VeltaLia.Cbi;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Chart;
-using VeltaLia.Gui.NinjaScript;
 using VeltaLia.Data;
 using VeltaLia.Indicator;
-using VeltaLia.Core;
 using VeltaLia.Strategy;
-using VeltaLia.Cbi.MarketDepth;
-using VeltaLia.Gui.Chart.Optimizers;
 #endregion
 
 namespace VeltaLia.Gui.Chart

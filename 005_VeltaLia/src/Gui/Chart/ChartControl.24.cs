@@ -13,7 +13,6 @@ using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Design;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Indicator;
 using VeltaLia.Strategy;
 

@@ -18,8 +18,6 @@ using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Design;
 using VeltaLia.Data;
-using VeltaLia.Gui.NinjaScript;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Indicator;
 using VeltaLia.Strategy;
 // custom usings

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Indicator;
-using VeltaLia.NinjaScript;
 using VeltaLia.Strategy;
 using VeltaLia.Gui.Design;
 #endregion

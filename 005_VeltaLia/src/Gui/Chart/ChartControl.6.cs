@@ -13,6 +13,7 @@ using VeltaLia.Data;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
+using License = VeltaLia.Cbi.License;
 #endregion
 
 namespace VeltaLia.Gui.Chart

@@ -14,7 +14,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
-using VeltaLia.Gui.PropertyEditors;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Indicator;

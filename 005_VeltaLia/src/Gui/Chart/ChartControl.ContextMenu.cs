@@ -11,11 +11,10 @@ using VeltaLia.Strategy;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Design;
 using System.Xml;
-using VeltaLia.Gui.Tools;
 
 namespace VeltaLia.Gui.Chart
 {
-	public partial class ChartControl : System.Windows.Forms.UserControl, System.ICloneable, VeltaLia.Gui.IChartData, VeltaLia.Data.IHotKeyProcessor
+	public partial class ChartControl : System.Windows.Forms.UserControl, System.ICloneable, VeltaLia.Gui.Chart.IChartData, VeltaLia.Data.IHotKeyProcessor
 	{
 
 		#region Events

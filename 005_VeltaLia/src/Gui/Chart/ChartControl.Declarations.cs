@@ -191,7 +191,7 @@ namespace VeltaLia.Gui.Chart
 		internal ArrayList barsArrayInstruments;
 		internal int barsArrayLength;
 		internal int barSeriesOnChartBeforeLoad;
-		internal Period barsMinPeriod;
+		internal Bars barsMinPeriod;
 		internal int barsPainted;
 		internal bool barsReloadInProgress;
 		internal bool canvasPanning;

@@ -7,11 +7,10 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.Chart.SPC;
 using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
-using VeltaLia.NinjaScript;
 using VeltaLia.Strategy;
+using License = VeltaLia.Cbi.License;
 #endregion
 
 namespace VeltaLia.Gui.Chart

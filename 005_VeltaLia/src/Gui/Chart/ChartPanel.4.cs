@@ -6,10 +6,8 @@ using System.Timers;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Indicator;
-using VeltaLia.NinjaScript;
 using VeltaLia.Strategy;
 
-using Chart = VeltaLia.Indicator.Chart;
 using Debug = System.Diagnostics.Debug;
 #endregion
 namespace VeltaLia.Gui.Chart

@@ -9,7 +9,6 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.DrawingTool;
 using VeltaLia.Indicator;
 #endregion
 

@@ -12,7 +12,7 @@ using VeltaLia.Indicator;
 
 namespace VeltaLia.Gui.Chart
 {
-    public class ChartRectangle : ChartShape, VeltaLia.Gui.IRectangle
+    public class ChartRectangle : ChartShape, IRectangle
     {
         #region Constructor
 

@@ -18,7 +18,7 @@ namespace VeltaLia.Gui.Chart
     /// bars from the start to the end anchor. It cannot be selected and never reports an outline
     /// hit.
     /// </summary>
-    public class ChartRegion : ChartObject, VeltaLia.Gui.IRegion
+    public class ChartRegion : ChartObject, IRegion
     {
         private ScaleJustification scaleJustification;
         #region Members

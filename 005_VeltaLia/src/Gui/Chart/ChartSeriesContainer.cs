@@ -100,7 +100,7 @@ namespace VeltaLia.Gui.Chart
 							}						
 					}
 					
-					BarStyle		chartStyle		= bars.barsData.ChartStyle;
+					ChartStyle		chartStyle		= bars.barsData.ChartStyle;
 					int				barPaintWidth	= chartStyle.GetBarPaintWidth(chartStyle.BarWidthUI);
 					
 					for (int i = firstBar; i <= lastBar; i++)

@@ -7,6 +7,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
+using License = VeltaLia.Cbi.License;
 using DisplayNameAttribute = VeltaLia.Gui.Design.DisplayNameAttribute;
 #endregion
 
@@ -34,9 +35,9 @@ namespace VeltaLia.Gui.Chart
 
 			foreach (PropertyDescriptor descriptor1 in base.GetProperties(context, component, attrs))
 			{
-				if (descriptor1.Name == "DaysBack" && barsData.RangeType != Cbi.RangeType.Days) continue;
+				if (descriptor1.Name == "DaysBack" && barsData.RangeType != RangeType.Days) continue;
 				
-				if (descriptor1.Name == "BarsBack" && barsData.RangeType != Cbi.RangeType.Bars) continue;
+				if (descriptor1.Name == "BarsBack" && barsData.RangeType != RangeType.Bars) continue;
 				
 				if (descriptor1.Name == "From" && barsData.RangeType != RangeType.CustomRange) continue;
 				

@@ -9,9 +9,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.Chart.Serialize;
 using VeltaLia.Gui.Design;
-using VeltaLia.Gui.Tools;
 using Point=System.Drawing.Point;
 using Rectangle=System.Drawing.Rectangle;
 #endregion

@@ -10,7 +10,6 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Indicator;
 using VeltaLia.Gui;
-using VeltaLia.Gui.Tools;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Gui.Grid;
 using VeltaLia.Xml;

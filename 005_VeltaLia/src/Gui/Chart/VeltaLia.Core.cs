@@ -18,10 +18,6 @@ namespace VeltaLia.Gui.Chart
 	using VeltaLia.Data;
 	using VeltaLia.Indicator;
 	using VeltaLia.Strategy;
-	using VeltaLia.Gui.Tools;
-	using VeltaLia.Gui.DrawingTools;
-	using VeltaLia.Gui.ControlTowers;
-	using VeltaLia.NinjaScript;
 
 	#region ChartControl
 	// --------- Core
