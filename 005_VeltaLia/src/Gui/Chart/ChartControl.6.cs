@@ -13,6 +13,7 @@ using VeltaLia.Data;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
+using License = VeltaLia.Cbi.License;
 #endregion
 
 namespace VeltaLia.Gui.Chart
@@ -414,7 +415,7 @@ namespace VeltaLia.Gui.Chart
 
 				if (BarsArray.Length > 0)
 				{
-					if (ChartCursor == ChartCursor.Normal || ChartCursor == ChartCursor.GlobalCrossHair)
+					if (ChartCursor == ChartCursor.CrossHair || ChartCursor == ChartCursor.GlobalCrossHair)
 					{
 						if (CanvasLeft <= actualMouseX && actualMouseX <= CanvasRight)
 						{
@@ -594,7 +595,7 @@ namespace VeltaLia.Gui.Chart
 				// is located in the x axis area
 				if (BarsArray.Length > 0)
 				{
-					if (ChartCursor == ChartCursor.Normal || (ChartCursor == ChartCursor.GlobalCrossHair))
+					if (ChartCursor == ChartCursor.CrossHair || (ChartCursor == ChartCursor.GlobalCrossHair))
 					{
 						if (actualMouseX < CanvasLeft || actualMouseX > CanvasRight)
 						{
