@@ -474,6 +474,63 @@ namespace VeltaLia.Strategy
 		public IDataSeries Weighted { get { return new DataSeriesHelper(SeriesBars, PriceType.Weighted); } }
 		#endregion
 
+		#region Condition helpers
+		/// <summary>
+		/// True when series1 crossed above series2 within the last lookBackPeriod bars.
+		/// </summary>
+		public bool CrossAbove(IDataSeries series1, IDataSeries series2, int lookBackPeriod)
+		{
+			for (int barsAgo = 0; barsAgo < Math.Max(1, lookBackPeriod) && barsAgo + 1 < Math.Min(series1.Count, series2.Count); barsAgo++)
+				if (series1[barsAgo] > series2[barsAgo] && series1[barsAgo + 1] <= series2[barsAgo + 1])
+					return true;
+			return false;
+		}
+
+		public bool CrossAbove(IDataSeries series, double value, int lookBackPeriod)
+		{
+			for (int barsAgo = 0; barsAgo < Math.Max(1, lookBackPeriod) && barsAgo + 1 < series.Count; barsAgo++)
+				if (series[barsAgo] > value && series[barsAgo + 1] <= value)
+					return true;
+			return false;
+		}
+
+		public bool CrossAbove(double value, IDataSeries series, int lookBackPeriod)
+		{
+			return CrossBelow(series, value, lookBackPeriod);
+		}
+
+		/// <summary>
+		/// True when series1 crossed below series2 within the last lookBackPeriod bars.
+		/// </summary>
+		public bool CrossBelow(IDataSeries series1, IDataSeries series2, int lookBackPeriod)
+		{
+			return CrossAbove(series2, series1, lookBackPeriod);
+		}
+
+		public bool CrossBelow(IDataSeries series, double value, int lookBackPeriod)
+		{
+			for (int barsAgo = 0; barsAgo < Math.Max(1, lookBackPeriod) && barsAgo + 1 < series.Count; barsAgo++)
+				if (series[barsAgo] < value && series[barsAgo + 1] >= value)
+					return true;
+			return false;
+		}
+
+		public bool CrossBelow(double value, IDataSeries series, int lookBackPeriod)
+		{
+			return CrossAbove(series, value, lookBackPeriod);
+		}
+
+		/// <summary>The date as yyyyMMdd, e.g. 20260113</summary>
+		public int ToDay(DateTime time)						{ return time.Year * 10000 + time.Month * 100 + time.Day; }
+
+		public int ToDay(int year, int month, int day)		{ return year * 10000 + month * 100 + day; }
+
+		/// <summary>The time of day as HHmmss, e.g. 93000</summary>
+		public int ToTime(DateTime time)					{ return time.Hour * 10000 + time.Minute * 100 + time.Second; }
+
+		public int ToTime(int hour, int minute, int second)	{ return hour * 10000 + minute * 100 + second; }
+		#endregion
+
 		#region Chart
 		[Browsable(false)]
 		[XmlIgnore]
