@@ -516,6 +516,42 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		/// <summary>
+		/// Real-time bars: OnBarUpdate for each closed bar, or for each update of the forming bar
+		/// when CalculateOnBarClose is off.
+		/// </summary>
+		private void OnBarsUpdate(object sender, BarUpdateEventArgs e)
+		{
+			if (hadException || !Running || e.Bars == null)
+				return;
+			int series = Array.IndexOf(_BarsArray, e.Bars);
+			if (series < 0)
+				return;
+			int last = e.Bars.Count - (calculateOnBarClose ? 2 : 1);
+			lock (this)
+				for (int bar = calculateOnBarClose ? CurrentBarArray[series] + 1 : Math.Max(CurrentBarArray[series], 0); bar <= last && !hadException; bar++)
+				{
+					int currentBar = e.Bars.CurrentBar;
+					CurrentBarArray[series] = bar;
+					e.Bars.CurrentBar = bar;
+					barsInProgress = series;
+					try
+					{
+						OnBarUpdate();
+					}
+					catch (Exception ex)
+					{
+						hadException = true;
+						LogAndPrint("Failed to call 'OnBarUpdate' method for strategy '" + Name + "' on bar " + bar + ": " + ex.Message, LogLevel.Error, LogCategory.Strategy);
+					}
+					finally
+					{
+						e.Bars.CurrentBar = currentBar;
+						barsInProgress = 0;
+					}
+				}
+		}
+
 		private void OnMarketDataItem(object sender, MarketDataEventArgs e)
 		{
 			if (hadException || !Running)
@@ -556,6 +592,14 @@ namespace VeltaLia.Strategy
 				marketData.MarketDataItem += new MarketDataItemEventHandler(OnMarketDataItem);
 			}
 
+			for (int i = 0; i < _BarsArray.Length; i++)
+				if (_BarsArray[i] != null)
+				{
+					if (CurrentBarArray[i] < 0)
+						CurrentBarArray[i] = _BarsArray[i].Count - 2;
+					_BarsArray[i].Bar += new BarUpdateEventHandler(OnBarsUpdate);
+				}
+
 			lock (Account.Strategies)
 				if (topLevel && !Account.Strategies.Contains(this))
 					Account.Strategies.Add(this);
@@ -584,6 +628,9 @@ namespace VeltaLia.Strategy
 				marketData = null;
 			}
 			DetachExecutionHandler();
+			foreach (Bars bars in _BarsArray)
+				if (bars != null)
+					bars.Bar -= new BarUpdateEventHandler(OnBarsUpdate);
 
 			foreach (StrategyBase strategy in Strategies)
 				if (strategy.InheritRunning)

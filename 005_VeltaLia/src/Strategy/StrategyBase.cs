@@ -40,6 +40,7 @@ namespace VeltaLia.Strategy
 		internal int					barsInProgress;
 		private Period[]				barsPeriods				= new Period[] { new Period(PeriodType.Minute, 1, MarketDataType.Last) };
 		private Parameter				barsPeriodParameter		= new Parameter("BarsPeriod", typeof(int), 1);
+		private bool					calculateOnBarClose		= true;
 		private ColorSeries				candleOutlineColorSeries;
 		internal Gui.Chart.ChartControl	chartControl;
 		internal int[]					CurrentBarArray			= new int[] { -1 };
@@ -440,6 +441,11 @@ namespace VeltaLia.Strategy
 		[XmlIgnore]
 		public IDataSeries High { get { return new DataSeriesHelper(SeriesBars, PriceType.High); } }
 
+		/// <summary>The input indicators get when none is given: Input</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries DefaultInput { get { return Input; } }
+
 		/// <summary>The primary input of the strategy: the closes of the bars in progress</summary>
 		[Browsable(false)]
 		[XmlIgnore]
@@ -599,6 +605,16 @@ namespace VeltaLia.Strategy
 		{
 			get { return aggregated; }
 			set { aggregated = value; }
+		}
+
+		/// <summary>
+		/// In real time, OnBarUpdate is called once a bar closes; otherwise on each update of the
+		/// forming bar.
+		/// </summary>
+		public bool CalculateOnBarClose
+		{
+			get { return calculateOnBarClose; }
+			set { calculateOnBarClose = value; }
 		}
 
 		[Browsable(false)]
