@@ -236,15 +236,15 @@ namespace ActiproSoftware.SyntaxEditor
 
 		public void Indent() { ChangeLines(DocumentModificationType.Indent, line => "\t" + line); }
 		public void Outdent() { ChangeLines(DocumentModificationType.Outdent, line => line.StartsWith("\t") ? line.Substring(1) : line.StartsWith("    ") ? line.Substring(4) : line); }
-		public void CommentLines() { ChangeLines(DocumentModificationType.Comment, line => "//" + line); }
+		public void CommentLines(string prefix) { ChangeLines(DocumentModificationType.Comment, line => prefix + line); }
 
-		public void UncommentLines()
+		public void UncommentLines(string prefix)
 		{
 			ChangeLines(DocumentModificationType.Uncomment, line =>
 			{
 				int i = 0;
 				while (i < line.Length && (line[i] == ' ' || line[i] == '\t')) i++;
-				return line.Length >= i + 2 && line[i] == '/' && line[i + 1] == '/' ? line.Substring(0, i) + line.Substring(i + 2) : line;
+				return string.CompareOrdinal(line, i, prefix, 0, prefix.Length) == 0 ? line.Substring(0, i) + line.Substring(i + prefix.Length) : line;
 			});
 		}
 
@@ -577,13 +577,13 @@ namespace ActiproSoftware.SyntaxEditor
 
 		// ------------------------------------------------ printing
 
-		public void Print()
+		public void Print(bool showDialog)
 		{
 			using (PrintDialog dialog = new PrintDialog())
 			using (PrintDocument doc = CreatePrintDocument())
 			{
 				dialog.Document = doc;
-				if (dialog.ShowDialog(this) == DialogResult.OK) doc.Print();
+				if (!showDialog || dialog.ShowDialog(this) == DialogResult.OK) doc.Print();
 			}
 		}
 

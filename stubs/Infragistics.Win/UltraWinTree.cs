@@ -197,7 +197,7 @@ namespace Infragistics.Win.UltraWinTree
 			Override.Changed += delegate { ApplyStyle(); };
 		}
 
-		public string Key { get { return Name; } }
+		public string Key { get { return Name; } set { Name = value; } }
 		public Override Override { get; private set; }
 		internal UltraTree Tree { get { return TreeView as UltraTree; } }
 		public new TreeNodesCollection Nodes { get { return nodes ?? (nodes = new TreeNodesCollection(null, this, base.Nodes)); } }

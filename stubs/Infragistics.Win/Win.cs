@@ -235,7 +235,12 @@ namespace Infragistics.Win
 		/// <summary>The first context object of the given type, looking at this element and then its parents.</summary>
 		public object GetContext(Type type)
 		{
-			for (UIElement e = this; e != null; e = e.Parent)
+			return GetContext(type, true);
+		}
+
+		public object GetContext(Type type, bool checkParentElementContexts)
+		{
+			for (UIElement e = this; e != null; e = checkParentElementContexts ? e.Parent : null)
 				if (e.context != null && type.IsInstanceOfType(e.context))
 					return e.context;
 			return null;

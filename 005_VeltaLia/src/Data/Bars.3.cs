@@ -334,8 +334,8 @@ namespace VeltaLia.Data
                         var lookupPolicy = License.IsServer
                             ? LookupPolicy.Repository
                             : forceReloadFromProvider
-                                ? LookupPolicy.AlwaysAdapter
-                                : GetBarsFromProvider ? LookupPolicy.RepositoryAndAdapter : LookupPolicy.Repository;
+                                ? LookupPolicy.Provider
+                                : GetBarsFromProvider ? LookupPolicy.Repository | LookupPolicy.Provider : LookupPolicy.Repository;
                         Period requestPeriod = null;
                         // Live and daily-or-longer requests ask for the base series at value 1 so
                         // it can be shared in the pool; intraday history uses the requested

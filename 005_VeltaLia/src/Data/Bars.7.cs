@@ -328,7 +328,7 @@ namespace VeltaLia.Data
 											break;
 										}
 
-										if (editBar.Operation == Operation.Add)
+										if (editBar.Operation == Operation.Insert)
 										{
 											// Important, so we dont catch Add edits again when running through the barsEdits collection for each minute bar of the tickbased histbars
 											if (e.Bars.Period.Id == PeriodType.Minute || e.Bars.Period.Id == PeriodType.Day)
@@ -357,10 +357,10 @@ namespace VeltaLia.Data
 										// We'll need to add a new bar item, since that operation has not been performed before, 
 										// since we are only scanning MinuteBars here to find existing entries. 
 										// But only if it's an add bar - Update and remove of Bar has to be done on an existing bar!
-										if (editBar.Operation == Operation.Add && e.Bars.Period.Id == PeriodType.Tick)
+										if (editBar.Operation == Operation.Insert && e.Bars.Period.Id == PeriodType.Tick)
 										{
 											// Process all insert edits
-											while (editIndex < barsEdits.Count && barsEdits[editIndex].Operation == Operation.Add && barsEdits[editIndex].Time <= time)
+											while (editIndex < barsEdits.Count && barsEdits[editIndex].Operation == Operation.Insert && barsEdits[editIndex].Time <= time)
 											{
 												// These are all tickbased bars, so far an insert edit is only usable for ticks and ranges.
 												AddBarInProcessEventArgs(barsRequest, bars, splitFactor, dividend, offset, barsEdits[editIndex].Open, barsEdits[editIndex].Open, barsEdits[editIndex].Open, barsEdits[editIndex].Open, barsEdits[editIndex].Time, barsEdits[editIndex].Volume, tickSize);  // for ticks apply only open (contained in the new tickBar)

@@ -89,7 +89,7 @@ namespace VeltaLia.Data
 			connection.AccountItems				= new AccountItem[] { AccountItem.BuyingPower, AccountItem.CashValue };
 			connection.Actions					= new OrderAction[] { OrderAction.Buy, OrderAction.BuyToCover, OrderAction.Sell, OrderAction.SellShort };
 			connection.MarketPositions			= new MarketPosition[] { MarketPosition.Flat, MarketPosition.Long, MarketPosition.Short };
-			connection.OrderStates				= new OrderState[] { OrderState.Cancelled, OrderState.Filled, OrderState.Initialized, OrderState.PartFilled, OrderState.PendingChange, OrderState.PendingCancel, OrderState.PendingSubmit, OrderState.PendingReplace, OrderState.Rejected, OrderState.Working };
+			connection.OrderStates				= new OrderState[] { OrderState.Cancelled, OrderState.Filled, OrderState.Initialized, OrderState.PartFilled, OrderState.PendingChange, OrderState.PendingCancel, OrderState.PendingSubmit, OrderState.Accepted, OrderState.Rejected, OrderState.Working };
 			connection.OrderTypes				= new OrderType[] { OrderType.Market, OrderType.Limit, OrderType.Stop, OrderType.StopLimit };
 			connection.TimeInForces				= new TimeInForce[] { TimeInForce.Day, TimeInForce.Gtc, TimeInForce.Gtd }; 
 

@@ -454,7 +454,7 @@ namespace VeltaLia.Data
 			
 			// Only an Add notification carries the requested data; any other operation ends the
 			// export without writing a file.
-			if (e.Operation != Cbi.Operation.Add)
+			if (e.Operation != Cbi.Operation.Insert)
 			{
 				exportTree.Enabled = btnExport.Enabled = panel8.Enabled = true;
 				Gui.Globals.Progress.Terminate();

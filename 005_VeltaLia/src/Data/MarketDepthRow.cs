@@ -66,18 +66,15 @@ namespace VeltaLia.Data
 		}
 
 		/// <summary>
-		/// Volume of all rows
+		/// Volume of the first <paramref name="levels"/> rows
 		/// </summary>
-		public long TotalVolume
+		public long TotalVolume(int levels)
 		{
-			get
-			{
-				long ret = 0;
-				lock (this)
-					foreach (MarketDepthRow row in rows)
-						ret += row.Volume;
-				return ret;
-			}
+			long ret = 0;
+			lock (this)
+				for (int i = 0; i < Math.Min(levels, rows.Count); i++)
+					ret += ((MarketDepthRow) rows[i]).Volume;
+			return ret;
 		}
 	}
 }

@@ -59,7 +59,7 @@ namespace VeltaLia.Data
 				runningAdapters++;
 			}
 
-			connection.AccountItems = new AccountItem[]	{ AccountItem.ExcessIntradayMargin, AccountItem.CashValue };
+			connection.AccountItems = new AccountItem[]	{ AccountItem.ExcessEquity, AccountItem.CashValue };
 			connection.Actions = new OrderAction[]		{ OrderAction.Buy, OrderAction.BuyToCover, OrderAction.Sell, OrderAction.SellShort };
 			connection.Currencies = new Currency[]		{ Currency.Unknown };
 			connection.Exchanges = new Exchange[]		{ Exchange.Default };

@@ -81,7 +81,7 @@ namespace VeltaLia.Data
 			{
 				DateTime barsLastDate = GetTime(this.Count - 1);
 				if(barsLastDate.Date == DateTime.Now.Date)
-					foreach(Connection connection in Globals.Connections.Clone())
+					foreach(Connection connection in (ConnectionCollection) Globals.Connections.Clone())
 						if((connection.PriceStatus == ConnectionStatus.Connected || connection.PriceStatus == ConnectionStatus.ConnectionLost) &&
 							Array.IndexOf(connection.InstrumentTypes, this.Instrument.MasterInstrument.InstrumentType) >= 0 &&
 							Array.IndexOf(connection.Features, Feature.MarketData) >= 0 && connection.MarketDataStreams[this.Instrument].RecordingChartData)

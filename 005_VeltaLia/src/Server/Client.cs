@@ -427,7 +427,7 @@ namespace VeltaLia.Server
                                 lastRequestId = -1;
                                 mergeOffset = 0;
                                 if (TestMode || bo == null) continue;
-                                BarUpdateEventArgs bu = new BarUpdateEventArgs(Gui.Globals.Progress.Aborted ? ErrorCode.Aborted : ErrorCode.NoError, Gui.Globals.Progress.Aborted ? "Aborted by user" : string.Empty, Operation.Insert, bo, 0, bo.Count - 1);
+                                BarUpdateEventArgs bu = new BarUpdateEventArgs(Gui.Globals.Progress.Aborted ? ErrorCode.UserAbort : ErrorCode.NoError, Gui.Globals.Progress.Aborted ? "Aborted by user" : string.Empty, Operation.Insert, bo, 0, bo.Count - 1);
                                 Bars.ProcessEventArgs(bu);
                                 Gui.Globals.Progress.Terminate();
                             }
@@ -670,7 +670,7 @@ namespace VeltaLia.Server
 					}
 
 					ArrayList keys = new ArrayList();
-					if(bars.Instrument.MasterInstrument.InstrumentType == Cbi.InstrumentType.Futures && bars.Instrument.Expiry == Globals.ContinousContractExpiry)
+					if(bars.Instrument.MasterInstrument.InstrumentType == Cbi.InstrumentType.Future && bars.Instrument.Expiry == Globals.ContinousContractExpiry)
 					{
 						DateTime rollOverDate = toTime;
 						DateTime lastRollOverDate = Globals.MinDate;

@@ -828,7 +828,7 @@ namespace VeltaLia.Server
 									 || currentAccount.Connection.Options.Provider == Provider.Provider6
 									 || currentAccount.Connection.Options.Provider == Provider.Provider10
 									 || currentAccount.Connection.Options.Provider == Provider.Provider21
-									 	? TimeInForce.ServerSide : TimeInForce.ClientSide,
+									 	? TimeInForce.Gtc : TimeInForce.Day,
 									(int) Math.Max(1, quantityOrder * quantityMult),
 									limitPrice,
 									stopPrice,
@@ -933,7 +933,7 @@ namespace VeltaLia.Server
 							 || currentAccount.Connection.Options.Provider == Provider.Provider6
 							 || currentAccount.Connection.Options.Provider == Provider.Provider10
 							 || currentAccount.Connection.Options.Provider == Provider.Provider21
-							 	? TimeInForce.ServerSide : TimeInForce.ClientSide,
+							 	? TimeInForce.Gtc : TimeInForce.Day,
 							(int) Math.Max(1, quantityOrder * quantityMult),
 							limitPrice,
 							stopPrice,
