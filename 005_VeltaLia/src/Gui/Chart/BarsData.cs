@@ -14,6 +14,7 @@ namespace VeltaLia.Gui.Chart
 	/// price marker) and its place among the chart's series. Saved with a chart or template
 	/// through its public properties.
 	/// </summary>
+	[TypeConverter(typeof(BarsDataConverter))]
 	public class BarsData : ICloneable, IDisposable
 	{
 		#region Variables
@@ -66,7 +67,8 @@ namespace VeltaLia.Gui.Chart
 		[XmlIgnore]
 		public string InstrumentFullName { get { return instrument; } }
 
-		[Browsable(false)]
+		[Category("Data")]
+		[Gui.Design.DisplayName("Period")]
 		public Period Period
 		{
 			get { return period; }
@@ -74,6 +76,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Data")]
+		[Gui.Design.DisplayName("Range type")]
 		public RangeType RangeType
 		{
 			get { return rangeType; }
@@ -81,6 +84,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Data")]
+		[Gui.Design.DisplayName("Bars back")]
 		public int BarsBack
 		{
 			get { return barsBack; }
@@ -88,6 +92,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Data")]
+		[Gui.Design.DisplayName("Days back")]
 		public int DaysBack
 		{
 			get { return daysBack; }
@@ -95,6 +100,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Data")]
+		[Gui.Design.DisplayName("From")]
 		public DateTime From
 		{
 			get { return from; }
@@ -102,6 +108,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Data")]
+		[Gui.Design.DisplayName("To")]
 		public DateTime To
 		{
 			get { return to; }
@@ -118,6 +125,7 @@ namespace VeltaLia.Gui.Chart
 
 		[Category("Data")]
 		[TypeConverter(typeof(SessionDataConverter))]
+		[Gui.Design.DisplayName("Session data")]
 		public string SessionData
 		{
 			get { return sessionData; }
@@ -127,14 +135,17 @@ namespace VeltaLia.Gui.Chart
 
 		#region Where and how it is drawn
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Auto scale")]
 		public bool AutoScale
 		{
 			get { return autoScale; }
 			set { autoScale = value; }
 		}
 
-		[Browsable(false)]
+		[Category("Chart style")]
 		[XmlIgnore]
+		[TypeConverter(typeof(ExpandableObjectConverter))]
+		[Gui.Design.DisplayName("Chart style")]
 		public ChartStyle ChartStyle
 		{
 			get { return chartStyle; }
@@ -153,6 +164,7 @@ namespace VeltaLia.Gui.Chart
 		[Category("Chart style")]
 		[TypeConverter(typeof(ChartStyleTypeConverter))]
 		[XmlIgnore]
+		[Gui.Design.DisplayName("Chart style type")]
 		public ChartStyleType ChartStyleType
 		{
 			get { return chartStyle.ChartStyleType; }
@@ -174,6 +186,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Display in data box")]
 		public bool DisplayInDataBox
 		{
 			get { return displayInDataBox; }
@@ -188,6 +201,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Label")]
 		public string Label
 		{
 			get { return label; }
@@ -196,6 +210,7 @@ namespace VeltaLia.Gui.Chart
 
 		[Category("Visual")]
 		[XmlIgnore]
+		[Gui.Design.DisplayName("Long execution color")]
 		public Color LongExecutionColor
 		{
 			get { return longExecutionBrush.Color; }
@@ -211,6 +226,7 @@ namespace VeltaLia.Gui.Chart
 
 		[Category("Visual")]
 		[XmlIgnore]
+		[Gui.Design.DisplayName("Short execution color")]
 		public Color ShortExecutionColor
 		{
 			get { return shortExecutionBrush.Color; }
@@ -225,6 +241,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Paint price marker")]
 		public bool PaintPriceMarker
 		{
 			get { return paintPriceMarker; }
@@ -233,6 +250,7 @@ namespace VeltaLia.Gui.Chart
 
 		[Category("Visual")]
 		[XmlIgnore]
+		[Gui.Design.DisplayName("Price marker color")]
 		public Color PriceMarkerColor
 		{
 			get { return priceMarkerBrush.Color; }
@@ -246,7 +264,9 @@ namespace VeltaLia.Gui.Chart
 			set { priceMarkerBrush.Color = SerializableColor.FromString(value); }
 		}
 
-		[Browsable(false)]
+		[Category("Visual")]
+		[TypeConverter(typeof(BarsPanelConverter))]
+		[Gui.Design.DisplayName("Panel")]
 		public int Panel
 		{
 			get { return panel; }
@@ -254,6 +274,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Plot executions")]
 		public ChartExecutionStyle PlotExecutions
 		{
 			get { return plotExecutions; }
@@ -261,6 +282,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Plot session breaks")]
 		public bool PlotSessionBreaks
 		{
 			get { return plotSessionBreaks; }
@@ -271,6 +293,7 @@ namespace VeltaLia.Gui.Chart
 		[XmlIgnore]
 		[Editor(typeof(PenEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[TypeConverter(typeof(PenConverter))]
+		[Gui.Design.DisplayName("Position pen loser")]
 		public Pen PositionPenLoser
 		{
 			get { return positionPenLoser; }
@@ -288,6 +311,7 @@ namespace VeltaLia.Gui.Chart
 		[XmlIgnore]
 		[Editor(typeof(PenEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[TypeConverter(typeof(PenConverter))]
+		[Gui.Design.DisplayName("Position pen winner")]
 		public Pen PositionPenWinner
 		{
 			get { return positionPenWinner; }
@@ -302,6 +326,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Scale justification")]
 		public ScaleJustification ScaleJustification
 		{
 			get { return scaleJustification; }
@@ -312,6 +337,7 @@ namespace VeltaLia.Gui.Chart
 		[XmlIgnore]
 		[Editor(typeof(PenEditor), typeof(System.Drawing.Design.UITypeEditor))]
 		[TypeConverter(typeof(PenConverter))]
+		[Gui.Design.DisplayName("Session break pen")]
 		public Pen SessionBreakPen
 		{
 			get { return sessionBreakPen; }
@@ -326,6 +352,7 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		[Category("Visual")]
+		[Gui.Design.DisplayName("Show global draw objects")]
 		public bool ShowGlobalDrawObjects
 		{
 			get { return showGlobalDrawObjects; }

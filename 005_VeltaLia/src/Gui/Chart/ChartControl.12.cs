@@ -214,9 +214,9 @@ namespace VeltaLia.Gui.Chart
 			// Days ranges load a count of bars back from To. Other range types load the explicit
 			// From to To span.
 			if (barsData.RangeType == RangeType.Days)
-				bars = Bars.GetBarsAgo(instrument, barsData.Period, barsData.BarsBack, barsData.To, VeltaLia.Data.Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted, false);
+				bars = VeltaLia.Data.Bars.GetBarsAgo(instrument, barsData.Period, barsData.BarsBack, barsData.To, VeltaLia.Data.Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted, false);
 			else
-				bars = Bars.GetBars(instrument, barsData.Period, barsData.From, barsData.To, VeltaLia.Data.Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted);
+				bars = VeltaLia.Data.Bars.GetBars(instrument, barsData.Period, barsData.From, barsData.To, VeltaLia.Data.Bars.GetSession(instrument, barsData.SessionData), splitAdjusted, dividendAdjusted);
 
 			// Carries the request key and the prepared settings over to the freshly loaded series.
 			bars.clientBarsRequestKey = barsKey;
@@ -301,7 +301,7 @@ namespace VeltaLia.Gui.Chart
 			ChartObject changedChart = e.ChartObject;
 			ChartObject changedChartsOwner = e.ChartObject.globalObject;
 			
-			if (e.ChangedAction == ChangedAction.Drawn)
+			if (e.ChangedAction == ChangedAction.Added)
 			{
 				ArrayList validBars = new ArrayList();
 				foreach (Bars b in BarsArray)

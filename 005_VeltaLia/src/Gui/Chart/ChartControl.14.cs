@@ -210,7 +210,7 @@ namespace VeltaLia.Gui.Chart
 				{
 					Period newPeriod;
 					if (periodValue != 0 && periodType != bars.Period.Id)
-						newPeriod = BarsType.GetInstance(periodType).Period;
+						newPeriod = BarsType.GetInstance(new Period(periodType, periodValue, bars.Period.MarketDataType)).Period;
 					else
 						newPeriod = (Period) bars.Period.Clone();
 

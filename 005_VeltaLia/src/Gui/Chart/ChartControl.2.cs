@@ -474,7 +474,7 @@ namespace VeltaLia.Gui.Chart
 			
 			foreach (Bars bs in BarsArray)
 			{
-				ChartObject[] list = GetGlobalChartObjects(bs.Instrument.FullName);
+				ChartObjectCollection list = GetGlobalChartObjects(bs.Instrument.FullName);
 
 				foreach (ChartObject o in list)
 				{

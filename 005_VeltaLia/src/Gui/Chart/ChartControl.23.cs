@@ -173,7 +173,7 @@ namespace VeltaLia.Gui.Chart
 		/// </summary>
 		internal static void SaveGlobalChartObjects()
 		{
-			string[] instruments = GetChartObjectInstruments();
+			string[] instruments = (string[]) GetChartObjectInstruments().ToArray(typeof(string));
 			foreach (string ins in instruments)
 			{
 				ChartObjectCollection gChartObjects = GetGlobalChartObjects(ins);

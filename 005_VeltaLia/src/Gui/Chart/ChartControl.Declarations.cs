@@ -254,7 +254,7 @@ namespace VeltaLia.Gui.Chart
 		internal ColorSeries[] saColorSeries;
 		internal int saveBarsCount;
 		internal double saveBarSpace;
-		internal int saveBarSpaceInternXAxis;
+		internal double saveBarSpaceInternXAxis;
 		internal int saveCanvasPixel;
 		internal bool saveEquidistantBars;
 		internal bool saveFormTopMost;

@@ -341,7 +341,7 @@ namespace VeltaLia.Gui.Chart
 			drawnByScript = null;
 		}
 
-		protected static double Distance(Point p1, Point p2)
+		protected double Distance(Point p1, Point p2)
 		{
 			// This is the Euclidean pixel distance. For example, (0,0) and (3,4) give 5. The
 			// product is done in int, so very large coordinates can overflow before the square

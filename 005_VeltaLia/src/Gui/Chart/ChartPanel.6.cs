@@ -480,7 +480,7 @@ namespace VeltaLia.Gui.Chart
 	                                                DateTime time = indicator.BarsArray[0].GetTimeEnd(barClose);
 	                                                // A plot without a name falls back to the
 	                                                // indicator's name.
-	                                                string plotName = indicator.Plots[k].Name.Length > 0 ? indicator.Plots[k].Name : series.indicator.Name;
+	                                                string plotName = indicator.Plots[k].Name.Length > 0 ? indicator.Plots[k].Name : series.Indicator.Name;
 
 												PeriodType periodType = minPeriod.Id;
 

@@ -853,11 +853,11 @@ namespace VeltaLia.Gui.Chart
 			Point end    = new Point(endX,		panel.GetYByValue(EndY, ScaleJustification));
 			Point target = new Point(x, y);
 
-			double distanceFromStartToMiddle		= ChartObject.Distance(start, middle);
-			double distanceFromMiddleToEnd			= ChartObject.Distance(middle, end);
-			double distanceFromTargetToStart		= ChartObject.Distance(target, start);
-			double distanceFromTargetToMiddle		= ChartObject.Distance(target, middle);
-			double distanceFromTargetToEnd			= ChartObject.Distance(target, end);
+			double distanceFromStartToMiddle		= Distance(start, middle);
+			double distanceFromMiddleToEnd			= Distance(middle, end);
+			double distanceFromTargetToStart		= Distance(target, start);
+			double distanceFromTargetToMiddle		= Distance(target, middle);
+			double distanceFromTargetToEnd			= Distance(target, end);
 
 			// if the distance between the anchors is greater than the selection cursor area
 			// and the cursor is within the selection area to the anchor, then move that anchor

@@ -1507,7 +1507,7 @@ namespace VeltaLia.Gui.Chart
 
 			// A strategy whose connection went uninitialized is dropped so its stale position is
 			// not shown.
-			if (Strategy != null && Strategy.Account != null && Strategy.Account.Connection.Status == ConnectionStatus.Uninitialized)
+			if (Strategy != null && Strategy.Account != null && Strategy.Account.Connection.Status == ConnectionStatus.Disconnected)
 				Strategy = null;
 
 			lblProfitLoss.BackColor = Color.Black;
