@@ -1,0 +1,152 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using VeltaLia.Cbi;
+
+namespace VeltaLia.Gui.Chart
+{
+	/// <summary>
+	/// The properties dialog of a drawing tool: the tool's settings (pens, anchors, text,
+	/// locking, scaling) in a property grid, changed on the drawn object as they are edited; the
+	/// chart repaints when it closes, and a tool attached to an instrument is passed on to the
+	/// instrument's other charts.
+	/// </summary>
+	public class DrawingToolProperties : Form
+	{
+		private ChartControl	chartControl;
+		private ChartObject		chartObject;
+		private PropertyGrid	grdProperties;
+		private Button			btnOk;
+		protected int			panelIdx;
+
+		public DrawingToolProperties(ChartControl chartControl, int panelIdx, string name)
+		{
+			this.chartControl	= chartControl;
+			this.panelIdx		= panelIdx;
+			grdProperties		= new PropertyGrid();
+			btnOk				= new Button();
+			SuspendLayout();
+
+			grdProperties.Location		= new Point(8, 8);
+			grdProperties.Size			= new Size(344, 340);
+			grdProperties.Anchor		= AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			grdProperties.ToolbarVisible = false;
+			btnOk.Text					= "OK";
+			btnOk.DialogResult			= DialogResult.OK;
+			btnOk.Location				= new Point(277, 356);
+			btnOk.Anchor				= AnchorStyles.Bottom | AnchorStyles.Right;
+			Controls.AddRange(new Control[] { grdProperties, btnOk });
+
+			AcceptButton		= btnOk;
+			CancelButton		= btnOk;
+			ClientSize			= new Size(360, 388);
+			MinimizeBox			= false;
+			ShowInTaskbar		= false;
+			StartPosition		= FormStartPosition.CenterParent;
+			Text				= (name == null || name.Length == 0 ? "Drawing Object" : name) + " Properties";
+			ResumeLayout(false);
+		}
+
+		internal ChartControl ChartControl
+		{
+			get { return chartControl; }
+			set { chartControl = value; }
+		}
+
+		protected ChartObject ChartObject
+		{
+			get { return chartObject; }
+			set
+			{
+				chartObject = value;
+				grdProperties.SelectedObject = value;
+			}
+		}
+
+		protected override void OnClosed(EventArgs e)
+		{
+			if (chartObject != null && ChartControl.IsChartObjectOnInstrument(chartObject) && chartObject.AttachedTo is Instrument
+				&& ChartControl.globalChartObjectChangedEventHandler != null)
+				ChartControl.globalChartObjectChangedEventHandler(chartControl, new GlobalChartObjectChangedEventArgs((Instrument) chartObject.AttachedTo, chartObject, ChangedAction.Moved));
+			chartControl.Arrange();
+			base.OnClosed(e);
+		}
+	}
+
+	public class ChartLineProperties : DrawingToolProperties
+	{
+		public ChartLineProperties(ChartControl chartControl, int panelIdx, string name) : base(chartControl, panelIdx, name) {}
+
+		internal ChartLine ChartLine
+		{
+			get { return (ChartLine) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+
+	public class ChartRulerProperties : DrawingToolProperties
+	{
+		public ChartRulerProperties(ChartControl chartControl, int panelIdx, string name) : base(chartControl, panelIdx, name) {}
+
+		internal ChartRuler ChartRuler
+		{
+			get { return (ChartRuler) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+
+	public class ChartMarkerProperties : DrawingToolProperties
+	{
+		public ChartMarkerProperties(ChartControl chartControl, int panelIdx, string name) : base(chartControl, panelIdx, name) {}
+
+		internal ChartMarker ChartMarker
+		{
+			get { return (ChartMarker) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+
+	public class ChartShapeProperties : DrawingToolProperties
+	{
+		public ChartShapeProperties(ChartControl chartControl, int panelIdx, string name) : base(chartControl, panelIdx, name) {}
+
+		internal ChartShape ChartShape
+		{
+			get { return (ChartShape) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+
+	public class ChartTextProperties : DrawingToolProperties
+	{
+		public ChartTextProperties(ChartControl chartControl, int panelIdx) : base(chartControl, panelIdx, "Text") {}
+
+		internal ChartText ChartText
+		{
+			get { return (ChartText) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+
+	public class ChartTrendChannelProperties : DrawingToolProperties
+	{
+		public ChartTrendChannelProperties(ChartControl chartControl, int panelIdx) : base(chartControl, panelIdx, "Trend Channel") {}
+
+		internal ChartTrendChannel ChartTrendChannel
+		{
+			get { return (ChartTrendChannel) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+
+	public class RegressionChannelProperties : DrawingToolProperties
+	{
+		public RegressionChannelProperties(ChartControl chartControl, int panelIdx) : base(chartControl, panelIdx, "Regression Channel") {}
+
+		internal RegressionChannel RegressionChannel
+		{
+			get { return (RegressionChannel) ChartObject; }
+			set { ChartObject = value; }
+		}
+	}
+}
