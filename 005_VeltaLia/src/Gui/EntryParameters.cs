@@ -48,8 +48,7 @@ namespace VeltaLia.Gui
 
 		protected override void Dispose(bool disposing)
 		{
-			Cbi.Globals.Connections.ConnectionStatus	-= new ConnectionStatusEventHandler(OnConnectionStatus);
-			StrategyBase.StatusChanged					-= new StatusChangedEventHandler(OnStrategyStatus);
+			Close();
 			if (disposing && components != null)
 				components.Dispose();
 			base.Dispose(disposing);
@@ -288,6 +287,18 @@ namespace VeltaLia.Gui
 
 			Cbi.Globals.Connections.ConnectionStatus	+= new ConnectionStatusEventHandler(OnConnectionStatus);
 			StrategyBase.StatusChanged					+= new StatusChangedEventHandler(OnStrategyStatus);
+		}
+
+		/// <summary>
+		/// Stops following connections and strategies, when the owner window closes.
+		/// </summary>
+		public void Close()
+		{
+			Cbi.Globals.Connections.ConnectionStatus	-= new ConnectionStatusEventHandler(OnConnectionStatus);
+			StrategyBase.StatusChanged					-= new StatusChangedEventHandler(OnStrategyStatus);
+			lock (Cbi.Globals.Connections)
+				foreach (Connection connection in Cbi.Globals.Connections)
+					connection.Accounts.Account -= new AccountEventHandler(OnAccount);
 		}
 
 		/// <summary>
