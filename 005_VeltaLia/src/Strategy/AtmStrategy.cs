@@ -176,6 +176,25 @@ namespace VeltaLia.Strategy
 				}
 		}
 
+		/// <summary>
+		/// Moves the working stops to the average entry price, where that protects more than they do.
+		/// </summary>
+		public void Breakeven()
+		{
+			if (Position.MarketPosition == MarketPosition.Flat)
+				return;
+			double breakeven = Instrument.MasterInstrument.Round2TickSize(Position.AvgPrice);
+			int direction = Position.MarketPosition == MarketPosition.Long ? 1 : -1;
+			foreach (Order order in ExitOrders)
+				if ((IsStop(order) || IsSimStop(order)) && !order.TerminatedState && direction * (breakeven - order.StopPrice) > 0)
+				{
+					if (order.OrderType == OrderType.StopLimit)
+						order.LimitPrice = breakeven;
+					order.StopPrice = breakeven;
+					order.Change();
+				}
+		}
+
 		private void ChangeQuantity(OrderCollection orders, int delta)
 		{
 			foreach (Order order in orders)

@@ -26,6 +26,7 @@ namespace VeltaLia.Strategy
 		internal Bars[]					_BarsArray				= new Bars[] { null };
 		private bool					afterSimAccountResetImpl;
 		private bool					aggregated;
+		private bool					allowRemovalOfDrawObjects;
 		internal Execution				allExecutions;
 		private Execution				allExecutionsLast;
 		internal Order					allOrders;
@@ -538,6 +539,16 @@ namespace VeltaLia.Strategy
 		#endregion
 
 		#region Chart
+		/// <summary>
+		/// The user may delete the strategy's drawings from the chart.
+		/// </summary>
+		[Browsable(false)]
+		public bool AllowRemovalOfDrawObjects
+		{
+			get { return allowRemovalOfDrawObjects; }
+			set { allowRemovalOfDrawObjects = value; }
+		}
+
 		[Browsable(false)]
 		[XmlIgnore]
 		public ColorSeries BackColorAllSeries { get { return backColorAllSeries; } set { backColorAllSeries = value; } }
@@ -578,6 +589,73 @@ namespace VeltaLia.Strategy
 		[Browsable(false)]
 		[XmlIgnore]
 		public IndicatorCollection Indicators { get { return indicators; } }
+
+		/// <summary>
+		/// Draws (or moves) the extended line of the tag: placed by bars ago when the times are
+		/// Globals.MinDate, by time otherwise.
+		/// </summary>
+		private Gui.Chart.IExtendedLine DrawExtendedLine(string tag, bool autoScale, DateTime startTime, int startBarsAgo, double startY,
+			DateTime endTime, int endBarsAgo, double endY, System.Drawing.Color color, System.Drawing.Drawing2D.DashStyle dashStyle, int width)
+		{
+			if (InInitialize)
+				throw new Exception("'DrawExtendedLine' method can't be called from within 'Initialize' method");
+			if (chartControl == null)
+				return null;
+
+			Gui.Chart.ChartExtendedLine line = tag2ChartObject[tag] as Gui.Chart.ChartExtendedLine;
+			if (line == null)
+			{
+				if (tag2ChartObject[tag] != null)
+					RemoveDrawObject((Gui.Chart.ChartObject) tag2ChartObject[tag]);
+				line = startTime == Cbi.Globals.MinDate
+					? new Gui.Chart.ChartExtendedLine(BarsArray[0].Panel, autoScale, new System.Drawing.Pen(color, width), CurrentBarArray[0] - startBarsAgo, startY, CurrentBarArray[0] - endBarsAgo, endY)
+					: new Gui.Chart.ChartExtendedLine(BarsArray[0].Panel, autoScale, new System.Drawing.Pen(color, width), startTime, startY, endTime, endY);
+				tag2ChartObject.Add(tag, line);
+				lock (chartControl.ChartObjects)
+					chartControl.ChartObjects.Add(line);
+			}
+			else
+			{
+				line.Pen.Color	= color;
+				line.Pen.Width	= width;
+				line.Y			= startY;
+				line.EndY		= endY;
+				if (startTime == Cbi.Globals.MinDate)
+				{
+					line.StartBar	= CurrentBarArray[0] - startBarsAgo;
+					line.EndBar		= CurrentBarArray[0] - endBarsAgo;
+				}
+				else
+				{
+					line.Time		= startTime;
+					line.EndTime	= endTime;
+				}
+			}
+			line.Pen.DashStyle	= dashStyle;
+			line.AutoScale		= autoScale;
+			line.CreatedOnBar	= CurrentBarArray[0];
+			line.CreatedOnTime	= BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
+			line.ZOrder			= line.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+			line.drawnByScript	= this;
+			line.Locked			= true;
+			line.Tag			= tag;
+			line.Persist		= false;
+			return line;
+		}
+
+		/// <summary>
+		/// Removes a drawing of the strategy from its tags and from the chart.
+		/// </summary>
+		public void RemoveDrawObject(Gui.Chart.ChartObject chartObject)
+		{
+			foreach (DictionaryEntry entry in new Hashtable(tag2ChartObject))
+				if (entry.Value == chartObject)
+					tag2ChartObject.Remove(entry.Key);
+			if (chartControl != null)
+				lock (chartControl.ChartObjects)
+					if (chartControl.ChartObjects.Contains(chartObject))
+						chartControl.ChartObjects.Remove(chartObject);
+		}
 
 		/// <summary>
 		/// Puts a non-overlay indicator on its own new panel below the panels the others use.
