@@ -191,7 +191,7 @@ namespace VeltaLia.Gui.Chart
 		internal ArrayList barsArrayInstruments;
 		internal int barsArrayLength;
 		internal int barSeriesOnChartBeforeLoad;
-		internal Period barsMinPeriod;
+		internal Bars barsMinPeriod;
 		internal int barsPainted;
 		internal bool barsReloadInProgress;
 		internal bool canvasPanning;
@@ -254,7 +254,7 @@ namespace VeltaLia.Gui.Chart
 		internal ColorSeries[] saColorSeries;
 		internal int saveBarsCount;
 		internal double saveBarSpace;
-		internal int saveBarSpaceInternXAxis;
+		internal double saveBarSpaceInternXAxis;
 		internal int saveCanvasPixel;
 		internal bool saveEquidistantBars;
 		internal bool saveFormTopMost;

@@ -9,7 +9,6 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.DrawingTool;
 using VeltaLia.Indicator;
 #endregion
 
@@ -481,7 +480,7 @@ namespace VeltaLia.Gui.Chart
 	                                                DateTime time = indicator.BarsArray[0].GetTimeEnd(barClose);
 	                                                // A plot without a name falls back to the
 	                                                // indicator's name.
-	                                                string plotName = indicator.Plots[k].Name.Length > 0 ? indicator.Plots[k].Name : series.indicator.Name;
+	                                                string plotName = indicator.Plots[k].Name.Length > 0 ? indicator.Plots[k].Name : series.Indicator.Name;
 
 												PeriodType periodType = minPeriod.Id;
 

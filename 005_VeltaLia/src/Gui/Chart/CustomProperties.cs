@@ -7,6 +7,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Design;
 using VeltaLia.Indicator;
+using License = VeltaLia.Cbi.License;
 using DisplayNameAttribute = VeltaLia.Gui.Design.DisplayNameAttribute;
 #endregion
 
@@ -34,9 +35,9 @@ namespace VeltaLia.Gui.Chart
 
 			foreach (PropertyDescriptor descriptor1 in base.GetProperties(context, component, attrs))
 			{
-				if (descriptor1.Name == "DaysBack" && barsData.RangeType != Cbi.RangeType.Days) continue;
+				if (descriptor1.Name == "DaysBack" && barsData.RangeType != RangeType.Days) continue;
 				
-				if (descriptor1.Name == "BarsBack" && barsData.RangeType != Cbi.RangeType.Bars) continue;
+				if (descriptor1.Name == "BarsBack" && barsData.RangeType != RangeType.Bars) continue;
 				
 				if (descriptor1.Name == "From" && barsData.RangeType != RangeType.CustomRange) continue;
 				
@@ -214,7 +215,7 @@ namespace VeltaLia.Gui.Chart
 					continue;
 				}
 
-				if (chart.YAxisRangeTypeLeft != YAxisRangeType.Auto)
+				if (chart.YAxisRangeTypeLeft != YAxisRangeType.Automatic)
 				{
 					if (descriptor.Name == "FixedPanelMaxLeft" || descriptor.Name == "FixedPanelMinLeft")
 					{
@@ -222,13 +223,13 @@ namespace VeltaLia.Gui.Chart
 					}
 				}
 				
-				if (chart.YAxisRangeTypeOverlay != YAxisRangeType.Auto)
+				if (chart.YAxisRangeTypeOverlay != YAxisRangeType.Automatic)
 				{
 					if (descriptor.Name == "FixedPanelMaxOverlay" || descriptor.Name == "FixedPanelMinOverlay")
 						continue;
 				}
 				
-				if (chart.YAxisRangeTypeRight != YAxisRangeType.Auto)
+				if (chart.YAxisRangeTypeRight != YAxisRangeType.Automatic)
 				{
 					if (descriptor.Name == "FixedPanelMaxRight" || descriptor.Name == "FixedPanelMinRight")
 						continue;
