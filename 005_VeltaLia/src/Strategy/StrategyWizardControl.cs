@@ -22,6 +22,7 @@ namespace VeltaLia.Strategy
 		private bool				enabledNumericsOnly;
 		private Hashtable			inputParameters		= new Hashtable();
 		private bool				plotOnChartEnabled	= true;
+		private bool				valuesOnly;
 		private PropertyGrid		grdProperties;
 		private Splitter			splitter;
 		private TreeView			trvItems;
@@ -103,6 +104,15 @@ namespace VeltaLia.Strategy
 		}
 
 		public TreeView TreeView { get { return trvItems; } }
+
+		/// <summary>
+		/// Offer plain values only: numbers, user inputs and variables, no series.
+		/// </summary>
+		internal bool ValuesOnly
+		{
+			get { return valuesOnly; }
+			set { valuesOnly = value; Fill(); }
+		}
 
 		/// <summary>
 		/// A "Numeric value" item of the value given.
@@ -204,6 +214,9 @@ namespace VeltaLia.Strategy
 			if (strategyType == null)
 				strategyType = typeof(StrategyBase);
 
+			if (valuesOnly)
+				strategyType = typeof(object);
+
 			TreeNode indicators = new TreeNode("Indicators");
 			SortedList sorted = new SortedList();
 			foreach (MethodInfo method in strategyType.GetMethods(BindingFlags.Public | BindingFlags.Instance))
@@ -228,7 +241,8 @@ namespace VeltaLia.Strategy
 				if (property != null)
 					priceData.Nodes.Add(NewNode(name, property));
 			}
-			trvItems.Nodes.Add(priceData);
+			if (priceData.Nodes.Count > 0)
+				trvItems.Nodes.Add(priceData);
 
 			if (!enabledDataSeriesOnly)
 			{
