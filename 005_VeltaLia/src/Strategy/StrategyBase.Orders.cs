@@ -375,8 +375,18 @@ namespace VeltaLia.Strategy
 		public void RunBackTest()
 		{
 			SetUp();
-			if (hadException || _BarsArray[0] == null)
+			if (hadException)
 				return;
+			try
+			{
+				LoadBars();
+			}
+			catch (Exception ex)
+			{
+				hadException = true;
+				LogAndPrint("Unable to load the bars of strategy '" + Name + "': " + ex.Message, LogLevel.Error, LogCategory.Strategy);
+				return;
+			}
 
 			historical = true;
 			lifeTime = LifeTimeStatus.Initialized;

@@ -25,6 +25,7 @@ namespace VeltaLia.Strategy
 		#region Variables
 		internal Bars[]					_BarsArray				= new Bars[] { null };
 		private bool					afterSimAccountResetImpl;
+		private int						addedSeries;
 		private bool					aggregated;
 		private bool					allowRemovalOfDrawObjects;
 		internal Execution				allExecutions;
@@ -236,6 +237,11 @@ namespace VeltaLia.Strategy
 			if (instrument == null)
 				throw new ArgumentException("Instrument '" + instrumentName + "' is not supported");
 
+			// A clone or a restored strategy has its series already: Initialize adding them again
+			// finds them in place.
+			if (++addedSeries < Instruments.Length)
+				return;
+
 			int count = Instruments.Length;
 			Instrument[] instruments = new Instrument[count + 1];
 			Array.Copy(Instruments, instruments, count);
@@ -397,11 +403,33 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
-		/// Sets the bars the strategy runs on, one per series; null drops them.
+		/// Loads the bars of each series for the backtest range, unless they are set already.
+		/// </summary>
+		internal void LoadBars()
+		{
+			if (_BarsArray[0] != null && _BarsArray.Length == Instruments.Length)
+				return;
+			Bars[] barsArray = new Bars[Instruments.Length];
+			for (int i = 0; i < barsArray.Length; i++)
+			{
+				if (i < _BarsArray.Length && _BarsArray[i] != null)
+					barsArray[i] = _BarsArray[i];
+				else if (Instruments[i] != null && barsPeriods[i] != null)
+					barsArray[i] = Bars.GetBars(Instruments[i], barsPeriods[i], backTestFrom, backTestTo, GetSession(Instruments[i]), Bars.SplitAdjust, Bars.DividendAdjust);
+				if (barsArray[i] == null)
+					throw new InvalidOperationException("No bars for " + (Instruments[i] == null ? "(no instrument)" : Instruments[i].FullName) + " " + barsPeriods[i]);
+			}
+			SetInput(barsArray);
+		}
+
+		/// <summary>
+		/// Sets the bars the strategy runs on, one per series. Null keeps the bars and only starts
+		/// their processing over.
 		/// </summary>
 		public void SetInput(Bars[] barsArray)
 		{
-			_BarsArray			= barsArray == null || barsArray.Length == 0 ? new Bars[] { null } : barsArray;
+			if (barsArray != null)
+				_BarsArray		= barsArray.Length == 0 ? new Bars[] { null } : barsArray;
 			CurrentBarArray		= new int[_BarsArray.Length];
 			for (int i = 0; i < CurrentBarArray.Length; i++)
 				CurrentBarArray[i] = -1;
@@ -1179,6 +1207,7 @@ namespace VeltaLia.Strategy
 				setup = true;
 			}
 			inInitialize = true;
+			addedSeries = 0;
 			try
 			{
 				Initialize();
@@ -1192,6 +1221,18 @@ namespace VeltaLia.Strategy
 			{
 				inInitialize = false;
 			}
+
+			// The optimizer reads the bars of its template before running the clones.
+			if (!hadException && requiresBars && backTestMode != BackTestMode.BackTest)
+				try
+				{
+					LoadBars();
+				}
+				catch (Exception ex)
+				{
+					hadException = true;
+					LogAndPrint("Unable to load the bars of strategy '" + Name + "': " + ex.Message, LogLevel.Error, LogCategory.Strategy);
+				}
 		}
 
 		public override string ToString()
