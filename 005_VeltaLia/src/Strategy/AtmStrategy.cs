@@ -31,6 +31,29 @@ namespace VeltaLia.Strategy
 		public AtmStrategy()
 		{
 			RequiresBars = false;
+			Orders.InsertComplete += new CollectionEventHandler(OnOrderInserted);
+		}
+
+		/// <summary>
+		/// An entry order added while the strategy runs is sent at once.
+		/// </summary>
+		private void OnOrderInserted(object sender, CollectionEventArgs e)
+		{
+			Order order = (Order) e.Value;
+			if (Running && IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
+				order.Submit();
+		}
+
+		/// <summary>
+		/// Sends the entry orders the strategy was started with (those held as submit-if-touched
+		/// wait for their trigger).
+		/// </summary>
+		protected override void Initialize()
+		{
+			lock (Orders)
+				foreach (Order order in (OrderCollection) Orders.Clone())
+					if (IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
+						order.Submit();
 		}
 
 		#region Order names

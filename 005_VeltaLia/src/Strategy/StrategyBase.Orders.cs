@@ -586,6 +586,10 @@ namespace VeltaLia.Strategy
 			if (Account == null)
 				throw new InvalidOperationException("Strategy '" + Name + "' has no account");
 
+			// Order helpers get their instrument from the orders they are given.
+			if (Instruments[0] == null && Orders.Count > 0)
+				Instrument = Orders[0].Instrument;
+
 			SetUp();
 			strategyData.Running	= true;
 			strategyData.StartedAt	= DateTime.Now;
