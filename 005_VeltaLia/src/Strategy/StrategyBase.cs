@@ -290,7 +290,6 @@ namespace VeltaLia.Strategy
 		}
 
 		[Browsable(false)]
-		[XmlIgnore]
 		public Period[] BarsPeriods
 		{
 			get { return barsPeriods; }
@@ -986,7 +985,6 @@ namespace VeltaLia.Strategy
 		public bool Disposed { get { return disposed; } }
 
 		[Browsable(false)]
-		[XmlIgnore]
 		public virtual bool Enabled
 		{
 			get { return enabled; }
