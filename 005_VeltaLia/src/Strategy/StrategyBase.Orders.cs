@@ -16,6 +16,7 @@ namespace VeltaLia.Strategy
 		#region Variables
 		private int						executionCounter;
 		private int						fillBar			= -1;
+		private ArrayList				openEntries		= new ArrayList();
 		private Hashtable				openEntrySignals = new Hashtable();
 		private ArrayList				workingOrders	= new ArrayList();
 		#endregion
@@ -166,15 +167,15 @@ namespace VeltaLia.Strategy
 				order.Quantity		= quantity;
 				order.SetLimitPrice(limitPrice);
 				order.SetStopPrice(stopPrice);
-				order.Oco			= oco;
+				order.Oco			= oco == null ? string.Empty : oco;
 				order.OrderState	= OrderState.Working;
 			}
 			else
 				order = Account.CreateOrder(instrument, action, orderType, TimeInForce.Gtc, quantity, limitPrice, stopPrice, oco, signalName);
 
 			order.nsStrategy			= this;
-			order.Name					= signalName;
-			order.FromEntrySignal		= fromEntrySignal;
+			order.Name					= signalName == null ? string.Empty : signalName;
+			order.FromEntrySignal		= fromEntrySignal == null ? string.Empty : fromEntrySignal;
 			order.LiveUntilCancelled	= liveUntilCancelled;
 			order.SubmitIfTouched		= submitIfTouched;
 			order.targetBarsInProgress	= barsInProgress;
@@ -354,6 +355,7 @@ namespace VeltaLia.Strategy
 					if (traceOrders)
 						OnOrderTrace(execution.Time, "Filled: " + order);
 					AddAllExecutions(order, execution, entry ? order.Name : null, true, true, false);
+					TrackOpenEntries(execution, Positions[Math.Min(series, Positions.Length - 1)]);
 					NotifyOrderStatus(order);
 				}
 				else if (!order.LiveUntilCancelled && order.OrderType != OrderType.Market)
@@ -393,6 +395,7 @@ namespace VeltaLia.Strategy
 			lock (workingOrders)
 				workingOrders.Clear();
 			openEntrySignals.Clear();
+			openEntries.Clear();
 			performance = new SystemPerformance(includeCommission);
 			allExecutions = allExecutionsLast = null;
 			for (int i = 0; i < Instruments.Length; i++)
@@ -470,6 +473,20 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
+		/// Keeps the entries of the open positions: a flat position drops its instrument's entries,
+		/// a fill in the position's direction joins them (after a reversal, alone).
+		/// </summary>
+		private void TrackOpenEntries(Execution execution, Position position)
+		{
+			foreach (Execution entry in (ArrayList) openEntries.Clone())
+				if (entry.Instrument.IsEqual(execution.Instrument)
+						&& (position.MarketPosition == MarketPosition.Flat || entry.MarketPosition != position.MarketPosition))
+					openEntries.Remove(entry);
+			if (position.MarketPosition != MarketPosition.Flat && execution.MarketPosition == position.MarketPosition)
+				openEntries.Add(execution);
+		}
+
+		/// <summary>
 		/// Widens the price range of the open entries by the bar, for MAE and MFE.
 		/// </summary>
 		private void TrackOpenPositionRange(int series, int bar)
@@ -477,11 +494,11 @@ namespace VeltaLia.Strategy
 			Bars	bars	= _BarsArray[series];
 			double	high	= bars.GetHigh(bar);
 			double	low		= bars.GetLow(bar);
-			for (Execution execution = allExecutions; execution != null; execution = execution._nextExecution)
-				if (execution.BarsInProgress == series && execution.Entry && execution.quantityClosed < execution.Quantity)
+			foreach (Execution execution in openEntries)
+				if (execution.BarsInProgress == series)
 				{
 					execution.MaxPrice = Math.Max(execution.MaxPrice, high);
-					execution.MinPrice = execution.MinPrice == 0 ? low : Math.Min(execution.MinPrice, low);
+					execution.MinPrice = Math.Min(execution.MinPrice, low);
 				}
 		}
 		#endregion

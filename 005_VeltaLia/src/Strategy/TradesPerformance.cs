@@ -143,8 +143,8 @@ namespace VeltaLia.Strategy
 		public DateTime MinDate					{ get { return minDate; } }
 		public TradesPerformanceValues Percent	{ get { return percent; } }
 		public TradesPerformanceValues Points	{ get { return points; } }
-		/// <summary>Gross profit over gross loss; 1 without losses or profits</summary>
-		public double ProfitFactor				{ get { return grossLoss == 0 || grossProfit == 0 ? 1 : grossProfit / -grossLoss; } }
+		/// <summary>Gross profit over gross loss: infinite with profits and no losses, 1 with neither</summary>
+		public double ProfitFactor				{ get { return grossLoss == 0 ? (grossProfit > 0 ? double.PositiveInfinity : 1) : grossProfit / -grossLoss; } }
 		/// <summary>Mean percent profit per trade over its standard deviation</summary>
 		public double SharpeRatio				{ get { return sharpeRatio; } }
 	}
