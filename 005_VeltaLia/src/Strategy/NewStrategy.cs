@@ -199,8 +199,6 @@ namespace VeltaLia.Strategy
 		    strategy == typeof(AtmStrategy) ||
 		    strategy == typeof(SimulatedStop) ||
 		    strategy == typeof(SubmitIfTouched) ||
-		    // this is just a hack to avoid displaying of the SuperDOM strategy for now
-		    strategy == typeof(SuperDomStrategy) ||
 		    strategy.Name == "Strategy")
 		    continue;
 		    
