@@ -360,6 +360,7 @@ namespace VeltaLia.Strategy
 					autoTrail.Steps.Add(new AutoTrailStep(bracket.AutoBreakEvenProfitTrigger, bracket.AutoBreakEvenProfitTrigger - bracket.AutoBreakEvenPlus, 1));
 				autoTrail.Orders.Add(stop);
 				autoTrail.topLevel = false;
+				autoTrail.Enabled = true;
 				Strategies.Add(autoTrail);
 				autoTrail.Running = true;
 			}
