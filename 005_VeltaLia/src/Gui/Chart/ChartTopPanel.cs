@@ -286,12 +286,17 @@ namespace VeltaLia.Gui.Chart
 		/// </summary>
 		private static void RegisterLoaded()
 		{
+			System.Reflection.Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			lock (assembliesRegistered)
-				foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (System.Reflection.Assembly assembly in assemblies)
 				{
-					if (assembliesRegistered.Contains(assembly) || assembly.IsDynamic)
+					if (assembliesRegistered.Count == assemblies.Length)
+						break;
+					if (assembliesRegistered.Contains(assembly))
 						continue;
 					assembliesRegistered.Add(assembly);
+					if (assembly.IsDynamic)
+						continue;
 					Type[] types;
 					try { types = assembly.GetTypes(); }
 					catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
