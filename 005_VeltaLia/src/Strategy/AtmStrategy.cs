@@ -306,15 +306,32 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		/// <summary>
+		/// The strategy is done once nothing works any more and either no entry filled, or exits
+		/// filled and left it flat. An entry's fill may be reported before its execution, so a
+		/// filled entry with no exit filled yet keeps the strategy running.
+		/// </summary>
 		protected override void OnOrderStatus(OrderStatusEventArgs e)
 		{
-			// Done once flat with nothing left working.
-			if (!e.Order.TerminatedState || Position.MarketPosition != MarketPosition.Flat)
+			if (!e.Order.TerminatedState)
 				return;
+			bool entryFilled	= false;
+			bool exitFilled		= false;
 			lock (Orders)
 				foreach (Order order in Orders)
+				{
 					if (!order.TerminatedState)
 						return;
+					if (order.Filled > 0)
+					{
+						if (IsEntry(order))
+							entryFilled = true;
+						else
+							exitFilled = true;
+					}
+				}
+			if (entryFilled && (!exitFilled || Position.MarketPosition != MarketPosition.Flat))
+				return;
 			Running = false;
 		}
 
