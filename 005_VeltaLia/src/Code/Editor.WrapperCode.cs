@@ -43,7 +43,7 @@ namespace VeltaLia.Code
 						names.Add(property.Groups[2].Value);
 					}
 					AppendWrapper(indicatorPart, name, name, types, names);
-					AppendWrapper(strategyPart, "Indicator." + name, name, types, names);
+					AppendWrapper(strategyPart, "VeltaLia.Indicator." + name, name, types, names);
 				}
 
 			StringBuilder region = new StringBuilder();
