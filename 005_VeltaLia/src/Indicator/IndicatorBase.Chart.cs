@@ -38,7 +38,7 @@ namespace VeltaLia.Indicator
 		private ArrayList				lines					= new ArrayList();
 		private bool					overlay;
 		private bool					paintPriceMarkers		= true;
-		private int						panel					= 1;
+		private int						panel					= -1;
 		private ArrayList				plotColors				= new ArrayList();
 		private ArrayList				plots					= new ArrayList();
 		private ScaleJustification		scaleJustification		= ScaleJustification.Right;
