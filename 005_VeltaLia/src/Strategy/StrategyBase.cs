@@ -25,7 +25,9 @@ namespace VeltaLia.Strategy
 		#region Variables
 		internal Bars[]					_BarsArray				= new Bars[] { null };
 		private bool					afterSimAccountResetImpl;
+		private int						addedSeries;
 		private bool					aggregated;
+		private bool					allowRemovalOfDrawObjects;
 		internal Execution				allExecutions;
 		private Execution				allExecutionsLast;
 		internal Order					allOrders;
@@ -235,6 +237,11 @@ namespace VeltaLia.Strategy
 			if (instrument == null)
 				throw new ArgumentException("Instrument '" + instrumentName + "' is not supported");
 
+			// A clone or a restored strategy has its series already: Initialize adding them again
+			// finds them in place.
+			if (++addedSeries < Instruments.Length)
+				return;
+
 			int count = Instruments.Length;
 			Instrument[] instruments = new Instrument[count + 1];
 			Array.Copy(Instruments, instruments, count);
@@ -283,7 +290,6 @@ namespace VeltaLia.Strategy
 		}
 
 		[Browsable(false)]
-		[XmlIgnore]
 		public Period[] BarsPeriods
 		{
 			get { return barsPeriods; }
@@ -396,11 +402,33 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
-		/// Sets the bars the strategy runs on, one per series; null drops them.
+		/// Loads the bars of each series for the backtest range, unless they are set already.
+		/// </summary>
+		internal void LoadBars()
+		{
+			if (_BarsArray[0] != null && _BarsArray.Length == Instruments.Length)
+				return;
+			Bars[] barsArray = new Bars[Instruments.Length];
+			for (int i = 0; i < barsArray.Length; i++)
+			{
+				if (i < _BarsArray.Length && _BarsArray[i] != null)
+					barsArray[i] = _BarsArray[i];
+				else if (Instruments[i] != null && barsPeriods[i] != null)
+					barsArray[i] = Bars.GetBars(Instruments[i], barsPeriods[i], backTestFrom, backTestTo, GetSession(Instruments[i]), Bars.SplitAdjust, Bars.DividendAdjust);
+				if (barsArray[i] == null)
+					throw new InvalidOperationException("No bars for " + (Instruments[i] == null ? "(no instrument)" : Instruments[i].FullName) + " " + barsPeriods[i]);
+			}
+			SetInput(barsArray);
+		}
+
+		/// <summary>
+		/// Sets the bars the strategy runs on, one per series. Null keeps the bars and only starts
+		/// their processing over.
 		/// </summary>
 		public void SetInput(Bars[] barsArray)
 		{
-			_BarsArray			= barsArray == null || barsArray.Length == 0 ? new Bars[] { null } : barsArray;
+			if (barsArray != null)
+				_BarsArray		= barsArray.Length == 0 ? new Bars[] { null } : barsArray;
 			CurrentBarArray		= new int[_BarsArray.Length];
 			for (int i = 0; i < CurrentBarArray.Length; i++)
 				CurrentBarArray[i] = -1;
@@ -538,6 +566,16 @@ namespace VeltaLia.Strategy
 		#endregion
 
 		#region Chart
+		/// <summary>
+		/// The user may delete the strategy's drawings from the chart.
+		/// </summary>
+		[Browsable(false)]
+		public bool AllowRemovalOfDrawObjects
+		{
+			get { return allowRemovalOfDrawObjects; }
+			set { allowRemovalOfDrawObjects = value; }
+		}
+
 		[Browsable(false)]
 		[XmlIgnore]
 		public ColorSeries BackColorAllSeries { get { return backColorAllSeries; } set { backColorAllSeries = value; } }
@@ -578,6 +616,73 @@ namespace VeltaLia.Strategy
 		[Browsable(false)]
 		[XmlIgnore]
 		public IndicatorCollection Indicators { get { return indicators; } }
+
+		/// <summary>
+		/// Draws (or moves) the extended line of the tag: placed by bars ago when the times are
+		/// Globals.MinDate, by time otherwise.
+		/// </summary>
+		private Gui.Chart.IExtendedLine DrawExtendedLine(string tag, bool autoScale, DateTime startTime, int startBarsAgo, double startY,
+			DateTime endTime, int endBarsAgo, double endY, System.Drawing.Color color, System.Drawing.Drawing2D.DashStyle dashStyle, int width)
+		{
+			if (InInitialize)
+				throw new Exception("'DrawExtendedLine' method can't be called from within 'Initialize' method");
+			if (chartControl == null)
+				return null;
+
+			Gui.Chart.ChartExtendedLine line = tag2ChartObject[tag] as Gui.Chart.ChartExtendedLine;
+			if (line == null)
+			{
+				if (tag2ChartObject[tag] != null)
+					RemoveDrawObject((Gui.Chart.ChartObject) tag2ChartObject[tag]);
+				line = startTime == Cbi.Globals.MinDate
+					? new Gui.Chart.ChartExtendedLine(BarsArray[0].Panel, autoScale, new System.Drawing.Pen(color, width), CurrentBarArray[0] - startBarsAgo, startY, CurrentBarArray[0] - endBarsAgo, endY)
+					: new Gui.Chart.ChartExtendedLine(BarsArray[0].Panel, autoScale, new System.Drawing.Pen(color, width), startTime, startY, endTime, endY);
+				tag2ChartObject.Add(tag, line);
+				lock (chartControl.ChartObjects)
+					chartControl.ChartObjects.Add(line);
+			}
+			else
+			{
+				line.Pen.Color	= color;
+				line.Pen.Width	= width;
+				line.Y			= startY;
+				line.EndY		= endY;
+				if (startTime == Cbi.Globals.MinDate)
+				{
+					line.StartBar	= CurrentBarArray[0] - startBarsAgo;
+					line.EndBar		= CurrentBarArray[0] - endBarsAgo;
+				}
+				else
+				{
+					line.Time		= startTime;
+					line.EndTime	= endTime;
+				}
+			}
+			line.Pen.DashStyle	= dashStyle;
+			line.AutoScale		= autoScale;
+			line.CreatedOnBar	= CurrentBarArray[0];
+			line.CreatedOnTime	= BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
+			line.ZOrder			= line.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+			line.drawnByScript	= this;
+			line.Locked			= true;
+			line.Tag			= tag;
+			line.Persist		= false;
+			return line;
+		}
+
+		/// <summary>
+		/// Removes a drawing of the strategy from its tags and from the chart.
+		/// </summary>
+		public void RemoveDrawObject(Gui.Chart.ChartObject chartObject)
+		{
+			foreach (DictionaryEntry entry in new Hashtable(tag2ChartObject))
+				if (entry.Value == chartObject)
+					tag2ChartObject.Remove(entry.Key);
+			if (chartControl != null)
+				lock (chartControl.ChartObjects)
+					if (chartControl.ChartObjects.Contains(chartObject))
+						chartControl.ChartObjects.Remove(chartObject);
+		}
 
 		/// <summary>
 		/// Puts a non-overlay indicator on its own new panel below the panels the others use.
@@ -880,7 +985,6 @@ namespace VeltaLia.Strategy
 		public bool Disposed { get { return disposed; } }
 
 		[Browsable(false)]
-		[XmlIgnore]
 		public virtual bool Enabled
 		{
 			get { return enabled; }
@@ -1101,6 +1205,7 @@ namespace VeltaLia.Strategy
 				setup = true;
 			}
 			inInitialize = true;
+			addedSeries = 0;
 			try
 			{
 				Initialize();
@@ -1114,6 +1219,18 @@ namespace VeltaLia.Strategy
 			{
 				inInitialize = false;
 			}
+
+			// The optimizer reads the bars of its template before running the clones.
+			if (!hadException && requiresBars && backTestMode != BackTestMode.BackTest)
+				try
+				{
+					LoadBars();
+				}
+				catch (Exception ex)
+				{
+					hadException = true;
+					LogAndPrint("Unable to load the bars of strategy '" + Name + "': " + ex.Message, LogLevel.Error, LogCategory.Strategy);
+				}
 		}
 
 		public override string ToString()
