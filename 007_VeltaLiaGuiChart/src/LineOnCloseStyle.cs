@@ -114,8 +114,8 @@ namespace VeltaLia.Gui.Chart
 		/// <param name="chartControl">The Chart that's requesting the Rendering.</param> 
 		public override void PaintBars(ChartControl chartControl, Graphics graphics, Bars bars, int panelIdx, int fromIdx, int toIdx, Rectangle bounds, double max, double min)
 		{
-			// An empty or reversed range draws nothing.
-			if (fromIdx >= toIdx)
+			// A reversed range draws nothing; one visible bar (fromIdx == toIdx) still gets its point.
+			if (fromIdx > toIdx)
 				return;
 				
 			// The width comes from the series' chart style BarWidthUI, which the dialog shows as
@@ -133,8 +133,8 @@ namespace VeltaLia.Gui.Chart
 				toIdx++;
 			
 			int barX, count;
-			// The bounds are inclusive. Because fromIdx < toIdx here, at least two points are
-			// always collected, which DrawLines needs.
+			// The bounds are inclusive. Only a series of one bar gives a single point, which
+			// DrawLines can't draw, so it is drawn as a dot of the line's width.
 			for(count = fromIdx;count <= toIdx;count++) 
 			{
 				barX			= chartControl.GetXByBarIdx(bars, count);
@@ -150,7 +150,14 @@ namespace VeltaLia.Gui.Chart
 			// put back after the line is drawn.
 			SmoothingMode prevMode = graphics.SmoothingMode;
 			graphics.SmoothingMode = SmoothingMode.AntiAlias;									
-			graphics.DrawLines(linePen, (Point[]) points.ToArray(typeof(Point)));		
+			if (points.Count == 1)
+			{
+				Point	point	= (Point) points[0];
+				using (SolidBrush brush = new SolidBrush(UpColor))
+					graphics.FillEllipse(brush, point.X - linePen.Width / 2, point.Y - linePen.Width / 2, linePen.Width, linePen.Width);
+			}
+			else
+				graphics.DrawLines(linePen, (Point[]) points.ToArray(typeof(Point)));		
 			graphics.SmoothingMode = prevMode;
 		}
 		#endregion

@@ -12,7 +12,7 @@ namespace VeltaLia.Installer
 	/// VeltaLia installer
 	/// </summary>
 	[RunInstaller(true)]
-	public class Install64 : Installer
+	public class Install64 : System.Configuration.Install.Installer
 	{
 		#region Variables
 		private IContainer components;
