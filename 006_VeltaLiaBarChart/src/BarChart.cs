@@ -32,7 +32,6 @@ namespace VeltaLia.BarChart
 		private Connection			connection;
 		private Hashtable			marketDataBySymbol	= new Hashtable();
 		private StreamReader		reader;
-		private Thread				readerThread;
 		private Bars				requestedBars;
 		private StreamWriter		writer;
 		#endregion
@@ -85,7 +84,7 @@ namespace VeltaLia.BarChart
 				return;
 			}
 
-			if (reply == null || reply != "OK")
+			if (reply != "OK")
 			{
 				Close();
 				connection.ProcessEventArgs(new ConnectionStatusEventArgs(connection, ErrorCode.LoginFailed, "Unable to login to BarChart server '" + server + "'" + (reply != null && reply.StartsWith("ERROR\t") ? ": " + reply.Substring(6) : string.Empty), ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
@@ -97,7 +96,7 @@ namespace VeltaLia.BarChart
 			connection.InstrumentTypes	= new InstrumentType[3] {InstrumentType.Future, InstrumentType.Index, InstrumentType.Stock};
 			connection.MarketDataTypes	= new MarketDataType[3] {MarketDataType.Ask, MarketDataType.Bid, MarketDataType.Last};
 
-			readerThread				= new Thread(new ThreadStart(ReadLoop));
+			Thread readerThread			= new Thread(new ThreadStart(ReadLoop));
 			readerThread.IsBackground	= true;
 			readerThread.Name			= "BarChart";
 			readerThread.Start();
