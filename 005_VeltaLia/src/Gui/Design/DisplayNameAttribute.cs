@@ -17,5 +17,16 @@ namespace VeltaLia.Gui.Design
 		{
 			get { return DisplayName; }
 		}
+
+		/// <summary>Shows the property of that name in a property grid's collection under another name.</summary>
+		public static void SetDisplayName(System.ComponentModel.PropertyDescriptorCollection properties, string propertyName, string displayName)
+		{
+			System.ComponentModel.PropertyDescriptor property = properties.Find(propertyName, true);
+			if (property == null)
+				return;
+			int index = properties.IndexOf(property);
+			properties.RemoveAt(index);
+			properties.Insert(index, new DynamicPropertyDescriptor(property, displayName));
+		}
 	}
 }
