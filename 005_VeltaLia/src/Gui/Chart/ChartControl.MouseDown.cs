@@ -47,6 +47,8 @@ namespace VeltaLia.Gui.Chart
 			if (editMode != DrawType.Normal)
 			{
 				OnMouseDownDrawing(panel, e);
+				// a drawing click leaves nothing for the release to finish (no order, no pan)
+				mouseDownX = -1;
 				return;
 			}
 
