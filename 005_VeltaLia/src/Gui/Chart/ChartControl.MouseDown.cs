@@ -206,6 +206,8 @@ namespace VeltaLia.Gui.Chart
 				case DrawType.ArrowLine:				chartObject = new ChartArrowLine();				break;
 				case DrawType.HorizontalLine:			chartObject = new ChartHorizontalLine();		oneAnchor = true; break;
 				case DrawType.VerticalLine:				chartObject = new ChartVerticalLine();			oneAnchor = true; break;
+				case DrawType.Rectangle:				chartObject = new ChartRectangle();				break;
+				case DrawType.Ellipse:					chartObject = new ChartEllipse();				break;
 				case DrawType.FibonacciRetracements:	chartObject = new FibonacciRetracements();		break;
 				case DrawType.FibonacciCircle:			chartObject = new FibonacciCircle();			break;
 				case DrawType.FibonacciTimeExtensions:	chartObject = new FibonacciTimeExtensions();	break;
@@ -233,6 +235,13 @@ namespace VeltaLia.Gui.Chart
 				((ChartLine) chartObject).EndY			= value;
 				if (EquidistantBars)
 					((ChartLine) chartObject).endBarDouble = barDouble;
+			}
+			else if (chartObject is ChartShape)
+			{
+				((ChartShape) chartObject).EndTime		= time;
+				((ChartShape) chartObject).EndY			= value;
+				if (EquidistantBars)
+					((ChartShape) chartObject).endBarDouble = barDouble;
 			}
 			else if (chartObject is FibonacciRetracements)
 			{
