@@ -218,6 +218,7 @@ namespace VeltaLia.Gui.Chart
 				case DrawType.Square:					chartObject = new ChartSquare();				oneAnchor = true; break;
 				case DrawType.TriangleUp:				chartObject = new ChartTriangleUp();			oneAnchor = true; break;
 				case DrawType.TriangleDown:				chartObject = new ChartTriangleDown();			oneAnchor = true; break;
+				case DrawType.Text:						chartObject = new ChartText();					oneAnchor = true; break;
 				default:
 					// the tools whose first click is not handled here end their draw mode
 					ResetEditModeAlways();
@@ -261,6 +262,13 @@ namespace VeltaLia.Gui.Chart
 			else
 				selectedObject = chartObject;
 			Arrange();
+
+			// a text is typed in its properties dialog, which removes it when left empty
+			if (chartObject is ChartText)
+			{
+				selectedObject = chartObject;
+				ShowObjectProperties();
+			}
 		}
 		#endregion
 	}
