@@ -70,7 +70,7 @@ namespace VeltaLia.Gain
             amount = Convert.ToString(Convert.ToInt32(order.Quantity / accountLotSize));
             // BuyToCover counts as a buy; every other action, SellShort included, is sent as "S".
             buySell = (order.OrderAction == OrderAction.Buy || order.OrderAction == OrderAction.BuyToCover) ? "B" : "S";
-            currencyPair = order.Instrument.Name;
+            currencyPair = order.Instrument.MasterInstrument.GetProviderName(Provider.Gain);
 
             expiry = Util.ConvertTimeInForceToExpiry(order.TimeInForce);
 
@@ -81,7 +81,8 @@ namespace VeltaLia.Gain
             limitPrice = order.LimitPrice;
             stopPrice = order.StopPrice;
 
-            rate = Convert.ToString(order.StopPrice);
+            // A limit order goes at its limit price, a stop order at its stop price.
+            rate = Convert.ToString(order.OrderType == OrderType.Limit ? order.LimitPrice : order.StopPrice);
             quantity = order.Quantity;
 
             this.order = order;
@@ -91,8 +92,7 @@ namespace VeltaLia.Gain
         {
 			if ( attribute != OrderType.Limit.ToString()
 				&& attribute != OrderType.StopLimit.ToString()
-				&& attribute != OrderType.StopMarket.ToString()
-				&& attribute != OrderType.Stop.ToString()
+								&& attribute != OrderType.Stop.ToString()
  				&& attribute != OrderType.Market.ToString()
            )
                 throw new Exception("Invalid order type: " + attribute);
@@ -120,12 +120,12 @@ namespace VeltaLia.Gain
         /// Broker side codes are the single letters "B" and "S"; any other value, null included,
         /// throws.
         /// </summary>
-        internal static VeltaLia.Cbi.Action ConvertBuySellToAction(string buySell)
+        internal static OrderAction ConvertBuySellToAction(string buySell)
         {
             switch (buySell)
             {
-                case "B": return VeltaLia.Cbi.Action.Buy;
-                case "S": return VeltaLia.Cbi.Action.Sell;
+                case "B": return OrderAction.Buy;
+                case "S": return OrderAction.Sell;
             }
             throw new Exception("Unable to convert to VeltaLia Action");
         }
@@ -146,9 +146,7 @@ namespace VeltaLia.Gain
             switch (expiry)
             {
                 case "GTC": return TimeInForce.Gtc;
-                // GFD maps back to DayPlus, while ConvertTimeInForceToExpiry sends every non-GTC
-                // value as GFD, so Day does not come back as Day.
-                case "GFD": return TimeInForce.DayPlus;
+                case "GFD": return TimeInForce.Day;
                 default: throw new Exception("Unknown expiry type: " + expiry);
             }
         }
@@ -191,7 +189,7 @@ namespace VeltaLia.Gain
         /// </summary>
         internal static Instrument FindInstrumentByGainSymbol( string gainSymbol)
         {
-            return Instrument.GetInstrument( gainSymbol);
+            return Instrument.GetObject( gainSymbol);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace VeltaLia.Gain
     /// <summary>
     /// An interface adapter to the Gain FX service API.
     /// </summary>
-    public class GainAdapter : IAdapter, IMarketData, IOrder, IOrderChange, IBars
+    public class GainAdapter : IAdapter, IMarketData, VeltaLia.Adapter.IOrder, IOrderChange, IBars
     {
 		#region Variables
 		
@@ -157,7 +157,7 @@ namespace VeltaLia.Gain
                 catch (Exception)
                 {
                     // Only the order Id is reported and the original exception is not kept.
-                    throw new Exception("Error when trying to change order "   + order.Id);
+                    throw new Exception("Error when trying to change order "   + order.OrderId);
                 }
             }
         }
@@ -197,8 +197,10 @@ namespace VeltaLia.Gain
 			Trace.WriteLine("Connect");
 
             gainOptions = (VeltaLia.Cbi.GainOptions) connection.Options;
-			gainUser = gainOptions.Login;
+			gainUser = gainOptions.User;
             gainPwd = gainOptions.Password;
+            gainBrand = gainOptions.BrandCode;
+            accountLotSize = gainOptions.LotSize;
 			connectionConfig = ConnectionConfig.Get( gainOptions.Mode);
 			gainService = new VeltaLia.Gain.GainConnection(connectionConfig.Url, false);
             // The cookie container lets cookies set by the login response go out with later calls
@@ -207,9 +209,9 @@ namespace VeltaLia.Gain
 
             gainService.loginAsync( gainUser, gainPwd,
                 /* applicationReference */ -1, /*clientInfo*/ null,
-                false, 30000, null, null
+                false, 30000, new AsyncCallback(OnLogin), null
             );
-            SetConnectionStatus(ErrorCode.IERR_OK, "Requesting login to Gain", ConnectionStatus.Connecting);
+            SetConnectionStatus(ErrorCode.NoError, "Requesting login to Gain", ConnectionStatus.Connecting);
 		}
 		
         private GainOrder CreateGainOrder(VeltaLia.Cbi.Order order)
@@ -226,7 +228,7 @@ namespace VeltaLia.Gain
 				return;
 			Cleanup();
 			Trace.WriteLine("Disconnect");
-			SetConnectionStatus(ErrorCode.IERR_OK, "", ConnectionStatus.Disconnected);
+			SetConnectionStatus(ErrorCode.NoError, "", ConnectionStatus.Disconnected);
 			return;
 		}
 
@@ -328,13 +330,13 @@ namespace VeltaLia.Gain
                 if (connection == null || connection.Status != connectionStatus)
 				{
                     if (connection != null)
-						connection.Status = connectionStatus;
+						connection.ProcessEventArgs(new ConnectionStatusEventArgs(connection, errorCode, errorMsg, connectionStatus, connectionStatus));
 					Trace.WriteLine(errorMsg);
 					
 					// On connection, server, timeout or TCP errors that do not lead to
 					// Disconnected, it logs in again and requests a full refresh while still
 					// holding the lock.
-					if ((errorCode == ErrorCode.IERR_CONN_BROKEN || errorCode == ErrorCode.IERR_SERVER || errorCode == ErrorCode.IERR_TIMEOUT || errorCode == ErrorCode.IERR_TCP_ERROR)
+					if (errorCode == ErrorCode.ServerConnectionIsBroken
 						&& connectionStatus != ConnectionStatus.Disconnected)
 					{
 						gainService.loginAsync( gainUser, gainPwd,
@@ -491,8 +493,32 @@ namespace VeltaLia.Gain
             UpdateAll();
         }
 
+        /// <summary>
+        /// The rates server's key opens the rate stream; no key means the login was refused.
+        /// </summary>
         private void OnGetRatesServerAuth(IAsyncResult ar)
         {
+            try
+            {
+                rateAuth = gainService.EndGetRatesServerAuth(ar);
+                if (rateAuth == null || rateAuth.Length == 0)
+                {
+                    SetConnectionStatus(ErrorCode.LoginFailed, "Gain refused the login of user '" + gainUser + "'", ConnectionStatus.Disconnected);
+                    return;
+                }
+                rateHandler = new RateHandler(this, connectionConfig.RateHosts, connectionConfig.RatePort, rateAuth);
+                rateHandler.Connect();
+                SetConnectionStatus(ErrorCode.NoError, "Connected to Gain", ConnectionStatus.Connected);
+            }
+            catch (Exception e)
+            {
+                SetConnectionStatus(ErrorCode.LoginFailed, "Unable to log in to Gain: " + e.Message, ConnectionStatus.Disconnected);
+            }
+        }
+
+        private void OnLogin(IAsyncResult ar)
+        {
+            gainService.BeginGetRatesServerAuth(gainUser, gainPwd, gainBrand, getRatesServerAuthCallback, null);
         }
 
         private void OnHistoricRates(IAsyncResult ar)
@@ -506,6 +532,11 @@ namespace VeltaLia.Gain
 
         private void OnPlaceSingleOrder(IAsyncResult ar)
         {
+            // the broker's reference, by which Change and Cancel find the order
+            objPlaceOrderResponse response = gainService.EndPlaceSingleOrder(ar);
+            if (response.Success)
+                lock (orders2SubmitLock)
+                    orderId2OrderRef[(string) ar.AsyncState] = response.OrderConfirmation;
             UpdateOrders();
         }
 
@@ -544,9 +575,27 @@ namespace VeltaLia.Gain
             public int RatePort { get { return ratePort; } }
             public ModeType Mode { get { return mode; } }
 
+            /// <summary>
+            /// The service's address, the rates host and port are settings in Config.xml (Servers:
+            /// GainUrl, GainRatesHost, GainRatesPort); by default the stand-in on this machine.
+            /// </summary>
             static ConnectionConfig()
             {
                 configs = new ConnectionConfig[(int)ModeType.COUNT_];
+                string url = Setting("GainUrl", "http://127.0.0.1:8480/Service.asmx");
+                string[] rateHosts = new string[] { Setting("GainRatesHost", "127.0.0.1") };
+                int ratePort = Convert.ToInt32(Setting("GainRatesPort", "8481"));
+                for (int i = 0; i < (int)ModeType.COUNT_; i++)
+                    configs[i] = new ConnectionConfig((ModeType)i, url, string.Empty, rateHosts, ratePort);
+            }
+
+            private static string Setting(string name, string defaultValue)
+            {
+                System.Xml.XmlDocument config = VeltaLia.Cbi.Globals.ConfigFile;
+                System.Xml.XmlElement servers = config == null || config[VeltaLia.Cbi.Globals.ProductName] == null ? null : config[VeltaLia.Cbi.Globals.ProductName]["Servers"];
+                if (servers != null && servers[name] != null && servers[name].InnerText.Length > 0)
+                    return servers[name].InnerText;
+                return defaultValue;
             }
 
             private ConnectionConfig(ModeType mode, string gainUrl, string gainBrand, string[] rateHosts, int ratePort)

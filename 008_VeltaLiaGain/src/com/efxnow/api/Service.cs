@@ -4,7 +4,7 @@ namespace VeltaLia.Gain.com.efxnow.api {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Web.Services.WebServiceBindingAttribute(Name="ServiceSoap", Namespace="https://api.efxnow.com/webservices2.3")]
-    public class Service : System.Web.Services.Protocols.SoapHttpClientProtocol {
+    public partial class Service : System.Web.Services.Protocols.SoapHttpClientProtocol {
 
         private System.Threading.SendOrPostCallback GetCommentDataSetOperationCompleted;
 
@@ -103,11 +103,12 @@ namespace VeltaLia.Gain.com.efxnow.api {
         }
         
         /// <remarks/>
-        public string Url {
+        public new string Url {
             get {
-                return null;
+                return base.Url;
             }
             set {
+                base.Url = value;
             }
         }
         
@@ -609,17 +610,25 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetAccount", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetAccount(string UserID, string PWD, string Brand) {
-            return null;
+            object[] results = this.Invoke("GetAccount", new object[] {
+                        UserID,
+                        PWD,
+                        Brand});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetAccount(string UserID, string PWD, string Brand, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetAccount", new object[] {
+                        UserID,
+                        PWD,
+                        Brand}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetAccount(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -636,17 +645,25 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetAccountServices", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetAccountServices(string UserID, string PWD, string Brand) {
-            return null;
+            object[] results = this.Invoke("GetAccountServices", new object[] {
+                        UserID,
+                        PWD,
+                        Brand});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetAccountServices(string UserID, string PWD, string Brand, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetAccountServices", new object[] {
+                        UserID,
+                        PWD,
+                        Brand}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetAccountServices(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -663,17 +680,21 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetDealBlotter", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetDealBlotter(string Key) {
-            return null;
+            object[] results = this.Invoke("GetDealBlotter", new object[] {
+                        Key});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetDealBlotter(string Key, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetDealBlotter", new object[] {
+                        Key}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetDealBlotter(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -717,17 +738,21 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetMarginBlotter", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetMarginBlotter(string Key) {
-            return null;
+            object[] results = this.Invoke("GetMarginBlotter", new object[] {
+                        Key});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetMarginBlotter(string Key, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetMarginBlotter", new object[] {
+                        Key}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetMarginBlotter(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -744,17 +769,21 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetOrderBlotter", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetOrderBlotter(string Key) {
-            return null;
+            object[] results = this.Invoke("GetOrderBlotter", new object[] {
+                        Key});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetOrderBlotter(string Key, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetOrderBlotter", new object[] {
+                        Key}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetOrderBlotter(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -798,17 +827,21 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetSymbolBlotter", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetSymbolBlotter(string Key) {
-            return null;
+            object[] results = this.Invoke("GetSymbolBlotter", new object[] {
+                        Key});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetSymbolBlotter(string Key, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetSymbolBlotter", new object[] {
+                        Key}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetSymbolBlotter(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -825,17 +858,35 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/PlaceSingleOrder", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public objPlaceOrderResponse PlaceSingleOrder(string UserID, string PWD, string Pair, string Expiry, string BuySell, string Amount, string Rate, string OrderBasis) {
-            return null;
+            object[] results = this.Invoke("PlaceSingleOrder", new object[] {
+                        UserID,
+                        PWD,
+                        Pair,
+                        Expiry,
+                        BuySell,
+                        Amount,
+                        Rate,
+                        OrderBasis});
+            return ((objPlaceOrderResponse)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginPlaceSingleOrder(string UserID, string PWD, string Pair, string Expiry, string BuySell, string Amount, string Rate, string OrderBasis, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("PlaceSingleOrder", new object[] {
+                        UserID,
+                        PWD,
+                        Pair,
+                        Expiry,
+                        BuySell,
+                        Amount,
+                        Rate,
+                        OrderBasis}, callback, asyncState);
         }
         
         /// <remarks/>
         public objPlaceOrderResponse EndPlaceSingleOrder(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((objPlaceOrderResponse)(results[0]));
         }
         
         /// <remarks/>
@@ -852,17 +903,35 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/ModifySingleOrder", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public objPlaceOrderResponse ModifySingleOrder(string UserID, string PWD, string OrderReference, string Expiry, string BuySell, string Amount, string Rate, string OrderBasis) {
-            return null;
+            object[] results = this.Invoke("ModifySingleOrder", new object[] {
+                        UserID,
+                        PWD,
+                        OrderReference,
+                        Expiry,
+                        BuySell,
+                        Amount,
+                        Rate,
+                        OrderBasis});
+            return ((objPlaceOrderResponse)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginModifySingleOrder(string UserID, string PWD, string OrderReference, string Expiry, string BuySell, string Amount, string Rate, string OrderBasis, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("ModifySingleOrder", new object[] {
+                        UserID,
+                        PWD,
+                        OrderReference,
+                        Expiry,
+                        BuySell,
+                        Amount,
+                        Rate,
+                        OrderBasis}, callback, asyncState);
         }
         
         /// <remarks/>
         public objPlaceOrderResponse EndModifySingleOrder(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((objPlaceOrderResponse)(results[0]));
         }
         
         /// <remarks/>
@@ -1014,17 +1083,29 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/DealRequestAtBest", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public objDealResponse DealRequestAtBest(string UserID, string PWD, string Pair, string BuySell, string Amount) {
-            return null;
+            object[] results = this.Invoke("DealRequestAtBest", new object[] {
+                        UserID,
+                        PWD,
+                        Pair,
+                        BuySell,
+                        Amount});
+            return ((objDealResponse)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginDealRequestAtBest(string UserID, string PWD, string Pair, string BuySell, string Amount, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("DealRequestAtBest", new object[] {
+                        UserID,
+                        PWD,
+                        Pair,
+                        BuySell,
+                        Amount}, callback, asyncState);
         }
         
         /// <remarks/>
         public objDealResponse EndDealRequestAtBest(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((objDealResponse)(results[0]));
         }
         
         /// <remarks/>
@@ -1041,17 +1122,25 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/CancelOrderByOrderID", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public objPlaceOrderResponse CancelOrderByOrderID(string UserID, string PWD, string OrderReference) {
-            return null;
+            object[] results = this.Invoke("CancelOrderByOrderID", new object[] {
+                        UserID,
+                        PWD,
+                        OrderReference});
+            return ((objPlaceOrderResponse)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginCancelOrderByOrderID(string UserID, string PWD, string OrderReference, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("CancelOrderByOrderID", new object[] {
+                        UserID,
+                        PWD,
+                        OrderReference}, callback, asyncState);
         }
         
         /// <remarks/>
         public objPlaceOrderResponse EndCancelOrderByOrderID(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((objPlaceOrderResponse)(results[0]));
         }
         
         /// <remarks/>
@@ -1338,17 +1427,25 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetRatesServerAuth", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetRatesServerAuth(string UserID, string PWD, string Brand) {
-            return null;
+            object[] results = this.Invoke("GetRatesServerAuth", new object[] {
+                        UserID,
+                        PWD,
+                        Brand});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetRatesServerAuth(string UserID, string PWD, string Brand, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetRatesServerAuth", new object[] {
+                        UserID,
+                        PWD,
+                        Brand}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetRatesServerAuth(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
@@ -1446,17 +1543,27 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetAccountObject", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public objAccount GetAccountObject(string UserID, string PWD, string Brand, string Notes) {
-            return null;
+            object[] results = this.Invoke("GetAccountObject", new object[] {
+                        UserID,
+                        PWD,
+                        Brand,
+                        Notes});
+            return ((objAccount)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetAccountObject(string UserID, string PWD, string Brand, string Notes, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetAccountObject", new object[] {
+                        UserID,
+                        PWD,
+                        Brand,
+                        Notes}, callback, asyncState);
         }
         
         /// <remarks/>
         public objAccount EndGetAccountObject(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((objAccount)(results[0]));
         }
         
         /// <remarks/>

@@ -372,4 +372,116 @@ namespace VeltaLia.Gain.com.efxnow.api
             }
         }
     }
+
+    /// <remarks/>
+    /// The answer to a deal request: the deal's reference and the rate it was done at.
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="https://api.efxnow.com/webservices2.3")]
+    public partial class objDealResponse {
+        
+        private bool successField;
+        
+        private string errorDescriptionField;
+        
+        private int errorNumberField;
+        
+        private string customerDealRefField;
+        
+        private double rateField;
+        
+        /// <remarks/>
+        public bool Success {
+            get {
+                return this.successField;
+            }
+            set {
+                this.successField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string ErrorDescription {
+            get {
+                return this.errorDescriptionField;
+            }
+            set {
+                this.errorDescriptionField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public int ErrorNumber {
+            get {
+                return this.errorNumberField;
+            }
+            set {
+                this.errorNumberField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string CustomerDealRef {
+            get {
+                return this.customerDealRefField;
+            }
+            set {
+                this.customerDealRefField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public double Rate {
+            get {
+                return this.rateField;
+            }
+            set {
+                this.rateField = value;
+            }
+        }
+    }
+
+    /// <remarks/>
+    /// A market comment or news text.
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="https://api.efxnow.com/webservices2.3")]
+    public partial class objMarketText {
+        
+        private bool successField;
+        
+        private string errorDescriptionField;
+        
+        private string textField;
+        
+        /// <remarks/>
+        public bool Success {
+            get {
+                return this.successField;
+            }
+            set {
+                this.successField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string ErrorDescription {
+            get {
+                return this.errorDescriptionField;
+            }
+            set {
+                this.errorDescriptionField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string Text {
+            get {
+                return this.textField;
+            }
+            set {
+                this.textField = value;
+            }
+        }
+    }
 }
