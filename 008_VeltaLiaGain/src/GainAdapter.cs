@@ -3,6 +3,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using System.Net;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
@@ -59,6 +61,8 @@ namespace VeltaLia.Gain
         private     object          orders2SubmitMaybeLock = new object();
 
         private     Hashtable orderId2OrderRef = new Hashtable(); // orderId -> brokerOrderRef
+        private     Hashtable dealRef2Order = new Hashtable(); // broker deal reference of a market order -> Order
+        private     Hashtable dealsSeen = new Hashtable();
         private string          rateAuth;
         private RateHandler     rateHandler = null;
         Bars                    requestedBars = null;
@@ -116,7 +120,7 @@ namespace VeltaLia.Gain
                         1,    /* accountReference    */
                         0,    /* successfulCount    */
                         30000 /* timeoutMs */,
-                        cancelOrderByOrderIdCallback, null
+                        cancelOrderByOrderIdCallback, order
                     );
 				}
 			}
@@ -203,13 +207,23 @@ namespace VeltaLia.Gain
             accountLotSize = gainOptions.LotSize;
 			connectionConfig = ConnectionConfig.Get( gainOptions.Mode);
 			gainService = new VeltaLia.Gain.GainConnection(connectionConfig.Url, false);
+
+			connection.Features = new Feature[] { Feature.MarketData, Feature.Order, Feature.OrderChange };
+			connection.AccountItems = new AccountItem[] { AccountItem.CashValue, AccountItem.NetLiquidation };
+			connection.Actions = new OrderAction[] { OrderAction.Buy, OrderAction.Sell };
+			connection.InstrumentTypes = new InstrumentType[] { InstrumentType.Currency };
+			connection.MarketDataTypes = new MarketDataType[] { MarketDataType.Ask, MarketDataType.Bid, MarketDataType.Last };
+			connection.MarketPositions = new MarketPosition[] { MarketPosition.Long, MarketPosition.Short };
+			connection.OrderStates = new OrderState[] { OrderState.Cancelled, OrderState.Filled, OrderState.Initialized, OrderState.PartFilled, OrderState.PendingCancel, OrderState.PendingChange, OrderState.PendingSubmit, OrderState.Rejected, OrderState.Working };
+			connection.OrderTypes = new OrderType[] { OrderType.Market, OrderType.Limit, OrderType.Stop };
+			connection.TimeInForces = new TimeInForce[] { TimeInForce.Day, TimeInForce.Gtc };
             // The cookie container lets cookies set by the login response go out with later calls
             // on this proxy.
             gainService.CookieContainer = new CookieContainer();
 
             gainService.loginAsync( gainUser, gainPwd,
                 /* applicationReference */ -1, /*clientInfo*/ null,
-                false, 30000, new AsyncCallback(OnLogin), null
+                false, 30000, Logged(OnLogin), null
             );
             SetConnectionStatus(ErrorCode.NoError, "Requesting login to Gain", ConnectionStatus.Connecting);
 		}
@@ -238,12 +252,12 @@ namespace VeltaLia.Gain
 		internal GainAdapter(Connection connection)
 		{
 			this.connection = connection;
-			cancelOrderByOrderIdCallback = new AsyncCallback(OnCancelOrderByOrderId);
-			dealRequestAtBestCallback = new AsyncCallback(OnDealRequestAtBest);
-			getRatesServerAuthCallback = new AsyncCallback(OnGetRatesServerAuth);
-			historicRatesCallback = new AsyncCallback(OnHistoricRates);
-			modifySingleOrderCallback = new AsyncCallback(OnModifySingleOrder);
-			placeSingleOrderCallback = new AsyncCallback(OnPlaceSingleOrder);
+			cancelOrderByOrderIdCallback = Logged(OnCancelOrderByOrderId);
+			dealRequestAtBestCallback = Logged(OnDealRequestAtBest);
+			getRatesServerAuthCallback = Logged(OnGetRatesServerAuth);
+			historicRatesCallback = Logged(OnHistoricRates);
+			modifySingleOrderCallback = Logged(OnModifySingleOrder);
+			placeSingleOrderCallback = Logged(OnPlaceSingleOrder);
 		}
 		
 		private Account GetAccount()
@@ -255,7 +269,7 @@ namespace VeltaLia.Gain
                         false, // IsAcountComplete
                         gainService.Url,  // requestSource,
                         30000, // timeoutMs
-				        null, null
+				        Logged(OnAccountList), null
                     );
 			}
 			catch (Exception e)
@@ -375,7 +389,7 @@ namespace VeltaLia.Gain
 
         private void UpdateAccount()
         {
-            gainService.accountInformationAsync(gainService.Url, false, gainService.Url, 30000, null, null);
+            gainService.accountInformationAsync(gainService.Url, false, gainService.Url, 30000, Logged(OnAccountInformation), null);
         }
 
 		private void SubmitLimitOrStopOrder(VeltaLia.Cbi.Order order)
@@ -445,15 +459,31 @@ namespace VeltaLia.Gain
              0,
 			 false, -1, gainService.Url,
 			 30000, // 30 secs timeout
-			 null, null);
+			 Logged(OnDealList), null);
         }
 
         private void UpdateExecutionsForOrder(VeltaLia.Cbi.Order order)
         {
         }
 
+        /// <summary>
+        /// A deal becomes an execution of its order (of the account when it has none); the order is
+        /// filled by it.
+        /// </summary>
         private void UpdateExecutionFromDealRow(DataRow dealRow, VeltaLia.Cbi.Order updateOrder)
         {
+            Account account = updateOrder != null ? updateOrder.Account : connection.Accounts.FindByName(accountName);
+            Instrument instrument = updateOrder != null ? updateOrder.Instrument : Util.FindInstrumentByGainSymbol((string) dealRow["Pair"]);
+            if (account == null || instrument == null)
+                return;
+            string dealRef = (string) dealRow["DealReference"];
+            int quantity = Convert.ToInt32(dealRow["Amount"], CultureInfo.InvariantCulture) * accountLotSize;
+            double price = Convert.ToDouble(dealRow["Rate"], CultureInfo.InvariantCulture);
+            connection.ProcessEventArgs(new ExecutionUpdateEventArgs(connection, ErrorCode.NoError, string.Empty, Operation.Insert, dealRef, account, instrument,
+                Exchange.Default, connection.Now, Util.ConvertBuySellToMarketPosition((string) dealRow["BuySell"]), updateOrder != null ? updateOrder.OrderId : dealRef, quantity, price, false));
+            if (updateOrder != null)
+                connection.ProcessEventArgs(new OrderStatusEventArgs(updateOrder, ErrorCode.NoError, string.Empty, updateOrder.OrderId, updateOrder.LimitPrice, updateOrder.StopPrice,
+                    updateOrder.Quantity, price, quantity, quantity >= updateOrder.Quantity ? OrderState.Filled : OrderState.PartFilled, connection.Now));
         }
 
         private void UpdatePositions()
@@ -480,17 +510,117 @@ namespace VeltaLia.Gain
             Trace.WriteLine("Unsubscribing from " + marketData.Instrument.FullName);
         }
 
+        private void OnAccountInformation(IAsyncResult ar)
+        {
+            Account account = connection.Accounts.FindByName(accountName);
+            foreach (DataRow row in Rows(gainService.EndGetMarginBlotter(ar)))
+                if (account != null)
+                {
+                    connection.ProcessEventArgs(new AccountUpdateEventArgs(connection, ErrorCode.NoError, string.Empty, account, AccountItem.CashValue, accountCurrency,
+                        Convert.ToDouble(row["Balance"], CultureInfo.InvariantCulture), connection.Now));
+                    connection.ProcessEventArgs(new AccountUpdateEventArgs(connection, ErrorCode.NoError, string.Empty, account, AccountItem.NetLiquidation, accountCurrency,
+                        Convert.ToDouble(row["Equity"], CultureInfo.InvariantCulture), connection.Now));
+                }
+        }
+
+        /// <summary>
+        /// The broker account becomes the connection's account; its values, orders and deals follow.
+        /// </summary>
+        private void OnAccountList(IAsyncResult ar)
+        {
+            foreach (DataRow row in Rows(gainService.EndGetAccount(ar)))
+            {
+                accountName = (string) row["CustCode"];
+                accountCurrency = (string) row["BaseCCY"] == "USD" ? Currency.UsDollar : Currency.Unknown;
+                connection.ProcessEventArgs(new AccountEventArgs(connection, ErrorCode.NoError, string.Empty, accountName, connection.Options.Mode));
+            }
+            UpdateAll();
+        }
+
         private void OnCancelOrderByOrderId(IAsyncResult ar)
         {
+            VeltaLia.Cbi.Order order = (VeltaLia.Cbi.Order) ar.AsyncState;
+            objPlaceOrderResponse response = gainService.EndCancelOrderByOrderID(ar);
+            connection.ProcessEventArgs(new OrderStatusEventArgs(order, response.Success ? ErrorCode.NoError : ErrorCode.UnableToCancelOrder, response.ErrorDescription,
+                order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, response.Success ? OrderState.Cancelled : order.OrderState, connection.Now));
             UpdateOrders();
+        }
+
+        private void OnDealList(IAsyncResult ar)
+        {
+            if (accountName == null)
+                return;
+            DataRowCollection rows = Rows(gainService.EndGetDealBlotter(ar));
+            lock (dealsSeen)
+                foreach (DataRow row in rows)
+                {
+                    string dealRef = (string) row["DealReference"];
+                    if (dealsSeen.Contains(dealRef))
+                        continue;
+                    VeltaLia.Cbi.Order order = (VeltaLia.Cbi.Order) dealRef2Order[dealRef];
+                    lock (orders2SubmitLock)
+                        foreach (DictionaryEntry entry in orderId2OrderRef)
+                            if ((string) entry.Value == (string) row["OrderConfirmation"])
+                                order = FindOrder((string) entry.Key);
+                    // a market order's deal may be listed before the answer to its request: it
+                    // waits for the next list
+                    if (order == null && marketOrdersPending > 0)
+                        continue;
+                    dealsSeen[dealRef] = true;
+                    UpdateExecutionFromDealRow(row, order);
+                }
         }
 
         private void OnDealRequestAtBest(IAsyncResult ar)
         {
             // The market-order gate is released before the refresh so the next market order can be
             // sent.
-            MarketOrdersExit();
+            VeltaLia.Cbi.Order order = (VeltaLia.Cbi.Order) ar.AsyncState;
+            try
+            {
+                objDealResponse response = gainService.EndDealRequestAtBest(ar);
+                if (response.Success)
+                    dealRef2Order[response.CustomerDealRef] = order;
+                connection.ProcessEventArgs(new OrderStatusEventArgs(order, response.Success ? ErrorCode.NoError : ErrorCode.OrderRejected, response.ErrorDescription,
+                    response.Success ? response.CustomerDealRef : order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled,
+                    response.Success ? OrderState.Working : OrderState.Rejected, connection.Now));
+            }
+            finally
+            {
+                MarketOrdersExit();
+            }
             UpdateAll();
+        }
+
+        /// <summary>
+        /// A reply's handler that logs what goes wrong in it, since it runs on a pool thread.
+        /// </summary>
+        private static AsyncCallback Logged(AsyncCallback callback)
+        {
+            return delegate(IAsyncResult ar)
+            {
+                try { callback(ar); }
+                catch (Exception e) { LogEventArgs.ProcessEventArgs(new LogEventArgs("Gain " + callback.Method.Name + ": " + e.Message, LogLevel.Error)); }
+            };
+        }
+
+        private VeltaLia.Cbi.Order FindOrder(string name)
+        {
+            foreach (Account account in connection.Accounts)
+                foreach (VeltaLia.Cbi.Order order in account.Orders)
+                    if (order.Name == name)
+                        return order;
+            return null;
+        }
+
+        /// <summary>
+        /// The rows of a blotter, which the service returns as XML text.
+        /// </summary>
+        private static DataRowCollection Rows(string blotter)
+        {
+            DataSet dataSet = new DataSet();
+            dataSet.ReadXml(new StringReader(blotter));
+            return dataSet.Tables.Count == 0 ? new DataTable().Rows : dataSet.Tables[0].Rows;
         }
 
         /// <summary>
@@ -509,6 +639,7 @@ namespace VeltaLia.Gain
                 rateHandler = new RateHandler(this, connectionConfig.RateHosts, connectionConfig.RatePort, rateAuth);
                 rateHandler.Connect();
                 SetConnectionStatus(ErrorCode.NoError, "Connected to Gain", ConnectionStatus.Connected);
+                GetAccount();
             }
             catch (Exception e)
             {
@@ -527,16 +658,25 @@ namespace VeltaLia.Gain
 
         private void OnModifySingleOrder(IAsyncResult ar)
         {
+            VeltaLia.Cbi.Order order = (VeltaLia.Cbi.Order) ar.AsyncState;
+            objPlaceOrderResponse response = gainService.EndModifySingleOrder(ar);
+            connection.ProcessEventArgs(new OrderStatusEventArgs(order, response.Success ? ErrorCode.NoError : ErrorCode.UnableToChangeOrder, response.ErrorDescription,
+                order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.Working, connection.Now));
             UpdateOrders();
         }
 
         private void OnPlaceSingleOrder(IAsyncResult ar)
         {
             // the broker's reference, by which Change and Cancel find the order
+            VeltaLia.Cbi.Order order = FindOrder((string) ar.AsyncState);
             objPlaceOrderResponse response = gainService.EndPlaceSingleOrder(ar);
             if (response.Success)
                 lock (orders2SubmitLock)
                     orderId2OrderRef[(string) ar.AsyncState] = response.OrderConfirmation;
+            if (order != null)
+                connection.ProcessEventArgs(new OrderStatusEventArgs(order, response.Success ? ErrorCode.NoError : ErrorCode.OrderRejected, response.ErrorDescription,
+                    response.Success ? response.OrderConfirmation : order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled,
+                    response.Success ? OrderState.Working : OrderState.Rejected, connection.Now));
             UpdateOrders();
         }
 
