@@ -92,7 +92,7 @@ namespace VeltaLia.Gain
         {
 			if ( attribute != OrderType.Limit.ToString()
 				&& attribute != OrderType.StopLimit.ToString()
-								&& attribute != OrderType.Stop.ToString()
+				&& attribute != OrderType.Stop.ToString()
  				&& attribute != OrderType.Market.ToString()
            )
                 throw new Exception("Invalid order type: " + attribute);

@@ -194,8 +194,8 @@ namespace VeltaLia.Gain
 
 		public void Connect()
 		{
-			// Does nothing without a connection. Login is asynchronous with no callback, so the
-			// status shows Connecting straight away rather than after the broker answers.
+			// Does nothing without a connection. Login is asynchronous: the status shows Connecting
+			// until the rates server's key has opened the rate stream (OnGetRatesServerAuth).
 			if (connection == null)
 				return;
 			Trace.WriteLine("Connect");
@@ -347,9 +347,8 @@ namespace VeltaLia.Gain
 						connection.ProcessEventArgs(new ConnectionStatusEventArgs(connection, errorCode, errorMsg, connectionStatus, connectionStatus));
 					Trace.WriteLine(errorMsg);
 					
-					// On connection, server, timeout or TCP errors that do not lead to
-					// Disconnected, it logs in again and requests a full refresh while still
-					// holding the lock.
+					// On a broken connection that does not lead to Disconnected, it logs in again and
+					// requests a full refresh while still holding the lock.
 					if (errorCode == ErrorCode.ServerConnectionIsBroken
 						&& connectionStatus != ConnectionStatus.Disconnected)
 					{

@@ -115,7 +115,7 @@ class Deal
 class Account
 {
 	public string User, Password, Key = Guid.NewGuid().ToString("N");
-	public double Balance = 50000; public int LotSize = 10000, MaxTradeLots = 100;
+	public double Balance = 50000; public int LotSize = 100000, MaxTradeLots = 100;
 	public List<Order> Orders = new(); public List<Deal> Deals = new();
 	public Account(string user, string password) { User = user; Password = password; }
 }
