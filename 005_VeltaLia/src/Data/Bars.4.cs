@@ -653,7 +653,7 @@ namespace VeltaLia.Data
 				}
 			}
 
-			arrayList.Sort(new Gui.Chart.Globals.ChartObjectComparer());
+			arrayList.Sort(new Gui.Globals.ChartObjectComparer());
 			return arrayList;
 		}
 		/// <summary>

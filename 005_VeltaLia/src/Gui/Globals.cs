@@ -32,7 +32,7 @@ namespace VeltaLia.Gui
 	/// the single instance windows, UI.xml, formatting helpers and the global simulation mode.
 	/// Derives from Cbi.Globals, so the core's globals are reached through this name as well.
 	/// </summary>
-	public class Globals : Cbi.Globals
+	public partial class Globals : Cbi.Globals
 	{
 		#region Variables
 		public static AlertWindow								AlertWindow				= null;

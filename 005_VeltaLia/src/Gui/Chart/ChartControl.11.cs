@@ -103,7 +103,7 @@ namespace VeltaLia.Gui.Chart
 					if ((ctrChartTraderControl.Account != null) && (bars.MarketData != null)
 						&& ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.Gain)
 						|| ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.Hosted) && (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency))
-						|| ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.IBDemo) && (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency))
+						|| ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.InteractiveBrokers) && (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency))
 						|| ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.MBTrading) && (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency))
 						|| ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.Patsystems) && (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency))
 						|| ((ctrChartTraderControl.Account.Connection.Options.Provider == Provider.Provider1) && (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency))
@@ -380,7 +380,7 @@ namespace VeltaLia.Gui.Chart
 			if (disposed) return;
 
 			// Only new executions are marked. With strategies running, fills are not marked here.
-			if (e.Operation != Operation.Add) return;
+			if (e.Operation != Operation.Insert) return;
 			if (Strategies.Length > 0) return;
 
 			// ignore executions not for this account if we are working in chart trader mode

@@ -52,11 +52,11 @@ namespace VeltaLia.Gui.Chart
 	                    {
 	                        try
 	                        {
-	                            // For interactive candlesticks the bar is found from the time
+	                            // For candlesticks the bar is found from the time
 	                            // under the mouse. Otherwise it comes from the equidistant current
 	                            // bar or from the X position.
 	                            int barClose;
-	                            if (bars.barsData.ChartStyle.ChartStyleType == ChartStyleType.InteractiveCandleStick)
+	                            if (bars.barsData.ChartStyle.ChartStyleType == ChartStyleType.CandleStick)
 	                                barClose = bars.GetBarIdxByTime(chartControl, chartControl.GetTimeByX(chartControl.actualMouseX));
 	                            else
 	                                barClose = chartControl.EquidistantBars ? chartControl.CurrentBar : chartControl.GetBarIdxByXNonEquidistant(bars, chartControl.actualMouseX);

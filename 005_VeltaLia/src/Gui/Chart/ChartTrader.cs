@@ -410,7 +410,7 @@ namespace VeltaLia.Gui.Chart
 						return true;
 			}
 
-			if (chartControl.ctrChartTraderControl.EntryParameters.cboExitStrategy.Text == "<None>" || chartControl.AtmStrategySelectionMode != AtmStrategySelectionMode.AtmTab)
+			if (chartControl.ctrChartTraderControl.EntryParameters.cboExitStrategy.Text == "<None>" || chartControl.AtmStrategySelectionMode != AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				return true;
 
 			if (chartControl.ctrChartTraderControl.Strategy == null)
@@ -647,7 +647,7 @@ namespace VeltaLia.Gui.Chart
 
 			// contract size/type indicator
 			string s1 = (Globals.FormatQuantity(position.Quantity, false)
-			             + (chartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmTab && chartControl.ctrChartTraderControl.Strategy != null && chartControl.ctrChartTraderControl.Strategy.Position.Quantity != 0
+			             + (chartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission && chartControl.ctrChartTraderControl.Strategy != null && chartControl.ctrChartTraderControl.Strategy.Position.Quantity != 0
 			                ? (totalPosition == null
 			                   ? " - FLAT"
 			                   : " - " + Globals.FormatQuantity(totalPosition.Quantity, false) + ((totalPosition.MarketPosition == MarketPosition.Long) ? "L" : "S"))
@@ -1149,7 +1149,7 @@ namespace VeltaLia.Gui.Chart
 			// the account position is kept as the total.
 			if (e.Operation == Operation.Remove)
 				totalPosition = position = null;
-			else if (chartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmTab && chartControl.ctrChartTraderControl.Strategy != null && chartControl.ctrChartTraderControl.Strategy.Position.Quantity != 0)
+			else if (chartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission && chartControl.ctrChartTraderControl.Strategy != null && chartControl.ctrChartTraderControl.Strategy.Position.Quantity != 0)
 			{
 				position		= chartControl.ctrChartTraderControl.Strategy.Position;
 				totalPosition	= e.position;
@@ -1424,7 +1424,7 @@ namespace VeltaLia.Gui.Chart
 
 				// In ATM tab mode the strategy position is shown, so the first matching account
 				// position found below becomes the total instead.
-				if (foundOrders && chartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.AtmTab && chartControl.ctrChartTraderControl.Strategy != null && chartControl.ctrChartTraderControl.Strategy.Position.Quantity != 0)
+				if (foundOrders && chartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission && chartControl.ctrChartTraderControl.Strategy != null && chartControl.ctrChartTraderControl.Strategy.Position.Quantity != 0)
 					position = chartControl.ctrChartTraderControl.Strategy.Position;
 
 				lock (VeltaLia.Cbi.Globals.Connections)

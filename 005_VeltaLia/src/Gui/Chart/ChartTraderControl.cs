@@ -643,7 +643,7 @@ namespace VeltaLia.Gui.Chart
 				double pl = 0;
 				// In position-accumulation mode an open strategy position is shown instead of the
 				// account position.
-				Position pos = this.ChartControl.AtmStrategySelectionMode == EntryParameters.AtmStrategySelection.PositionAccumulation && this.Strategy != null && strategy.Position.Quantity != 0 ? 
+				Position pos = this.ChartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission && this.Strategy != null && strategy.Position.Quantity != 0 ? 
 					strategy.Position : position;
 				// With no position, realized profit or loss for the whole account is shown when
 				// the chart asks for it.
@@ -855,7 +855,7 @@ namespace VeltaLia.Gui.Chart
 			{
 				Trace.WriteLine("Gui.ChartTrader.HotKey.ClosePosition");
 
-				if (this.ChartControl.AtmStrategySelectionMode == EntryParameters.AtmStrategySelection.PositionAccumulation && strategy != null)
+				if (this.ChartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission && strategy != null)
 				{
 					if (strategy != null)
             strategy.CloseStrategy();
@@ -1125,7 +1125,7 @@ namespace VeltaLia.Gui.Chart
 			// Outside position-accumulation mode a left click always closes the position. Inside
 			// it, a left click closes the selected strategy or the position when none is selected,
 			// and a middle click closes only a strategy.
-			if (e.Button == MouseButtons.Left && this.ChartControl.AtmStrategySelectionMode != EntryParameters.AtmStrategySelection.PositionAccumulation)
+			if (e.Button == MouseButtons.Left && this.ChartControl.AtmStrategySelectionMode != AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 				ClosePosition();
 			else if (e.Button == MouseButtons.Left && this.Strategy != null)
 				strategy.CloseStrategy();
@@ -1615,7 +1615,7 @@ namespace VeltaLia.Gui.Chart
 					// The old position or strategy is closed first, then the opposite market entry
 					// is placed. Both orders are sent back to back without waiting for the close
 					// to fill.
-					if (this.ChartControl.AtmStrategySelectionMode != EntryParameters.AtmStrategySelection.PositionAccumulation)
+					if (this.ChartControl.AtmStrategySelectionMode != AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 						ClosePosition();
 					else
 						strategy.CloseStrategy();
@@ -1649,7 +1649,7 @@ namespace VeltaLia.Gui.Chart
 			{
 				// In position-accumulation mode, switching to a different strategy forgets the
 				// last order so hot keys don't touch the old strategy's orders.
-				if (EntryParameters != null && EntryParameters.AtmStrategySelectionMode == EntryParameters.AtmStrategySelection.PositionAccumulation)
+				if (EntryParameters != null && EntryParameters.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission)
 					if (value == null || strategy == null || value.Id != strategy.Id)
 						lastSubmittedOrder = null;
 
@@ -1955,7 +1955,7 @@ namespace VeltaLia.Gui.Chart
 		{
 			// In position-accumulation mode with an open strategy, the label shows the strategy
 			// quantity and then the account position. Example: "2 - 5L" or "2 - FLAT".
-			if (!clearAll && this.ChartControl.AtmStrategySelectionMode == EntryParameters.AtmStrategySelection.PositionAccumulation && this.Strategy != null && strategy.Position.Quantity != 0)
+			if (!clearAll && this.ChartControl.AtmStrategySelectionMode == AtmStrategySelectionMode.SelectActiveAtmStrategyOnOrderSubmission && this.Strategy != null && strategy.Position.Quantity != 0)
 			{
 				position = newPosition;
 				lblPosition.BackColor = strategy.Position.MarketPosition == MarketPosition.Long ? Color.Lime : Color.Red;

@@ -234,6 +234,9 @@ namespace VeltaLia.Gui.Chart
 				{
 					if (tbTag.Enabled && tbTag.Text.Length > 0)
 						fib.Tag = tbTag.Text;
+					// the anchor prices shown are on the scale of the chosen attach-to entry
+					if (cboAttachTo.SelectedItem != null)
+						fib.AttachedTo	= ((ListBoxItem) cboAttachTo.SelectedItem).Value;
 					fib.AutoScale		= chkAutoScale.Checked;
 					fib.Locked			= chkLock.Checked;
 					fib.ExtendLeft		= chkExtendLeft.Checked;
