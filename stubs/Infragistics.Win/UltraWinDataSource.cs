@@ -189,8 +189,6 @@ namespace Infragistics.Win.UltraWinDataSource
 		}
 
 		public void SetCellValue(string column, object value) { SetCellValue(ColumnIndex(column), value); }
-		// The stand-in raises no cell-data-changed event for the flag to suppress; the grids still follow the value.
-		public void SetCellValue(string column, object value, bool suppressCellDataChanged) { SetCellValue(ColumnIndex(column), value); }
 		public void SetCellValue(UltraDataColumn column, object value) { SetCellValue(column.Index, value); }
 
 		public UltraDataRowsCollection GetChildRows(string band) { return GetChildRows(Band.ChildBands[band]); }
