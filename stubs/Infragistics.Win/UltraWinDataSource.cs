@@ -243,7 +243,7 @@ namespace Infragistics.Win.UltraWinDataSource
 		public UltraDataRow Add() { return Insert(list.Count, true, null); }
 		public UltraDataRow Add(bool raiseEvents) { return Insert(list.Count, raiseEvents, null); }
 		public UltraDataRow Add(object[] values) { return Insert(list.Count, true, values); }
-		public UltraDataRow Add(bool raiseEvents, object[] values) { return Insert(list.Count, raiseEvents, values); }
+		public UltraDataRow Add(bool raiseEvents, params object[] values) { return Insert(list.Count, raiseEvents, values); }
 		public UltraDataRow Insert(int index) { return Insert(index, true, null); }
 		public UltraDataRow Insert(int index, bool raiseEvents) { return Insert(index, raiseEvents, null); }
 		public UltraDataRow Insert(int index, object[] values) { return Insert(index, true, values); }

@@ -260,6 +260,10 @@ namespace UtilityLibrary.Wizards
 		private void Finish_()
 		{
 			if (Finish != null) Finish(this, new EventNextArgs(CurrentPage, 0));
+			// The wizard's form ends with OK, as a dialog's OK button would end it.
+			Form form = FindForm();
+			if (form != null)
+				form.DialogResult = DialogResult.OK;
 		}
 
 		private void Cancel_()

@@ -141,7 +141,20 @@ namespace VeltaLia.Cbi
 		/// <summary>
 		/// Signals that the ORMapper created this instance in the persistence store.
 		/// </summary>
-		public void OnCreated(Transaction transaction) {}
+		public void OnCreated(Transaction transaction)
+		{
+			OnChanged(Operation.Insert);
+		}
+
+		/// <summary>
+		/// Tells the Changed handlers (order entry account lists) what happened to this group.
+		/// </summary>
+		private void OnChanged(Operation operation)
+		{
+			ChangedEventHandler handler = changed;
+			if (handler != null)
+				handler(this, new ChangedEventArgs(operation, this));
+		}
 
 		/// <summary>
 		/// Signals that the ORMapper is creating this instance in the persistence store.
@@ -158,7 +171,10 @@ namespace VeltaLia.Cbi
 		/// <summary>
 		/// Signals that the ORMapper deleted this instance in the persistence store.
 		/// </summary>
-		public void OnDeleted(Transaction transaction) {}
+		public void OnDeleted(Transaction transaction)
+		{
+			OnChanged(Operation.Remove);
+		}
 
 		/// <summary>
 		/// Signals that the ORMapper is deleting this instance from the persistence store.
@@ -204,7 +220,10 @@ namespace VeltaLia.Cbi
 		/// <summary>
 		/// Signals that the ORMapper updated the instance in the persistence store.
 		/// </summary>
-		public void OnUpdated(Transaction transaction) {}
+		public void OnUpdated(Transaction transaction)
+		{
+			OnChanged(Operation.Update);
+		}
 
 		/// <summary>
 		/// Signals that the ORMapper is updating the instance in the persistence store.

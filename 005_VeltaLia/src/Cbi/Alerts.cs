@@ -100,11 +100,25 @@ namespace VeltaLia.Cbi
 	/// </summary>
 	public class ChangedEventArgs : EventArgs
 	{
-		private object value;
+		private Operation	operation;
+		private object		value;
 
-		public ChangedEventArgs(object value)
+		public ChangedEventArgs(object value) : this(Operation.Update, value)
 		{
-			this.value = value;
+		}
+
+		public ChangedEventArgs(Operation operation, object value)
+		{
+			this.operation	= operation;
+			this.value		= value;
+		}
+
+		/// <summary>
+		/// Whether the value was inserted, updated or removed.
+		/// </summary>
+		public Operation Operation
+		{
+			get { return operation; }
 		}
 
 		public object Value

@@ -367,6 +367,114 @@ namespace VeltaLia.Cbi
 			remoteConfigFile	= null;
 		}
 
+		/// <summary>
+		/// A backup made before version 7 holds its database as an Access file (VeltaLia.mdb).
+		/// Its rows replace those of the same tables and columns in the database this
+		/// installation uses; the file is then renamed VeltaLia.Old.mdb, so it is taken in once.
+		/// </summary>
+		public static void MigrateDatabaseEngineToNT7()
+		{
+			string mdb = Core.DbDir + "VeltaLia.mdb";
+			if (!File.Exists(mdb) || Db.Globals.Dbms == Db.Dbms.Access)
+				return;
+
+			Db.Globals.Reset();
+			Wilson.ORMapper.ObjectSpace target = Db.Globals.Engine;
+			using (System.Data.OleDb.OleDbConnection source = new System.Data.OleDb.OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + mdb))
+			{
+				source.Open();
+				System.Data.DataTable tables = source.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
+				foreach (System.Data.DataRow table in tables.Rows)
+				{
+					string name = (string) table["TABLE_NAME"];
+					if (name == "nt_version")
+						continue;
+
+					System.Data.DataTable targetColumns;
+					try { targetColumns = target.GetDataSet("select * from " + name + " where 1 = 0").Tables[0]; }
+					catch { continue; }		// a table this version no longer has
+
+					System.Data.DataTable rows = new System.Data.DataTable();
+					new System.Data.OleDb.OleDbDataAdapter("select * from [" + name + "]", source).Fill(rows);
+
+					ArrayList columns = new ArrayList();
+					foreach (System.Data.DataColumn column in rows.Columns)
+						if (targetColumns.Columns.Contains(column.ColumnName))
+							columns.Add(column.ColumnName);
+					if (columns.Count == 0)
+						continue;
+
+					string insert = "insert into " + name + " (" + string.Join(",", (string[]) columns.ToArray(typeof(string))) + ") values (";
+					for (int i = 0; i < columns.Count; i++)
+						insert += (i > 0 ? "," : string.Empty) + "@p" + i;
+					insert += ")";
+
+					target.ExecuteCommand("delete from " + name);
+					foreach (System.Data.DataRow row in rows.Rows)
+					{
+						Wilson.ORMapper.SelectProcedure procedure = new Wilson.ORMapper.SelectProcedure(typeof(object), insert);
+						for (int i = 0; i < columns.Count; i++)
+							procedure.AddParameter("@p" + i, row[(string) columns[i]]);
+						target.ExecuteCommand(procedure);
+					}
+				}
+			}
+
+			if (File.Exists(Core.DbDir + "VeltaLia.Old.mdb"))
+				File.Delete(Core.DbDir + "VeltaLia.Old.mdb");
+			File.Move(mdb, Core.DbDir + "VeltaLia.Old.mdb");
+		}
+
+		/// <summary>
+		/// Takes the hidden _Workspaces workspace of a restored backup into use: the copy held in
+		/// memory is dropped and read again from the restored file, and its Market Analyzer
+		/// columns are brought to this version's names.
+		/// </summary>
+		public static void MigrateDefaultWorkspace()
+		{
+			XmlDocument document = Gui.WorkspaceOptions.GetWorkspacesDocument();
+			lock (document)
+				document.RemoveAll();
+
+			string fileName = Core.UserDataDir + @"workspaces\_Workspaces.xml";
+			if (!File.Exists(fileName))
+				return;
+
+			document = Gui.WorkspaceOptions.GetWorkspacesDocument();
+			MigrateXmlMAColumns(document);
+			document.Save(fileName);
+		}
+
+		/// <summary>
+		/// Brings the Market Analyzer columns a workspace saved under older names to this
+		/// version's: colour conditions became cell conditions and the instrument column's value
+		/// is the instrument's name.
+		/// </summary>
+		public static void MigrateXmlMAColumns(XmlDocument document)
+		{
+			foreach (XmlNode columns in document.GetElementsByTagName("Columns"))
+			{
+				columns.InnerXml = columns.InnerXml.Replace("ColorConditions", "CellConditions").Replace("ColorCondition", "CellCondition").Replace("InstrumentColumn", "Instrument");
+				foreach (XmlNode column in columns.ChildNodes)
+					if (column["Column"] != null && column["Column"]["Instrument"] != null && column["Column"]["Instrument"]["DataTypeSerializable"] != null)
+						column["Column"]["Instrument"]["DataTypeSerializable"].InnerText = "string";
+			}
+		}
+
+		/// <summary>
+		/// Writes an indicator file of a restored backup again with the wrapper region this
+		/// version generates for it.
+		/// </summary>
+		public static void GenerateNSWrapper(string fileName)
+		{
+			string code;
+			using (StreamReader reader = new StreamReader(fileName))
+				code = reader.ReadToEnd();
+			code = Code.Editor.GenerateWrapperCode(new ArrayList() { code }, false);
+			using (StreamWriter writer = new StreamWriter(fileName, false))
+				writer.Write(code);
+		}
+
 		private static void ProcessEventArgsNow(object e)
 		{
 			((NTEventArgs) e).Process();

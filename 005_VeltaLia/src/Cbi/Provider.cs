@@ -69,6 +69,11 @@ namespace VeltaLia.Cbi
         Provider38,
         Provider39,
         Provider40,
+        /// <summary>
+        /// A currency broker that trades in lots of 10000 (QuantityUpDown's step); value 60, after
+        /// the numbered slots, so no stored value moves.
+        /// </summary>
+        Eoption,
         Unknown = 99
 	}
 }

@@ -763,7 +763,7 @@ namespace VeltaLia.Gui
             // Groups are listed only when the name is longer than two characters and does not
             // start with "C2" in any letter case. A name of exactly two characters is always left
             // out. This same rule appears in Accounts_Account and must stay in step with it.
-            if (e.Operation == Operation.Insert && addedValue.Name.Length > 2 && addedValue.Name.Substring(0, 2).ToUpper() != "C2")
+            if (e.Operation != Operation.Remove && addedValue.Name.Length > 2 && addedValue.Name.Substring(0, 2).ToUpper() != "C2")
             {
                 cboAccount.Items.Insert(cboAccount.Items.Count, addedValue);
             }
