@@ -74,6 +74,16 @@ namespace METALIBLib
 			directory = path;
 		}
 
+		/// <summary>The securities of the open directory: symbol to name, sorted by symbol.</summary>
+		public SortedList ListSecurities()
+		{
+			if (directory == null) throw new InvalidOperationException("No MetaStock directory is open.");
+			SortedList list = new SortedList(StringComparer.OrdinalIgnoreCase);
+			foreach (Security s in securities)
+				list[s.Symbol] = s.Name;
+			return list;
+		}
+
 		public void CloseDirectory()
 		{
 			CloseSecurity();
