@@ -31,6 +31,29 @@ namespace VeltaLia.Strategy
 		public AtmStrategy()
 		{
 			RequiresBars = false;
+			Orders.InsertComplete += new CollectionEventHandler(OnOrderInserted);
+		}
+
+		/// <summary>
+		/// An entry order added while the strategy runs is sent at once.
+		/// </summary>
+		private void OnOrderInserted(object sender, CollectionEventArgs e)
+		{
+			Order order = (Order) e.Value;
+			if (Running && IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
+				order.Submit();
+		}
+
+		/// <summary>
+		/// Sends the entry orders the strategy was started with (those held as submit-if-touched
+		/// wait for their trigger).
+		/// </summary>
+		protected override void Initialize()
+		{
+			lock (Orders)
+				foreach (Order order in (OrderCollection) Orders.Clone())
+					if (IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
+						order.Submit();
 		}
 
 		#region Order names
@@ -176,6 +199,25 @@ namespace VeltaLia.Strategy
 				}
 		}
 
+		/// <summary>
+		/// Moves the working stops to the average entry price, where that protects more than they do.
+		/// </summary>
+		public void Breakeven()
+		{
+			if (Position.MarketPosition == MarketPosition.Flat)
+				return;
+			double breakeven = Instrument.MasterInstrument.Round2TickSize(Position.AvgPrice);
+			int direction = Position.MarketPosition == MarketPosition.Long ? 1 : -1;
+			foreach (Order order in ExitOrders)
+				if ((IsStop(order) || IsSimStop(order)) && !order.TerminatedState && direction * (breakeven - order.StopPrice) > 0)
+				{
+					if (order.OrderType == OrderType.StopLimit)
+						order.LimitPrice = breakeven;
+					order.StopPrice = breakeven;
+					order.Change();
+				}
+		}
+
 		private void ChangeQuantity(OrderCollection orders, int delta)
 		{
 			foreach (Order order in orders)
@@ -264,15 +306,32 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		/// <summary>
+		/// The strategy is done once nothing works any more and either no entry filled, or exits
+		/// filled and left it flat. An entry's fill may be reported before its execution, so a
+		/// filled entry with no exit filled yet keeps the strategy running.
+		/// </summary>
 		protected override void OnOrderStatus(OrderStatusEventArgs e)
 		{
-			// Done once flat with nothing left working.
-			if (!e.Order.TerminatedState || Position.MarketPosition != MarketPosition.Flat)
+			if (!e.Order.TerminatedState)
 				return;
+			bool entryFilled	= false;
+			bool exitFilled		= false;
 			lock (Orders)
 				foreach (Order order in Orders)
+				{
 					if (!order.TerminatedState)
 						return;
+					if (order.Filled > 0)
+					{
+						if (IsEntry(order))
+							entryFilled = true;
+						else
+							exitFilled = true;
+					}
+				}
+			if (entryFilled && (!exitFilled || Position.MarketPosition != MarketPosition.Flat))
+				return;
 			Running = false;
 		}
 
@@ -318,6 +377,7 @@ namespace VeltaLia.Strategy
 					autoTrail.Steps.Add(new AutoTrailStep(bracket.AutoBreakEvenProfitTrigger, bracket.AutoBreakEvenProfitTrigger - bracket.AutoBreakEvenPlus, 1));
 				autoTrail.Orders.Add(stop);
 				autoTrail.topLevel = false;
+				autoTrail.Enabled = true;
 				Strategies.Add(autoTrail);
 				autoTrail.Running = true;
 			}
