@@ -189,6 +189,8 @@ namespace Infragistics.Win.UltraWinDataSource
 		}
 
 		public void SetCellValue(string column, object value) { SetCellValue(ColumnIndex(column), value); }
+		/// <summary>The source raises no cell-changed event, so there is nothing for the flag to suppress.</summary>
+		public void SetCellValue(string column, object value, bool suppressCellDataChangedEvent) { SetCellValue(ColumnIndex(column), value); }
 		public void SetCellValue(UltraDataColumn column, object value) { SetCellValue(column.Index, value); }
 
 		public UltraDataRowsCollection GetChildRows(string band) { return GetChildRows(Band.ChildBands[band]); }
