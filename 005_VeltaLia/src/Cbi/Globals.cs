@@ -452,7 +452,10 @@ namespace VeltaLia.Cbi
 		/// </summary>
 		public static void MigrateXmlMAColumns(XmlDocument document)
 		{
+			ArrayList columnsNodes = new ArrayList();
 			foreach (XmlNode columns in document.GetElementsByTagName("Columns"))
+				columnsNodes.Add(columns);
+			foreach (XmlNode columns in columnsNodes)
 			{
 				columns.InnerXml = columns.InnerXml.Replace("ColorConditions", "CellConditions").Replace("ColorCondition", "CellCondition").Replace("InstrumentColumn", "Instrument");
 				foreach (XmlNode column in columns.ChildNodes)
