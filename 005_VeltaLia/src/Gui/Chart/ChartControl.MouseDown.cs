@@ -206,6 +206,8 @@ namespace VeltaLia.Gui.Chart
 				case DrawType.ArrowLine:				chartObject = new ChartArrowLine();				break;
 				case DrawType.HorizontalLine:			chartObject = new ChartHorizontalLine();		oneAnchor = true; break;
 				case DrawType.VerticalLine:				chartObject = new ChartVerticalLine();			oneAnchor = true; break;
+				case DrawType.Rectangle:				chartObject = new ChartRectangle();				break;
+				case DrawType.Ellipse:					chartObject = new ChartEllipse();				break;
 				case DrawType.FibonacciRetracements:	chartObject = new FibonacciRetracements();		break;
 				case DrawType.FibonacciCircle:			chartObject = new FibonacciCircle();			break;
 				case DrawType.FibonacciTimeExtensions:	chartObject = new FibonacciTimeExtensions();	break;
@@ -216,6 +218,7 @@ namespace VeltaLia.Gui.Chart
 				case DrawType.Square:					chartObject = new ChartSquare();				oneAnchor = true; break;
 				case DrawType.TriangleUp:				chartObject = new ChartTriangleUp();			oneAnchor = true; break;
 				case DrawType.TriangleDown:				chartObject = new ChartTriangleDown();			oneAnchor = true; break;
+				case DrawType.Text:						chartObject = new ChartText();					oneAnchor = true; break;
 				default:
 					// the tools whose first click is not handled here end their draw mode
 					ResetEditModeAlways();
@@ -233,6 +236,13 @@ namespace VeltaLia.Gui.Chart
 				((ChartLine) chartObject).EndY			= value;
 				if (EquidistantBars)
 					((ChartLine) chartObject).endBarDouble = barDouble;
+			}
+			else if (chartObject is ChartShape)
+			{
+				((ChartShape) chartObject).EndTime		= time;
+				((ChartShape) chartObject).EndY			= value;
+				if (EquidistantBars)
+					((ChartShape) chartObject).endBarDouble = barDouble;
 			}
 			else if (chartObject is FibonacciRetracements)
 			{
@@ -252,6 +262,13 @@ namespace VeltaLia.Gui.Chart
 			else
 				selectedObject = chartObject;
 			Arrange();
+
+			// a text is typed in its properties dialog, which removes it when left empty
+			if (chartObject is ChartText)
+			{
+				selectedObject = chartObject;
+				ShowObjectProperties();
+			}
 		}
 		#endregion
 	}
