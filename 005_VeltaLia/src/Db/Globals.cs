@@ -470,7 +470,7 @@ namespace VeltaLia.Db
 
 				case 651:
 					// Backtest strategy rows are deleted here and are not migrated.
-					Engine.ExecuteScalar("delete from nt_strategy where category = " + (int) StrategyCategory.Backtest);
+					Engine.ExecuteScalar("delete from nt_strategy where category = " + (int) VeltaLia.Strategy.Category.BackTest);
 					break;
 			}
 		
@@ -523,7 +523,7 @@ namespace VeltaLia.Db
 						// This opens a separate object space only to delete backtest strategies
 						// before compacting.
 						ObjectSpace os = new ObjectSpace(Assembly.GetExecutingAssembly().GetManifestResourceStream("VeltaLia.Db.VeltaLia.config"), "Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + db, Provider.Access);
-						os.ExecuteScalar("delete from nt_strategy where category = " + (int) StrategyCategory.Backtest);
+						os.ExecuteScalar("delete from nt_strategy where category = " + (int) VeltaLia.Strategy.Category.BackTest);
 						os = null;
 					}
 					object compactObject = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
@@ -550,7 +550,7 @@ namespace VeltaLia.Db
 					if (deleteChartData)
 					{
 						ObjectSpace os = CreateEngine("VeltaLia.Db.VeltaLia.config");
-						os.ExecuteScalar("delete from nt_strategy where category = " + (int) StrategyCategory.Backtest);
+						os.ExecuteScalar("delete from nt_strategy where category = " + (int) VeltaLia.Strategy.Category.BackTest);
 						os = null;
 					}
 					// SqlCeEngine.Compact rewrites the file in place, using the connection string
@@ -2258,8 +2258,8 @@ namespace VeltaLia.Db
 	            transaction.Commit();
 	            transaction.Dispose();
 
-				VeltaLia.Strategy.StrategyCollection strategies = new VeltaLia.Strategy.StrategyCollection();
-				selectProcedure = new SelectProcedure(typeof(VeltaLia.Strategy.StrategyData), "select * from nt_strategy where account = @account and terminal = @terminal and category = " + (int) StrategyCategory.Perform);
+				Cbi.StrategyCollection strategies = new Cbi.StrategyCollection();
+				selectProcedure = new SelectProcedure(typeof(VeltaLia.Strategy.StrategyData), "select * from nt_strategy where account = @account and terminal = @terminal and category = " + (int) VeltaLia.Strategy.Category.Regular);
 				selectProcedure.AddParameter("@account", account.Id);
 				selectProcedure.AddParameter("@terminal", false);
 				foreach (VeltaLia.Strategy.StrategyData strategyData in Engine.GetObjectSet(selectProcedure))

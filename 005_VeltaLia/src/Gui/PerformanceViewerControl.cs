@@ -109,7 +109,7 @@ namespace VeltaLia.Gui
 		private VeltaLia.Strategy.PerformanceUnit unit = VeltaLia.Strategy.PerformanceUnit.Percent;
 		private System.DateTime startDate = DateTime.Now.Date;
 		private System.DateTime endDate = DateTime.Now.Date;
-		private	VeltaLia.Strategy.StrategyCollection childStrategies = new StrategyCollection();
+		private	VeltaLia.Cbi.StrategyCollection childStrategies = new StrategyCollection();
 		private StrategyBase masterStrategy;
 		private VeltaLia.Cbi.ExecutionCollection executions = new ExecutionCollection();
 		private VeltaLia.Cbi.OrderCollection orders = new OrderCollection();
@@ -1067,7 +1067,7 @@ namespace VeltaLia.Gui
 			}
 		}
 		
-		internal VeltaLia.Strategy.StrategyCollection ChildStrategies
+		internal VeltaLia.Cbi.StrategyCollection ChildStrategies
 		{
 			get { return childStrategies; }
 			set 
