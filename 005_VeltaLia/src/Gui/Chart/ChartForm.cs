@@ -46,6 +46,14 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		/// <summary>
+		/// The chart's hot keys, handed to its ChartControl; true when the key is one of them.
+		/// </summary>
+		public bool HotKey(Keys keys)
+		{
+			return chartControl.HotKey(keys);
+		}
+
+		/// <summary>
 		/// The instrument of the chart's primary series; setting it changes that series to the
 		/// instrument, keeping its period.
 		/// </summary>
