@@ -54,8 +54,8 @@ namespace VeltaLia.Data
 
 		public abstract string ChartLabel(ChartControl chartControl, DateTime time);
 
-		/// <summary>Chart styles this bars type can be drawn with; empty means all.</summary>
-		public virtual ChartStyleType[] ChartStyleTypesSupported { get { return new ChartStyleType[0]; } }
+		/// <summary>Chart styles this bars type can be drawn with: all registered ones unless a bars type narrows them.</summary>
+		public virtual ChartStyleType[] ChartStyleTypesSupported { get { return ChartStyle.Supported; } }
 
 		public abstract object Clone();
 

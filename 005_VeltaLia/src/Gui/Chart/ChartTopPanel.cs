@@ -85,6 +85,7 @@ namespace VeltaLia.Gui.Chart
 		/// </summary>
 		private static ChartStyle[] chartStyles = new ChartStyle[Enum.GetValues(typeof(ChartStyleType)).Length];
 		private static ArrayList assembliesRegistered = new ArrayList();
+		private static bool addOnsLoaded;
 		
 		private double				barWidth		= 2;
 		private ChartStyleType		chartStyleType	= ChartStyleType.CandleStick;
@@ -282,10 +283,20 @@ namespace VeltaLia.Gui.Chart
 		/// <summary>
 		/// Each chart style registers itself from its type's initializer (a static field set by
 		/// Register); this runs the initializers of the styles in every assembly loaded so far,
-		/// the core's and the add-ons' (as 007's Line on Close), once per assembly.
+		/// the core's and the add-ons' (as 007's Line on Close, VeltaLia.GuiChart.dll, loaded
+		/// first from beside VeltaLia.Core.dll when it is there), once per assembly.
 		/// </summary>
 		private static void RegisterLoaded()
 		{
+			lock (assembliesRegistered)
+				if (!addOnsLoaded)
+				{
+					addOnsLoaded = true;
+					string file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ChartStyle).Assembly.Location), "VeltaLia.GuiChart.dll");
+					if (Globals.Assemblies["VeltaLia.GuiChart"] == null && System.IO.File.Exists(file))
+						Globals.Assemblies["VeltaLia.GuiChart"] = System.Reflection.Assembly.LoadFrom(file);
+				}
+
 			System.Reflection.Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			lock (assembliesRegistered)
 				foreach (System.Reflection.Assembly assembly in assemblies)
