@@ -12,7 +12,7 @@ namespace VeltaLia.Teltabex
 	using System.Windows.Forms;
 	using VeltaLia.Cbi;
 	using VeltaLia.Data;
-	using Action = VeltaLia.Cbi.Action;
+	using Action = VeltaLia.Cbi.OrderAction;
 	#endregion
 
 	partial class Callback
@@ -129,9 +129,9 @@ namespace VeltaLia.Teltabex
 											adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Remove, account, position2.Instrument, position2.MarketPosition, position2.Quantity, position2.Currency, position2.AvgPrice));
 									}
 									else if (position2 == null)
-										adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Add, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
+										adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Insert, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
 									else if (position2.Quantity != position.Quantity || position2.MarketPosition != position.MarketPosition || position2.AvgPrice != position.AvgPrice)
-										adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Change, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
+										adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Update, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
 								}
 							}
 						}
@@ -275,7 +275,7 @@ namespace VeltaLia.Teltabex
 
 				// Commodities are keyed by the part of the provider name before '|'. The part
 				// after it is the digits value read in the "^RC^" handler.
-				Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[order.Instrument.MasterInstrument.GetProviderName(Provider.TELTABEXBest).Split('|')[0]];
+				Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[order.Instrument.MasterInstrument.GetProviderName(Provider.Provider1).Split('|')[0]];
 				if (commodity == null)
 				{
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Unable to process fill: Unknown instrument '" + order.Instrument.MasterInstrument + "'", LogLevel.Error));
@@ -359,7 +359,7 @@ namespace VeltaLia.Teltabex
 				// taken from history.
 				OrderState	state		= filled < order.Quantity ? OrderState.PartFilled : OrderState.Filled;
 				adapter.connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, order.OrderId, limitPrice, stopPrice, quantity, avgFillPrice, filled, state, adapter.connection.Now));
-				adapter.connection.ProcessEventArgs(new ExecutionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Add, fillID, acct, order.Instrument, order.Instrument.Exchange, adapter.connection.Now, order.Action == Action.Buy || order.Action == Action.BuyToCover ? MarketPosition.Long : MarketPosition.Short, order.OrderId, (int)qtyFilled, fillPrice, false));
+				adapter.connection.ProcessEventArgs(new ExecutionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Insert, fillID, acct, order.Instrument, order.Instrument.Exchange, adapter.connection.Now, order.OrderAction == Action.Buy || order.OrderAction == Action.BuyToCover ? MarketPosition.Long : MarketPosition.Short, order.OrderId, (int)qtyFilled, fillPrice, false));
 
 				// The execution just added through ExecutionUpdateEventArgs is read back, so it
 				// can also be folded into the per-account collection that EventuallyConnected
@@ -384,9 +384,9 @@ namespace VeltaLia.Teltabex
 				if (position2 == null || position2.Quantity == 0)
 					adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Remove, acct, execution.Instrument, MarketPosition.Flat, 0, execution.Instrument.MasterInstrument.Currency, 0));
 				else if (position == null || position.Quantity == 0)
-					adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Add, acct, position2.Instrument, position2.MarketPosition, position2.Quantity, position2.Currency, position2.AvgPrice));
+					adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Insert, acct, position2.Instrument, position2.MarketPosition, position2.Quantity, position2.Currency, position2.AvgPrice));
 				else
-					adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Change, acct, position2.Instrument, position2.MarketPosition, position2.Quantity, position2.Currency, position2.AvgPrice));
+					adapter.connection.ProcessEventArgs(new PositionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Update, acct, position2.Instrument, position2.MarketPosition, position2.Quantity, position2.Currency, position2.AvgPrice));
 			}
 			catch (Exception exception)
 			{
@@ -450,17 +450,18 @@ namespace VeltaLia.Teltabex
 										vol = vol * 10000;
 
 									// fields[0] is read by position: year at 1-4, month 5-6, day
-									// 7-8, hour 10-11, minute 12-13. For Day requests the full
-									// time is converted from Est and shifted by one hour and one
-									// minute. Other periods keep only the date part.
-									DateTime time = adapter.requestedBars.Period.Id == PeriodType.Day ? SimpleTimeZone.Est.ToUniversalTime(new DateTime(Convert.ToInt32(fields[0].Substring(1, 4)), Convert.ToInt32(fields[0].Substring(5, 2)), Convert.ToInt32(fields[0].Substring(7, 2)), Convert.ToInt32(fields[0].Substring(10, 2)), Convert.ToInt32(fields[0].Substring(12, 2)), 0)).ToLocalTime().AddHours(1).AddMinutes(1) : new DateTime(Convert.ToInt32(fields[0].Substring(1, 4)), Convert.ToInt32(fields[0].Substring(5, 2)), Convert.ToInt32(fields[0].Substring(7, 2)));
+									// 7-8, hour 10-11, minute 12-13. For intraday requests the
+									// full time (the bar's start in Central time) is converted
+									// from Est, shifted by one hour, and moved to the bar's end
+									// by one minute. Day requests keep only the date part.
+									DateTime time = adapter.requestedBars.Period.Id != PeriodType.Day ? SimpleTimeZone.Est.ToUniversalTime(new DateTime(Convert.ToInt32(fields[0].Substring(1, 4)), Convert.ToInt32(fields[0].Substring(5, 2)), Convert.ToInt32(fields[0].Substring(7, 2)), Convert.ToInt32(fields[0].Substring(10, 2)), Convert.ToInt32(fields[0].Substring(12, 2)), 0)).ToLocalTime().AddHours(1).AddMinutes(1) : new DateTime(Convert.ToInt32(fields[0].Substring(1, 4)), Convert.ToInt32(fields[0].Substring(5, 2)), Convert.ToInt32(fields[0].Substring(7, 2)));
 
 									// Lines outside the requested From..To dates, compared by date
 									// only, are dropped.
 									if (time.Date < adapter.requestedBars.From.Date || adapter.requestedBars.To.Date < time.Date)
 										continue;
 
-									adapter.requestedBars.Add(adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[1], true), adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[2], true), adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[3], true), adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[4], true), time, (int)vol, false);
+									adapter.requestedBars.Add(adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[1], true), adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[2], true), adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[3], true), adapter.requestedBarsCommodity.ToDouble(adapter.requestedBars.Instrument, fields[4], true), time, (int)vol, 0, false);
 								}
 								catch (Exception exception)
 								{
@@ -500,7 +501,7 @@ namespace VeltaLia.Teltabex
 
 										// Each tick becomes a bar with open, high, low and close
 										// all equal to the tick price.
-										adapter.requestedBars.Add(price, price, price, price, entry, (int)vol, false);
+										adapter.requestedBars.Add(price, price, price, price, entry, (int)vol, 0, false);
 									}
 									catch (Exception exception)
 									{
@@ -524,7 +525,7 @@ namespace VeltaLia.Teltabex
 
 						// A single Add event covers bars 0..Count-1. With no bars, the end index
 						// is -1.
-						Bars.ProcessEventArgs(new BarUpdateEventArgs(ErrorCode.NoError, string.Empty, Operation.Add, bars, 0, bars.Count - 1));
+						Bars.ProcessEventArgs(new BarUpdateEventArgs(ErrorCode.NoError, string.Empty, Operation.Insert, bars, 0, bars.Count - 1));
 					}
 				}
 			}
@@ -584,7 +585,7 @@ namespace VeltaLia.Teltabex
 					// otherwise hold. The same happens on a "#MESSAGE:" rejection in
 					// OnReceivedDataNow.
 					Adapter.activeConnections--;
-					adapter.connection.ProcessEventArgs(new ConnectionStatusEventArgs(adapter.connection, ErrorCode.CannotConnect, (string)errorMessage + " (" + (short)errorNumber + ")", ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
+					adapter.connection.ProcessEventArgs(new ConnectionStatusEventArgs(adapter.connection, ErrorCode.LoginFailed, (string)errorMessage + " (" + (short)errorNumber + ")", ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
 				}
 				else
 					LogEventArgs.ProcessEventArgs(new LogEventArgs((string)errorMessage + " (" + (short)errorNumber + ")", LogLevel.Error));
@@ -680,7 +681,7 @@ namespace VeltaLia.Teltabex
 						return;
 					}
 
-					commodity = (Adapter.Commodity)adapter.commodities[instrument.MasterInstrument.GetProviderName(Provider.TELTABEXBest).Split('|')[0]];
+					commodity = (Adapter.Commodity)adapter.commodities[instrument.MasterInstrument.GetProviderName(Provider.Provider1).Split('|')[0]];
 					if (commodity == null)
 					{
 						LogEventArgs.ProcessEventArgs(new LogEventArgs("Unknown commodity '" + instrument.MasterInstrument.Name + "'", LogLevel.Error));
@@ -698,7 +699,7 @@ namespace VeltaLia.Teltabex
 					else if (oType.Trim() == "LIMIT")
 						type = OrderType.Limit;
 					else if (oType.Trim() == "STOP")
-						type = OrderType.StopMarket;
+						type = OrderType.Stop;
 					else if (oType.Trim() == "STOP / LIMIT")
 						type = OrderType.StopLimit;
 					else
@@ -772,7 +773,7 @@ namespace VeltaLia.Teltabex
 
 						if (type == OrderType.Limit)
 							limitPrice	= sp;
-						else if (type == OrderType.StopMarket)
+						else if (type == OrderType.Stop)
 							stopPrice	= sp;
 						else if (type == OrderType.StopLimit)
 						{
@@ -784,12 +785,12 @@ namespace VeltaLia.Teltabex
 					// The order is created as PendingSubmit with the stripped exchange number as
 					// its id. The teltabexBrokerAccept branch below then returns without raising a
 					// state.
-					order = account.CreateOrder(instrument, action, type, togOfIF, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, 0, OrderState.PendingSubmit, exchangeOrderNumber.Substring(accountNumber.Length + 1), string.Empty, null, null, true, string.Empty, null);
+					order = account.CreateOrder(instrument, action, type, togOfIF, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, 0, OrderState.PendingSubmit, exchangeOrderNumber.Substring(accountNumber.Length + 1), string.Empty, null, null, true, string.Empty, null, false);
 				}
 
 				// The commodity is looked up again because an order found by id skipped the
 				// creation branch above.
-				commodity = (Adapter.Commodity)adapter.commodities[order.Instrument.MasterInstrument.GetProviderName(Provider.TELTABEXBest).Split('|')[0]];
+				commodity = (Adapter.Commodity)adapter.commodities[order.Instrument.MasterInstrument.GetProviderName(Provider.Provider1).Split('|')[0]];
 				if (commodity == null)
 				{
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Unable to process order status: Unknown instrument '" + order.Instrument.MasterInstrument + "'", LogLevel.Error));
@@ -842,7 +843,7 @@ namespace VeltaLia.Teltabex
 						return;
 					}
 
-					ErrorCode				error				= ErrorCode.OrderError;
+					ErrorCode				error				= ErrorCode.BrokerOrderError;
 					double					limitPrice			= order.LimitPrice;
 					double					stopPrice			= order.StopPrice;
 					int						orderQuantity		= order.Quantity;
@@ -859,7 +860,7 @@ namespace VeltaLia.Teltabex
 					{
 						if (((OrderStatusEventArgs)order.History[i]).OrderState == OrderState.PendingCancel)
 						{
-							error			= ErrorCode.CancelRejected;
+							error			= ErrorCode.UnableToCancelOrder;
 							limitPrice		= ((OrderStatusEventArgs)order.History[i - 1]).LimitPrice;
 							stopPrice		= ((OrderStatusEventArgs)order.History[i - 1]).StopPrice;
 							orderQuantity	= ((OrderStatusEventArgs)order.History[i - 1]).Quantity;
@@ -869,7 +870,7 @@ namespace VeltaLia.Teltabex
 						}
 						else if (((OrderStatusEventArgs)order.History[i]).OrderState == OrderState.PendingChange)
 						{
-							error			= ErrorCode.ChangeRejected;
+							error			= ErrorCode.UnableToChangeOrder;
 							limitPrice		= ((OrderStatusEventArgs)order.History[i - 1]).LimitPrice;
 							stopPrice		= ((OrderStatusEventArgs)order.History[i - 1]).StopPrice;
 							orderQuantity	= ((OrderStatusEventArgs)order.History[i - 1]).Quantity;
@@ -925,7 +926,7 @@ namespace VeltaLia.Teltabex
 
 				// ordState can no longer be Rejected at this point, because the Rejected branch
 				// above always returns, so no error is attached.
-				adapter.connection.ProcessEventArgs(new OrderStatusEventArgs(order, ordState == OrderState.Rejected ? ErrorCode.OrderError : ErrorCode.NoError, ordState == OrderState.Rejected ? message : string.Empty, orderId, lastLimitPrice, lastStopPrice, lastQuantity, order.AvgFillPrice, order.Filled, ordState, adapter.connection.Now));
+				adapter.connection.ProcessEventArgs(new OrderStatusEventArgs(order, ordState == OrderState.Rejected ? ErrorCode.BrokerOrderError : ErrorCode.NoError, ordState == OrderState.Rejected ? message : string.Empty, orderId, lastLimitPrice, lastStopPrice, lastQuantity, order.AvgFillPrice, order.Filled, ordState, adapter.connection.Now));
 			}
 			catch (Exception exception)
 			{
@@ -1011,7 +1012,7 @@ namespace VeltaLia.Teltabex
 					// in fields[28] and returns before any other update.
 					if (fields.Length > 26 && fields[26] == "SNAP")
 					{
-						if (fields.Length > 27 && fields[28].Length > 0)
+						if (fields.Length > 28 && fields[28].Length > 0)
 						{
 							try{
 								value	= quote.ToDouble(fields[28]);
@@ -1053,7 +1054,7 @@ namespace VeltaLia.Teltabex
 						}
 
 						if (quote.marketData.DailyHigh == null || quote.marketData.DailyHigh.Price != value)
-							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.High, value, 0, tim));
+							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.DailyHigh, value, 0, tim));
 					}
 
 					if (fields[3].Length > 0)
@@ -1067,12 +1068,12 @@ namespace VeltaLia.Teltabex
 						}
 
 						if (quote.marketData.DailyLow == null || quote.marketData.DailyLow.Price != value)
-							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.Low, value, 0, tim));
+							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.DailyLow, value, 0, tim));
 					}
 
 					// Last is raised only for "LAST" records, with the volume taken from
 					// fields[29] after removing the trailing '|'.
-					if (fields[4].Length > 0 && fields[26] == "LAST")
+					if (fields[4].Length > 0 && fields.Length > 29 && fields[26] == "LAST")
 					{
 						try{
 							value	= quote.ToDouble(fields[4]);
@@ -1225,9 +1226,9 @@ namespace VeltaLia.Teltabex
 
 							for (; j >= 0; j--)
 							{
-								Operation operation = Operation.Change;
+								Operation operation = Operation.Update;
 								if (j >= (side == 0 ? quote.marketDepth.Ask.Count : quote.marketDepth.Bid.Count))
-									operation = Operation.Add;
+									operation = Operation.Insert;
 								else
 								{
 									MarketDepthRow row = side == 0 ? quote.marketDepth.Ask[j] : quote.marketDepth.Bid[j];
@@ -1246,9 +1247,9 @@ namespace VeltaLia.Teltabex
 							int i = 0;
 							for (; i < 5; i++)
 							{
-								Operation operation = Operation.Change;
+								Operation operation = Operation.Update;
 								if (i >= (side == 0 ? quote.marketDepth.Ask.Count : quote.marketDepth.Bid.Count))
-									operation = Operation.Add;
+									operation = Operation.Insert;
 								else
 								{
 									MarketDepthRow row = side == 0 ? quote.marketDepth.Ask[i] : quote.marketDepth.Bid[i];
@@ -1333,7 +1334,7 @@ namespace VeltaLia.Teltabex
 						}
 
 						if (quote.marketData.DailyHigh == null || quote.marketData.DailyHigh.Price != value)
-							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.High, value, 0, tim));
+							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.DailyHigh, value, 0, tim));
 					}
 
 					if (fields[3].Length > 0)
@@ -1347,7 +1348,7 @@ namespace VeltaLia.Teltabex
 						}
 
 						if (quote.marketData.DailyLow == null || quote.marketData.DailyLow.Price != value)
-							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.Low, value, 0, tim));
+							adapter.connection.ProcessEventArgs(new MarketDataEventArgs(quote.marketData, ErrorCode.NoError, string.Empty, MarketDataType.DailyLow, value, 0, tim));
 					}
 
 					if (fields[4].Length > 0)
@@ -1466,7 +1467,7 @@ namespace VeltaLia.Teltabex
 								continue;
 							}
 
-							adapter.connection.ProcessEventArgs(new MarketDepthEventArgs(quote.marketDepth, ErrorCode.NoError, "", i, string.Empty, i > (index == 0 ? quote.marketDepth.Ask.Count : quote.marketDepth.Bid.Count) - 1 ? Operation.Add : Operation.Change, index == 0 ? MarketDataType.Ask : MarketDataType.Bid, quote.marketDepth.Instrument.MasterInstrument.Round2TickSize(value), (int)vol, tim));
+							adapter.connection.ProcessEventArgs(new MarketDepthEventArgs(quote.marketDepth, ErrorCode.NoError, "", i, string.Empty, i > (index == 0 ? quote.marketDepth.Ask.Count : quote.marketDepth.Bid.Count) - 1 ? Operation.Insert : Operation.Update, index == 0 ? MarketDataType.Ask : MarketDataType.Bid, quote.marketDepth.Instrument.MasterInstrument.Round2TickSize(value), (int)vol, tim));
 						}
 					}
 				}
@@ -1520,7 +1521,7 @@ namespace VeltaLia.Teltabex
 					timerQuotesServer.Stop();
 					timerRefreshServer.Stop();
 					Adapter.activeConnections--;
-					adapter.connection.ProcessEventArgs(new ConnectionStatusEventArgs(adapter.connection, ErrorCode.CannotConnect, msg.Replace("\r", " ").Replace("\n", " ").Replace("#MESSAGE:", string.Empty), ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
+					adapter.connection.ProcessEventArgs(new ConnectionStatusEventArgs(adapter.connection, ErrorCode.LoginFailed, msg.Replace("\r", " ").Replace("\n", " ").Replace("#MESSAGE:", string.Empty), ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
 				}
 				else if (msg.IndexOf("^P^") > 0 && msg.IndexOf("!DESK") == 0)
 				{
@@ -1586,7 +1587,7 @@ namespace VeltaLia.Teltabex
 							foreach (Account account in adapter.connection.Accounts)
 							{
 								// Simulation accounts are never refreshed from the broker.
-								if (account.Simulation)
+								if (account.Mode == Mode.Simulation)
 									continue;
 								if (Globals.TraceSwitch.Connect)
 									Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshConnectionStatusChangedNow.RefreshAccountBalance()/RefreshPositions()/RefreshAllOrders(): '" + account.Name + "'");
@@ -1645,11 +1646,11 @@ namespace VeltaLia.Teltabex
 						// The seen flags are reset so the connection waits for those snapshots.
 						if (adapter.connection.Accounts.FindByName(((adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account)) == null)
 						{
-							adapter.connection.ProcessEventArgs(new AccountEventArgs(adapter.connection, ErrorCode.NoError, "", (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account, false));
+							adapter.connection.ProcessEventArgs(new AccountEventArgs(adapter.connection, ErrorCode.NoError, "", (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account, adapter.connection.Options.Mode));
 							Account account = adapter.connection.Accounts.FindByName(((adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account));
 							Trace.Assert(account != null, "account='" + (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account + "'");
 
-							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, "", account, AccountItemType.TradableBalance, Currency.UsDollar, 0, adapter.connection.Now));
+							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, "", account, AccountItem.CashValue, Currency.UsDollar, 0, adapter.connection.Now));
 							
 							if (Globals.TraceSwitch.Connect)
 								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow.RefreshAccountBalance()/RefreshPositions()/RefreshAllOrders(): '" + (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account + "'");
@@ -1672,11 +1673,11 @@ namespace VeltaLia.Teltabex
 
 						if (adapter.connection.Accounts.FindByName(((adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account)) == null)
 						{
-							adapter.connection.ProcessEventArgs(new AccountEventArgs(adapter.connection, ErrorCode.NoError, "", (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account, false));
+							adapter.connection.ProcessEventArgs(new AccountEventArgs(adapter.connection, ErrorCode.NoError, "", (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account, adapter.connection.Options.Mode));
 							Account account = adapter.connection.Accounts.FindByName(((adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account));
 							Trace.Assert(account != null, "account='" + (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account + "'");
 
-							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, "", account, AccountItemType.TradableBalance, Currency.UsDollar, 0, adapter.connection.Now));
+							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, "", account, AccountItem.CashValue, Currency.UsDollar, 0, adapter.connection.Now));
 
 							if (Globals.TraceSwitch.Connect)
 								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow.RefreshAccountBalance()/RefreshPositions()/RefreshAllOrders(): '" + (adapter.connection.Options as VeltaLia.Cbi.TeltabexOptions).Account + "'");
@@ -1785,11 +1786,11 @@ namespace VeltaLia.Teltabex
 						// requested.
 						if (fields.Length > 1 && adapter.connection.Accounts.FindByName(fields[1]) == null)
 						{
-							adapter.connection.ProcessEventArgs(new AccountEventArgs(adapter.connection, ErrorCode.NoError, "", fields[1], false));
+							adapter.connection.ProcessEventArgs(new AccountEventArgs(adapter.connection, ErrorCode.NoError, "", fields[1], adapter.connection.Options.Mode));
 							Account account = adapter.connection.Accounts.FindByName(fields[1]);
 							Trace.Assert(account != null, "account='" + fields[1] + "'");
 
-							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, "", account, AccountItemType.TradableBalance, Currency.UsDollar, 0, adapter.connection.Now));
+							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, "", account, AccountItem.CashValue, Currency.UsDollar, 0, adapter.connection.Now));
 
 							if (Globals.TraceSwitch.Connect)
 								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow.RefreshAccountBalance()/RefreshPositions()/RefreshAllOrders(): '" + fields[1] + "'");
@@ -1822,7 +1823,7 @@ namespace VeltaLia.Teltabex
 								continue;
 							}
 
-							Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[instrument.MasterInstrument.GetProviderName(Provider.TELTABEXBest).Split('|')[0]];
+							Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[instrument.MasterInstrument.GetProviderName(Provider.Provider1).Split('|')[0]];
 							if (commodity == null)
 							{
 								LogEventArgs.ProcessEventArgs(new LogEventArgs("Unknown commodity '" + fields[5] + "' for overnight position '" + line + "'", LogLevel.Error));
@@ -1870,7 +1871,7 @@ namespace VeltaLia.Teltabex
 							lock (adapter.connection.Accounts)
 								foreach(Account account in adapter.connection.Accounts)
 								{
-									if (account.Simulation)
+									if (account.Mode == Mode.Simulation)
 										continue;
 									// A fill line names only the order id in fields[1], so every
 									// non-simulation account is searched and the first match is
@@ -1886,7 +1887,7 @@ namespace VeltaLia.Teltabex
 								continue;
 							}
 
-							Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[order.Instrument.MasterInstrument.GetProviderName(Provider.TELTABEXBest).Split('|')[0]];
+							Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[order.Instrument.MasterInstrument.GetProviderName(Provider.Provider1).Split('|')[0]];
 							if (commodity == null)
 							{
 								LogEventArgs.ProcessEventArgs(new LogEventArgs("Unknown commodity '" + order.Instrument.MasterInstrument.Name + "' for fill '" + line + "'", LogLevel.Error));
@@ -1915,7 +1916,7 @@ namespace VeltaLia.Teltabex
 									fillQty	= fillQty	* 10000;}catch(Exception exception){Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: fields[2]='" + fields[2] + "' line='" + line + "':" + exception.Message);}
 								try{fillPrice	= commodity.ToDouble(order.Instrument, fields[3], true);}catch(Exception exception){Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: fields[3]='" + fields[3] + "' line='" + line + "':" + exception.Message);}
 
-								adapter.connection.ProcessEventArgs(new ExecutionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Add, fields[4], order.Account, order.Instrument, order.Instrument.Exchange, adapter.connection.Now, order.Action == Action.Buy || order.Action == Action.BuyToCover ? MarketPosition.Long : MarketPosition.Short, order.OrderId, (int)fillQty, fillPrice, false));
+								adapter.connection.ProcessEventArgs(new ExecutionUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, Operation.Insert, fields[4], order.Account, order.Instrument, order.Instrument.Exchange, adapter.connection.Now, order.OrderAction == Action.Buy || order.OrderAction == Action.BuyToCover ? MarketPosition.Long : MarketPosition.Short, order.OrderId, (int)fillQty, fillPrice, false));
 							}
 
 							execution = order.Account.Executions.FindByExecId(fields[4]);
@@ -1933,7 +1934,7 @@ namespace VeltaLia.Teltabex
 						if (Globals.TraceSwitch.Order)
 							Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: '" + line + "'");
 						string[] fields	= line.Split(msgSeparator);
-						if (fields.Length < 20)
+						if (fields.Length < 21)
 							continue;
 						// The account is the part of fields[20] before the first '-'.
 						string[] accNum	= fields[20].Split('-');
@@ -1953,7 +1954,7 @@ namespace VeltaLia.Teltabex
 							continue;
 						}
 
-						Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[instrument.MasterInstrument.GetProviderName(Provider.TELTABEXBest).Split('|')[0]];
+						Adapter.Commodity commodity = (Adapter.Commodity)adapter.commodities[instrument.MasterInstrument.GetProviderName(Provider.Provider1).Split('|')[0]];
 						if (commodity == null)
 						{
 							LogEventArgs.ProcessEventArgs(new LogEventArgs("Unknown commodity '" + instrument.MasterInstrument.Name + "' for order message '" + line + "'", LogLevel.Error));
@@ -2002,7 +2003,7 @@ namespace VeltaLia.Teltabex
 						else if (fields[6].Trim() == "LIMIT")
 							type = OrderType.Limit;
 						else if (fields[6].Trim() == "STOP")
-							type = OrderType.StopMarket;
+							type = OrderType.Stop;
 						else if (fields[6].Trim() == "STOP / LIMIT")
 							type = OrderType.StopLimit;
 						else
@@ -2074,7 +2075,7 @@ namespace VeltaLia.Teltabex
 
 							if (type == OrderType.Limit)
 								limitPrice	= sp;
-							else if (type == OrderType.StopMarket)
+							else if (type == OrderType.Stop)
 								stopPrice	= sp;
 							else if (type == OrderType.StopLimit)
 							{
@@ -2107,7 +2108,7 @@ namespace VeltaLia.Teltabex
 						if (order != null && order.OrderId != fields[1].Trim())
 							Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: oldOrderId='" + fields[1].Trim() + "' newOrderId='" + order.OrderId + "'");
 						else if (order == null)
-							account.CreateOrder(instrument, action, type, signal, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, averageFillPrice, state, fields[1].Trim(), string.Empty, null, null, true, string.Empty, null);
+							account.CreateOrder(instrument, action, type, signal, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, averageFillPrice, state, fields[1].Trim(), string.Empty, null, null, true, string.Empty, null, false);
 						else if (order.OrderState != state || System.Math.Abs(order.LimitPrice - limitPrice) > double.Epsilon || System.Math.Abs(order.StopPrice - stopPrice) > double.Epsilon || order.Quantity != quantFloat || order.Filled != qtyRemainingf || System.Math.Abs(order.AvgFillPrice - averageFillPrice) > double.Epsilon)
 							adapter.connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, fields[1].Trim(), limitPrice, stopPrice, (int)quantFloat, averageFillPrice, (int)qtyRemainingf, state, adapter.connection.Now));
 					}
@@ -2133,15 +2134,15 @@ namespace VeltaLia.Teltabex
 								// first master instrument found, searched as stock, then currency,
 								// then futures. It stays 1 when no instrument or no such part is
 								// found.
-								MasterInstrument mi = MasterInstrument.GetByProviderName(fields[1], InstrumentType.Stock, Provider.TELTABEXBest);
+								MasterInstrument mi = MasterInstrument.GetByProviderName(fields[1], InstrumentType.Stock, Provider.Provider1);
 								if (mi == null)
-									mi = MasterInstrument.GetByProviderName(fields[1], InstrumentType.Currency, Provider.TELTABEXBest);
+									mi = MasterInstrument.GetByProviderName(fields[1], InstrumentType.Currency, Provider.Provider1);
 								if (mi == null)
-									mi = MasterInstrument.GetByProviderName(fields[1], InstrumentType.Futures, Provider.TELTABEXBest);
+									mi = MasterInstrument.GetByProviderName(fields[1], InstrumentType.Future, Provider.Provider1);
 
 								if (mi != null)
 								{
-									string[] data = mi.GetProviderName(Provider.TELTABEXBest).Split('|');
+									string[] data = mi.GetProviderName(Provider.Provider1).Split('|');
 									if (data.Length > 1 && data[1].Length > 0)
 										digits = Convert.ToDouble(data[1], CultureInfo.InvariantCulture);
 								}
@@ -2173,7 +2174,7 @@ namespace VeltaLia.Teltabex
 								case "EUREX":		if (!exchanges.Contains(Exchange.Eurex))	exchanges.Add(Exchange.Eurex);break;
 								case "EUREX (GERMAN)":if (!exchanges.Contains(Exchange.Eurex))	exchanges.Add(Exchange.Eurex);break;
 								case "EUREX (A/C/E)":if (!exchanges.Contains(Exchange.EurexA))	exchanges.Add(Exchange.EurexA);break;
-								case "EUREXUS":		if (!exchanges.Contains(Exchange.Eurexus))	exchanges.Add(Exchange.Eurexus);break;
+								case "EUREXUS":		if (!exchanges.Contains(Exchange.EurexUS))	exchanges.Add(Exchange.EurexUS);break;
 								case "FOREX":		if (!exchanges.Contains(Exchange.Comex))	exchanges.Add(Exchange.Comex);break;
 								case "GLOBEX":		if (!exchanges.Contains(Exchange.Cme))		exchanges.Add(Exchange.Cme);break;
 								case "NYBOT":		if (!exchanges.Contains(Exchange.Nybot))	exchanges.Add(Exchange.Nybot);break;
@@ -2203,17 +2204,17 @@ namespace VeltaLia.Teltabex
 						double cash	= 0;
 						try{cash = Convert.ToDouble(fields[5], CultureInfo.InvariantCulture);}
 						catch(Exception exception){Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: field[5]='" + fields[5] + "' line='" + line + "':" + exception.Message);}
-						AccountItem item = account.GetAccountItem(AccountItemType.TradableBalance, Currency.Unknown);
+						AccountValue item = account.GetAccountValue(AccountItem.CashValue, Currency.Unknown);
 						// Each value is raised only when it differs from the stored account item.
 						if (item.Value != cash)
-							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, account, AccountItemType.TradableBalance, Currency.UsDollar, cash, adapter.connection.Now));
+							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, account, AccountItem.CashValue, Currency.UsDollar, cash, adapter.connection.Now));
 
 						double target	= 0;
 						try{target = Convert.ToDouble(fields[0], CultureInfo.InvariantCulture);}
 						catch(Exception exception){Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: field[0]='" + fields[0] + "' line='" + line + "':" + exception.Message);}
-						item = account.GetAccountItem(AccountItemType.Overnight, Currency.Unknown);
+						item = account.GetAccountValue(AccountItem.NetLiquidation, Currency.Unknown);
 						if (item.Value != target)
-							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, account, AccountItemType.Overnight, Currency.UsDollar, target, adapter.connection.Now));
+							adapter.connection.ProcessEventArgs(new AccountUpdateEventArgs(adapter.connection, ErrorCode.NoError, string.Empty, account, AccountItem.NetLiquidation, Currency.UsDollar, target, adapter.connection.Now));
 					}
 					else if (Globals.TraceSwitch.Order)
 						Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: '" + line + "'");
@@ -2248,7 +2249,7 @@ namespace VeltaLia.Teltabex
 
 					VeltaLia.Gui.Globals.Progress.Terminate();
 
-					Bars.ProcessEventArgs(new BarUpdateEventArgs(ErrorCode.OrderError, (string)msg, Operation.Add, bars, 0, bars.Count - 1));
+					Bars.ProcessEventArgs(new BarUpdateEventArgs(ErrorCode.BrokerOrderError, (string)msg, Operation.Insert, bars, 0, bars.Count - 1));
 				}
 			}
 			catch (Exception exception)
