@@ -86,13 +86,14 @@ namespace PFGTRADEAPI
 			{ "EURUSD", "EURO / US DOLLAR", "10000", "1", "EURUSD", "0.0001", "FOREX", "D", "1.0500" } };
 
 		private string						account			= null;
-		private Dictionary<string, double>	cash			= new Dictionary<string, double>();
-		private List<string[]>				fills			= new List<string[]>();
-		private Dictionary<string, double>	last			= new Dictionary<string, double>();
-		private int							nextId			= 1000;
-		private List<Order>					orders			= new List<Order>();
-		private Dictionary<string, double[]> positions		= new Dictionary<string, double[]>();	// account|description → quantity (signed), average price
-		private Random						random			= new Random(17);
+		// the broker's books, which outlive a logon and the API object
+		private static Dictionary<string, double>	cash		= new Dictionary<string, double>();
+		private static List<string[]>				fills		= new List<string[]>();
+		private static Dictionary<string, double>	last		= new Dictionary<string, double>();
+		private static int							nextId		= 1000;
+		private static List<Order>					orders		= new List<Order>();
+		private static Dictionary<string, double[]>	positions	= new Dictionary<string, double[]>();	// account|description → quantity (signed), average price
+		private static Random						random		= new Random(17);
 		private teltabexConnectionState		quotesStatus	= teltabexConnectionState.teltabexDisconnected;
 		private teltabexConnectionState		refreshStatus	= teltabexConnectionState.teltabexDisconnected;
 		private List<string>				subscribed		= new List<string>();
@@ -109,10 +110,14 @@ namespace PFGTRADEAPI
 
 		public PFGAPIClass()
 		{
-			for (int i = 0; i < users.GetLength(0); i++)
-				cash[users[i, 0]] = Convert.ToDouble(users[i, 2], CultureInfo.InvariantCulture);
-			for (int i = 0; i < contracts.GetLength(0); i++)
-				last[contracts[i, 0]] = Convert.ToDouble(contracts[i, 8], CultureInfo.InvariantCulture);
+			lock (cash)
+				if (cash.Count == 0)
+				{
+					for (int i = 0; i < users.GetLength(0); i++)
+						cash[users[i, 0]] = Convert.ToDouble(users[i, 2], CultureInfo.InvariantCulture);
+					for (int i = 0; i < contracts.GetLength(0); i++)
+						last[contracts[i, 0]] = Convert.ToDouble(contracts[i, 8], CultureInfo.InvariantCulture);
+				}
 			Thread thread		= new Thread(new ThreadStart(Run));
 			thread.IsBackground	= true;
 			thread.Name			= "PFGTRADEAPI";
