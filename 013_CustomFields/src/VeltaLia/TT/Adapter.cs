@@ -38,8 +38,8 @@ namespace VeltaLia.TT
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal Adapter(Connection connection)
         {
-            this.connection		= connection;
-            account2Executions	= new Hashtable();
+            this.connection     = connection;
+            account2Executions  = new Hashtable();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Cancel(Order order)
@@ -206,17 +206,16 @@ namespace VeltaLia.TT
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void OnMarketData(Instrument instrument, MarketDataType marketDataType, double price, int volume, DateTime time)
         {
-            MarketData marketData = connection.MarketDataStreams[instrument];
-            if (marketData != null)
-                connection.ProcessEventArgs(new MarketDataEventArgs(marketData, ErrorCode.NoError, string.Empty, marketDataType, price, volume, time));
+            // the indexer would create a stream nobody asked for
+            if (connection.MarketDataStreams.Contains(instrument))
+                connection.ProcessEventArgs(new MarketDataEventArgs(connection.MarketDataStreams[instrument], ErrorCode.NoError, string.Empty, marketDataType, price, volume, time));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void OnMarketDepth(Instrument instrument, MarketDataType marketDataType, int position, Operation operation, double price, int volume, DateTime time)
         {
-            MarketDepth marketDepth = connection.MarketDepthStreams[instrument];
-            if (marketDepth != null)
-                connection.ProcessEventArgs(new MarketDepthEventArgs(marketDepth, ErrorCode.NoError, string.Empty, position, string.Empty, operation, marketDataType, price, volume, time));
+            if (connection.MarketDepthStreams.Contains(instrument))
+                connection.ProcessEventArgs(new MarketDepthEventArgs(connection.MarketDepthStreams[instrument], ErrorCode.NoError, string.Empty, position, string.Empty, operation, marketDataType, price, volume, time));
         }
 
         /// <summary>

@@ -394,7 +394,7 @@ namespace VeltaLia.TT
 				return;
 
 			DateTime	now		= adapter.connection.Now;
-			MarketDepth	depth	= adapter.connection.MarketDepthStreams[instrument];
+			MarketDepth	depth	= adapter.connection.MarketDepthStreams.Contains(instrument) ? adapter.connection.MarketDepthStreams[instrument] : null;
 			int[]		rows	= new int[] { depth == null ? 0 : depth.Ask.Count, depth == null ? 0 : depth.Bid.Count };
 			foreach (Dictionary<int, string> entry in message.getGroups(269))
 			{
