@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MySql.Data.MySqlClient;
+using VeltaLia.Cbi;
+
+// The core keeps its state in statics (Globals, Db, connections): its tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VeltaLia.Tests
+{
+	/// <summary>
+	/// The shared start of every test, done as the program's start does it: the user data folder
+	/// (Cbi.Core.UserDataDir, under the temporary HOME of test.runsettings) emptied, Config.xml
+	/// pointing the database at veltalia_test on this machine's MariaDB, the instrument list in the
+	/// db folder, and Cbi.Globals.SynchronizeInvoke made on a thread that pumps messages. Call
+	/// Start() first.
+	/// </summary>
+	public static class TestEnvironment
+	{
+		public const string DbConnectionString = "Server=127.0.0.1;Port=3306;Database=veltalia_test;Uid=veltalia;Pwd=veltalia";
+		private static bool started;
+
+		public static string UserDataDir
+		{
+			get { return global::VeltaLia.Cbi.Core.UserDataDir.Replace('\\', '/'); }
+		}
+
+		public static void Start()
+		{
+			lock (typeof(TestEnvironment))
+			{
+				if (started)
+					return;
+				// test.runsettings sets HOME to a temporary folder: never empty a real user's folder.
+				if (!UserDataDir.StartsWith(Path.GetTempPath()))
+					throw new InvalidOperationException("The user data folder is not a temporary one (run through test.runsettings): " + UserDataDir);
+				if (Directory.Exists(UserDataDir))
+					Directory.Delete(UserDataDir, true);
+
+				using (MySqlConnection connection = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=veltalia;Pwd=veltalia"))
+				{
+					connection.Open();
+					// A fresh database for a fresh user folder: the program creates its tables on first use.
+					new MySqlCommand("DROP DATABASE IF EXISTS veltalia_test; CREATE DATABASE veltalia_test", connection).ExecuteNonQuery();
+				}
+				new ConfigSerializer(new string[] { "Db", "Provider" }, "MySql").Serialize();
+				new ConfigSerializer(new string[] { "Db", "ConnectionString" }, DbConnectionString).Serialize();
+
+				Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir);
+				using (Stream resource = typeof(global::VeltaLia.Cbi.Core).Assembly.GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
+				using (FileStream file = File.Create(global::VeltaLia.Cbi.Core.DbDir + "Instruments.txt"))
+					resource.CopyTo(file);
+
+				// Adapters hand their events to Globals.SynchronizeInvoke, the UI thread of the program.
+				ManualResetEvent ready = new ManualResetEvent(false);
+				Thread ui = new Thread(() => { SynchronizeInvoke unused = global::VeltaLia.Cbi.Globals.SynchronizeInvoke; ready.Set(); Application.Run(); });
+				ui.IsBackground = true;
+				ui.SetApartmentState(ApartmentState.STA);
+				ui.Start();
+				ready.WaitOne();
+
+				if (global::VeltaLia.Db.Globals.Engine == null)
+					throw new InvalidOperationException("Db.Globals.Engine is null: " + DbConnectionString);
+				started = true;
+			}
+		}
+
+		/// <summary>
+		/// Returns once the events handed to Globals.SynchronizeInvoke before this call are processed.
+		/// </summary>
+		public static void Flush()
+		{
+			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(new MethodInvoker(delegate { }), new object[0]);
+		}
+
+		/// <summary>
+		/// Waits up to the timeout for the condition, processing the UI thread's events meanwhile.
+		/// </summary>
+		public static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+			while (true)
+			{
+				Flush();
+				if (condition())
+					return true;
+				if (DateTime.Now > end)
+					return false;
+				Thread.Sleep(20);
+			}
+		}
+	}
+}
