@@ -48,6 +48,8 @@ namespace VeltaLia.Tests
 				}
 				new ConfigSerializer(new string[] { "Db", "Provider" }, "MySql").Serialize();
 				new ConfigSerializer(new string[] { "Db", "ConnectionString" }, DbConnectionString).Serialize();
+				// The simulated feed's one-time warning, answered as the user answers it.
+				new ConfigSerializer(new string[] { "Message", "Id" }, "47C765E4-5D02-4bf0-BC9B-7BDD5DC49228").Serialize();
 
 				Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir);
 				using (Stream resource = typeof(global::VeltaLia.Cbi.Core).Assembly.GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
@@ -74,6 +76,14 @@ namespace VeltaLia.Tests
 		public static void Flush()
 		{
 			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(new MethodInvoker(delegate { }), new object[0]);
+		}
+
+		/// <summary>
+		/// Runs the action on the program's UI thread (Globals.SynchronizeInvoke), as a menu would.
+		/// </summary>
+		public static void OnUiThread(MethodInvoker action)
+		{
+			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(action, new object[0]);
 		}
 
 		/// <summary>

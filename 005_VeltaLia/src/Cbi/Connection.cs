@@ -422,6 +422,10 @@ namespace VeltaLia.Cbi
 					execution.Update(e);
 					account.Executions.CalculateCommission(execution);
 					account.Executions.Add(execution);
+					// realized P/L is computed from the executions since the positions opened
+					lock (account2PositionExecutions)
+						if (account2PositionExecutions[account.Name] != null)
+							((ExecutionCollection) account2PositionExecutions[account.Name]).Add(execution);
 					if (account.Name != ReplayAccountName)
 						Db.Globals.NewJob(new Db.ExecutionInsertJob(execution));
 					break;

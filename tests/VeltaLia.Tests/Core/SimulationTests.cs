@@ -1,0 +1,92 @@
+using VeltaLia.Cbi;
+using Xunit;
+
+namespace VeltaLia.Tests.Core
+{
+	/// <summary>
+	/// The simulated data feed connected as the Control Center connects it, and orders on its
+	/// Sim101 account filled from the simulated prices.
+	/// </summary>
+	public class SimulationTests
+	{
+		private static Connection connection;
+
+		internal static Connection Connect()
+		{
+			TestEnvironment.Start();
+			if (connection == null || connection.Status != ConnectionStatus.Connected)
+			{
+				SimulatorOptions options = new SimulatorOptions();
+				options.Name = "Simulated Data Feed";
+				TestEnvironment.OnUiThread(delegate { connection = Connection.Connect(options); });
+				Assert.True(TestEnvironment.WaitFor(() => connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null));
+			}
+			return connection;
+		}
+
+		/// <summary>
+		/// An instrument with a start price, set as the instrument manager sets it.
+		/// </summary>
+		internal static Instrument Instrument(string name, double priceLevel)
+		{
+			Instrument instrument = Cbi.Instrument.GetObject(name);
+			Assert.NotNull(instrument);
+			instrument.MasterInstrument.PriceLevel = priceLevel;
+			return instrument;
+		}
+
+		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, double limitPrice)
+		{
+			Order order = null;
+			TestEnvironment.OnUiThread(delegate
+			{
+				order = account.CreateOrder(instrument, action, orderType, TimeInForce.Day, 1, limitPrice, 0, string.Empty, string.Empty);
+				order.Submit();
+			});
+			return order;
+		}
+
+		[Fact]
+		public void Sim101MarketOrderFillsAtSimulatedPriceAndLimitOrderWaits()
+		{
+			Connection connection	= Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			Instrument instrument	= Instrument("NQ 03-27", 20000);
+
+			Order market = Submit(account, instrument, OrderAction.Buy, OrderType.Market, 0);
+			Assert.True(TestEnvironment.WaitFor(() => market.OrderState == OrderState.Filled), "market order " + market.OrderState);
+			Assert.Equal(1, market.Filled);
+			Assert.InRange(market.AvgFillPrice, 19990, 20010);
+
+			Order limit = Submit(account, instrument, OrderAction.Buy, OrderType.Limit, 10000);
+			Assert.True(TestEnvironment.WaitFor(() => limit.OrderState == OrderState.Working), "limit order " + limit.OrderState);
+			TestEnvironment.OnUiThread(delegate { limit.Cancel(); });
+			Assert.True(TestEnvironment.WaitFor(() => limit.OrderState == OrderState.Cancelled), "limit order " + limit.OrderState);
+			Assert.Equal(0, limit.Filled);
+		}
+
+		[Fact]
+		public void PositionAndRealizedProfitFollowExecutions()
+		{
+			Connection connection	= Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			Instrument instrument	= Instrument("ES 03-27", 5000);
+
+			Order buy = Submit(account, instrument, OrderAction.Buy, OrderType.Market, 0);
+			Assert.True(TestEnvironment.WaitFor(() => buy.OrderState == OrderState.Filled), "buy " + buy.OrderState);
+			Assert.True(TestEnvironment.WaitFor(() => account.Positions.FindByInstrument(instrument) != null));
+			Position position = account.Positions.FindByInstrument(instrument);
+			Assert.Equal(MarketPosition.Long, position.MarketPosition);
+			Assert.Equal(1, position.Quantity);
+			Assert.Equal(buy.AvgFillPrice, position.AvgPrice);
+
+			double realized = account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value;
+			Order sell = Submit(account, instrument, OrderAction.Sell, OrderType.Market, 0);
+			Assert.True(TestEnvironment.WaitFor(() => sell.OrderState == OrderState.Filled), "sell " + sell.OrderState);
+			Assert.True(TestEnvironment.WaitFor(() => account.Positions.FindByInstrument(instrument) == null || account.Positions.FindByInstrument(instrument).MarketPosition == MarketPosition.Flat));
+			double expected = (sell.AvgFillPrice - buy.AvgFillPrice) * instrument.MasterInstrument.PointValue;
+			Assert.True(TestEnvironment.WaitFor(() => System.Math.Abs(account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized - expected) < 1e-6),
+				"realized " + account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value + ", expected " + (realized + expected));
+		}
+	}
+}
