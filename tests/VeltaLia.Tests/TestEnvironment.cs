@@ -13,14 +13,19 @@ namespace VeltaLia.Tests
 {
 	/// <summary>
 	/// The shared start of every test, done as the program's start does it: the user data folder
-	/// (Cbi.Core.UserDataDir, under the temporary HOME of test.runsettings) emptied, Config.xml
-	/// pointing the database at veltalia_test on this machine's MariaDB, the instrument list in the
+	/// (Cbi.Core.UserDataDir, under the temporary HOME that the csproj's obj/test.runsettings
+	/// sets) emptied, Config.xml pointing the database at veltalia_test_N on this machine's
+	/// MariaDB, the instrument list in the
 	/// db folder, and Cbi.Globals.SynchronizeInvoke made on a thread that pumps messages. Call
 	/// Start() first.
 	/// </summary>
 	public static class TestEnvironment
 	{
-		public const string DbConnectionString = "Server=127.0.0.1;Port=3306;Database=veltalia_test;Uid=veltalia;Pwd=veltalia";
+		/// <summary>
+		/// veltalia_test_&lt;the HOME folder's number&gt;: each checkout's tests have their own database.
+		/// </summary>
+		public static readonly string DbName = "veltalia_test_" + Path.GetFileName(Environment.GetEnvironmentVariable("HOME")).Replace("veltalia-tests-", string.Empty).Replace('-', '_');
+		public static readonly string DbConnectionString = "Server=127.0.0.1;Port=3306;Database=" + DbName + ";Uid=veltalia;Pwd=veltalia";
 		private static bool started;
 
 		public static string UserDataDir
@@ -34,9 +39,9 @@ namespace VeltaLia.Tests
 			{
 				if (started)
 					return;
-				// test.runsettings sets HOME to a temporary folder: never empty a real user's folder.
+				// obj/test.runsettings sets HOME to a temporary folder: never empty a real user's folder.
 				if (!UserDataDir.StartsWith(Path.GetTempPath()))
-					throw new InvalidOperationException("The user data folder is not a temporary one (run through test.runsettings): " + UserDataDir);
+					throw new InvalidOperationException("The user data folder is not a temporary one (run through obj/test.runsettings): " + UserDataDir);
 				if (Directory.Exists(UserDataDir))
 					Directory.Delete(UserDataDir, true);
 
@@ -44,7 +49,7 @@ namespace VeltaLia.Tests
 				{
 					connection.Open();
 					// A fresh database for a fresh user folder: the program creates its tables on first use.
-					new MySqlCommand("DROP DATABASE IF EXISTS veltalia_test; CREATE DATABASE veltalia_test", connection).ExecuteNonQuery();
+					new MySqlCommand("DROP DATABASE IF EXISTS " + DbName + "; CREATE DATABASE " + DbName, connection).ExecuteNonQuery();
 				}
 				new ConfigSerializer(new string[] { "Db", "Provider" }, "MySql").Serialize();
 				new ConfigSerializer(new string[] { "Db", "ConnectionString" }, DbConnectionString).Serialize();
