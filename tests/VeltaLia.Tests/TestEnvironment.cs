@@ -63,7 +63,8 @@ namespace VeltaLia.Tests
 
 				// Adapters hand their events to Globals.SynchronizeInvoke, the UI thread of the program.
 				ManualResetEvent ready = new ManualResetEvent(false);
-				Thread ui = new Thread(() => { SynchronizeInvoke unused = global::VeltaLia.Cbi.Globals.SynchronizeInvoke; ready.Set(); Application.Run(); });
+				// Automated trading watches the connections from the start (its setting read there).
+				Thread ui = new Thread(() => { SynchronizeInvoke unused = global::VeltaLia.Cbi.Globals.SynchronizeInvoke; bool enabled = AutoTrade.Enabled; ready.Set(); Application.Run(); });
 				ui.IsBackground = true;
 				ui.SetApartmentState(ApartmentState.STA);
 				ui.Start();

@@ -53,6 +53,7 @@ namespace VeltaLia.Cbi
 				Trace.WriteLine("WARNING: creating directory '" + Core.UserDataDir + "incoming'");
 				Directory.CreateDirectory(Core.UserDataDir + "incoming");
 			}
+			Directory.CreateDirectory(Core.UserDataDir + "outgoing");
 			
 			accounts2Extern	= new SortedList();
 			connections2Write	= new ConnectionCollection();
@@ -61,7 +62,8 @@ namespace VeltaLia.Cbi
 			
 			// fsw
 			fsw.NotifyFilter	= NotifyFilters.LastWrite; 
-			fsw.Path				= Core.UserDataDir + "incoming";
+			// the watcher takes the path as is (Mono maps no backslashes for it)
+			fsw.Path				= (Core.UserDataDir + "incoming").Replace('\\', Path.DirectorySeparatorChar);
 			
 			orders2Write		= new OrderCollection();
 			positions2Write	= new PositionCollection();
