@@ -9,6 +9,16 @@ namespace VeltaLia.Data
 	{
 		public override void Add(Bars bars, double open, double high, double low, double close, DateTime time, long volume, bool isRealtime)
 		{
+			// A real-time tick goes into the bar of its session date.
+			if (isRealtime)
+			{
+				time = bars.GetSessionDate(time);
+				if (bars.Count > 0 && bars.GetTime(bars.Count - 1) == time)
+				{
+					UpdateBar(bars, open, high, low, close, time, volume, isRealtime);
+					return;
+				}
+			}
 			// With a value above 1 the last bar takes daily bars until it holds that many days.
 			if (bars.Count > 0 && bars.DayCount < bars.Period.Value)
 			{
