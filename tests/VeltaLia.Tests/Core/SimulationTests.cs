@@ -88,5 +88,38 @@ namespace VeltaLia.Tests.Core
 			Assert.True(TestEnvironment.WaitFor(() => System.Math.Abs(account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized - expected) < 1e-6),
 				"realized " + account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value + ", expected " + (realized + expected));
 		}
+
+		[Fact]
+		public void SimulatedFeedGivesPricesAndTenDepthRowsPerSide()
+		{
+			Connection connection	= Connect();
+			Instrument instrument	= Instrument("TF 03-27", 2000);
+			VeltaLia.Data.MarketData	data	= connection.MarketDataStreams[instrument];
+			VeltaLia.Data.MarketDepth	depth	= connection.MarketDepthStreams[instrument];
+			VeltaLia.Data.MarketDataItemEventHandler	onData	= delegate { };
+			VeltaLia.Data.MarketDepthItemEventHandler	onDepth	= delegate { };
+			data.MarketDataItem		+= onData;
+			depth.MarketDepthItem	+= onDepth;
+			try
+			{
+				Assert.True(TestEnvironment.WaitFor(() => data.Last != null && data.Ask != null && data.Bid != null && depth.Ask.Count == 10 && depth.Bid.Count == 10));
+				TestEnvironment.OnUiThread(delegate
+				{
+					Assert.InRange(data.Last.Price, 1990, 2010);
+					Assert.Equal(data.Ask.Price - 0.1, data.Bid.Price, 6);
+					Assert.Equal(depth.Ask[0].Price, data.Ask.Price, 6);
+					for (int i = 1; i < 10; i++)
+					{
+						Assert.Equal(depth.Ask[i - 1].Price + 0.1, depth.Ask[i].Price, 6);
+						Assert.Equal(depth.Bid[i - 1].Price - 0.1, depth.Bid[i].Price, 6);
+					}
+				});
+			}
+			finally
+			{
+				data.MarketDataItem		-= onData;
+				depth.MarketDepthItem	-= onDepth;
+			}
+		}
 	}
 }
