@@ -15,9 +15,8 @@ namespace VeltaLia.Tests
 	/// The shared start of every test, done as the program's start does it: the user data folder
 	/// (Cbi.Core.UserDataDir, under the temporary HOME that the csproj's obj/test.runsettings
 	/// sets) emptied, Config.xml pointing the database at veltalia_test_N on this machine's
-	/// MariaDB, the instrument list in the
-	/// db folder, and Cbi.Globals.SynchronizeInvoke made on a thread that pumps messages. Call
-	/// Start() first.
+	/// MariaDB, the instrument list in the db folder, Cbi.Globals.SynchronizeInvoke made on a
+	/// thread that pumps messages, and automated trading started there. Call Start() first.
 	/// </summary>
 	public static class TestEnvironment
 	{
