@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -24,11 +25,11 @@ namespace VeltaLia.Hosted
 		/// </summary>
 		internal delegate void AccountCallback(string account, string fcm, string ib);
 		
-		internal delegate void AccountItemCallback(string account, string fcm, string ib, AccountItemType itemType, 
+		internal delegate void AccountItemCallback(string account, string fcm, string ib, AccountItem itemType, 
 			double value);
 
 		internal delegate void LineUpdateCallback(string account, string fcm, string ib, string exchange, string ticker, 
-			int orderNum, int context, OrderType orderType, Cbi.Action action, int quantity, double limitPrice, double stopPrice, 
+			int orderNum, int context, OrderType orderType, OrderAction action, int quantity, double limitPrice, double stopPrice, 
 			TimeInForce tif, OrderState orderState, int filled, double avgFillPrice, string text);
 
 		internal delegate void MarketDataCallback(string ticker, MarketDataType dataType, double price, int volume,
@@ -38,7 +39,7 @@ namespace VeltaLia.Hosted
 			int time);
 
 		internal delegate void OrderFillCallback(string account, string fcm, string ib, string exchange, string ticker, string executionId, 
-			Cbi.Action action, int orderNum, int size, double price, FillType sod, int time);
+			OrderAction action, int orderNum, int size, double price, FillType sod, int time);
 
 		internal delegate void OrderRejectCallback(string account, string fcm, string ib, int orderNum, int context,
 			string text, OrderRejectType type);
@@ -101,6 +102,36 @@ namespace VeltaLia.Hosted
 		[DllImport("Kernel32", EntryPoint = "LoadLibrary")]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int LoadLibrary(string dllName);
+
+		/// <summary>
+		/// Outside Windows (Mono on Linux) there is no Kernel32: libdl opens and closes the
+		/// library instead.
+		/// </summary>
+		[DllImport("libdl.so.2", EntryPoint = "dlopen")]
+		private static extern IntPtr dlopen(string fileName, int flags);
+
+		[DllImport("libdl.so.2", EntryPoint = "dlclose")]
+		private static extern int dlclose(IntPtr handle);
+
+		/// <summary>
+		/// Loads the unmanaged library through the machine's loader: LoadLibrary on Windows, else
+		/// dlopen of the file that the dllmap in VeltaLia.Hosted.dll.config names, beside this
+		/// assembly. IntPtr.Zero when it is missing.
+		/// </summary>
+		internal static IntPtr Load()
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				return new IntPtr(LoadLibrary(unmanagedDll));
+			return dlopen(Path.Combine(Path.GetDirectoryName(typeof(Api).Assembly.Location), unmanagedSo), 2);
+		}
+
+		internal static void Free(IntPtr handle)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				FreeLibrary(handle.ToInt32());
+			else
+				dlclose(handle);
+		}
 
 		/// <summary>
 		/// The DLL name here repeats unmanagedDll below; attribute arguments must be compile-time
@@ -200,7 +231,7 @@ namespace VeltaLia.Hosted
 		[DllImport("VeltaLia.Hosted.Unmanaged.dll", EntryPoint = "Submit")]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int Submit(string account, string fcm, string ib, string exchange, string ticker, OrderType orderType, 
-			Cbi.Action action, int quantity, double limitPrice, double stopPrice, TimeInForce tif, int context);
+			OrderAction action, int quantity, double limitPrice, double stopPrice, TimeInForce tif, int context);
 
 
 		[DllImport("VeltaLia.Hosted.Unmanaged.dll", EntryPoint = "Subscribe")]
@@ -215,6 +246,10 @@ namespace VeltaLia.Hosted
 		/// </summary>
 		internal const char accountSeparator = '!';
 		internal const string unmanagedDll = "VeltaLia.Hosted.Unmanaged.dll";
+		/// <summary>
+		/// The file the dllmap in VeltaLia.Hosted.dll.config maps unmanagedDll to outside Windows.
+		/// </summary>
+		internal const string unmanagedSo = "libVeltaLiaHostedUnmanaged.so";
 		#endregion Constants
 	}
 	#endregion Api
