@@ -813,15 +813,16 @@ namespace VeltaLia.Hosted
 		}
 
 		/// <summary>
-		/// A future's ticker is its name, month code and the last digit of its year (ESZ6);
-		/// other instruments go by name.
+		/// A future's ticker is its name for the provider, month code and the last digit of its
+		/// year (ESZ6); other instruments go by that name.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string ToProviderName(Instrument instrument) 
 		{
+			string name = instrument.MasterInstrument.GetProviderName(Provider.Hosted);
 			if (instrument.MasterInstrument.InstrumentType != InstrumentType.Future)
-				return instrument.MasterInstrument.Name;
-			return instrument.MasterInstrument.Name + MonthCode(instrument) + (instrument.Expiry.Year % 10);
+				return name;
+			return name + MonthCode(instrument) + (instrument.Expiry.Year % 10);
 		}
 		#endregion
 

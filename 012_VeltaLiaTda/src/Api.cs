@@ -27,6 +27,42 @@ namespace VeltaLia.Tda
 		internal static extern int LoadLibrary(string dllName);
 
 		/// <summary>
+		/// Outside Windows (Mono on Linux) there is no Kernel32: libdl opens and closes the
+		/// library instead.
+		/// </summary>
+		[DllImport("libdl.so.2", EntryPoint = "dlopen")]
+		private static extern IntPtr dlopen(string fileName, int flags);
+
+		[DllImport("libdl.so.2", EntryPoint = "dlclose")]
+		private static extern int dlclose(IntPtr handle);
+
+		/// <summary>
+		/// Loads the native library through the machine's loader: LoadLibrary on Windows, else
+		/// dlopen of the file that the dllmap in VeltaLia.Tda.dll.config names, beside this
+		/// assembly. IntPtr.Zero when it is missing.
+		/// </summary>
+		internal static IntPtr Load()
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				return new IntPtr(LoadLibrary(dllName));
+			return dlopen(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(Api).Assembly.Location), soName), 2);
+		}
+
+		internal static void Free(IntPtr handle)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				FreeLibrary(handle.ToInt32());
+			else
+				dlclose(handle);
+		}
+
+		internal const string dllName	= "TDADLL.dll";
+		/// <summary>
+		/// The file the dllmap in VeltaLia.Tda.dll.config maps dllName to outside Windows.
+		/// </summary>
+		internal const string soName	= "libTdaDll.so";
+
+		/// <summary>
 		/// Entry points use the stdcall decorated form "name@N", where N is the byte count of the
 		/// arguments on 32-bit x86. Here it is three 4-byte values, giving 12. A changed signature
 		/// must change N to match, or the entry point will not be found.

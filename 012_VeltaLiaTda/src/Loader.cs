@@ -10,7 +10,6 @@ using VeltaLia.Adapter;
 using VeltaLia.Cbi; 
 using VeltaLia.Data; 
 using VeltaLia.Gui;
-using Wilson.ORMapper;
 
 namespace VeltaLia.Tda
 {
@@ -21,13 +20,12 @@ namespace VeltaLia.Tda
 	public class Loader : ILoader
 	{
 		/// <summary>
-		/// Creates the adapter for a connection; in this form it always returns null, so callers
-		/// must handle a null adapter.
+		/// Creates the adapter for a connection.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public IAdapter Create(Connection connection)
 		{
-			return null;
+			return new Adapter(connection);
 		} // Create
 	} // Loader
 }
