@@ -325,7 +325,7 @@ namespace VeltaLia.Tda
 			catch (Exception ex) { LogEventArgs.ProcessEventArgs(new LogEventArgs("Tda.OnTimer: " + ex.Message, LogLevel.Error)); }
 		}
 
-		private void RequestAccounts(bool transactions)
+		internal void RequestAccounts(bool transactions)
 		{
 			foreach (Account account in new ArrayList(connection.Accounts))
 			{

@@ -457,7 +457,8 @@ namespace VeltaLia.Tda
 		/// Order states and fills: the order (found by its TDA number) takes the state TDA shows,
 		/// and each fill not seen yet becomes an execution. An open order the program does not
 		/// know (placed elsewhere) is created as external; a replaced order's own state is passed
-		/// over, as the order that replaces it carries on.
+		/// over, as the order that replaces it carries on. New fills bring the positions and
+		/// account values up to date.
 		/// </summary>
 		private void TransactionsNow(Api.Transaction[] transactions, Api.Fill[] fills)
 		{
@@ -496,6 +497,7 @@ namespace VeltaLia.Tda
 					connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, orderId, transaction.LimitPrice, transaction.StopPrice, (int) transaction.InitialQuantity, transaction.AverageFillPrice, (int) transaction.FilledQuantity, state, connection.Now));
 				}
 
+				bool filled = false;
 				foreach (Api.Fill fill in fills)
 				{
 					Account		account		= connection.Accounts.FindByName(Text(fill.Account));
@@ -506,7 +508,11 @@ namespace VeltaLia.Tda
 					DateTime time = DateTime.ParseExact(Text(fill.TimeStamp), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal).ToLocalTime();
 					connection.ProcessEventArgs(new ExecutionUpdateEventArgs(connection, ErrorCode.NoError, string.Empty, Operation.Insert, executionId, account, instrument, Exchange.Default, time,
 						Text(fill.Action) == "B" ? MarketPosition.Long : MarketPosition.Short, Text(fill.OrderNumber), (int) fill.Quantity, fill.Price, false));
+					filled = true;
 				}
+				// positions and account values change with a fill
+				if (filled && adapter.session != 0)
+					adapter.RequestAccounts(false);
 			}
 			catch (Exception ex) { LogEventArgs.ProcessEventArgs(new LogEventArgs("Tda.GotTransaction: " + ex.Message, LogLevel.Error)); }
 		}
