@@ -1,0 +1,17 @@
+using System;
+
+namespace QUAREVIA.Trader.Domain.Instruments.SymbolEnablement
+{
+	/// <summary>
+	/// The contract of SymbolEnablementProviderDemo, as its callers use it.
+	/// </summary>
+	public interface ISymbolEnablementProvider
+	{
+		event Action DataCompleteChanged;
+		bool DataComplete { get; }
+		int? GetPriceScale(string symbol);
+		bool IsSymbolEnabledForRealtimeQuotes(string symbol);
+		bool IsSymbolEnabledForTrading(string symbol);
+		bool IsSymbolEnabledForTrading(int accountId, string symbol);
+	}
+}

@@ -1,0 +1,6 @@
+namespace QUAREVIA.Trader.Domain.OrderRouting.Account
+{
+	public interface IAccountInternal : IAccount
+	{
+	}
+}

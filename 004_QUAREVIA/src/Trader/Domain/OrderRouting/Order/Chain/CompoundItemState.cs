@@ -1,0 +1,18 @@
+namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Chain
+{
+	/// <summary>
+	/// How far the gateway knows an order chain item.
+	/// </summary>
+	public enum CompoundItemState
+	{
+		/// <summary>
+		/// Built by the client and never confirmed by the gateway; dropped when its chain is
+		/// rejected.
+		/// </summary>
+		InClientOnly,
+		/// <summary>Held by the client, its order known to the gateway.</summary>
+		InClient,
+		/// <summary>Confirmed by the gateway as part of the chain.</summary>
+		Accepted
+	}
+}
