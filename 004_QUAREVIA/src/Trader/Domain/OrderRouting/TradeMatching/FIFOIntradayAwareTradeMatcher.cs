@@ -67,9 +67,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
 
         protected override void AddTradeWithoutRematch(ITrade tradeBiz)
         {
-            // Only DailyStatement trades count as intraday; every other type goes to the
-            // historical list.
-            if (tradeBiz.TradeType == TradeType.DailyStatement)
+            // Only trades since the last statement (Today) count as intraday; every other type
+            // goes to the historical list.
+            if (tradeBiz.TradeType == TradeType.Today)
             {
                 _tradesSinceLastStatement.Add(tradeBiz, tradeBiz.UniqueIdentifier);
                 try
@@ -106,7 +106,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
         public override void ModifyTrade(ITrade tradeBiz)
         {
             // Historical trades are read-only; only intraday trades can be replaced.
-            if (tradeBiz.TradeType != TradeType.DailyStatement)
+            if (tradeBiz.TradeType != TradeType.Today)
                 throw new ApplicationException("Cannot modify a historical trade");
 
             // Every trade sharing the transaction id is removed before the replacement is added.
