@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.EnvironmentChange
