@@ -1,0 +1,175 @@
+// pending skeletons (temporary)
+namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction {
+  public class UseWorkingOrder { }
+  public class UseWorkingCompoundOrder { }
+}
+namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements {
+  public class InstrumentEnablement { }
+}
+namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.UEName {
+  public class UENameProviderBase { }
+}
+namespace QUAREVIA.Trader.DataAccess.Gateway {
+  public class StrategyLegInfo { }
+}
+namespace QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule {
+  public class DataServerLoginModule { }
+  public class SecBufLoginModule { }
+}
+namespace QUAREVIA.Trader.DataAccess.SessionManager {
+  public class SessionManagerResponseArgs { }
+}
+namespace QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState {
+  public class ConnectionStatusEventArgs { }
+}
+namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService {
+  public class AuthServiceException { }
+  public class ServerInfo { }
+  public class ReauthenticateCommand { }
+  public class ReportClientActivityCommand { }
+  public class GetVersionCommand { }
+}
+namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService {
+  public class UpdateException { }
+}
+namespace QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement {
+  public class TraderFeatureEnablement { }
+}
+namespace QUAREVIA.Trader.DataAccess.AuthServiceWebReference {
+  public enum RequestStatus { }
+  public enum ServiceTypes { }
+}
+namespace QUAREVIA.Trader.DataAccess.AuthServiceWebReference {
+  public class BalancingResult { }
+  public class AuthenticateCqgtCompletedEventArgs { }
+  public class AuthenticateCqgtExtCompletedEventArgs { }
+  public class BalanceClientCompletedEventArgs { }
+  public class GetVersionCompletedEventArgs { }
+  public class LogOutCompletedEventArgs { }
+  public class ReauthenticateCqgtCompletedEventArgs { }
+  public class ReauthenticateCqgtExtCompletedEventArgs { }
+  public class ReportClientActivityCompletedEventArgs { }
+}
+namespace QUAREVIA.Trader.DataAccess.SCWebService {
+  public class CheckForUpdateCompletedEventArgs { }
+  public class GetFeatureEnablementsCompletedEventArgs { }
+  public class GetFeatureEnablements_4_1CompletedEventArgs { }
+  public class GetTraderLoginInformationCompletedEventArgs { }
+  public class ParseOrdersCompletedEventArgs { }
+  public class ParseOrdersExtCompletedEventArgs { }
+  public class ParseOrdersExt_4_1CompletedEventArgs { }
+  public class ParseOrders_4_1CompletedEventArgs { }
+  public class RequestDemoLoginCompletedEventArgs { }
+  public class RequestDemoLogin_4_1CompletedEventArgs { }
+  public class SetTraderAcceptanceCompletedEventArgs { }
+  public class SetTraderAcceptance_4_1CompletedEventArgs { }
+  public class ErrorReportDS { }
+  public class ParsedOrdersDS { }
+  public class ParsedOrdersExtDS { }
+}
+namespace QUAREVIA.Trader.DataAccess.Network {
+  public class PayloadBase { }
+}
+namespace QUAREVIA.Trader.DataAccess.Network.Unicaster {
+  public class ServerChannelConfiguration { }
+  public class ServerChannelImpl { }
+  public class ConnInfoMessagePayload { }
+}
+namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration {
+  public class SourceConfiguration { }
+  public class TargetConfiguration { }
+  public class ChannelConfigElement { }
+  public class RemoteHostConfigElement { }
+  public class UnicasterConfigurationSection { }
+}
+namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy {
+  public class LoginFailoverStrategyFactory { }
+}
+namespace QUAREVIA.Trader.DataAccess.Configuration {
+  public interface ILocalConfigurator { }
+}
+namespace QUAREVIA.Trader.DataAccess.IMS {
+  public class ImsSessionImpl { }
+}
+namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.IMS {
+  public class LoginRequest { }
+  public class LoginResponse { }
+  public class LogoutMessage { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer {
+  public interface IInstrumentParser { }
+  public interface IInstrumentParseData { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol {
+  public interface IDataServerData { }
+  public interface IDataServerRequestData { }
+  public interface IDataServerDataFactory { }
+  public interface IDataServerDataVisitor { }
+  public interface IDataServerParser { }
+  public interface IDataLineParserFactory { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol {
+  public class ClientRequestDataWithoutLength { }
+  public class SecBufRequestData { }
+  public class ATime { }
+  public class MTRequestContractListData { }
+  public class ClientRequestTimeoutException { }
+  public class LastBidAskTrade { }
+  public class SymbolSuffix { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.Enums {
+  public enum ClientDataRequestType { }
+  public enum FilterListTypes { }
+  public enum MTDataType { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable {
+  public class BATE { }
+  public class BatTime { }
+  public class OptionBatTime { }
+  public class FutureContractInfo2005 { }
+  public class FutureContractInfo2013 { }
+  public class FXCashContractInfo2013 { }
+  public class FutureContractSessionData { }
+  public class FutureContractSessionInfo { }
+  public class FXCashContractSessionInfo { }
+  public class VolumeFXCashContractSessionData { }
+  public class ContractSessionDataEx { }
+  public class OptionVolume { }
+  public class SessionData { }
+  public class DataServerResponseFormatException { }
+  public class MTBufferHeader { }
+  public class InfoEntityHeader { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable {
+  public interface IMasterTableData { }
+  public interface IMasterTableDataVisitor { }
+  public interface IConcreteContractInfo { }
+  public interface IOptionContractInfo { }
+  public interface ISessionData { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories {
+  public class CommodityFactory { }
+  public class ContractFactory { }
+  public class OptionLdFactory { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories {
+  public interface IMasterTableElementFactory { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter {
+  public interface IParseMessageArgs { }
+  public interface IQPAdapter { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter {
+  public enum MtFieldType { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data {
+  public class MTUpdateBase { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages {
+  public interface IMessageReader { }
+  public interface IPacketHeader { }
+}
+namespace QUAREVIA.Trader.DataAccess.DataServer.Price {
+  public class DecimalPriceScale { }
+  public class InvalidPriceInputException { }
+}
