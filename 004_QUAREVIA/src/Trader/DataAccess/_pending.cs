@@ -24,7 +24,6 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState {
 }
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService {
   public class AuthServiceException { }
-  public class ServerInfo { }
   public class ReauthenticateCommand { }
   public class ReportClientActivityCommand { }
   public class GetVersionCommand { }
@@ -34,38 +33,6 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
 }
 namespace QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement {
   public class TraderFeatureEnablement { }
-}
-namespace QUAREVIA.Trader.DataAccess.AuthServiceWebReference {
-  public enum RequestStatus { }
-  public enum ServiceTypes { }
-}
-namespace QUAREVIA.Trader.DataAccess.AuthServiceWebReference {
-  public class BalancingResult { }
-  public class AuthenticateCqgtCompletedEventArgs { }
-  public class AuthenticateCqgtExtCompletedEventArgs { }
-  public class BalanceClientCompletedEventArgs { }
-  public class GetVersionCompletedEventArgs { }
-  public class LogOutCompletedEventArgs { }
-  public class ReauthenticateCqgtCompletedEventArgs { }
-  public class ReauthenticateCqgtExtCompletedEventArgs { }
-  public class ReportClientActivityCompletedEventArgs { }
-}
-namespace QUAREVIA.Trader.DataAccess.SCWebService {
-  public class CheckForUpdateCompletedEventArgs { }
-  public class GetFeatureEnablementsCompletedEventArgs { }
-  public class GetFeatureEnablements_4_1CompletedEventArgs { }
-  public class GetTraderLoginInformationCompletedEventArgs { }
-  public class ParseOrdersCompletedEventArgs { }
-  public class ParseOrdersExtCompletedEventArgs { }
-  public class ParseOrdersExt_4_1CompletedEventArgs { }
-  public class ParseOrders_4_1CompletedEventArgs { }
-  public class RequestDemoLoginCompletedEventArgs { }
-  public class RequestDemoLogin_4_1CompletedEventArgs { }
-  public class SetTraderAcceptanceCompletedEventArgs { }
-  public class SetTraderAcceptance_4_1CompletedEventArgs { }
-  public class ErrorReportDS { }
-  public class ParsedOrdersDS { }
-  public class ParsedOrdersExtDS { }
 }
 namespace QUAREVIA.Trader.DataAccess.Network {
   public class PayloadBase { }
@@ -84,9 +51,6 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration {
 }
 namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy {
   public class LoginFailoverStrategyFactory { }
-}
-namespace QUAREVIA.Trader.DataAccess.Configuration {
-  public interface ILocalConfigurator { }
 }
 namespace QUAREVIA.Trader.DataAccess.IMS {
   public class ImsSessionImpl { }
