@@ -22,12 +22,6 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager {
 namespace QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState {
   public class ConnectionStatusEventArgs { }
 }
-namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService {
-  public class AuthServiceException { }
-  public class ReauthenticateCommand { }
-  public class ReportClientActivityCommand { }
-  public class GetVersionCommand { }
-}
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService {
   public class UpdateException { }
 }

@@ -9,7 +9,7 @@ using QUAREVIA.Trader.Core.AsyncCommand;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.Network;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
-using RenewConnection=QUAREVIA.Trader.Core.ComponentFramework.ComponentHome<QUAREVIA.Trader.DataAccess.Network.IAuthServiceProxy>;
+using RenewConnection=QUAREVIA.Trader.Core.ComponentFramework.ComponentHome<QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService.IAuthServiceProxy>;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
 {
