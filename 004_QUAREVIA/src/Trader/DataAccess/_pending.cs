@@ -6,12 +6,6 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction {
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements {
   public class InstrumentEnablement { }
 }
-namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.UEName {
-  public class UENameProviderBase { }
-}
-namespace QUAREVIA.Trader.DataAccess.Gateway {
-  public class StrategyLegInfo { }
-}
 namespace QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule {
   public class DataServerLoginModule { }
   public class SecBufLoginModule { }
@@ -27,24 +21,6 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
 }
 namespace QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement {
   public class TraderFeatureEnablement { }
-}
-namespace QUAREVIA.Trader.DataAccess.Network {
-  public class PayloadBase { }
-}
-namespace QUAREVIA.Trader.DataAccess.Network.Unicaster {
-  public class ServerChannelConfiguration { }
-  public class ServerChannelImpl { }
-  public class ConnInfoMessagePayload { }
-}
-namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration {
-  public class SourceConfiguration { }
-  public class TargetConfiguration { }
-  public class ChannelConfigElement { }
-  public class RemoteHostConfigElement { }
-  public class UnicasterConfigurationSection { }
-}
-namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy {
-  public class LoginFailoverStrategyFactory { }
 }
 namespace QUAREVIA.Trader.DataAccess.IMS {
   public class ImsSessionImpl { }

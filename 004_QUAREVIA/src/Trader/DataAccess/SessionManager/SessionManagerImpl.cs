@@ -245,8 +245,8 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
                 GatewayTraderId = result.TraderID;
                 _gwTraderLocation = result.Location;
 
-                Configuration.SetDataFeedVersionProvidedByGateway(result.DataFeedVersion);
-                ComponentHome<ILogger>.GetComponent().Info("Application is set up to use DataFeedVersion = " + Configuration.DataFeedVersion);
+                QUAREVIA.Trader.Core.Config.Configuration.SetDataFeedVersionProvidedByGateway(result.DataFeedVersion);
+                ComponentHome<ILogger>.GetComponent().Info("Application is set up to use DataFeedVersion = " + QUAREVIA.Trader.Core.Config.Configuration.DataFeedVersion);
 
                 // On the agreement or update path, _result is not stored and no authentication
                 // happens. The callback receives the check result, so the caller can prompt the
@@ -266,7 +266,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
 
                     // Login server URLs from the check are applied only when no local override is
                     // configured.
-                    if (!Configuration.AuthServiceOverride)
+                    if (!QUAREVIA.Trader.Core.Config.Configuration.AuthServiceOverride)
                     {
                         ComponentHome<IAuthServiceWrapper>.GetComponent().SetAuthServiceUrls(result.LoginServers);                        
                     }
@@ -379,7 +379,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
             // stays so that AuthResult still returns the last good token.
             _lastSuccessfulAuthResult = _lastAuthResult = result;
 
-            if(ComponentHome<IGatewaySession>.IsComponentConfigured() && !Configuration.GatewayOverride)
+            if(ComponentHome<IGatewaySession>.IsComponentConfigured() && !QUAREVIA.Trader.Core.Config.Configuration.GatewayOverride)
             {
                 ComponentHome<IUnicasterFramework>.GetComponent().ConfigureChannel(
                     UnicasterChannels.TraderGw,
@@ -536,7 +536,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
         {
             // Updates force the agreement or update path only when auto-upgrade is allowed and the
             // delivery supports gateway upgrades.
-            if(Configuration.SkipAutoUpgrade 
+            if(QUAREVIA.Trader.Core.Config.Configuration.SkipAutoUpgrade 
                 || ComponentHome<IDeliverySpecification>.IsComponentConfigured() == false
                 || ComponentHome<IDeliverySpecification>.GetComponent().IsGatewayUpgradeSupported() == false)
             {
@@ -703,11 +703,11 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
             // here and Logon connects just the registered sessions.
             ComponentHome<IAuthServiceWrapper>.GetComponent().NotAuthenticated += processNotAuthenticated;
             // Balancing
-            if(Configuration.IMSOverride == false)
+            if(QUAREVIA.Trader.Core.Config.Configuration.IMSOverride == false)
             {
                 _balancingServiceFlags |= ServiceTypes.MetadataServer;
             }
-            if (Configuration.DataServerOverride == false)
+            if (QUAREVIA.Trader.Core.Config.Configuration.DataServerOverride == false)
             {
                 _balancingServiceFlags |= ServiceTypes.DataServer;
             }

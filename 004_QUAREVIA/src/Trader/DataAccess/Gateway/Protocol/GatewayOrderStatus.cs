@@ -6,10 +6,6 @@ using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.BasicOrderExecution;
-using QUAREVIA.Trader.DataAccess.Gateway.BasicOrderExecution.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.PendingOrderActivation;
-using QUAREVIA.Trader.DataAccess.Gateway.PendingOrderActivation.Protocol;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
 {

@@ -319,3 +319,19 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         }
     }
 }
+
+namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
+{
+    /// <summary>Reject codes of order actions.</summary>
+    public static class RejectCode
+    {
+        public const int Success = 0;
+    }
+
+    /// <summary>Whether an order may execute against the book at once (aggressive) or not.</summary>
+    public enum OrderAggressive
+    {
+        Aggressive = 0,
+        Passive = 1
+    }
+}

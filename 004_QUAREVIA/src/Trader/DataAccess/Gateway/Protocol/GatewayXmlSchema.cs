@@ -351,7 +351,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         public string VisibleSize { get; set; }
 
         [XmlAttribute("aggressive")]
-        public string Aggressive { get; set; }
+        public GatewayBoolean Aggressive { get; set; }
     }
 
     public sealed class GatewayMarketOrder : GatewayOrderItem
@@ -868,34 +868,15 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         public GatewayTransactionTrade[] StrategyLegs { get; set; }
 
         /// <summary>The duration before a modification; null when the transaction does not change it.</summary>
-        public OrderDurationInfo GetOldOrderDuration()
+        public GatewayDurationType? GetOldOrderDuration()
         {
-            return OrderDurationInfo.FromGateway(OldDuration);
+            return OldDuration == null ? (GatewayDurationType?)null : OldDuration.Type;
         }
 
         /// <summary>The duration after a modification; null when the transaction does not change it.</summary>
-        public OrderDurationInfo GetNewOrderDuration()
+        public GatewayDurationType? GetNewOrderDuration()
         {
-            return OrderDurationInfo.FromGateway(NewDuration);
-        }
-    }
-
-    /// <summary>An order duration with its good-till date, as a transaction reports it.</summary>
-    public sealed class OrderDurationInfo
-    {
-        public OrderDuration Duration { get; private set; }
-
-        public DateTime GoodTillDate { get; private set; }
-
-        internal static OrderDurationInfo FromGateway(GatewayDuration duration)
-        {
-            if (duration == null)
-                return null;
-
-            OrderDuration orderDuration;
-            DateTime goodTillDate;
-            GatewayUtilities.ConvertDurationFromGWFormat(duration, out orderDuration, out goodTillDate);
-            return new OrderDurationInfo { Duration = orderDuration, GoodTillDate = goodTillDate };
+            return NewDuration == null ? (GatewayDurationType?)null : NewDuration.Type;
         }
     }
 
@@ -984,7 +965,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         public string When { get; set; }
 
         [XmlElement("MSG")]
-        public GatewayMessage Message { get; set; }
+        public string Message { get; set; }
     }
 
     public sealed class GatewayOrderEvent : GatewayServerToClient.ResponseBase

@@ -83,6 +83,8 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 	{
 		/// <summary>None.</summary>
 		None = 0,
+		/// <summary>No enablement known yet: nothing is enabled.</summary>
+		Blank = None,
 		/// <summary>Obsolete.</summary>
 		Obsolete0 = 1,
 		/// <summary>Obsolete.</summary>

@@ -40,7 +40,7 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy
             // The timer starts stopped and runs only after tracking is prolonged.
             _scheduler = new TimerWithPause(timerCallback);
             _addressListCount = addressListCount;
-            _attemptsToOneChannel = Configuration.FailoverToCurrentChannelAttempts;
+            _attemptsToOneChannel = QUAREVIA.Trader.Core.Config.Configuration.FailoverToCurrentChannelAttempts;
             _callback = callback;
             _channelName = channelName;
             _requiresReconfiguration = requiresReconfiguration;
