@@ -30,10 +30,6 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.IMS {
   public class LoginResponse { }
   public class LogoutMessage { }
 }
-namespace QUAREVIA.Trader.DataAccess.DataServer {
-  public interface IInstrumentParser { }
-  public interface IInstrumentParseData { }
-}
 namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol {
   public interface IDataServerData { }
   public interface IDataServerRequestData { }
@@ -88,20 +84,6 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories {
 }
 namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories {
   public interface IMasterTableElementFactory { }
-}
-namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter {
-  public interface IParseMessageArgs { }
-  public interface IQPAdapter { }
-}
-namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter {
-  public enum MtFieldType { }
-}
-namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data {
-  public class MTUpdateBase { }
-}
-namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages {
-  public interface IMessageReader { }
-  public interface IPacketHeader { }
 }
 namespace QUAREVIA.Trader.DataAccess.DataServer.Price {
   public class DecimalPriceScale { }

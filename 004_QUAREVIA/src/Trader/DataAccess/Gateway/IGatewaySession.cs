@@ -6,6 +6,7 @@ using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 namespace QUAREVIA.Trader.DataAccess.Gateway
 {
     /// <summary>The session with the order gateway (GatewaySessionImpl).</summary>
+    [QUAREVIA.Trader.Core.ComponentFramework.ComponentName("GatewaySession")]
     public interface IGatewaySession : ILogicalSession
     {
         int SessionId { get; }

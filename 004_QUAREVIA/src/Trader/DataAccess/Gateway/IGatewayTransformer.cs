@@ -5,6 +5,7 @@ using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 namespace QUAREVIA.Trader.DataAccess.Gateway
 {
     /// <summary>Serializes and decodes the gateway XML documents.</summary>
+    [QUAREVIA.Trader.Core.ComponentFramework.ComponentName("GatewayTransformer")]
     public interface IGatewayTransformer
     {
         string SerializeGatewayXmlRoot(GatewayXmlRoot message);

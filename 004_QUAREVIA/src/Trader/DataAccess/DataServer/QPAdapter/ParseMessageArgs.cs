@@ -1,4 +1,5 @@
 using System.Collections;
+using QUAREVIA.Market.Service.QPAdapterContract;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter

@@ -3,6 +3,7 @@ using QUAREVIA.Framework.Core.ComponentsContract;
 using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Market.Domain.Data.Quote;
 using QUAREVIA.Trader.Core.Logger;
+using QUAREVIA.Market.Service.QPAdapterContract;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers

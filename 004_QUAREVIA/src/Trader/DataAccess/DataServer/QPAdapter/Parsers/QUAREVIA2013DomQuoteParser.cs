@@ -3,6 +3,7 @@ using QUAREVIA.Framework.Core.ComponentsContract;
 using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
+using QUAREVIA.Market.Service.QPAdapterContract;
 using QUAREVIA.Trader.DataAccess.DataServer.DataObjects;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages;
