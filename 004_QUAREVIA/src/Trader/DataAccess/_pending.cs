@@ -3,21 +3,12 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction {
   public class UseWorkingOrder { }
   public class UseWorkingCompoundOrder { }
 }
-namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements {
-  public class InstrumentEnablement { }
-}
 namespace QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule {
   public class DataServerLoginModule { }
   public class SecBufLoginModule { }
 }
-namespace QUAREVIA.Trader.DataAccess.SessionManager {
-  public class SessionManagerResponseArgs { }
-}
 namespace QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState {
   public class ConnectionStatusEventArgs { }
-}
-namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientwebService {
-  public class UpdateException { }
 }
 namespace QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement {
   public class TraderFeatureEnablement { }
@@ -87,5 +78,4 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories {
 }
 namespace QUAREVIA.Trader.DataAccess.DataServer.Price {
   public class DecimalPriceScale { }
-  public class InvalidPriceInputException { }
 }

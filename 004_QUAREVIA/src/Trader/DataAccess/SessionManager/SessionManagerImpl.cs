@@ -382,7 +382,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
             if(ComponentHome<IGatewaySession>.IsComponentConfigured() && !QUAREVIA.Trader.Core.Config.Configuration.GatewayOverride)
             {
                 ComponentHome<IUnicasterFramework>.GetComponent().ConfigureChannel(
-                    UnicasterChannels.TraderGw,
+                    UnicasterChannels.Gateway,
                     ComponentHome<ISCWebService>.GetComponent().GetGatewayServiceList(),
                     AuthResult.Token.ClientRomNumber,
                     AuthResult.Token.SessionInfo);

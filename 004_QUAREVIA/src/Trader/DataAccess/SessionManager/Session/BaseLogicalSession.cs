@@ -31,10 +31,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.Session
 			_systemName = string.Intern(QUAREVIA.Trader.DataAccess.Resources.ResourceUtility.GetString(_systemNameResourceId, System.Globalization.CultureInfo.InvariantCulture));
 			_connectionStatusHandlers = new System.Collections.Generic.Dictionary<QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus, ConnectionStatusHandler>
 			{
-				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.None, () => { } },
+				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.Uninitialized, () => { } },
 				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.Connected, processChannelConnected },
 				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.Disconnected, processChannelDisconnected },
-				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.Closed, processChannelClosed },
+				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.ForcedClosed, processChannelClosed },
 				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.NetworkUnavailable, processNetworkUnavailable },
 				{ QUAREVIA.Trader.DataAccess.Network.Unicaster.ConnectionStatus.RequiresReconfiguration, processChannelRequiresReconfigurationWithTimeGuard }
 			};
