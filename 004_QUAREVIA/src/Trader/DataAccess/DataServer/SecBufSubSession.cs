@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using QUAREVIA.Trader.Core;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol;
-using QUAREVIA.Trader.DataAccess.DataServer.Protocol.TwoSource;
 using QUAREVIA.Trader.DataAccess.Network;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule;
 using QUAREVIA.Framework.Domain.DataContract;
-using QUAREVIA.Framework.Setup;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer
 {

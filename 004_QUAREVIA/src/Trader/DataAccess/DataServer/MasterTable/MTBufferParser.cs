@@ -6,7 +6,6 @@ using QUAREVIA.Trader.DataAccess.DataServer.Enums;
 using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Factories;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
-using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.TypeSpecified;
 using QUAREVIA.Framework.Core.Utility;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable

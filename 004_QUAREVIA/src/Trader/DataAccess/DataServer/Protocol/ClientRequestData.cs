@@ -18,7 +18,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
         /// </summary>
         internal ushort Length;
 
-        public ClientRequestData(uint serialNum, ClientDataRequestType requestType, byte subType, bool returnDirect, ushort length)
+        public ClientRequestData(uint serialNum, ClientDataRequestType requestType, byte subType, bool returnDirect, ushort length = 0)
             : this(new ClientRequestDataWithoutLength(serialNum, requestType, subType, returnDirect), length)
         {
         }
@@ -43,5 +43,13 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
             get { return sizeof (ClientRequestDataWithoutLength) + sizeof (ushort); }
         }
         #endregion
+
+        public unsafe void Serialize(System.IO.MemoryStream destination)
+        {
+            // The fields are laid out sequentially without padding, so the bytes of the struct are
+            // the wire header.
+            var copy = this;
+            MemoryBinaryWriter.MemoryCopy((byte*)&copy, destination, StructureSize);
+        }
     }
 }

@@ -58,5 +58,13 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 			Justification = "This field is not unused - rather it is written to directly through pointer operations"
 			)]
 		internal uint Length;
+
+        public unsafe void Serialize(System.IO.MemoryStream destination)
+        {
+            // The fields are laid out sequentially without padding, so the bytes of the struct are
+            // the wire header.
+            var copy = this;
+            MemoryBinaryWriter.MemoryCopy((byte*)&copy, destination, StructureSize);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Session;
-using QUAREVIA.Trader.DataAccess.MasterTable;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
 {

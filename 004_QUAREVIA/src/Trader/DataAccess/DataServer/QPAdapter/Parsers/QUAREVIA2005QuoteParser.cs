@@ -12,7 +12,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
   /// This class implements the method <see cref="Start"/> to register all QUAREVIA 2005 message for parsing.
   /// The method <see cref="Start"/> must be called before any messages will be parsed.
   /// </summary>
-  public class QUAREVIA2005QuoteParser : IRunnableComponent
+  public class QUAREVIA2005QuoteParser : QUAREVIA.Trader.Core.ComponentFramework.IRunnableComponent
   {
     private const int BAT = 2;
     private const int SALES_COND = 6;

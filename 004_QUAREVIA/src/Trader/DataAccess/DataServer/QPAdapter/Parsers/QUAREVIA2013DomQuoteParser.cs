@@ -4,7 +4,6 @@ using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Market.Service.QPAdapterContract;
-using QUAREVIA.Trader.DataAccess.DataServer.DataObjects;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages;
 
@@ -14,7 +13,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
     /// Parses message received in the 2013 Depth of Market (DOM) format. See message "222" in the QUAREVIA Market Data
     /// Formats Guide for a description and list of the fields.
     /// </summary>
-    internal sealed class QUAREVIA2013DomQuoteParser : IRunnableComponent
+    internal sealed class QUAREVIA2013DomQuoteParser : QUAREVIA.Trader.Core.ComponentFramework.IRunnableComponent
     {
         #region Constants
 
