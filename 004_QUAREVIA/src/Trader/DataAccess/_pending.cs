@@ -3,10 +3,6 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction {
   public class UseWorkingOrder { }
   public class UseWorkingCompoundOrder { }
 }
-namespace QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule {
-  public class DataServerLoginModule { }
-  public class SecBufLoginModule { }
-}
 namespace QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState {
   public class ConnectionStatusEventArgs { }
 }
@@ -20,10 +16,4 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.IMS {
   public class LoginRequest { }
   public class LoginResponse { }
   public class LogoutMessage { }
-}
-namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol {
-  public interface IDataLineParserFactory { }
-}
-namespace QUAREVIA.Trader.DataAccess.DataServer.Price {
-  public class DecimalPriceScale { }
 }

@@ -16,6 +16,9 @@ namespace QUAREVIA.Trader.DataAccess.Network
 		/// <summary>Gateway.</summary>
 		Gateway = 4,
 		/// <summary>Monologue.</summary>
-		Monologue = 5
+		Monologue = 5,
+
+		/// <summary>Quote data of the data server, carried as packed binary.</summary>
+		QuoteData = PackedBinary
 	}
 }
