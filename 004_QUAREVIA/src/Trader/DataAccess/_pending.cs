@@ -9,11 +9,3 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState {
 namespace QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement {
   public class TraderFeatureEnablement { }
 }
-namespace QUAREVIA.Trader.DataAccess.IMS {
-  public class ImsSessionImpl { }
-}
-namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.IMS {
-  public class LoginRequest { }
-  public class LoginResponse { }
-  public class LogoutMessage { }
-}

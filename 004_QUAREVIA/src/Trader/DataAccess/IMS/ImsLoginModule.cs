@@ -7,7 +7,6 @@ using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Market.Domain.Metadata.Protocol;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Utility;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.IMS;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule;
 

@@ -4,6 +4,7 @@ namespace QUAREVIA.Trader.DataAccess.Network
     public enum Subsystems
     {
         DataServer = 2,
+        InstrumentMetadataServer = 3,
         Gateway = 4
     }
 }

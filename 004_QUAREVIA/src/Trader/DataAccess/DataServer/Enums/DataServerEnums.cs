@@ -16,7 +16,10 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Enums
     [Flags]
     public enum FilterListTypes : uint
     {
-        None = 0
+        /// <summary>Add the contracts to the list of contracts whose quotes the client gets.</summary>
+        Subscribe = 1,
+        /// <summary>Remove the contracts from that list.</summary>
+        Unsubscribe = 2
     }
 
     /// <summary>Type of an element of a master table buffer (InfoEntityHeader.Type).</summary>
