@@ -582,7 +582,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
                 // A CMessage with no session (ID 0) while the subsystem is off, carrying error
                 // code 709, is shown as a system-unavailable application state and is not
                 // dispatched to listeners.
-                if (message.SessionId == NULL_SESSION_ID && State == SessionStates.SubsystemOff)
+                if (message.SessionId == NULL_SESSION_ID && State == LogicalSessionStates.Connecting)
                 {
                     CMessageMessage cMessage = message as CMessageMessage;
                     if (cMessage.MessageData.Severity == MessageSeverity.Error && cMessage.MessageData.ErrorCode == 709)

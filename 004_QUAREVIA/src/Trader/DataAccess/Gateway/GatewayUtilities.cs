@@ -3,7 +3,6 @@ using System.Linq;
 using System.Globalization;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
-using QUAREVIA.Trader.DataAccess.DataServer.Instrument;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;

@@ -229,7 +229,17 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
 		/// <summary>
 		/// Historical trades.
 		/// </summary>
-		Historical
+		Historical,
+
+		/// <summary>
+		/// Real trades of the current day: the today trades, as TradeData names them.
+		/// </summary>
+		Real = Today,
+
+		/// <summary>
+		/// Trades since the last daily statement: the today trades, as the intraday-aware matcher names them.
+		/// </summary>
+		DailyStatement = Today
 	}
 
 	/// <summary>

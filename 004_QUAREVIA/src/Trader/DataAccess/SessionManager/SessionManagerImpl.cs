@@ -9,11 +9,9 @@ using QUAREVIA.Trader.DataAccess;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.RepeatingRequest;
 using QUAREVIA.Trader.DataAccess.Network;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration;
-using QUAREVIA.Trader.DataAccess.Network.Unicaster.Security;
 using QUAREVIA.Trader.DataAccess.Resources;
 using QUAREVIA.Trader.DataAccess.SCWebService;
 using QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement;
@@ -25,9 +23,6 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using System.ComponentModel;
 using QUAREVIA.Trader.Core.Resources;
-using QUAREVIA.Trader.DataAccess.Domain;
-using QUAREVIA.Trader.DataAccess.Routing;
-using Microsoft.ApplicationBlocks.ConfigurationManagement;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager
 {

@@ -7,6 +7,7 @@ using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Framework.Domain.DataContract.Communication;
 using QUAREVIA.Trader.Core.MemoryMapping;
 using QUAREVIA.Trader.DataAccess.DataServer.MasterTable;
+using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 {

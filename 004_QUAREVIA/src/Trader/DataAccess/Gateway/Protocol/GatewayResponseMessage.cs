@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Account;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Bals;
 using QUAREVIA.Trader.DataAccess.Resources;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Order;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction
 {

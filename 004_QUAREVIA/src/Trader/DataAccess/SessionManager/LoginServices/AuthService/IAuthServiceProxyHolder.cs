@@ -1,6 +1,5 @@
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Domain.View;
 using log4net;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Domain.View;
-using QUAREVIA.Trader.Domain.EnvironmentStatus;
 using log4net;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService

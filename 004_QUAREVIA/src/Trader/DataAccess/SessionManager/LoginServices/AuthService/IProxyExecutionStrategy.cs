@@ -1,8 +1,6 @@
 using System;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Domain.View;
-using QUAREVIA.Trader.Domain.EnvironmentStatus;
 using log4net;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService

@@ -4,8 +4,6 @@ using QUAREVIA.Trader.DataAccess.SCWebService;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration;
 using QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Domain.View;
-using QUAREVIA.Trader.Domain.EnvironmentStatus;
 using System.Web.Services.Protocols;
 using System.Net;
 using log4net;
