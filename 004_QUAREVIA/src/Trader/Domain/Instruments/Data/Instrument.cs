@@ -5,7 +5,6 @@ using QUAREVIA.Trader.Core.Events;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess;
-using QUAREVIA.Trader.DataAccess.DataServer.Commodity;
 using QUAREVIA.Trader.DataAccess.DataServer.DoM;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;

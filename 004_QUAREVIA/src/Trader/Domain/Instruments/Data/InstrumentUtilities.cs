@@ -6,7 +6,6 @@ using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.InstrumentManager;
 using QUAREVIA.Trader.Domain.Instruments.SymbolEnablement;
-using QUAREVIA.Trader.UI.Locale;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data
 {

@@ -1,4 +1,3 @@
-using QUAREVIA.Trader.Domain.Instruments.Data.Expression;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,4 +1,3 @@
-using QUAREVIA.Market.Domain.Data.Base;
 using QUAREVIA.Market.Domain.Data.Quote;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data;

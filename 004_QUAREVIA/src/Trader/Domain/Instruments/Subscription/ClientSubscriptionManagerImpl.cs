@@ -21,7 +21,6 @@ using QUAREVIA.Trader.DataAccess.IMS;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.Domain.Instruments.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
-using QUAREVIA.Trader.Domain.Instruments.Data.Math;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.InstrumentManager;
 using QUAREVIA.Trader.Domain.Instruments.SymbolEnablement;

@@ -2,11 +2,9 @@ using System;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;
-using QUAREVIA.Market.Domain.Conversion;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.Domain.Instruments.Subscription;
-using QUAREVIA.Trader.Domain.Instruments.ProposedSymbol;
 using QUAREVIA.Trader.Domain.Instruments.SymbolEnablement;
 using QUAREVIA.Trader.Core.ComponentFramework;
 

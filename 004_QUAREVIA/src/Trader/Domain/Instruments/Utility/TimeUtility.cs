@@ -1,6 +1,5 @@
 using System;
 using QUAREVIA.Framework.Domain.Data;
-using QUAREVIA.Trader.Core.Diagnostics;
 using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 using TimeZoneInfo = QUAREVIA.Framework.Domain.Data.TimeZoneInfo;
 

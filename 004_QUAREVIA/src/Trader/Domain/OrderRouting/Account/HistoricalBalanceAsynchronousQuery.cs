@@ -2,7 +2,6 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway;
-using QUAREVIA.Trader.DataAccess.Gateway.Parsers.Responses;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using Protocol = QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 

@@ -10,8 +10,6 @@ using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Accounts;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.DataList;
-using QUAREVIA.Trader.Domain.OrderRouting.Trader;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Account

@@ -1,4 +1,3 @@
-using QUAREVIA.Trader.Core.Thread;
 using QUAREVIA.Trader.Core.Utility;
 using System;
 using System.Collections.Generic;

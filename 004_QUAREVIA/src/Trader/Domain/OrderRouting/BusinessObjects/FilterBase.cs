@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QUAREVIA.Trader.Domain.OrderRouting.Trader;
 
 #pragma warning disable 1591
 namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects

@@ -1,27 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using QUAREVIA.Trader.Controls;
 using QUAREVIA.Trader.Core;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Core.Intl;
 using QUAREVIA.Trader.Core.Logger;
-using QUAREVIA.Trader.Core.Scripting;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.CEL;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.DataList;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Logging;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Orders;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Orders.Transfer;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.Positions;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.RequestStatus;
 using QUAREVIA.Trader.Domain.OrderRouting;
-using QUAREVIA.Trader.Domain.OrderRouting.Order.OrderListeners;
-using QUAREVIA.Trader.Domain.OrderRouting.Order.Transfer;
-using QUAREVIA.Trader.Domain.OrderRouting.PreCheck;
-using QUAREVIA.Trader.Domain.OrderRouting.Service;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
 using IOrderCollectionListenersManager = QUAREVIA.Trader.Domain.OrderRouting.Order.OrderListeners.IOrderCollectionListenersManager;
 

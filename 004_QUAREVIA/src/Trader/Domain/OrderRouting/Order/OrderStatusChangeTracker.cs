@@ -1,8 +1,6 @@
-using QUAREVIA.Trader.Core.Statistics;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
-using QUAREVIA.Trader.Osi;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {

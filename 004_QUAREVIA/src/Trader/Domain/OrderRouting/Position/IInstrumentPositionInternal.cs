@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.Protocol.AccountAuthorization;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.TradeMatching;
 using QUAREVIA.Trader.Domain.Instruments.Data;

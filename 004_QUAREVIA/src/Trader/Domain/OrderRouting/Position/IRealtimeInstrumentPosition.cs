@@ -1,5 +1,4 @@
 using System;
-using QUAREVIA.Trader.DataAccess.DataServer.ValueRelationship;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.TradeMatching;

@@ -6,7 +6,6 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using Common;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Queries
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using QUAREVIA.Trader.Core.UserPath;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 

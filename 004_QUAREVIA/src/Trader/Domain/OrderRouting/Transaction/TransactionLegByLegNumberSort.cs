@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using QUAREVIA.Trader.Domain.OrderRouting.Instrument;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Transaction

@@ -1,4 +1,3 @@
-using QUAREVIA.Market.Domain.Metadata.Instrument.Enum;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data.Communication

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using QUAREVIA.Market.Domain.Data;
-using QUAREVIA.Market.Domain.Metadata.Instrument.Exceptions;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;

@@ -7,7 +7,6 @@ using System.Linq;
 
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 
-using QUAREVIA.Trader.DataAccess.ContractMetadata;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data.Metadata
 {   

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
-using QUAREVIA.Trader.DataAccess.ContractMetadata;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data.Metadata
 {

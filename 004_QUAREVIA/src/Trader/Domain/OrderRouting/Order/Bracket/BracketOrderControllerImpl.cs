@@ -364,11 +364,11 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 			// The target sits on the favourable side of the fill. For example, with a fill at
 			// 100.00 and a target distance of 0.50, a sell target is placed at 100.50 and a buy
 			// target at 99.50.
-			ScaledPrice targetLimitPrice = targetLeg == null ? null : targetLeg.Side == SideType.Buy ? targetPrice - firstLeg.DistanceTargetOrder : targetPrice + firstLeg.DistanceTargetOrder;
+			ScaledPrice targetLimitPrice = targetLeg == null ? null : targetLeg.Side == OrderSide.Buy ? targetPrice - firstLeg.DistanceTargetOrder : targetPrice + firstLeg.DistanceTargetOrder;
 			// The stop loss sits on the adverse side of the fill. For example, with a fill at
 			// 100.00 and a stop distance of 0.75, a sell stop is placed at 99.25 and a buy stop at
 			// 100.75.
-			ScaledPrice stopLossPrice = stopLossLeg == null ? null : stopLossLeg.Side == SideType.Buy ? targetPrice + firstLeg.DistanceStopLossOrder : targetPrice - firstLeg.DistanceStopLossOrder;
+			ScaledPrice stopLossPrice = stopLossLeg == null ? null : stopLossLeg.Side == OrderSide.Buy ? targetPrice + firstLeg.DistanceStopLossOrder : targetPrice - firstLeg.DistanceStopLossOrder;
 			IList<Guid> placedChainOrder;
 			if (!_collectionBracketPlacedOrderByFirstLegGuid.TryGetValue(firstLeg.GuidFromClient, out placedChainOrder))
 			{
@@ -581,7 +581,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 			{
 				// Legs keep a fixed distance from the entry price, in the same direction as for a
 				// fill. A trailing leg also gets its offset recomputed from the new price.
-				ScaledPrice primaryPrice = targetLeg.Side == SideType.Buy ? price - firstLegOrder.DistanceTargetOrder : price + firstLegOrder.DistanceTargetOrder;
+				ScaledPrice primaryPrice = targetLeg.Side == OrderSide.Buy ? price - firstLegOrder.DistanceTargetOrder : price + firstLegOrder.DistanceTargetOrder;
 				ScaledPrice trailOffset = targetLeg.TrailOffset;
 				if (targetLeg.Modifier.HasTrailingPriceFlag)
 				{
@@ -593,7 +593,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 
 			if (stopLossLeg != null)
 			{
-				ScaledPrice primaryPrice = stopLossLeg.Side == SideType.Buy ? price + firstLegOrder.DistanceStopLossOrder : price - firstLegOrder.DistanceStopLossOrder;
+				ScaledPrice primaryPrice = stopLossLeg.Side == OrderSide.Buy ? price + firstLegOrder.DistanceStopLossOrder : price - firstLegOrder.DistanceStopLossOrder;
 				ScaledPrice trailOffset = stopLossLeg.TrailOffset;
 				if (stopLossLeg.Modifier.HasTrailingPriceFlag)
 				{

@@ -2,7 +2,6 @@ using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.Configuration;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.Domain.OrderRouting.Order.NotificationPreferences.Protocol;
 using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using System.Diagnostics;
 
