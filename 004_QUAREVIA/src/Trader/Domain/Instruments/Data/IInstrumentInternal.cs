@@ -26,6 +26,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
 	/// </summary>
 	public interface IInstrumentInternal : IInstrument, ISubscriptionEventsReceiver, IQuoteReceiver
 	{
+		new ContractStatus ContractStatus { get; }
+		new InstrumentMetadata GetMetadata();
 		ISubscriptionEventsReceiver SubscriptionEventsReceiver { get; }
 		IQuoteReceiver QuoteReceiver { get; }
 		void ProcessMetadataChanged(InstrumentMetadata updatedMetadata);

@@ -10,7 +10,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Account
     /// </summary>
     [SupportsDelayedSorting]
     [Serializable]
-    public sealed class AccountByMarginExcessSort : SortBase<IAccount>
+    public sealed class AccountByMarginExcessSort : SortBase<IAccount>, ISortChangeable<IAccount>
     {
         public AccountByMarginExcessSort() : base(true)
         {

@@ -11,7 +11,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.InstrumentPosition
     /// </summary>
     [Serializable]
     public sealed class InstrumentPositionBySymbolExpirationDateSort 
-        :  SortBase<IRealtimeInstrumentPosition>
+        :  SortBase<IRealtimeInstrumentPosition>, ISortChangeable<IRealtimeInstrumentPosition>
     {
         public InstrumentPositionBySymbolExpirationDateSort() : this(true)
         {

@@ -12,7 +12,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.InstrumentPosition
     [Serializable]
     [SupportsDelayedSortingAttribute]
     public sealed class InstrumentPositionByUplSort
-        :  SortBase<IRealtimeInstrumentPosition>
+        :  SortBase<IRealtimeInstrumentPosition>, ISortChangeable<IRealtimeInstrumentPosition>
     {
         public InstrumentPositionByUplSort() : this(true)
         {

@@ -33,9 +33,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
 	/// <summary>
 	/// What the order routing components call on the margin provider besides IMarginProvider.
 	/// </summary>
-	public interface IMarginProviderInternal : IMarginProvider, IRunnableComponent, IEnvironmentChangeProcessor
+	internal interface IMarginProviderInternal : IMarginProvider, IRunnableComponent, IEnvironmentChangeProcessor, IMarginDataListener
 	{
-		void ProcessMarginDataResponse(int accountId, decimal? totalMargin, decimal? purchasingPower, decimal? profitLoss, string currency);
 		IEnumerable<IMarginInfo> GetMarginInfoCollection();
 	}
 }

@@ -19,6 +19,8 @@ using Microsoft.Practices.Unity;
 using System.Runtime.CompilerServices;
 
 using QUAREVIA.Trader.Domain.OrderRouting.TradeMatching;
+using GatewayOrderState = QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState;
+using DependencyAttribute = Microsoft.Practices.Unity.DependencyAttribute;
 #pragma warning disable 67
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Margins

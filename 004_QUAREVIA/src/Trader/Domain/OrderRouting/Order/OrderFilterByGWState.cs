@@ -6,6 +6,7 @@ using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using GatewayOrderState = QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {

@@ -17,28 +17,6 @@ using QUAREVIA.Trader.Domain.OrderRouting.Account;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
 {
-    /// <summary>
-    /// Specifies trade object's interface that is used internally for matching trades and
-    /// calculating OTE and UPL.
-    /// </summary>
-    internal interface ITradeInternal : ITrade
-    {
-        /// <summary>
-        /// Creates a copy of the trade with the specified long and short values.
-        /// </summary>
-        ITradeInternal GetPrice(int longValue, int shortValue);
-
-        /// <summary>
-        /// Recalculates the trade price.
-        /// </summary>
-        void Update();
-
-        /// <summary>
-        /// Gets or sets the instrument.
-        /// </summary>
-        IInstrument Instrument { get; set; }
-    }
-
     #region TradeImpl class
 
     /// <summary>
@@ -673,11 +651,11 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
                 return null;
             }
             ScaledPrice mainOteCalculationInstrumentPrice;
-            // Settle uses the last trade price. Every other type uses the bid for a long position
+            // LastTrade uses the last trade price. Every other type uses the bid for a long position
             // and the ask for a short one.
             switch (oteCalculationType)
             {
-                case CalculationType.Settle:
+                case CalculationType.LastTrade:
                     mainOteCalculationInstrumentPrice = instrument.LastTrade;
                     break;
                 default:

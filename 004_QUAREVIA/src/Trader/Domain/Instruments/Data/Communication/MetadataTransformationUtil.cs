@@ -10,6 +10,9 @@ using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Core.Utility;
 using InstrumentType = QUAREVIA.Market.Domain.Metadata.Instrument.Enums.InstrumentType;
+using DerivedInstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.DerivedInstrumentMetadata;
+using FutureInstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.FutureInstrumentMetadata;
+using OptionInstrumentMetadata = QUAREVIA.Trader.Domain.Instruments.Data.Metadata.OptionInstrumentMetadata;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data.Communication
 {
