@@ -12,6 +12,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
     using QUAREVIA.Trader.DataAccess.DataServer.Price;
     using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
     using QUAREVIA.Trader.DataAccess.DataServer.Protocol;
+    using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
     using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
     using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 

@@ -7,6 +7,7 @@ using QUAREVIA.Trader.Core.Performance;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
+using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Session;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.TimeManager;

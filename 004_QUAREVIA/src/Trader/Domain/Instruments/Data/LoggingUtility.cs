@@ -3,6 +3,7 @@ using System.Text;
 using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Market.Domain.Data.Quote;
 using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
+using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data
 {

@@ -14,7 +14,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.AccountSummary
         /// total, and since lifted decimal arithmetic keeps null, later AddAndAssign calls on it
         /// leave those fields null.
         /// </summary>
-        public AccountSummaryData(string currencySymbol, decimal? initialAttrsValue)
+        public AccountSummaryData(string currencySymbol, decimal? initialAttrsValue = null)
         {
             if (currencySymbol == null)
                 throw new ArgumentNullException("currencySymbol");

@@ -532,7 +532,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                 // changed.
                 if (OrderChain != null)
                 {
-                    if (OrderChain.State == WorkingState.PendingComplete || OrderChain.Parent.State == WorkingState.PendingComplete)
+                    if (OrderChain.State == CompoundItemState.PendingComplete || OrderChain.Parent.State == CompoundItemState.PendingComplete)
                         return false;
                 }
 

@@ -20,6 +20,7 @@ using QUAREVIA.Trader.Domain.OrderRouting.Order.NotificationPreferences;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
+using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {
@@ -94,7 +95,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         /// </summary>
         private void processGatewaySessionStateChanged(object sender, StateChangedEventArgs stateChangedEventArgs)
         {
-            if (stateChangedEventArgs.State == Session.State.Up)
+            if (stateChangedEventArgs.State == LogicalSessionStates.Connected)
             {
                 reconnect();
             }
@@ -367,9 +368,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 
             createChainItemForOrder(position, orderKey.AccountId, orderKey.OrderGuid, false, parentItem);
 
-            // After createChainItemForOrder the child is looked up by order key. This indexer
-            // lookup relies on ChildsByGuid accepting that key.
-            if (parentItem.ChildsByGuid[orderKey] is IOrderChain childChainItem)
+            // After createChainItemForOrder the child is looked up by the order's GUID, the key
+            // ChildsByGuid holds it under.
+            if (parentItem.ChildsByGuid[orderKey.OrderGuid] is IOrderChain childChainItem)
             {
                 //Any change in chain may lead to change in order chain item
                 foreach (var order in childChainItem.GetAllOrdersList())
@@ -1086,7 +1087,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             var needToRemove = new List<IOrderChain>();
             var needDestroy = new List<IOrderChain>();
 
-            foreach (var child in chainItem.ChildCollection)
+            foreach (IOrderChain child in chainItem.ChildCollection)
             {
                 // Children are handled depth-first, so grandchildren are pruned before their
                 // parent is judged.

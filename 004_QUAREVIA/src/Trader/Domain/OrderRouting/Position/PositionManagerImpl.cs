@@ -478,7 +478,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
 			{
 				if (transaction.ReferenceTransactionId.IsValid)
 				{
-					foreach (var position in _positionCollection.GetInstrumentPositionsByAccountId(accountId))
+					foreach (IInstrumentPositionInternal position in _positionCollection.GetInstrumentPositionsByAccountId(accountId))
 					{
 						position.DeleteTrade(transaction.ReferenceTransactionId);
 					}

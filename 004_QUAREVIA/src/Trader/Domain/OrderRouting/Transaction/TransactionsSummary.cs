@@ -32,7 +32,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Transaction
                     if (symbol == null || symbol == transaction.Order.Symbol)
                     {
                         // Any side other than Buy is counted as a sell.
-                        if (transaction.Order.Side == BuySell.Buy)
+                        if (transaction.Order.Side == OrderSide.Buy)
                         {
                             TotalBuyQuantity += transaction.FillSize;
                         }

@@ -27,7 +27,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 			TrailingPeg = TrailingPeg.Undefined;
 		}
 
-		public Guid GuidFromClient { get; private set; }
+		public Guid GuidFromClient { get; set; }
 
 		public int AccountId { get; private set; }
 
@@ -36,11 +36,11 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 		/// </summary>
 		public string Symbol { get; private set; }
 
-		public int Size { get; private set; }
+		public int Size { get; set; }
 
 		public OrderSide Side { get; private set; }
 
-		public OrderType Type { get; private set; }
+		public OrderType Type { get; set; }
 
 		/// <summary>
 		/// Entry price; for a market entry it is replaced by the market price when the legs are

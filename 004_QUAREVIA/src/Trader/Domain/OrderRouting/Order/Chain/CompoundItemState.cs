@@ -13,6 +13,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Chain
 		/// <summary>Held by the client, its order known to the gateway.</summary>
 		InClient,
 		/// <summary>Confirmed by the gateway as part of the chain.</summary>
-		Accepted
+		Accepted,
+		/// <summary>The gateway is completing the chain; its orders cannot be changed.</summary>
+		PendingComplete
 	}
 }

@@ -14,7 +14,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.ClientSideOrderUtility
         /// </summary>
         /// <param name="order">Order to send to gateway</param>
         /// <param name="orderState">Order state - Cancelled or Exception</param>
-        public static void UpdateClientOnlyOrderState(IOrder order, OrderState orderState)
+        public static void UpdateClientOnlyOrderState(this IOrder order, OrderState orderState)
         {
             // Only OrderImpl instances are touched; other IOrder implementations are silently
             // ignored.
@@ -34,7 +34,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.ClientSideOrderUtility
         /// <param name="stopPrice">Stop price to be used as attributes for client-side-only orders</param>
         /// <param name="size">Size</param>
         /// <param name="trailOffset">Trail offset</param>
-        public static void ApplyClientOnlyOrder( IOrder order, ScaledPrice limitPrice, ScaledPrice stopPrice,
+        public static void ApplyClientOnlyOrder(this IOrder order, ScaledPrice limitPrice, ScaledPrice stopPrice,
                                                     int size,
                                                     ScaledPrice trailOffset)
         {
