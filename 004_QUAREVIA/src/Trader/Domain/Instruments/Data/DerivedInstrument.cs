@@ -38,7 +38,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
 				string message = string.Format("Metadata for InstrumentId={0} is not of type {1} but is {2}",
 					InstrumentID, typeof (DerivedInstrumentMetadata), GetMetadata().GetType());
 
-				LogHome.GetComponent().Error(message);
+				LoggerHome.GetComponent().Error(message);
 				throw new InvalidMetadataException(message);
 			}
 

@@ -4,6 +4,7 @@ using QUAREVIA.Market.Domain.Data.Quote;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.Core.Performance;
+using static QUAREVIA.Trader.Core.Performance.Counters;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;

@@ -57,7 +57,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
 
         internal SettlementInfo(IInstrument instrument)
 		{
-            _logger = LogHome.GetComponent();
+            _logger = LoggerHome.GetComponent();
 		    // The gateway name is captured once here, so later log lines keep the name held at
 		    // construction.
 		    _loggingPrefix = string.Format("SettlementInfo | {0} :", instrument.FullNameInGatewayFormat);

@@ -1,7 +1,6 @@
 using System;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Trader.Domain.Instruments.TimeManager;
-using TimeZoneInfo = QUAREVIA.Framework.Domain.Data.TimeZoneInfo;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Utility
 {

@@ -9,7 +9,6 @@ using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.Domain.OrderRouting;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
-using IOrderCollectionListenersManager = QUAREVIA.Trader.Domain.OrderRouting.Order.OrderListeners.IOrderCollectionListenersManager;
 
 #pragma warning disable 1591
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order

@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
-using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 using GatewayOrderState = QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {
+	using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 	/// <summary>
 	/// State questions about an order that the order manager, the bracket controller and the
 	/// cancel report ask.

@@ -20,10 +20,10 @@ using QUAREVIA.Trader.Domain.OrderRouting.Order.NotificationPreferences;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
-using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {
+    using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
     /// <summary>
     /// This singletone OrderManager is directly responsible for sending OrderAction messages, thus it
     /// presents a business object that reflects the state of all Orders that currently exist in the system.

@@ -128,7 +128,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.OrderEnablement
 			{
 				// A read failure is treated as an empty file, which leaves every switch off.
 				content = string.Empty;
-                GlobalLoggerHome.GetComponent().Error("EnablementsRequestTestingParameters problems with ReloadValues.", ex);
+                LoggerHome.GetComponent().Error("EnablementsRequestTestingParameters problems with ReloadValues.", ex);
 			}
 			// Splitting only on Environment.NewLine means a file with different line endings may
 			// leave text joined, so those names would not match.
@@ -142,7 +142,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.OrderEnablement
 			var paramsSequence = lines.JoinStrings(",");
 			if (_cachedParams != paramsSequence)
 			{
-                GlobalLoggerHome.GetComponent().Warn("EnablementsRequestTestingParameters params loaded: " + paramsSequence);
+                LoggerHome.GetComponent().Warn("EnablementsRequestTestingParameters params loaded: " + paramsSequence);
 				_cachedParams = paramsSequence;
 			}
 			// Matching is exact and case-sensitive; unknown or misspelled names are silently
@@ -226,7 +226,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.OrderEnablement
 			}
 			catch (Exception ex)
 			{
-                GlobalLoggerHome.GetComponent().Error("EnablementsRequestTestingParameters problems with CreateFile.", ex);
+                LoggerHome.GetComponent().Error("EnablementsRequestTestingParameters problems with CreateFile.", ex);
 			}
 		}
 

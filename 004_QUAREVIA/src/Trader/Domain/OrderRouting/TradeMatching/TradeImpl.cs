@@ -9,7 +9,6 @@ using QUAREVIA.Trader.Domain.Instruments.Data;
 using QUAREVIA.Trader.Domain.Instruments.Utility;
 using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
-using DataAccess;
 using QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
