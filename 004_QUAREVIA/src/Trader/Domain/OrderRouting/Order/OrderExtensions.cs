@@ -6,7 +6,6 @@ using GatewayOrderState = QUAREVIA.Trader.DataAccess.Gateway.GatewayOrderState;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {
-	using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
 	/// <summary>
 	/// State questions about an order that the order manager, the bracket controller and the
 	/// cancel report ask.
@@ -51,7 +50,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 		/// applies them, takes this order: same account, symbol when given, side when given, and
 		/// parked or working as the filter asks.
 		/// </summary>
-		public static bool MatchFilters(this IOrder order, IEnumerable<AllOrdersFilter> filters)
+		public static bool MatchFilters(this IOrder order, IEnumerable<DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter> filters)
 		{
 			return filters.Any(filter =>
 				filter.AccountID == order.AccountId

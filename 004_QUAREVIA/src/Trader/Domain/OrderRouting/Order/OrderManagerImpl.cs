@@ -23,7 +23,6 @@ using QUAREVIA.Trader.Domain.OrderRouting.Transaction;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {
-    using AllOrdersFilter = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter;
     /// <summary>
     /// This singletone OrderManager is directly responsible for sending OrderAction messages, thus it
     /// presents a business object that reflects the state of all Orders that currently exist in the system.
@@ -431,7 +430,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             }
         }
 
-        private void startActionForGroupOrderMessage(AllOrdersFilter[] filters, Guid orderActionGuid)
+        private void startActionForGroupOrderMessage(DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter[] filters, Guid orderActionGuid)
         {
             // Every stored order that matches the group filters starts the action locally, which
             // mirrors the gateway's own filter matching.
@@ -1316,7 +1315,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                 return;
             // One filter is built per account, so a single cancel-all message covers every listed
             // account.
-            AllOrdersFilter[] filters = accountIds.Select(accountId => new AllOrdersFilter(accountId, false, AllOrderFilterSide.All, null, AllOrderFilterWhich.All, true)).ToArray();
+            var filters = accountIds.Select(accountId => new DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter(accountId, false, AllOrderFilterSide.All, null, AllOrderFilterWhich.All, true)).ToArray();
             CancelAllOrdersMessage cancelMessage = new CancelAllOrdersMessage(filters, _timeManager.GetUtcTime());
             SendOrderAction(cancelMessage);
         }
