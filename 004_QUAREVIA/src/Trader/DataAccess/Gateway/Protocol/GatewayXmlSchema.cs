@@ -652,6 +652,9 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
     public sealed class UWOType
     {
         [XmlAttribute]
+        public string orderid { get; set; }
+
+        [XmlAttribute]
         public string poguid { get; set; }
 
         public GatewayAccountId ACCTID { get; set; }
@@ -660,6 +663,9 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
     /// <summary>UWCO: use a working compound order in a compound order.</summary>
     public sealed class UWCOType
     {
+        [XmlAttribute]
+        public string corderid { get; set; }
+
         [XmlAttribute]
         public string pcoguid { get; set; }
     }
