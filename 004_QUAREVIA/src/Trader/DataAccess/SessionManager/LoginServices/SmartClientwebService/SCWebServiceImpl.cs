@@ -85,7 +85,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.SmartClientweb
             }
 
             processFeatureEnablement(
-                (result == null || result.FeatureEnablements == null ? new FeatureEnablement[0] : result.FeatureEnablements)
+                (result == null || result.FeatureEnablements == null ? new QUAREVIA.Trader.DataAccess.SCWebService.FeatureEnablement[0] : result.FeatureEnablements)
                     .Select(e => new TraderFeatureEnablement(e.ID, e.GroupID, e.Name, e.InfoBit, e.InfoGroup)).ToArray(),
                 null);
         }
