@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QUAREVIA.Trader.Core.Configuration;
 
 namespace QUAREVIA.Trader.DataAccess.Configuration
 {

@@ -4,7 +4,6 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
     using System.Collections.Generic;
     using System.Runtime.CompilerServices;
     using System.Threading;
-    using QUAREVIA.Trader.Core.Collections;
     using QUAREVIA.Trader.Core.ComponentFramework;
     using QUAREVIA.Trader.Core.Utility;
     using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;

@@ -1,5 +1,4 @@
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Core.ComponentFramework.Configuration.ConfigurationSchema;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway
 {

@@ -105,7 +105,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
             }
             // A missing or null first item is treated as an error, and the response message text
             // is reported instead.
-            if (CollectionsUtil.IsEmpty(response.Items) || response.Items[0] == null)
+            if (QUAREVIA.Framework.Core.Utility.CollectionsUtil.IsEmpty(response.Items) || response.Items[0] == null)
             {
                 Synchronizer.Context.Post(state =>
                 {

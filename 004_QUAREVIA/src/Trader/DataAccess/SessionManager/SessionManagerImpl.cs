@@ -22,7 +22,6 @@ using QUAREVIA.Trader.Core.Config;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using System.ComponentModel;
-using QUAREVIA.Trader.Core.Resources;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager
 {

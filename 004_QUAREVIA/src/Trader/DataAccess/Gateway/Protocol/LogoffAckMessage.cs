@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using QUAREVIA.Trader.Core.Collections;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
 {

@@ -29,7 +29,7 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
 
         public NetsSessionProperties Properties
         {
-            get { return new NetsSessionProperties(Compressed, Secure); }
+            get { return (Compressed ? NetsSessionProperties.Compressed : NetsSessionProperties.None) | (Secure ? NetsSessionProperties.Secure : NetsSessionProperties.None); }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data

@@ -34,5 +34,19 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
             Bids = bids;
             Asks = asks;
         }
+
+        /// <summary>A copy with copies of both books.</summary>
+        protected override object Clone()
+        {
+            return new DomQuote(UtcDateTime, InstrumentId,
+                Bids == null ? null : (PriceVolumeList)Bids.Clone(),
+                Asks == null ? null : (PriceVolumeList)Asks.Clone())
+            {
+                MessageSequence = MessageSequence,
+                IsSnapshot = IsSnapshot,
+                IsPartial = IsPartial,
+                IsPriceBookChanged = IsPriceBookChanged
+            };
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
 using QUAREVIA.Trader.Core.Logger;

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using QUAREVIA.Trader.Core.Diagnostics;
 using QUAREVIA.Trader.Core.Utility;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements

@@ -39,9 +39,9 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration
         public byte[] SecurityToken { get; private set; }
 
         /// <summary>Options of the NETS group; none are set.</summary>
-        public uint GroupOptions
+        public QUAREVIA.DotNets.NetsGroupOptions GroupOptions
         {
-            get { return 0; }
+            get { return QUAREVIA.DotNets.NetsGroupOptions.None; }
         }
     }
 }

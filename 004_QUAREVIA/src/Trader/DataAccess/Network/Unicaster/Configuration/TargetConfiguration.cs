@@ -27,7 +27,7 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration
         /// <summary>The properties of the NETS session opened to this target.</summary>
         public NetsSessionProperties Properties
         {
-            get { return new NetsSessionProperties(Compressed, Secure); }
+            get { return (Compressed ? NetsSessionProperties.Compressed : NetsSessionProperties.None) | (Secure ? NetsSessionProperties.Secure : NetsSessionProperties.None); }
         }
 
         public override string ToString()

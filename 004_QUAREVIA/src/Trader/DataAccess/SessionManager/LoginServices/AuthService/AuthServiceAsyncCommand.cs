@@ -7,7 +7,6 @@ using System.Web.Services.Protocols;
 
 using QUAREVIA.Trader.Core.AsyncCommand;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.Core.ObjectPool;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
 {
