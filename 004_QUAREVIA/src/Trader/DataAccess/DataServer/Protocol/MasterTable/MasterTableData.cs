@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using QUAREVIA.Trader.Core.MemoryMapping;
+using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Session;
 using QUAREVIA.Trader.DataAccess.DataServer.Enums;
 
 namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable

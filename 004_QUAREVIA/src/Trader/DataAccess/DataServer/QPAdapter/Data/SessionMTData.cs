@@ -1,8 +1,7 @@
 using System;
 using QUAREVIA.Framework.Core.Utility;
-using QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data;
 
-namespace QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Session
+namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Data
 {
     /// <summary>
     /// A master table update of the session values of an instrument (open, high, low, close,
