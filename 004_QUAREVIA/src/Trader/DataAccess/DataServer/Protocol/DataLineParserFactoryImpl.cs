@@ -39,14 +39,22 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
         {
             LineTimeUpdate = 1,
             MasterTableNotAvailable = 2,
-            ServerPing = 3
+            ServerPing = 3,
+            DoMBookInfo = 4,
+            RealTimeDataFiltering = 5,
+            MasterTableData = 6,
+            MasterTableDataComplete = 7
         }
 
         private static readonly Dictionary<ResponseType, IDataServerDataFactory> _factories =
             new Dictionary<ResponseType, IDataServerDataFactory>
             {
                 { ResponseType.LineTimeUpdate, LineTimeUpdateResponse.Factory },
-                { ResponseType.MasterTableNotAvailable, MasterTableNotAvailableResponse.Factory }
+                { ResponseType.MasterTableNotAvailable, MasterTableNotAvailableResponse.Factory },
+                { ResponseType.DoMBookInfo, DoMBookInfoResponse.Factory },
+                { ResponseType.RealTimeDataFiltering, RealTimeDataFilteringResponse.Factory },
+                { ResponseType.MasterTableData, MasterTableDataResponse.Factory },
+                { ResponseType.MasterTableDataComplete, MasterTableDataCompleteResponse.Factory }
             };
 
         public IDataServerData[] ParseData(byte[] data)

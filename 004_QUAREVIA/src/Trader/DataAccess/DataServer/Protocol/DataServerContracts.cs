@@ -33,6 +33,14 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
         void VisitLineTimeUpdateResponse(LineTimeUpdateResponse response);
 
         void VisitServerPingRequest(ServerPingRequest request);
+
+        void VisitMasterTableDataResponse(MasterTableDataResponse response);
+
+        void VisitMasterTableCompleteResponse(MasterTableDataCompleteResponse response);
+
+        void VisitDoMBookInfoResponse(DoMBookInfoResponse response);
+
+        void VisitRealTimeDataFilteringResponse(RealTimeDataFilteringResponse response);
     }
 
     /// <summary>Builds the messages of one response type from the body of a data server response.</summary>
