@@ -170,6 +170,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         [XmlElement("LOGON", typeof(GatewayLogOn))]
         [XmlElement("LOGOFF", typeof(GatewayLogOff))]
         [XmlElement("PWDCHANGE", typeof(GatewayPasswordChange))]
+        [XmlElement("COLLINQ", typeof(GatewayCollateralInquiry))]
         [XmlElement("QUERY", typeof(GatewayQuery))]
         [XmlElement("OA", typeof(GatewayOrderAction))]
         public RequestBase Item { get; set; }
@@ -200,6 +201,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         [XmlElement("ORDEREVENT", typeof(GatewayOrderEvent))]
         [XmlElement("CMESSAGE", typeof(GatewayClientMessage))]
         [XmlElement("ENVCHANGE", typeof(GatewayEnvironmentChange))]
+        [XmlElement("COLLREPORT", typeof(GatewayCollateralReport))]
         public ResponseBase Item { get; set; }
     }
 
@@ -1395,6 +1397,48 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
             onMatch(this);
             return true;
         }
+    }
+
+    #endregion
+
+    #region Collaterals
+
+    /// <summary>COLLINQ: asks for the collateral (margin) report of an account.</summary>
+    public sealed class GatewayCollateralInquiry : GatewayClientToServer.RequestBase
+    {
+        [XmlAttribute("inqid")]
+        public string InquiryId { get; set; }
+
+        [XmlElement("ACCTID")]
+        public GatewayAccountId AccountId { get; set; }
+    }
+
+    /// <summary>COLLREPORT: the collateral (margin) report of an account.</summary>
+    public sealed class GatewayCollateralReport : GatewayServerToClient.ResponseBase
+    {
+        [XmlAttribute("inqid")]
+        public string InquiryId { get; set; }
+
+        [XmlAttribute("gwacctid")]
+        public string AccountId { get; set; }
+
+        [XmlAttribute("success")]
+        public GatewayBoolean Success { get; set; }
+
+        [XmlAttribute("totalmargin")]
+        public string TotalMargin { get; set; }
+
+        [XmlAttribute("purchasingpower")]
+        public string PurchasingPower { get; set; }
+
+        [XmlAttribute("offsetpl")]
+        public string OffsetProfitLoss { get; set; }
+
+        [XmlAttribute("currency")]
+        public string Currency { get; set; }
+
+        [XmlElement("MSG")]
+        public GatewayMessage Message { get; set; }
     }
 
     #endregion
