@@ -612,6 +612,19 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         public ORDERSPECType[] ORDERSPEC { get; set; }
     }
 
+    /// <summary>ACTIVATEALLORDERS: activates every order matching any ORDERSPEC.</summary>
+    public sealed class ACTIVATEALLORDERSType
+    {
+        [XmlAttribute]
+        public string when { get; set; }
+
+        [XmlAttribute]
+        public string actguid { get; set; }
+
+        [XmlElement("ORDERSPEC")]
+        public ORDERSPECType[] ORDERSPEC { get; set; }
+    }
+
     public sealed class GatewaySetUserAttributes
     {
         [XmlAttribute("orderid")]
@@ -739,6 +752,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         [XmlElement("CANCEL", typeof(GatewayCancelOrder))]
         [XmlElement("ACTIVATEORDER", typeof(ACTIVATEORDERType))]
         [XmlElement("CANCELALLORDERS", typeof(CANCELALLORDERSType))]
+        [XmlElement("ACTIVATEALLORDERS", typeof(ACTIVATEALLORDERSType))]
         [XmlElement("PCO", typeof(GatewayPlaceCompoundOrder))]
         [XmlElement("MODCORDER", typeof(MODCORDERType))]
         [XmlElement("SETUSRATTR", typeof(GatewaySetUserAttributes))]
