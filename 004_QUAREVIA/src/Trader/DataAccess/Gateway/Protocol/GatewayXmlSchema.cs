@@ -170,6 +170,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         [XmlElement("LOGON", typeof(GatewayLogOn))]
         [XmlElement("LOGOFF", typeof(GatewayLogOff))]
         [XmlElement("PWDCHANGE", typeof(GatewayPasswordChange))]
+        [XmlElement("COLLINQ", typeof(GatewayCollateralInquiry))]
         [XmlElement("QUERY", typeof(GatewayQuery))]
         [XmlElement("OA", typeof(GatewayOrderAction))]
         public RequestBase Item { get; set; }
@@ -200,6 +201,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         [XmlElement("ORDEREVENT", typeof(GatewayOrderEvent))]
         [XmlElement("CMESSAGE", typeof(GatewayClientMessage))]
         [XmlElement("ENVCHANGE", typeof(GatewayEnvironmentChange))]
+        [XmlElement("COLLREPORT", typeof(GatewayCollateralReport))]
         public ResponseBase Item { get; set; }
     }
 
@@ -610,6 +612,19 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         public ORDERSPECType[] ORDERSPEC { get; set; }
     }
 
+    /// <summary>ACTIVATEALLORDERS: activates every order matching any ORDERSPEC.</summary>
+    public sealed class ACTIVATEALLORDERSType
+    {
+        [XmlAttribute]
+        public string when { get; set; }
+
+        [XmlAttribute]
+        public string actguid { get; set; }
+
+        [XmlElement("ORDERSPEC")]
+        public ORDERSPECType[] ORDERSPEC { get; set; }
+    }
+
     public sealed class GatewaySetUserAttributes
     {
         [XmlAttribute("orderid")]
@@ -652,6 +667,9 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
     public sealed class UWOType
     {
         [XmlAttribute]
+        public string orderid { get; set; }
+
+        [XmlAttribute]
         public string poguid { get; set; }
 
         public GatewayAccountId ACCTID { get; set; }
@@ -660,6 +678,9 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
     /// <summary>UWCO: use a working compound order in a compound order.</summary>
     public sealed class UWCOType
     {
+        [XmlAttribute]
+        public string corderid { get; set; }
+
         [XmlAttribute]
         public string pcoguid { get; set; }
     }
@@ -731,6 +752,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
         [XmlElement("CANCEL", typeof(GatewayCancelOrder))]
         [XmlElement("ACTIVATEORDER", typeof(ACTIVATEORDERType))]
         [XmlElement("CANCELALLORDERS", typeof(CANCELALLORDERSType))]
+        [XmlElement("ACTIVATEALLORDERS", typeof(ACTIVATEALLORDERSType))]
         [XmlElement("PCO", typeof(GatewayPlaceCompoundOrder))]
         [XmlElement("MODCORDER", typeof(MODCORDERType))]
         [XmlElement("SETUSRATTR", typeof(GatewaySetUserAttributes))]
@@ -1389,6 +1411,48 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol
             onMatch(this);
             return true;
         }
+    }
+
+    #endregion
+
+    #region Collaterals
+
+    /// <summary>COLLINQ: asks for the collateral (margin) report of an account.</summary>
+    public sealed class GatewayCollateralInquiry : GatewayClientToServer.RequestBase
+    {
+        [XmlAttribute("inqid")]
+        public string InquiryId { get; set; }
+
+        [XmlElement("ACCTID")]
+        public GatewayAccountId AccountId { get; set; }
+    }
+
+    /// <summary>COLLREPORT: the collateral (margin) report of an account.</summary>
+    public sealed class GatewayCollateralReport : GatewayServerToClient.ResponseBase
+    {
+        [XmlAttribute("inqid")]
+        public string InquiryId { get; set; }
+
+        [XmlAttribute("gwacctid")]
+        public string AccountId { get; set; }
+
+        [XmlAttribute("success")]
+        public GatewayBoolean Success { get; set; }
+
+        [XmlAttribute("totalmargin")]
+        public string TotalMargin { get; set; }
+
+        [XmlAttribute("purchasingpower")]
+        public string PurchasingPower { get; set; }
+
+        [XmlAttribute("offsetpl")]
+        public string OffsetProfitLoss { get; set; }
+
+        [XmlAttribute("currency")]
+        public string Currency { get; set; }
+
+        [XmlElement("MSG")]
+        public GatewayMessage Message { get; set; }
     }
 
     #endregion
