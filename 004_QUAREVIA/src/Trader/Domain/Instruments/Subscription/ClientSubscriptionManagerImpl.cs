@@ -437,7 +437,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
             var resolutionRequestItem = new ResolutionRequestItem(requestItem.ProposedString, requestItem.SymbolType,
                 requestItem.ResolutionMode, requestItem.UnderlyingPrice,
-                QUAREVIA.Market.Domain.Metadata.Protocol.Enums.InstrumentSubscriptionLevel.Symbology,
+                QUAREVIA.Market.Domain.Metadata.Protocol.Enums.InstrumentSubscriptionLevel.MetadataUpdates,
                 BrandInfo.SymbolsDialect);
             enqueueResolutionRequest(resolutionRequestItem);
         }

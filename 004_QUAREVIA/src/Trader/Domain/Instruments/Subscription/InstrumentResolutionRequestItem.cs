@@ -39,7 +39,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
         public static InstrumentResolutionRequestItem CreateRequestForPrefixName(
             string proposedString, Action<InstrumentResolutionResponseEventArgs> callback)
         {
-            // Prefix requests are treated as custom format (SymbolType.Custom) but use
+            // Prefix requests are treated as custom format (SymbolType.DataDistribution) but use
             // prefix-based resolution.
             return new InstrumentResolutionRequestItem(proposedString, false, true, callback, underlyingPrice: null);
         }
@@ -90,10 +90,10 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
             SymbolIsInGatewayFormat = symbolIsInGatewayFormat;
             // SymbolType and SymbolIsInGatewayFormat both come from the same flag and always
             // agree.
-            SymbolType = symbolIsInGatewayFormat ? SymbolType.Instrument : SymbolType.Custom;
+            SymbolType = symbolIsInGatewayFormat ? SymbolType.Legacy : SymbolType.DataDistribution;
             ResolutionMode = isPrefixBasedResolution
-                                 ? InstrumentResolutionMode.PrefixBased
-                                 : InstrumentResolutionMode.DirectResolution;
+                                 ? InstrumentResolutionMode.ResolvePrefixInstruments
+                                 : InstrumentResolutionMode.ResolveInstrument;
             Callback = callback;
             // A null price is passed through GetDoublePriceSafe rather than dereferenced.
             UnderlyingPrice = ScaledPrice.GetDoublePriceSafe(underlyingPrice);

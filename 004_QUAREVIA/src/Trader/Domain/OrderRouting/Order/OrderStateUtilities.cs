@@ -88,10 +88,10 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         public static EnablementsOrderModifier ConvertOrderModifier(OrderModifier modifier)
         {
             var gatewayModifier = EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
-            gatewayModifier |= modifier.HasAllOrNoneFlag ? EnablementsOrderModifier.ALLORNONE : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
-            gatewayModifier |= modifier.HasIcebergOrderFlag ? EnablementsOrderModifier.ISICEBERG : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
-            gatewayModifier |= modifier.HasQuantityTriggeredFlag ? EnablementsOrderModifier.TRIGQTY : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
-            gatewayModifier |= modifier.HasTrailingPriceFlag ? EnablementsOrderModifier.TRAILPRC : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
+            gatewayModifier |= modifier.HasAllOrNoneFlag ? EnablementsOrderModifier.AON : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
+            gatewayModifier |= modifier.HasIcebergOrderFlag ? EnablementsOrderModifier.ICBRG : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
+            gatewayModifier |= modifier.HasQuantityTriggeredFlag ? EnablementsOrderModifier.QTS : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
+            gatewayModifier |= modifier.HasTrailingPriceFlag ? EnablementsOrderModifier.TRAIL : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
             gatewayModifier |= modifier.HasFunariOrderFlag ? EnablementsOrderModifier.FUNARI : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
             gatewayModifier |= modifier.HasMarketIfTouchOrderFlag ? EnablementsOrderModifier.MIT : EnablementsOrderModifier.WITHOUTINSTRUCTIONS;
             return gatewayModifier;
