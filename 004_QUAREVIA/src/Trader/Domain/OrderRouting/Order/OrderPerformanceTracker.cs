@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Performance;
 using QUAREVIA.Trader.DataAccess.Gateway;
-using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 
 namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 {
@@ -32,16 +30,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 
 		private static long millisecondsSincePlaced(IOrder order)
 		{
-			DateTime now;
-			try
-			{
-				now = ComponentHome<ITimeManager>.GetComponent().GetUtcTime();
-			}
-			catch (TimeNotAvailableException)
-			{
-				now = DateTime.UtcNow;
-			}
-			return (long) (now - order.PlacedOrderTimeFromClient).TotalMilliseconds;
+			return (long) (DateTime.UtcNow - order.PlacedOrderTimeFromClient).TotalMilliseconds;
 		}
 	}
 }
