@@ -9,11 +9,9 @@ using QUAREVIA.Trader.DataAccess;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
-using QUAREVIA.Trader.DataAccess.Gateway.RepeatingRequest;
 using QUAREVIA.Trader.DataAccess.Network;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster.Configuration;
-using QUAREVIA.Trader.DataAccess.Network.Unicaster.Security;
 using QUAREVIA.Trader.DataAccess.Resources;
 using QUAREVIA.Trader.DataAccess.SCWebService;
 using QUAREVIA.Trader.DataAccess.SessionManager.FeatureEnablement;
@@ -24,10 +22,6 @@ using QUAREVIA.Trader.Core.Config;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using System.ComponentModel;
-using QUAREVIA.Trader.Core.Resources;
-using QUAREVIA.Trader.DataAccess.Domain;
-using QUAREVIA.Trader.DataAccess.Routing;
-using Microsoft.ApplicationBlocks.ConfigurationManagement;
 
 namespace QUAREVIA.Trader.DataAccess.SessionManager
 {
@@ -245,8 +239,8 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
                 GatewayTraderId = result.TraderID;
                 _gwTraderLocation = result.Location;
 
-                Configuration.SetDataFeedVersionProvidedByGateway(result.DataFeedVersion);
-                ComponentHome<ILogger>.GetComponent().Info("Application is set up to use DataFeedVersion = " + Configuration.DataFeedVersion);
+                QUAREVIA.Trader.Core.Config.Configuration.SetDataFeedVersionProvidedByGateway(result.DataFeedVersion);
+                ComponentHome<ILogger>.GetComponent().Info("Application is set up to use DataFeedVersion = " + QUAREVIA.Trader.Core.Config.Configuration.DataFeedVersion);
 
                 // On the agreement or update path, _result is not stored and no authentication
                 // happens. The callback receives the check result, so the caller can prompt the
@@ -266,7 +260,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
 
                     // Login server URLs from the check are applied only when no local override is
                     // configured.
-                    if (!Configuration.AuthServiceOverride)
+                    if (!QUAREVIA.Trader.Core.Config.Configuration.AuthServiceOverride)
                     {
                         ComponentHome<IAuthServiceWrapper>.GetComponent().SetAuthServiceUrls(result.LoginServers);                        
                     }
@@ -379,10 +373,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
             // stays so that AuthResult still returns the last good token.
             _lastSuccessfulAuthResult = _lastAuthResult = result;
 
-            if(ComponentHome<IGatewaySession>.IsComponentConfigured() && !Configuration.GatewayOverride)
+            if(ComponentHome<IGatewaySession>.IsComponentConfigured() && !QUAREVIA.Trader.Core.Config.Configuration.GatewayOverride)
             {
                 ComponentHome<IUnicasterFramework>.GetComponent().ConfigureChannel(
-                    UnicasterChannels.TraderGw,
+                    UnicasterChannels.Gateway,
                     ComponentHome<ISCWebService>.GetComponent().GetGatewayServiceList(),
                     AuthResult.Token.ClientRomNumber,
                     AuthResult.Token.SessionInfo);
@@ -536,7 +530,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
         {
             // Updates force the agreement or update path only when auto-upgrade is allowed and the
             // delivery supports gateway upgrades.
-            if(Configuration.SkipAutoUpgrade 
+            if(QUAREVIA.Trader.Core.Config.Configuration.SkipAutoUpgrade 
                 || ComponentHome<IDeliverySpecification>.IsComponentConfigured() == false
                 || ComponentHome<IDeliverySpecification>.GetComponent().IsGatewayUpgradeSupported() == false)
             {
@@ -703,11 +697,11 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
             // here and Logon connects just the registered sessions.
             ComponentHome<IAuthServiceWrapper>.GetComponent().NotAuthenticated += processNotAuthenticated;
             // Balancing
-            if(Configuration.IMSOverride == false)
+            if(QUAREVIA.Trader.Core.Config.Configuration.IMSOverride == false)
             {
                 _balancingServiceFlags |= ServiceTypes.MetadataServer;
             }
-            if (Configuration.DataServerOverride == false)
+            if (QUAREVIA.Trader.Core.Config.Configuration.DataServerOverride == false)
             {
                 _balancingServiceFlags |= ServiceTypes.DataServer;
             }
