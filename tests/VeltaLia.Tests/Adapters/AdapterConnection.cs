@@ -69,6 +69,33 @@ namespace VeltaLia.Tests.Adapters
 			return connection;
 		}
 
+		/// <summary>
+		/// An order made and submitted to the connection's adapter as Account.CreateOrder and
+		/// Order.Submit do after their licence checks (the default licence is simulation only).
+		/// </summary>
+		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice)
+		{
+			Order order = new Order();
+			VeltaLia.Db.Globals.Engine.StartTracking(order, Wilson.ORMapper.InitialState.Inserted);
+			order.OrderType		= orderType;
+			order.Account		= account;
+			order.OrderAction	= action;
+			order.OrderEntry	= OrderEntry.Manual;
+			order.Instrument	= instrument;
+			order.LimitPrice	= limitPrice;
+			order.Name			= string.Empty;
+			order.Oco			= string.Empty;
+			order.OrderId		= Guid.NewGuid().ToString("N");
+			order.OrderState	= OrderState.Initialized;
+			order.Quantity		= quantity;
+			order.Time			= account.Connection.Now;
+			order.TimeInForce	= TimeInForce.Day;
+			lock (account.Orders)
+				account.Orders.Add(order);
+			((VeltaLia.Adapter.IOrder) typeof(Connection).GetField("order", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(account.Connection)).Submit(order);
+			return order;
+		}
+
 		private static void Set(Connection connection, string field, object value)
 		{
 			typeof(Connection).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(connection, value);

@@ -60,16 +60,38 @@ namespace VeltaLia.Tests.Adapters
 		}
 
 		[Fact]
-		public void AccountValuesComeWithTheAccount()
+		public void OrdersPlacedChangedCancelledAndFilledWithPositionAndAccountValues()
 		{
 			AdapterConnection.Run(() =>
 			{
 				Connection connection = Connect("demo", e => {});
 				try
 				{
-					Account account = connection.Accounts.FindByName("demo!Demo!Demo");
-					Assert.True(AdapterConnection.Pump(3000, () => account.GetAccountValue(AccountItem.CashValue, Currency.UsDollar) != null));
-					Assert.Equal(100000, account.GetAccountValue(AccountItem.CashValue, Currency.UsDollar).Value);
+					Account		account		= connection.Accounts.FindByName("demo!Demo!Demo");
+					Instrument	instrument	= connection.CreateInstrument("ES", InstrumentType.Future, Exchange.Globex, new DateTime(2026, 12, 1), 0, Right.Unknown);
+					MarketData	marketData	= connection.MarketDataStreams[instrument];
+					marketData.Start();
+					Assert.True(AdapterConnection.Pump(5000, () => marketData.Last != null));
+
+					Order market = AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Market, 2, 0);
+					Assert.True(AdapterConnection.Pump(5000, () => market.OrderState == OrderState.Filled && account.Positions.FindByInstrument(instrument) != null));
+					Assert.Equal(2, market.Filled);
+					Assert.NotNull(account.Executions.FindByExecId("1"));
+					Position position = account.Positions.FindByInstrument(instrument);
+					Assert.Equal(MarketPosition.Long, position.MarketPosition);
+					Assert.Equal(2, position.Quantity);
+					Assert.True(AdapterConnection.Pump(5000, () => account.GetAccountValue(AccountItem.CashValue, Currency.UsDollar).Value < 100000));
+
+					double tick = instrument.MasterInstrument.TickSize;
+					Order limit = AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Limit, 1, marketData.Last.Price - 50 * tick);
+					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Working));
+					limit.LimitPrice	= marketData.Last.Price - 40 * tick;
+					limit.Quantity		= 3;
+					limit.Change();
+					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Working && ((OrderStatusEventArgs) limit.History[limit.History.Count - 1]).Quantity == 3));
+					limit.Cancel();
+					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Cancelled));
+					Assert.Equal(0, limit.Filled);
 				}
 				finally { connection.Disconnect(); }
 			});

@@ -101,5 +101,43 @@ namespace VeltaLia.Tests.Adapters
 				finally { connection.Disconnect(); }
 			});
 		}
+
+		[Fact]
+		public void OrdersPlacedChangedCancelledAndFilledWithPositionAndAccountValues()
+		{
+			AdapterConnection.Run(() =>
+			{
+				Connection connection = Connect("demo", e => {});
+				try
+				{
+					Account		account		= connection.Accounts.FindByName("demo-1");
+					Instrument	instrument	= Msft(connection);
+					MarketData	marketData	= connection.MarketDataStreams[instrument];
+					marketData.Start();
+					Assert.True(AdapterConnection.Pump(5000, () => marketData.Last != null));
+
+					Order market = AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Market, 100, 0);
+					Assert.True(AdapterConnection.Pump(5000, () => market.OrderState == OrderState.Filled && account.Positions.FindByInstrument(instrument) != null));
+					Assert.Equal(100, market.Filled);
+					Assert.NotNull(account.Executions.FindByExecId("1"));
+					Position position = account.Positions.FindByInstrument(instrument);
+					Assert.Equal(MarketPosition.Long, position.MarketPosition);
+					Assert.Equal(100, position.Quantity);
+					Assert.True(AdapterConnection.Pump(5000, () => account.GetAccountValue(AccountItem.CashValue, Currency.UsDollar).Value < 100000));
+
+					double tick = instrument.MasterInstrument.TickSize;
+					Order limit = AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Limit, 1, marketData.Last.Price - 50 * tick);
+					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Working));
+					limit.LimitPrice	= marketData.Last.Price - 40 * tick;
+					limit.Quantity		= 3;
+					limit.Change();
+					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Working && ((OrderStatusEventArgs) limit.History[limit.History.Count - 1]).Quantity == 3));
+					limit.Cancel();
+					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Cancelled));
+					Assert.Equal(0, limit.Filled);
+				}
+				finally { connection.Disconnect(); }
+			});
+		}
 	}
 }
