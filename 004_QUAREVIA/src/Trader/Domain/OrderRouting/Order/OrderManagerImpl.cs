@@ -94,7 +94,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         /// </summary>
         private void processGatewaySessionStateChanged(object sender, StateChangedEventArgs stateChangedEventArgs)
         {
-            if (stateChangedEventArgs.State == Session.State.Up)
+            if (stateChangedEventArgs.State == LogicalSessionStates.Connected)
             {
                 reconnect();
             }
@@ -367,9 +367,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 
             createChainItemForOrder(position, orderKey.AccountId, orderKey.OrderGuid, false, parentItem);
 
-            // After createChainItemForOrder the child is looked up by order key. This indexer
-            // lookup relies on ChildsByGuid accepting that key.
-            if (parentItem.ChildsByGuid[orderKey] is IOrderChain childChainItem)
+            // After createChainItemForOrder the child is looked up by the order's GUID, the key
+            // ChildsByGuid holds it under.
+            if (parentItem.ChildsByGuid[orderKey.OrderGuid] is IOrderChain childChainItem)
             {
                 //Any change in chain may lead to change in order chain item
                 foreach (var order in childChainItem.GetAllOrdersList())
@@ -430,7 +430,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             }
         }
 
-        private void startActionForGroupOrderMessage(AllOrdersFilter[] filters, Guid orderActionGuid)
+        private void startActionForGroupOrderMessage(DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter[] filters, Guid orderActionGuid)
         {
             // Every stored order that matches the group filters starts the action locally, which
             // mirrors the gateway's own filter matching.
@@ -1086,7 +1086,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             var needToRemove = new List<IOrderChain>();
             var needDestroy = new List<IOrderChain>();
 
-            foreach (var child in chainItem.ChildCollection)
+            foreach (IOrderChain child in chainItem.ChildCollection)
             {
                 // Children are handled depth-first, so grandchildren are pruned before their
                 // parent is judged.
@@ -1315,7 +1315,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                 return;
             // One filter is built per account, so a single cancel-all message covers every listed
             // account.
-            AllOrdersFilter[] filters = accountIds.Select(accountId => new AllOrdersFilter(accountId, false, AllOrderFilterSide.All, null, AllOrderFilterWhich.All, true)).ToArray();
+            var filters = accountIds.Select(accountId => new DataAccess.Gateway.Protocol.OrderAction.AllOrdersFilter(accountId, false, AllOrderFilterSide.All, null, AllOrderFilterWhich.All, true)).ToArray();
             CancelAllOrdersMessage cancelMessage = new CancelAllOrdersMessage(filters, _timeManager.GetUtcTime());
             SendOrderAction(cancelMessage);
         }
