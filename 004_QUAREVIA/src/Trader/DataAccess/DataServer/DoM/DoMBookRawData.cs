@@ -66,5 +66,11 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.DoM
         public DoMBookHeader Header { get; private set; }
         public IList<DoMBookEntry> Entries { get; private set; }
         public DoMParsedMessage ParsedMessage { get; private set; }
+
+        /// <summary>True when the response carried the whole book: its time, its levels and its parsed messages.</summary>
+        public bool Valid
+        {
+            get { return Header != null && Entries != null && ParsedMessage != null; }
+        }
     }
 }

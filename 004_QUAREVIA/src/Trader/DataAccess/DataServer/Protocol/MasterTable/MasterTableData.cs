@@ -120,16 +120,16 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
         int LastBid { get; }
         int LastAsk { get; }
         int LastTrade { get; }
-        uint LastBidVolume { get; }
-        uint LastAskVolume { get; }
-        uint LastTradeOrSettlementVolume { get; }
+        int LastBidVolume { get; }
+        int LastAskVolume { get; }
+        int LastTradeOrSettlementVolume { get; }
         BATE Bate { get; }
         ISessionData TodaySession { get; }
         ISessionData YesterdaySession { get; }
         ISessionData DayBeforeYesterdaySession { get; }
         bool IndicativeOpenIsValid { get; }
         int IndicativeOpenPrice { get; }
-        uint IndicativeOpenVolume { get; }
+        int IndicativeOpenVolume { get; }
 
         /// <summary>The times of the last bid, ask and trade of an option; null for other contracts.</summary>
         OptionBatTime OptionBatTime { get; }
@@ -139,12 +139,12 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct ContractVolumes : IMappableStructure
     {
-        public readonly uint LastBidVolume;
-        public readonly uint LastAskVolume;
-        public readonly uint LastTradeOrSettlementVolume;
+        public readonly int LastBidVolume;
+        public readonly int LastAskVolume;
+        public readonly int LastTradeOrSettlementVolume;
         public readonly byte IndicativeOpenIsValid;
         public readonly int IndicativeOpenPrice;
-        public readonly uint IndicativeOpenVolume;
+        public readonly int IndicativeOpenVolume;
 
         public unsafe int StructureSize
         {
@@ -177,16 +177,16 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
         public int LastBid { get { return _concreteInfo.LastBid; } }
         public int LastAsk { get { return _concreteInfo.LastAsk; } }
         public int LastTrade { get { return _concreteInfo.LastTrade; } }
-        public uint LastBidVolume { get { return _volumes.LastBidVolume; } }
-        public uint LastAskVolume { get { return _volumes.LastAskVolume; } }
-        public uint LastTradeOrSettlementVolume { get { return _volumes.LastTradeOrSettlementVolume; } }
+        public int LastBidVolume { get { return _volumes.LastBidVolume; } }
+        public int LastAskVolume { get { return _volumes.LastAskVolume; } }
+        public int LastTradeOrSettlementVolume { get { return _volumes.LastTradeOrSettlementVolume; } }
         public BATE Bate { get { return _concreteInfo.Bate; } }
         public ISessionData TodaySession { get { return session(0); } }
         public ISessionData YesterdaySession { get { return session(1); } }
         public ISessionData DayBeforeYesterdaySession { get { return session(2); } }
         public bool IndicativeOpenIsValid { get { return _volumes.IndicativeOpenIsValid != 0; } }
         public int IndicativeOpenPrice { get { return _volumes.IndicativeOpenPrice; } }
-        public uint IndicativeOpenVolume { get { return _volumes.IndicativeOpenVolume; } }
+        public int IndicativeOpenVolume { get { return _volumes.IndicativeOpenVolume; } }
 
         public OptionBatTime OptionBatTime
         {

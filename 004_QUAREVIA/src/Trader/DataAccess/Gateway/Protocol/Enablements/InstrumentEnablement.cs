@@ -11,7 +11,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
     /// instrument: its price scale and the order types, durations and modifiers it may place.
     /// A stub stands for an account or FCM that has no instrument.
     /// </summary>
-    public sealed class InstrumentEnablement
+    public sealed class InstrumentEnablement : ICompareKey<string>
     {
         private const string ALGORITHM_FLAGGING_TOKEN = "algo";
         private const char ITEM_SEPARATOR = ';';
