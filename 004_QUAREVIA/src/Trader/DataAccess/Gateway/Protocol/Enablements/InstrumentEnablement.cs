@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using QUAREVIA.Trader.Core.Utility;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 {
@@ -42,6 +43,12 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
         public int FcmId { get; private set; }
 
         public string Symbol { get; private set; }
+
+        /// <summary>Enablement sets keep and find instruments by symbol.</summary>
+        string ICompareKey<string>.Key
+        {
+            get { return Symbol; }
+        }
 
         public int PriceScale { get; private set; }
 
