@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using QUAREVIA.Trader.Core.Utility;
 
 namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
 {
@@ -11,7 +12,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
     /// instrument: its price scale and the order types, durations and modifiers it may place.
     /// A stub stands for an account or FCM that has no instrument.
     /// </summary>
-    public sealed class InstrumentEnablement
+    public sealed class InstrumentEnablement : ICompareKey<string>
     {
         private const string ALGORITHM_FLAGGING_TOKEN = "algo";
         private const char ITEM_SEPARATOR = ';';
@@ -42,6 +43,12 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.Enablements
         public int FcmId { get; private set; }
 
         public string Symbol { get; private set; }
+
+        /// <summary>Enablement sets keep and find instruments by symbol.</summary>
+        string ICompareKey<string>.Key
+        {
+            get { return Symbol; }
+        }
 
         public int PriceScale { get; private set; }
 
