@@ -1,0 +1,103 @@
+#region Using declarations
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using VeltaLia.Cbi;
+using VeltaLia.Gui;
+#endregion
+
+namespace VeltaLia
+{
+	/// <summary>
+	/// The program's start: the user data folder and Config.xml, the database, the hot keys, the
+	/// workspaces (which create the Control Center) and the message loop. The Control Center's
+	/// closing runs the shutdown.
+	/// </summary>
+	internal static class Program
+	{
+		[STAThread]
+		private static void Main()
+		{
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+
+			// Events of the adapters are marshalled to the thread that first asks for this.
+			SynchronizeInvoke synchronizeInvoke = Cbi.Globals.SynchronizeInvoke;
+			// Workspaces name the assembly of each form they restore.
+			Cbi.Globals.Assemblies[typeof(Program).Assembly.GetName().Name] = typeof(Program).Assembly;
+
+			if (!File.Exists(Core.UserDataDir + "Config.xml"))
+				WriteDefaults();
+			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
+
+			License.Verify();
+			if (Db.Globals.Engine == null)
+				return;
+
+			Data.HotKeyMessageFilter.ApplicationStart();
+			new Code.OutputWindow();
+			RestoreWorkspaces();
+			Gui.Globals.ApplicationStarted = true;
+
+			foreach (ConnectOptions options in Cbi.Globals.ConnectOptions)
+				if (options.ConnectOnStartup)
+					try { Connection.Connect(options); }
+					catch (Exception ex) { LogEventArgs.ProcessEventArgs(new LogEventArgs(ex.Message, LogLevel.Alert, LogCategory.Connection)); }
+
+			Application.Run(Gui.Globals.MainForm);
+		}
+
+		/// <summary>
+		/// Opens the workspaces _Workspaces.xml lists and switches to its active one; a fresh user
+		/// folder gets Untitled1 and a new Control Center.
+		/// </summary>
+		private static void RestoreWorkspaces()
+		{
+			XmlDocument	document	= WorkspaceOptions.GetWorkspacesDocument();
+			string		dir			= Core.UserDataDir + "workspaces\\";
+			string		active		= WorkspaceOptions.GetCurrentFilename();
+
+			if (document[Cbi.Globals.ProductName]["Forms"] == null)
+				document[Cbi.Globals.ProductName].AppendChild(document.CreateElement("Forms"));
+			if (document[Cbi.Globals.ProductName]["ActiveWorkspace"] != null)
+				active = dir + document[Cbi.Globals.ProductName]["ActiveWorkspace"].InnerText;
+
+			ArrayList files = new ArrayList();
+			if (document[Cbi.Globals.ProductName]["Workspaces"] != null)
+				foreach (XmlNode node in document[Cbi.Globals.ProductName]["Workspaces"])
+					if (File.Exists(dir + node.InnerText))
+						files.Add(dir + node.InnerText);
+			foreach (string file in files)
+				WorkspaceOptions.OpenWorkspace(file, false);
+
+			if (!WorkspaceOptions.Filename2Document.Contains(active))
+				WorkspaceOptions.OpenWorkspace(active, false);
+			WorkspaceOptions.SwitchWorkspace(active, false);
+		}
+
+		/// <summary>
+		/// Config.xml of a fresh user folder: the database on this machine's MariaDB and the
+		/// simulated data feed; and the instrument list that Db.Globals.Init imports once.
+		/// </summary>
+		private static void WriteDefaults()
+		{
+			new ConfigSerializer(new string[] { "Db", "Provider" }, "MySql").Serialize();
+			new ConfigSerializer(new string[] { "Db", "ConnectionString" }, "Server=127.0.0.1;Port=3306;Database=veltalia;Uid=veltalia;Pwd=veltalia").Serialize();
+
+			SimulatorOptions simulator = new SimulatorOptions();
+			simulator.Name = "Simulated Data Feed";
+			Cbi.Globals.ConnectOptions = new ConnectOptionsCollection();
+			Cbi.Globals.ConnectOptions.Add(simulator);
+			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
+
+			Directory.CreateDirectory(Core.DbDir);
+			if (!File.Exists(Core.DbDir + "Instruments.txt"))
+				using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
+				using (FileStream file = File.Create(Core.DbDir + "Instruments.txt"))
+					resource.CopyTo(file);
+		}
+	}
+}
