@@ -40,6 +40,7 @@ namespace VeltaLia.Strategy
 		internal int					barsInProgress;
 		private Period[]				barsPeriods				= new Period[] { new Period(PeriodType.Minute, 1, MarketDataType.Last) };
 		private Parameter				barsPeriodParameter		= new Parameter("BarsPeriod", typeof(int), 1);
+		private bool					calculateOnBarClose		= true;
 		private ColorSeries				candleOutlineColorSeries;
 		internal Gui.Chart.ChartControl	chartControl;
 		internal int[]					CurrentBarArray			= new int[] { -1 };
@@ -80,7 +81,7 @@ namespace VeltaLia.Strategy
 		internal bool					propertyOnChart;
 		internal bool					propertyOptimize;
 		internal bool					propertySelectAccount;
-		internal bool					propertySelectedInstruments;
+		internal int					propertySelectedInstruments;
 		internal bool					propertyUp2CurrentDate;
 		internal bool					propertyWalkForward;
 		private QuantityType			quantityType			= QuantityType.DefaultQuantity;
@@ -412,6 +413,130 @@ namespace VeltaLia.Strategy
 		public double TickSize { get { return Instruments[Math.Min(barsInProgress, Instruments.Length - 1)].MasterInstrument.TickSize; } }
 		#endregion
 
+		#region Price series
+		private Bars SeriesBars { get { return _BarsArray[Math.Min(barsInProgress, _BarsArray.Length - 1)]; } }
+
+		/// <summary>Closes of the bars in progress, [0] being the current bar</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Close { get { return new DataSeriesHelper(SeriesBars, PriceType.Close); } }
+
+		/// <summary>
+		/// Whether two inputs are the same series: the same price of the same bars, or the same object.
+		/// </summary>
+		public static bool EqualsInput(IDataSeries input1, IDataSeries input2)
+		{
+			DataSeriesHelper helper1 = input1 as DataSeriesHelper;
+			DataSeriesHelper helper2 = input2 as DataSeriesHelper;
+			if (helper1 != null && helper2 != null)
+				return helper1.PriceType == helper2.PriceType && EqualsInput(helper1.DataSeries, helper2.DataSeries);
+			if (helper1 != null && helper1.PriceType == PriceType.Close)
+				return EqualsInput(helper1.DataSeries, input2);
+			if (helper2 != null && helper2.PriceType == PriceType.Close)
+				return EqualsInput(input1, helper2.DataSeries);
+			return object.ReferenceEquals(input1, input2);
+		}
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries High { get { return new DataSeriesHelper(SeriesBars, PriceType.High); } }
+
+		/// <summary>The input indicators get when none is given: Input</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries DefaultInput { get { return Input; } }
+
+		/// <summary>The primary input of the strategy: the closes of the bars in progress</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Input { get { return Close; } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Low { get { return new DataSeriesHelper(SeriesBars, PriceType.Low); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Median { get { return new DataSeriesHelper(SeriesBars, PriceType.Median); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Open { get { return new DataSeriesHelper(SeriesBars, PriceType.Open); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public ITimeSeries Time { get { return new TimeSeriesHelper(SeriesBars); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Typical { get { return new DataSeriesHelper(SeriesBars, PriceType.Typical); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Volume { get { return new VolumeSeriesHelper(SeriesBars); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Weighted { get { return new DataSeriesHelper(SeriesBars, PriceType.Weighted); } }
+		#endregion
+
+		#region Condition helpers
+		/// <summary>
+		/// True when series1 crossed above series2 within the last lookBackPeriod bars.
+		/// </summary>
+		public bool CrossAbove(IDataSeries series1, IDataSeries series2, int lookBackPeriod)
+		{
+			for (int barsAgo = 0; barsAgo < Math.Max(1, lookBackPeriod) && barsAgo + 1 < Math.Min(series1.Count, series2.Count); barsAgo++)
+				if (series1[barsAgo] > series2[barsAgo] && series1[barsAgo + 1] <= series2[barsAgo + 1])
+					return true;
+			return false;
+		}
+
+		public bool CrossAbove(IDataSeries series, double value, int lookBackPeriod)
+		{
+			for (int barsAgo = 0; barsAgo < Math.Max(1, lookBackPeriod) && barsAgo + 1 < series.Count; barsAgo++)
+				if (series[barsAgo] > value && series[barsAgo + 1] <= value)
+					return true;
+			return false;
+		}
+
+		public bool CrossAbove(double value, IDataSeries series, int lookBackPeriod)
+		{
+			return CrossBelow(series, value, lookBackPeriod);
+		}
+
+		/// <summary>
+		/// True when series1 crossed below series2 within the last lookBackPeriod bars.
+		/// </summary>
+		public bool CrossBelow(IDataSeries series1, IDataSeries series2, int lookBackPeriod)
+		{
+			return CrossAbove(series2, series1, lookBackPeriod);
+		}
+
+		public bool CrossBelow(IDataSeries series, double value, int lookBackPeriod)
+		{
+			for (int barsAgo = 0; barsAgo < Math.Max(1, lookBackPeriod) && barsAgo + 1 < series.Count; barsAgo++)
+				if (series[barsAgo] < value && series[barsAgo + 1] >= value)
+					return true;
+			return false;
+		}
+
+		public bool CrossBelow(double value, IDataSeries series, int lookBackPeriod)
+		{
+			return CrossAbove(series, value, lookBackPeriod);
+		}
+
+		/// <summary>The date as yyyyMMdd, e.g. 20260113</summary>
+		public int ToDay(DateTime time)						{ return time.Year * 10000 + time.Month * 100 + time.Day; }
+
+		public int ToDay(int year, int month, int day)		{ return year * 10000 + month * 100 + day; }
+
+		/// <summary>The time of day as HHmmss, e.g. 93000</summary>
+		public int ToTime(DateTime time)					{ return time.Hour * 10000 + time.Minute * 100 + time.Second; }
+
+		public int ToTime(int hour, int minute, int second)	{ return hour * 10000 + minute * 100 + second; }
+		#endregion
+
 		#region Chart
 		[Browsable(false)]
 		[XmlIgnore]
@@ -480,6 +605,16 @@ namespace VeltaLia.Strategy
 		{
 			get { return aggregated; }
 			set { aggregated = value; }
+		}
+
+		/// <summary>
+		/// In real time, OnBarUpdate is called once a bar closes; otherwise on each update of the
+		/// forming bar.
+		/// </summary>
+		public bool CalculateOnBarClose
+		{
+			get { return calculateOnBarClose; }
+			set { calculateOnBarClose = value; }
 		}
 
 		[Browsable(false)]

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using VeltaLia.Gui.Dom;
 using VeltaLia.Strategy;
 #endregion
 
@@ -753,8 +752,8 @@ namespace VeltaLia.Gui.SuperDom
 				if (strategy.Category != Category.StopTemplate)
 					return;
 
-				// Initialized or UpdatedAtmTemplate
-				if (e.StatusChange == StatusChange.Initialized
+				// A stop template inserted or updated
+				if (e.StatusChange == StatusChange.InsertedAtmTemplate
 					|| e.StatusChange == StatusChange.UpdatedAtmTemplate)
 				{
 				    stopStrategyName = strategy.Name;
