@@ -189,6 +189,8 @@ namespace Infragistics.Win.UltraWinDataSource
 		}
 
 		public void SetCellValue(string column, object value) { SetCellValue(ColumnIndex(column), value); }
+		/// <summary>The source raises no cell-changed event, so there is nothing for the flag to suppress.</summary>
+		public void SetCellValue(string column, object value, bool suppressCellDataChangedEvent) { SetCellValue(ColumnIndex(column), value); }
 		public void SetCellValue(UltraDataColumn column, object value) { SetCellValue(column.Index, value); }
 
 		public UltraDataRowsCollection GetChildRows(string band) { return GetChildRows(Band.ChildBands[band]); }
@@ -243,7 +245,7 @@ namespace Infragistics.Win.UltraWinDataSource
 		public UltraDataRow Add() { return Insert(list.Count, true, null); }
 		public UltraDataRow Add(bool raiseEvents) { return Insert(list.Count, raiseEvents, null); }
 		public UltraDataRow Add(object[] values) { return Insert(list.Count, true, values); }
-		public UltraDataRow Add(bool raiseEvents, object[] values) { return Insert(list.Count, raiseEvents, values); }
+		public UltraDataRow Add(bool raiseEvents, params object[] values) { return Insert(list.Count, raiseEvents, values); }
 		public UltraDataRow Insert(int index) { return Insert(index, true, null); }
 		public UltraDataRow Insert(int index, bool raiseEvents) { return Insert(index, raiseEvents, null); }
 		public UltraDataRow Insert(int index, object[] values) { return Insert(index, true, values); }
