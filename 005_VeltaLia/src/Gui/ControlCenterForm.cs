@@ -137,7 +137,7 @@ namespace VeltaLia.Gui
 				new ToolStripMenuItem("Help", null, new ToolStripMenuItem("Getting Started", null, delegate { new GettingStarted().Show(); })) });
 
 			// tabs
-			orderEntryPanel.Dock		= DockStyle.Left;
+			orderEntryPanel.Dock		= DockStyle.Top;
 			orderGridDisplay.Dock		= DockStyle.Fill;
 			executionGridDisplay.Dock	= DockStyle.Fill;
 			strategyGridDisplay.Dock	= DockStyle.Fill;
