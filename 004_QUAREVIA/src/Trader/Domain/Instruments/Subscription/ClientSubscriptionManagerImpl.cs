@@ -21,7 +21,6 @@ using QUAREVIA.Trader.DataAccess.IMS;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.Domain.Instruments.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
-using QUAREVIA.Trader.Domain.Instruments.Data.Math;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.InstrumentManager;
 using QUAREVIA.Trader.Domain.Instruments.SymbolEnablement;
@@ -438,7 +437,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
             var resolutionRequestItem = new ResolutionRequestItem(requestItem.ProposedString, requestItem.SymbolType,
                 requestItem.ResolutionMode, requestItem.UnderlyingPrice,
-                QUAREVIA.Market.Domain.Metadata.Protocol.Enums.InstrumentSubscriptionLevel.Symbology,
+                QUAREVIA.Market.Domain.Metadata.Protocol.Enums.InstrumentSubscriptionLevel.MetadataUpdates,
                 BrandInfo.SymbolsDialect);
             enqueueResolutionRequest(resolutionRequestItem);
         }

@@ -2,11 +2,9 @@ using System;
 using QUAREVIA.Trader.Core.Utility;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Protocol.Enums;
-using QUAREVIA.Market.Domain.Conversion;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.Domain.Instruments.Subscription;
-using QUAREVIA.Trader.Domain.Instruments.ProposedSymbol;
 using QUAREVIA.Trader.Domain.Instruments.SymbolEnablement;
 using QUAREVIA.Trader.Core.ComponentFramework;
 
@@ -41,7 +39,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
         public static InstrumentResolutionRequestItem CreateRequestForPrefixName(
             string proposedString, Action<InstrumentResolutionResponseEventArgs> callback)
         {
-            // Prefix requests are treated as custom format (SymbolType.Custom) but use
+            // Prefix requests are treated as custom format (SymbolType.DataDistribution) but use
             // prefix-based resolution.
             return new InstrumentResolutionRequestItem(proposedString, false, true, callback, underlyingPrice: null);
         }
@@ -92,10 +90,10 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
             SymbolIsInGatewayFormat = symbolIsInGatewayFormat;
             // SymbolType and SymbolIsInGatewayFormat both come from the same flag and always
             // agree.
-            SymbolType = symbolIsInGatewayFormat ? SymbolType.Instrument : SymbolType.Custom;
+            SymbolType = symbolIsInGatewayFormat ? SymbolType.Legacy : SymbolType.DataDistribution;
             ResolutionMode = isPrefixBasedResolution
-                                 ? InstrumentResolutionMode.PrefixBased
-                                 : InstrumentResolutionMode.DirectResolution;
+                                 ? InstrumentResolutionMode.ResolvePrefixInstruments
+                                 : InstrumentResolutionMode.ResolveInstrument;
             Callback = callback;
             // A null price is passed through GetDoublePriceSafe rather than dereferenced.
             UnderlyingPrice = ScaledPrice.GetDoublePriceSafe(underlyingPrice);
