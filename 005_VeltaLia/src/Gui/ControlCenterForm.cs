@@ -215,11 +215,13 @@ namespace VeltaLia.Gui
 		}
 
 		/// <summary>
-		/// The wizard hands back the options of a new connection, which are added to Config.xml.
+		/// The wizard starts from blank options, replaced by the chosen provider's, and hands back
+		/// the options of the new connection, which are added to Config.xml.
 		/// </summary>
 		private void OnConnectionWizard(object sender, EventArgs e)
 		{
 			ConnectionOptionWizard wizard = new ConnectionOptionWizard();
+			wizard.ConnectOptions = new ConnectOptions();
 			if (wizard.ShowDialog(this) != DialogResult.OK || wizard.ConnectOptions == null || Cbi.Globals.ConnectOptions.FindByName(wizard.ConnectOptions.Name) != null)
 				return;
 			Cbi.Globals.ConnectOptions.Add(wizard.ConnectOptions);
