@@ -14,15 +14,24 @@ namespace VeltaLia.Tests.Db
 	/// </summary>
 	public class DbTests
 	{
+		/// <summary>
+		/// Calls the internal Db.Globals method that takes these arguments.
+		/// </summary>
 		private static object Call(string name, params object[] args)
 		{
-			try { return typeof(DbGlobals).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic, null, Array.ConvertAll(args, a => a.GetType() == typeof(Account) ? typeof(Account) : a.GetType().GetInterface("IJob") ?? a.GetType()), null).Invoke(null, args); }
-			catch (TargetInvocationException e) { throw e.InnerException; }
+			foreach (MethodInfo method in typeof(DbGlobals).GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
+				if (method.Name == name && method.GetParameters().Length == args.Length)
+					try { return method.Invoke(null, args); }
+					catch (TargetInvocationException e) { throw e.InnerException; }
+			throw new MissingMethodException(name);
 		}
 
-		private static object Job(string name, object arg)
+		/// <summary>
+		/// Queues a job of the job thread, as the screen or the connection that makes it does.
+		/// </summary>
+		private static void NewJob(string job, object arg)
 		{
-			return Activator.CreateInstance(typeof(DbGlobals).Assembly.GetType("VeltaLia.Db." + name), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { arg }, null);
+			Call("NewJob", Activator.CreateInstance(typeof(DbGlobals).Assembly.GetType("VeltaLia.Db." + job), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { arg }, null));
 		}
 
 		private static int Count(string sql)
@@ -78,6 +87,34 @@ namespace VeltaLia.Tests.Db
 				for (int i = 0; i < fields.Length; i++)
 					fields[i].SetValue(null, saved[i]);
 			}
+		}
+	
+		[Fact]
+		public void JobThreadWritesOrderExecutionAccountAndMasterInstrument()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			Instrument instrument	= SimulationTests.Instrument("YM 03-27", 40000);
+			Order order				= SimulationTests.Submit(account, instrument, OrderAction.Sell, OrderType.Market, 0);
+			Assert.True(TestEnvironment.WaitFor(() => order.OrderState == OrderState.Filled), "order " + order.OrderState);
+
+			Assert.True(TestEnvironment.WaitFor(() => Count("select count(*) from nt_execution where orderid = '" + order.OrderId + "'") == 1), "execution");
+			Assert.True(TestEnvironment.WaitFor(() => Count("select orderstate from nt_order where token = '" + order.Token + "'") == (int) OrderState.Filled), "order state");
+			Assert.True(Count("select count(*) from nt_orderhistory where orderref = '" + order.Token + "'") >= 3);	// submitted, working, filled
+
+			Execution execution = null;
+			foreach (Execution e in account.Executions)
+				if (e.OrderId == order.OrderId)
+					execution = e;
+			execution.Commission = 4.5;
+			NewJob("ExecutionUpdateJob", execution);
+			instrument.MasterInstrument.Description = "Dow t11";
+			NewJob("MasterInstrumentUpdateJob", instrument.MasterInstrument);
+			TestEnvironment.OnUiThread(delegate { account.SimulationReset(false); });	// saves the account with its positions
+			Assert.True(TestEnvironment.WaitFor(() => Count("select count(*) from nt_masterinstrument where description = 'Dow t11'") == 1), "master instrument");
+			Assert.Equal(4.5, Convert.ToDouble(DbGlobals.Engine.ExecuteScalar("select commission from nt_execution where token = '" + execution.Token + "'")));
+			Assert.Equal((int) MarketPosition.Short, Count("select marketposition from nt_execution where token = '" + execution.Token + "'"));
+			Assert.Contains("<PositionInstrument>YM 03-27 Globex</PositionInstrument>", System.Text.Encoding.Unicode.GetString((byte[]) DbGlobals.Engine.ExecuteScalar("select userdata from nt_account where name = '" + Connection.SimulationAccountName + "'")));
 		}
 	}
 }
