@@ -116,5 +116,30 @@ namespace VeltaLia.Tests.Db
 			Assert.Equal((int) MarketPosition.Short, Count("select marketposition from nt_execution where token = '" + execution.Token + "'"));
 			Assert.Contains("<PositionInstrument>YM 03-27 Globex</PositionInstrument>", System.Text.Encoding.Unicode.GetString((byte[]) DbGlobals.Engine.ExecuteScalar("select userdata from nt_account where name = '" + Connection.SimulationAccountName + "'")));
 		}
+	
+		/// <summary>
+		/// Executions the broker reports that the database lacks are written with their entry,
+		/// exit and running position taken from the stored ones, and the account's executions are
+		/// read back from the database.
+		/// </summary>
+		[Fact]
+		public void RecoverWritesTheBrokersNewExecutionsOnTopOfTheStoredOnes()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			Instrument instrument	= SimulationTests.Instrument("TF 03-27", 2000);
+			Execution buy			= new Execution("t11-1", account, instrument, Exchange.Nybot, connection.Now, MarketPosition.Long, "t11-o1", 2, 2000);
+			Execution sell			= new Execution("t11-2", account, instrument, Exchange.Nybot, connection.Now.AddSeconds(1), MarketPosition.Short, "t11-o2", 3, 2001);
+
+			TestEnvironment.OnUiThread(delegate { account.Executions.Add(buy); Call("Recover", account); });
+			TestEnvironment.OnUiThread(delegate { account.Executions.Add(sell); Call("Recover", account); });
+
+			Assert.Equal(2, Count("select pos from nt_execution where executionid = 't11-1'"));
+			Assert.Equal(1, Count("select entry from nt_execution where executionid = 't11-1'"));
+			Assert.Equal(-1, Count("select pos from nt_execution where executionid = 't11-2'"));
+			Assert.Equal(2, Count("select entry + ext from nt_execution where executionid = 't11-2'"));
+			Assert.NotNull(account.Executions.FindByExecId("t11-1"));
+			Assert.NotNull(account.Executions.FindByExecId("t11-2"));
+		}
 	}
 }
