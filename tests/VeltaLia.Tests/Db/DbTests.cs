@@ -141,5 +141,27 @@ namespace VeltaLia.Tests.Db
 			Assert.NotNull(account.Executions.FindByExecId("t11-1"));
 			Assert.NotNull(account.Executions.FindByExecId("t11-2"));
 		}
+	
+		/// <summary>
+		/// Repair (which compacts where the provider can) rebuilds the running positions of the
+		/// stored executions, which the live fills leave unset.
+		/// </summary>
+		[Fact]
+		public void RepairRebuildsTheRunningPositionsOfStoredExecutions()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			Instrument instrument	= SimulationTests.Instrument("ZB 03-27", 110);
+			Order first				= SimulationTests.Submit(account, instrument, OrderAction.SellShort, OrderType.Market, 0);
+			Assert.True(TestEnvironment.WaitFor(() => first.OrderState == OrderState.Filled), "order " + first.OrderState);
+			Order second			= SimulationTests.Submit(account, instrument, OrderAction.SellShort, OrderType.Market, 0);
+			Assert.True(TestEnvironment.WaitFor(() => Count("select count(*) from nt_execution where orderid = '" + second.OrderId + "'") == 1), "execution");
+
+			bool repaired = false;
+			TestEnvironment.OnUiThread(delegate { repaired = (bool) Call("DoRepairDB", false); });
+			Assert.True(repaired);
+			Assert.Equal(-1, Count("select pos from nt_execution where orderid = '" + first.OrderId + "'"));
+			Assert.Equal(-2, Count("select pos from nt_execution where orderid = '" + second.OrderId + "'"));
+		}
 	}
 }
