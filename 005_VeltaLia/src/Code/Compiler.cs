@@ -55,7 +55,7 @@ namespace VeltaLia.Code
 
 		/// <summary>
 		/// The assemblies the scripts reference (Config.xml Options/References); by default the
-		/// framework's and the core's.
+		/// framework's, the core's and the mapper's that the core's types implement.
 		/// </summary>
 		public static string[] References
 		{
@@ -65,7 +65,7 @@ namespace VeltaLia.Code
 					try { references = (string[]) new ConfigDeserializer(new string[] { "Options", "References" }, typeof(string[])).Deserialize(); }
 					catch
 					{
-						references = new string[] { "System.dll", "System.Data.dll", "System.Drawing.dll", "System.Windows.Forms.dll", "System.Xml.dll", typeof(Compiler).Assembly.Location };
+						references = new string[] { "System.dll", "System.Data.dll", "System.Drawing.dll", "System.Windows.Forms.dll", "System.Xml.dll", typeof(Compiler).Assembly.Location, typeof(Wilson.ORMapper.IObjectHelper).Assembly.Location };
 					}
 				return references;
 			}

@@ -1,0 +1,108 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.Strategy;
+using Xunit;
+
+namespace VeltaLia.Tests.Strategy
+{
+	/// <summary>
+	/// Strategies compiled from the user's script folder by the core's Compiler and run on bars
+	/// imported into the data folder.
+	/// </summary>
+	public class StrategyTests
+	{
+		/// <summary>
+		/// Enters long on every even bar and exits on every odd one: each trade holds for one bar.
+		/// </summary>
+		private const string AlternateScript = @"
+namespace VeltaLia.Strategy
+{
+	public class T11Alternate : Strategy
+	{
+		protected override void Initialize() { CalculateOnBarClose = true; }
+		protected override void OnBarUpdate()
+		{
+			if (CurrentBar % 2 == 0)
+				EnterLong(1, ""L"");
+			else
+				ExitLong(""L"");
+		}
+	}
+}";
+		private static readonly DateTime First = new DateTime(2026, 11, 2);
+
+		/// <summary>
+		/// The script folder with the shipped templates and the given strategy, compiled into the
+		/// custom assembly; returns a new instance of the strategy.
+		/// </summary>
+		internal static StrategyBase Compile(string className, string script)
+		{
+			TestEnvironment.Start();
+			string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
+			string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
+			foreach (string folder in Code.Compiler.SubFolders)
+				if (Directory.Exists(Path.Combine(shipped, folder)))
+				{
+					Directory.CreateDirectory(custom + folder);
+					foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
+						File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
+				}
+			File.WriteAllText(custom + "Strategy/" + className + ".cs", script);
+
+			CompilerResults results = null;
+			TestEnvironment.OnUiThread(delegate { results = Code.Compiler.Compile(false, false, null); });
+			foreach (CompilerError error in results.Errors)
+				Assert.True(error.IsWarning, error.ToString());
+			return (StrategyBase) Activator.CreateInstance(Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Strategy." + className, true));
+		}
+
+		/// <summary>
+		/// Daily bars of ES 03-27 imported from a text file, as the historical data manager imports
+		/// them: opens rising by 10 points a day, so each one-day long trade wins 10 points.
+		/// </summary>
+		internal static Instrument ImportDailyBars(int days)
+		{
+			TestEnvironment.Start();
+			Instrument instrument = Instrument.GetObject("ES 03-27");
+			string file = Path.Combine(Path.GetTempPath(), "ES 03-27.Last.txt");
+			StringBuilder lines = new StringBuilder();
+			for (int i = 0; i < days; i++)
+				lines.AppendLine(First.AddDays(i).ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ";" + (5000 + 10 * i) + ";" + (5008 + 10 * i) + ";" + (4995 + 10 * i) + ";" + (5005 + 10 * i) + ";1000");
+			File.WriteAllText(file, lines.ToString());
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, null, false, false);
+			Assert.Contains(instrument, import.ImportedInstruments.ToArray());
+			return instrument;
+		}
+
+		internal static void SetUp(StrategyBase strategy, Instrument instrument, int days)
+		{
+			strategy.SetBarsPeriodInstrument(new Period(PeriodType.Day, 1, MarketDataType.Last), instrument);
+			strategy.BackTestFrom	= First;
+			strategy.BackTestTo		= First.AddDays(days);
+			strategy.BackTestMode	= BackTestMode.BackTest;
+		}
+
+		[Fact]
+		public void BacktestOfACompiledScriptGivesItsTradesProfitAndDrawdown()
+		{
+			Instrument instrument	= ImportDailyBars(20);
+			StrategyBase strategy	= Compile("T11Alternate", AlternateScript);
+			SetUp(strategy, instrument, 20);
+			strategy.RunBackTest();
+
+			TradesPerformance performance = strategy.Performance.AllTrades.TradesPerformance;
+			// entries on bars 0, 2 ... 18 fill at the next open and exit one open later: 9 trades
+			Assert.Equal(9, strategy.Performance.AllTrades.Count);
+			Assert.Equal(9 * 10 * 50, performance.Currency.CumProfit, 6);
+			Assert.Equal(0, performance.Currency.DrawDown, 6);
+			Assert.Equal(9, strategy.Performance.AllTrades.WinningTrades.Count);
+		}
+	}
+}
