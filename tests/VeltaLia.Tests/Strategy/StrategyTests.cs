@@ -104,5 +104,53 @@ namespace VeltaLia.Strategy
 			Assert.Equal(0, performance.Currency.DrawDown, 6);
 			Assert.Equal(9, strategy.Performance.AllTrades.WinningTrades.Count);
 		}
+	
+		/// <summary>
+		/// Buys on the first bar and sells after Hold bars: on rising opens the longest hold wins.
+		/// </summary>
+		private const string HoldScript = @"
+namespace VeltaLia.Strategy
+{
+	public class T11Hold : Strategy
+	{
+		private int hold = 1;
+		public int Hold { get { return hold; } set { hold = value; } }
+		protected override void OnBarUpdate()
+		{
+			if (CurrentBar == 0)
+				EnterLong(1, ""L"");
+			else if (CurrentBar == Hold)
+				ExitLong(""L"");
+		}
+	}
+}";
+
+		[Fact]
+		public void OptimizerRunsOneParameterOverItsRangeAndKeepsTheBestFirst()
+		{
+			Instrument instrument	= ImportDailyBars(20);
+			StrategyBase strategy	= Compile("T11Hold", HoldScript);
+			SetUp(strategy, instrument, 20);
+			Parameter hold = new Parameter("Hold", typeof(int), 1);
+			hold.Min = 1; hold.Max = 4; hold.Increment = 1;
+			strategy.Parameters.Add(hold);
+			strategy.OptimizationMethod = (OptimizationMethod) Activator.CreateInstance(Cbi.Globals.Assemblies.GetType("VeltaLia.Strategy.DefaultOptimizationMethod"));
+
+			// as the Strategy Analyzer's optimizer runs it
+			OptimizationMethod method	= (OptimizationMethod) strategy.OptimizationMethod.Clone();
+			method.Parameters			= (ParameterCollection) strategy.Parameters.Clone();
+			Assert.Equal(4, method.Iterations);
+			StrategyBase clone			= (StrategyBase) strategy.Clone();
+			clone.BackTestMode			= BackTestMode.Optimizer;
+			method.Strategies.Add(clone);
+			TestEnvironment.OnUiThread(delegate { method.Run(); });
+
+			System.Collections.ArrayList results = (System.Collections.ArrayList) typeof(StrategyBase).GetField("strategiesByPerformance", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(clone);
+			Assert.Equal(4, results.Count);
+			StrategyBase best = (StrategyBase) results[0];
+			Assert.Equal(4, best.GetType().GetProperty("Hold").GetValue(best, null));
+			Assert.Equal(4 * 10 * 50, best.PerformanceValue, 6);
+			Assert.Equal(1 * 10 * 50, ((StrategyBase) results[3]).PerformanceValue, 6);
+		}
 	}
 }
