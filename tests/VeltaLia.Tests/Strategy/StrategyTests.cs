@@ -152,5 +152,58 @@ namespace VeltaLia.Strategy
 			Assert.Equal(4 * 10 * 50, best.PerformanceValue, 6);
 			Assert.Equal(1 * 10 * 50, ((StrategyBase) results[3]).PerformanceValue, 6);
 		}
+	
+		private static StrategyWizardItem Series(string name)
+		{
+			StrategyWizardItem item = new StrategyWizardItem();
+			item.MemberName = name;
+			item.Parameters.Add("\tbarsAgo");
+			item.Values.Add("0");
+			item.IsSet = true;
+			return item;
+		}
+
+		/// <summary>
+		/// The wizard's settings (a condition "Close > Open" entering long) read as the wizard
+		/// reads a saved strategy, its generated code compiled from the script folder.
+		/// </summary>
+		[Fact]
+		public void StrategyWizardGeneratesCodeFromAConditionThatCompiles()
+		{
+			StrategyWizardCondition condition = new StrategyWizardCondition();
+			condition.Left		= Series("Close");
+			condition.Operator	= ">";
+			condition.Right		= Series("Open");
+			StrategyWizardAction action = new StrategyWizardAction();
+			action.MemberName	= "EnterLong";
+			action.Parameters.Add("quantity");
+			action.Values.Add("1");
+			action.Parameters.Add("signalName");
+			action.Values.Add("\"Up\"");
+			StrategyWizardState state = new StrategyWizardState();
+			state.Name = "T11Wizard";
+			StrategyWizardStateSet set = new StrategyWizardStateSet();
+			set.Conditions.Add(condition);
+			set.Actions.Add(action);
+			state.Sets.Add(set);
+
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+			StringWriter writer = new StringWriter();
+			new System.Xml.Serialization.XmlSerializer(typeof(StrategyWizardState)).Serialize(writer, state);
+			document.LoadXml("<StrategyWizard>" + System.Text.RegularExpressions.Regex.Replace(writer.ToString(), "^<\\?xml[^>]*>", "") + "</StrategyWizard>");
+
+			string code = null;
+			TestEnvironment.Start();
+			TestEnvironment.OnUiThread(delegate
+			{
+				Type wizardType = typeof(StrategyBase).Assembly.GetType("VeltaLia.Strategy.StrategyWizard");
+				object wizard = Activator.CreateInstance(wizardType);
+				wizardType.GetProperty("Document").SetValue(wizard, document, null);
+				code = (string) wizardType.GetMethod("GenerateCode", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(wizard, null);
+			});
+			Assert.Contains("if (Close[0] > Open[0])", code);
+			Assert.Contains("EnterLong(1, \"Up\");", code);
+			Assert.NotNull(Compile("T11Wizard", code));
+		}
 	}
 }
