@@ -47,7 +47,7 @@ namespace VeltaLia.Tests.Db
 		public void NewDatabaseIsUpgradedAndInitializedOnceAcrossTwoStarts()
 		{
 			TestEnvironment.Start();
-			const string name = "veltalia_t11";
+			string name = TestEnvironment.DbName.Replace("veltalia_test", "veltalia_t11");
 			using (var connection = new MySql.Data.MySqlClient.MySqlConnection("Server=127.0.0.1;Port=3306;Uid=veltalia;Pwd=veltalia"))
 			{
 				connection.Open();
@@ -63,7 +63,7 @@ namespace VeltaLia.Tests.Db
 			var setting = Cbi.Core.ConfigFile["VeltaLia"]["Db"]["ConnectionString"];
 			try
 			{
-				setting.InnerText = TestEnvironment.DbConnectionString.Replace("veltalia_test", name);
+				setting.InnerText = TestEnvironment.DbConnectionString.Replace(TestEnvironment.DbName, name);
 				DbGlobals.Reset();
 				int[] versions = (int[]) typeof(DbGlobals).GetField("versions", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 				Assert.NotNull(DbGlobals.Engine);
@@ -94,7 +94,7 @@ namespace VeltaLia.Tests.Db
 		{
 			Connection connection	= SimulationTests.Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			Instrument instrument	= SimulationTests.Instrument("YM 03-27", 40000);
+			Instrument instrument	= SimulationTests.Instrument("YM 06-27", 40000);
 			Order order				= SimulationTests.Submit(account, instrument, OrderAction.Sell, OrderType.Market, 0);
 			Assert.True(TestEnvironment.WaitFor(() => order.OrderState == OrderState.Filled), "order " + order.OrderState);
 
@@ -114,7 +114,7 @@ namespace VeltaLia.Tests.Db
 			Assert.True(TestEnvironment.WaitFor(() => Count("select count(*) from nt_masterinstrument where description = 'Dow t11'") == 1), "master instrument");
 			Assert.Equal(4.5, Convert.ToDouble(DbGlobals.Engine.ExecuteScalar("select commission from nt_execution where token = '" + execution.Token + "'")));
 			Assert.Equal((int) MarketPosition.Short, Count("select marketposition from nt_execution where token = '" + execution.Token + "'"));
-			Assert.Contains("<PositionInstrument>YM 03-27 Globex</PositionInstrument>", System.Text.Encoding.Unicode.GetString((byte[]) DbGlobals.Engine.ExecuteScalar("select userdata from nt_account where name = '" + Connection.SimulationAccountName + "'")));
+			Assert.Contains("<PositionInstrument>YM 06-27 Globex</PositionInstrument>", System.Text.Encoding.Unicode.GetString((byte[]) DbGlobals.Engine.ExecuteScalar("select userdata from nt_account where name = '" + Connection.SimulationAccountName + "'")));
 		}
 	
 		/// <summary>
@@ -127,7 +127,7 @@ namespace VeltaLia.Tests.Db
 		{
 			Connection connection	= SimulationTests.Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			Instrument instrument	= SimulationTests.Instrument("TF 03-27", 2000);
+			Instrument instrument	= SimulationTests.Instrument("TF 06-27", 2000);
 			Execution buy			= new Execution("t11-1", account, instrument, Exchange.Nybot, connection.Now, MarketPosition.Long, "t11-o1", 2, 2000);
 			Execution sell			= new Execution("t11-2", account, instrument, Exchange.Nybot, connection.Now.AddSeconds(1), MarketPosition.Short, "t11-o2", 3, 2001);
 
@@ -151,7 +151,7 @@ namespace VeltaLia.Tests.Db
 		{
 			Connection connection	= SimulationTests.Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			Instrument instrument	= SimulationTests.Instrument("ZB 03-27", 110);
+			Instrument instrument	= SimulationTests.Instrument("ZB 06-27", 110);
 			Order first				= SimulationTests.Submit(account, instrument, OrderAction.SellShort, OrderType.Market, 0);
 			Assert.True(TestEnvironment.WaitFor(() => first.OrderState == OrderState.Filled), "order " + first.OrderState);
 			Order second			= SimulationTests.Submit(account, instrument, OrderAction.SellShort, OrderType.Market, 0);
