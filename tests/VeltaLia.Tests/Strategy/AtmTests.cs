@@ -1,3 +1,4 @@
+using System;
 using VeltaLia.Cbi;
 using VeltaLia.Strategy;
 using VeltaLia.Tests.Core;
@@ -36,6 +37,10 @@ namespace VeltaLia.Tests.Strategy
 			Assert.Equal(entry.AvgFillPrice - 8 * 0.25, stop.StopPrice, 6);
 			Assert.Equal(entry.AvgFillPrice + 16 * 0.25, target.LimitPrice, 6);
 			Assert.Equal(stop.Oco, target.Oco);
+
+			// the job thread keeps the running strategy with its orders
+			Assert.True(TestEnvironment.WaitFor(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy2order where strategy = '" + atm.Id + "'")) == 3), "strategy orders in the database");
+			Assert.Equal(1, Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select running from nt_strategy where id = '" + atm.Id + "'")));
 
 			TestEnvironment.OnUiThread(delegate { atm.CloseStrategy(); });
 			Assert.True(TestEnvironment.WaitFor(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "after close " + stop.OrderState + " " + target.OrderState);
