@@ -413,6 +413,7 @@ namespace VeltaLia.Cbi
                             found.Exit = executions[i].Exit;
                         }
                     }
+                    transaction.Commit();
                 }
                 finally { if (transaction != null) transaction.Dispose(); }
             }

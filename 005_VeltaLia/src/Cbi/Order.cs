@@ -1050,8 +1050,8 @@ namespace VeltaLia.Cbi
 		/// </summary>
 		public bool TerminatedState
 		{
-			// Everything outside the seven live states listed here counts as terminated.
-			get{ return OrderState != OrderState.Unknown && OrderState != OrderState.Initialized && OrderState != OrderState.PartFilled && OrderState != OrderState.PendingChange && OrderState != OrderState.PendingSubmit && OrderState != OrderState.Working && OrderState != OrderState.PendingCancel; }
+			// Everything outside the eight live states listed here counts as terminated.
+			get{ return OrderState != OrderState.Unknown && OrderState != OrderState.Initialized && OrderState != OrderState.Accepted && OrderState != OrderState.PartFilled && OrderState != OrderState.PendingChange && OrderState != OrderState.PendingSubmit && OrderState != OrderState.Working && OrderState != OrderState.PendingCancel; }
 		}
 
 		/// <summary>

@@ -43,12 +43,8 @@ namespace VeltaLia.Code
 			HelpRequested += new HelpEventHandler(OnHelpRequested);
 
 			// printing
-			printDocument.DefaultPageSettings.Landscape = false;
+			// page settings are set when printing: without a printer (Mono) they throw
 			printDocument.PrintPage += new PrintPageEventHandler(OnPrintPage);
-			printDocument.DefaultPageSettings.Margins.Bottom = 25;
-			printDocument.DefaultPageSettings.Margins.Left = 40;
-			printDocument.DefaultPageSettings.Margins.Right = 40;
-			printDocument.DefaultPageSettings.Margins.Top = 40;
 
 			Gui.Globals.OutputWindow = this;
 		}
@@ -207,6 +203,11 @@ namespace VeltaLia.Code
 				// on newline gives one entry per text line.
 				printLine = 0;
 				printLines = txtOutput.Text.Replace("\r", string.Empty).Split('\n');
+				printDocument.DefaultPageSettings.Landscape = false;
+				printDocument.DefaultPageSettings.Margins.Bottom = 25;
+				printDocument.DefaultPageSettings.Margins.Left = 40;
+				printDocument.DefaultPageSettings.Margins.Right = 40;
+				printDocument.DefaultPageSettings.Margins.Top = 40;
 				printDocument.Print();
 			}
 			catch

@@ -324,6 +324,12 @@ namespace VeltaLia.Gui
         /// </summary>
         private static int GetMyZOrder(System.Windows.Forms.Form form) {
             int zOrder = 0;
+            if (System.Environment.OSVersion.Platform == System.PlatformID.Unix) {
+                // No user32 here (Mono): forms stack in the order they were opened, the last one on top.
+                for (int i = System.Windows.Forms.Application.OpenForms.Count - 1; i >= 0 && System.Windows.Forms.Application.OpenForms[i] != form; i--)
+                    ++zOrder;
+                return zOrder;
+            }
             // Reading form.Handle creates the handle if none exists yet, so calling this on a form
             // that was never shown gives that new handle, which is not in the list.
             for (System.IntPtr itr = GetForegroundWindow(); itr != System.IntPtr.Zero; itr = GetWindow(itr, GW_HWNDNEXT)) {
