@@ -42,6 +42,14 @@ namespace VeltaLia
 			RestoreWorkspaces();
 			Gui.Globals.ApplicationStarted = true;
 
+			// Automated trading reads its option and watches its folder; the SMTP order server and the news run as set.
+			bool autoTrade = AutoTrade.Enabled;
+			if (Server.SmtpServer.Enabled)
+				new Server.SmtpServer().Connect();
+			System.Timers.Timer newsTimer = new System.Timers.Timer(60000);
+			newsTimer.Elapsed += Data.NewsEventArgs.OnNewsTimerElapsed;
+			newsTimer.Start();
+
 			foreach (ConnectOptions options in Cbi.Globals.ConnectOptions)
 				if (options.ConnectOnStartup)
 					try { Connection.Connect(options); }
@@ -92,6 +100,16 @@ namespace VeltaLia
 			Cbi.Globals.ConnectOptions = new ConnectOptionsCollection();
 			Cbi.Globals.ConnectOptions.Add(simulator);
 			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
+
+			// the script templates the program ships, into the user's script folder
+			string templates = AppDomain.CurrentDomain.BaseDirectory + "Custom";
+			if (Directory.Exists(templates))
+				foreach (string file in Directory.GetFiles(templates, "*.cs", SearchOption.AllDirectories))
+				{
+					string target = Core.UserDataDir + "bin\\Custom\\" + file.Substring(templates.Length + 1);
+					Directory.CreateDirectory(Path.GetDirectoryName(target));
+					File.Copy(file, target, false);
+				}
 
 			Directory.CreateDirectory(Core.DbDir);
 			if (!File.Exists(Core.DbDir + "Instruments.txt"))
