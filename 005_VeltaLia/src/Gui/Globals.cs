@@ -140,6 +140,9 @@ namespace VeltaLia.Gui
 								uiFile.Load(Cbi.Core.UserDataDir + "UI.xml");
 						}
 						catch { uiFile = new XmlDocument(); }
+						// A fresh user folder has no UI.xml; the screens read and add their settings under the product's element.
+						if (uiFile[Cbi.Globals.ProductName] == null)
+							uiFile.AppendChild(uiFile.CreateElement(Cbi.Globals.ProductName));
 					}
 					return uiFile;
 				}

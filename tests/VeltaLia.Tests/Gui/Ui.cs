@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace VeltaLia.Tests.Gui
+{
+	/// <summary>
+	/// Runs a screen's test on an STA thread (as the program's UI thread), pumps its messages,
+	/// and answers the message boxes it shows, keeping their texts.
+	/// </summary>
+	internal static class Ui
+	{
+		/// <summary>Texts of the message boxes closed by the last Run.</summary>
+		public static readonly List<string> Messages = new List<string>();
+
+		public static void Run(Action action)
+		{
+			Exception error = null;
+			Thread thread = new Thread(() =>
+			{
+				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+				timer.Tick += delegate { CloseMessageBoxes(); };
+				timer.Start();
+				try { action(); }
+				catch (Exception ex) { error = ex; }
+				timer.Dispose();
+			});
+			Messages.Clear();
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			if (!thread.Join(30000))
+				throw new TimeoutException("the screen did not return");
+			if (error != null)
+				throw new Exception(error.Message, error);
+		}
+
+		/// <summary>Pumps messages until the condition holds or the time is up.</summary>
+		public static bool Until(Func<bool> condition, int milliseconds = 5000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+			while (!condition())
+			{
+				if (DateTime.Now > end)
+					return false;
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
+		/// <summary>A screen's control or member, by its field name.</summary>
+		public static T Field<T>(object owner, string name)
+		{
+			for (Type type = owner.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+				if (field != null)
+					return (T) field.GetValue(owner);
+			}
+			throw new MissingFieldException(owner.GetType().Name, name);
+		}
+
+		private static void CloseMessageBoxes()
+		{
+			foreach (Form form in new List<Form>(FormsOpen()))
+				if (form.GetType().Name == "MessageBoxForm")
+				{
+					FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					Messages.Add(text == null ? form.Text : (string) text.GetValue(form));
+					form.DialogResult = DialogResult.OK;
+					form.Close();
+				}
+		}
+
+		private static IEnumerable<Form> FormsOpen()
+		{
+			foreach (Form form in Application.OpenForms)
+				yield return form;
+		}
+	}
+}
