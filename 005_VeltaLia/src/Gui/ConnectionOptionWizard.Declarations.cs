@@ -440,6 +440,9 @@ namespace VeltaLia.Gui
 				if (provider != Provider.Collective2 && provider != Provider.External
 						&& provider != Provider.Replay && provider != Provider.Simulator)
 					cboProvider.Items.Add(Globals.Provider2Brand(provider));
+			// A new connection starts on the first provider, whose options the pages fill (Load reads them).
+			if (cboProvider.Items.Count > 0)
+				cboProvider.SelectedIndex = 0;
 
 			HelpRequested += new HelpEventHandler(OnHelpRequested);
 		}

@@ -15,10 +15,16 @@ namespace VeltaLia.Tests.Gui
 		/// <summary>Texts of the message boxes closed by the last Run.</summary>
 		public static readonly List<string> Messages = new List<string>();
 
+		/// <summary>
+		/// Runs the action on the program's UI thread (TestEnvironment's, to which the adapters hand
+		/// their events), answering message boxes meanwhile.
+		/// </summary>
 		public static void Run(Action action)
 		{
+			TestEnvironment.Start();
 			Exception error = null;
-			Thread thread = new Thread(() =>
+			Messages.Clear();
+			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(new MethodInvoker(delegate
 			{
 				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
 				timer.Tick += delegate { CloseMessageBoxes(); };
@@ -26,12 +32,7 @@ namespace VeltaLia.Tests.Gui
 				try { action(); }
 				catch (Exception ex) { error = ex; }
 				timer.Dispose();
-			});
-			Messages.Clear();
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			if (!thread.Join(30000))
-				throw new TimeoutException("the screen did not return");
+			}), new object[0]);
 			if (error != null)
 				throw new Exception(error.Message, error);
 		}
