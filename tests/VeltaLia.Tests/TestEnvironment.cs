@@ -13,14 +13,19 @@ namespace VeltaLia.Tests
 {
 	/// <summary>
 	/// The shared start of every test, done as the program's start does it: the user data folder
-	/// (Cbi.Core.UserDataDir, under the temporary HOME of test.runsettings) emptied, Config.xml
-	/// pointing the database at veltalia_test on this machine's MariaDB, the instrument list in the
+	/// (Cbi.Core.UserDataDir, under the temporary HOME that the csproj's obj/test.runsettings
+	/// sets) emptied, Config.xml pointing the database at veltalia_test_N on this machine's
+	/// MariaDB, the instrument list in the
 	/// db folder, and Cbi.Globals.SynchronizeInvoke made on a thread that pumps messages. Call
 	/// Start() first.
 	/// </summary>
 	public static class TestEnvironment
 	{
-		public const string DbConnectionString = "Server=127.0.0.1;Port=3306;Database=veltalia_test;Uid=veltalia;Pwd=veltalia";
+		/// <summary>
+		/// veltalia_test_&lt;the HOME folder's number&gt;: each checkout's tests have their own database.
+		/// </summary>
+		public static readonly string DbName = "veltalia_test_" + Path.GetFileName(Environment.GetEnvironmentVariable("HOME")).Replace("veltalia-tests-", string.Empty).Replace('-', '_');
+		public static readonly string DbConnectionString = "Server=127.0.0.1;Port=3306;Database=" + DbName + ";Uid=veltalia;Pwd=veltalia";
 		private static bool started;
 
 		public static string UserDataDir
@@ -34,9 +39,9 @@ namespace VeltaLia.Tests
 			{
 				if (started)
 					return;
-				// test.runsettings sets HOME to a temporary folder: never empty a real user's folder.
+				// obj/test.runsettings sets HOME to a temporary folder: never empty a real user's folder.
 				if (!UserDataDir.StartsWith(Path.GetTempPath()))
-					throw new InvalidOperationException("The user data folder is not a temporary one (run through test.runsettings): " + UserDataDir);
+					throw new InvalidOperationException("The user data folder is not a temporary one (run through obj/test.runsettings): " + UserDataDir);
 				if (Directory.Exists(UserDataDir))
 					Directory.Delete(UserDataDir, true);
 
@@ -44,10 +49,12 @@ namespace VeltaLia.Tests
 				{
 					connection.Open();
 					// A fresh database for a fresh user folder: the program creates its tables on first use.
-					new MySqlCommand("DROP DATABASE IF EXISTS veltalia_test; CREATE DATABASE veltalia_test", connection).ExecuteNonQuery();
+					new MySqlCommand("DROP DATABASE IF EXISTS " + DbName + "; CREATE DATABASE " + DbName, connection).ExecuteNonQuery();
 				}
 				new ConfigSerializer(new string[] { "Db", "Provider" }, "MySql").Serialize();
 				new ConfigSerializer(new string[] { "Db", "ConnectionString" }, DbConnectionString).Serialize();
+				// The simulated feed's one-time warning, answered as the user answers it.
+				new ConfigSerializer(new string[] { "Message", "Id" }, "47C765E4-5D02-4bf0-BC9B-7BDD5DC49228").Serialize();
 
 				Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir);
 				using (Stream resource = typeof(global::VeltaLia.Cbi.Core).Assembly.GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
@@ -56,7 +63,8 @@ namespace VeltaLia.Tests
 
 				// Adapters hand their events to Globals.SynchronizeInvoke, the UI thread of the program.
 				ManualResetEvent ready = new ManualResetEvent(false);
-				Thread ui = new Thread(() => { SynchronizeInvoke unused = global::VeltaLia.Cbi.Globals.SynchronizeInvoke; ready.Set(); Application.Run(); });
+				// Automated trading watches the connections from the start (its setting read there).
+				Thread ui = new Thread(() => { SynchronizeInvoke unused = global::VeltaLia.Cbi.Globals.SynchronizeInvoke; bool enabled = AutoTrade.Enabled; ready.Set(); Application.Run(); });
 				ui.IsBackground = true;
 				ui.SetApartmentState(ApartmentState.STA);
 				ui.Start();
@@ -74,6 +82,14 @@ namespace VeltaLia.Tests
 		public static void Flush()
 		{
 			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(new MethodInvoker(delegate { }), new object[0]);
+		}
+
+		/// <summary>
+		/// Runs the action on the program's UI thread (Globals.SynchronizeInvoke), as a menu would.
+		/// </summary>
+		public static void OnUiThread(MethodInvoker action)
+		{
+			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(action, new object[0]);
 		}
 
 		/// <summary>
