@@ -306,8 +306,15 @@ namespace Infragistics.Win.UltraWinGrid
 			layout.Bands.Clear();
 			foreach (UltraGridBand band in bands) layout.Bands.Add(band);
 			if (rows == null || rows.Band != layout.Bands[0]) rows = new RowsCollection(this, layout.Bands[0], null);
-			if (InitializeLayout != null) InitializeLayout(this, new InitializeLayoutEventArgs(layout));
+			// As the grid binds its data once created, the owner initializes the layout then, with all its columns.
+			if (InitializeLayout != null && IsHandleCreated) InitializeLayout(this, new InitializeLayoutEventArgs(layout));
 			RefreshDisplay();
+		}
+
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			SyncSchema();
 		}
 
 		private readonly Hashtable bandByData = new Hashtable();

@@ -48,7 +48,7 @@ namespace VeltaLia.Tests.Gui
 				Globals.ConnectOptions.Add(wizard.ConnectOptions);
 				new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Globals.ConnectOptions).Serialize();
 			});
-			Core.ConfigFile = null;
+			global::VeltaLia.Cbi.Core.ConfigFile = null;
 			Globals.ConnectOptions = null;
 			BarChartOptions options = (BarChartOptions) Globals.ConnectOptions.FindByName("My BarChart");
 			Assert.Equal("NTuser", options.User);

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using VeltaLia.Cbi;
+using VeltaLia.Gui;
+using VeltaLia.Gui.Grid;
+using Xunit;
+using Globals = VeltaLia.Cbi.Globals;
+
+namespace VeltaLia.Tests.Gui
+{
+	public class GridDisplayTests
+	{
+		/// <summary>The values of a grid's column, one a row.</summary>
+		private static List<string> Column(UserControl display, string grid, string column)
+		{
+			List<string> values = new List<string>();
+			UltraGrid ultraGrid = Ui.Field<NTGrid2>(display, grid);
+			for (int i = 0; i < ultraGrid.Rows.Count; i++)
+				values.Add(string.Concat(ultraGrid.Rows[i].Cells[column].Value));
+			return values;
+		}
+
+		/// <summary>
+		/// The Control Center's tabs: the simulated feed connects, Sim101 shows on the accounts tab,
+		/// and a market order on it shows on the orders tab until filled, then its execution and
+		/// the position it opens.
+		/// </summary>
+		[Fact]
+		public void ShowOrdersExecutionsPositionsAndAccountsAsTheyChange()
+		{
+			Ui.Run(() =>
+			{
+				Form form = new Form();
+				OrderGridDisplay orders = new OrderGridDisplay();
+				ExecutionGridDisplay executions = new ExecutionGridDisplay();
+				PositionGridDisplay positions = new PositionGridDisplay();
+				AccountGridDisplay accounts = new AccountGridDisplay();
+				TabControl tabs = new TabControl { Dock = DockStyle.Fill };
+				foreach (UserControl display in new UserControl[] { orders, executions, positions, accounts })
+				{
+					TabPage page = new TabPage(display.GetType().Name);
+					display.Dock = DockStyle.Fill;
+					page.Controls.Add(display);
+					tabs.TabPages.Add(page);
+				}
+				form.Controls.Add(tabs);
+				form.Show();
+				Application.DoEvents();
+
+				Connection old = Globals.Connections.GetConnectionByName("Simulated Data Feed");
+				if (old != null)
+				{
+					old.Disconnect();
+					Assert.True(Ui.Until(() => Globals.Connections.GetConnectionByName("Simulated Data Feed") == null), "disconnect");
+				}
+				SimulatorOptions options = new SimulatorOptions();
+				options.Name = "Simulated Data Feed";
+				Connection connection = Connection.Connect(options);
+				Assert.True(Ui.Until(() => Column(accounts, "grdAccount", "Account").Contains(Connection.SimulationAccountName)), "accounts");
+
+				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
+				Instrument instrument = Instrument.GetObject("TF 03-27");
+				instrument.MasterInstrument.PriceLevel = 2000;
+				Order order = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 2, 0, 0, string.Empty, string.Empty);
+				order.Submit();
+				Assert.True(Ui.Until(() => Column(orders, "grdOrders", "ID").Contains(order.OrderId)), "orders");
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled && Column(orders, "grdOrders", "State").Contains("Filled")), "filled");
+				Assert.True(Ui.Until(() => Column(executions, "grdExecution", "Order ID").Contains(order.OrderId)), "executions");
+				Assert.True(Ui.Until(() => Column(positions, "grdPosition", "Instrument").Contains(instrument.FullName)), "positions");
+				int row = Column(positions, "grdPosition", "Instrument").IndexOf(instrument.FullName);
+				Assert.Equal("2", Column(positions, "grdPosition", "Qty")[row]);
+				form.Close();
+			});
+		}
+	}
+}
