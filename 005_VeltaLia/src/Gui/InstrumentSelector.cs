@@ -659,9 +659,9 @@ namespace VeltaLia.Gui
 				txtInstrumentName.Visible = true;
 				lblExchange.Visible = true;
 				cbxExchange.Visible = true;
-				// Sets a string while the items are Exchange values, so it may match no item; the
-				// type branches below set the enum value.
-				cbxExchange.SelectedItem = Exchange.Default.ToString();
+				// The items are Exchange values (a string matched none, and Mono's combo box then
+				// clears its selection, which the exchange's cast can't take).
+				cbxExchange.SelectedItem = Exchange.Default;
 				cbxExpiry.Visible = true;
 				lblStrikePrice.Visible = true;
 				pudStrikePrice.Visible = true;

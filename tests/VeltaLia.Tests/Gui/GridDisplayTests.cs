@@ -48,15 +48,7 @@ namespace VeltaLia.Tests.Gui
 				form.Show();
 				Application.DoEvents();
 
-				Connection old = Globals.Connections.GetConnectionByName("Simulated Data Feed");
-				if (old != null)
-				{
-					old.Disconnect();
-					Assert.True(Ui.Until(() => Globals.Connections.GetConnectionByName("Simulated Data Feed") == null), "disconnect");
-				}
-				SimulatorOptions options = new SimulatorOptions();
-				options.Name = "Simulated Data Feed";
-				Connection connection = Connection.Connect(options);
+				Connection connection = Ui.ConnectSimulator();
 				Assert.True(Ui.Until(() => Column(accounts, "grdAccount", "Account").Contains(Connection.SimulationAccountName)), "accounts");
 
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);

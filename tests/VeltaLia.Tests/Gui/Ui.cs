@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using VeltaLia.Cbi;
+using Globals = VeltaLia.Cbi.Globals;
 
 namespace VeltaLia.Tests.Gui
 {
@@ -63,6 +65,31 @@ namespace VeltaLia.Tests.Gui
 			throw new MissingFieldException(owner.GetType().Name, name);
 		}
 
+		/// <summary>
+		/// Connects the simulated data feed afresh (as the Control Center's File/Connect does), so
+		/// that screens opened before see its accounts arrive; returns once Sim101 is there.
+		/// </summary>
+		public static Connection ConnectSimulator()
+		{
+			Connection old = Globals.Connections.GetConnectionByName("Simulated Data Feed");
+			if (old != null)
+			{
+				old.Disconnect();
+				if (!Until(() => Globals.Connections.GetConnectionByName("Simulated Data Feed") == null))
+					throw new TimeoutException("disconnect");
+			}
+			SimulatorOptions options = new SimulatorOptions();
+			options.Name = "Simulated Data Feed";
+			Connection connection = Connection.Connect(options);
+			if (!Until(() => connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null))
+				throw new TimeoutException("connect");
+			return connection;
+		}
+
+		/// <summary>
+		/// Message boxes are answered OK (their texts kept in Messages); other dialogs shown modal,
+		/// such as the order confirmation, Yes.
+		/// </summary>
 		private static void CloseMessageBoxes()
 		{
 			foreach (Form form in new List<Form>(FormsOpen()))
@@ -72,6 +99,11 @@ namespace VeltaLia.Tests.Gui
 					Messages.Add(text == null ? form.Text : (string) text.GetValue(form));
 					form.DialogResult = DialogResult.OK;
 					form.Close();
+				}
+				else if (form.Modal)
+				{
+					Messages.Add(form.Text);
+					form.DialogResult = DialogResult.Yes;
 				}
 		}
 
