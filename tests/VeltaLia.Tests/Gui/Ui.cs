@@ -75,8 +75,8 @@ namespace VeltaLia.Tests.Gui
 			if (old != null)
 			{
 				old.Disconnect();
-				if (!Until(() => Globals.Connections.GetConnectionByName("Simulated Data Feed") == null))
-					throw new TimeoutException("disconnect");
+				if (!Until(() => old.Status == ConnectionStatus.Disconnected))
+					throw new TimeoutException("disconnect: " + old.Status);
 			}
 			SimulatorOptions options = new SimulatorOptions();
 			options.Name = "Simulated Data Feed";
