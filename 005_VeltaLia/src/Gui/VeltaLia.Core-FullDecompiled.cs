@@ -857,7 +857,7 @@ namespace VeltaLia.Gui.Chart
 		/// </summary>
 		private static bool IsComposited
 		{ 
-			get { return version >= 6 && DwmIsCompositionEnabled(); }
+			get { return version >= 6 && Environment.OSVersion.Platform == PlatformID.Win32NT && DwmIsCompositionEnabled(); }	// desktop composition is Windows' (the version is another system's elsewhere)
 		}
 		
 		public int Generation

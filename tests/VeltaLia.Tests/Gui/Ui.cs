@@ -53,6 +53,16 @@ namespace VeltaLia.Tests.Gui
 			return true;
 		}
 
+		/// <summary>With VELTALIA_SCREENSHOTS set to a folder, saves the screen there (xwd) to look at.</summary>
+		public static void Capture(string name)
+		{
+			string folder = Environment.GetEnvironmentVariable("VELTALIA_SCREENSHOTS");
+			if (string.IsNullOrEmpty(folder))
+				return;
+			Until(() => false, 500);
+			System.Diagnostics.Process.Start("xwd", "-root -silent -out " + folder + "/" + name + ".xwd").WaitForExit();
+		}
+
 		/// <summary>A screen's control or member, by its field name.</summary>
 		public static T Field<T>(object owner, string name)
 		{
