@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
-using Level2 = VeltaLia.Gui.Level2.Level2;
-using Level2Control = VeltaLia.Gui.Level2.Level2Control;
 using TimeAndSales = VeltaLia.Gui.TimeAndSales.TimeAndSales;
 using Xunit;
 
