@@ -42,8 +42,11 @@ namespace VeltaLia.Tests.Adapters
 		internal static bool Pump(int milliseconds, Func<bool> done)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-			while (!done() && DateTime.Now < end)
+			// done() is true once: events may run on another thread and change what it reads
+			while (DateTime.Now < end)
 			{
+				if (done())
+					return true;
 				Application.DoEvents();
 				Thread.Sleep(20);
 			}
@@ -73,7 +76,7 @@ namespace VeltaLia.Tests.Adapters
 		/// An order made and submitted to the connection's adapter as Account.CreateOrder and
 		/// Order.Submit do after their licence checks (the default licence is simulation only).
 		/// </summary>
-		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice)
+		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice, string name = "")
 		{
 			Order order = new Order();
 			VeltaLia.Db.Globals.Engine.StartTracking(order, Wilson.ORMapper.InitialState.Inserted);
@@ -83,7 +86,7 @@ namespace VeltaLia.Tests.Adapters
 			order.OrderEntry	= OrderEntry.Manual;
 			order.Instrument	= instrument;
 			order.LimitPrice	= limitPrice;
-			order.Name			= string.Empty;
+			order.Name			= name;
 			order.Oco			= string.Empty;
 			order.OrderId		= Guid.NewGuid().ToString("N");
 			order.OrderState	= OrderState.Initialized;
