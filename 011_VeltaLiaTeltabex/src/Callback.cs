@@ -400,7 +400,8 @@ namespace VeltaLia.Teltabex
 		/// </summary>
 		public void OnHistoricQuotes(ref string msg)
 		{
-			Globals.SynchronizeInvoke.AsyncInvoke(new WorkerArgs1(OnHistoricQuotesNow), new object[]{msg});
+			// waits for each chunk: Mono's BeginInvoke may run queued calls out of order
+			Globals.SynchronizeInvoke.Invoke(new WorkerArgs1(OnHistoricQuotesNow), new object[]{msg});
 		}
 
 		public void OnHistoricQuotesNow(object msg)

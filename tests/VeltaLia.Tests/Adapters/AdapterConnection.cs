@@ -20,6 +20,8 @@ namespace VeltaLia.Tests.Adapters
 
 		static AdapterConnection()
 		{
+			// the shared start first: it empties the user folder and the database the program uses
+			TestEnvironment.Start();
 			Thread thread = new Thread(() => { object sync = Globals.SynchronizeInvoke; foreach (Action action in work.GetConsumingEnumerable()) action(); });
 			thread.IsBackground = true;
 			thread.SetApartmentState(ApartmentState.STA);
@@ -95,6 +97,8 @@ namespace VeltaLia.Tests.Adapters
 			order.TimeInForce	= TimeInForce.Day;
 			lock (account.Orders)
 				account.Orders.Add(order);
+			account.Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.Initialized, order.Time));
+			Pump(1000, () => order.History.Count > 0);
 			((VeltaLia.Adapter.IOrder) typeof(Connection).GetField("order", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(account.Connection)).Submit(order);
 			return order;
 		}

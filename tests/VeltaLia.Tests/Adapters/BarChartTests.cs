@@ -13,7 +13,6 @@ namespace VeltaLia.Tests.Adapters
 	{
 		private static Connection Connect(string server, Action<ConnectionStatusEventArgs> status)
 		{
-			TestEnvironment.Start();
 			new ConfigSerializer(new string[] { "Servers", "BarChart" }, server).Serialize();
 			BarChartOptions options = new BarChartOptions();
 			options.User		= "demo";

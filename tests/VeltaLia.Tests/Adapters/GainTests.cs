@@ -94,10 +94,16 @@ namespace VeltaLia.Tests.Adapters
 				Connection connection = Connect("demo", e => {});
 				try
 				{
-					Account account = connection.Accounts.FindByName("demo");
-					Assert.True(AdapterConnection.Pump(5000, () => account.GetAccountValue(AccountItem.NetLiquidation, Cbi.Currency.UsDollar) != null
-						&& account.GetAccountValue(AccountItem.CashValue, Cbi.Currency.UsDollar) != null));
-					Assert.Equal(50000, account.GetAccountValue(AccountItem.CashValue, Cbi.Currency.UsDollar).Value);
+					Account	account	= connection.Accounts.FindByName("demo");
+					double	cash	= 0;
+					// read once: the values are replaced on the program's thread
+					Assert.True(AdapterConnection.Pump(5000, () =>
+					{
+						AccountValue value = account.GetAccountValue(AccountItem.CashValue, Cbi.Currency.UsDollar);
+						cash = value == null ? 0 : value.Value;
+						return value != null && account.GetAccountValue(AccountItem.NetLiquidation, Cbi.Currency.UsDollar) != null;
+					}));
+					Assert.Equal(50000, cash);
 				}
 				finally { connection.Disconnect(); }
 			});
