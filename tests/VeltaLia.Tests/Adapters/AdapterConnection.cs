@@ -20,6 +20,8 @@ namespace VeltaLia.Tests.Adapters
 
 		static AdapterConnection()
 		{
+			// the shared start first: it empties the user folder and the database the program uses
+			TestEnvironment.Start();
 			Thread thread = new Thread(() => { object sync = Globals.SynchronizeInvoke; foreach (Action action in work.GetConsumingEnumerable()) action(); });
 			thread.IsBackground = true;
 			thread.SetApartmentState(ApartmentState.STA);
@@ -42,8 +44,11 @@ namespace VeltaLia.Tests.Adapters
 		internal static bool Pump(int milliseconds, Func<bool> done)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-			while (!done() && DateTime.Now < end)
+			// done() is true once: events may run on another thread and change what it reads
+			while (DateTime.Now < end)
 			{
+				if (done())
+					return true;
 				Application.DoEvents();
 				Thread.Sleep(20);
 			}
@@ -73,7 +78,7 @@ namespace VeltaLia.Tests.Adapters
 		/// An order made and submitted to the connection's adapter as Account.CreateOrder and
 		/// Order.Submit do after their licence checks (the default licence is simulation only).
 		/// </summary>
-		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice)
+		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice, string name = "")
 		{
 			Order order = new Order();
 			VeltaLia.Db.Globals.Engine.StartTracking(order, Wilson.ORMapper.InitialState.Inserted);
@@ -83,7 +88,7 @@ namespace VeltaLia.Tests.Adapters
 			order.OrderEntry	= OrderEntry.Manual;
 			order.Instrument	= instrument;
 			order.LimitPrice	= limitPrice;
-			order.Name			= string.Empty;
+			order.Name			= name;
 			order.Oco			= string.Empty;
 			order.OrderId		= Guid.NewGuid().ToString("N");
 			order.OrderState	= OrderState.Initialized;
@@ -92,6 +97,8 @@ namespace VeltaLia.Tests.Adapters
 			order.TimeInForce	= TimeInForce.Day;
 			lock (account.Orders)
 				account.Orders.Add(order);
+			account.Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.Initialized, order.Time));
+			Pump(1000, () => order.History.Count > 0);
 			((VeltaLia.Adapter.IOrder) typeof(Connection).GetField("order", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(account.Connection)).Submit(order);
 			return order;
 		}
