@@ -35,13 +35,13 @@ namespace VeltaLia.Cbi
 		}
 
 		/// <summary>
-		/// The order with this id that is (terminated true) or is not (false) in a final state.
+		/// The order with this id that is not in a final state, or, with terminated true, in any state.
 		/// </summary>
 		public Order FindByOrderId(string orderId, bool terminated)
 		{
 			lock (this)
 				foreach (Order order in List)
-					if (order.OrderId == orderId && order.TerminatedState == terminated)
+					if (order.OrderId == orderId && (terminated || !order.TerminatedState))
 						return order;
 			return null;
 		}

@@ -101,7 +101,7 @@ namespace VeltaLia.Tests.Adapters
 					{
 						AccountValue value = account.GetAccountValue(AccountItem.CashValue, Cbi.Currency.UsDollar);
 						cash = value == null ? 0 : value.Value;
-						return value != null && account.GetAccountValue(AccountItem.NetLiquidation, Cbi.Currency.UsDollar) != null;
+						return cash == 50000 && account.GetAccountValue(AccountItem.NetLiquidation, Cbi.Currency.UsDollar) != null;
 					}));
 					Assert.Equal(50000, cash);
 				}

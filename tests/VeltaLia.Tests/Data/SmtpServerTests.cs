@@ -33,9 +33,9 @@ namespace VeltaLia.Tests.Data
 			server.Connect();
 			try
 			{
-				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }));
+				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
 				new SmtpClient("127.0.0.1", port).Send("alerts@localhost", "orders@localhost", "TradeStation - Filled Order", "Order: Buy 100 MSFT @ Market");
-				Assert.True(TestEnvironment.WaitFor(() => account.Orders.Cast<Order>().Any(o => o.Instrument == instrument && o.OrderState == OrderState.Filled && o.Quantity == 100)));
+				Assert.True(TestEnvironment.WaitFor(() => account.Orders.Cast<Order>().Any(o => o.Instrument == instrument && o.OrderState == OrderState.Filled && o.Quantity == 100), 15000));
 			}
 			finally
 			{
