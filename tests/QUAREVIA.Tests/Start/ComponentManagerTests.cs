@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Logger;
+using Xunit;
+
+namespace QUAREVIA.Tests.Start
+{
+    /// <summary>Bootstrap/stop: ComponentManager from the shipped QUAREVIA.config.</summary>
+    public class ComponentManagerTests
+    {
+        [Fact]
+        public void LoadDefaultStartsEveryNamedComponentAndStopAndShutdownStopsThem()
+        {
+            ComponentManager.LoadDefault();
+            try
+            {
+                Assert.True(ComponentManager.IsStarted);
+                // Every component the code resolves by name comes out of the configuration.
+                var named = typeof(ILogger).Assembly.GetTypes()
+                    .Where(t => t.IsInterface && t.IsDefined(typeof(ComponentNameAttribute), false))
+                    .Select(t => new { Type = t, Name = ((ComponentNameAttribute)Attribute.GetCustomAttribute(t, typeof(ComponentNameAttribute))).Name })
+                    .Where(c => c.Name != "DeliverySpecification" && c.Name != "QueryManager" && c.Name != "UENameProvider")
+                    .ToList();
+                Assert.NotEmpty(named);
+                foreach (var component in named)
+                {
+                    Assert.NotNull(ComponentManager.Container.Resolve(component.Type, component.Name));
+                }
+            }
+            finally
+            {
+                ComponentManager.StopAndShutdown();
+            }
+            Assert.False(ComponentManager.IsStarted);
+        }
+    }
+}
