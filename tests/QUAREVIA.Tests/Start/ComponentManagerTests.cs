@@ -20,7 +20,7 @@ namespace QUAREVIA.Tests.Start
                 var named = typeof(ILogger).Assembly.GetTypes()
                     .Where(t => t.IsInterface && t.IsDefined(typeof(ComponentNameAttribute), false))
                     .Select(t => new { Type = t, Name = ((ComponentNameAttribute)Attribute.GetCustomAttribute(t, typeof(ComponentNameAttribute))).Name })
-                    .Where(c => c.Name != "DeliverySpecification" && c.Name != "QueryManager" && c.Name != "UENameProvider")
+                    .Where(c => c.Name != "DeliverySpecification" && c.Name != "UENameProvider")
                     .ToList();
                 Assert.NotEmpty(named);
                 foreach (var component in named)
