@@ -16,11 +16,12 @@ namespace QUAREVIA.Tests.Start
             try
             {
                 Assert.True(ComponentManager.IsStarted);
-                // Every component the code resolves by name comes out of the configuration.
+                // Every component the code resolves by name comes out of the configuration
+                // (DeliverySpecification is optional: SessionManagerImpl asks IsComponentConfigured).
                 var named = typeof(ILogger).Assembly.GetTypes()
                     .Where(t => t.IsInterface && t.IsDefined(typeof(ComponentNameAttribute), false))
                     .Select(t => new { Type = t, Name = ((ComponentNameAttribute)Attribute.GetCustomAttribute(t, typeof(ComponentNameAttribute))).Name })
-                    .Where(c => c.Name != "DeliverySpecification" && c.Name != "UENameProvider")
+                    .Where(c => c.Name != "DeliverySpecification")
                     .ToList();
                 Assert.NotEmpty(named);
                 foreach (var component in named)
