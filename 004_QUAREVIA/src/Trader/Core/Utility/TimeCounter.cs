@@ -24,12 +24,14 @@ namespace QUAREVIA.Trader.Core.Utility
 		[DllImport("kernel32.dll", EntryPoint = "QueryPerformanceFrequency")]
 		private static extern Boolean QueryPerformanceFrequency(ref Int64 frequency);
 
+		// kernel32 is only there on Windows; elsewhere the machine's counter behind Stopwatch.
+		private static readonly Boolean _kernel32 = Environment.OSVersion.Platform == PlatformID.Win32NT;
 		private static readonly Double _freq;
 		static TimeCounter()
 		{
-			Int64 count = 0;
+			Int64 count = System.Diagnostics.Stopwatch.Frequency;
 			// The frequency is read once per process, in counter ticks per second.
-			QueryPerformanceFrequency(ref count);
+			if (_kernel32) QueryPerformanceFrequency(ref count);
 			_freq = count;
 		}
 
@@ -62,10 +64,10 @@ namespace QUAREVIA.Trader.Core.Utility
 		{
 			get
 			{
-				Int64 count = 0;
+				Int64 count = System.Diagnostics.Stopwatch.GetTimestamp();
 				// This reads the current counter value on every call; the name reflects its use as
 				// the end point of an interval.
-				QueryPerformanceCounter(ref count);
+				if (_kernel32) QueryPerformanceCounter(ref count);
 				return count;
 			}
 		}
@@ -88,8 +90,7 @@ namespace QUAREVIA.Trader.Core.Utility
 		public void Start()
 		{
 			// Without Start, _start stays 0 and Interval measures from the counter's origin.
-			_start = 0;
-			QueryPerformanceCounter(ref _start);
+			_start = finish;
 		}
 
 		/// <summary>
