@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using QUAREVIA.Framework.Domain.Data;
+using QUAREVIA.Market.Domain.Metadata.Instrument;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using Xunit;
@@ -16,6 +18,8 @@ namespace QUAREVIA.Tests.Start
             try
             {
                 Assert.True(ComponentManager.IsStarted);
+                // The wire messages are registered: instrument metadata can be wrapped for sending.
+                Assert.NotNull(SerializationFactory.NewSerializationObject((InstrumentMetadata)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(InstrumentMetadata))));
                 // Every component the code resolves by name comes out of the configuration
                 // (DeliverySpecification is optional: SessionManagerImpl asks IsComponentConfigured).
                 var named = typeof(ILogger).Assembly.GetTypes()

@@ -147,6 +147,11 @@ namespace QUAREVIA.Trader.Core.ComponentFramework
                         throw new ConfigurationErrorsException("No 'unity' section found");
                     }
 
+                    // The wire messages the sessions deserialize are registered before any component runs.
+                    QUAREVIA.Framework.Domain.Data.MessageRegistrator.RegisterMessages();
+                    QUAREVIA.Market.Domain.Data.MessageRegistrator.RegisterMessages();
+                    QUAREVIA.Market.Domain.Metadata.MessageRegistrator.RegisterMessages();
+
                     unityConfigSection.Configure(Container);
 
                     // The configuration must register an ILogger named "Logger"; the lifecycle
