@@ -8,6 +8,7 @@ using Xunit;
 namespace QUAREVIA.Tests.Start
 {
     /// <summary>Web services calls: the configured AuthServiceProxy against the AuthService stand-in.</summary>
+    [Collection("ComponentManager")]
     public class AuthServiceTests
     {
         [Fact]

@@ -9,6 +9,7 @@ using Xunit;
 namespace QUAREVIA.Tests.Start
 {
     /// <summary>Bootstrap/stop: ComponentManager from the shipped QUAREVIA.config.</summary>
+    [Collection("ComponentManager")]
     public class ComponentManagerTests
     {
         [Fact]
