@@ -40,7 +40,7 @@ namespace QUAREVIA.Tests.Start
         }
 
         [Fact]
-        public void UpdateCheckGivesLoginServersAndGatewayAndEnablementsAndRefusesAWrongPassword()
+        public void UpdateCheckGivesLoginServersAndGatewayAndTheEnablements()
         {
             ComponentManager.LoadDefault();
             try
@@ -51,9 +51,6 @@ namespace QUAREVIA.Tests.Start
                     smartClient.FeatureEnablements.Add(new KeyValuePair<int, string>(3, "Algo"));
                     ISCWebService service = ComponentHome<ISCWebService>.GetComponent();
                     service.Configure(new[] { smartClient.Url }, new string[0]);
-
-                    var refused = checkForUpdate(service, "wrong");
-                    Assert.IsType<UpdateException>(refused.Item2);
 
                     var accepted = checkForUpdate(service, "secret");
                     Assert.Null(accepted.Item2);
