@@ -32,6 +32,16 @@ namespace QuareviaServers
             get { lock (_tokens) return new Dictionary<uint, string>(_tokens); }
         }
 
+        protected override string BindingName
+        {
+            get { return "AuthServiceSoap"; }
+        }
+
+        protected override string[] Operations
+        {
+            get { return new[] { "AuthenticateCqgt", "ReauthenticateCqgt", "BalanceClient", "LogOut", "ReportClientActivity", "GetVersion" }; }
+        }
+
         protected override object Answer(string operation, XElement request)
         {
             switch (operation)

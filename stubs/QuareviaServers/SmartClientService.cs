@@ -48,6 +48,16 @@ namespace QuareviaServers
             }
         }
 
+        protected override string BindingName
+        {
+            get { return "SmartClientServicesSoap"; }
+        }
+
+        protected override string[] Operations
+        {
+            get { return new[] { "CheckForUpdate", "SetTraderAcceptance", "SetTraderAcceptance_4_1", "GetFeatureEnablements", "GetFeatureEnablements_4_1" }; }
+        }
+
         protected override object Answer(string operation, XElement request)
         {
             Trader trader = find(Parameter(request, "username") ?? Parameter(request, "login"), Parameter(request, "password"));

@@ -1,5 +1,5 @@
 // Stand-in support: the SOAP 1.1 (document/literal, wrapped) listener on 127.0.0.1 that the web service
-// stand-ins of this folder answer through. A GET (service description) gets 404.
+// stand-ins of this folder answer through; a GET gets the service description.
 using System;
 using System.IO;
 using System.Linq;
@@ -57,7 +57,10 @@ namespace QuareviaServers
             {
                 if (context.Request.HttpMethod != "POST")
                 {
-                    response.StatusCode = 404;
+                    // ?WSDL: the service description (the operations this stand-in answers); otherwise
+                    // the discovery document that points a proxy at it and at this address.
+                    bool wsdl = context.Request.Url.Query.IndexOf("wsdl", StringComparison.OrdinalIgnoreCase) >= 0;
+                    write(response, wsdl ? ServiceDescription() : DiscoveryDocument());
                     return;
                 }
                 XElement request;
@@ -70,11 +73,50 @@ namespace QuareviaServers
                 var envelope = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap),
                     new XElement(Soap + "Body", new XElement(Ns + (operation + "Response"),
                         result == null ? null : new XElement(Ns + (operation + "Result"), result))));
-                byte[] body = Encoding.UTF8.GetBytes(envelope.ToString(SaveOptions.DisableFormatting));
-                response.ContentType = "text/xml; charset=utf-8";
-                response.ContentLength64 = body.Length;
-                response.OutputStream.Write(body, 0, body.Length);
+                write(response, envelope);
             }
+        }
+
+        private static void write(HttpListenerResponse response, XElement content)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(content.ToString(SaveOptions.DisableFormatting));
+            response.ContentType = "text/xml; charset=utf-8";
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body, 0, body.Length);
+        }
+
+        /// <summary>Binding name and operations of the service description.</summary>
+        protected abstract string BindingName { get; }
+
+        protected abstract string[] Operations { get; }
+
+        private XElement DiscoveryDocument()
+        {
+            XNamespace disco = "http://schemas.xmlsoap.org/disco/";
+            XNamespace scl = "http://schemas.xmlsoap.org/disco/scl/";
+            XNamespace soap = "http://schemas.xmlsoap.org/disco/soap/";
+            return new XElement(disco + "discovery",
+                new XElement(scl + "contractRef", new XAttribute("ref", Url + "?wsdl"), new XAttribute("docRef", Url)),
+                new XElement(soap + "soap", new XAttribute("address", Url), new XAttribute(XNamespace.Xmlns + "q1", Ns.NamespaceName),
+                    new XAttribute("binding", "q1:" + BindingName)));
+        }
+
+        private XElement ServiceDescription()
+        {
+            XNamespace wsdl = "http://schemas.xmlsoap.org/wsdl/";
+            XNamespace soap = "http://schemas.xmlsoap.org/wsdl/soap/";
+            XNamespace tns = Ns;
+            return new XElement(wsdl + "definitions", new XAttribute("targetNamespace", Ns.NamespaceName),
+                new XAttribute(XNamespace.Xmlns + "tns", Ns.NamespaceName), new XAttribute(XNamespace.Xmlns + "soap", soap.NamespaceName),
+                new XElement(wsdl + "portType", new XAttribute("name", BindingName),
+                    Operations.Select(o => new XElement(wsdl + "operation", new XAttribute("name", o)))),
+                new XElement(wsdl + "binding", new XAttribute("name", BindingName), new XAttribute("type", "tns:" + BindingName),
+                    new XElement(soap + "binding", new XAttribute("transport", "http://schemas.xmlsoap.org/soap/http")),
+                    Operations.Select(o => new XElement(wsdl + "operation", new XAttribute("name", o),
+                        new XElement(soap + "operation", new XAttribute("soapAction", Ns.NamespaceName.TrimEnd('/') + "/" + o), new XAttribute("style", "document"))))),
+                new XElement(wsdl + "service", new XAttribute("name", BindingName.Replace("Soap", string.Empty)),
+                    new XElement(wsdl + "port", new XAttribute("name", BindingName), new XAttribute("binding", "tns:" + BindingName),
+                        new XElement(soap + "address", new XAttribute("location", Url)))));
         }
 
         /// <summary>A child element of the request, by its parameter name.</summary>
