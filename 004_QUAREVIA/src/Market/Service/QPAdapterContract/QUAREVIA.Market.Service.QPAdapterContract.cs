@@ -97,6 +97,7 @@ namespace QUAREVIA.Market.Service.QPAdapterContract
         DOMUpdate = 0x60,
         Workup = 0x61,
         DOMImpliedUpdate = 0x62,
+        _2013 = 0x63,
         FullQuote = 0x77,
         FullBA = 120,
         FullQuoteOP = 0x79,

@@ -9,6 +9,7 @@ using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Resources;
+using QUAREVIA.Trader.DataAccess.Resources;
 using QUAREVIA.Trader.Domain.Instruments;
 using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;

@@ -22,6 +22,14 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument.Enums
         FixedIncome = 10,
     }
 
+    /// <summary>
+    /// Option style codes of a commodity's metadata (CommodityMetadata.OptionStyle).
+    /// </summary>
+    public enum OptionStyle : short
+    {
+        FutureSpecific = 1
+    }
+
     public enum ExerciseType
     {
         American,

@@ -1,3 +1,4 @@
+using QUAREVIA.Market.Domain.Metadata.Instrument.Enums;
 using QUAREVIA.Market.Domain.Metadata.Instrument.Interfaces;
 
 namespace QUAREVIA.Trader.Domain.Instruments.Data.Communication
@@ -9,7 +10,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data.Communication
     /// </summary>
     public static bool IsFutureStyleOption(this ICommodityMetadata commodityMetadata)
     {
-      return commodityMetadata.OptionStyle == OptionStyle.FutureSpecific;
+      return commodityMetadata.OptionStyle == (short) OptionStyle.FutureSpecific;
     }
   }
 }
