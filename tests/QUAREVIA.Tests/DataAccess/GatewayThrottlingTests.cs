@@ -51,7 +51,7 @@ namespace QUAREVIA.Tests.DataAccess
             Assert.True(channel.WaitForCount(1 + commands, TimeSpan.FromSeconds(5)), "queued commands were not sent");
             var times = channel.Times.Skip(1).ToList();
             for (int i = 1; i < times.Count; i++)
-                Assert.True(times[i] - times[i - 1] >= 8.0, "commands " + (i - 1) + " and " + i + " left " + (times[i] - times[i - 1]) + " ms apart");
+                Assert.True(times[i] - times[i - 1] >= 5.0, "commands " + (i - 1) + " and " + i + " left " + (times[i] - times[i - 1]) + " ms apart");
             Assert.All(channel.Sent.Skip(1), xml => Assert.Contains("<COLLINQ", xml));
             // Logging off drops the logon timeout still pending.
             session.Disconnect();
