@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Timers;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.Tests.Adapters;
+using Xunit;
+
+namespace VeltaLia.Tests.Data
+{
+	public class NewsTests
+	{
+		/// <summary>
+		/// An item posted to the RSS stand-in's feed of an instrument on the RSS instrument list
+		/// arrives, through the program's news timer, in the news collection and its event.
+		/// </summary>
+		[Fact]
+		public void RssItemsArriveThroughNewsTimer()
+		{
+			TestEnvironment.Start();
+			int port = StandIn.FreePort();
+			new ConfigSerializer(new string[] { "Servers", "finance.yahoo.com" }, "127.0.0.1:" + port).Serialize();
+			NewsEventArgs.RssFeedOptions = new NewsEventArgs.RssProvider[] { NewsEventArgs.RssProvider.Yahoo };
+			InstrumentList rss = InstrumentList.GetObject("RSS");
+			Instrument msft = Instrument.GetObject("MSFT");
+			if (!rss.Instruments.Contains(msft))
+				rss.Instruments.Add(msft);
+
+			NewsEventArgs received = null;
+			NewsEventHandler handler = (sender, e) => { if (e.HeadLine == "MSFT - Quarterly results") received = e; };
+			NewsEventArgs.News.News += handler;
+			Timer timer = new Timer(200);
+			timer.Elapsed += (ElapsedEventHandler) Delegate.CreateDelegate(typeof(ElapsedEventHandler), typeof(NewsEventArgs).GetMethod("OnNewsTimerElapsed", BindingFlags.Static | BindingFlags.NonPublic));
+			using (new StandIn("RssFeeds", port, port.ToString()))
+				try
+				{
+					NameValueCollection item = new NameValueCollection();
+					item["title"]		= "Quarterly results";
+					item["link"]		= "http://127.0.0.1/msft/results";
+					item["description"]	= "Revenue up";
+					item["pubDate"]		= "Fri, 11 Dec 2026 14:30:00 GMT";
+					new WebClient().UploadValues("http://127.0.0.1:" + port + "/rss/headline?s=MSFT", item);
+
+					timer.Start();
+					Assert.True(TestEnvironment.WaitFor(() => received != null, 30000));
+					Assert.Equal("Revenue up", received.Text);
+					Assert.Equal("http://127.0.0.1/msft/results", received.Url);
+					Assert.Equal(NewsProvider.RssYahoo, received.NewsProvider);
+					Assert.Contains(received, NewsEventArgs.News.Cast<NewsEventArgs>());
+				}
+				finally
+				{
+					timer.Dispose();
+					NewsEventArgs.News.News -= handler;
+				}
+		}
+	}
+}
