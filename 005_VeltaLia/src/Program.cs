@@ -42,8 +42,10 @@ namespace VeltaLia
 			RestoreWorkspaces();
 			Gui.Globals.ApplicationStarted = true;
 
-			// Automated trading reads its option and watches its folder; the SMTP order server and the news run as set.
+			// Automated trading reads its option, watches its folder and takes its clients' calls; the SMTP order server and the news run as set.
 			bool autoTrade = AutoTrade.Enabled;
+			if (autoTrade)
+				Cbi.Globals.AtiServer.Connect();
 			if (Server.SmtpServer.Enabled)
 				new Server.SmtpServer().Connect();
 			System.Timers.Timer newsTimer = new System.Timers.Timer(60000);

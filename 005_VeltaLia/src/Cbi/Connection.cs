@@ -380,6 +380,12 @@ namespace VeltaLia.Cbi
 					ProcessExecution((ExecutionUpdateEventArgs) e);
 				else if (e is PositionUpdateEventArgs)
 					ProcessPosition((PositionUpdateEventArgs) e);
+				else if (e is TimerEventArgs && ((TimerEventArgs) e).Sync)
+				{
+					// an adapter's time stamp sets the connection's clock (Now)
+					now = ((TimerEventArgs) e).Time;
+					e.Process();
+				}
 				else
 					e.Process();
 			}

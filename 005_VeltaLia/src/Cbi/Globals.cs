@@ -628,12 +628,82 @@ namespace VeltaLia.Cbi
 	}
 
 	/// <summary>
-	/// Values published to the automated trading interface's clients (order states, positions,
-	/// account values), by key such as "OrderStatus|orderId".
+	/// The automated trading interface's server: its clients (the ATI's DLL) send one line a call
+	/// on 127.0.0.1 (Config.xml Servers/AtiPort, 36973 by default) and get one line back. ASK, BID
+	/// and LAST (instrument;price;size[;yyyyMMddHHmmss]) feed the external data feed,
+	/// SUBSCRIBEMARKETDATA and UNSUBSCRIBEMARKETDATA (instrument) publish an instrument's prices,
+	/// GETVALUE (key) reads a published value (order states, positions, account values, prices, by
+	/// key such as "OrderStatus|orderId"), any other line is an order instruction (OIF).
 	/// </summary>
 	public class AtiServer
 	{
+		private System.Net.Sockets.TcpListener listener;
 		private Hashtable values = new Hashtable();
+
+		public void Close()
+		{
+			if (listener != null)
+				listener.Stop();
+			listener = null;
+		}
+
+		public void Connect()
+		{
+			XmlElement servers	= Globals.ConfigFile[Globals.ProductName] == null ? null : Globals.ConfigFile[Globals.ProductName]["Servers"];
+			listener			= new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, servers != null && servers["AtiPort"] != null ? Convert.ToInt32(servers["AtiPort"].InnerText, CultureInfo.InvariantCulture) : 36973);
+			listener.Start();
+			new System.Threading.Thread(delegate()
+				{
+					try
+					{
+						while (true)
+						{
+							System.Net.Sockets.TcpClient client = listener.AcceptTcpClient();
+							new System.Threading.Thread(delegate() { Serve(client); }).Start();
+						}
+					}
+					catch (Exception) {}	// closed
+				}) { IsBackground = true, Name = "ATI server" }.Start();
+		}
+
+		internal string Process(string line)
+		{
+			string[] args = line.Split(';');
+			switch (args[0].ToUpper())
+			{
+				case "ASK":
+				case "BID":
+				case "LAST":
+					Data.ExternalAdapter.OnMarketData(args[1], (Data.MarketDataType) Enum.Parse(typeof(Data.MarketDataType), args[0], true), Convert.ToDouble(args[2], CultureInfo.InvariantCulture), Convert.ToInt32(args[3], CultureInfo.InvariantCulture),
+						args.Length > 4 && args[4].Length > 0 ? DateTime.ParseExact(args[4], "yyyyMMddHHmmss", CultureInfo.InvariantCulture) : Globals.MinDate);
+					return "0";
+				case "SUBSCRIBEMARKETDATA":		Data.MarketData.Subscribe(args[1], true); return "0";
+				case "UNSUBSCRIBEMARKETDATA":	Data.MarketData.Subscribe(args[1], false); return "0";
+				case "GETVALUE":				return GetValue(args[1]);
+			}
+			// as an instruction file is processed: on the program's thread
+			Globals.SynchronizeInvoke.Invoke(new Connection.WorkerArgs1(delegate(object oif) { AutoTrade.ProcessOif((string) oif); }), new object[] { line });
+			return "0";
+		}
+
+		private void Serve(System.Net.Sockets.TcpClient client)
+		{
+			using (client)
+			using (StreamReader reader = new StreamReader(client.GetStream()))
+			using (StreamWriter writer = new StreamWriter(client.GetStream()))
+				try
+				{
+					for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+					{
+						string reply;
+						try { reply = Process(line); }
+						catch (Exception ex) { reply = "-1 " + ex.Message; }
+						writer.WriteLine(reply);
+						writer.Flush();
+					}
+				}
+				catch (IOException) {}
+		}
 
 		public string GetValue(string key)
 		{
