@@ -95,6 +95,7 @@ namespace VeltaLia.Data
 			// Set only after the Connected status is raised. Subscribe and Unsubscribe calls that
 			// arrive earlier are ignored.
 			connected = true;
+			connection.timerEventHandler += new TimerEventHandler(OnTimer);
 
 			Gui.Globals.ReplayControlCenter.DoReloadBars();
 			// Replay starts at the earliest available recorded time, and the connection clock is
@@ -122,6 +123,7 @@ namespace VeltaLia.Data
 					ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
 			Cbi.Globals.ReplayConnection = null;
 			connected = false;
+			connection.timerEventHandler -= new TimerEventHandler(OnTimer);
 		}
 
 
@@ -150,6 +152,18 @@ namespace VeltaLia.Data
 			}
 		}
 	
+
+		/// <summary>
+		/// The connection's timer (every 250 ms on market replay) moves its clock on at the replay
+		/// speed and plays the recorded data up to it.
+		/// </summary>
+		private void OnTimer(object sender, TimerEventArgs e)
+		{
+			if (!connected || connection.timer == null)
+				return;
+			connection.Now = connection.Now.AddMilliseconds(connection.timer.Interval * Gui.Globals.ReplayControlCenter.ReplaySpeed);
+			Replay();
+		}
 
 		internal void Replay()
 		{

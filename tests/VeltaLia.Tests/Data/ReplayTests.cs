@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using Xunit;
+
+namespace VeltaLia.Tests.Data
+{
+	public class ReplayTests
+	{
+		/// <summary>
+		/// Prices of a connection the code records (the external feed; the simulated feed and
+		/// replay itself are never recorded) are recorded by the Recorder window and played back,
+		/// in order and at their times, through the market replay connection.
+		/// </summary>
+		[Fact]
+		public void RecordedPricesPlayBackThroughReplayConnection()
+		{
+			Connection external	= ExternalFeedTests.Connect();
+			Instrument instrument	= Instrument.GetObject("FDAX 06-27");
+			DateTime start			= DateTime.Now.AddDays(-1).Date.AddHours(14);
+			// the Recorder records on the first connected connection that serves the instrument
+			TestEnvironment.OnUiThread(delegate
+			{
+				foreach (Connection connection in Globals.Connections.Cast<Connection>().ToArray())
+					if (connection.Options.Provider == Provider.Simulator)
+						connection.Disconnect();
+			});
+
+			// the external feed's clock set by its client's time stamp, then the Recorder started
+			MarketDataItemEventHandler ignore = (sender, e) => {};
+			external.MarketDataStreams[instrument].MarketDataItem += ignore;
+			ExternalFeedTests.Ati("LAST;FDAX 06-27;24000;1;" + start.ToString("yyyyMMddHHmmss"));
+			Assert.True(TestEnvironment.WaitFor(() => external.Now == start));
+			XmlElement root		= Globals.ConfigFile[Globals.ProductName];
+			XmlElement recorder	= root["Recorder"] ?? (XmlElement) root.AppendChild(Globals.ConfigFile.CreateElement("Recorder"));
+			recorder.RemoveAll();
+			recorder.AppendChild(Globals.ConfigFile.CreateElement("Instruments")).AppendChild(Globals.ConfigFile.CreateElement("Instrument")).InnerText = instrument.ToString();
+			global::VeltaLia.Server.Recorder window = null;
+			TestEnvironment.OnUiThread(delegate { window = new global::VeltaLia.Server.Recorder(); window.Show(); });
+			Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].RecordingReplayData));
+			double[] prices = { 24000.5, 24001, 23999.5 };
+			for (int i = 0; i < prices.Length; i++)
+				ExternalFeedTests.Ati("LAST;FDAX 06-27;" + prices[i].ToString(System.Globalization.CultureInfo.InvariantCulture) + ";" + (i + 2) + ";" + start.AddSeconds(i + 1).ToString("yyyyMMddHHmmss"));
+			Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].Last != null && external.MarketDataStreams[instrument].Last.Price == prices[2]));
+			TestEnvironment.OnUiThread(delegate { window.Close(); });
+			Assert.False(external.MarketDataStreams[instrument].RecordingReplayData);
+			external.MarketDataStreams[instrument].MarketDataItem -= ignore;
+
+			// played back through market replay, from the start of the recorded data
+			ReplayOptions options = new ReplayOptions();
+			options.Name = "Market Replay";
+			Connection replay = null;
+			List<MarketDataEventArgs> played = new List<MarketDataEventArgs>();
+			MarketDataItemEventHandler handler = (sender, e) => { if (e.MarketDataType == MarketDataType.Last) played.Add(e); };
+			TestEnvironment.OnUiThread(delegate { replay = Connection.Connect(options); });
+			try
+			{
+				Assert.True(TestEnvironment.WaitFor(() => replay.Status == ConnectionStatus.Connected), "replay " + replay.Status);
+				replay.MarketDataStreams[instrument].MarketDataItem += handler;
+				// played at 1x, as the replay control center's play button sets it
+				object controlCenter = typeof(global::VeltaLia.Gui.Globals).GetField("ReplayControlCenter", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				TestEnvironment.OnUiThread(delegate { controlCenter.GetType().GetProperty("ReplaySpeed").SetValue(controlCenter, 1, null); });
+				Assert.True(TestEnvironment.WaitFor(() => played.Count >= prices.Length, 30000), "played " + played.Count);
+				Assert.Equal(prices, played.Select(e => e.Price).ToArray());
+				Assert.Equal(new long[] { 2, 3, 4 }, played.Select(e => e.Volume).ToArray());
+				Assert.Equal(start.AddSeconds(3), played[2].Time);
+			}
+			finally
+			{
+				replay.MarketDataStreams[instrument].MarketDataItem -= handler;
+				TestEnvironment.OnUiThread(delegate { replay.Disconnect(); });
+			}
+		}
+	}
+}
