@@ -32,6 +32,7 @@ namespace VeltaLia
 			if (!File.Exists(Core.UserDataDir + "Config.xml"))
 				WriteDefaults();
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
+			Directory.CreateDirectory(Core.UserDataDir + "tmp");
 
 			License.Verify();
 			if (Db.Globals.Engine == null)
@@ -48,6 +49,14 @@ namespace VeltaLia
 				Cbi.Globals.AtiServer.Connect();
 			if (Server.SmtpServer.Enabled)
 				new Server.SmtpServer().Connect();
+			// a data server licence runs the data server and shows its window
+			if (License.IsServer)
+			{
+				Gui.Globals.ServerControlCenter	= new Server.ServerControlCenter();
+				Cbi.Globals.DataServer			= new Server.DataServer();
+				Cbi.Globals.DataServer.Connect();
+				Gui.Globals.ServerControlCenter.Show();
+			}
 			System.Timers.Timer newsTimer = new System.Timers.Timer(60000);
 			newsTimer.Elapsed += Data.NewsEventArgs.OnNewsTimerElapsed;
 			newsTimer.Start();

@@ -10,26 +10,30 @@ namespace VeltaLia.Tests.Data
 {
 	public class ExternalFeedTests
 	{
-		private static Connection connection;
-
 		/// <summary>
 		/// The external data feed connected as the Control Center connects it, with the automated
 		/// trading interface's server taking its clients' calls on a free port of this machine.
+		/// The caller disconnects it (Disconnect), so its Sim101 account leaves with it.
 		/// </summary>
 		internal static Connection Connect()
 		{
 			TestEnvironment.Start();
-			if (connection == null || connection.Status != ConnectionStatus.Connected)
-			{
-				new ConfigSerializer(new string[] { "Servers", "AtiPort" }, StandIn.FreePort().ToString()).Serialize();
-				Globals.AtiServer.Close();
-				Globals.AtiServer.Connect();
-				ExternalOptions options = new ExternalOptions();
-				options.Name = "External Data Feed";
-				TestEnvironment.OnUiThread(delegate { connection = Connection.Connect(options); });
-				Assert.True(TestEnvironment.WaitFor(() => connection.Status == ConnectionStatus.Connected));
-			}
+			new ConfigSerializer(new string[] { "Servers", "AtiPort" }, StandIn.FreePort().ToString()).Serialize();
+			Globals.AtiServer.Close();
+			Globals.AtiServer.Connect();
+			ExternalOptions options = new ExternalOptions();
+			options.Name = "External Data Feed";
+			Connection connection = null;
+			TestEnvironment.OnUiThread(delegate { connection = Connection.Connect(options); });
+			Assert.True(TestEnvironment.WaitFor(() => connection.Status == ConnectionStatus.Connected));
 			return connection;
+		}
+
+		internal static void Disconnect(Connection connection)
+		{
+			TestEnvironment.OnUiThread(delegate { connection.Disconnect(); });
+			Assert.True(TestEnvironment.WaitFor(() => connection.Status == ConnectionStatus.Disconnected));
+			Globals.AtiServer.Close();
 		}
 
 		/// <summary>
@@ -74,6 +78,7 @@ namespace VeltaLia.Tests.Data
 			finally
 			{
 				connection.MarketDataStreams[instrument].MarketDataItem -= handler;
+				Disconnect(connection);
 			}
 		}
 	}

@@ -31,25 +31,32 @@ namespace VeltaLia.Tests.Data
 						connection.Disconnect();
 			});
 
-			// the external feed's clock set by its client's time stamp, then the Recorder started
+			double[] prices = { 24000.5, 24001, 23999.5 };
 			MarketDataItemEventHandler ignore = (sender, e) => {};
 			external.MarketDataStreams[instrument].MarketDataItem += ignore;
-			ExternalFeedTests.Ati("LAST;FDAX 06-27;24000;1;" + start.ToString("yyyyMMddHHmmss"));
-			Assert.True(TestEnvironment.WaitFor(() => external.Now == start));
-			XmlElement root		= Globals.ConfigFile[Globals.ProductName];
-			XmlElement recorder	= root["Recorder"] ?? (XmlElement) root.AppendChild(Globals.ConfigFile.CreateElement("Recorder"));
-			recorder.RemoveAll();
-			recorder.AppendChild(Globals.ConfigFile.CreateElement("Instruments")).AppendChild(Globals.ConfigFile.CreateElement("Instrument")).InnerText = instrument.ToString();
-			global::VeltaLia.Server.Recorder window = null;
-			TestEnvironment.OnUiThread(delegate { window = new global::VeltaLia.Server.Recorder(); window.Show(); });
-			Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].RecordingReplayData));
-			double[] prices = { 24000.5, 24001, 23999.5 };
-			for (int i = 0; i < prices.Length; i++)
-				ExternalFeedTests.Ati("LAST;FDAX 06-27;" + prices[i].ToString(System.Globalization.CultureInfo.InvariantCulture) + ";" + (i + 2) + ";" + start.AddSeconds(i + 1).ToString("yyyyMMddHHmmss"));
-			Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].Last != null && external.MarketDataStreams[instrument].Last.Price == prices[2]));
-			TestEnvironment.OnUiThread(delegate { window.Close(); });
-			Assert.False(external.MarketDataStreams[instrument].RecordingReplayData);
-			external.MarketDataStreams[instrument].MarketDataItem -= ignore;
+			try
+			{
+				// the external feed's clock set by its client's time stamp, then the Recorder started
+				ExternalFeedTests.Ati("LAST;FDAX 06-27;24000;1;" + start.ToString("yyyyMMddHHmmss"));
+				Assert.True(TestEnvironment.WaitFor(() => external.Now == start));
+				XmlElement root		= Globals.ConfigFile[Globals.ProductName];
+				XmlElement recorder	= root["Recorder"] ?? (XmlElement) root.AppendChild(Globals.ConfigFile.CreateElement("Recorder"));
+				recorder.RemoveAll();
+				recorder.AppendChild(Globals.ConfigFile.CreateElement("Instruments")).AppendChild(Globals.ConfigFile.CreateElement("Instrument")).InnerText = instrument.ToString();
+				global::VeltaLia.Server.Recorder window = null;
+				TestEnvironment.OnUiThread(delegate { window = new global::VeltaLia.Server.Recorder(); window.Show(); });
+				Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].RecordingReplayData));
+				for (int i = 0; i < prices.Length; i++)
+					ExternalFeedTests.Ati("LAST;FDAX 06-27;" + prices[i].ToString(System.Globalization.CultureInfo.InvariantCulture) + ";" + (i + 2) + ";" + start.AddSeconds(i + 1).ToString("yyyyMMddHHmmss"));
+				Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].Last != null && external.MarketDataStreams[instrument].Last.Price == prices[2]));
+				TestEnvironment.OnUiThread(delegate { window.Close(); });
+				Assert.False(external.MarketDataStreams[instrument].RecordingReplayData);
+			}
+			finally
+			{
+				external.MarketDataStreams[instrument].MarketDataItem -= ignore;
+				ExternalFeedTests.Disconnect(external);
+			}
 
 			// played back through market replay, from the start of the recorded data
 			ReplayOptions options = new ReplayOptions();
