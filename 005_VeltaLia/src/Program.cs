@@ -111,6 +111,9 @@ namespace VeltaLia
 			Cbi.Globals.ConnectOptions = new ConnectOptionsCollection();
 			Cbi.Globals.ConnectOptions.Add(simulator);
 			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
+			// the news feeds' hosts: the RSS feeds on this machine
+			foreach (string host in new string[] { "finance.yahoo.com", "finance.google.com", "www.economicnews.ca", "feeds.dailyfx.com" })
+				new ConfigSerializer(new string[] { "Servers", host }, "127.0.0.1:8780").Serialize();
 
 			// the script templates the program ships, into the user's script folder
 			string templates = AppDomain.CurrentDomain.BaseDirectory + "Custom";
