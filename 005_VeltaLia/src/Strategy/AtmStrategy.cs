@@ -41,7 +41,26 @@ namespace VeltaLia.Strategy
 		{
 			Order order = (Order) e.Value;
 			if (Running && IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
+			{
+				StartAutoChase(order);
 				order.Submit();
+			}
+		}
+
+		/// <summary>
+		/// A limit entry or target gets its AutoChase, disabled until the order's menu enables it
+		/// (targets chase only once touched).
+		/// </summary>
+		private void StartAutoChase(Order order)
+		{
+			if (order.OrderType != OrderType.Limit)
+				return;
+			AutoChase autoChase		= new AutoChase();
+			autoChase.Account		= Account;
+			autoChase.Instrument	= Instrument;
+			autoChase.ChaseIfTouched = IsTarget(order);
+			autoChase.Orders.Add(order);
+			autoChase.Running		= true;
 		}
 
 		/// <summary>
@@ -53,7 +72,10 @@ namespace VeltaLia.Strategy
 			lock (Orders)
 				foreach (Order order in (OrderCollection) Orders.Clone())
 					if (IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
+					{
+						StartAutoChase(order);
 						order.Submit();
+					}
 		}
 
 		#region Order names
@@ -360,6 +382,7 @@ namespace VeltaLia.Strategy
 				double targetPrice = Instrument.MasterInstrument.Round2TickSize(initialEntryPrice + direction * Offset(bracket.Target, initialEntryPrice));
 				Order target = Account.CreateOrder(Instrument, exitAction, OrderType.Limit, timeInForce, quantity, targetPrice, 0, oco, "Target" + (index + 1), OrderEntry.Automated);
 				Orders.Add(target);
+				StartAutoChase(target);
 				target.Submit();
 			}
 
