@@ -31,11 +31,29 @@ namespace VeltaLia
 
 			if (!File.Exists(Core.UserDataDir + "Config.xml"))
 				WriteDefaults();
+			// An installed copy finds its folder (Core.InstallDir) in the registry; one run where it
+			// was built registers the folder above its own.
+			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey((Core.Is64Bit ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
+				if (key.GetValue("InstallDir") == null)
+					key.SetValue("InstallDir", Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')) + Path.DirectorySeparatorChar);
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
 
 			License.Verify();
 			if (Db.Globals.Engine == null)
 				return;
+
+			// The custom assembly of the last compile of the user's scripts, loaded from a copy as the
+			// compiler loads it; a fresh folder compiles the shipped ones.
+			string customDir = Core.UserDataDir + "bin\\Custom\\";
+			if (File.Exists(customDir + "VeltaLia.Custom.dll"))
+			{
+				string copy = customDir + "Tmp\\" + Guid.NewGuid().ToString("N") + ".dll";
+				Directory.CreateDirectory(customDir + "Tmp");
+				File.Copy(customDir + "VeltaLia.Custom.dll", copy);
+				Cbi.Globals.Assemblies["VeltaLia.Custom"] = Assembly.LoadFrom(copy);
+			}
+			else
+				Code.Compiler.Compile(false, false, null);
 
 			Data.HotKeyMessageFilter.ApplicationStart();
 			new Code.OutputWindow();

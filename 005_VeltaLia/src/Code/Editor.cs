@@ -1600,7 +1600,8 @@ namespace VeltaLia.Code
 				{
 					bool wasInitialized = false;
 					// The progress window is shown only when the cache folder is empty, i.e. when
-					// the full build is slow.
+					// the full build is slow; a fresh user folder gets it here.
+					Directory.CreateDirectory(Core.UserDataDir + "cache");
 					if (Directory.GetFiles(Core.UserDataDir + "cache").Length == 0)
 					{
 						Globals.Progress.Initialize(0, false, this);
