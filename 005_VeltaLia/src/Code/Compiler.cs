@@ -87,9 +87,11 @@ namespace VeltaLia.Code
 			if (export && exportFiles != null)
 				files.AddRange(exportFiles);
 			else
+				// Named with the system's separator: the compiler's errors carry these names, which
+				// the editor splits into script folder and name.
 				foreach (string subFolder in SubFolders)
 					if (Directory.Exists(sourceDir + subFolder))
-						files.AddRange(Directory.GetFiles(sourceDir + subFolder, "*.cs"));
+						files.AddRange(Directory.GetFiles((sourceDir + subFolder).Replace('\\', Path.DirectorySeparatorChar), "*.cs"));
 
 			Directory.CreateDirectory(CustomDir + "Tmp");
 			CompilerParameters parameters		= new CompilerParameters();

@@ -1000,7 +1000,7 @@ namespace VeltaLia.Code
                     // keep the syntax check errors, remove the previous compile errors
                     ArrayList deletable = new ArrayList();
                     foreach (UltraGridRow row in grdErrors.Rows)
-                        if (row.Index > 0 && row2Error[row] != null
+                        if (row.Index >= 0 && row2Error[row] != null
                             && !(row2Error[row] as CodeError).Syntax)
                             deletable.Add(row);
                     foreach (UltraGridRow row in deletable)
@@ -1016,7 +1016,7 @@ namespace VeltaLia.Code
                 {
                     // clear out inline syntax checking span indicators
                     foreach (UltraGridRow row in grdErrors.Rows)
-                        if (row.Index > 0 && row2Error[row] != null
+                        if (row.Index >= 0 && row2Error[row] != null
                             && ((row2Error[row] as CodeError).SpanIndicator != null
                             && this.txtCode.Document.SpanIndicatorLayers["Syntax error"] != null))
                             this.txtCode.Document.SpanIndicatorLayers["Syntax error"].Remove((row2Error[row] as CodeError).SpanIndicator);

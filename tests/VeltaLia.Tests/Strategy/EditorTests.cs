@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using Microsoft.Win32;
+using VeltaLia.Code;
+using VeltaLia.Tests.Gui;
+using Xunit;
+
+namespace VeltaLia.Tests.Strategy
+{
+	/// <summary>
+	/// The script editor opened from the Control Center's Tools menu on a strategy of the user's
+	/// script folder, compiling it through the core's Compiler into the custom assembly.
+	/// </summary>
+	public class EditorTests
+	{
+		private static readonly string[] Broken = new string[] {
+			"namespace VeltaLia.Strategy",
+			"{",
+			"	public class T15Edited : Strategy",
+			"	{",
+			"		protected override void Initialize() { CalculateOnBarClose = true; }",
+			"		protected override void OnBarUpdate()",
+			"		{",
+			"			EnterLong(1, entryNam);",
+			"		}",
+			"	}",
+			"}" };
+
+		[Fact]
+		public void EditorShowsTheCompileErrorOfAScriptAndCompilesItFixed()
+		{
+			TestEnvironment.Start();
+			string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
+			// the templates the start copies into a fresh user folder
+			string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Custom");
+			foreach (string file in Directory.GetFiles(shipped, "*.cs", SearchOption.AllDirectories))
+			{
+				string target = custom + file.Substring(shipped.Length + 1);
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target, true);
+			}
+			// the install folder, registered as an installation registers it (the one Install64Tests registers)
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey((IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
+				if (key.GetValue("InstallDir") == null)
+					key.SetValue("InstallDir", Path.Combine(Path.GetTempPath(), "veltalia-install64") + "/");
+			// the start's first compile of the shipped scripts into the custom assembly
+			TestEnvironment.OnUiThread(delegate { Assert.False(Code.Compiler.Compile(false, false, null).Errors.HasErrors); });
+			string script = custom + "Strategy/T15Edited.cs";
+			File.WriteAllText(script, string.Join("\n", Broken));
+
+			List<string> messages = new List<string>();
+			Editor editor = null;
+			try
+			{
+				TestEnvironment.OnUiThread(delegate
+				{
+					System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+					timer.Tick += delegate
+					{
+						foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+							if (form.GetType().Name == "OpenFileForm" && form.Visible)
+							{
+								// the script picked from the list, then OK
+								Ui.Field<ListBox>(form, "lstFiles").SelectedItem = "T15Edited";
+								form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+							}
+							else if (form.GetType().Name == "MessageBoxForm")
+							{
+								messages.Add(form.Text);
+								form.Close();
+							}
+					};
+					timer.Start();
+					try
+					{
+						// Tools > Edit Strategy...
+						typeof(Editor).Assembly.GetType("VeltaLia.Code.OpenFileForm").GetMethod("EditStrategy").Invoke(null, null);
+						editor = Application.OpenForms.OfType<Editor>().Single();
+						Assert.True(Ui.Until(() => editor.Visible && !editor.IsDisposed));
+						Assert.Equal(string.Join("\n", Broken), editor.Code.Replace("\r\n", "\n"));
+
+						Ui.Field<ToolStripButton>(editor, "btnCompile").PerformClick();
+						Assert.Equal(new string[] { "Error" }, messages);
+						UltraGrid errors = Ui.Field<UltraGrid>(editor, "grdErrors");
+						UltraGridRow row = errors.Rows.Cast<UltraGridRow>().Single();
+						Assert.Equal(@"Strategy\T15Edited.cs", ((string) row.Cells["NinjaScript File"].Value).Replace('/', '\\'));
+						Assert.Equal("8", row.Cells["Line"].Value.ToString());
+						Assert.Contains("entryNam", (string) row.Cells["Error"].Value);
+
+						// the name selected in the editor and typed over
+						RichTextBox box = Ui.Field<Control>(editor, "txtCode").Controls.OfType<RichTextBox>().Single();
+						box.Select(box.Text.IndexOf("entryNam"), "entryNam".Length);
+						box.SelectedText = "\"L\"";
+						Assert.True(editor.Modified);
+
+						messages.Clear();
+						Ui.Field<ToolStripButton>(editor, "btnCompile").PerformClick();
+						Assert.Empty(messages);
+						Assert.Empty(errors.Rows.Cast<UltraGridRow>());
+						Assert.Contains("EnterLong(1, \"L\");", File.ReadAllText(script));
+					}
+					finally
+					{
+						timer.Dispose();
+					}
+				});
+				// the New Strategy dialog lists the strategies of the compiled custom assembly
+				Assert.Contains(Cbi.Globals.Assemblies.GetTypes(typeof(global::VeltaLia.Strategy.StrategyBase)), t => t.FullName == "VeltaLia.Strategy.T15Edited");
+			}
+			finally
+			{
+				if (editor != null)
+					TestEnvironment.OnUiThread(delegate { editor.Modified = false; editor.Close(); });
+				File.Delete(script);
+			}
+		}
+	}
+}
