@@ -39,6 +39,8 @@ namespace VeltaLia
 
 			Data.HotKeyMessageFilter.ApplicationStart();
 			new Code.OutputWindow();
+			// the data box every chart registers with (the Strategy Analyzer's performance chart too)
+			new Gui.Chart.ChartDataBox();
 			RestoreWorkspaces();
 			Gui.Globals.ApplicationStarted = true;
 

@@ -369,10 +369,8 @@ namespace VeltaLia.Gui
 			grdOrders.LiveOrders = false;
 			printGraphDocument.DefaultPageSettings.Landscape = true;
 			printGraphDocument.PrintPage +=new PrintPageEventHandler(printGraphDocument_PrintPage);
-			printGraphDocument.DefaultPageSettings.Margins.Bottom	= 25;
-			printGraphDocument.DefaultPageSettings.Margins.Left		= 40;
-			printGraphDocument.DefaultPageSettings.Margins.Right	= 40;
-			printGraphDocument.DefaultPageSettings.Margins.Top		= 25;
+			// set whole: Mono's Margins getter throws where no printer is installed
+			printGraphDocument.DefaultPageSettings.Margins = new Margins(40, 40, 25, 25);
 
 			cboGraph.Items.Add("Cumulative Profit");
 			cboGraph.Items.Add("Draw Down");

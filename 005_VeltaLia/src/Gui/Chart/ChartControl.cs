@@ -379,10 +379,8 @@ namespace VeltaLia.Gui.Chart
 			// inch, on a landscape page.
 			printDocument.DefaultPageSettings.Landscape					= true;
 			printDocument.PrintPage										+= new PrintPageEventHandler(OnPrintPage);
-			printDocument.DefaultPageSettings.Margins.Bottom			= 25;
-			printDocument.DefaultPageSettings.Margins.Left				= 40;
-			printDocument.DefaultPageSettings.Margins.Right				= 40;
-			printDocument.DefaultPageSettings.Margins.Top				= 40;
+			// set whole: Mono's Margins getter throws where no printer is installed
+			printDocument.DefaultPageSettings.Margins					= new Margins(40, 40, 40, 25);
 			
 			// The delegate is built once and kept, so later calls for Arrange can reuse it without
 			// allocating a new one each time.
