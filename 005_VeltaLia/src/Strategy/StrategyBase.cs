@@ -1220,6 +1220,20 @@ namespace VeltaLia.Strategy
 				inInitialize = false;
 			}
 
+			// The properties marked as parameters are what the optimizer varies: each gets an entry
+			// (Min = Max = its value), unless saved defaults or the strategy cloned brought them.
+			if (parameters.Count == 0)
+				foreach (PropertyInfo property in GetType().GetProperties())
+					if (property.CanRead && property.CanWrite && (property.PropertyType == typeof(int) || property.PropertyType == typeof(double)))
+						foreach (Attribute attribute in Attribute.GetCustomAttributes(property, typeof(CategoryAttribute)))
+							if (GridCategoryAttribute.IsParameterAttribute(attribute))
+							{
+								Parameter parameter = new Parameter(property.Name, property.PropertyType, property.GetValue(this, null));
+								parameter.Min = parameter.Max = Convert.ToDouble(parameter.Value);
+								parameters.Add(parameter);
+								break;
+							}
+
 			// The optimizer reads the bars of its template before running the clones.
 			if (!hadException && requiresBars && backTestMode != BackTestMode.BackTest)
 				try

@@ -1,0 +1,126 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using VeltaLia.Cbi;
+using VeltaLia.Strategy;
+using VeltaLia.Tests.Gui;
+using Xunit;
+
+namespace VeltaLia.Tests.Strategy
+{
+	/// <summary>
+	/// The Strategy Analyzer window driven as the user does: a strategy compiled from the script
+	/// folder chosen in its strategy pane, the instrument given "on the fly", a toolbar button
+	/// (backtest, optimize, walk forward) and the pane's run button; the results read from its
+	/// grids. Bars: StrategyTests.ImportDailyBars, opens rising 10 points (500 in currency) a day.
+	/// </summary>
+	public class StrategyAnalyzerTests
+	{
+		/// <summary>
+		/// Buys on the first bar and sells after Hold bars, Hold being its one parameter.
+		/// </summary>
+		private const string HoldScript = @"
+namespace VeltaLia.Strategy
+{
+	public class T15Hold : Strategy
+	{
+		private int hold = 2;
+		[System.ComponentModel.Category(""Parameters"")]
+		public int Hold { get { return hold; } set { hold = value; } }
+		protected override void OnBarUpdate()
+		{
+			if (CurrentBar == 0)
+				EnterLong(1, ""L"");
+			else if (CurrentBar == Hold)
+				ExitLong(""L"");
+		}
+	}
+}";
+
+		private const int Days = 20;
+
+		/// <summary>
+		/// Opens the analyzer (after the program's start has made the chart data box), chooses
+		/// T15Hold and ES 06-27 on daily bars after clicking the toolbar button, lets the test set
+		/// the strategy's properties as the property grid does, and clicks the run button.
+		/// </summary>
+		private static void Run(string toolbarButton, Action<StrategyBase> properties, Action<StrategyAnalyzer> check)
+		{
+			Instrument instrument = StrategyTests.ImportDailyBars(Days);
+			StrategyTests.Compile("T15Hold", HoldScript);
+			Ui.Run(() =>
+			{
+				if (typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+					Activator.CreateInstance(typeof(StrategyAnalyzer).Assembly.GetType("VeltaLia.Gui.Chart.ChartDataBox"), true);
+				StrategyAnalyzer analyzer = new StrategyAnalyzer();
+				try
+				{
+					analyzer.Show();
+					Application.DoEvents();
+
+					// the button flies the strategy pane out: the strategies load as it shows
+					Ui.Field<ToolStripButton>(analyzer, toolbarButton).PerformClick();
+					Application.DoEvents();
+					object newStrategy = Ui.Field<object>(analyzer, "newStrategy");
+					Ui.Field<ComboBox>(newStrategy, "cboStrategies").SelectedItem = "T15Hold";
+					StrategyBase strategy = (StrategyBase) newStrategy.GetType().GetProperty("Strategy").GetValue(newStrategy, null);
+					Assert.Equal("T15Hold", strategy.GetType().Name);
+					StrategyTests.SetUp(strategy, instrument, Days);
+					strategy.InstrumentOrInstrumentList = instrument.FullName;
+					strategy.OptimizationType = (OptimizationType) Activator.CreateInstance(Cbi.Globals.Assemblies.GetType("VeltaLia.Strategy.MaxNetProfit"));
+					properties(strategy);
+
+					TreeView tree = Ui.Field<TreeView>(analyzer, "trvItems");
+					tree.SelectedNode = tree.Nodes[0];
+					Assert.Equal("<On the fly>", tree.SelectedNode.Text);
+					Button run = Ui.Field<Button>(analyzer, "btnOk");
+					run.PerformClick();
+					Assert.True(Ui.Until(() => run.Enabled, 60000), "the run ends");
+					check(analyzer);
+				}
+				finally
+				{
+					analyzer.Close();
+				}
+			});
+		}
+
+		private static object Cell(UltraGrid grid, int row, string column)
+		{
+			return grid.Rows[row].Cells[column].Value;
+		}
+
+		/// <summary>The rows of a performance grid (summary, trades...) as "name|value|...".</summary>
+		private static string Rows(Control display)
+		{
+			DataGridView grid = Ui.Field<DataGridView>(display, "grid");
+			System.Text.StringBuilder rows = new System.Text.StringBuilder();
+			foreach (DataGridViewRow row in grid.Rows)
+			{
+				foreach (DataGridViewCell cell in row.Cells)
+					rows.Append(cell.Value).Append('|');
+				rows.AppendLine();
+			}
+			return rows.ToString();
+		}
+
+		[Fact]
+		public void BacktestShowsItsResultInTheInstrumentsGridAndThePerformanceSummary()
+		{
+			Run("btnRunBackTest", strategy => { }, analyzer =>
+			{
+				UltraGrid instruments = Ui.Field<UltraGrid>(analyzer, "grdInstruments");
+				Assert.Equal(1, instruments.Rows.Count);
+				// bought on the first bar's close, filled at the second's open, sold two opens later
+				Assert.Equal(1, Cell(instruments, 0, "Total # of Trades"));
+				Assert.Equal(2 * 500.0, (double) Cell(instruments, 0, "Total Net Profit"), 6);
+
+				object viewer = Ui.Field<object>(analyzer, "performanceViewerControl");
+				string summary = Rows(Ui.Field<Control>(viewer, "summariesGridDisplay"));
+				Assert.Contains("Total # of trades|1|1|0|", summary);
+				Assert.Contains("Total net profit|1000.00|", summary.Replace(",", string.Empty));
+			});
+		}
+	}
+}
