@@ -122,5 +122,55 @@ namespace VeltaLia.Strategy
 				Assert.Contains("Total net profit|1000.00|", summary.Replace(",", string.Empty));
 			});
 		}
+
+		private static void Range(StrategyBase strategy, int min, int max)
+		{
+			Parameter hold = strategy.Parameters.Find("Hold");
+			hold.Min = min; hold.Max = max; hold.Increment = 1;
+		}
+
+		private static UltraGrid ShowTab(StrategyAnalyzer analyzer, string tab, string grid)
+		{
+			Ui.Field<TabControl>(analyzer, "tbcSummary").SelectedTab = Ui.Field<TabPage>(analyzer, tab);
+			Application.DoEvents();
+			return Ui.Field<UltraGrid>(analyzer, grid);
+		}
+
+		[Fact]
+		public void OptimizerRunsTheParameterRangeAndListsTheRunsBestFirst()
+		{
+			Run("btnRunOptimizer", strategy => Range(strategy, 1, 4), analyzer =>
+			{
+				UltraGrid optimizer = ShowTab(analyzer, "tbpOptimzer", "grdOptimizer");
+				Assert.Equal(4, optimizer.Rows.Count);
+				Assert.Equal("Hold=4", Cell(optimizer, 0, "Parameters"));
+				Assert.Equal(4 * 500.0, (double) Cell(optimizer, 0, "Performance"), 6);
+				Assert.Equal("Hold=1", Cell(optimizer, 3, "Parameters"));
+				Assert.Equal(1 * 500.0, (double) Cell(optimizer, 3, "Total Net Profit"), 6);
+			});
+		}
+
+		/// <summary>
+		/// Windows of 10 days optimized, each then run 5 days further: on days 0 and 5 of 20.
+		/// </summary>
+		[Fact]
+		public void WalkForwardRunsEachWindowsBestParameterOnTheFollowingDays()
+		{
+			Run("btnWalkForward", strategy => { Range(strategy, 1, 4); strategy.OptimizationPeriod = 10; strategy.TestPeriod = 5; }, analyzer =>
+			{
+				Assert.Empty(Ui.Messages);
+				UltraGrid walkForward = ShowTab(analyzer, "tbpWalkForward", "grdWalkForward");
+				Assert.Equal(2, walkForward.Rows.Count);
+				for (int i = 0; i < 2; i++)
+				{
+					Assert.Equal(new DateTime(2026, 11, 2).AddDays(10 + 5 * i), Cell(walkForward, i, "From"));
+					Assert.Equal("Hold=4", Cell(walkForward, i, "Parameters"));
+					Assert.Equal(4 * 500.0, (double) Cell(walkForward, i, "Total Net Profit"), 6);
+				}
+				// the instrument's result sums the windows' runs
+				UltraGrid instruments = ShowTab(analyzer, "tbpInstruments", "grdInstruments");
+				Assert.Equal(2, Cell(instruments, 0, "Total # of Trades"));
+			});
+		}
 	}
 }
