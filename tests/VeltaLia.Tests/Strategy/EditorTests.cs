@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
-using Microsoft.Win32;
 using VeltaLia.Code;
 using VeltaLia.Tests.Gui;
 using Xunit;
@@ -44,10 +43,12 @@ namespace VeltaLia.Tests.Strategy
 				Directory.CreateDirectory(Path.GetDirectoryName(target));
 				File.Copy(file, target, true);
 			}
-			// the install folder, registered as an installation registers it (the one Install64Tests registers)
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey((IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
-				if (key.GetValue("InstallDir") == null)
-					key.SetValue("InstallDir", Path.Combine(Path.GetTempPath(), "veltalia-install64") + "/");
+			// the install folder that an installation registers (read once by Core.InstallDir; the
+			// registry of Mono is the machine's, so it is set here for this test only)
+			FieldInfo installDir = typeof(Cbi.Core).GetField("installDir", BindingFlags.NonPublic | BindingFlags.Static);
+			string installed = (string) installDir.GetValue(null);
+			if (string.IsNullOrEmpty(installed))
+				installDir.SetValue(null, TestEnvironment.UserDataDir + "install/");
 			// the start's first compile of the shipped scripts into the custom assembly
 			TestEnvironment.OnUiThread(delegate { Assert.False(Code.Compiler.Compile(false, false, null).Errors.HasErrors); });
 			string script = custom + "Strategy/T15Edited.cs";
@@ -117,6 +118,7 @@ namespace VeltaLia.Tests.Strategy
 				if (editor != null)
 					TestEnvironment.OnUiThread(delegate { editor.Modified = false; editor.Close(); });
 				File.Delete(script);
+				installDir.SetValue(null, installed);
 			}
 		}
 	}
