@@ -31,6 +31,15 @@ namespace VeltaLia
 
 			if (!File.Exists(Core.UserDataDir + "Config.xml"))
 				WriteDefaults();
+			// An installed copy finds its folder (Core.InstallDir) in the registry; one run where it
+			// was built registers the folder above its own, where the registry can be written.
+			try
+			{
+				using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey((Core.Is64Bit ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
+					if (key.GetValue("InstallDir") == null)
+						key.SetValue("InstallDir", Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')) + Path.DirectorySeparatorChar);
+			}
+			catch (UnauthorizedAccessException) {}
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
 			Directory.CreateDirectory(Core.UserDataDir + "tmp");
 
@@ -38,8 +47,23 @@ namespace VeltaLia
 			if (Db.Globals.Engine == null)
 				return;
 
+			// The custom assembly of the last compile of the user's scripts, loaded from a copy as the
+			// compiler loads it; a fresh folder compiles the shipped ones.
+			string customDir = Core.UserDataDir + "bin\\Custom\\";
+			if (File.Exists(customDir + "VeltaLia.Custom.dll"))
+			{
+				string copy = customDir + "Tmp\\" + Guid.NewGuid().ToString("N") + ".dll";
+				Directory.CreateDirectory(customDir + "Tmp");
+				File.Copy(customDir + "VeltaLia.Custom.dll", copy);
+				Cbi.Globals.Assemblies["VeltaLia.Custom"] = Assembly.LoadFrom(copy);
+			}
+			else
+				Code.Compiler.Compile(false, false, null);
+
 			Data.HotKeyMessageFilter.ApplicationStart();
 			new Code.OutputWindow();
+			// the data box every chart registers with (the Strategy Analyzer's performance chart too)
+			new Gui.Chart.ChartDataBox();
 			RestoreWorkspaces();
 			Gui.Globals.ApplicationStarted = true;
 
