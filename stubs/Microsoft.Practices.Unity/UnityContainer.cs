@@ -119,6 +119,18 @@ namespace Microsoft.Practices.Unity
         public static IUnityContainer RegisterType(this IUnityContainer container, Type from, Type to, string name, bool singleton,
             ConstructorInfo constructor, object[] constructorArguments)
         {
+            // As the old container did, the lifetime and constructor belong to the implementation
+            // under its name, so mappings of several interfaces to it share one singleton; a
+            // mapping that gives neither only adds the interface to an implementation registered before.
+            if (from != to)
+            {
+                if (singleton || constructor != null || !container.IsRegistered(to, name))
+                {
+                    RegisterType(container, to, to, name, singleton, constructor, constructorArguments);
+                }
+                container.RegisterType(from, to, name, null, new global::Unity.Injection.InjectionMember[0]);
+                return container;
+            }
             var members = new List<global::Unity.Injection.InjectionMember>();
             if (constructor != null)
             {

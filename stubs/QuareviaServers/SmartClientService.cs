@@ -1,6 +1,6 @@
 // Stand-in for the QUAREVIA smart client web service (SOAP 1.1, namespace http://quarevia.com/webservices/),
 // which can't be had. It knows the traders it is given (name, password, trader id): for a known trader and
-// password it answers the update check with the login (authentication) servers and the gateway address it
+// password it answers the update check with the login (authentication) servers and the gateway addresses it
 // is given, asks for the agreement until the trader accepts it, and serves the feature enablements it
 // holds; a wrong name or password gets error 1.
 using System;
@@ -24,21 +24,25 @@ namespace QuareviaServers
 
         private readonly Dictionary<string, Trader> _traders = new Dictionary<string, Trader>(StringComparer.OrdinalIgnoreCase);
         private readonly string _loginServer;
-        private readonly string _gatewayHost;
-        private readonly int _gatewayPort;
+        private readonly List<KeyValuePair<string, int>> _gateways = new List<KeyValuePair<string, int>>();
 
         /// <summary>Listens on http://127.0.0.1:port/SmartClientServices.asmx.</summary>
         public SmartClientService(int port, string loginServerUrl, string gatewayHost, int gatewayPort)
             : base(port, "SmartClientServices.asmx", Namespace)
         {
             _loginServer = loginServerUrl;
-            _gatewayHost = gatewayHost;
-            _gatewayPort = gatewayPort;
+            AddGateway(gatewayHost, gatewayPort);
             FeatureEnablements = new List<KeyValuePair<int, string>>();
         }
 
         /// <summary>The feature enablements served to every trader (id, name).</summary>
         public List<KeyValuePair<int, string>> FeatureEnablements { get; private set; }
+
+        /// <summary>Another gateway address, after those given before (the client fails over along them).</summary>
+        public void AddGateway(string host, int port)
+        {
+            _gateways.Add(new KeyValuePair<string, int>(host, port));
+        }
 
         public void AddTrader(string name, string password, int traderId)
         {
@@ -68,10 +72,10 @@ namespace QuareviaServers
                     {
                         new XElement(Ns + "UpdateRequired", false),
                         new XElement(Ns + "UpdateAvailable", false),
-                        gateway("GatewayServer"),
+                        gateway("GatewayServer", _gateways[0]),
                         new XElement(Ns + "AgreementRequired", !trader.Accepted),
                         new XElement(Ns + "Version", Parameter(request, "version")),
-                        new XElement(Ns + "GatewayServers", gateway("ServiceInfo")),
+                        new XElement(Ns + "GatewayServers", _gateways.Select(g => gateway("ServiceInfo", g))),
                         new XElement(Ns + "LoginServers", new XElement(Ns + "string", _loginServer)),
                         new XElement(Ns + "Location", "LOCAL"),
                         new XElement(Ns + "TraderID", trader.Id),
@@ -109,10 +113,10 @@ namespace QuareviaServers
             }
         }
 
-        private XElement gateway(string elementName)
+        private XElement gateway(string elementName, KeyValuePair<string, int> address)
         {
             return new XElement(Ns + elementName,
-                new XElement(Ns + "Address", _gatewayHost), new XElement(Ns + "Port", _gatewayPort),
+                new XElement(Ns + "Address", address.Key), new XElement(Ns + "Port", address.Value),
                 new XElement(Ns + "IsCompressed", false), new XElement(Ns + "IsEncrypted", false));
         }
 

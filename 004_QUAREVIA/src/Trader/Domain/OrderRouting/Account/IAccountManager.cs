@@ -31,6 +31,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Account
 	/// <summary>
 	/// The contract of AccountManagerImpl, as its callers use it.
 	/// </summary>
+	[ComponentName("AccountManager")]
 	public interface IAccountManager
 	{
 		IEnumerable<int> GetAuthorizedAccounts();

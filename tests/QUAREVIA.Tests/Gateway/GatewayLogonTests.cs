@@ -1,0 +1,35 @@
+using System.Linq;
+using System.Threading;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.DataAccess.SessionManager.Session;
+using QUAREVIA.Trader.Domain.OrderRouting.Account;
+using QuareviaServers;
+using Xunit;
+
+namespace QUAREVIA.Tests.Gateway
+{
+    /// <summary>Gateway logon and logoff through the configured SessionManager and GatewaySession.</summary>
+    [Collection("ComponentManager")]
+    public class GatewayLogonTests
+    {
+        [Fact]
+        public void LogonConnectsTheGatewaySessionWithTheTradersAccountsAndLogoffClosesIt()
+        {
+            using (var rig = new GatewayRig(1, new GatewayServer.Account { Id = 101, FcmId = 5, FcmName = "Broker", Name = "ACC101", Balance = 50000m }))
+            {
+                rig.LogOn();
+                Assert.Equal(7, rig.Session.TraderId);
+                Assert.Equal(1, rig.Gateway.ConnectionCount);
+                var accountManager = ComponentHome<IAccountManager>.GetComponent();
+                Assert.Equal(new[] { 101 }, GatewayRig.OnContext(() => accountManager.GetAuthorizedAccounts().ToArray()));
+
+                using (var done = new ManualResetEvent(false))
+                {
+                    rig.SessionManager.Logoff((sender, args) => done.Set());
+                    Assert.True(GatewayRig.WaitFor(() => rig.Session.State == LogicalSessionStates.Closed));
+                }
+                Assert.True(GatewayRig.WaitFor(() => rig.Gateway.ConnectionCount == 0));
+            }
+        }
+    }
+}

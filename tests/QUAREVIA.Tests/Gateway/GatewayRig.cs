@@ -1,0 +1,134 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.SessionManager;
+using QUAREVIA.Trader.DataAccess.SessionManager.Session;
+using QuareviaServers;
+using Xunit;
+
+namespace QUAREVIA.Tests.Gateway
+{
+    /// <summary>
+    /// The library as the program wires it (ComponentManager.LoadDefault and QUAREVIA.config), logged on
+    /// through the SmartClient and AuthService stand-ins to the gateway stand-in(s), which know the trader
+    /// "trader"/"secret" and the accounts given.
+    /// </summary>
+    internal sealed class GatewayRig : IDisposable
+    {
+        public readonly GatewayServer[] Gateways;
+        private readonly AuthService _authService;
+        private readonly SmartClientService _smartClient;
+
+        public GatewayRig(int gatewayCount, params GatewayServer.Account[] accounts)
+        {
+            Gateways = new GatewayServer[gatewayCount];
+            for (int i = 0; i < gatewayCount; i++)
+            {
+                Gateways[i] = new GatewayServer();
+                Gateways[i].AddTrader("trader", "secret", 7);
+                foreach (var account in accounts)
+                {
+                    Gateways[i].AddAccount("trader", account);
+                }
+            }
+            _authService = new AuthService(FreePort(), "127.0.0.1:" + FreePort(), "127.0.0.1:" + FreePort());
+            _smartClient = new SmartClientService(FreePort(), _authService.Url, "127.0.0.1", Gateways[0].Port);
+            for (int i = 1; i < gatewayCount; i++)
+            {
+                _smartClient.AddGateway("127.0.0.1", Gateways[i].Port);
+            }
+            _smartClient.AddTrader("trader", "secret", 7);
+            ComponentManager.LoadDefault();
+            SessionManager = ComponentHome<ISessionManager>.GetComponent();
+            SessionManager.SetSCWebService(new[] { _smartClient.Url }, new string[0]);
+            Session = ComponentHome<IGatewaySession>.GetComponent();
+        }
+
+        public ISessionManager SessionManager { get; private set; }
+
+        public IGatewaySession Session { get; private set; }
+
+        public GatewayServer Gateway
+        {
+            get { return Gateways[0]; }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Logs on (accepting the agreement when asked) and waits until the gateway session is connected.</summary>
+        public void LogOn()
+        {
+            if (logOn().Result.AgreementRequired)
+            {
+                using (var done = new ManualResetEvent(false))
+                {
+                    SessionManager.SetTraderAcceptance((error, exception) => done.Set());
+                    Assert.True(done.WaitOne(20000));
+                }
+                // The answer of this logon waits for every session; the gateway's is the one looked at.
+                SessionManager.Logon("trader", "secret", false, (sender, args) => { });
+            }
+            Assert.True(WaitFor(() => Session.State == LogicalSessionStates.Connected), "gateway session state " + Session.State);
+        }
+
+        private SessionManagerResponseArgs logOn()
+        {
+            SessionManagerResponseArgs answer = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                SessionManager.Logon("trader", "secret", false, (sender, args) => { answer = args; done.Set(); });
+                Assert.True(done.WaitOne(20000));
+            }
+            Assert.Null(answer.Error);
+            return answer;
+        }
+
+        /// <summary>Runs on the library's synchronization context, where its components are used.</summary>
+        public static T OnContext<T>(Func<T> function)
+        {
+            T result = default(T);
+            using (var done = new ManualResetEvent(false))
+            {
+                Synchronizer.Context.Post(state => { try { result = function(); } finally { done.Set(); } }, null);
+                Assert.True(done.WaitOne(20000));
+            }
+            return result;
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 30000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!OnContext(condition))
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                {
+                    return false;
+                }
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            ComponentManager.StopAndShutdown();
+            foreach (var gateway in Gateways)
+            {
+                gateway.Dispose();
+            }
+            _smartClient.Dispose();
+            _authService.Dispose();
+        }
+    }
+}
