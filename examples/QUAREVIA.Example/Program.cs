@@ -16,6 +16,7 @@ using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.Domain.OrderRouting.Position;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
 using QuareviaServers;
 
@@ -101,6 +102,11 @@ internal static class Program
             IOrder placed = null;
             waitFor(() => (placed = orderManager.GetOrderBiz(new OrderKey(order.ActionGuid, 101))) != null && placed.State == OrderState.Filled);
             Console.WriteLine("order: " + (placed == null ? "none" : placed.State + " " + placed.CurrentFillSize + " at " + placed.AverageFillPrice));
+
+            var positionManager = ComponentHome<IPositionManager>.GetComponent();
+            IInstrumentPosition position = null;
+            waitFor(() => (position = positionManager.GetInstrumentPosition(accountManager.GetAccount(101), "F.US.EPZ6")) != null && position.NetPosition != 0);
+            Console.WriteLine("position: " + (position == null ? "none" : position.FullSymbol + " net " + position.NetPosition + " average " + position.AveragePrice + " P/L " + position.ProfitLoss));
 
             using (var done = new ManualResetEvent(false))
             {
