@@ -80,7 +80,8 @@ namespace QuareviaServers
         private readonly Dictionary<string, Order> _orders = new Dictionary<string, Order>();
         private readonly Dictionary<string, decimal> _prices = new Dictionary<string, decimal>();
         private readonly List<Dictionary<string, string>> _fills = new List<Dictionary<string, string>>();
-        private readonly Dictionary<int, string> _orderEnablements = new Dictionary<int, string>();
+        private readonly List<Dictionary<string, string>> _orderEnablements = new List<Dictionary<string, string>>();
+        private readonly List<Dictionary<string, string>> _allowedInstruments = new List<Dictionary<string, string>>();
         private readonly List<KeyValuePair<int, int>> _disallowedInterfaces = new List<KeyValuePair<int, int>>();
         private int _lastSessionId;
         private int _lastId;
@@ -129,12 +130,21 @@ namespace QuareviaServers
             }
         }
 
-        /// <summary>The order enablements of an FCM, as "ordertype:modifiersHex.durationsHex;..." (and "algo").</summary>
-        public void SetOrderEnablements(int fcmId, string enablements)
+        /// <summary>Lets an account trade a symbol, whose prices have the given number of decimals.</summary>
+        public void AllowInstrument(int accountId, string symbol, int displayPriceScale)
         {
             lock (_sync)
             {
-                _orderEnablements[fcmId] = enablements;
+                _allowedInstruments.Add(row("acctid", text(accountId), "instrument", symbol, "displaypricescale", text(displayPriceScale)));
+            }
+        }
+
+        /// <summary>The orders the accounts of an FCM may place for a symbol, as "ordertype:modifiersHex.durationsHex;..." (and "algo").</summary>
+        public void SetOrderEnablements(int fcmId, string symbol, string enablements)
+        {
+            lock (_sync)
+            {
+                _orderEnablements.Add(row("fcmid", text(fcmId), "instrument", symbol, "enablement", enablements));
             }
         }
 
@@ -368,7 +378,7 @@ namespace QuareviaServers
                     {
                         columns = rows.SelectMany(r => r.Keys).Distinct().ToArray();
                     }
-                    var selected = rows.Where(r => accounts.Count == 0 || (r.ContainsKey("gwacctid") && accounts.Contains(r["gwacctid"])))
+                    var selected = rows.Where(r => accounts.Count == 0 || accounts.Contains(value(r, "gwacctid")) || accounts.Contains(value(r, "acctid")))
                         .Where(r => list.QLISTFLT == null || matches(r, list.QLISTFLT.QFLTEXPR));
                     response.Items = new object[] { GatewayDataList.FromRows(list.qtype, columns, selected.Select(r => columns.Select(c => value(r, c)))) };
                 }
@@ -434,8 +444,10 @@ namespace QuareviaServers
             switch (listType)
             {
                 case "orderenablements":
-                    return accounts.Select(a => a.FcmId).Distinct().Where(_orderEnablements.ContainsKey)
-                        .Select(fcm => row("fcmid", text(fcm), "instrument", string.Empty, "enablement", _orderEnablements[fcm])).ToList();
+                    var fcmIds = new HashSet<string>(accounts.Select(a => text(a.FcmId)));
+                    return _orderEnablements.Where(r => fcmIds.Contains(r["fcmid"])).ToList();
+                case "allowedinstruments":
+                    return _allowedInstruments.Where(r => accountsOf(trader).Contains(r["acctid"])).ToList();
                 case "disallowedtradintrfelem":
                     return _disallowedInterfaces.Select(d => row("fcmid", text(d.Key), "TradingInterfaceElementID", text(d.Value))).ToList();
                 case "getpreviousbalances":
@@ -447,7 +459,6 @@ namespace QuareviaServers
                     return _fills.Where(f => ids.Contains(f["gwacctid"])).ToList();
                 case "getpreviousclosepositions":
                 case "getcurrentcurrencyrates":
-                case "allowedinstruments":
                 case "getalloweddata":
                 case "traderfeatureenablements":
                 case "accountriskparameters":
