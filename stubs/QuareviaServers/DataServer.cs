@@ -1,0 +1,258 @@
+// Stand-in for the QUAREVIA data server, which can't be had: two NETS listeners on 127.0.0.1, the data line
+// (subsystem 2) and the security buffer (subsystem 1), speaking the formats of the library's own request
+// writers (ClientRequestFactory, SecBufRequestFactory) and response readers (DataServerParser, the framed
+// serialization of the security buffer). It answers the line time with its clock, takes filter list
+// subscriptions and real time filtering requests for the contracts of the instruments it is given, and
+// streams best bid/ask and trades for each subscribed contract: the last price walks by whole ticks from
+// the instrument's price, the bid and ask stand a tick either side.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using QUAREVIA.Framework.Domain.Data;
+using QUAREVIA.Market.Domain.Data.Basic;
+using QUAREVIA.Market.Domain.Data.Quote;
+
+namespace QuareviaServers
+{
+    /// <summary>An instrument the data and metadata server stand-ins serve.</summary>
+    public sealed class DataServerInstrument
+    {
+        public DataServerInstrument(string symbol, int instrumentId, int contractNumber, double tickSize, double tickValue, double price)
+        {
+            Symbol = symbol;
+            InstrumentId = instrumentId;
+            ContractNumber = contractNumber;
+            TickSize = tickSize;
+            TickValue = tickValue;
+            Price = price;
+        }
+
+        public string Symbol { get; private set; }
+        public int InstrumentId { get; private set; }
+        public int ContractNumber { get; private set; }
+        public double TickSize { get; private set; }
+        public double TickValue { get; private set; }
+
+        /// <summary>The last price; the data server moves it.</summary>
+        public double Price { get; set; }
+    }
+
+    public sealed class DataServer : IDisposable
+    {
+        // Request types of ClientDataRequestType and SecBufRequestFactory, response types of DataServerParser.
+        private const byte TIME_LINE = 1, ENABLE_DATA_FILTERING = 2, FILTER_LIST = 5;
+        private const byte LINE_TIME_RESPONSE = 1, REAL_TIME_FILTERING_RESPONSE = 5, MASTER_TABLE_DATA = 6, MASTER_TABLE_COMPLETE = 7;
+        private const uint SUBSCRIBE = 1;
+        private const int QUOTE_DATA = 1, LEGACY_PACKET = 0;
+        private const byte SERIALIZATION_VERSION = 1;
+        private static readonly DateTime ATIME_BASE_CST = new DateTime(1900, 1, 1, 6, 0, 0, DateTimeKind.Utc);
+
+        private readonly Dictionary<int, DataServerInstrument> _byContract;
+        private readonly DataServerNetsListener _data;
+        private readonly DataServerNetsListener _secBuf;
+        // By the client's security id (the token of its requests): its sessions and subscribed contracts.
+        private readonly Dictionary<uint, uint> _dataSessions = new Dictionary<uint, uint>();
+        private readonly Dictionary<uint, uint> _secBufSessions = new Dictionary<uint, uint>();
+        private readonly Dictionary<uint, HashSet<int>> _subscriptions = new Dictionary<uint, HashSet<int>>();
+        private readonly Random _random = new Random();
+        private readonly Timer _quotes;
+
+        public DataServer(IEnumerable<DataServerInstrument> instruments, int quoteIntervalMilliseconds = 200)
+        {
+            _byContract = instruments.ToDictionary(i => i.ContractNumber);
+            _data = new DataServerNetsListener("DataServer", processDataLine);
+            _secBuf = new DataServerNetsListener("SecBuf", processSecBuf);
+            _quotes = new Timer(state => publishQuotes(), null, quoteIntervalMilliseconds, quoteIntervalMilliseconds);
+        }
+
+        /// <summary>The port of the data line (DefaultPortDataServer).</summary>
+        public int Port
+        {
+            get { return _data.Port; }
+        }
+
+        /// <summary>The port of the security buffer (DefaultPortSecBuf).</summary>
+        public int SecBufPort
+        {
+            get { return _secBuf.Port; }
+        }
+
+        /// <summary>The contracts a client (by security id) is subscribed to now.</summary>
+        public int[] Subscribed(uint securityId)
+        {
+            lock (_subscriptions)
+            {
+                HashSet<int> contracts;
+                return _subscriptions.TryGetValue(securityId, out contracts) ? contracts.ToArray() : new int[0];
+            }
+        }
+
+        public void Dispose()
+        {
+            _quotes.Dispose();
+            _data.Dispose();
+            _secBuf.Dispose();
+        }
+
+        private void processDataLine(uint session, int type, byte[] request)
+        {
+            if (type != LEGACY_PACKET)
+            {
+                return;
+            }
+            var reader = new BinaryReader(new MemoryStream(request));
+            uint token = reader.ReadUInt32();
+            byte requestType = reader.ReadByte();
+            reader.ReadBytes(2); // sub type, return directly
+            lock (_subscriptions)
+            {
+                _dataSessions[token] = session;
+            }
+            switch (requestType)
+            {
+                case TIME_LINE:
+                    // ATime: minutes since 1900-01-01 in Central Standard Time.
+                    send(_data, session, token, LINE_TIME_RESPONSE, BitConverter.GetBytes((uint)(DateTime.UtcNow - ATIME_BASE_CST).TotalMinutes));
+                    break;
+                case FILTER_LIST:
+                    reader.ReadUInt32(); // length
+                    uint lists = reader.ReadUInt32();
+                    uint count = reader.ReadUInt32();
+                    for (uint i = 0; i < count; i++)
+                    {
+                        filter(token, (int)reader.ReadUInt32(), lists == SUBSCRIBE);
+                    }
+                    if (lists == SUBSCRIBE)
+                    {
+                        // No master table buffer is kept here: the data carries no contract element, and completes.
+                        var payload = new MemoryStream();
+                        write(payload, token, MASTER_TABLE_DATA, new byte[0]);
+                        write(payload, token, MASTER_TABLE_COMPLETE, new byte[0]);
+                        _data.Send(session, QUOTE_DATA, payload.ToArray());
+                    }
+                    break;
+            }
+        }
+
+        private void processSecBuf(uint session, int type, byte[] request)
+        {
+            if (type != LEGACY_PACKET)
+            {
+                return;
+            }
+            var reader = new BinaryReader(new MemoryStream(request));
+            uint token = reader.ReadUInt32();
+            byte requestType = reader.ReadByte();
+            lock (_subscriptions)
+            {
+                _secBufSessions[token] = session;
+            }
+            if (requestType == ENABLE_DATA_FILTERING && reader.ReadByte() == 1)
+            {
+                reader.ReadBytes(3); // return directly, length
+                reader.ReadByte(); // sub type again
+                uint contractNumber = reader.ReadUInt32();
+                bool switchOn = reader.ReadBoolean();
+                uint dataSession;
+                lock (_subscriptions)
+                {
+                    if (!_dataSessions.TryGetValue(token, out dataSession))
+                    {
+                        return;
+                    }
+                }
+                var body = new byte[5];
+                BitConverter.GetBytes(contractNumber).CopyTo(body, 0);
+                body[4] = (byte)(switchOn && _byContract.ContainsKey((int)contractNumber) ? 1 : 0);
+                send(_data, dataSession, token, REAL_TIME_FILTERING_RESPONSE, body);
+            }
+            // The login (type 3) gets no answer: the session is known by its token from now on.
+        }
+
+        private void filter(uint token, int contractNumber, bool subscribe)
+        {
+            lock (_subscriptions)
+            {
+                HashSet<int> contracts;
+                if (!_subscriptions.TryGetValue(token, out contracts))
+                {
+                    _subscriptions[token] = contracts = new HashSet<int>();
+                }
+                if (subscribe && _byContract.ContainsKey(contractNumber))
+                {
+                    contracts.Add(contractNumber);
+                }
+                else
+                {
+                    contracts.Remove(contractNumber);
+                }
+            }
+        }
+
+        private void publishQuotes()
+        {
+            var targets = new List<KeyValuePair<uint, int[]>>();
+            lock (_subscriptions)
+            {
+                foreach (var subscription in _subscriptions)
+                {
+                    uint session;
+                    if (subscription.Value.Count > 0 && _secBufSessions.TryGetValue(subscription.Key, out session))
+                    {
+                        targets.Add(new KeyValuePair<uint, int[]>(session, subscription.Value.ToArray()));
+                    }
+                }
+            }
+            foreach (var target in targets)
+            {
+                var packet = new MemoryStream();
+                foreach (int contractNumber in target.Value)
+                {
+                    DataServerInstrument instrument = _byContract[contractNumber];
+                    double last;
+                    lock (instrument)
+                    {
+                        last = Math.Round((instrument.Price + _random.Next(-1, 2) * instrument.TickSize) / instrument.TickSize) * instrument.TickSize;
+                        if (last > 0)
+                        {
+                            instrument.Price = last;
+                        }
+                        last = instrument.Price;
+                    }
+                    DateTime now = DateTime.UtcNow;
+                    frame(packet, new Trade(now, instrument.InstrumentId, last, (ulong)_random.Next(1, 10)));
+                    frame(packet, new BestBidAsk(now, instrument.InstrumentId,
+                        new PriceVolumePair(last - instrument.TickSize, (ulong)_random.Next(1, 50)),
+                        new PriceVolumePair(last + instrument.TickSize, (ulong)_random.Next(1, 50))));
+                }
+                _secBuf.Send(target.Key, LEGACY_PACKET, packet.ToArray());
+            }
+        }
+
+        /// <summary>A security buffer message: UInt16 length, then the serialized object.</summary>
+        private static void frame(MemoryStream packet, QUAREVIA.Framework.Domain.DataContract.ISerializable message)
+        {
+            var writer = SerializationFactory.SerializeObject(SERIALIZATION_VERSION, SerializationFactory.NewSerializationObject(message));
+            packet.Write(BitConverter.GetBytes((ushort)writer.BytesWritten), 0, 2);
+            packet.Write(writer.Bytes, 0, writer.BytesWritten);
+        }
+
+        private static void send(DataServerNetsListener listener, uint session, uint token, byte responseType, byte[] body)
+        {
+            var payload = new MemoryStream();
+            write(payload, token, responseType, body);
+            listener.Send(session, QUOTE_DATA, payload.ToArray());
+        }
+
+        /// <summary>A data line response: UInt32 token, Byte type, UInt32 body length, body.</summary>
+        private static void write(MemoryStream payload, uint token, byte responseType, byte[] body)
+        {
+            payload.Write(BitConverter.GetBytes(token), 0, 4);
+            payload.WriteByte(responseType);
+            payload.Write(BitConverter.GetBytes((uint)body.Length), 0, 4);
+            payload.Write(body, 0, body.Length);
+        }
+    }
+}
