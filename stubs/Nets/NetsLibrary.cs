@@ -139,7 +139,7 @@ namespace Nets
 
         /// <summary>
         /// Starts connecting and returns the new session's id at once; a failed connection ends
-        /// the session with ConnectFailed.
+        /// the session with ConnectFailed. The host may be "host:port", whose port then replaces the one given.
         /// </summary>
         public static uint CreateClientSession(IntPtr subsystem, string hostName, int port, uint targetSubsystemId, uint cookie, out int error)
         {
@@ -387,6 +387,13 @@ namespace Nets
                 try
                 {
                     var client = new TcpClient();
+                    // A host given as "host:port" names its own port; the port passed is the default.
+                    int colon = hostName.LastIndexOf(':');
+                    if (colon > 0)
+                    {
+                        port = int.Parse(hostName.Substring(colon + 1));
+                        hostName = hostName.Substring(0, colon);
+                    }
                     client.Connect(hostName, port);
                     client.NoDelay = true;
                     _roundTripMs = (int)(DateTime.UtcNow - start).TotalMilliseconds;

@@ -1,5 +1,5 @@
-// Stand-in for the QUAREVIA data server, which can't be had: two NETS listeners on 127.0.0.1, the data line
-// (subsystem 2) and the security buffer (subsystem 1), speaking the formats of the library's own request
+// Stand-in for the QUAREVIA data server, which can't be had: a NETS listener on 127.0.0.1 taking both sessions
+// a client opens to the address it is balanced to, the data line and the security buffer, speaking the formats of the library's own request
 // writers (ClientRequestFactory, SecBufRequestFactory) and response readers (DataServerParser, the framed
 // serialization of the security buffer). It answers the line time with its clock, takes filter list
 // subscriptions and real time filtering requests for the contracts of the instruments it is given, and
@@ -50,8 +50,7 @@ namespace QuareviaServers
         private static readonly DateTime ATIME_BASE_CST = new DateTime(1900, 1, 1, 6, 0, 0, DateTimeKind.Utc);
 
         private readonly Dictionary<int, DataServerInstrument> _byContract;
-        private readonly DataServerNetsListener _data;
-        private readonly DataServerNetsListener _secBuf;
+        private readonly DataServerNetsListener _listener;
         // By the client's security id (the token of its requests): its sessions and subscribed contracts.
         private readonly Dictionary<uint, uint> _dataSessions = new Dictionary<uint, uint>();
         private readonly Dictionary<uint, uint> _secBufSessions = new Dictionary<uint, uint>();
@@ -62,21 +61,14 @@ namespace QuareviaServers
         public DataServer(IEnumerable<DataServerInstrument> instruments, int quoteIntervalMilliseconds = 200)
         {
             _byContract = instruments.ToDictionary(i => i.ContractNumber);
-            _data = new DataServerNetsListener("DataServer", processDataLine);
-            _secBuf = new DataServerNetsListener("SecBuf", processSecBuf);
+            _listener = new DataServerNetsListener("DataServer", process);
             _quotes = new Timer(state => publishQuotes(), null, quoteIntervalMilliseconds, quoteIntervalMilliseconds);
         }
 
-        /// <summary>The port of the data line (DefaultPortDataServer).</summary>
+        /// <summary>The port both sessions connect to.</summary>
         public int Port
         {
-            get { return _data.Port; }
-        }
-
-        /// <summary>The port of the security buffer (DefaultPortSecBuf).</summary>
-        public int SecBufPort
-        {
-            get { return _secBuf.Port; }
+            get { return _listener.Port; }
         }
 
         /// <summary>The contracts a client (by security id) is subscribed to now.</summary>
@@ -92,11 +84,14 @@ namespace QuareviaServers
         public void Dispose()
         {
             _quotes.Dispose();
-            _data.Dispose();
-            _secBuf.Dispose();
+            _listener.Dispose();
         }
 
-        private void processDataLine(uint session, int type, byte[] request)
+        /// <summary>
+        /// The line time and filter list requests come on the data line, the real time filtering,
+        /// book and login requests on the security buffer; each names the client by its token.
+        /// </summary>
+        private void process(uint session, int type, byte[] request)
         {
             if (type != LEGACY_PACKET)
             {
@@ -105,16 +100,28 @@ namespace QuareviaServers
             var reader = new BinaryReader(new MemoryStream(request));
             uint token = reader.ReadUInt32();
             byte requestType = reader.ReadByte();
-            reader.ReadBytes(2); // sub type, return directly
             lock (_subscriptions)
             {
-                _dataSessions[token] = session;
+                (requestType == TIME_LINE || requestType == FILTER_LIST ? _dataSessions : _secBufSessions)[token] = session;
             }
+            if (requestType == TIME_LINE || requestType == FILTER_LIST)
+            {
+                processDataLine(session, token, requestType, reader);
+            }
+            else
+            {
+                processSecBuf(token, requestType, reader);
+            }
+        }
+
+        private void processDataLine(uint session, uint token, byte requestType, BinaryReader reader)
+        {
+            reader.ReadBytes(2); // sub type, return directly
             switch (requestType)
             {
                 case TIME_LINE:
                     // ATime: minutes since 1900-01-01 in Central Standard Time.
-                    send(_data, session, token, LINE_TIME_RESPONSE, BitConverter.GetBytes((uint)(DateTime.UtcNow - ATIME_BASE_CST).TotalMinutes));
+                    send(session, token, LINE_TIME_RESPONSE, BitConverter.GetBytes((uint)(DateTime.UtcNow - ATIME_BASE_CST).TotalMinutes));
                     break;
                 case FILTER_LIST:
                     reader.ReadUInt32(); // length
@@ -130,25 +137,14 @@ namespace QuareviaServers
                         var payload = new MemoryStream();
                         write(payload, token, MASTER_TABLE_DATA, new byte[0]);
                         write(payload, token, MASTER_TABLE_COMPLETE, new byte[0]);
-                        _data.Send(session, QUOTE_DATA, payload.ToArray());
+                        _listener.Send(session, QUOTE_DATA, payload.ToArray());
                     }
                     break;
             }
         }
 
-        private void processSecBuf(uint session, int type, byte[] request)
+        private void processSecBuf(uint token, byte requestType, BinaryReader reader)
         {
-            if (type != LEGACY_PACKET)
-            {
-                return;
-            }
-            var reader = new BinaryReader(new MemoryStream(request));
-            uint token = reader.ReadUInt32();
-            byte requestType = reader.ReadByte();
-            lock (_subscriptions)
-            {
-                _secBufSessions[token] = session;
-            }
             if (requestType == ENABLE_DATA_FILTERING && reader.ReadByte() == 1)
             {
                 reader.ReadBytes(3); // return directly, length
@@ -166,7 +162,7 @@ namespace QuareviaServers
                 var body = new byte[5];
                 BitConverter.GetBytes(contractNumber).CopyTo(body, 0);
                 body[4] = (byte)(switchOn && _byContract.ContainsKey((int)contractNumber) ? 1 : 0);
-                send(_data, dataSession, token, REAL_TIME_FILTERING_RESPONSE, body);
+                send(dataSession, token, REAL_TIME_FILTERING_RESPONSE, body);
             }
             // The login (type 3) gets no answer: the session is known by its token from now on.
         }
@@ -227,7 +223,7 @@ namespace QuareviaServers
                         new PriceVolumePair(last - instrument.TickSize, (ulong)_random.Next(1, 50)),
                         new PriceVolumePair(last + instrument.TickSize, (ulong)_random.Next(1, 50))));
                 }
-                _secBuf.Send(target.Key, LEGACY_PACKET, packet.ToArray());
+                _listener.Send(target.Key, LEGACY_PACKET, packet.ToArray());
             }
         }
 
@@ -239,11 +235,11 @@ namespace QuareviaServers
             packet.Write(writer.Bytes, 0, writer.BytesWritten);
         }
 
-        private static void send(DataServerNetsListener listener, uint session, uint token, byte responseType, byte[] body)
+        private void send(uint session, uint token, byte responseType, byte[] body)
         {
             var payload = new MemoryStream();
             write(payload, token, responseType, body);
-            listener.Send(session, QUOTE_DATA, payload.ToArray());
+            _listener.Send(session, QUOTE_DATA, payload.ToArray());
         }
 
         /// <summary>A data line response: UInt32 token, Byte type, UInt32 body length, body.</summary>

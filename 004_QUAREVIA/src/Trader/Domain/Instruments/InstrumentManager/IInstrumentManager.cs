@@ -15,6 +15,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
 	/// <summary>
 	/// The contract of InstrumentManagerImpl, as its callers use it.
 	/// </summary>
+	[QUAREVIA.Trader.Core.ComponentFramework.ComponentName("InstrumentManager")]
 	public interface IInstrumentManager
 	{
 		IEnumerable<IInstrument> GetAllInstruments();

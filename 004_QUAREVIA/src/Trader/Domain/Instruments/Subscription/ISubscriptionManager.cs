@@ -28,6 +28,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 	/// <summary>
 	/// The contract of ClientSubscriptionManagerImpl, as its callers use it.
 	/// </summary>
+	[QUAREVIA.Trader.Core.ComponentFramework.ComponentName("SubscriptionManager")]
 	public interface ISubscriptionManager
 	{
 		void ProcessSubscriptionRequest(IInstrument instrument, QUAREVIA.Trader.Domain.Instruments.Data.Communication.InstrumentSubscriptionLevel subscriptionLevel);

@@ -14,6 +14,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.TimeManager
 	/// <summary>
 	/// The contract of TimeManagerImpl, as its callers use it.
 	/// </summary>
+	[QUAREVIA.Trader.Core.ComponentFramework.ComponentName("TimeManager")]
 	public interface ITimeManager
 	{
 		event Action<DateTime> UtcServerTimeChanged;

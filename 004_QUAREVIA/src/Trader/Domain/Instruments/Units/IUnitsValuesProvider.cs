@@ -13,6 +13,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
 	/// <summary>
 	/// The contract of UnitsValuesProviderImpl, as its callers use it.
 	/// </summary>
+	[QUAREVIA.Trader.Core.ComponentFramework.ComponentName("UnitsValuesProvider")]
 	public interface IUnitsValuesProvider
 	{
 		event Action UnitsLoaded;

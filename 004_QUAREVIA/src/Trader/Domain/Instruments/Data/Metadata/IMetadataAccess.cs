@@ -14,6 +14,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data.Metadata
 	/// <summary>
 	/// The contract of ClientMetadataAccessImpl, as its callers use it.
 	/// </summary>
+	[QUAREVIA.Trader.Core.ComponentFramework.ComponentName("MetadataAccess")]
 	public interface IMetadataAccess
 	{
 		InstrumentMetadata GetInstrumentMetadataByInstrumentId(int instrumentId);
