@@ -95,23 +95,9 @@ namespace Microsoft.Practices.Unity
             return (T)container.Resolve(typeof(T), name);
         }
 
-        /// <summary>
-        /// The named registrations of T, and those of other types whose mapped type is a T (the
-        /// runnable components are registered under their own interfaces), each resolved once.
-        /// </summary>
         public static IEnumerable<T> ResolveAll<T>(this IUnityContainer container)
         {
-            var result = global::Unity.UnityContainerExtensions.ResolveAll<T>(container).ToList();
-            foreach (var registration in container.Registrations.Where(r => r.Name != null && r.RegisteredType != typeof(T)
-                && typeof(T).IsAssignableFrom(r.MappedToType)).ToList())
-            {
-                var instance = (T)container.Resolve(registration.RegisteredType, registration.Name);
-                if (!result.Any(r => ReferenceEquals(r, instance)))
-                {
-                    result.Add(instance);
-                }
-            }
-            return result;
+            return global::Unity.UnityContainerExtensions.ResolveAll<T>(container);
         }
 
         public static bool IsRegistered<T>(this IUnityContainer container, string name)
