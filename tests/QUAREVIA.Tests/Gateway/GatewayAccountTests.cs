@@ -22,14 +22,14 @@ namespace QUAREVIA.Tests.Gateway
                 var accountManager = ComponentHome<IAccountManager>.GetComponent();
                 Assert.Equal(new[] { 101 }, GatewayRig.OnContext(() => accountManager.GetAuthorizedAccounts().ToArray()));
                 IAccountSummary summary = null;
-                Assert.True(GatewayRig.WaitFor(() => (summary = accountManager.GetAccount(101).GetAccountSummaryBizCollection().FirstOrDefault()) != null && summary.Data.Balance != null));
+                Assert.True(GatewayRig.WaitFor(() => (summary = accountManager.GetAccount(101).GetAccountSummaryBizCollection().FirstOrDefault()) != null && summary.Data.Balance != null), "summary");
                 Assert.Equal(50000m, summary.Data.Balance);
                 Assert.Equal("USD", summary.CurrencySymbol);
 
                 rig.Gateway.SetAuthorization(102, true);
-                Assert.True(GatewayRig.WaitFor(() => accountManager.GetAuthorizedAccounts().OrderBy(a => a).SequenceEqual(new[] { 101, 102 })));
+                Assert.True(GatewayRig.WaitFor(() => accountManager.GetAuthorizedAccounts().OrderBy(a => a).SequenceEqual(new[] { 101, 102 })), "102 authorized");
                 rig.Gateway.SetAuthorization(101, false);
-                Assert.True(GatewayRig.WaitFor(() => accountManager.GetAuthorizedAccounts().SequenceEqual(new[] { 102 })));
+                Assert.True(GatewayRig.WaitFor(() => accountManager.GetAuthorizedAccounts().SequenceEqual(new[] { 102 })), "101 revoked");
                 Assert.False(GatewayRig.OnContext(() => accountManager.GetAccount(101).IsAuthorized));
             }
         }
