@@ -2,14 +2,16 @@
 // which it starts itself on 127.0.0.1:
 //   dotnet build examples/QUAREVIA.Example && mono examples/QUAREVIA.Example/bin/Debug/net48/QUAREVIA.Example.exe
 // It bootstraps ComponentManager from QUAREVIA.config, logs on once with a wrong password and prints the
-// refusal, logs on with the right one up to the trader agreement, accepts it, logs on to the gateway,
-// places a market order and prints its fill and the position it makes, logs off and stops.
+// refusal, logs on with the right one up to the trader agreement, accepts it, logs on to the gateway and
+// the data servers, buys 2 EP at market and prints the fill and the position, sells 1 at a higher price and
+// prints the position and its realized P/L, logs off and stops.
 using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.DataAccess.SessionManager;
@@ -59,16 +61,33 @@ internal static class Program
         return onContext(condition);
     }
 
+    /// <summary>Places a market order for EP on account 101 through the OrderManager and prints its fill.</summary>
+    private static void marketOrder(OrderSide side, int size)
+    {
+        var orderManager = ComponentHome<IOrderManager>.GetComponent();
+        var order = new PlaceOrderMessage(101, "EP", size, side, false, false, new PlaceOrderMetrics(), DateTime.UtcNow);
+        order.NewMarketOrder(OrderDuration.Day, DateTime.MinValue);
+        onContext(() => { orderManager.SendOrderAction(order); return 0; });
+        IOrder placed = null;
+        waitFor(() => (placed = orderManager.GetOrderBiz(new OrderKey(order.ActionGuid, 101))) != null && placed.State == OrderState.Filled);
+        Console.WriteLine("order: " + side + " " + size + " EP at market: " + (placed == null ? "none" : placed.State + " " + placed.CurrentFillSize + " at " + ScaledPrice.GetDecimalPriceSafe(placed.AverageFillPrice)));
+    }
+
     private static void Main()
     {
+        var instruments = new[] { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4500.25) };
+        using (var dataServer = new DataServer(instruments))
+        using (var metadataServer = new MetadataServer(instruments))
         using (var gateway = new GatewayServer())
-        using (var authService = new AuthService(freePort(), "127.0.0.1:" + freePort(), "127.0.0.1:" + freePort()))
+        using (var authService = new AuthService(freePort(), "127.0.0.1:" + dataServer.Port, "127.0.0.1:" + metadataServer.Port))
         using (var smartClient = new SmartClientService(freePort(), authService.Url, "127.0.0.1", gateway.Port))
         {
             smartClient.AddTrader("trader", "secret", 7);
             gateway.AddTrader("trader", "secret", 7);
             gateway.AddAccount("trader", new GatewayServer.Account { Id = 101, FcmId = 5, FcmName = "Broker", Name = "ACC101", Balance = 50000m });
-            gateway.SetPrice("F.US.EPZ6", 4500.25m);
+            gateway.AllowInstrument(101, "F.US.EP", 2);
+            gateway.SetOrderEnablements(5, "F.US.EP", "1:0.3;2:0.3");
+            gateway.SetPrice("EP", 4500.25m);
             ComponentManager.LoadDefault();
             Console.WriteLine("bootstrap: started " + ComponentManager.IsStarted);
             ISessionManager sessionManager = ComponentHome<ISessionManager>.GetComponent();
@@ -95,32 +114,30 @@ internal static class Program
             var accountManager = ComponentHome<IAccountManager>.GetComponent();
             Console.WriteLine("accounts: " + string.Join(", ", onContext(() => accountManager.GetAuthorizedAccounts().ToArray())));
 
-            var orderManager = ComponentHome<IOrderManager>.GetComponent();
-            var order = new PlaceOrderMessage(101, "F.US.EPZ6", 2, OrderSide.Buy, false, false, new PlaceOrderMetrics(), DateTime.UtcNow);
-            order.NewMarketOrder(OrderDuration.Day, DateTime.MinValue);
-            onContext(() => { orderManager.SendOrderAction(order); return 0; });
-            IOrder placed = null;
-            waitFor(() => (placed = orderManager.GetOrderBiz(new OrderKey(order.ActionGuid, 101))) != null && placed.State == OrderState.Filled);
-            Console.WriteLine("order: " + (placed == null ? "none" : placed.State + " " + placed.CurrentFillSize + " at " + placed.AverageFillPrice));
-
             var positionManager = ComponentHome<IPositionManager>.GetComponent();
             IInstrumentPosition position = null;
-            waitFor(() => (position = positionManager.GetInstrumentPosition(accountManager.GetAccount(101), "F.US.EPZ6")) != null && position.NetPosition != 0);
-            Console.WriteLine("position: " + (position == null ? "none" : position.FullSymbol + " net " + position.NetPosition + " average " + position.AveragePrice + " P/L " + position.ProfitLoss));
+            marketOrder(OrderSide.Buy, 2);
+            waitFor(() => (position = positionManager.GetInstrumentPosition(accountManager.GetAccount(101), "EP")) != null && position.NetPosition == 2);
+            Console.WriteLine("position: EP net " + position.NetPosition + " average " + onContext(() => position.AveragePrice));
+            gateway.SetPrice("EP", 4510.50m);
+            marketOrder(OrderSide.Sell, 1);
+            waitFor(() => position.NetPosition == 1 && position.ProfitLoss != null);
+            Console.WriteLine("position: EP net " + position.NetPosition + " average " + onContext(() => position.AveragePrice) + " P/L " + onContext(() => position.ProfitLoss));
 
             using (var done = new ManualResetEvent(false))
             {
                 sessionManager.Logoff((sender, args) => done.Set());
                 Console.WriteLine("logoff: " + (waitFor(() => session.State == LogicalSessionStates.Closed) ? "closed" : session.State.ToString()));
             }
-            using (var stopped = new ManualResetEvent(false))
-            {
-                ComponentManager.Stopped += () => stopped.Set();
-                ComponentManager.Stop();
-                stopped.WaitOne(5000);
-            }
-            ComponentManager.Shutdown();
-            Console.WriteLine("stop: started " + ComponentManager.IsStarted);
         }
+        // The stand-ins have stopped; the library stops after them.
+        using (var stopped = new ManualResetEvent(false))
+        {
+            ComponentManager.Stopped += () => stopped.Set();
+            ComponentManager.Stop();
+            stopped.WaitOne(5000);
+        }
+        ComponentManager.Shutdown();
+        Console.WriteLine("stop: started " + ComponentManager.IsStarted);
     }
 }

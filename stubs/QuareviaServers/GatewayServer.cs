@@ -448,6 +448,10 @@ namespace QuareviaServers
                     return _orderEnablements.Where(r => fcmIds.Contains(r["fcmid"])).ToList();
                 case "allowedinstruments":
                     return _allowedInstruments.Where(r => accountsOf(trader).Contains(r["acctid"])).ToList();
+                case "getalloweddata":
+                    // The trader sees the quotes of what its accounts may trade.
+                    return _allowedInstruments.Where(r => accountsOf(trader).Contains(r["acctid"])).GroupBy(r => r["instrument"])
+                        .Select(g => row("instrument", g.Key, "displaypricescale", g.First()["displaypricescale"])).ToList();
                 case "disallowedtradintrfelem":
                     return _disallowedInterfaces.Select(d => row("fcmid", text(d.Key), "TradingInterfaceElementID", text(d.Value))).ToList();
                 case "getpreviousbalances":
@@ -459,7 +463,6 @@ namespace QuareviaServers
                     return _fills.Where(f => ids.Contains(f["gwacctid"])).ToList();
                 case "getpreviousclosepositions":
                 case "getcurrentcurrencyrates":
-                case "getalloweddata":
                 case "traderfeatureenablements":
                 case "accountriskparameters":
                 case "nativestrategylegs":

@@ -15,11 +15,15 @@ namespace QUAREVIA.Tests.Gateway
     /// <summary>
     /// The library as the program wires it (ComponentManager.LoadDefault and QUAREVIA.config), logged on
     /// through the SmartClient and AuthService stand-ins to the gateway stand-in(s), which know the trader
-    /// "trader"/"secret" and the accounts given.
+    /// "trader"/"secret" and the accounts given, and to the data and metadata server stand-ins, which know
+    /// the instrument EP (tick 0.25 worth 12.5).
     /// </summary>
     internal sealed class GatewayRig : IDisposable
     {
         public readonly GatewayServer[] Gateways;
+        public static readonly DataServerInstrument[] Instruments = { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4000) };
+        private readonly DataServer _dataServer = new DataServer(Instruments);
+        private readonly MetadataServer _metadataServer = new MetadataServer(Instruments);
         private readonly AuthService _authService;
         private readonly SmartClientService _smartClient;
 
@@ -35,7 +39,7 @@ namespace QUAREVIA.Tests.Gateway
                     Gateways[i].AddAccount("trader", account);
                 }
             }
-            _authService = new AuthService(FreePort(), "127.0.0.1:" + FreePort(), "127.0.0.1:" + FreePort());
+            _authService = new AuthService(FreePort(), "127.0.0.1:" + _dataServer.Port, "127.0.0.1:" + _metadataServer.Port);
             _smartClient = new SmartClientService(FreePort(), _authService.Url, "127.0.0.1", Gateways[0].Port);
             for (int i = 1; i < gatewayCount; i++)
             {
@@ -129,6 +133,8 @@ namespace QUAREVIA.Tests.Gateway
             }
             _smartClient.Dispose();
             _authService.Dispose();
+            _metadataServer.Dispose();
+            _dataServer.Dispose();
         }
     }
 }

@@ -21,6 +21,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
 	/// <summary>
 	/// Margin data of the authorized accounts.
 	/// </summary>
+	[ComponentName("MarginProvider")]
 	public interface IMarginProvider
 	{
 		IMarginInfo GetMarginInfoByAccountId(int accountId);
