@@ -26,6 +26,8 @@ namespace QuareviaServers
         /// <summary>NETS message type of the gateway XML (PayloadDataType.Gateway).</summary>
         private const int GATEWAY_PAYLOAD = 4;
         private const uint GATEWAY_SUBSYSTEM = 4;
+        /// <summary>The disconnect code of a connection that timed out (NetsDisconnectCode.TimedOut).</summary>
+        private const uint DISCONNECT_TIMED_OUT = 1;
 
         private static readonly XmlSerializer _serializer = new XmlSerializer(typeof(GatewayXmlRoot));
         private static readonly XmlSerializerNamespaces _noNamespaces = new XmlSerializerNamespaces(new[] { new XmlQualifiedName(string.Empty, string.Empty) });
@@ -77,6 +79,7 @@ namespace QuareviaServers
         private readonly Dictionary<string, Trader> _traders = new Dictionary<string, Trader>(StringComparer.OrdinalIgnoreCase);
         /// <summary>The logged on connections: NETS session id to gateway session id and trader.</summary>
         private readonly Dictionary<uint, KeyValuePair<int, Trader>> _sessions = new Dictionary<uint, KeyValuePair<int, Trader>>();
+        private readonly HashSet<uint> _connections = new HashSet<uint>();
         private readonly Dictionary<string, Order> _orders = new Dictionary<string, Order>();
         private readonly Dictionary<string, decimal> _prices = new Dictionary<string, decimal>();
         private readonly List<Dictionary<string, string>> _fills = new List<Dictionary<string, string>>();
@@ -208,11 +211,20 @@ namespace QuareviaServers
 
         private bool onMessage(uint sessionId, int msgType, byte[] data)
         {
+            if (msgType == SystemMessages.SessionAccepted)
+            {
+                lock (_sync)
+                {
+                    _connections.Add(BitConverter.ToUInt32(data, 0));
+                }
+                return true;
+            }
             if (msgType == SystemMessages.Error)
             {
                 lock (_sync)
                 {
                     _sessions.Remove(sessionId);
+                    _connections.Remove(sessionId);
                 }
                 return true;
             }
@@ -262,12 +274,20 @@ namespace QuareviaServers
             }
         }
 
-        /// <summary>Drops every connection, as a gateway going down does; the server no longer accepts new ones.</summary>
+        /// <summary>
+        /// Goes down: every connection ends as a lost one (timed out, not a normal disconnect), so
+        /// the clients fail over; the server no longer accepts new ones.
+        /// </summary>
         public void Dispose()
         {
             _stopped = true;
             lock (_sync)
             {
+                foreach (uint connection in _connections)
+                {
+                    NetsLibrary.CloseSession(_subsystem, connection, DISCONNECT_TIMED_OUT);
+                }
+                _connections.Clear();
                 _sessions.Clear();
             }
             NetsLibrary.StopSubsystem(_subsystem);

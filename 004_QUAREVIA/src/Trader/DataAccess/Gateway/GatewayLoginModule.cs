@@ -13,7 +13,8 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
     /// <summary>
     /// Logs the gateway session on: sends LOGON (asking for a one-time password first when the
     /// session manager needs one), collects the accounts of the LOGONACK chunks, hands them to the
-    /// session's listeners and completes the logon once they report the accounts ready.
+    /// session's listeners and completes the logon once they report the accounts ready (at once on a
+    /// relogin after failover).
     /// </summary>
     internal sealed class GatewayLoginModule : BaseLoginModule
     {
@@ -121,6 +122,10 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
 
             PendingCalls.Remove(_logonTimeoutPendingCallGuid);
             _session.OnAccountsListReceived(_accounts.ToArray());
+            // A relogin after failover is complete once the accounts are handed on: their
+            // listeners reconcile them with the session already up.
+            if (IsLoggedIn)
+                NotifyLogonCompleted();
         }
 
         private void processLogonTimeout()

@@ -221,23 +221,24 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
                 return;
             }
 
+            if (switchNext && _failoverStrategy.RequiresConfiguration)
+            {
+                onFailover(ConnectionStatus.RequiresReconfiguration);
+                return;
+            }
+            // The drop is reported before the next connection starts, whose Connected may follow
+            // at once.
+            if (raiseDisconnected)
+            {
+                onFailover(ConnectionStatus.Disconnected);
+            }
             if (switchNext)
             {
-                if (_failoverStrategy.RequiresConfiguration)
-                {
-                    onFailover(ConnectionStatus.RequiresReconfiguration);
-                    return;
-                }
-
                 getNextChannel(nextAddressIndex);
             }
             // Tracking restarts after every reconnect attempt so the strategy can time out the new
             // attempt too.
             _failoverStrategy.StartChannelTracking();
-            if (raiseDisconnected)
-            {
-                onFailover(ConnectionStatus.Disconnected);
-            }
         }
 
         private void checkStrategyIsNotNull()
