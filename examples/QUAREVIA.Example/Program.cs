@@ -3,8 +3,9 @@
 //   dotnet build examples/QUAREVIA.Example && mono examples/QUAREVIA.Example/bin/Debug/net48/QUAREVIA.Example.exe
 // It bootstraps ComponentManager from QUAREVIA.config, logs on once with a wrong password and prints the
 // refusal, logs on with the right one up to the trader agreement, accepts it, logs on to the gateway and
-// the data servers, buys 2 EP at market and prints the fill and the position, sells 1 at a higher price and
-// prints the position and its realized P/L, logs off and stops.
+// the data servers, prints the account summary, places a limit order, modifies and cancels it, buys 2 EP
+// at market and prints the fill and the position, sells 1 at a higher price and prints the position and
+// its realized P/L, logs off and stops.
 using System;
 using System.Linq;
 using System.Net;
@@ -17,6 +18,7 @@ using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
+using QUAREVIA.Trader.Domain.OrderRouting.AccountSummary;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using QUAREVIA.Trader.Domain.OrderRouting.Position;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
@@ -76,7 +78,8 @@ internal static class Program
     private static void Main()
     {
         var instruments = new[] { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4500.25) };
-        using (var dataServer = new DataServer(instruments))
+        // The data server resolves and serves EP's metadata; it publishes no quotes here.
+        using (var dataServer = new DataServer(instruments, Timeout.Infinite))
         using (var metadataServer = new MetadataServer(instruments))
         using (var gateway = new GatewayServer())
         using (var authService = new AuthService(freePort(), "127.0.0.1:" + dataServer.Port, "127.0.0.1:" + metadataServer.Port))
@@ -113,6 +116,27 @@ internal static class Program
             Console.WriteLine("gateway logon: " + (waitFor(() => session.State == LogicalSessionStates.Connected) ? "connected" : "not connected: " + session.State));
             var accountManager = ComponentHome<IAccountManager>.GetComponent();
             Console.WriteLine("accounts: " + string.Join(", ", onContext(() => accountManager.GetAuthorizedAccounts().ToArray())));
+
+            IAccountSummary summary = null;
+            waitFor(() => (summary = accountManager.GetAccount(101).GetAccountSummaryBizCollection().FirstOrDefault()) != null && summary.Data.Balance != null);
+            Console.WriteLine("account summary: " + summary.CurrencySymbol + " balance " + onContext(() => summary.Data.Balance));
+
+            var orderManager = ComponentHome<IOrderManager>.GetComponent();
+            var limit = new PlaceOrderMessage(101, "EP", 1, OrderSide.Buy, false, false, new PlaceOrderMetrics(), DateTime.UtcNow);
+            limit.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(4490m), OrderDuration.Day);
+            onContext(() => { orderManager.SendOrderAction(limit); return 0; });
+            IOrder working = null;
+            waitFor(() => (working = orderManager.GetOrderBiz(new OrderKey(limit.ActionGuid, 101))) != null && working.State == OrderState.InOrderBook);
+            Console.WriteLine("limit order: " + working.State + " at " + ScaledPrice.GetDecimalPriceSafe(working.LimitPrice));
+            var modify = onContext(() => new ModifyOrderMessage(working.GetMostRecentIdFromGateway(), working.GuidFromClient, 101, DateTime.UtcNow));
+            modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(4495m));
+            onContext(() => { orderManager.SendOrderAction(modify); return 0; });
+            waitFor(() => ScaledPrice.GetDecimalPriceSafe(working.LimitPrice) == 4495m && working.State == OrderState.InOrderBook);
+            Console.WriteLine("limit order modified: " + working.State + " at " + ScaledPrice.GetDecimalPriceSafe(working.LimitPrice));
+            var cancel = onContext(() => new CancelOrderMessage(working.GetMostRecentIdFromGateway(), working.GuidFromClient, 101, DateTime.UtcNow));
+            onContext(() => { orderManager.SendOrderAction(cancel); return 0; });
+            waitFor(() => working.State == OrderState.Cancelled);
+            Console.WriteLine("limit order cancelled: " + working.State);
 
             var positionManager = ComponentHome<IPositionManager>.GetComponent();
             IInstrumentPosition position = null;

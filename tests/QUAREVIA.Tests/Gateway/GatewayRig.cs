@@ -22,7 +22,8 @@ namespace QUAREVIA.Tests.Gateway
     {
         public readonly GatewayServer[] Gateways;
         public static readonly DataServerInstrument[] Instruments = { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4000) };
-        private readonly DataServer _dataServer = new DataServer(Instruments);
+        // Quotes are no part of the gateway's jobs: the data server publishes none.
+        private readonly DataServer _dataServer = new DataServer(Instruments, System.Threading.Timeout.Infinite);
         private readonly MetadataServer _metadataServer = new MetadataServer(Instruments);
         private readonly AuthService _authService;
         private readonly SmartClientService _smartClient;
