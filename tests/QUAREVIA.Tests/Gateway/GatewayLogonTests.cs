@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QuareviaServers;
@@ -29,6 +30,19 @@ namespace QUAREVIA.Tests.Gateway
                     Assert.True(GatewayRig.WaitFor(() => rig.Session.State == LogicalSessionStates.Closed));
                 }
                 Assert.True(GatewayRig.WaitFor(() => rig.Gateway.ConnectionCount == 0));
+            }
+        }
+
+        [Fact]
+        public void AGatewayRefusingThePasswordFailsTheLogon()
+        {
+            using (var rig = new GatewayRig(1, new GatewayServer.Account { Id = 101, FcmId = 5, FcmName = "Broker", Name = "ACC101" }))
+            {
+                rig.Gateway.AddTrader("trader", "changed", 7);
+                SessionManagerResponseArgs answer = rig.LogOnAnswer();
+                Assert.IsType<GatewayLogonAckException>(answer.Error);
+                Assert.NotEqual(LogicalSessionStates.Connected, rig.Session.State);
+                Assert.Equal(0, rig.Gateway.ConnectionCount);
             }
         }
     }

@@ -74,17 +74,24 @@ namespace QUAREVIA.Tests.Gateway
         /// <summary>Logs on (accepting the agreement when asked) and waits until the gateway session is connected.</summary>
         public void LogOn()
         {
-            if (logOn().Result.AgreementRequired)
-            {
-                using (var done = new ManualResetEvent(false))
-                {
-                    SessionManager.SetTraderAcceptance((error, exception) => done.Set());
-                    Assert.True(done.WaitOne(20000));
-                }
-                // The answer of this logon waits for every session; the gateway's is the one looked at.
-                SessionManager.Logon("trader", "secret", false, (sender, args) => { });
-            }
+            Assert.Null(LogOnAnswer().Error);
             Assert.True(WaitFor(() => Session.State == LogicalSessionStates.Connected), "gateway session state " + Session.State);
+        }
+
+        /// <summary>Logs on, accepting the agreement when asked, and returns the answer once every session is connected or one failed.</summary>
+        public SessionManagerResponseArgs LogOnAnswer()
+        {
+            SessionManagerResponseArgs answer = logOn();
+            if (answer.Error != null || !answer.Result.AgreementRequired)
+            {
+                return answer;
+            }
+            using (var done = new ManualResetEvent(false))
+            {
+                SessionManager.SetTraderAcceptance((error, exception) => done.Set());
+                Assert.True(done.WaitOne(20000));
+            }
+            return logOn();
         }
 
         private SessionManagerResponseArgs logOn()
@@ -93,9 +100,8 @@ namespace QUAREVIA.Tests.Gateway
             using (var done = new ManualResetEvent(false))
             {
                 SessionManager.Logon("trader", "secret", false, (sender, args) => { answer = args; done.Set(); });
-                Assert.True(done.WaitOne(20000));
+                Assert.True(done.WaitOne(60000));
             }
-            Assert.Null(answer.Error);
             return answer;
         }
 
