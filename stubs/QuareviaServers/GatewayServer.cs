@@ -5,7 +5,9 @@
 // trading interfaces, balances, current day fills...) with the columns asked for and the filter applied;
 // places, modifies and cancels orders, fills them against the prices it publishes, and reports each step
 // as an ORDEREVENT with its transactions and trades; tells the accounts of position and balance changes
-// and of (de)authorization through ENVCHANGE; and logs off.
+// and of (de)authorization through ENVCHANGE; and logs off. The XML is read and written with the client
+// library's own schema classes (GatewayXmlSchema.cs). Going down, it ends its connections as lost ones,
+// so its clients fail over to the next gateway address.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
