@@ -55,6 +55,9 @@ namespace QuareviaServers
         {
             using (HttpListenerResponse response = context.Response)
             {
+                // Each call gets its own connection: a client's pooled one could otherwise outlive
+                // this service and reach a later one on the same port.
+                response.KeepAlive = false;
                 if (context.Request.HttpMethod != "POST")
                 {
                     // ?WSDL: the service description (the operations this stand-in answers); otherwise

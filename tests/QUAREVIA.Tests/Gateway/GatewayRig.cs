@@ -74,24 +74,30 @@ namespace QUAREVIA.Tests.Gateway
         /// <summary>Logs on (accepting the agreement when asked) and waits until the gateway session is connected.</summary>
         public void LogOn()
         {
-            Assert.Null(LogOnAnswer().Error);
-            Assert.True(WaitFor(() => Session.State == LogicalSessionStates.Connected), "gateway session state " + Session.State);
+            acceptAgreement();
+            // The answer of this logon waits for every session; the gateway's is the one looked at.
+            SessionManagerResponseArgs answer = null;
+            SessionManager.Logon("trader", "secret", false, (sender, args) => answer = args);
+            Assert.True(WaitFor(() => Session.State == LogicalSessionStates.Connected || (answer != null && answer.Error != null)),
+                "gateway session state " + Session.State);
+            Assert.True(Session.State == LogicalSessionStates.Connected, "logon failed: " + (answer == null ? null : answer.Error));
         }
 
-        /// <summary>Logs on, accepting the agreement when asked, and returns the answer once every session is connected or one failed.</summary>
+        /// <summary>Logs on, accepting the agreement when asked, and returns the answer: a failure, or success once every session is connected.</summary>
         public SessionManagerResponseArgs LogOnAnswer()
         {
-            SessionManagerResponseArgs answer = logOn();
-            if (answer.Error != null || !answer.Result.AgreementRequired)
-            {
-                return answer;
-            }
+            acceptAgreement();
+            return logOn();
+        }
+
+        private void acceptAgreement()
+        {
+            Assert.True(logOn().Result.AgreementRequired);
             using (var done = new ManualResetEvent(false))
             {
                 SessionManager.SetTraderAcceptance((error, exception) => done.Set());
                 Assert.True(done.WaitOne(20000));
             }
-            return logOn();
         }
 
         private SessionManagerResponseArgs logOn()

@@ -308,7 +308,12 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
             // connected only raise ConnectionQualityEstimated.
             if(connectionQualityEstimatedEventArgs.Connected && _connectionState != ConnectionStatus.Connected)
             {
-                _failoverStrategy.StopChannelTracking();                
+                // Under the lock SetFailoverStrategy takes, so a strategy being replaced at this
+                // moment is not used after its disposal.
+                lock (SyncRoot)
+                {
+                    _failoverStrategy.StopChannelTracking();
+                }
                 onFailover(ConnectionStatus.Connected);
             }  
         }
