@@ -348,12 +348,11 @@ namespace VeltaLia.Data
 
 							if (mp.marketDepth != null)
 							{
-								// remove old rows
-								lock(mp.marketDepth.Ask)
+								// remove old rows (unlocked: each removal is applied on the UI thread,
+								// which locks the rows, while this timer thread waits for it)
 									while(mp.marketDepth.Ask.Count != 0)
 										connection.ProcessEventArgs(new MarketDepthEventArgs(mp.marketDepth, ErrorCode.NoError, string.Empty, 0, string.Empty, Operation.Remove, MarketDataType.Ask, 0, 0, connection.Now));
 			
-								lock(mp.marketDepth.Bid)
 									while(mp.marketDepth.Bid.Count != 0)
 										connection.ProcessEventArgs(new MarketDepthEventArgs(mp.marketDepth, ErrorCode.NoError, string.Empty, 0, string.Empty, Operation.Remove, MarketDataType.Bid, 0, 0, connection.Now));
 			
