@@ -11,42 +11,76 @@ namespace VeltaLia.Tests.Gui
 {
 	public class SuperDomTests
 	{
+		private static object[] Rows(SuperDom form)
+		{
+			object rows = Ui.Field<object>(Ui.Field<PriceLadder>(form, "priceLadder1"), "priceLadderRows1");
+			return Ui.Field<Array>(rows, "displayRows").Cast<object>().ToArray();
+		}
+
+		private static object Row(SuperDom form, double price)
+		{
+			return Rows(form).First(r => Math.Abs(Ui.Field<double>(r, "price") - price) < 1e-6);
+		}
+
+		/// <summary>A left click in the buy column of a row, or on its buy cancel label ("lblCancel_Click").</summary>
+		private static void Click(object row, string handler)
+		{
+			MethodInfo method = row.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
+			object sender = handler == "lblCancel_Click" ? Ui.Field<Label>(row, "lblBuyCancel") : null;
+			method.Invoke(row, new object[] { sender, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+		}
+
+		private static SuperDom Open(Account account, string instrumentName, double priceLevel)
+		{
+			Instrument instrument = Instrument.GetObject(instrumentName);
+			instrument.MasterInstrument.PriceLevel = priceLevel;
+			SuperDom form = new SuperDom();
+			form.Show();
+			Ui.Field<ComboBox>(Ui.Field<VeltaLia.Gui.EntryParameters>(form, "entryParameters"), "cboAccount").SelectedItem = account;
+			form.Instrument = instrument;
+			return form;
+		}
+
 		/// <summary>
-		/// The SuperDOM's ladder shows the simulated feed's bid and ask sizes, and a click in the
-		/// buy column of its lowest row, below the market, places a Sim101 buy limit order there.
+		/// The SuperDOM's ladder shows the simulated feed's depth of a stock (the ladder takes depth
+		/// for stocks only: the inside and four levels on each side); a click in the buy column of a row below the market places a Sim101 buy
+		/// limit order there, a click on it then on a lower row moves it there, and the row's
+		/// cancel label cancels it.
 		/// </summary>
 		[Fact]
-		public void LadderShowsDepthAndAClickPlacesALimitOrder()
+		public void LadderShowsDepthAndClicksPlaceMoveAndCancelALimitOrder()
 		{
 			Ui.Run(() =>
 			{
 				Connection connection = Ui.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
-				Instrument instrument = Instrument.GetObject("ES 03-27");
-				instrument.MasterInstrument.PriceLevel = 5000;
-				SuperDom form = new SuperDom();
-				form.Show();
+				SuperDom form = Open(account, "MSFT", 480);
 				try
 				{
-					Ui.Field<ComboBox>(Ui.Field<VeltaLia.Gui.EntryParameters>(form, "entryParameters"), "cboAccount").SelectedItem = account;
-					form.Instrument = instrument;
-					object rows = Ui.Field<object>(Ui.Field<PriceLadder>(form, "priceLadder1"), "priceLadderRows1");
-					object[] ladder = Ui.Field<Array>(rows, "displayRows").Cast<object>().ToArray();
-					Assert.True(Ui.Until(() => ladder.Count(r => Ui.Field<long>(r, "bidVolume") > 0) >= 1 && ladder.Count(r => Ui.Field<long>(r, "askVolume") > 0) >= 1, 8000), "depth");
+					Assert.True(Ui.Until(() => Rows(form).Count(r => Ui.Field<long>(r, "bidVolume") > 0) >= 5 && Rows(form).Count(r => Ui.Field<long>(r, "askVolume") > 0) >= 5, 8000),
+						"depth " + (Ui.Field<VeltaLia.Data.MarketDepth>(Ui.Field<PriceLadder>(form, "priceLadder1"), "marketDepth") == null ? "none " : Ui.Field<VeltaLia.Data.MarketDepth>(Ui.Field<PriceLadder>(form, "priceLadder1"), "marketDepth").Ask.Count + " ") + Rows(form).Count(r => Ui.Field<long>(r, "bidVolume") > 0) + "/" + Rows(form).Count(r => Ui.Field<long>(r, "askVolume") > 0));
 					Ui.Capture("superdom");
 
-					object row = ladder.OrderBy(r => Ui.Field<double>(r, "price")).First();
-					double price = Ui.Field<double>(row, "price");
+					double[] prices = Rows(form).Select(r => Ui.Field<double>(r, "price")).OrderBy(p => p).ToArray();
+					double price = prices[1], lower = prices[0];
 					int orders = account.Orders.Count;
-					row.GetType().GetMethod("lblBuy_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(row, new object[] { null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+					Click(Row(form, price), "lblBuy_MouseDown");
 					Assert.True(Ui.Until(() => account.Orders.Count > orders), "order: " + string.Join(" / ", Ui.Messages));
 					Order order = account.Orders[account.Orders.Count - 1];
 					Assert.True(Ui.Until(() => order.OrderState == OrderState.Working), "working " + order.OrderState);
 					Assert.Equal(OrderType.Limit, order.OrderType);
 					Assert.Equal(OrderAction.Buy, order.OrderAction);
-					Assert.Equal(price, order.LimitPrice);
-					order.Cancel();
-					Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled), "cancel");
+					Assert.Equal(price, order.LimitPrice, 6);
+
+					Assert.True(Ui.Until(() => Ui.Field<OrderCollection>(Row(form, price), "orderCollection").Contains(order)), "order on its row");
+					Click(Row(form, price), "lblBuy_MouseDown");
+					Click(Row(form, lower), "lblBuy_MouseDown");
+					Assert.True(Ui.Until(() => Math.Abs(order.LimitPrice - lower) < 1e-6 && order.OrderState == OrderState.Working), "moved " + order.LimitPrice + " " + order.OrderState);
+					Assert.Equal(orders + 1, account.Orders.Count);
+
+					Assert.True(Ui.Until(() => Ui.Field<OrderCollection>(Row(form, lower), "orderCollection").Contains(order)), "order on its new row");
+					Click(Row(form, lower), "lblCancel_Click");
+					Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled), "cancel " + order.OrderState);
 				}
 				finally { form.Close(); }
 			});
