@@ -2056,11 +2056,13 @@ namespace VeltaLia.MarketAnalyzer
 					// On stop, the status handler is removed first so a status event cannot rewire
 					// handlers while they are being released.
 					Globals.Connections.ConnectionStatus -= new ConnectionStatusEventHandler(Process);
-						
-					lock (Globals.Connections)
-						foreach (Connection connection in Globals.Connections)
-							ManageHandlers(connection, Running);
 				}
+
+				// On start the connections already connected are wired too, not only those that
+				// connect later.
+				lock (Globals.Connections)
+					foreach (Connection connection in Globals.Connections)
+						ManageHandlers(connection, Running);
 			}
 		}
 
