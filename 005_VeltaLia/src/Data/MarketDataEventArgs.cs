@@ -71,6 +71,17 @@ namespace VeltaLia.Data
 
 			if (marketData.marketDataItemEventHandler != null)
 				marketData.marketDataItemEventHandler(marketData, this);
+
+			// The bar updates that the series queued on this thread while handling the tick
+			// (Bars.Add) are raised once every handler has seen it.
+			System.Collections.ArrayList postponed;
+			lock (Bars.postponedBarUpdateEvents)
+			{
+				postponed = new System.Collections.ArrayList(Bars.postponedBarUpdateEvents);
+				Bars.postponedBarUpdateEvents.Clear();
+			}
+			foreach (BarUpdateEventArgs args in postponed)
+				Bars.ProcessEventArgs(args);
 		}
 
 		public override string ToString()

@@ -1,0 +1,125 @@
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Infragistics.Win.UltraWinGrid;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.MarketAnalyzer;
+using VeltaLia.MarketAnalyzer.UI;
+using Xunit;
+using FilterCondition = VeltaLia.MarketAnalyzer.FilterCondition;
+
+namespace VeltaLia.Tests.Gui
+{
+	public class MarketAnalyzerTests
+	{
+		/// <summary>An indicator of the user's: its input (the bars' close) plus one.</summary>
+		private const string MidScript = @"
+using System.Drawing;
+using VeltaLia.Gui.Chart;
+namespace VeltaLia.Indicator
+{
+	public class T16CloseUp : Indicator
+	{
+		protected override void Initialize() { Add(new Plot(Color.Orange, ""CloseUp"")); }
+		protected override void OnBarUpdate() { Values[0].Set(Input[0] + 1); }
+	}
+}";
+
+		/// <summary>
+		/// The shipped scripts, the Market Analyzer's columns and the indicator above, compiled
+		/// into the custom assembly by the program's compiler.
+		/// </summary>
+		private static Assembly CompileCustom()
+		{
+			string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
+			string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/");
+			foreach (string folder in Code.Compiler.SubFolders)
+			{
+				string shipped = folder == "MarketAnalyzer" ? root + "src/MarketAnalyzer/Custom" : root + "Custom/" + folder;
+				Directory.CreateDirectory(custom + folder);
+				if (Directory.Exists(shipped))
+					foreach (string file in Directory.GetFiles(shipped, "*.cs"))
+						File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
+			}
+			File.WriteAllText(custom + "Indicator/T16CloseUp.cs", MidScript);
+			CompilerResults results = Code.Compiler.Compile(false, false, null);
+			foreach (CompilerError error in results.Errors)
+				Assert.True(error.IsWarning, error.ToString());
+			return Cbi.Globals.Assemblies["VeltaLia.Custom"];
+		}
+
+		private static object Call(object target, string method, params object[] args)
+		{
+			return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+		}
+
+		/// <summary>
+		/// The Market Analyzer lists two simulated instruments with their last price and an
+		/// indicator column; an alert condition on the last price fires for each, and a filter
+		/// condition hides the row whose last price is below it.
+		/// </summary>
+		[Fact]
+		public void ListsPricesAndIndicatorFiresAlertsAndFiltersRows()
+		{
+			Ui.Run(() =>
+			{
+				Ui.ConnectSimulator();
+				Assembly customs = CompileCustom();
+				Instrument es = Instrument.GetObject("ES 03-27"), msft = Instrument.GetObject("MSFT");
+				es.MasterInstrument.PriceLevel = 5000;
+				msft.MasterInstrument.PriceLevel = 480;
+
+				global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					ColumnBase name = (ColumnBase) customs.CreateInstance("VeltaLia.MarketAnalyzer.Instrument");
+					ColumnBase last = (ColumnBase) customs.CreateInstance("VeltaLia.MarketAnalyzer.LastPrice");
+					last.AlertConditions.Add(new AlertCondition { Condition = Condition.Greater, Value = 100, Message = "T16 last above 100" });
+					last.FilterConditions.Add(new FilterCondition { Condition = Condition.Less, Value = 1000 });
+					IndicatorColumn mid = new IndicatorColumn();
+					mid.IndicatorType = "T16CloseUp";
+					mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+					mid.CalculateOnBarClose = false;
+					control.ColumnBaseCollection.Add(name);
+					control.ColumnBaseCollection.Add(last);
+					control.ColumnBaseCollection.Add(mid);
+					Call(control, "Apply");
+					form.Show();
+
+					string[] alerts = new string[0];
+					AlertEventHandler onAlert = (sender, e) => alerts = alerts.Concat(new[] { e.Instrument.FullName + ": " + e.Message }).ToArray();
+					Globals.Alerts.Alert += onAlert;
+					try
+					{
+						control.AlertsEnabled = true;
+						Call(control, "AddInstrumentNow", es);
+						Call(control, "AddInstrumentNow", msft);
+
+						MarketAnalyzerRowDictionary rows = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows");
+						Func<Instrument, int, object> cell = (instrument, column) => Ui.Field<UltraGridRow>(rows[instrument], "row").Cells[column].Value;
+						Assert.True(Ui.Until(() => cell(es, 1) is double && cell(msft, 1) is double && cell(es, 2) is double && (double) cell(es, 2) != double.MinValue && (double) cell(es, 2) != double.MaxValue, 15000),
+							"values " + cell(es, 1) + " " + cell(msft, 1) + " " + cell(es, 2));
+						Assert.Equal("ES 03-27", cell(es, 0));
+						Assert.InRange((double) cell(es, 1), 4900, 5100);
+						Assert.InRange((double) cell(msft, 1), 470, 490);
+						Assert.InRange((double) cell(es, 2), 4900, 5100);
+						Ui.Capture("marketanalyzer");
+
+						Assert.Contains("ES 03-27: T16 last above 100", alerts);
+						Assert.Contains("MSFT: T16 last above 100", alerts);
+
+						control.RowFilterEnabled = true;
+						Assert.True(Ui.Until(() => Ui.Field<UltraGridRow>(rows[msft], "row").Hidden, 5000), "filtered");
+						Assert.False(Ui.Field<UltraGridRow>(rows[es], "row").Hidden);
+					}
+					finally { Globals.Alerts.Alert -= onAlert; }
+				}
+				finally { form.Close(); }
+			});
+		}
+	}
+}
