@@ -29,7 +29,7 @@ app.MapPost("/{**path}", async (HttpContext context) =>
 	if (string.IsNullOrEmpty(form["title"]) || string.IsNullOrEmpty(form["link"]))
 		return Results.BadRequest("title and link are required");
 
-	var guid = "item-" + Interlocked.Increment(ref nextId);
+	var guid = "item-" + port + "-" + Interlocked.Increment(ref nextId);
 	var pubDate = string.IsNullOrEmpty(form["pubDate"]) ? DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture) : form["pubDate"].ToString();
 	var item = new XElement("item",
 		new XElement("title", form["title"].ToString()),
