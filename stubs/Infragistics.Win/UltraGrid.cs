@@ -425,7 +425,8 @@ namespace Infragistics.Win.UltraWinGrid
 				if (base.RowCount != displayRows.Count)
 				{
 					if (displayRows.Count == 0) base.Rows.Clear();
-					else base.RowCount = displayRows.Count;
+					// the view holds rows only once it has columns (a grid whose columns come later)
+					else if (base.ColumnCount > 0) base.RowCount = displayRows.Count;
 				}
 				if (activeRow != null && (activeRow.Owner == null || !displayRows.Contains(activeRow))) { activeRow = null; activeCell = null; }
 				ArrayList gone = new ArrayList();

@@ -87,6 +87,7 @@ namespace VeltaLia.Indicator
 					control.ColumnBaseCollection.Add(name);
 					control.ColumnBaseCollection.Add(last);
 					control.ColumnBaseCollection.Add(mid);
+					// the columns are in place before the window loads, as a template gives them
 					Call(control, "Apply");
 					form.Show();
 
