@@ -31,7 +31,7 @@ namespace VeltaLia.Tests.Gui
 				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
 				timer.Tick += delegate { CloseMessageBoxes(); };
 				timer.Start();
-				try { action(); }
+				try { action(); DisconnectAll(); }
 				catch (Exception ex) { error = ex; }
 				timer.Dispose();
 			}), new object[0]);
@@ -77,23 +77,33 @@ namespace VeltaLia.Tests.Gui
 
 		/// <summary>
 		/// Connects the simulated data feed afresh (as the Control Center's File/Connect does), so
-		/// that screens opened before see its accounts arrive; returns once Sim101 is there.
+		/// that screens opened before see its accounts arrive; returns once Sim101 is there. The
+		/// connections earlier tests left connected are disconnected first: screens take the first
+		/// connection that offers an instrument.
 		/// </summary>
 		public static Connection ConnectSimulator()
 		{
-			Connection old = Globals.Connections.GetConnectionByName("Simulated Data Feed");
-			if (old != null)
-			{
-				old.Disconnect();
-				if (!Until(() => old.Status == ConnectionStatus.Disconnected))
-					throw new TimeoutException("disconnect: " + old.Status);
-			}
+			DisconnectAll();
 			SimulatorOptions options = new SimulatorOptions();
 			options.Name = "Simulated Data Feed";
 			Connection connection = Connection.Connect(options);
 			if (!Until(() => connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null))
 				throw new TimeoutException("connect");
 			return connection;
+		}
+
+		/// <summary>Disconnects every connection that is not disconnected, and waits for it.</summary>
+		private static void DisconnectAll()
+		{
+			List<Connection> connected = new List<Connection>();
+			lock (Globals.Connections)
+				foreach (Connection connection in Globals.Connections)
+					if (connection.Status != ConnectionStatus.Disconnected)
+						connected.Add(connection);
+			foreach (Connection connection in connected)
+				connection.Disconnect();
+			if (!Until(() => connected.TrueForAll(c => c.Status == ConnectionStatus.Disconnected)))
+				throw new TimeoutException("disconnect");
 		}
 
 		/// <summary>
