@@ -157,6 +157,11 @@ namespace VeltaLia.Strategy
 		/// </summary>
 		internal OrderProxy PlaceOrder(int barsInProgress, bool liveUntilCancelled, OrderAction action, OrderType orderType, int quantity, double limitPrice, double stopPrice, string signalName, string fromEntrySignal, string oco, bool submitIfTouched)
 		{
+			// A walk-forward test run starts with its window, trading only from the end of the
+			// window's optimization span (firstWalkForwardDate) on.
+			if (historical && backTestMode == BackTestMode.WalkForward && GetTraceTime(barsInProgress) < firstWalkForwardDate)
+				return null;
+
 			Instrument	instrument	= Instruments[barsInProgress];
 			Order		order;
 			if (historical || Account == null || Account.Connection == null)

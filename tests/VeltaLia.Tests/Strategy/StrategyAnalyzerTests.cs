@@ -18,21 +18,22 @@ namespace VeltaLia.Tests.Strategy
 	public class StrategyAnalyzerTests
 	{
 		/// <summary>
-		/// Buys on the first bar and sells after Hold bars, Hold being its one parameter.
+		/// Buys Size contracts on every even bar and sells them on the next, Size being its one
+		/// parameter: each trade wins 500 a contract.
 		/// </summary>
-		private const string HoldScript = @"
+		private const string SizeScript = @"
 namespace VeltaLia.Strategy
 {
-	public class T15Hold : Strategy
+	public class T15Size : Strategy
 	{
-		private int hold = 2;
+		private int size = 1;
 		[System.ComponentModel.Category(""Parameters"")]
-		public int Hold { get { return hold; } set { hold = value; } }
+		public int Size { get { return size; } set { size = value; } }
 		protected override void OnBarUpdate()
 		{
-			if (CurrentBar == 0)
-				EnterLong(1, ""L"");
-			else if (CurrentBar == Hold)
+			if (CurrentBar % 2 == 0)
+				EnterLong(Size, ""L"");
+			else
 				ExitLong(""L"");
 		}
 	}
@@ -42,13 +43,13 @@ namespace VeltaLia.Strategy
 
 		/// <summary>
 		/// Opens the analyzer (after the program's start has made the chart data box), chooses
-		/// T15Hold and ES 06-27 on daily bars after clicking the toolbar button, lets the test set
+		/// T15Size and ES 06-27 on daily bars after clicking the toolbar button, lets the test set
 		/// the strategy's properties as the property grid does, and clicks the run button.
 		/// </summary>
 		private static void Run(string toolbarButton, Action<StrategyBase> properties, Action<StrategyAnalyzer> check)
 		{
 			Instrument instrument = StrategyTests.ImportDailyBars(Days);
-			StrategyTests.Compile("T15Hold", HoldScript);
+			StrategyTests.Compile("T15Size", SizeScript);
 			Ui.Run(() =>
 			{
 				if (typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
@@ -63,9 +64,9 @@ namespace VeltaLia.Strategy
 					Ui.Field<ToolStripButton>(analyzer, toolbarButton).PerformClick();
 					Application.DoEvents();
 					object newStrategy = Ui.Field<object>(analyzer, "newStrategy");
-					Ui.Field<ComboBox>(newStrategy, "cboStrategies").SelectedItem = "T15Hold";
+					Ui.Field<ComboBox>(newStrategy, "cboStrategies").SelectedItem = "T15Size";
 					StrategyBase strategy = (StrategyBase) newStrategy.GetType().GetProperty("Strategy").GetValue(newStrategy, null);
-					Assert.Equal("T15Hold", strategy.GetType().Name);
+					Assert.Equal("T15Size", strategy.GetType().Name);
 					StrategyTests.SetUp(strategy, instrument, Days);
 					strategy.InstrumentOrInstrumentList = instrument.FullName;
 					strategy.OptimizationType = (OptimizationType) Activator.CreateInstance(Cbi.Globals.Assemblies.GetType("VeltaLia.Strategy.MaxNetProfit"));
@@ -112,21 +113,21 @@ namespace VeltaLia.Strategy
 			{
 				UltraGrid instruments = Ui.Field<UltraGrid>(analyzer, "grdInstruments");
 				Assert.Equal(1, instruments.Rows.Count);
-				// bought on the first bar's close, filled at the second's open, sold two opens later
-				Assert.Equal(1, Cell(instruments, 0, "Total # of Trades"));
-				Assert.Equal(2 * 500.0, (double) Cell(instruments, 0, "Total Net Profit"), 6);
+				// entries on bars 0, 2 ... 18 fill at the next open and exit one open later
+				Assert.Equal(9, Cell(instruments, 0, "Total # of Trades"));
+				Assert.Equal(9 * 500.0, (double) Cell(instruments, 0, "Total Net Profit"), 6);
 
 				object viewer = Ui.Field<object>(analyzer, "performanceViewerControl");
 				string summary = Rows(Ui.Field<Control>(viewer, "summariesGridDisplay"));
-				Assert.Contains("Total # of trades|1|1|0|", summary);
-				Assert.Contains("Total net profit|1000.00|", summary.Replace(",", string.Empty));
+				Assert.Contains("Total # of trades|9|9|0|", summary);
+				Assert.Contains("Total net profit|4500.00|", summary.Replace(",", string.Empty));
 			});
 		}
 
 		private static void Range(StrategyBase strategy, int min, int max)
 		{
-			Parameter hold = strategy.Parameters.Find("Hold");
-			hold.Min = min; hold.Max = max; hold.Increment = 1;
+			Parameter size = strategy.Parameters.Find("Size");
+			size.Min = min; size.Max = max; size.Increment = 1;
 		}
 
 		private static UltraGrid ShowTab(StrategyAnalyzer analyzer, string tab, string grid)
@@ -139,24 +140,25 @@ namespace VeltaLia.Strategy
 		[Fact]
 		public void OptimizerRunsTheParameterRangeAndListsTheRunsBestFirst()
 		{
-			Run("btnRunOptimizer", strategy => Range(strategy, 1, 4), analyzer =>
+			Run("btnRunOptimizer", strategy => Range(strategy, 1, 3), analyzer =>
 			{
 				UltraGrid optimizer = ShowTab(analyzer, "tbpOptimzer", "grdOptimizer");
-				Assert.Equal(4, optimizer.Rows.Count);
-				Assert.Equal("Hold=4", Cell(optimizer, 0, "Parameters"));
-				Assert.Equal(4 * 500.0, (double) Cell(optimizer, 0, "Performance"), 6);
-				Assert.Equal("Hold=1", Cell(optimizer, 3, "Parameters"));
-				Assert.Equal(1 * 500.0, (double) Cell(optimizer, 3, "Total Net Profit"), 6);
+				Assert.Equal(3, optimizer.Rows.Count);
+				Assert.Equal("Size=3", Cell(optimizer, 0, "Parameters"));
+				Assert.Equal(9 * 3 * 500.0, (double) Cell(optimizer, 0, "Performance"), 6);
+				Assert.Equal("Size=1", Cell(optimizer, 2, "Parameters"));
+				Assert.Equal(9 * 500.0, (double) Cell(optimizer, 2, "Total Net Profit"), 6);
 			});
 		}
 
 		/// <summary>
-		/// Windows of 10 days optimized, each then run 5 days further: on days 0 and 5 of 20.
+		/// Windows of 10 days optimized on days 0 and 5 of 20, each window's best run then trading
+		/// the 5 days that follow it.
 		/// </summary>
 		[Fact]
-		public void WalkForwardRunsEachWindowsBestParameterOnTheFollowingDays()
+		public void WalkForwardTradesEachWindowsBestParameterOnTheFollowingDaysOnly()
 		{
-			Run("btnWalkForward", strategy => { Range(strategy, 1, 4); strategy.OptimizationPeriod = 10; strategy.TestPeriod = 5; }, analyzer =>
+			Run("btnWalkForward", strategy => { Range(strategy, 1, 3); strategy.OptimizationPeriod = 10; strategy.TestPeriod = 5; }, analyzer =>
 			{
 				Assert.Empty(Ui.Messages);
 				UltraGrid walkForward = ShowTab(analyzer, "tbpWalkForward", "grdWalkForward");
@@ -164,12 +166,14 @@ namespace VeltaLia.Strategy
 				for (int i = 0; i < 2; i++)
 				{
 					Assert.Equal(new DateTime(2026, 11, 2).AddDays(10 + 5 * i), Cell(walkForward, i, "From"));
-					Assert.Equal("Hold=4", Cell(walkForward, i, "Parameters"));
-					Assert.Equal(4 * 500.0, (double) Cell(walkForward, i, "Total Net Profit"), 6);
+					Assert.Equal("Size=3", Cell(walkForward, i, "Parameters"));
+					// entries on days 10 and 12 of the window, none before
+					Assert.Equal(2, Cell(walkForward, i, "Total # of Trades"));
+					Assert.Equal(2 * 3 * 500.0, (double) Cell(walkForward, i, "Total Net Profit"), 6);
 				}
 				// the instrument's result sums the windows' runs
 				UltraGrid instruments = ShowTab(analyzer, "tbpInstruments", "grdInstruments");
-				Assert.Equal(2, Cell(instruments, 0, "Total # of Trades"));
+				Assert.Equal(4, Cell(instruments, 0, "Total # of Trades"));
 			});
 		}
 	}
