@@ -45,8 +45,9 @@ namespace Infragistics.Win.UltraWinDataSource
 
 		internal void Notify(DataSourceChange change, UltraDataRow row, int column, bool raiseEvents)
 		{
-			if (Changed != null) Changed(change, row, column);
+			// RowAdded first: the owner's handlers see the row before the grids show (and activate) it
 			if (raiseEvents && change == DataSourceChange.RowAdded && RowAdded != null) RowAdded(this, new RowAddedEventArgs(row));
+			if (Changed != null) Changed(change, row, column);
 		}
 
 		void ISupportInitialize.BeginInit() { }

@@ -148,6 +148,15 @@ namespace VeltaLia.Strategy
 				Assert.Equal(9 * 3 * 500.0, (double) Cell(optimizer, 0, "Performance"), 6);
 				Assert.Equal("Size=1", Cell(optimizer, 2, "Parameters"));
 				Assert.Equal(9 * 500.0, (double) Cell(optimizer, 2, "Total Net Profit"), 6);
+
+				// the grid's "Performance Viewer..." opens the active (best) run in its own window
+				Assert.Equal("Performance Viewer...", optimizer.ContextMenuStrip.Items[0].Text);
+				optimizer.ContextMenuStrip.Items[0].PerformClick();
+				Form form = System.Linq.Enumerable.Last(System.Linq.Enumerable.Where(System.Linq.Enumerable.Cast<Form>(Application.OpenForms), f => f.GetType().Name == "PerformanceForm"));
+				Application.DoEvents();
+				string summary = Rows(Ui.Field<Control>(Ui.Field<object>(form, "performanceViewerControl"), "summariesGridDisplay"));
+				form.Close();
+				Assert.Contains("Total net profit|13500.00|", summary.Replace(",", string.Empty));
 			});
 		}
 
