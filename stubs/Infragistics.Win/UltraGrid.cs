@@ -364,9 +364,6 @@ namespace Infragistics.Win.UltraWinGrid
 						UltraGridRow added = FindRow(row);
 						if (added != null) InitializeRow(this, new InitializeRowEventArgs(added));
 					}
-					// with none active, the grid activates its first row as rows arrive
-					if (change == DataSourceChange.RowAdded && activeRow == null && displayRows.Count > 0)
-						ActiveRow = (UltraGridRow) displayRows[0];
 					break;
 			}
 		}

@@ -45,9 +45,8 @@ namespace Infragistics.Win.UltraWinDataSource
 
 		internal void Notify(DataSourceChange change, UltraDataRow row, int column, bool raiseEvents)
 		{
-			// RowAdded first: the owner's handlers see the row before the grids show (and activate) it
-			if (raiseEvents && change == DataSourceChange.RowAdded && RowAdded != null) RowAdded(this, new RowAddedEventArgs(row));
 			if (Changed != null) Changed(change, row, column);
+			if (raiseEvents && change == DataSourceChange.RowAdded && RowAdded != null) RowAdded(this, new RowAddedEventArgs(row));
 		}
 
 		void ISupportInitialize.BeginInit() { }

@@ -149,7 +149,8 @@ namespace VeltaLia.Strategy
 				Assert.Equal("Size=1", Cell(optimizer, 2, "Parameters"));
 				Assert.Equal(9 * 500.0, (double) Cell(optimizer, 2, "Total Net Profit"), 6);
 
-				// the grid's "Performance Viewer..." opens the active (best) run in its own window
+				// the best run's row selected, the grid's "Performance Viewer..." opens it in its own window
+				optimizer.Rows[0].Activated = true;
 				Assert.Equal("Performance Viewer...", optimizer.ContextMenuStrip.Items[0].Text);
 				optimizer.ContextMenuStrip.Items[0].PerformClick();
 				Form form = System.Linq.Enumerable.Last(System.Linq.Enumerable.Where(System.Linq.Enumerable.Cast<Form>(Application.OpenForms), f => f.GetType().Name == "PerformanceForm"));
