@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
@@ -153,7 +154,7 @@ namespace VeltaLia.Strategy
 				optimizer.Rows[0].Activated = true;
 				Assert.Equal("Performance Viewer...", optimizer.ContextMenuStrip.Items[0].Text);
 				optimizer.ContextMenuStrip.Items[0].PerformClick();
-				Form form = System.Linq.Enumerable.Last(System.Linq.Enumerable.Where(System.Linq.Enumerable.Cast<Form>(Application.OpenForms), f => f.GetType().Name == "PerformanceForm"));
+				Form form = Application.OpenForms.Cast<Form>().Last(f => f.GetType().Name == "PerformanceForm");
 				Application.DoEvents();
 				string summary = Rows(Ui.Field<Control>(Ui.Field<object>(form, "performanceViewerControl"), "summariesGridDisplay"));
 				form.Close();
