@@ -2,17 +2,21 @@
 // a client opens to the address it is balanced to, the data line and the security buffer, speaking the formats of the library's own request
 // writers (ClientRequestFactory, SecBufRequestFactory) and response readers (DataServerParser, the framed
 // serialization of the security buffer). It answers the line time with its clock, takes filter list
-// subscriptions and real time filtering requests for the contracts of the instruments it is given, and
+// subscriptions (answered with the master table record of each contract: its last bid, ask and trade and
+// three sessions at its price) and real time filtering requests for the contracts of the instruments it is given, and
 // streams best bid/ask and trades for each subscribed contract: the last price walks by whole ticks from
 // the instrument's price, the bid and ask stand a tick either side.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Market.Domain.Data.Basic;
 using QUAREVIA.Market.Domain.Data.Quote;
+using QUAREVIA.Trader.DataAccess.DataServer.MasterTable.Data.Session;
+using QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable;
 
 namespace QuareviaServers
 {
@@ -127,15 +131,16 @@ namespace QuareviaServers
                     reader.ReadUInt32(); // length
                     uint lists = reader.ReadUInt32();
                     uint count = reader.ReadUInt32();
+                    var contracts = new List<int>();
                     for (uint i = 0; i < count; i++)
                     {
-                        filter(token, (int)reader.ReadUInt32(), lists == SUBSCRIBE);
+                        contracts.Add((int)reader.ReadUInt32());
+                        filter(token, contracts[contracts.Count - 1], lists == SUBSCRIBE);
                     }
                     if (lists == SUBSCRIBE)
                     {
-                        // No master table buffer is kept here: the data carries no contract element, and completes.
                         var payload = new MemoryStream();
-                        write(payload, token, MASTER_TABLE_DATA, new byte[0]);
+                        write(payload, token, MASTER_TABLE_DATA, masterTable(contracts.Where(_byContract.ContainsKey)));
                         write(payload, token, MASTER_TABLE_COMPLETE, new byte[0]);
                         _listener.Send(session, QUOTE_DATA, payload.ToArray());
                     }
@@ -225,6 +230,117 @@ namespace QuareviaServers
                 }
                 _listener.Send(target.Key, LEGACY_PACKET, packet.ToArray());
             }
+        }
+
+        /// <summary>
+        /// The master table buffer of the contracts (MTBufferParser): the header (CRC and length of
+        /// the elements, their number), then each contract element.
+        /// </summary>
+        private byte[] masterTable(IEnumerable<int> contractNumbers)
+        {
+            var elements = new MemoryStream();
+            int count = 0;
+            foreach (int contractNumber in contractNumbers)
+            {
+                byte[] element = contract(_byContract[contractNumber]);
+                elements.Write(element, 0, element.Length);
+                count++;
+            }
+            byte[] body = elements.ToArray();
+            var buffer = new MemoryStream();
+            var writer = new BinaryWriter(buffer);
+            writer.Write(crc16(body, 0, body.Length));
+            writer.Write((uint)body.Length);
+            writer.Write((uint)count);
+            writer.Write(body);
+            return buffer.ToArray();
+        }
+
+        /// <summary>
+        /// A future contract element: its size, entity header, common and 2005 contract records (the
+        /// feed version the SmartClient stand-in hands out is 0), volumes, three sessions, and the
+        /// CRC of all that. Prices are 32-bit integers of the price's decimal places.
+        /// </summary>
+        private static byte[] contract(DataServerInstrument instrument)
+        {
+            int price;
+            lock (instrument)
+            {
+                price = raw(instrument, instrument.Price);
+            }
+            int tick = raw(instrument, instrument.TickSize);
+            var common = record(typeof(CommonContractInfo));
+            put(common, typeof(CommonContractInfo), "_contractNumber", instrument.ContractNumber);
+            put(common, typeof(CommonContractInfo), "_invariantId", instrument.InstrumentId);
+            common[(int)Marshal.OffsetOf(typeof(CommonContractInfo), "_flags")] = 1; // 32-bit prices
+            var info = record(typeof(FutureContractInfo2005));
+            BitConverter.GetBytes((ushort)3).CopyTo(info, (int)Marshal.OffsetOf(typeof(FutureContractInfo2005), "_maxSessions"));
+            int prices = (int)Marshal.OffsetOf(typeof(FutureContractInfo2005), "_lastBidAskTrade");
+            BitConverter.GetBytes(price - tick).CopyTo(info, prices + (int)Marshal.OffsetOf(typeof(LastBidAskTrade), "Bid"));
+            BitConverter.GetBytes(price + tick).CopyTo(info, prices + (int)Marshal.OffsetOf(typeof(LastBidAskTrade), "Ask"));
+            BitConverter.GetBytes(price).CopyTo(info, prices + (int)Marshal.OffsetOf(typeof(LastBidAskTrade), "Trade"));
+            var volumes = record(typeof(ContractVolumes));
+            var element = new MemoryStream();
+            var writer = new BinaryWriter(element);
+            writer.Write(0); // size, set below
+            writer.Write((byte)1); // MTDataType.MT_CONTRACT
+            writer.Write((byte)1); // ContractType.Future
+            writer.Write(common);
+            writer.Write(info);
+            writer.Write(volumes);
+            for (int day = 0; day < 3; day++)
+            {
+                var session = record(typeof(FutureContractSessionInfo));
+                foreach (string field in new[] { "SesHi", "SesLo", "SesOpen", "SesClose" })
+                {
+                    put(session, typeof(FutureContractSessionInfo), field, price);
+                }
+                BitConverter.GetBytes((ushort)(DateTime.UtcNow.Date.AddDays(-day) - new DateTime(1900, 1, 1)).TotalDays)
+                    .CopyTo(session, (int)Marshal.OffsetOf(typeof(FutureContractSessionInfo), "_tradeDate"));
+                writer.Write(session);
+                writer.Write(record(typeof(ContractSessionDataEx)));
+                writer.Write(price); // settlement
+            }
+            writer.Write((ushort)0); // CRC, set below
+            byte[] bytes = element.ToArray();
+            BitConverter.GetBytes(bytes.Length).CopyTo(bytes, 0);
+            BitConverter.GetBytes(crc16(bytes, 0, bytes.Length - 2)).CopyTo(bytes, bytes.Length - 2);
+            return bytes;
+        }
+
+        private static int raw(DataServerInstrument instrument, double price)
+        {
+            double places = 0;
+            while (places < 6 && Math.Abs(instrument.TickSize * Math.Pow(10, places) - Math.Round(instrument.TickSize * Math.Pow(10, places))) > 1e-9)
+            {
+                places++;
+            }
+            return (int)Math.Round(price * Math.Pow(10, places));
+        }
+
+        private static byte[] record(Type structure)
+        {
+            return new byte[Marshal.SizeOf(structure)];
+        }
+
+        private static void put(byte[] record, Type structure, string field, int value)
+        {
+            BitConverter.GetBytes(value).CopyTo(record, (int)Marshal.OffsetOf(structure, field));
+        }
+
+        /// <summary>CRC-16 of the master table: polynomial 0x8005 reflected, initial value 0.</summary>
+        private static ushort crc16(byte[] buffer, int offset, int length)
+        {
+            ushort crc = 0;
+            for (int i = offset; i < offset + length; i++)
+            {
+                crc ^= buffer[i];
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 1) != 0 ? (ushort)((crc >> 1) ^ 0xA001) : (ushort)(crc >> 1);
+                }
+            }
+            return crc;
         }
 
         /// <summary>A security buffer message: UInt16 length, then the serialized object.</summary>

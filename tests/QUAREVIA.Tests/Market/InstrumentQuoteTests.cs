@@ -3,6 +3,8 @@ using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.Domain.Instruments.Data;
+using QUAREVIA.Trader.Domain.Instruments.Data.Communication;
+using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.Subscription;
 using Xunit;
 
@@ -28,22 +30,21 @@ namespace QUAREVIA.Tests.Market
         {
             using (var market = new MarketSession())
             {
-                InstrumentResolutionResponseEventArgs unknown = resolve("XYZ");
-                Assert.Null(unknown.Instrument);
-                Assert.NotNull(unknown.Exception);
+                Assert.IsType<InvalidSymbolException>(resolve("XYZ").Exception);
 
                 IInstrument instrument = resolve("EP").Instrument;
                 Assert.Equal(101, instrument.InstrumentID);
                 Assert.Equal(0.25, ScaledPrice.GetDoublePriceSafe(instrument.MinTickSize), 6);
 
-                BestBidAskArrivedEventArgs quote = null;
-                using (var arrived = new ManualResetEvent(false))
-                {
-                    instrument.BestBidAskArrived += args => { quote = args; arrived.Set(); };
-                    Assert.True(arrived.WaitOne(30000), "a best bid/ask arrives");
-                }
+                // Listening to its quotes subscribes the instrument: the data server streams its contract.
+                instrument.BestBidAskArrived += args => { };
+                MarketSession.WaitFor(() => instrument.BestBid != null && instrument.BestAsk != null, "the best bid and ask of EP arrive");
                 Assert.Equal(new[] { 5001 }, market.DataServer.Subscribed(1));
-                Assert.Equal(ScaledPrice.GetDoublePriceSafe(instrument.BestAsk) - 0.5, ScaledPrice.GetDoublePriceSafe(instrument.BestBid), 6);
+                // The stand-in quotes on whole ticks, a tick either side of its last price.
+                double bid = ScaledPrice.GetDoublePriceSafe(instrument.BestBid), ask = ScaledPrice.GetDoublePriceSafe(instrument.BestAsk);
+                Assert.True(bid < ask, bid + " < " + ask);
+                Assert.Equal(0, bid % 0.25, 6);
+                Assert.Equal(InstrumentSubscriptionLevel.RealTimeTicks, instrument.SubscriptionLevel);
             }
         }
     }

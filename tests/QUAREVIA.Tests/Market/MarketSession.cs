@@ -24,13 +24,21 @@ namespace QUAREVIA.Tests.Market
 
         public readonly DataServer DataServer = new DataServer(Instruments);
         public readonly MetadataServer MetadataServer = new MetadataServer(Instruments);
+        public readonly GatewayServer Gateway = new GatewayServer();
         private readonly AuthService _authService;
         private readonly SmartClientService _smartClient;
 
         public MarketSession()
         {
             _authService = new AuthService(freePort(), "127.0.0.1:" + DataServer.Port, "127.0.0.1:" + MetadataServer.Port);
-            _smartClient = new SmartClientService(freePort(), _authService.Url, "127.0.0.1", freePort());
+            Gateway.AddTrader("trader", "secret", 7);
+            Gateway.AddAccount("trader", new GatewayServer.Account { Id = 11, FcmId = 1, FcmName = "FCM", Name = "Account 11", Balance = 100000 });
+            foreach (DataServerInstrument instrument in Instruments)
+            {
+                // Enablements name the base symbol, "F.US." and the symbol for a plain future.
+                Gateway.AllowInstrument(11, "F.US." + instrument.Symbol, 2);
+            }
+            _smartClient = new SmartClientService(freePort(), _authService.Url, "127.0.0.1", Gateway.Port);
             _smartClient.AddTrader("trader", "secret", 7);
             ComponentManager.LoadDefault();
             SessionManager = ComponentHome<ISessionManager>.GetComponent();
@@ -41,8 +49,8 @@ namespace QUAREVIA.Tests.Market
                 SessionManager.SetTraderAcceptance((error, exception) => accepted.Set());
                 Assert.True(accepted.WaitOne(20000));
             }
-            // The last logon waits for every session; the tests wait for the ones they use.
-            SessionManager.Logon("trader", "secret", false, (sender, args) => { });
+            // This logon answers once every session (gateway, metadata, data server) is connected.
+            Assert.Null(logon().Error);
         }
 
         public ISessionManager SessionManager { get; private set; }
@@ -66,6 +74,7 @@ namespace QUAREVIA.Tests.Market
             {
                 _smartClient.Dispose();
                 _authService.Dispose();
+                Gateway.Dispose();
                 MetadataServer.Dispose();
                 DataServer.Dispose();
             }
@@ -82,13 +91,25 @@ namespace QUAREVIA.Tests.Market
             return answer;
         }
 
+        private static readonly System.Collections.Generic.HashSet<int> _usedPorts = new System.Collections.Generic.HashSet<int>();
+
+        /// <summary>A free port not used before in this run: the web client keeps connections to ports it has seen.</summary>
         private static int freePort()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                lock (_usedPorts)
+                {
+                    if (_usedPorts.Add(port))
+                    {
+                        return port;
+                    }
+                }
+            }
         }
     }
 }

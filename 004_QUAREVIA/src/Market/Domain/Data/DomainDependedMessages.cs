@@ -5,6 +5,7 @@ namespace QUAREVIA.Market.Domain.Data
     /// </summary>
     public enum DomainDependedMessages : byte
     {
-        Trade = 1
+        Trade = 1,
+        BestBidAsk = 2
     }
 }

@@ -10,6 +10,8 @@ namespace QUAREVIA.Market.Domain.Data
     {
       // Trade's message id is DomainDependedMessagesBegin plus the Trade offset.
       SerializationFactory.RegisterMessage(MessageType.DomainDependedMessagesBegin + (byte)DomainDependedMessages.Trade, typeof(Trade));
+      // The security buffer carries best bid/ask quotes beside the trades (SecBufMessageWrapper).
+      SerializationFactory.RegisterMessage(MessageType.DomainDependedMessagesBegin + (byte)DomainDependedMessages.BestBidAsk, typeof(BestBidAsk));
     }
   }
 }

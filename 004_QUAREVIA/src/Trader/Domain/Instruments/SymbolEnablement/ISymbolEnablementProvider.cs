@@ -5,6 +5,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.SymbolEnablement
 	/// <summary>
 	/// The contract of SymbolEnablementProviderDemo, as its callers use it.
 	/// </summary>
+	[QUAREVIA.Trader.Core.ComponentFramework.ComponentName("EnablementProvider")]
 	public interface ISymbolEnablementProvider
 	{
 		event Action DataCompleteChanged;
