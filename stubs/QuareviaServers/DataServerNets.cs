@@ -1,8 +1,7 @@
 // Part of the stand-ins for the QUAREVIA data and metadata servers, which can't be had: a NETS listener on
-// 127.0.0.1 (a free port) over the managed NETS replacement (stubs/Nets). It keeps the sessions the clients
-// open, pumps their messages on its own thread and hands each payload (message type, bytes) to its owner.
+// 127.0.0.1 (a free port) over the managed NETS replacement (stubs/Nets). It accepts the sessions the clients
+// open, pumps their messages on its own thread and hands each payload (session, message type, bytes) to its owner.
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using Nets;
@@ -14,7 +13,6 @@ namespace QuareviaServers
         private readonly IntPtr _group;
         private readonly IntPtr _subsystem;
         private readonly Action<uint, int, byte[]> _received;
-        private readonly List<uint> _sessions = new List<uint>();
         private readonly Thread _pump;
         private volatile bool _stopped;
 
@@ -37,25 +35,9 @@ namespace QuareviaServers
 
         public int Port { get; private set; }
 
-        /// <summary>The sessions connected now.</summary>
-        public uint[] Sessions
-        {
-            get { lock (_sessions) return _sessions.ToArray(); }
-        }
-
         public void Send(uint session, int type, byte[] data)
         {
             NetsLibrary.SendMessage(_subsystem, session, type, data);
-        }
-
-        /// <summary>Ends every client session, as a server going down does.</summary>
-        public void DropSessions()
-        {
-            foreach (uint session in Sessions)
-            {
-                NetsLibrary.CloseSession(_subsystem, session, 0);
-                lock (_sessions) _sessions.Remove(session);
-            }
         }
 
         public void Dispose()
@@ -79,26 +61,18 @@ namespace QuareviaServers
 
         private bool onMessage(uint session, int type, byte[] data)
         {
-            switch (type)
+            // Accepted and ended sessions and connection information need nothing here.
+            if (type == SystemMessages.SessionAccepted || type == SystemMessages.Error || type == SystemMessages.ConnInfo)
             {
-                case SystemMessages.SessionAccepted:
-                    lock (_sessions) _sessions.Add(BitConverter.ToUInt32(data, 0));
-                    break;
-                case SystemMessages.Error:
-                    lock (_sessions) _sessions.Remove(session);
-                    break;
-                case SystemMessages.ConnInfo:
-                    break;
-                default:
-                    try
-                    {
-                        _received(session, type, data);
-                    }
-                    catch (Exception e)
-                    {
-                        Console.Error.WriteLine("stand-in " + _pump.Name + ": " + e.Message);
-                    }
-                    break;
+                return true;
+            }
+            try
+            {
+                _received(session, type, data);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("stand-in " + _pump.Name + ": " + e.Message);
             }
             return true;
         }

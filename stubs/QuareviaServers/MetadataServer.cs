@@ -38,9 +38,6 @@ namespace QuareviaServers
             get { return _listener.Port; }
         }
 
-        /// <summary>The symbols asked for so far.</summary>
-        public List<string> Requested { get; } = new List<string>();
-
         public void Dispose()
         {
             _listener.Dispose();
@@ -73,7 +70,6 @@ namespace QuareviaServers
             var answers = new List<ResolutionResponseItem>();
             foreach (ResolutionRequestItem item in items)
             {
-                lock (Requested) Requested.Add(item.ProposedSymbol);
                 DataServerInstrument instrument = _instruments.FirstOrDefault(i => string.Equals(i.Symbol, item.ProposedSymbol, StringComparison.OrdinalIgnoreCase));
                 if (instrument == null)
                 {

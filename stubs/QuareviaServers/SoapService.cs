@@ -55,6 +55,9 @@ namespace QuareviaServers
         {
             using (HttpListenerResponse response = context.Response)
             {
+                // Each answer closes its connection: a later stand-in on the same port must not
+                // meet a client connection kept from this one.
+                response.KeepAlive = false;
                 if (context.Request.HttpMethod != "POST")
                 {
                     // ?WSDL: the service description (the operations this stand-in answers); otherwise

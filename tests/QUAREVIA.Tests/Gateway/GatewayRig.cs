@@ -21,6 +21,8 @@ namespace QUAREVIA.Tests.Gateway
     {
         public readonly GatewayServer[] Gateways;
         private readonly AuthService _authService;
+        private readonly DataServer _dataServer = new DataServer(new DataServerInstrument[0]);
+        private readonly MetadataServer _metadataServer = new MetadataServer(new DataServerInstrument[0]);
         private readonly SmartClientService _smartClient;
 
         public GatewayRig(int gatewayCount, params GatewayServer.Account[] accounts)
@@ -35,7 +37,8 @@ namespace QUAREVIA.Tests.Gateway
                     Gateways[i].AddAccount("trader", account);
                 }
             }
-            _authService = new AuthService(FreePort(), "127.0.0.1:" + FreePort(), "127.0.0.1:" + FreePort());
+            // The data and metadata sessions connect too, so that none fails the logon.
+            _authService = new AuthService(FreePort(), "127.0.0.1:" + _dataServer.Port, "127.0.0.1:" + _metadataServer.Port);
             _smartClient = new SmartClientService(FreePort(), _authService.Url, "127.0.0.1", Gateways[0].Port);
             for (int i = 1; i < gatewayCount; i++)
             {
@@ -129,6 +132,8 @@ namespace QUAREVIA.Tests.Gateway
             }
             _smartClient.Dispose();
             _authService.Dispose();
+            _metadataServer.Dispose();
+            _dataServer.Dispose();
         }
     }
 }

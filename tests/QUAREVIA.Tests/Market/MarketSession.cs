@@ -40,6 +40,19 @@ namespace QUAREVIA.Tests.Market
             }
             _smartClient = new SmartClientService(freePort(), _authService.Url, "127.0.0.1", Gateway.Port);
             _smartClient.AddTrader("trader", "secret", 7);
+            try
+            {
+                logOnAll();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        private void logOnAll()
+        {
             ComponentManager.LoadDefault();
             SessionManager = ComponentHome<ISessionManager>.GetComponent();
             SessionManager.SetSCWebService(new[] { _smartClient.Url }, new string[0]);
@@ -91,25 +104,13 @@ namespace QUAREVIA.Tests.Market
             return answer;
         }
 
-        private static readonly System.Collections.Generic.HashSet<int> _usedPorts = new System.Collections.Generic.HashSet<int>();
-
-        /// <summary>A free port not used before in this run: the web client keeps connections to ports it has seen.</summary>
         private static int freePort()
         {
-            while (true)
-            {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                lock (_usedPorts)
-                {
-                    if (_usedPorts.Add(port))
-                    {
-                        return port;
-                    }
-                }
-            }
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
     }
 }

@@ -307,7 +307,12 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
             // connected only raise ConnectionQualityEstimated.
             if(connectionQualityEstimatedEventArgs.Connected && _connectionState != ConnectionStatus.Connected)
             {
-                _failoverStrategy.StopChannelTracking();                
+                // Under the lock SetFailoverStrategy replaces the strategy with, so the report
+                // never reaches a strategy it has just disposed.
+                lock (SyncRoot)
+                {
+                    _failoverStrategy.StopChannelTracking();
+                }
                 onFailover(ConnectionStatus.Connected);
             }  
         }
