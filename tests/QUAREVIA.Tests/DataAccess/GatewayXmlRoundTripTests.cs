@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Text;
+using QUAREVIA.Trader.Core.ComponentFramework;
+using QUAREVIA.Trader.Core.Logger;
+using QUAREVIA.Trader.DataAccess.Configuration;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
@@ -18,6 +21,8 @@ namespace QUAREVIA.Tests.DataAccess
         {
             DataAccessComponents.RegisterLogger();
             DataAccessComponents.Register<IUENameProvider>(new ApiUENameProvider("T"));
+            // The order number counter keeps to the local configurator once one was configured in this run.
+            DataAccessComponents.Register<ILocalConfigurator>(new LocalConfiguratorImpl(Path.Combine(Path.GetTempPath(), "QUAREVIA.Tests"), ComponentHome<ILogger>.GetComponent()));
             var transformer = new XmlTransformerImpl();
             var placed = new DateTime(2024, 3, 15, 14, 30, 5, 250, DateTimeKind.Utc);
             var message = new PlaceOrderMessage(42, "F.US.EPH24", 3, OrderSide.Buy, false, false,
