@@ -55,8 +55,8 @@ namespace QuareviaServers
         {
             using (HttpListenerResponse response = context.Response)
             {
-                // Each answer closes its connection: a later stand-in on the same port must not
-                // meet a client connection kept from this one.
+                // Each call gets its own connection: a client's pooled one could otherwise outlive
+                // this service and reach a later one on the same port.
                 response.KeepAlive = false;
                 if (context.Request.HttpMethod != "POST")
                 {

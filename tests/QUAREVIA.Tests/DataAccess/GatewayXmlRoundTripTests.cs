@@ -21,7 +21,8 @@ namespace QUAREVIA.Tests.DataAccess
         {
             DataAccessComponents.RegisterLogger();
             DataAccessComponents.Register<IUENameProvider>(new ApiUENameProvider("T"));
-            // The order number counter keeps to the local configurator once one was configured in this run.
+            // The order number provider is one per process: made by an earlier test of the configured
+            // library, it keeps using the local configurator.
             DataAccessComponents.Register<ILocalConfigurator>(new LocalConfiguratorImpl(Path.Combine(Path.GetTempPath(), "QUAREVIA.Tests"), ComponentHome<ILogger>.GetComponent()));
             var transformer = new XmlTransformerImpl();
             var placed = new DateTime(2024, 3, 15, 14, 30, 5, 250, DateTimeKind.Utc);

@@ -15,14 +15,17 @@ namespace QUAREVIA.Tests.Gateway
     /// <summary>
     /// The library as the program wires it (ComponentManager.LoadDefault and QUAREVIA.config), logged on
     /// through the SmartClient and AuthService stand-ins to the gateway stand-in(s), which know the trader
-    /// "trader"/"secret" and the accounts given.
+    /// "trader"/"secret" and the accounts given, and to the data and metadata server stand-ins, which know
+    /// the instrument EP (tick 0.25 worth 12.5).
     /// </summary>
     internal sealed class GatewayRig : IDisposable
     {
         public readonly GatewayServer[] Gateways;
+        public static readonly DataServerInstrument[] Instruments = { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4000) };
+        // Quotes are no part of the gateway's jobs: the data server publishes none.
+        private readonly DataServer _dataServer = new DataServer(Instruments, System.Threading.Timeout.Infinite);
+        private readonly MetadataServer _metadataServer = new MetadataServer(Instruments);
         private readonly AuthService _authService;
-        private readonly DataServer _dataServer = new DataServer(new DataServerInstrument[0]);
-        private readonly MetadataServer _metadataServer = new MetadataServer(new DataServerInstrument[0]);
         private readonly SmartClientService _smartClient;
 
         public GatewayRig(int gatewayCount, params GatewayServer.Account[] accounts)
@@ -37,7 +40,6 @@ namespace QUAREVIA.Tests.Gateway
                     Gateways[i].AddAccount("trader", account);
                 }
             }
-            // The data and metadata sessions connect too, so that none fails the logon.
             _authService = new AuthService(FreePort(), "127.0.0.1:" + _dataServer.Port, "127.0.0.1:" + _metadataServer.Port);
             _smartClient = new SmartClientService(FreePort(), _authService.Url, "127.0.0.1", Gateways[0].Port);
             for (int i = 1; i < gatewayCount; i++)
@@ -72,17 +74,30 @@ namespace QUAREVIA.Tests.Gateway
         /// <summary>Logs on (accepting the agreement when asked) and waits until the gateway session is connected.</summary>
         public void LogOn()
         {
-            if (logOn().Result.AgreementRequired)
+            acceptAgreement();
+            // The answer of this logon waits for every session; the gateway's is the one looked at.
+            SessionManagerResponseArgs answer = null;
+            SessionManager.Logon("trader", "secret", false, (sender, args) => answer = args);
+            Assert.True(WaitFor(() => Session.State == LogicalSessionStates.Connected || (answer != null && answer.Error != null)),
+                "gateway session state " + Session.State);
+            Assert.True(Session.State == LogicalSessionStates.Connected, "logon failed: " + (answer == null ? null : answer.Error));
+        }
+
+        /// <summary>Logs on, accepting the agreement when asked, and returns the answer: a failure, or success once every session is connected.</summary>
+        public SessionManagerResponseArgs LogOnAnswer()
+        {
+            acceptAgreement();
+            return logOn();
+        }
+
+        private void acceptAgreement()
+        {
+            Assert.True(logOn().Result.AgreementRequired);
+            using (var done = new ManualResetEvent(false))
             {
-                using (var done = new ManualResetEvent(false))
-                {
-                    SessionManager.SetTraderAcceptance((error, exception) => done.Set());
-                    Assert.True(done.WaitOne(20000));
-                }
-                // The answer of this logon waits for every session; the gateway's is the one looked at.
-                SessionManager.Logon("trader", "secret", false, (sender, args) => { });
+                SessionManager.SetTraderAcceptance((error, exception) => done.Set());
+                Assert.True(done.WaitOne(20000));
             }
-            Assert.True(WaitFor(() => Session.State == LogicalSessionStates.Connected), "gateway session state " + Session.State);
         }
 
         private SessionManagerResponseArgs logOn()
@@ -91,9 +106,8 @@ namespace QUAREVIA.Tests.Gateway
             using (var done = new ManualResetEvent(false))
             {
                 SessionManager.Logon("trader", "secret", false, (sender, args) => { answer = args; done.Set(); });
-                Assert.True(done.WaitOne(20000));
+                Assert.True(done.WaitOne(60000));
             }
-            Assert.Null(answer.Error);
             return answer;
         }
 

@@ -221,23 +221,24 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
                 return;
             }
 
+            if (switchNext && _failoverStrategy.RequiresConfiguration)
+            {
+                onFailover(ConnectionStatus.RequiresReconfiguration);
+                return;
+            }
+            // The drop is reported before the next connection starts, whose Connected may follow
+            // at once.
+            if (raiseDisconnected)
+            {
+                onFailover(ConnectionStatus.Disconnected);
+            }
             if (switchNext)
             {
-                if (_failoverStrategy.RequiresConfiguration)
-                {
-                    onFailover(ConnectionStatus.RequiresReconfiguration);
-                    return;
-                }
-
                 getNextChannel(nextAddressIndex);
             }
             // Tracking restarts after every reconnect attempt so the strategy can time out the new
             // attempt too.
             _failoverStrategy.StartChannelTracking();
-            if (raiseDisconnected)
-            {
-                onFailover(ConnectionStatus.Disconnected);
-            }
         }
 
         private void checkStrategyIsNotNull()
@@ -307,8 +308,8 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
             // connected only raise ConnectionQualityEstimated.
             if(connectionQualityEstimatedEventArgs.Connected && _connectionState != ConnectionStatus.Connected)
             {
-                // Under the lock SetFailoverStrategy replaces the strategy with, so the report
-                // never reaches a strategy it has just disposed.
+                // Under the lock SetFailoverStrategy takes, so a strategy being replaced at this
+                // moment is not used after its disposal.
                 lock (SyncRoot)
                 {
                     _failoverStrategy.StopChannelTracking();
