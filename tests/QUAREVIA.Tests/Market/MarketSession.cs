@@ -24,14 +24,35 @@ namespace QUAREVIA.Tests.Market
 
         public readonly DataServer DataServer = new DataServer(Instruments);
         public readonly MetadataServer MetadataServer = new MetadataServer(Instruments);
+        public readonly GatewayServer Gateway = new GatewayServer();
         private readonly AuthService _authService;
         private readonly SmartClientService _smartClient;
 
         public MarketSession()
         {
             _authService = new AuthService(freePort(), "127.0.0.1:" + DataServer.Port, "127.0.0.1:" + MetadataServer.Port);
-            _smartClient = new SmartClientService(freePort(), _authService.Url, "127.0.0.1", freePort());
+            Gateway.AddTrader("trader", "secret", 7);
+            Gateway.AddAccount("trader", new GatewayServer.Account { Id = 11, FcmId = 1, FcmName = "FCM", Name = "Account 11", Balance = 100000 });
+            foreach (DataServerInstrument instrument in Instruments)
+            {
+                // Enablements name the base symbol, "F.US." and the symbol for a plain future.
+                Gateway.AllowInstrument(11, "F.US." + instrument.Symbol, 2);
+            }
+            _smartClient = new SmartClientService(freePort(), _authService.Url, "127.0.0.1", Gateway.Port);
             _smartClient.AddTrader("trader", "secret", 7);
+            try
+            {
+                logOnAll();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        private void logOnAll()
+        {
             ComponentManager.LoadDefault();
             SessionManager = ComponentHome<ISessionManager>.GetComponent();
             SessionManager.SetSCWebService(new[] { _smartClient.Url }, new string[0]);
@@ -41,8 +62,8 @@ namespace QUAREVIA.Tests.Market
                 SessionManager.SetTraderAcceptance((error, exception) => accepted.Set());
                 Assert.True(accepted.WaitOne(20000));
             }
-            // The last logon waits for every session; the tests wait for the ones they use.
-            SessionManager.Logon("trader", "secret", false, (sender, args) => { });
+            // This logon answers once every session (gateway, metadata, data server) is connected.
+            Assert.Null(logon().Error);
         }
 
         public ISessionManager SessionManager { get; private set; }
@@ -66,6 +87,7 @@ namespace QUAREVIA.Tests.Market
             {
                 _smartClient.Dispose();
                 _authService.Dispose();
+                Gateway.Dispose();
                 MetadataServer.Dispose();
                 DataServer.Dispose();
             }
