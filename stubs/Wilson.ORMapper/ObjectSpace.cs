@@ -406,9 +406,11 @@ namespace Wilson.ORMapper
 		#endregion
 
 		#region Tracking
-		/// <summary>Tracks the object in the given state; list members still null get an empty list.</summary>
+		/// <summary>Tracks the object in the given state; list members still null get an empty list. Null is not tracked.</summary>
 		public void StartTracking(object obj, InitialState state)
 		{
+			if (obj == null)
+				return;
 			EntityMap map = mappings[obj.GetType()];
 			lock (sync)
 			{
@@ -450,7 +452,7 @@ namespace Wilson.ORMapper
 		public bool IsTracked(object obj)
 		{
 			lock (sync)
-				return tracked.Contains(obj);
+				return obj != null && tracked.Contains(obj);
 		}
 
 		public void MarkForDeletion(object obj)

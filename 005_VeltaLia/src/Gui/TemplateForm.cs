@@ -241,6 +241,7 @@ namespace VeltaLia.Gui
 			{
 				strategy.Name		= name;
 				strategy.Category	= category;
+				strategy.Account	= null;	// a template belongs to no account
 				Db.Globals.NewJob(new Db.StrategyUpdateJob(strategy));
 			}
 
