@@ -597,6 +597,8 @@ namespace VeltaLia.Cbi
 		/// </summary>
 		public Type GetType(string typeName)
 		{
+			if (string.IsNullOrEmpty(typeName))
+				return null;
 			lock (assemblies)
 				foreach (Assembly assembly in assemblies.Values)
 				{
