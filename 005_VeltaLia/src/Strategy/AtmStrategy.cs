@@ -40,6 +40,9 @@ namespace VeltaLia.Strategy
 		private void OnOrderInserted(object sender, CollectionEventArgs e)
 		{
 			Order order = (Order) e.Value;
+			// A strategy handed its entry before it runs (the SuperDOM's) trades on the entry's account.
+			if (!Running && order.Account != null)
+				Account = order.Account;
 			if (Running && IsEntry(order) && order.OrderState == OrderState.Initialized && !order.SubmitIfTouched)
 			{
 				StartAutoChase(order);
@@ -97,6 +100,17 @@ namespace VeltaLia.Strategy
 		/// <summary>A profit target</summary>
 		public static bool IsTarget(Order order)		{ return order.Name.StartsWith("Target"); }
 		#endregion
+
+		/// <summary>
+		/// A copy with copies of the brackets (read-only, so the base copy leaves them out).
+		/// </summary>
+		public override object Clone()
+		{
+			AtmStrategy strategy = (AtmStrategy) base.Clone();
+			foreach (Bracket bracket in brackets)
+				strategy.brackets.Add((Bracket) bracket.Clone());
+			return strategy;
+		}
 
 		#region Properties
 		public BracketCollection Brackets

@@ -197,7 +197,7 @@ namespace VeltaLia.Strategy
 					// Parameters are read back by hand with the invariant culture. This makes Min,
 					// Max and Increment parse the same way whatever the machine locale is.
 					strategy.Parameters.Clear();
-					foreach(XmlNode node in doc[Globals.ProductName]["_Impl"][strategy.GetType().Name]["Parameters"])
+					foreach(XmlNode node in doc[Globals.ProductName]["_Impl"]["Parameters"])
 					{
 						Parameter p = new Parameter();
 						p.Increment						= Convert.ToDouble(node["Increment"].InnerText, CultureInfo.InvariantCulture);

@@ -44,10 +44,7 @@ namespace VeltaLia.Tests.Gui
 					form.Instrument = instrument;
 					ComboBox exit = Ui.Field<ComboBox>(entry, "cboExitStrategy");
 					exit.SelectedItem = name;
-					string diag = "";
-					LogEventArgs.Log += (s, e) => diag += e.Message + "|";
-					try { foreach (StrategyData d in (System.Collections.ICollection) global::VeltaLia.Db.Globals.Engine.GetObjectSet(new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where category = 2"))) { System.Xml.XmlDocument doc = new System.Xml.XmlDocument(); doc.LoadXml(new System.Text.UnicodeEncoding().GetString((byte[]) d["UserData"])); try { new Deserializer(doc, new string[] { "_Impl" }, typeof(AtmStrategy)).Deserialize(); } catch (Exception ex) { diag += ex.InnerException + "\n"; } } } catch (Exception ex) { diag += ex.ToString(); }
-					Assert.True(name == exit.Text, diag + string.Join(",", System.Linq.Enumerable.Cast<object>(exit.Items)) + " / " + string.Join(",", System.Linq.Enumerable.Cast<object>(exit.Items)) + " / " + string.Join(" / ", Ui.Messages));
+					Assert.Equal(name, exit.Text);
 
 					PriceLadder ladder = Ui.Field<PriceLadder>(form, "priceLadder1");
 					Assert.True(Ui.Until(() => Ui.Field<VeltaLia.Data.MarketData>(ladder, "marketData") != null && Ui.Field<VeltaLia.Data.MarketData>(ladder, "marketData").Ask != null, 8000), "market data");
@@ -67,6 +64,7 @@ namespace VeltaLia.Tests.Gui
 					Assert.Equal(OrderAction.Sell, stop.OrderAction);
 					Assert.Equal(filled.AvgFillPrice - 10 * 0.01, stop.StopPrice, 6);
 					Assert.Equal(filled.AvgFillPrice + 20 * 0.01, target.LimitPrice, 6);
+					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy where id = '" + atm.Id + "' and account = '" + account.Id + "'")) == 1, 8000), "strategy kept on Sim101");
 					atm.CloseStrategy();
 					Assert.True(Ui.Until(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "closed");
 				}
