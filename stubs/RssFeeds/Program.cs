@@ -21,7 +21,6 @@ builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
 var app = builder.Build();
 
 var feeds = new ConcurrentDictionary<string, List<XElement>>();
-var nextId = 0;
 
 app.MapPost("/{**path}", async (HttpContext context) =>
 {
@@ -29,7 +28,7 @@ app.MapPost("/{**path}", async (HttpContext context) =>
 	if (string.IsNullOrEmpty(form["title"]) || string.IsNullOrEmpty(form["link"]))
 		return Results.BadRequest("title and link are required");
 
-	var guid = "item-" + port + "-" + Interlocked.Increment(ref nextId);
+	var guid = "item-" + Guid.NewGuid().ToString("N");
 	var pubDate = string.IsNullOrEmpty(form["pubDate"]) ? DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture) : form["pubDate"].ToString();
 	var item = new XElement("item",
 		new XElement("title", form["title"].ToString()),
