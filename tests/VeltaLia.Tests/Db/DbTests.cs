@@ -22,7 +22,7 @@ namespace VeltaLia.Tests.Db
 			foreach (MethodInfo method in typeof(DbGlobals).GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
 				if (method.Name == name && method.GetParameters().Length == args.Length)
 					try { return method.Invoke(null, args); }
-					catch (TargetInvocationException e) { throw e.InnerException; }
+					catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
 			throw new MissingMethodException(name);
 		}
 
