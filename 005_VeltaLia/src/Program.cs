@@ -55,6 +55,11 @@ namespace VeltaLia
 					try { Connection.Connect(options); }
 					catch (Exception ex) { LogEventArgs.ProcessEventArgs(new LogEventArgs(ex.Message, LogLevel.Alert, LogCategory.Connection)); }
 
+			// Getting Started opens at each start until its "Do not show again" is checked (UI.xml).
+			XmlElement gettingStarted = Gui.Globals.UIFile[Cbi.Globals.ProductName]["GettingStarted"];
+			if (gettingStarted == null || gettingStarted["DontShowAgain"] == null || gettingStarted["DontShowAgain"].InnerText != bool.TrueString)
+				new GettingStarted().Show();
+
 			Application.Run(Gui.Globals.MainForm);
 		}
 

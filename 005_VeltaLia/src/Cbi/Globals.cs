@@ -76,6 +76,22 @@ namespace VeltaLia.Cbi
 					{
 						assemblies = new AssemblyCollection();
 						assemblies[ProductName] = typeof(Globals).Assembly;
+
+						// The custom assembly an earlier start compiled, loaded from a copy as the
+						// compiler does, since Assembly.LoadFrom keeps its file locked.
+						string custom = Core.UserDataDir + "bin\\Custom\\";
+						if (File.Exists(custom + "VeltaLia.Custom.dll"))
+							try
+							{
+								string copy = custom + "Tmp\\" + Guid.NewGuid().ToString("N") + ".dll";
+								Directory.CreateDirectory(custom + "Tmp");
+								File.Copy(custom + "VeltaLia.Custom.dll", copy);
+								assemblies["VeltaLia.Custom"] = Assembly.LoadFrom(copy);
+							}
+							catch (Exception ex)
+							{
+								LogEventArgs.ProcessEventArgs(new LogEventArgs(ProductName + " failed to load 'VeltaLia.Custom.dll': " + ex.Message, LogLevel.Error, LogCategory.Default));
+							}
 					}
 					return assemblies;
 				}
