@@ -50,6 +50,13 @@ namespace VeltaLia.Tests.Start
 			}
 		}
 
+		/// <summary>Runs a test's steps on the UI thread (Ui.Run) once the program has started.</summary>
+		public static void Run(Action action)
+		{
+			ControlCenterForm started = ControlCenter;
+			Ui.Run(action);
+		}
+
 		/// <summary>Clicks a menu item of the Control Center by its texts, opening each menu on the way.</summary>
 		public static void Click(params string[] path)
 		{

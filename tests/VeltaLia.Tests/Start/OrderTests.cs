@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using VeltaLia.Cbi;
+using VeltaLia.Gui;
+using VeltaLia.Gui.Grid;
+using VeltaLia.Tests.Gui;
+using Xunit;
+
+namespace VeltaLia.Tests.Start
+{
+	/// <summary>
+	/// Orders on Sim101 from the started program's Control Center: placed from its order entry,
+	/// changed and cancelled on its orders tab, shown on its tabs and kept in the database.
+	/// </summary>
+	public class OrderTests
+	{
+		private static OrderEntryPanel	Entry	{ get { return Ui.Field<OrderEntryPanel>(ProgramStart.ControlCenter, "orderEntryPanel"); } }
+		private static UltraGrid		Orders	{ get { return Grid("orderGridDisplay", "grdOrders"); } }
+
+		private static UltraGrid Grid(string display, string grid)
+		{
+			return Ui.Field<NTGrid2>(Ui.Field<UserControl>(ProgramStart.ControlCenter, display), grid);
+		}
+
+		private static List<string> Column(UltraGrid grid, string column)
+		{
+			List<string> values = new List<string>();
+			for (int i = 0; i < grid.Rows.Count; i++)
+				values.Add(string.Concat(grid.Rows[i].Cells[column].Value));
+			return values;
+		}
+
+		private static object Db(string sql)
+		{
+			return global::VeltaLia.Db.Globals.Engine.ExecuteScalar(sql);
+		}
+
+		/// <summary>
+		/// Connects the simulated feed from File > Connect unless it is, selects Sim101 and the
+		/// instrument in the order entry and clicks Buy with the order type, quantity and limit
+		/// price given (the confirmation answered Yes); returns the order made.
+		/// </summary>
+		private static Order Buy(string instrumentName, OrderType orderType, int quantity, double limitPrice)
+		{
+			if (global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed") == null)
+				ProgramStart.Click("File", "Connect", "Simulated Data Feed");
+			Connection connection = null;
+			Assert.True(Ui.Until(() => (connection = global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed")) != null
+				&& connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null, 10000), "connected");
+			Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
+
+			OrderEntryPanel entry = Entry;
+			ComboBox accounts = Ui.Field<ComboBox>(entry, "cboAccount");
+			Assert.True(Ui.Until(() => accounts.Items.Contains(account)), "accounts");
+			accounts.SelectedItem = account;
+			Instrument instrument = Instrument.GetObject(instrumentName);
+			entry.Instrument = instrument;
+			Ui.Field<ComboBox>(entry, "cboOrderType").SelectedItem = orderType;
+			Ui.Field<QuantityUpDown>(entry, "nudQty").Value = quantity;
+			if (limitPrice > 0)
+				Ui.Field<PriceUpDown>(entry, "nudLimitPrice").Value = (decimal) limitPrice;
+			Ui.Field<Button>(entry, "btnBuy").PerformClick();
+
+			Order order = null;
+			Assert.True(Ui.Until(() =>
+			{
+				lock (account.Orders)
+					foreach (Order o in account.Orders)
+						if (o.Instrument == instrument)
+							order = o;
+				return order != null;
+			}), "order");
+			return order;
+		}
+
+		/// <summary>
+		/// Commits the text into the orders tab's cell of the order, as the grid does when the user
+		/// ends typing in it.
+		/// </summary>
+		private static void Edit(Order order, string column, string text)
+		{
+			UltraGrid grid = Orders;
+			DataGridViewCellValueEventArgs e = new DataGridViewCellValueEventArgs(((DataGridView) grid).Columns[column].Index, Column(grid, "ID").IndexOf(order.OrderId));
+			e.Value = text;
+			grid.ActiveCell = grid.Rows[e.RowIndex].Cells[column];
+			typeof(DataGridView).GetMethod("OnCellValuePushed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
+		}
+
+		/// <summary>
+		/// A market order fills: the orders tab shows it filled, the executions tab its fill, the
+		/// positions tab the long position and the accounts tab Sim101; the database keeps the
+		/// order's state and its execution.
+		/// </summary>
+		[Fact]
+		public void MarketOrderFillsAndShowsOnEveryTabAndInTheDatabase()
+		{
+			ProgramStart.Run(() =>
+			{
+				Order order = Buy("NQ 06-27", OrderType.Market, 2, 0);
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled, 10000), "filled");
+				Assert.True(Ui.Until(() => Column(Orders, "State")[Column(Orders, "ID").IndexOf(order.OrderId)] == "Filled"), "orders tab");
+				Assert.True(Ui.Until(() => Column(Grid("executionGridDisplay", "grdExecution"), "Order ID").Contains(order.OrderId)), "executions tab");
+				UltraGrid positions = Grid("positionGridDisplay", "grdPosition");
+				Assert.True(Ui.Until(() => Column(positions, "Instrument").Contains(order.Instrument.FullName)), "positions tab");
+				Assert.Equal("2", Column(positions, "Qty")[Column(positions, "Instrument").IndexOf(order.Instrument.FullName)]);
+				Assert.Contains(Connection.SimulationAccountName, Column(Grid("accountGridDisplay", "grdAccount"), "Account"));
+
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Filled), "order in the database");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select count(*) from nt_execution where orderid = '" + order.OrderId + "'")) == 1), "execution in the database");
+			});
+		}
+
+		/// <summary>
+		/// A limit order below the market works; its limit price typed on the orders tab changes
+		/// it, and the tab's Cancel Order cancels it; the tab and the database follow each step.
+		/// </summary>
+		[Fact]
+		public void LimitOrderWaitsIsChangedAndCancelledFromTheOrdersTab()
+		{
+			ProgramStart.Run(() =>
+			{
+				Order order = Buy("YM 09-27", OrderType.Limit, 1, 40000);
+				Func<string> state = () => Column(Orders, "State")[Column(Orders, "ID").IndexOf(order.OrderId)];
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Working && state() == "Working", 10000), "working");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Working), "working in the database");
+
+				Edit(order, "Limit", "39990");
+				Assert.True(Ui.Until(() => order.LimitPrice == 39990 && order.OrderState == OrderState.Working, 10000), "changed: " + order.LimitPrice);
+				Assert.True(Ui.Until(() => Convert.ToDouble(Db("select limitprice from nt_order where token = '" + order.Token + "'")) == 39990), "changed in the database");
+
+				UltraGrid grid = Orders;
+				grid.ActiveRow = grid.Rows[Column(grid, "ID").IndexOf(order.OrderId)];
+				Ui.Field<ToolStripMenuItem>(Ui.Field<UserControl>(ProgramStart.ControlCenter, "orderGridDisplay"), "cancelMenu").PerformClick();
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled && state() == "Cancelled", 10000), "cancelled");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Cancelled), "cancelled in the database");
+			});
+		}
+
+		/// <summary>
+		/// A quantity of 0 typed on the orders tab is refused with the tab's message, and the
+		/// order keeps its quantity.
+		/// </summary>
+		[Fact]
+		public void ZeroQuantityIsRefused()
+		{
+			ProgramStart.Run(() =>
+			{
+				Order order = Buy("ES 09-27", OrderType.Limit, 3, 5000);
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Working, 10000), "working");
+				Edit(order, "Qty", "0");
+				Assert.True(Ui.Until(() => Ui.Messages.Contains("You can't set an order quantity smaller/equal 0.")), string.Join("|", Ui.Messages));
+				Assert.Equal(3, order.Quantity);
+				Assert.Equal("3", Column(Orders, "Qty")[Column(Orders, "ID").IndexOf(order.OrderId)]);
+				order.Cancel();
+			});
+		}
+	}
+}
