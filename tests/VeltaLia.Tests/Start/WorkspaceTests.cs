@@ -1,0 +1,74 @@
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using VeltaLia.Gui;
+using VeltaLia.Tests.Gui;
+using Xunit;
+
+namespace VeltaLia.Tests.Start
+{
+	/// <summary>
+	/// Workspaces of the started program, saved and opened from the Control Center's File >
+	/// Workspaces menu.
+	/// </summary>
+	public class WorkspaceTests
+	{
+		private static Form OpenTimeAndSales()
+		{
+			foreach (Form form in Application.OpenForms)
+				if (form is global::VeltaLia.Gui.TimeAndSales.TimeAndSales && form.Visible)
+					return form;
+			return null;
+		}
+
+		/// <summary>
+		/// A Time &amp; Sales window saved with its workspace is gone when the workspace closes and
+		/// comes back when it is opened again; the shutdown's save keeps the Control Center, with
+		/// its selected tab, in _Workspaces.xml as the class the start creates it from.
+		/// </summary>
+		[Fact]
+		public void SavedWorkspaceReopensItsWindowAndKeepsTheControlCenter()
+		{
+			ProgramStart.Run(() =>
+			{
+				string workspace = WorkspaceOptions.GetCurrentFilename();
+				string name = Path.GetFileNameWithoutExtension(workspace.Replace('\\', '/'));
+				Form old = OpenTimeAndSales();
+				if (old != null)
+					old.Close();
+				ProgramStart.Click("File", "New", "Time & Sales");
+				Form timeAndSales = OpenTimeAndSales();
+				Assert.NotNull(timeAndSales);
+				ProgramStart.Click("File", "Workspaces", "Save");
+				Assert.Contains("VeltaLia.Gui.TimeAndSales.TimeAndSales", File.ReadAllText(workspace.Replace('\\', '/')));
+
+				ProgramStart.Click("File", "Workspaces", "New");
+				Assert.False(timeAndSales.Visible);
+				ProgramStart.Click("File", "Workspaces", name);
+				Assert.True(timeAndSales.Visible);
+				ProgramStart.Click("File", "Workspaces", "Close");	// "save?" answered No
+				Assert.True(timeAndSales.IsDisposed || !timeAndSales.Visible);
+				Assert.Null(OpenTimeAndSales());
+
+				Assert.True(WorkspaceOptions.OpenWorkspace(workspace, false));
+				WorkspaceOptions.SwitchWorkspace(workspace, false);
+				Assert.True(Ui.Until(() => OpenTimeAndSales() != null), "Time & Sales reopened");
+				Assert.NotSame(timeAndSales, OpenTimeAndSales());
+
+				Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl").SelectedIndex = 3;
+				typeof(WorkspaceOptions).GetMethod("SaveAll", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { false });
+				XmlDocument workspaces = new XmlDocument();
+				workspaces.Load(TestEnvironment.UserDataDir + "workspaces/_Workspaces.xml");
+				XmlElement controlCenter = null;
+				foreach (XmlElement form in workspaces.DocumentElement["Forms"])
+					if (form["Class"] != null && form["Class"].InnerText == typeof(ControlCenterForm).FullName)
+						controlCenter = form;
+				Assert.NotNull(controlCenter);
+				Assert.Equal("3", controlCenter["SelectedTab"].InnerText);
+				Assert.NotNull(global::VeltaLia.Cbi.Globals.Assemblies[controlCenter["Assembly"].InnerText].GetType(controlCenter["Class"].InnerText));
+				Assert.Equal(name + ".xml", workspaces.DocumentElement["ActiveWorkspace"].InnerText);
+			});
+		}
+	}
+}
