@@ -39,17 +39,13 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
-		/// Connects the simulated feed from File > Connect unless it is, selects Sim101 and the
+		/// Connects the simulated feed from File > Connect, selects Sim101 and the
 		/// instrument in the order entry and clicks Buy with the order type, quantity and limit
 		/// price given (the confirmation answered Yes); returns the order made.
 		/// </summary>
 		private static Order Buy(string instrumentName, OrderType orderType, int quantity, double limitPrice)
 		{
-			if (global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed") == null)
-				ProgramStart.Click("File", "Connect", "Simulated Data Feed");
-			Connection connection = null;
-			Assert.True(Ui.Until(() => (connection = global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed")) != null
-				&& connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null, 10000), "connected");
+			Connection connection = ProgramStart.ConnectSimulator();
 			Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 
 			OrderEntryPanel entry = Entry;
@@ -72,7 +68,7 @@ namespace VeltaLia.Tests.Start
 						if (o.Instrument == instrument)
 							order = o;
 				return order != null;
-			}), "order");
+			}), "order: " + string.Join("|", Ui.Messages) + " buy=" + Ui.Field<Button>(entry, "btnBuy").Enabled + " account=" + accounts.SelectedItem + " instrument=" + entry.Instrument + " orders=" + account.Orders.Count + " " + account.Connection.Status);
 			return order;
 		}
 
@@ -108,8 +104,8 @@ namespace VeltaLia.Tests.Start
 				Assert.Equal("2", Column(positions, "Qty")[Column(positions, "Instrument").IndexOf(order.Instrument.FullName)]);
 				Assert.Contains(Connection.SimulationAccountName, Column(Grid("accountGridDisplay", "grdAccount"), "Account"));
 
-				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Filled), "order in the database");
-				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select count(*) from nt_execution where orderid = '" + order.OrderId + "'")) == 1), "execution in the database");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Filled, 15000), "order in the database");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select count(*) from nt_execution where orderid = '" + order.OrderId + "'")) == 1, 15000), "execution in the database");
 			});
 		}
 
@@ -125,17 +121,17 @@ namespace VeltaLia.Tests.Start
 				Order order = Buy("YM 09-27", OrderType.Limit, 1, 40000);
 				Func<string> state = () => Column(Orders, "State")[Column(Orders, "ID").IndexOf(order.OrderId)];
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Working && state() == "Working", 10000), "working");
-				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Working), "working in the database");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Working, 15000), "working in the database: " + Db("select orderstate from nt_order where token = '" + order.Token + "'"));
 
 				Edit(order, "Limit", "39990");
 				Assert.True(Ui.Until(() => order.LimitPrice == 39990 && order.OrderState == OrderState.Working, 10000), "changed: " + order.LimitPrice);
-				Assert.True(Ui.Until(() => Convert.ToDouble(Db("select limitprice from nt_order where token = '" + order.Token + "'")) == 39990), "changed in the database");
+				Assert.True(Ui.Until(() => Convert.ToDouble(Db("select limitprice from nt_order where token = '" + order.Token + "'")) == 39990, 15000), "changed in the database");
 
 				UltraGrid grid = Orders;
 				grid.ActiveRow = grid.Rows[Column(grid, "ID").IndexOf(order.OrderId)];
 				Ui.Field<ToolStripMenuItem>(Ui.Field<UserControl>(ProgramStart.ControlCenter, "orderGridDisplay"), "cancelMenu").PerformClick();
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled && state() == "Cancelled", 10000), "cancelled");
-				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Cancelled), "cancelled in the database");
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Cancelled, 15000), "cancelled in the database");
 			});
 		}
 

@@ -20,6 +20,7 @@ namespace VeltaLia.Tests.Start
 		public void OpensTheControlCenterWithItsTabsAndGettingStarted()
 		{
 			ControlCenterForm controlCenter = ProgramStart.ControlCenter;
+			Assert.NotNull(ProgramStart.GettingStartedAtStart);
 			Ui.Run(() =>
 			{
 				List<string> tabs = new List<string>();
@@ -27,8 +28,6 @@ namespace VeltaLia.Tests.Start
 					tabs.Add(page.Text);
 				Assert.Equal(new string[] { "Orders", "Executions", "Strategies", "Positions", "Accounts", "Log" }, tabs);
 				Assert.Same(controlCenter.MainMenuStrip, global::VeltaLia.Gui.Globals.MainMenu);
-				Assert.True(Ui.Until(() => GettingStarted.Current != null && GettingStarted.Current.Visible), "Getting Started");
-				GettingStarted.Current.Close();
 			});
 		}
 
@@ -42,14 +41,7 @@ namespace VeltaLia.Tests.Start
 			ControlCenterForm controlCenter = ProgramStart.ControlCenter;
 			Ui.Run(() =>
 			{
-				Connection old = global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed");
-				if (old != null)
-					ProgramStart.Click("File", "Disconnect", "Simulated Data Feed");
-				Assert.True(Ui.Until(() => global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed") == null, 10000), "disconnected before");
-
-				ProgramStart.Click("File", "Connect", "Simulated Data Feed");
-				Connection connection = null;
-				Assert.True(Ui.Until(() => (connection = global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed")) != null && connection.Status == ConnectionStatus.Connected, 10000), "connected");
+				Connection connection = ProgramStart.ConnectSimulator();
 				ToolStripStatusLabel status = Ui.Field<ToolStripStatusLabel>(controlCenter, "lblConnection");
 				Assert.True(Ui.Until(() => status.Text == "Simulated Data Feed: Connected"), status.Text);
 
