@@ -31,21 +31,56 @@ namespace VeltaLia
 
 			if (!File.Exists(Core.UserDataDir + "Config.xml"))
 				WriteDefaults();
+			// An installed copy finds its folder (Core.InstallDir) in the registry; one run where it
+			// was built registers the folder above its own, where the registry can be written.
+			try
+			{
+				using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey((Core.Is64Bit ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
+					if (key.GetValue("InstallDir") == null)
+						key.SetValue("InstallDir", Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')) + Path.DirectorySeparatorChar);
+			}
+			catch (UnauthorizedAccessException) {}
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
+			Directory.CreateDirectory(Core.UserDataDir + "tmp");
 
 			License.Verify();
 			if (Db.Globals.Engine == null)
 				return;
 
+			// The custom assembly of the last compile of the user's scripts, loaded from a copy as the
+			// compiler loads it; a fresh folder compiles the shipped ones.
+			string customDir = Core.UserDataDir + "bin\\Custom\\";
+			if (File.Exists(customDir + "VeltaLia.Custom.dll"))
+			{
+				string copy = customDir + "Tmp\\" + Guid.NewGuid().ToString("N") + ".dll";
+				Directory.CreateDirectory(customDir + "Tmp");
+				File.Copy(customDir + "VeltaLia.Custom.dll", copy);
+				Cbi.Globals.Assemblies["VeltaLia.Custom"] = Assembly.LoadFrom(copy);
+			}
+			else
+				Code.Compiler.Compile(false, false, null);
+
 			Data.HotKeyMessageFilter.ApplicationStart();
 			new Code.OutputWindow();
+			// the data box every chart registers with (the Strategy Analyzer's performance chart too)
+			new Gui.Chart.ChartDataBox();
 			RestoreWorkspaces();
 			Gui.Globals.ApplicationStarted = true;
 
-			// Automated trading reads its option and watches its folder; the SMTP order server and the news run as set.
+			// Automated trading reads its option, watches its folder and takes its clients' calls; the SMTP order server and the news run as set.
 			bool autoTrade = AutoTrade.Enabled;
+			if (autoTrade)
+				Cbi.Globals.AtiServer.Connect();
 			if (Server.SmtpServer.Enabled)
 				new Server.SmtpServer().Connect();
+			// a data server licence runs the data server and shows its window
+			if (License.IsServer)
+			{
+				Gui.Globals.ServerControlCenter	= new Server.ServerControlCenter();
+				Cbi.Globals.DataServer			= new Server.DataServer();
+				Cbi.Globals.DataServer.Connect();
+				Gui.Globals.ServerControlCenter.Show();
+			}
 			System.Timers.Timer newsTimer = new System.Timers.Timer(60000);
 			newsTimer.Elapsed += Data.NewsEventArgs.OnNewsTimerElapsed;
 			newsTimer.Start();
@@ -105,6 +140,9 @@ namespace VeltaLia
 			Cbi.Globals.ConnectOptions = new ConnectOptionsCollection();
 			Cbi.Globals.ConnectOptions.Add(simulator);
 			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
+			// the news feeds' hosts: the RSS feeds on this machine
+			foreach (string host in new string[] { "finance.yahoo.com", "finance.google.com", "www.economicnews.ca", "feeds.dailyfx.com" })
+				new ConfigSerializer(new string[] { "Servers", host }, "127.0.0.1:8780").Serialize();
 
 			// the script templates the program ships, into the user's script folder
 			string templates = AppDomain.CurrentDomain.BaseDirectory + "Custom";
