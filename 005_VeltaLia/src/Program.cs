@@ -18,6 +18,8 @@ namespace VeltaLia
 	/// </summary>
 	internal static class Program
 	{
+		private static System.Timers.Timer newsTimer;
+
 		[STAThread]
 		private static void Main()
 		{
@@ -47,17 +49,9 @@ namespace VeltaLia
 			if (Db.Globals.Engine == null)
 				return;
 
-			// The custom assembly of the last compile of the user's scripts, loaded from a copy as the
-			// compiler loads it; a fresh folder compiles the shipped ones.
-			string customDir = Core.UserDataDir + "bin\\Custom\\";
-			if (File.Exists(customDir + "VeltaLia.Custom.dll"))
-			{
-				string copy = customDir + "Tmp\\" + Guid.NewGuid().ToString("N") + ".dll";
-				Directory.CreateDirectory(customDir + "Tmp");
-				File.Copy(customDir + "VeltaLia.Custom.dll", copy);
-				Cbi.Globals.Assemblies["VeltaLia.Custom"] = Assembly.LoadFrom(copy);
-			}
-			else
+			// Cbi.Globals.Assemblies holds the custom assembly of the last compile of the user's
+			// scripts; a fresh folder compiles the shipped ones.
+			if (!File.Exists(Core.UserDataDir + "bin\\Custom\\VeltaLia.Custom.dll"))
 				Code.Compiler.Compile(false, false, null);
 
 			Data.HotKeyMessageFilter.ApplicationStart();
@@ -81,7 +75,7 @@ namespace VeltaLia
 				Cbi.Globals.DataServer.Connect();
 				Gui.Globals.ServerControlCenter.Show();
 			}
-			System.Timers.Timer newsTimer = new System.Timers.Timer(60000);
+			newsTimer = new System.Timers.Timer(60000);
 			newsTimer.Elapsed += Data.NewsEventArgs.OnNewsTimerElapsed;
 			newsTimer.Start();
 

@@ -48,10 +48,15 @@ namespace VeltaLia.Tests.Start
 			Connection connection = ProgramStart.ConnectSimulator();
 			Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 
+			Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl").SelectedIndex = 0;	// the order entry shows on the orders tab
 			OrderEntryPanel entry = Entry;
 			ComboBox accounts = Ui.Field<ComboBox>(entry, "cboAccount");
-			Assert.True(Ui.Until(() => accounts.Items.Contains(account)), "accounts");
-			accounts.SelectedItem = account;
+			// this connection's Sim101, not one of an earlier connection the list may still hold
+			Assert.True(Ui.Until(() => { for (int i = 0; i < accounts.Items.Count; i++) if (accounts.Items[i] == account) return true; return false; }), "accounts");
+			accounts.SelectedIndex = -1;	// picked afresh: the list may keep the index of the last connection's Sim101
+			for (int i = 0; i < accounts.Items.Count; i++)
+				if (accounts.Items[i] == account)
+					accounts.SelectedIndex = i;
 			Instrument instrument = Instrument.GetObject(instrumentName);
 			entry.Instrument = instrument;
 			Ui.Field<ComboBox>(entry, "cboOrderType").SelectedItem = orderType;
@@ -118,14 +123,14 @@ namespace VeltaLia.Tests.Start
 		{
 			ProgramStart.Run(() =>
 			{
-				Order order = Buy("YM 09-27", OrderType.Limit, 1, 40000);
+				Order order = Buy("YM 09-27", OrderType.Limit, 1, 1000);
 				Func<string> state = () => Column(Orders, "State")[Column(Orders, "ID").IndexOf(order.OrderId)];
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Working && state() == "Working", 10000), "working");
 				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + order.Token + "'")) == (int) OrderState.Working, 15000), "working in the database: " + Db("select orderstate from nt_order where token = '" + order.Token + "'"));
 
-				Edit(order, "Limit", "39990");
-				Assert.True(Ui.Until(() => order.LimitPrice == 39990 && order.OrderState == OrderState.Working, 10000), "changed: " + order.LimitPrice);
-				Assert.True(Ui.Until(() => Convert.ToDouble(Db("select limitprice from nt_order where token = '" + order.Token + "'")) == 39990, 15000), "changed in the database");
+				Edit(order, "Limit", "990");
+				Assert.True(Ui.Until(() => order.LimitPrice == 990 && order.OrderState == OrderState.Working, 10000), "changed: " + order.LimitPrice);
+				Assert.True(Ui.Until(() => Convert.ToDouble(Db("select limitprice from nt_order where token = '" + order.Token + "'")) == 990, 15000), "changed in the database");
 
 				UltraGrid grid = Orders;
 				grid.ActiveRow = grid.Rows[Column(grid, "ID").IndexOf(order.OrderId)];
@@ -144,7 +149,7 @@ namespace VeltaLia.Tests.Start
 		{
 			ProgramStart.Run(() =>
 			{
-				Order order = Buy("ES 09-27", OrderType.Limit, 3, 5000);
+				Order order = Buy("ES 09-27", OrderType.Limit, 3, 100);
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Working, 10000), "working");
 				Edit(order, "Qty", "0");
 				Assert.True(Ui.Until(() => Ui.Messages.Contains("You can't set an order quantity smaller/equal 0.")), string.Join("|", Ui.Messages));

@@ -64,16 +64,24 @@ namespace VeltaLia.Tests.Start
 					if ((failed = error) != null)
 						throw new Exception("Main: " + error.InnerException.Message, error.InnerException);
 					GettingStartedAtStart = GettingStarted.Current;
+					// The tests after this one run the news timer and read the install folder for
+					// themselves: the start's news timer stops, its install folder is read again.
+					((System.Timers.Timer) main.DeclaringType.GetField("newsTimer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Stop();
+					typeof(global::VeltaLia.Cbi.Core).GetField("installDir", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, string.Empty);
 					return controlCenter = (ControlCenterForm) global::VeltaLia.Gui.Globals.MainForm;
 				}
 			}
 		}
 
-		/// <summary>Runs a test's steps on the UI thread (Ui.Run) once the program has started.</summary>
+		/// <summary>
+		/// Runs a test's steps on the UI thread (Ui.Run) once the program has started; the
+		/// simulated feeds are disconnected after, as other tests connect their own.
+		/// </summary>
 		public static void Run(Action action)
 		{
 			ControlCenterForm started = ControlCenter;
-			Ui.Run(action);
+			try { Ui.Run(action); }
+			finally { Ui.Run(DisconnectSimulators); }
 		}
 
 		/// <summary>
@@ -91,19 +99,24 @@ namespace VeltaLia.Tests.Start
 				new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, global::VeltaLia.Cbi.Globals.ConnectOptions).Serialize();
 			}
 
-			// one simulated feed at a time: those earlier tests left are disconnected too
-			for (int left; (left = Simulators().Count) > 0; )
-			{
-				Click("File", "Disconnect", ((Connection) Simulators()[0]).Name);
-				if (!Ui.Until(() => Simulators().Count < left, 10000))
-					throw new TimeoutException("disconnect: " + Connections());
-			}
+			DisconnectSimulators();
 			Click("File", "Connect", "Simulated Data Feed");
 			Connection connection = null;
 			if (!Ui.Until(() => (connection = global::VeltaLia.Cbi.Globals.Connections.GetConnectionByName("Simulated Data Feed")) != null
 				&& connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null, 10000))
 				throw new TimeoutException("connect: " + Connections());
 			return connection;
+		}
+
+		/// <summary>Disconnects the simulated feeds from File > Disconnect.</summary>
+		private static void DisconnectSimulators()
+		{
+			for (int left; (left = Simulators().Count) > 0; )
+			{
+				Click("File", "Disconnect", ((Connection) Simulators()[0]).Name);
+				if (!Ui.Until(() => Simulators().Count < left, 10000))
+					throw new TimeoutException("disconnect: " + Connections());
+			}
 		}
 
 		private static ArrayList Simulators()
