@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using VeltaLia.Installer;
@@ -33,6 +34,10 @@ namespace VeltaLia.Tests.Adapters
 			System.IO.File.WriteAllText(dir + "bin/X64/VeltaLia.Vendor.dll", "x64");
 			Environment.SetEnvironmentVariable("ProgramFiles(x86)", "/tmp");
 			Registry.LocalMachine.CreateSubKey(keyPath).SetValue("InstallDir", dir);
+			// the installer host is a process of its own, where Core.InstallDir reads the key afresh
+			FieldInfo installDir = typeof(Cbi.Core).GetField("installDir", BindingFlags.NonPublic | BindingFlags.Static);
+			string installed = (string) installDir.GetValue(null);
+			installDir.SetValue(null, string.Empty);
 			try
 			{
 				Assert.Equal(dir, Cbi.Core.InstallDir);
@@ -57,6 +62,7 @@ namespace VeltaLia.Tests.Adapters
 			finally
 			{
 				Environment.SetEnvironmentVariable("ProgramFiles(x86)", null);
+				installDir.SetValue(null, installed);
 				Registry.LocalMachine.DeleteSubKeyTree(keyPath.Substring(0, keyPath.LastIndexOf('\\')), false);
 			}
 		}
