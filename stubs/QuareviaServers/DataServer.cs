@@ -46,7 +46,7 @@ namespace QuareviaServers
     public sealed class DataServer : IDisposable
     {
         // Request types of ClientDataRequestType and SecBufRequestFactory, response types of DataServerParser.
-        private const byte TIME_LINE = 1, ENABLE_DATA_FILTERING = 2, FILTER_LIST = 5;
+        private const byte TIME_LINE = 1, ENABLE_DATA_FILTERING = 2, SECBUF_LOGIN = 3, FILTER_LIST = 5;
         private const byte LINE_TIME_RESPONSE = 1, REAL_TIME_FILTERING_RESPONSE = 5, MASTER_TABLE_DATA = 6, MASTER_TABLE_COMPLETE = 7;
         private const uint SUBSCRIBE = 1;
         private const int QUOTE_DATA = 1, LEGACY_PACKET = 0;
@@ -55,7 +55,9 @@ namespace QuareviaServers
 
         private readonly Dictionary<int, DataServerInstrument> _byContract;
         private readonly DataServerNetsListener _listener;
-        // By the client's security id (the token of its requests): its sessions and subscribed contracts.
+        // By the client's security id (the token of its line time request and its security buffer login):
+        // its sessions and subscribed contracts; the client of each session.
+        private readonly Dictionary<uint, uint> _clients = new Dictionary<uint, uint>();
         private readonly Dictionary<uint, uint> _dataSessions = new Dictionary<uint, uint>();
         private readonly Dictionary<uint, uint> _secBufSessions = new Dictionary<uint, uint>();
         private readonly Dictionary<uint, HashSet<int>> _subscriptions = new Dictionary<uint, HashSet<int>>();
@@ -93,7 +95,8 @@ namespace QuareviaServers
 
         /// <summary>
         /// The line time and filter list requests come on the data line, the real time filtering,
-        /// book and login requests on the security buffer; each names the client by its token.
+        /// book and login requests on the security buffer. The line time request and the login name the
+        /// client by their token, its security id; the others have a token of their own, echoed in the answer.
         /// </summary>
         private void process(uint session, int type, byte[] request)
         {
@@ -104,21 +107,33 @@ namespace QuareviaServers
             var reader = new BinaryReader(new MemoryStream(request));
             uint token = reader.ReadUInt32();
             byte requestType = reader.ReadByte();
+            uint client;
             lock (_subscriptions)
             {
-                (requestType == TIME_LINE || requestType == FILTER_LIST ? _dataSessions : _secBufSessions)[token] = session;
+                // The login shares its type with the book request: its body (after the length and
+                // the client's version) repeats the security id.
+                bool login = requestType == SECBUF_LOGIN && request.Length >= 19 && BitConverter.ToUInt32(request, 15) == token;
+                if (requestType == TIME_LINE || login)
+                {
+                    _clients[session] = token;
+                    (requestType == TIME_LINE ? _dataSessions : _secBufSessions)[token] = session;
+                }
+                if (!_clients.TryGetValue(session, out client))
+                {
+                    return;
+                }
             }
             if (requestType == TIME_LINE || requestType == FILTER_LIST)
             {
-                processDataLine(session, token, requestType, reader);
+                processDataLine(session, client, token, requestType, reader);
             }
             else
             {
-                processSecBuf(token, requestType, reader);
+                processSecBuf(client, token, requestType, reader);
             }
         }
 
-        private void processDataLine(uint session, uint token, byte requestType, BinaryReader reader)
+        private void processDataLine(uint session, uint client, uint token, byte requestType, BinaryReader reader)
         {
             reader.ReadBytes(2); // sub type, return directly
             switch (requestType)
@@ -135,7 +150,7 @@ namespace QuareviaServers
                     for (uint i = 0; i < count; i++)
                     {
                         contracts.Add((int)reader.ReadUInt32());
-                        filter(token, contracts[contracts.Count - 1], lists == SUBSCRIBE);
+                        filter(client, contracts[contracts.Count - 1], lists == SUBSCRIBE);
                     }
                     if (lists == SUBSCRIBE)
                     {
@@ -148,7 +163,7 @@ namespace QuareviaServers
             }
         }
 
-        private void processSecBuf(uint token, byte requestType, BinaryReader reader)
+        private void processSecBuf(uint client, uint token, byte requestType, BinaryReader reader)
         {
             if (requestType == ENABLE_DATA_FILTERING && reader.ReadByte() == 1)
             {
@@ -159,7 +174,7 @@ namespace QuareviaServers
                 uint dataSession;
                 lock (_subscriptions)
                 {
-                    if (!_dataSessions.TryGetValue(token, out dataSession))
+                    if (!_dataSessions.TryGetValue(client, out dataSession))
                     {
                         return;
                     }
@@ -169,17 +184,17 @@ namespace QuareviaServers
                 body[4] = (byte)(switchOn && _byContract.ContainsKey((int)contractNumber) ? 1 : 0);
                 send(dataSession, token, REAL_TIME_FILTERING_RESPONSE, body);
             }
-            // The login (type 3) gets no answer: the session is known by its token from now on.
+            // The login gets no answer: the session is known as the client's from now on.
         }
 
-        private void filter(uint token, int contractNumber, bool subscribe)
+        private void filter(uint client, int contractNumber, bool subscribe)
         {
             lock (_subscriptions)
             {
                 HashSet<int> contracts;
-                if (!_subscriptions.TryGetValue(token, out contracts))
+                if (!_subscriptions.TryGetValue(client, out contracts))
                 {
-                    _subscriptions[token] = contracts = new HashSet<int>();
+                    _subscriptions[client] = contracts = new HashSet<int>();
                 }
                 if (subscribe && _byContract.ContainsKey(contractNumber))
                 {

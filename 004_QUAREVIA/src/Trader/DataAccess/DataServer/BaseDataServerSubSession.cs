@@ -45,6 +45,14 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
             }
         }
 
+        private static Int32 _lastToken;
+
+        /// <summary>The token of a new request: a serial number, so that the responses to each request are told apart.</summary>
+        internal static UInt32 NextToken()
+        {
+            return (UInt32)Interlocked.Increment(ref _lastToken);
+        }
+
         private static String composeRequestId(UInt32 token)
         {
             // Pending calls are keyed by token text, e.g. token 17 becomes "ClientRequest17", so

@@ -109,12 +109,12 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
 
         public uint SendDomRequest(bool subscribe, int invariantId)
         {
-            return _secBuf.SendRequest(ClientRequestFactory.CreateDOMBookInfoRequest(securityId, (uint)invariantId, subscribe));
+            return _secBuf.SendRequest(ClientRequestFactory.CreateDOMBookInfoRequest(BaseDataServerSubSession.NextToken(), (uint)invariantId, subscribe));
         }
 
         public uint SendRealTimeDataFilteringRequest(uint contractNumber, bool switchOn)
         {
-            return _secBuf.SendRequest(ClientRequestFactory.CreateRealTimeDataFilteringRequest(securityId, contractNumber, switchOn));
+            return _secBuf.SendRequest(ClientRequestFactory.CreateRealTimeDataFilteringRequest(BaseDataServerSubSession.NextToken(), contractNumber, switchOn));
         }
 
         public uint SendFilterListRequest(uint contractNumber, bool subscribe)
@@ -147,11 +147,6 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
         private IEnumerable<BaseDataServerSubSession> subSessions
         {
             get { return new BaseDataServerSubSession[] { _dataServer, _secBuf }; }
-        }
-
-        private static uint securityId
-        {
-            get { return ComponentHome<ISessionManager>.GetComponent().AuthResult.Token.ClientRomNumber; }
         }
 
         private void processSubSessionStateChanged(object sender, StateChangedEventArgs e)

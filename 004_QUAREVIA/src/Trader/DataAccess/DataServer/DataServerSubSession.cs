@@ -11,8 +11,8 @@ using QUAREVIA.Trader.DataAccess.SessionManager.Session.LoginModule;
 namespace QUAREVIA.Trader.DataAccess.DataServer
 {
     /// <summary>
-    /// Data server subsession that receives quote data and sends requests tagged with the client
-    /// ROM number of the current session.
+    /// Data server subsession that receives quote data and sends requests: the line time request of
+    /// the logon tagged with the client ROM number of the current session, the others with their own token.
     /// </summary>
     internal sealed class DataServerSubSession : BaseDataServerSubSession
     {
@@ -82,12 +82,12 @@ namespace QUAREVIA.Trader.DataAccess.DataServer
 
         internal uint SendRealTimeDataFilteringRequest()
         {
-            return SendRequest(ClientRequestFactory.CreateRealTimeDataFilteringRequest(ComponentHome<ISessionManager>.GetComponent().AuthResult.Token.ClientRomNumber));
+            return SendRequest(ClientRequestFactory.CreateRealTimeDataFilteringRequest(NextToken()));
         }
 
         internal uint SendFilterListRequest(FilterListTypes filter, uint[] itemNumbers)
         {
-            return SendRequest(ClientRequestFactory.CreateFilterListRequest(ComponentHome<ISessionManager>.GetComponent().AuthResult.Token.ClientRomNumber, filter, itemNumbers));
+            return SendRequest(ClientRequestFactory.CreateFilterListRequest(NextToken(), filter, itemNumbers));
         }
 
         internal void NotifyFirstTimeStamp(DateTime stamp)
