@@ -3,7 +3,7 @@
 //   dotnet build examples/QUAREVIA.Example && mono examples/QUAREVIA.Example/bin/Debug/net48/QUAREVIA.Example.exe
 // It bootstraps ComponentManager from QUAREVIA.config, logs on once with a wrong password and prints the
 // refusal, logs on with the right one up to the trader agreement, accepts it, logs on to the gateway and
-// the data servers, prints the account summary, places a limit order, modifies and cancels it, buys 2 EP
+// the data servers, resolves EP and CLE and prints the first best bid/ask of each as it arrives, prints the account summary, places a limit order, modifies and cancels it, buys 2 EP
 // at market and prints the fill and the position, sells 1 at a higher price and prints the position and
 // its realized P/L, logs off and stops.
 using System;
@@ -17,6 +17,8 @@ using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.Session;
+using QUAREVIA.Trader.Domain.Instruments.Data;
+using QUAREVIA.Trader.Domain.Instruments.Subscription;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
 using QUAREVIA.Trader.Domain.OrderRouting.AccountSummary;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
@@ -75,11 +77,38 @@ internal static class Program
         Console.WriteLine("order: " + side + " " + size + " EP at market: " + (placed == null ? "none" : placed.State + " " + placed.CurrentFillSize + " at " + ScaledPrice.GetDecimalPriceSafe(placed.AverageFillPrice)));
     }
 
+    /// <summary>Resolves the symbol through the metadata server and prints its first best bid/ask from the data server.</summary>
+    private static bool printFirstQuote(string symbol)
+    {
+        IInstrument instrument = null;
+        using (var resolved = new ManualResetEvent(false))
+        using (var quoted = new ManualResetEvent(false))
+        {
+            ComponentHome<ISubscriptionManager>.GetComponent().ProcessInstrumentResolutionRequest(symbol, args => { instrument = args.Instrument; resolved.Set(); }, SymbolNameFormat.Custom);
+            if (!resolved.WaitOne(30000) || instrument == null)
+            {
+                Console.WriteLine("quote: " + symbol + " not resolved");
+                return false;
+            }
+            Action<BestBidAskArrivedEventArgs> print = null;
+            print = args =>
+            {
+                if (instrument.BestBid != null && instrument.BestAsk != null && quoted.Set())
+                {
+                    Console.WriteLine("quote: " + symbol + " bid " + ScaledPrice.GetDecimalPriceSafe(instrument.BestBid) + " ask " + ScaledPrice.GetDecimalPriceSafe(instrument.BestAsk));
+                    instrument.BestBidAskArrived -= print;
+                }
+            };
+            onContext(() => { instrument.BestBidAskArrived += print; return 0; });
+            return quoted.WaitOne(30000);
+        }
+    }
+
     private static void Main()
     {
-        var instruments = new[] { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4500.25) };
-        // The data server resolves and serves EP's metadata; it publishes no quotes here.
-        using (var dataServer = new DataServer(instruments, Timeout.Infinite))
+        var instruments = new[] { new DataServerInstrument("EP", 101, 5001, 0.25, 12.5, 4500.25), new DataServerInstrument("CLE", 102, 5002, 0.01, 10, 70) };
+        // The data server resolves and serves the instruments' metadata and publishes their quotes.
+        using (var dataServer = new DataServer(instruments))
         using (var metadataServer = new MetadataServer(instruments))
         using (var gateway = new GatewayServer())
         using (var authService = new AuthService(freePort(), "127.0.0.1:" + dataServer.Port, "127.0.0.1:" + metadataServer.Port))
@@ -88,7 +117,9 @@ internal static class Program
             smartClient.AddTrader("trader", "secret", 7);
             gateway.AddTrader("trader", "secret", 7);
             gateway.AddAccount("trader", new GatewayServer.Account { Id = 101, FcmId = 5, FcmName = "Broker", Name = "ACC101", Balance = 50000m });
+            // Enablements name the base symbol: "F.US." and the symbol for a plain future.
             gateway.AllowInstrument(101, "F.US.EP", 2);
+            gateway.AllowInstrument(101, "F.US.CLE", 2);
             gateway.SetOrderEnablements(5, "F.US.EP", "1:0.3;2:0.3");
             gateway.SetPrice("EP", 4500.25m);
             ComponentManager.LoadDefault();
@@ -114,6 +145,8 @@ internal static class Program
             IGatewaySession session = ComponentHome<IGatewaySession>.GetComponent();
             sessionManager.Logon("trader", "secret", false, (sender, args) => { });
             Console.WriteLine("gateway logon: " + (waitFor(() => session.State == LogicalSessionStates.Connected) ? "connected" : "not connected: " + session.State));
+            printFirstQuote("EP");
+            printFirstQuote("CLE");
             var accountManager = ComponentHome<IAccountManager>.GetComponent();
             Console.WriteLine("accounts: " + string.Join(", ", onContext(() => accountManager.GetAuthorizedAccounts().ToArray())));
 
