@@ -3,7 +3,8 @@
 // writers (ClientRequestFactory, SecBufRequestFactory) and response readers (DataServerParser, the framed
 // serialization of the security buffer). It answers the line time with its clock, takes filter list
 // subscriptions (answered with the master table record of each contract: its last bid, ask and trade and
-// three sessions at its price) and real time filtering requests for the contracts of the instruments it is given, and
+// three sessions at its price), real time filtering requests and book requests (answered with five levels a side)
+// for the contracts of the instruments it is given, and
 // streams best bid/ask and trades for each subscribed contract: the last price walks by whole ticks from
 // the instrument's price, the bid and ask stand a tick either side.
 using System;
@@ -46,11 +47,12 @@ namespace QuareviaServers
     public sealed class DataServer : IDisposable
     {
         // Request types of ClientDataRequestType and SecBufRequestFactory, response types of DataServerParser.
-        private const byte TIME_LINE = 1, ENABLE_DATA_FILTERING = 2, SECBUF_LOGIN = 3, FILTER_LIST = 5;
-        private const byte LINE_TIME_RESPONSE = 1, REAL_TIME_FILTERING_RESPONSE = 5, MASTER_TABLE_DATA = 6, MASTER_TABLE_COMPLETE = 7;
+        private const byte TIME_LINE = 1, ENABLE_DATA_FILTERING = 2, SECBUF_LOGIN = 3, DOM_BOOK_INFO = 3, FILTER_LIST = 5;
+        private const byte LINE_TIME_RESPONSE = 1, DOM_BOOK_INFO_RESPONSE = 4, REAL_TIME_FILTERING_RESPONSE = 5, MASTER_TABLE_DATA = 6, MASTER_TABLE_COMPLETE = 7;
         private const uint SUBSCRIBE = 1;
         private const int QUOTE_DATA = 1, LEGACY_PACKET = 0;
         private const byte SERIALIZATION_VERSION = 1;
+        private const int DOM_LEVELS = 5;
         private static readonly DateTime ATIME_BASE_CST = new DateTime(1900, 1, 1, 6, 0, 0, DateTimeKind.Utc);
 
         private readonly Dictionary<int, DataServerInstrument> _byContract;
@@ -117,6 +119,10 @@ namespace QuareviaServers
                 {
                     _clients[session] = token;
                     (requestType == TIME_LINE ? _dataSessions : _secBufSessions)[token] = session;
+                    if (login)
+                    {
+                        return; // the login gets no answer: the session is known as the client's from now on
+                    }
                 }
                 if (!_clients.TryGetValue(session, out client))
                 {
@@ -165,7 +171,21 @@ namespace QuareviaServers
 
         private void processSecBuf(uint client, uint token, byte requestType, BinaryReader reader)
         {
-            if (requestType == ENABLE_DATA_FILTERING && reader.ReadByte() == 1)
+            if (requestType == DOM_BOOK_INFO)
+            {
+                reader.ReadBytes(4); // sub type, return directly, length
+                DataServerInstrument instrument = _byContract.Values.FirstOrDefault(i => i.InstrumentId == reader.ReadUInt32());
+                uint domSession;
+                lock (_subscriptions)
+                {
+                    if (!reader.ReadBoolean() || instrument == null || !_dataSessions.TryGetValue(client, out domSession))
+                    {
+                        return;
+                    }
+                }
+                send(domSession, token, DOM_BOOK_INFO_RESPONSE, book(instrument));
+            }
+            else if (requestType == ENABLE_DATA_FILTERING && reader.ReadByte() == 1)
             {
                 reader.ReadBytes(3); // return directly, length
                 reader.ReadByte(); // sub type again
@@ -184,7 +204,6 @@ namespace QuareviaServers
                 body[4] = (byte)(switchOn && _byContract.ContainsKey((int)contractNumber) ? 1 : 0);
                 send(dataSession, token, REAL_TIME_FILTERING_RESPONSE, body);
             }
-            // The login gets no answer: the session is known as the client's from now on.
         }
 
         private void filter(uint client, int contractNumber, bool subscribe)
@@ -245,6 +264,39 @@ namespace QuareviaServers
                 }
                 _listener.Send(target.Key, LEGACY_PACKET, packet.ToArray());
             }
+        }
+
+        /// <summary>
+        /// The book of an instrument (DoMBookInfoResponse): its line time, done with no parsed messages
+        /// pending, and DOM_LEVELS bids and asks a tick apart either side of its last price.
+        /// </summary>
+        private byte[] book(DataServerInstrument instrument)
+        {
+            var body = new MemoryStream();
+            var writer = new BinaryWriter(body);
+            TimeSpan time = DateTime.UtcNow - ATIME_BASE_CST;
+            writer.Write((uint)time.TotalMinutes);
+            writer.Write((byte)time.Seconds);
+            writer.Write((ushort)time.Milliseconds);
+            writer.Write((byte)1); // done
+            writer.Write(0u); // index
+            writer.Write((ushort)(2 * DOM_LEVELS));
+            double last;
+            lock (instrument)
+            {
+                last = instrument.Price;
+            }
+            for (int level = 1; level <= DOM_LEVELS; level++)
+            {
+                foreach (byte side in new byte[] { 0, 1 }) // bid, ask
+                {
+                    writer.Write(side);
+                    writer.Write((uint)raw(instrument, last + (side == 0 ? -level : level) * instrument.TickSize));
+                    writer.Write((uint)_random.Next(1, 50));
+                }
+            }
+            writer.Write((ushort)0); // parsed prices
+            return body.ToArray();
         }
 
         /// <summary>
