@@ -263,17 +263,22 @@ namespace QUAREVIA.Trader.DataAccess.Network.Unicaster
         /// </summary>
         public void Stop()
         {
+            // The values are copied first because disposing a channel while enumerating the live
+            // collection could change it mid-loop. They are disposed outside the lock: disposing
+            // waits for the subsystem threads, whose messages ask getChannel (this lock) for
+            // their channel.
+            IOutboundChannelInternal[] instances;
+            lock (_channelsInstancesList)
+                instances = _channelsInstancesList.Values.ToArray();
+            foreach (var instance in instances)
+                instance.Dispose();
+
             lock (_channelsInstancesList)
             {
                 // With no channels the subsystems cache is left undisposed, so Stop on an unused
                 // framework does nothing.
                 if (_channelsInstancesList.Count > 0)
                 {
-                    // The values are copied first because disposing a channel while enumerating
-                    // the live collection could change it mid-loop.
-                    foreach (var instance in _channelsInstancesList.Values.ToArray())
-                        instance.Dispose();
-
                     _channelsInstancesList.Clear();
                     // The cache is disposed after the channels that use it, and it is not
                     // recreated here.
