@@ -1,10 +1,14 @@
 using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.IO;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
+using VeltaLia.Indicator;
 using Xunit;
 
 namespace VeltaLia.Tests.Gui
@@ -89,6 +93,126 @@ namespace VeltaLia.Tests.Gui
 					Assert.True(Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), c => c.R + c.G + c.B < 150), "bar " + idx);
 				// nothing dark where no bar is: left of the first bar at the first close
 				Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(bars, bars.GetClose(0)), c => c.R + c.G + c.B < 150));
+				form.Close();
+			});
+		}
+
+		/// <summary>An indicator of the user's: its input (the bars' close) plus one, in magenta.</summary>
+		private const string CloseUpScript = @"
+using System.Drawing;
+using VeltaLia.Gui.Chart;
+namespace VeltaLia.Indicator
+{
+	public class T14bCloseUp : Indicator
+	{
+		protected override void Initialize() { Overlay = true; Add(new Plot(Color.Magenta, ""CloseUp"")); }
+		protected override void OnBarUpdate() { Values[0].Set(Input[0] + 1); }
+	}
+}";
+
+		private static bool IsMagenta(Color c) { return c.R > 180 && c.B > 180 && c.G < 100; }
+
+		/// <summary>
+		/// An indicator compiled from the user's folder, added through the chart's Indicators
+		/// dialog (its type picked, Add, OK), is on the chart and its plot painted along its values.
+		/// </summary>
+		[Fact]
+		public void IndicatorAddedThroughDialogIsPainted()
+		{
+			Ui.Run(() =>
+			{
+				string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
+				string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
+				foreach (string folder in global::VeltaLia.Code.Compiler.SubFolders)
+					if (Directory.Exists(Path.Combine(shipped, folder)))
+					{
+						Directory.CreateDirectory(custom + folder);
+						foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
+							File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
+					}
+				File.WriteAllText(custom + "Indicator/T14bCloseUp.cs", CloseUpScript);
+				CompilerResults results = global::VeltaLia.Code.Compiler.Compile(false, false, null);
+				foreach (CompilerError error in results.Errors)
+					Assert.True(error.IsWarning, error.ToString());
+				Type closeUp = Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.T14bCloseUp", true);
+
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				// as ShowIndicatorProperties opens it, shown non-modally
+				FieldInfo current = typeof(ChartControl).Assembly.GetType("VeltaLia.Gui.Design.ListEditorControl").GetField("currentChartControl", BindingFlags.Static | BindingFlags.NonPublic);
+				current.SetValue(null, chart);
+				ChartIndicators dialog = new ChartIndicators();
+				typeof(ChartIndicators).GetProperty("ChartControl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dialog, chart, null);
+				dialog.Show();
+				Control editor = Ui.Field<Control>(dialog, "indicatorListEditor");
+				ArrayList types = Ui.Field<ArrayList>(editor, "name2Types");
+				int pick = -1;
+				for (int i = 0; i < types.Count; i++)
+					if (Ui.Field<Type>(types[i], "type") == closeUp)
+						pick = i;
+				Assert.True(pick >= 0, "type listed");
+				Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = pick;
+				Ui.Field<Button>(editor, "addButton").PerformClick();
+				Ui.Field<Button>(dialog, "btnOk").PerformClick();
+				current.SetValue(null, null);
+
+				IndicatorBase indicator = Array.Find(chart.Indicators, x => x.GetType() == closeUp);
+				Assert.NotNull(indicator);
+				Repainted(chart);
+				int top;
+				Bitmap bitmap = Render(chart, out top);
+				Ui.Capture("chartindicator");
+				for (int idx = 0; idx < 5; idx++)
+				{
+					Assert.True(indicator.Values[0].IsValidPlot(idx), "value " + idx);
+					Assert.Equal(bars.GetClose(idx) + 1, indicator.Values[0].Get(idx), 6);
+					Assert.True(Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx) + 1), IsMagenta), "plot " + idx);
+				}
+				Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(bars, bars.GetClose(0) + 1), IsMagenta));
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// The Line draw tool: the first click on the chart panel anchors a line, the mouse moves its
+		/// end, the second click ends it; the line is among the chart's objects and painted (blue)
+		/// between the two clicks.
+		/// </summary>
+		[Fact]
+		public void LineDrawnWithTwoClicksIsPainted()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				Ui.Field<ToolStripMenuItem>(chart, "mnuLine").PerformClick();
+				Control panel = Ui.Field<Control>(chart, "pnlChart");
+				Action<string, int, int, MouseButtons> mouse = (name, x, y, button) =>
+					typeof(ChartControl).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(object), typeof(MouseEventArgs) }, null)
+						.Invoke(chart, new object[] { panel, new MouseEventArgs(button, button == MouseButtons.None ? 0 : 1, x, y, 0) });
+				int x0 = chart.GetXByBarIdx(bars, 0), y0 = chart.GetYByValue(bars, bars.GetClose(0));
+				int x1 = chart.GetXByBarIdx(bars, 4), y1 = chart.GetYByValue(bars, bars.GetClose(4) - 1);
+				mouse("OnMouseDown", x0, y0, MouseButtons.Left);
+				mouse("OnMouseUp", x0, y0, MouseButtons.Left);
+				mouse("OnMouseMove", x1, y1, MouseButtons.None);
+				mouse("OnMouseDown", x1, y1, MouseButtons.Left);
+				mouse("OnMouseUp", x1, y1, MouseButtons.Left);
+
+				ChartLine line = null;
+				foreach (ChartObject chartObject in chart.ChartObjects)
+					if (chartObject is ChartLine)
+						line = (ChartLine) chartObject;
+				Assert.NotNull(line);
+				Repainted(chart);
+				int top;
+				Bitmap bitmap = Render(chart, out top);
+				Ui.Capture("chartline");
+				Func<Color, bool> blue = c => c.B > 180 && c.R < 100 && c.G < 100;
+				for (int i = 0; i <= 4; i++)
+					Assert.True(Near(bitmap, x0 + (x1 - x0) * i / 4, top + y0 + (y1 - y0) * i / 4, blue), "line " + i + " " + line.Y + " " + line.EndY + " " + line.Time + " " + line.EndTime + " " + bars.GetClose(0) + " " + bars.GetClose(4) + " " + x0 + "," + y0 + " " + x1 + "," + y1 + " " + bitmap.Size);
+				Assert.False(Near(bitmap, x0 - 20, top + y0, blue));
 				form.Close();
 			});
 		}

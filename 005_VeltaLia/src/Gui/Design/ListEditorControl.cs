@@ -68,8 +68,12 @@ namespace VeltaLia.Gui.Design
 		{
 			InitializeComponent();
 			ShowUpDownButtons = false;
-			foreach (Control cntrl in grdProperties.Controls) 
+			// the view may sit in a container of the grid (Mono's does)
+			ArrayList controls = new ArrayList(grdProperties.Controls);
+			for (int i = 0; i < controls.Count; i++)
 			{
+				Control cntrl = (Control) controls[i];
+				controls.AddRange(cntrl.Controls);
 				if (cntrl.GetType().Name == "PropertyGridView") 
 				{
 					propertyGridView = cntrl;
