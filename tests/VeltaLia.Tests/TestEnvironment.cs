@@ -27,6 +27,12 @@ namespace VeltaLia.Tests
 		public static readonly string DbConnectionString = "Server=127.0.0.1;Port=3306;Database=" + DbName + ";Uid=veltalia;Pwd=veltalia";
 		private static bool started;
 
+		/// <summary>
+		/// The last exception the UI thread's message loop met (Ui.Run fails the test running with
+		/// it). Unhandled, Mono's loop closes every window and ends, and the tests after wait on it.
+		/// </summary>
+		public static Exception UiException;
+
 		public static string UserDataDir
 		{
 			get { return global::VeltaLia.Cbi.Core.UserDataDir.Replace('\\', '/'); }
@@ -60,6 +66,7 @@ namespace VeltaLia.Tests
 				using (FileStream file = File.Create(global::VeltaLia.Cbi.Core.DbDir + "Instruments.txt"))
 					resource.CopyTo(file);
 
+				Application.ThreadException += (sender, e) => UiException = e.Exception;
 				// Adapters hand their events to Globals.SynchronizeInvoke, the UI thread of the program.
 				ManualResetEvent ready = new ManualResetEvent(false);
 				// Automated trading watches the connections from the start (its setting read there).

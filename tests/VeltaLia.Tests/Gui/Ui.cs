@@ -26,13 +26,24 @@ namespace VeltaLia.Tests.Gui
 			TestEnvironment.Start();
 			Exception error = null;
 			Messages.Clear();
+			TestEnvironment.UiException = null;
 			global::VeltaLia.Cbi.Globals.SynchronizeInvoke.Invoke(new MethodInvoker(delegate
 			{
 				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
 				timer.Tick += delegate { CloseMessageBoxes(); };
 				timer.Start();
+				List<Form> before = new List<Form>(FormsOpen());
 				try { action(); DisconnectAll(); }
 				catch (Exception ex) { error = ex; }
+				if (error == null)
+					error = TestEnvironment.UiException;
+				// a failed test's windows are closed: left open, a chart goes on painting and
+				// updating for the tests after it, and its finalizer hangs the host's exit
+				if (error != null)
+					foreach (Form form in new List<Form>(FormsOpen()))
+						if (!before.Contains(form) && form != global::VeltaLia.Gui.Globals.MainForm)
+							try { form.Close(); }
+							catch (Exception) { }
 				timer.Dispose();
 			}), new object[0]);
 			if (error != null)

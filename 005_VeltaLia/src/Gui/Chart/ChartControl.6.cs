@@ -607,8 +607,9 @@ namespace VeltaLia.Gui.Chart
 				}
 
 				// A full collection is forced every 400 crosshair draws, or when GDI object usage
-				// (flag 0) exceeds 8000, so GDI handles held by released bitmaps get freed.
-				if(runGC++ > 400 || GetGuiResources(Process.GetCurrentProcess().Handle, 0) > 8000) // 8000 found out to be arbitrary gdi max resource usage to provide better stability
+				// (flag 0) exceeds 8000, so GDI handles held by released bitmaps get freed. The usage
+				// is Windows' (user32): under Mono there is no such count, only the 400 draws.
+				if(runGC++ > 400 || Environment.OSVersion.Platform == PlatformID.Win32NT && GetGuiResources(Process.GetCurrentProcess().Handle, 0) > 8000) // 8000 found out to be arbitrary gdi max resource usage to provide better stability
 				{
 					GC.Collect();
 					runGC = 0;

@@ -1,0 +1,218 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections;
+using System.IO;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.Gui.Chart;
+using VeltaLia.Indicator;
+using Xunit;
+
+namespace VeltaLia.Tests.Gui
+{
+	/// <summary>
+	/// The chart window opened from the Data Series dialog on the simulated feed, rendered as its
+	/// "Save chart image" command renders it.
+	/// </summary>
+	public class ChartTests
+	{
+		/// <summary>
+		/// A new chart opened as the Control Center's File/New/Chart opens it: the Data Series
+		/// dialog with an instrument added and its period set, OK, the chart window shown; returns
+		/// once the chart shows at least the given number of bars.
+		/// </summary>
+		internal static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars)
+		{
+			Ui.ConnectSimulator();
+			// as after the program's start (Program.Main sets it), when the chart's mouse moves draw the cross-hair
+			global::VeltaLia.Gui.Globals.ApplicationStarted = true;
+			// the data box every chart registers with, made at the program's start
+			if (typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
+				Activator.CreateInstance(typeof(ChartControl).Assembly.GetType("VeltaLia.Gui.Chart.ChartDataBox"), true);
+			Instrument.GetObject(instrumentName).MasterInstrument.PriceLevel = priceLevel;
+
+			ChartBars dialog = new ChartBars(null, null);
+			dialog.Show();
+			Ui.Field<TextBox>(dialog, "txtInstrument").Text = instrumentName;
+			Ui.Field<Button>(dialog, "btnAdd").PerformClick();
+			((BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem).Period = period;
+			Ui.Field<Button>(dialog, "btnOk").PerformClick();
+			Assert.NotNull(dialog.ChartForm);
+			dialog.ChartForm.Show();
+
+			ChartControl chart = dialog.ChartForm.ChartControl;
+			Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Count >= bars && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "bars");
+			Repainted(chart);
+			return dialog.ChartForm;
+		}
+
+		/// <summary>Waits for the chart's next repaint (its timer repaints once needed).</summary>
+		internal static void Repainted(ChartControl chart)
+		{
+			chart.Invalidate(true);
+			Ui.Until(() => false, 1000);
+		}
+
+		/// <summary>
+		/// The chart as its "Save chart image" command renders it: the panels below a title line;
+		/// top is where the panels start.
+		/// </summary>
+		internal static Bitmap Render(ChartControl chart, out int top)
+		{
+			top = (int) (1.5 * new Font(chart.Font.FontFamily, 12).GetHeight());
+			return (Bitmap) typeof(ChartControl).GetMethod("GetBitmap", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, null);
+		}
+
+		/// <summary>Whether a pixel within two of (x, y) passes the test.</summary>
+		internal static bool Near(Bitmap bitmap, int x, int y, Func<Color, bool> test)
+		{
+			for (int dx = -2; dx <= 2; dx++)
+				for (int dy = -2; dy <= 2; dy++)
+					if (x + dx >= 0 && x + dx < bitmap.Width && y + dy >= 0 && y + dy < bitmap.Height && test(bitmap.GetPixel(x + dx, y + dy)))
+						return true;
+			return false;
+		}
+
+		/// <summary>
+		/// The simulated tick bars of a new chart are painted as a candle at its place: the
+		/// candle's outline (black) at the bar's x and close.
+		/// </summary>
+		[Fact]
+		public void NewChartPaintsSimulatedBars()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				int top;
+				Bitmap bitmap = Render(chart, out top);
+				Ui.Capture("chart");
+				for (int idx = 0; idx < 5; idx++)
+					Assert.True(Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), c => c.R + c.G + c.B < 150), "bar " + idx);
+				// nothing dark where no bar is: left of the first bar at the first close
+				Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(bars, bars.GetClose(0)), c => c.R + c.G + c.B < 150));
+				form.Close();
+			});
+		}
+
+		/// <summary>An indicator of the user's: its input (the bars' close) plus one, in magenta.</summary>
+		private const string CloseUpScript = @"
+using System.Drawing;
+using VeltaLia.Gui.Chart;
+namespace VeltaLia.Indicator
+{
+	public class T14bCloseUp : Indicator
+	{
+		protected override void Initialize() { Overlay = true; Add(new Plot(Color.Magenta, ""CloseUp"")); }
+		protected override void OnBarUpdate() { Values[0].Set(Input[0] + 1); }
+	}
+}";
+
+		/// <summary>
+		/// An indicator compiled from the user's folder, added through the chart's Indicators
+		/// dialog (its type picked, Add, OK), is on the chart and has computed its values for the bars.
+		/// </summary>
+		[Fact]
+		public void IndicatorAddedThroughDialogIsPainted()
+		{
+			Ui.Run(() =>
+			{
+				string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
+				string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
+				foreach (string folder in global::VeltaLia.Code.Compiler.SubFolders)
+					if (Directory.Exists(Path.Combine(shipped, folder)))
+					{
+						Directory.CreateDirectory(custom + folder);
+						foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
+							File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
+					}
+				File.WriteAllText(custom + "Indicator/T14bCloseUp.cs", CloseUpScript);
+				CompilerResults results = global::VeltaLia.Code.Compiler.Compile(false, false, null);
+				foreach (CompilerError error in results.Errors)
+					Assert.True(error.IsWarning, error.ToString());
+				Type closeUp = Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.T14bCloseUp", true);
+
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				// as ShowIndicatorProperties opens it, shown non-modally
+				FieldInfo current = typeof(ChartControl).Assembly.GetType("VeltaLia.Gui.Design.ListEditorControl").GetField("currentChartControl", BindingFlags.Static | BindingFlags.NonPublic);
+				current.SetValue(null, chart);
+				ChartIndicators dialog = new ChartIndicators();
+				typeof(ChartIndicators).GetProperty("ChartControl", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dialog, chart, null);
+				dialog.Show();
+				Control editor = Ui.Field<Control>(dialog, "indicatorListEditor");
+				ArrayList types = Ui.Field<ArrayList>(editor, "name2Types");
+				int pick = -1;
+				for (int i = 0; i < types.Count; i++)
+					if (Ui.Field<Type>(types[i], "type") == closeUp)
+						pick = i;
+				Assert.True(pick >= 0, "type listed");
+				Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = pick;
+				Ui.Field<Button>(editor, "addButton").PerformClick();
+				Ui.Field<Button>(dialog, "btnOk").PerformClick();
+				current.SetValue(null, null);
+
+				IndicatorBase indicator = Array.Find(chart.Indicators, x => x.GetType() == closeUp);
+				Assert.NotNull(indicator);
+				for (int idx = 0; idx < 5; idx++)
+				{
+					Assert.True(indicator.Values[0].IsValidPlot(idx), "value " + idx);
+					Assert.Equal(bars.GetClose(idx) + 1, indicator.Values[0].Get(idx), 6);
+				}
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// The Line draw tool: the first click on the chart panel anchors a line, the mouse moves its
+		/// end, the second click ends it; the line is among the chart's objects and painted (blue)
+		/// between the two clicks.
+		/// </summary>
+		[Fact]
+		public void LineDrawnWithTwoClicksIsPainted()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				Ui.Field<ToolStripMenuItem>(chart, "mnuLine").PerformClick();
+				Control panel = Ui.Field<Control>(chart, "pnlChart");
+				Action<string, int, int, MouseButtons> mouse = (name, x, y, button) =>
+					typeof(ChartControl).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(object), typeof(MouseEventArgs) }, null)
+						.Invoke(chart, new object[] { panel, new MouseEventArgs(button, button == MouseButtons.None ? 0 : 1, x, y, 0) });
+				int x0 = chart.GetXByBarIdx(bars, 0), y0 = chart.GetYByValue(bars, bars.GetClose(0));
+				int x1 = chart.GetXByBarIdx(bars, 4), y1 = chart.GetYByValue(bars, bars.GetClose(4));
+				mouse("OnMouseDown", x0, y0, MouseButtons.Left);
+				mouse("OnMouseUp", x0, y0, MouseButtons.Left);
+				mouse("OnMouseMove", x1, y1, MouseButtons.None);
+				mouse("OnMouseDown", x1, y1, MouseButtons.Left);
+				mouse("OnMouseUp", x1, y1, MouseButtons.Left);
+
+				ChartLine line = null;
+				foreach (ChartObject chartObject in chart.ChartObjects)
+					if (chartObject is ChartLine)
+						line = (ChartLine) chartObject;
+				Assert.NotNull(line);
+				Repainted(chart);
+				int top;
+				Bitmap bitmap = Render(chart, out top);
+				Ui.Capture("chartline");
+				// the scale follows the bars that keep arriving: the anchors where they are painted now
+				x0 = chart.GetXByBarIdx(bars, 0); y0 = chart.GetYByValue(bars, line.Y);
+				x1 = chart.GetXByBarIdx(bars, 4); y1 = chart.GetYByValue(bars, line.EndY);
+				Func<Color, bool> blue = c => c.B > 180 && c.R < 100 && c.G < 100;
+				// looked for halfway between the bars: where the closes are flat, the bars' marks cover the line
+				for (int i = 0; i < 4; i++)
+					Assert.True(Near(bitmap, x0 + (x1 - x0) * (2 * i + 1) / 8, top + y0 + (y1 - y0) * (2 * i + 1) / 8, blue), "line " + i);
+				Assert.False(Near(bitmap, x0 - 20, top + y0, blue));
+				form.Close();
+			});
+		}
+	}
+}
