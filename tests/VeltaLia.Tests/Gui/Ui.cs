@@ -98,8 +98,8 @@ namespace VeltaLia.Tests.Gui
 			SimulatorOptions options = new SimulatorOptions();
 			options.Name = "Simulated Data Feed";
 			Connection connection = Connection.Connect(options);
-			if (!Until(() => connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null))
-				throw new TimeoutException("connect");
+			if (!Until(() => connection.Status == ConnectionStatus.Connected && connection.Accounts.FindByName(Connection.SimulationAccountName) != null, 30000))
+				throw new TimeoutException("connect: " + connection.Status + ", " + connection.Accounts.Count + " accounts");
 			return connection;
 		}
 
