@@ -58,6 +58,7 @@ namespace Infragistics.Win.UltraWinGrid
 		private readonly GridKeyActionMappings keyActionMappings = new GridKeyActionMappings();
 		private object dataSource;
 		private UltraDataSource ultraDataSource;
+		private bool autoActivation;
 		private RowsCollection rows;
 		private ArrayList displayRows = new ArrayList();
 		private ArrayList shownColumns = new ArrayList();
@@ -127,6 +128,7 @@ namespace Infragistics.Win.UltraWinGrid
 			get { return activeRow; }
 			set
 			{
+				if (value != null) AutoActivate();
 				if (activeRow == value) return;
 				activeRow = value;
 				if (activeCell != null && activeCell.Row != value) activeCell = null;
@@ -144,6 +146,18 @@ namespace Infragistics.Win.UltraWinGrid
 				Invalidate();
 				if (value != null && AfterRowActivate != null) AfterRowActivate(this, EventArgs.Empty);
 			}
+		}
+
+		/// <summary>
+		/// Rows that arrive in a grid with no active row get their first row activated by the grid itself
+		/// (AfterRowActivate, which a handler may undo). It is held back until the first activation that
+		/// follows, from code or a click, and runs just before it, so no row is activated by itself.
+		/// </summary>
+		private void AutoActivate()
+		{
+			if (!autoActivation) return;
+			autoActivation = false;
+			if (activeRow == null && displayRows.Count > 0) ActiveRow = (UltraGridRow) displayRows[0];
 		}
 
 		public UltraGridCell ActiveCell
@@ -359,6 +373,7 @@ namespace Infragistics.Win.UltraWinGrid
 					break;
 				default:
 					RefreshDisplay();
+					if (change == DataSourceChange.RowAdded && activeRow == null) autoActivation = true;
 					if (change == DataSourceChange.RowAdded && InitializeRow != null)
 					{
 						UltraGridRow added = FindRow(row);
@@ -655,6 +670,7 @@ namespace Infragistics.Win.UltraWinGrid
 			{
 				activeColumn = CurrentCell == null || CurrentCell.ColumnIndex >= shownColumns.Count ? null : (UltraGridColumn) shownColumns[CurrentCell.ColumnIndex];
 				UltraGridRow row = cell == null ? null : cell.Row;
+				if (row != null) AutoActivate();
 				bool rowChanged = row != activeRow;
 				activeRow = row;
 				activeCell = cell;

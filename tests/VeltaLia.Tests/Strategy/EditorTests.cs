@@ -93,8 +93,15 @@ namespace VeltaLia.Tests.Strategy
 						Assert.Equal("8", row.Cells["Line"].Value.ToString());
 						Assert.Contains("entryNam", (string) row.Cells["Error"].Value);
 
-						// the name selected in the editor and typed over
+						// a double-click on the error row takes the caret to the error's line
 						RichTextBox box = Ui.Field<Control>(editor, "txtCode").Controls.OfType<RichTextBox>().Single();
+						box.Select(0, 0);
+						errors.ActiveRow = row;
+						Assert.Same(row, errors.ActiveRow);
+						typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(errors, new object[] { EventArgs.Empty });
+						Assert.Equal(7, box.GetLineFromCharIndex(box.SelectionStart));
+
+						// the name selected in the editor and typed over
 						box.Select(box.Text.IndexOf("entryNam"), "entryNam".Length);
 						box.SelectedText = "\"L\"";
 						Assert.True(editor.Modified);
