@@ -149,6 +149,9 @@ namespace VeltaLia
 				}
 
 			Directory.CreateDirectory(Core.DbDir);
+			// the bars folders, which the Historical Data Manager lists
+			foreach (string period in new string[] { "day", "minute", "tick" })
+				Directory.CreateDirectory(Core.DbDir + period);
 			if (!File.Exists(Core.DbDir + "Instruments.txt"))
 				using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
 				using (FileStream file = File.Create(Core.DbDir + "Instruments.txt"))

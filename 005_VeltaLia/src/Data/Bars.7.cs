@@ -596,7 +596,8 @@ namespace VeltaLia.Data
 
 			string instrFullName = LockRequestForInstrument(PoolSource.Instrument.FullName);
 
-			lock(instrFullName)
+			// LockRequestForInstrument has entered the instrument's lock: released in finally, as GetBars does.
+			try
 			{
 				DateTime minFrom = Globals.MaxDate;
 				lock(PoolSource.clientBars)
@@ -632,6 +633,10 @@ namespace VeltaLia.Data
 						}
 					}
 				}
+			}
+			finally
+			{
+				Monitor.Exit(instrFullName);
 			}
 
 			poolSource = null;

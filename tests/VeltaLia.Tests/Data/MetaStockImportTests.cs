@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using METALIBLib;
@@ -13,25 +14,30 @@ namespace VeltaLia.Tests.Data
 {
 	public class MetaStockImportTests
 	{
+		private const string Refusal = "Importing MetaStock data is not supported in the 64-bit version of VeltaLia. Please use the 32-bit version of VeltaLia to do this import.";
+
 		/// <summary>
-		/// MetaStock's import past its dialogs: the securities screen lists the MASTER file's securities, and the
-		/// checked ones are read from their F*.DAT. Initialize itself refuses on a 64-bit process (Core.Is64Bit),
-		/// so this importer does what it does after the file dialog: the selection screen, then the reader.
+		/// The MetaStock importer as a 32-bit process runs it. Initialize runs the importer's own first: in this
+		/// 64-bit process it shows its refusal and returns false. The 32-bit steps after its file dialog follow
+		/// (the dialog's answer is the MASTER file's folder): the securities screen, then the reader.
 		/// </summary>
-		private class DirectoryImport : MetaStockImportType
+		private class After32BitFileDialog : MetaStockImportType
 		{
-			public string Path;
+			public string Folder;
+			public MetaStockImportInstrumentSelect Select;
 
 			public override bool Initialize()
 			{
-				MetaStockImportInstrumentSelect select = new MetaStockImportInstrumentSelect(Path);
-				select.Show();
-				Ui.Field<CheckBox>(select, "cbxAll").Checked = true;
-				Ui.Field<Button>(select, "btnOK").PerformClick();
-				Assert.Equal(DialogResult.OK, select.DialogResult);
+				Assert.False(base.Initialize());
+				Select = new MetaStockImportInstrumentSelect(Folder);
+				Select.Show();
+				Ui.Field<CheckBox>(Select, "cbxAll").Checked = true;
+				Ui.Field<Button>(Select, "btnOK").PerformClick();
+				if (Select.DialogResult != DialogResult.OK)
+					return false;
 				MLReaderClass reader = new MLReaderClass();
-				reader.OpenDirectory(Path);
-				Set("selectedInstruments", select.SelectedInstruments);
+				reader.OpenDirectory(Folder);
+				Set("selectedInstruments", Select.SelectedInstruments);
 				Set("reader", reader);
 				return true;
 			}
@@ -42,8 +48,13 @@ namespace VeltaLia.Tests.Data
 			}
 		}
 
+		/// <summary>
+		/// The Historical Data Manager's MetaStock import: in a 64-bit process it shows its refusal and imports
+		/// nothing; past the refusal, the securities screen lists the MASTER file's securities and the checked
+		/// ones' daily records are read from their F*.DAT into the data folder.
+		/// </summary>
 		[Fact]
-		public void DailyBarsImportedFromMetaStockDirectoryAreStored()
+		public void MetaStockImportRefusesIn64BitAndPastItStoresDailyBarsOfMasterFile()
 		{
 			string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "m12-metastock");
 			Directory.CreateDirectory(dir);
@@ -72,11 +83,38 @@ namespace VeltaLia.Tests.Data
 			Instrument instrument = null;
 			Ui.Run(delegate
 			{
-				DirectoryImport import = new DirectoryImport { Path = dir };
-				import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+				Assert.True(global::VeltaLia.Cbi.Core.Is64Bit);
+				// the bars folders of the program's data folder (its start makes them), which the manager lists
+				foreach (string period in new string[] { "day", "minute", "tick" })
+					Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir + period);
+				HistoricalDataManager manager = new HistoricalDataManager();
+				manager.Show();
+				Ui.Field<TabControl>(manager, "tabControl").SelectedTab = Ui.Field<TabPage>(manager, "tbcImport");
+				Application.DoEvents();
+				ComboBox format = Ui.Field<ComboBox>(manager, "cboFormat");
+				Button import = Ui.Field<Button>(manager, "btnImport");
+
+				MetaStockImportType own = null;
+				foreach (object item in format.Items)
+					if (item.GetType() == typeof(MetaStockImportType))
+						own = (MetaStockImportType) item;
+				Assert.Equal("MetaStock", own.ToString());
+				format.SelectedItem = own;
+				import.PerformClick();
+				Assert.Equal(new[] { Refusal }, Ui.Messages.ToArray());
+				Assert.Empty(own.ImportedInstruments);
+
+				Ui.Messages.Clear();
+				After32BitFileDialog after = new After32BitFileDialog { Folder = dir };
+				format.Items.Add(after);
+				format.SelectedItem = after;
+				import.PerformClick();
+				Assert.Equal(new[] { Refusal }, Ui.Messages.ToArray());
+				Assert.Equal(new object[] { "MSFT - MICROSOFT CORP" }, Ui.Field<CheckedListBox>(after.Select, "lstSecurities").Items.Cast<object>().ToArray());
 				instrument = ExternalAdapter.GetInstrument("MSFT");
 				Assert.NotNull(instrument);
-				Assert.Contains(instrument, import.ImportedInstruments.ToArray());
+				Assert.Same(instrument, Ui.Field<SortedList>(manager, "treeInstruments")["MSFT"]);
+				manager.Close();
 			});
 
 			Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Day, 1, MarketDataType.Last), new DateTime(2026, 12, 1), new DateTime(2026, 12, 10), Session.String2Session("@"), false, false);
