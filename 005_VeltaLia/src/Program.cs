@@ -44,6 +44,9 @@ namespace VeltaLia
 			catch (UnauthorizedAccessException) {}
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
 			Directory.CreateDirectory(Core.UserDataDir + "tmp");
+			Directory.CreateDirectory(Core.UserDataDir + "trace");
+			// the trace (of the levels Config.xml sets) goes to trace\trace.yyyyMMdd.txt from here on
+			TraceListener.traceListener = new TraceListener();
 
 			License.Verify();
 			if (Db.Globals.Engine == null)

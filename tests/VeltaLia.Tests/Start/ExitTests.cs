@@ -1,0 +1,215 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Xml;
+using MySql.Data.MySqlClient;
+using VeltaLia.Cbi;
+using Xunit;
+
+namespace VeltaLia.Tests.Start
+{
+	/// <summary>
+	/// The program's exit, which ends the process: VeltaLia.Core.exe run under mono as a process
+	/// of its own (its own user folder, database and Xvfb display), its simulated feed connected
+	/// at start (Connect on startup), then closed as a window manager closes the Control Center.
+	/// </summary>
+	public class ExitTests
+	{
+		[Fact]
+		public void ClosingTheControlCenterSavesTheWorkspaceAndDisconnects()
+		{
+			TestEnvironment.Start();
+			string home = Environment.GetEnvironmentVariable("HOME") + "/exit";
+			string userDataDir = home + "/VeltaLia 7/";
+			if (Directory.Exists(home))
+				Directory.Delete(home, true);
+			Directory.CreateDirectory(userDataDir + "db");
+			using (Stream resource = typeof(global::VeltaLia.Cbi.Core).Assembly.GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
+			using (FileStream file = File.Create(userDataDir + "db/Instruments.txt"))
+				resource.CopyTo(file);
+
+			// Config.xml as the tests' own, with the simulated feed connecting at start
+			string dbName = TestEnvironment.DbName + "_exit";
+			using (MySqlConnection connection = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=veltalia;Pwd=veltalia"))
+			{
+				connection.Open();
+				new MySqlCommand("DROP DATABASE IF EXISTS " + dbName + "; CREATE DATABASE " + dbName, connection).ExecuteNonQuery();
+			}
+			XmlDocument config = new XmlDocument();
+			new Serializer(config, new string[] { "Db", "Provider" }, "MySql").Serialize();
+			new Serializer(config, new string[] { "Db", "ConnectionString" }, TestEnvironment.DbConnectionString.Replace(TestEnvironment.DbName, dbName)).Serialize();
+			new Serializer(config, new string[] { "Message", "Id" }, "47C765E4-5D02-4bf0-BC9B-7BDD5DC49228").Serialize();
+			SimulatorOptions simulator = new SimulatorOptions();
+			simulator.Name				= "Simulated Data Feed";
+			simulator.ConnectOnStartup	= true;
+			ConnectOptionsCollection connectOptions = new ConnectOptionsCollection();
+			connectOptions.Add(simulator);
+			new Serializer(config, new string[] { "Options", "ConnectOptions" }, connectOptions).Serialize();
+			config.Save(userDataDir + "Config.xml");
+
+			Process xvfb = null, program = null;
+			string output = string.Empty;
+			try
+			{
+				// Xvfb picks a free display and writes its number
+				ProcessStartInfo xvfbInfo = new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -screen 0 1280x1024x24");
+				xvfbInfo.UseShellExecute			= false;
+				xvfbInfo.RedirectStandardOutput	= true;
+				xvfb = Process.Start(xvfbInfo);
+				string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
+
+				ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(global::VeltaLia.Cbi.Core).Assembly.Location + "\"");
+				info.UseShellExecute					= false;
+				info.RedirectStandardOutput				= true;
+				info.RedirectStandardError				= true;
+				info.EnvironmentVariables["HOME"]		= home;
+				info.EnvironmentVariables["DISPLAY"]	= display;
+				info.EnvironmentVariables["MONO_IOMAP"]	= "all";
+				program = Process.Start(info);
+				DataReceivedEventHandler collect = delegate(object sender, DataReceivedEventArgs e) { lock (info) output += e.Data + "\n"; };
+				program.OutputDataReceived	+= collect;
+				program.ErrorDataReceived	+= collect;
+				program.BeginOutputReadLine();
+				program.BeginErrorReadLine();
+
+				using (X11 x11 = new X11(display))
+				{
+					// Getting Started opens last, before the message loop starts
+					IntPtr controlCenter = IntPtr.Zero;
+					Assert.True(Until(() => (controlCenter = x11.Find("Control Center")) != IntPtr.Zero && x11.Find("Getting Started") != IntPtr.Zero
+						&& Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"), 60000), "started: " + Trace(userDataDir) + output);
+					x11.Close(controlCenter);
+
+					// the question whether to save Untitled1, answered Yes (the default button)
+					IntPtr question = IntPtr.Zero;
+					Assert.True(Until(() => (question = x11.Find("Save Workspace")) != IntPtr.Zero, 20000), "no question: " + output);
+					x11.PressEnter(question);
+				}
+				Assert.True(program.WaitForExit(30000), "the program did not end: " + output);
+				program.WaitForExit();
+				Assert.Equal(0, program.ExitCode);
+
+				string trace = Trace(userDataDir);
+				int connected = trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected");
+				Assert.True(connected >= 0, trace);
+				Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.Connection.Disconnect", connected) > connected, trace);
+				Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Disconnected Disconnected", connected) > connected, trace);
+				Assert.True(File.Exists(userDataDir + "workspaces/Untitled1.xml"), "Untitled1 not saved");
+				XmlDocument workspaces = new XmlDocument();
+				workspaces.Load(userDataDir + "workspaces/_Workspaces.xml");
+				Assert.Equal("Untitled1.xml", workspaces[global::VeltaLia.Cbi.Core.ProductName]["ActiveWorkspace"].InnerText);
+			}
+			finally
+			{
+				if (program != null && !program.HasExited)
+					program.Kill();
+				if (xvfb != null && !xvfb.HasExited)
+					xvfb.Kill();
+			}
+		}
+
+		private static bool Until(Func<bool> condition, int milliseconds)
+		{
+			for (DateTime end = DateTime.Now.AddMilliseconds(milliseconds); !condition(); Thread.Sleep(200))
+				if (DateTime.Now > end)
+					return false;
+			return true;
+		}
+
+		/// <summary>The program's trace files, read while it writes them.</summary>
+		private static string Trace(string userDataDir)
+		{
+			string text = string.Empty;
+			if (Directory.Exists(userDataDir + "trace"))
+				foreach (string path in Directory.GetFiles(userDataDir + "trace"))
+					using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+						text += reader.ReadToEnd();
+			return text;
+		}
+
+		/// <summary>
+		/// What a window manager does to the program's windows, through Xlib: finds a top-level
+		/// window by its title, asks it to close (WM_DELETE_WINDOW), presses Enter in it.
+		/// </summary>
+		private class X11 : IDisposable
+		{
+			[DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(string name);
+			[DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+			[DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+			[DllImport("libX11.so.6")] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+			[DllImport("libX11.so.6")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+			[DllImport("libX11.so.6")] private static extern int XFree(IntPtr data);
+			[DllImport("libX11.so.6")] private static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+			[DllImport("libX11.so.6")] private static extern int XKeysymToKeycode(IntPtr display, IntPtr keysym);
+			[DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, IntPtr[] xevent);
+			[DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+
+			private IntPtr display;
+
+			public X11(string name)
+			{
+				if ((display = XOpenDisplay(name)) == IntPtr.Zero)
+					throw new InvalidOperationException("no display " + name);
+			}
+
+			public void Dispose()
+			{
+				XCloseDisplay(display);
+			}
+
+			public IntPtr Find(string titleStart)
+			{
+				IntPtr root, parent, children, name, found = IntPtr.Zero;
+				int count;
+				XQueryTree(display, XDefaultRootWindow(display), out root, out parent, out children, out count);
+				for (int i = 0; i < count; i++)
+				{
+					IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+					if (XFetchName(display, window, out name) != 0 && name != IntPtr.Zero)
+					{
+						if (Marshal.PtrToStringAnsi(name).StartsWith(titleStart))
+							found = window;
+						XFree(name);
+					}
+				}
+				if (children != IntPtr.Zero)
+					XFree(children);
+				return found;
+			}
+
+			// XEvent as 24 longs (LP64): XClientMessageEvent is type, serial, send_event, display,
+			// window, message_type, format, data; XKeyEvent is type, serial, send_event, display,
+			// window, root, subwindow, time, x|y, x_root|y_root, state|keycode, same_screen.
+			public void Close(IntPtr window)
+			{
+				IntPtr[] xevent = new IntPtr[24];
+				xevent[0] = (IntPtr) 33;
+				xevent[3] = display;
+				xevent[4] = window;
+				xevent[5] = XInternAtom(display, "WM_PROTOCOLS", false);
+				xevent[6] = (IntPtr) 32;
+				xevent[7] = XInternAtom(display, "WM_DELETE_WINDOW", false);
+				XSendEvent(display, window, false, IntPtr.Zero, xevent);
+				XFlush(display);
+			}
+
+			public void PressEnter(IntPtr window)
+			{
+				foreach (int type in new int[] { 2, 3 })
+				{
+					IntPtr[] xevent = new IntPtr[24];
+					xevent[0] = (IntPtr) type;
+					xevent[3] = display;
+					xevent[4] = window;
+					xevent[5] = XDefaultRootWindow(display);
+					xevent[10] = (IntPtr) ((long) XKeysymToKeycode(display, (IntPtr) 0xff0d) << 32);
+					xevent[11] = (IntPtr) 1;
+					XSendEvent(display, window, false, IntPtr.Zero, xevent);
+				}
+				XFlush(display);
+			}
+		}
+	}
+}
