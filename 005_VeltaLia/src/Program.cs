@@ -44,6 +44,9 @@ namespace VeltaLia
 			catch (UnauthorizedAccessException) {}
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");
 			Directory.CreateDirectory(Core.UserDataDir + "tmp");
+			Directory.CreateDirectory(Core.UserDataDir + "trace");
+			// the trace (of the levels Config.xml sets) goes to trace\trace.yyyyMMdd.txt from here on
+			TraceListener.traceListener = new TraceListener();
 
 			License.Verify();
 			if (Db.Globals.Engine == null)
@@ -149,6 +152,9 @@ namespace VeltaLia
 				}
 
 			Directory.CreateDirectory(Core.DbDir);
+			// the bars folders, which the Historical Data Manager lists
+			foreach (string period in new string[] { "day", "minute", "tick" })
+				Directory.CreateDirectory(Core.DbDir + period);
 			if (!File.Exists(Core.DbDir + "Instruments.txt"))
 				using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
 				using (FileStream file = File.Create(Core.DbDir + "Instruments.txt"))
