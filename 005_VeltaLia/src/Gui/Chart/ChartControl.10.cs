@@ -34,6 +34,17 @@ namespace VeltaLia.Gui.Chart
 				{
 					Data.Bars.BarsReload += new BarsReloadEventHandler(OnBarsReload);
 					Cbi.Globals.Connections.ConnectionStatus += new ConnectionStatusEventHandler(OnConnectionStatusChanged); //should be added just once
+					// the accounts of connections connected before this chart: their events as on connecting
+					lock (Cbi.Globals.Connections)
+						foreach (Connection connection in Cbi.Globals.Connections)
+							if (connection.Status == ConnectionStatus.Connected)
+								lock (connection.Accounts)
+									foreach (Account account in connection.Accounts)
+									{
+										account.Execution		+= new ExecutionUpdateEventHandler(OnExecutionUpdate);
+										account.OrderStatus		+= new OrderStatusEventHandler(chartTrader.OnOrderStatus);
+										account.PositionUpdate	+= new PositionUpdateEventHandler(chartTrader.OnPositionUpdate);
+									}
 					Connection.RealTimeDataUpdated += new EventHandler(OnRealTimeDataUpdate);
 				}
 				else if (isRealtime && !value)

@@ -607,8 +607,13 @@ namespace VeltaLia.Gui.Chart
 				}
 
 				// A full collection is forced every 400 crosshair draws, or when GDI object usage
-				// (flag 0) exceeds 8000, so GDI handles held by released bitmaps get freed.
-				if(runGC++ > 400 || GetGuiResources(Process.GetCurrentProcess().Handle, 0) > 8000) // 8000 found out to be arbitrary gdi max resource usage to provide better stability
+				// (flag 0) exceeds 8000, so GDI handles held by released bitmaps get freed. Where
+				// user32 has no GetGuiResources (Mono), only the count forces it.
+				int gdiObjects = 0;
+				try { gdiObjects = GetGuiResources(Process.GetCurrentProcess().Handle, 0); }
+				catch (EntryPointNotFoundException) {}
+				catch (DllNotFoundException) {}
+				if(runGC++ > 400 || gdiObjects > 8000) // 8000 found out to be arbitrary gdi max resource usage to provide better stability
 				{
 					GC.Collect();
 					runGC = 0;

@@ -62,9 +62,9 @@ namespace VeltaLia.Gui.Chart
 				return null;
 			}
 			
-			// Only text clipboard content is parsed; anything else gives null rather than an
-			// error.
-			if (!iData.GetDataPresent(DataFormats.Text)) 
+			// Only text clipboard content is parsed; anything else, or an empty clipboard (null
+			// under Mono), gives null rather than an error.
+			if (iData == null || !iData.GetDataPresent(DataFormats.Text)) 
 				return null;
 		    
 			ChartObject destChartObject = null;

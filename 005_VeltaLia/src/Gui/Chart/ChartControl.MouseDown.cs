@@ -44,6 +44,13 @@ namespace VeltaLia.Gui.Chart
 			if (zoomModeCanvas)
 				return;
 
+			// a click on an order's line, label, quantity or cancel box is the chart trader's
+			if (chartTrader.OnMouseDown(e))
+			{
+				mouseDownX = -1;
+				return;
+			}
+
 			if (editMode != DrawType.Normal)
 			{
 				OnMouseDownDrawing(panel, e);

@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
+using VeltaLia.Cbi;
+using VeltaLia.Data;
+using VeltaLia.Gui.Chart;
+using VeltaLia.Tests.Start;
+using Xunit;
+
+namespace VeltaLia.Tests.Gui
+{
+	/// <summary>
+	/// The chart window of the started program: opened from the Control Center's File > New >
+	/// Chart... and from its executions tab, trading Sim101 through its chart trader.
+	/// </summary>
+	public class ChartTraderTests
+	{
+		private static void Call(object owner, string name, params object[] args)
+		{
+			Type type = owner.GetType();
+			while (type.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
+				type = type.BaseType;
+			type.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).Invoke(owner, args);
+		}
+
+		/// <summary>A mouse event on the chart's panel, as the panel hands it to the chart.</summary>
+		private static void Mouse(ChartControl chart, string name, int x, int y, MouseButtons button)
+		{
+			typeof(ChartControl).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(object), typeof(MouseEventArgs) }, null)
+				.Invoke(chart, new object[] { Ui.Field<Control>(chart, "pnlChart"), new MouseEventArgs(button, button == MouseButtons.None ? 0 : 1, x, y, 0) });
+		}
+
+		/// <summary>
+		/// File > New > Chart... of the Control Center: in the Data Series dialog the instrument is
+		/// added with one-tick bars, OK; returns the chart window shown once it has painted bars.
+		/// </summary>
+		private static ChartForm OpenFromMenu(string instrumentName)
+		{
+			ChartBars dialog = null;
+			ProgramStart.ControlCenter.BeginInvoke(new MethodInvoker(delegate
+			{
+				foreach (Form form in Application.OpenForms)
+					if (form is ChartBars)
+						dialog = (ChartBars) form;
+				Ui.Field<TextBox>(dialog, "txtInstrument").Text = instrumentName;
+				Ui.Field<Button>(dialog, "btnAdd").PerformClick();
+				((BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem).Period = new Period(PeriodType.Tick, 1, MarketDataType.Last);
+				Ui.Field<Button>(dialog, "btnOk").PerformClick();
+			}));
+			ProgramStart.Click("File", "New", "Chart...");
+			Assert.NotNull(dialog);
+			Assert.True(dialog.ChartForm != null && dialog.ChartForm.Visible, "chart window");
+			ChartControl chart = dialog.ChartForm.ChartControl;
+			Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Count >= 3 && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "bars " + string.Join("|", Ui.Messages));
+			return dialog.ChartForm;
+		}
+
+		/// <summary>
+		/// With the chart trader on and Sim101 picked in it, the chart's context menu at a price
+		/// below the market places a Sim101 buy limit order there, which works; a click on the order's cancel box on the chart cancels it.
+		/// </summary>
+		[Fact]
+		public void ChartTraderPlacesAndCancelsALimitOrder()
+		{
+			ProgramStart.Run(() =>
+			{
+				Connection connection = ProgramStart.ConnectSimulator();
+				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
+				Instrument.GetObject("ES 12-27").MasterInstrument.PriceLevel = 4000;
+				global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 100;
+				ChartForm form = OpenFromMenu("ES 12-27");
+				try
+				{
+					ChartControl chart = form.ChartControl;
+					Ui.Field<ToolStripButton>(chart, "btnChartTrader").PerformClick();
+					Assert.True(chart.ChartTraderEnabled, "chart trader");
+					UserControl trader = Ui.Field<UserControl>(chart, "ctrChartTraderControl");
+					ComboBox accounts = Ui.Field<ComboBox>(trader, "cboAccount");
+					accounts.SelectedItem = account;
+					Call(chart, "OnAccountChanged", accounts, EventArgs.Empty);
+					Assert.Same(account, trader.GetType().GetProperty("Account").GetValue(trader, null));
+
+					// the price only rises (the Simulation Control Center's trend): a buy limit below stays working
+					Bars bars = chart.BarsArray[0];
+					Assert.True(Ui.Until(() => bars.MarketData != null && bars.MarketData.Last != null && bars.MarketData.Last.Price >= bars.GetLow(0) + 1, 30000), "market data");
+					// the lowest price the chart shows (the pointer below its canvas is held at its bottom)
+					Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, 1), chart.Height, MouseButtons.None);
+					Call(chart, "OnContextMenuPopup", chart.ContextMenuStrip, new CancelEventArgs());
+					ToolStripMenuItem limit = Ui.Field<ToolStripMenuItem>(chart, "limitOrderMenuItem");
+					Assert.StartsWith("Buy Limit 1 @ ", limit.Text);
+					double price = double.Parse(limit.Text.Substring("Buy Limit 1 @ ".Length), System.Globalization.CultureInfo.InvariantCulture);
+					Assert.True(price < bars.MarketData.Last.Price, limit.Text + " " + bars.MarketData.Last.Price);
+					limit.PerformClick();
+
+					Order order = null;
+					Assert.True(Ui.Until(() => (order = account.Orders.Count == 0 ? null : account.Orders[account.Orders.Count - 1]) != null && order.Instrument == bars.Instrument, 10000), "order: " + string.Join("|", Ui.Messages));
+					Assert.True(Ui.Until(() => order.OrderState == OrderState.Working, 10000), "working " + order.OrderState);
+					Assert.Equal(OrderAction.Buy, order.OrderAction);
+					Assert.Equal(OrderType.Limit, order.OrderType);
+					Assert.Equal(price, order.LimitPrice, 6);
+
+					// the order's line on the chart: hovered, then its cancel box clicked
+					SortedList levels = Ui.Field<SortedList>(Ui.Field<object>(chart, "chartTrader"), "priceLevels");
+					Rectangle cancel = Rectangle.Empty;
+					Assert.True(Ui.Until(() =>
+					{
+						chart.Invalidate(true);
+						if (levels[price] != null)
+							cancel = Ui.Field<Rectangle>(levels[price], "CancelRectangle0");
+						return cancel.Width > 0;
+					}, 10000), "order line " + levels.Count);
+					Mouse(chart, "OnMouseMove", cancel.X + cancel.Width / 2, cancel.Y + cancel.Height / 2, MouseButtons.None);
+					Mouse(chart, "OnMouseDown", cancel.X + cancel.Width / 2, cancel.Y + cancel.Height / 2, MouseButtons.Left);
+					Mouse(chart, "OnMouseUp", cancel.X + cancel.Width / 2, cancel.Y + cancel.Height / 2, MouseButtons.Left);
+					Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled, 10000), "cancelled " + order.OrderState);
+				}
+				finally
+				{
+					form.Close();
+					global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 50;
+				}
+			});
+		}
+	}
+}
