@@ -125,5 +125,52 @@ namespace VeltaLia.Tests.Gui
 				}
 			});
 		}
+			/// <summary>
+		/// A filled Sim101 order's execution, picked on the Control Center's executions tab, opens
+		/// a one-minute chart of its instrument from the tab's Chart...; that chart doesn't trade.
+		/// (The simulated feed has no history: the execution's bar isn't there yet.)
+		/// </summary>
+		[Fact]
+		public void ExecutionOpensAChartWithIt()
+		{
+			ProgramStart.Run(() =>
+			{
+				Connection connection = ProgramStart.ConnectSimulator();
+				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
+				Instrument instrument = Instrument.GetObject("YM 12-27");
+				instrument.MasterInstrument.PriceLevel = 45000;
+				Order order = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
+				order.Submit();
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled, 10000), "filled " + order.OrderState);
+
+				Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl").SelectedIndex = 1;
+				UserControl display = Ui.Field<UserControl>(ProgramStart.ControlCenter, "executionGridDisplay");
+				UltraGrid grid = Ui.Field<UltraGrid>(display, "grdExecution");
+				int row = -1;
+				Assert.True(Ui.Until(() =>
+				{
+					for (int i = 0; i < grid.Rows.Count; i++)
+						if (string.Concat(grid.Rows[i].Cells["Order ID"].Value) == order.OrderId)
+							row = i;
+					return row >= 0;
+				}), "executions tab");
+				grid.ActiveRow = grid.Rows[row];
+				Ui.Field<ToolStripMenuItem>(display, "chartMenu").PerformClick();
+
+				ChartForm form = null;
+				foreach (Form open in Application.OpenForms)
+					if (open is ChartForm && ((ChartForm) open).ChartControl.BarsArray.Length > 0 && ((ChartForm) open).ChartControl.BarsArray[0].Instrument == instrument)
+						form = (ChartForm) open;
+				Assert.NotNull(form);
+				try
+				{
+					Assert.True(form.Visible);
+					Assert.Equal(PeriodType.Minute, form.ChartControl.BarsArray[0].Period.Id);
+					Assert.True(Ui.Until(() => form.ChartControl.BarsArray[0].Count > 0, 10000), "bars");
+					Assert.False(form.ChartControl.ChartTraderEnabled || form.ChartControl.ChartTraderSupported);
+				}
+				finally { form.Close(); }
+			});
+		}
 	}
 }

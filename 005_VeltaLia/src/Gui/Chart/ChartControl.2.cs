@@ -424,6 +424,9 @@ namespace VeltaLia.Gui.Chart
 						barsAgo--;
 					
 					int barIdx = barsToAddTo.GetBar(execution.Time);
+					// a series without bars yet has no place for the execution
+					if (barIdx < 0)
+						continue;
 					
 					ChartExecution ce = new ChartExecution(execution, barIdx);
 					ce.Panel = barsToAddTo.Panel;
