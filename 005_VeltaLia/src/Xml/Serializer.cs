@@ -126,7 +126,8 @@ namespace VeltaLia.Cbi
 				throw new ArgumentException("Cbi.Deserializer: no element '" + string.Join("/", path) + "'");
 			if (type == null)
 				throw new ArgumentNullException("type", "Cbi.Deserializer: no type for '" + string.Join("/", path) + "'");
-			return XmlSerializerDictionary.Serializers.Get(type, path[path.Length - 1]).Deserialize(new XmlNodeReader(element));
+			// the element's own name: an empty path reads Root itself
+			return XmlSerializerDictionary.Serializers.Get(type, element.Name).Deserialize(new XmlNodeReader(element));
 		}
 	}
 

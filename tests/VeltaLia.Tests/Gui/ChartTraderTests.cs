@@ -1,13 +1,16 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
+using VeltaLia.Indicator;
 using VeltaLia.Tests.Start;
 using Xunit;
 
@@ -35,24 +38,38 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// Opens a modal dialog of type T through open; once it shows, fill acts on it (as the
+		/// user would, ending with its OK); returns the dialog.
+		/// </summary>
+		private static T Dialog<T>(Action open, Action<T> fill) where T : Form
+		{
+			T dialog = null;
+			ProgramStart.ControlCenter.BeginInvoke(new MethodInvoker(delegate
+			{
+				foreach (Form form in Application.OpenForms)
+					if (form is T)
+						dialog = (T) form;
+				if (dialog != null)
+					fill(dialog);
+			}));
+			open();
+			Assert.True(dialog != null, typeof(T).Name + ": " + string.Join("|", Ui.Messages));
+			return dialog;
+		}
+
+		/// <summary>
 		/// File > New > Chart... of the Control Center: in the Data Series dialog the instrument is
 		/// added with one-tick bars, OK; returns the chart window shown once it has painted bars.
 		/// </summary>
 		private static ChartForm OpenFromMenu(string instrumentName)
 		{
-			ChartBars dialog = null;
-			ProgramStart.ControlCenter.BeginInvoke(new MethodInvoker(delegate
+			ChartBars dialog = Dialog<ChartBars>(() => ProgramStart.Click("File", "New", "Chart..."), d =>
 			{
-				foreach (Form form in Application.OpenForms)
-					if (form is ChartBars)
-						dialog = (ChartBars) form;
-				Ui.Field<TextBox>(dialog, "txtInstrument").Text = instrumentName;
-				Ui.Field<Button>(dialog, "btnAdd").PerformClick();
-				((BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem).Period = new Period(PeriodType.Tick, 1, MarketDataType.Last);
-				Ui.Field<Button>(dialog, "btnOk").PerformClick();
-			}));
-			ProgramStart.Click("File", "New", "Chart...");
-			Assert.NotNull(dialog);
+				Ui.Field<TextBox>(d, "txtInstrument").Text = instrumentName;
+				Ui.Field<Button>(d, "btnAdd").PerformClick();
+				((BarsData) Ui.Field<ListBox>(d, "lstSeries").SelectedItem).Period = new Period(PeriodType.Tick, 1, MarketDataType.Last);
+				Ui.Field<Button>(d, "btnOk").PerformClick();
+			});
 			Assert.True(dialog.ChartForm != null && dialog.ChartForm.Visible, "chart window");
 			ChartControl chart = dialog.ChartForm.ChartControl;
 			Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Count >= 3 && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "bars " + string.Join("|", Ui.Messages));
@@ -125,13 +142,14 @@ namespace VeltaLia.Tests.Gui
 				}
 			});
 		}
-			/// <summary>
+
+		/// <summary>
 		/// A filled Sim101 order's execution, picked on the Control Center's executions tab, opens
 		/// a one-minute chart of its instrument from the tab's Chart...; that chart doesn't trade.
 		/// (The simulated feed has no history: the execution's bar isn't there yet.)
 		/// </summary>
 		[Fact]
-		public void ExecutionOpensAChartWithIt()
+		public void ExecutionOpensAChart()
 		{
 			ProgramStart.Run(() =>
 			{
@@ -170,6 +188,94 @@ namespace VeltaLia.Tests.Gui
 					Assert.False(form.ChartControl.ChartTraderEnabled || form.ChartControl.ChartTraderSupported);
 				}
 				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>An indicator of the user's: the bars' close plus one, in magenta.</summary>
+		private const string ClosePlusOneScript = @"
+using System.Drawing;
+using System.IO;
+using VeltaLia.Gui.Chart;
+using VeltaLia.Indicator;
+namespace VeltaLia.Indicator
+{
+	public class T14cClosePlusOne : Indicator
+	{
+		protected override void Initialize() { Overlay = true; Add(new Plot(Color.Magenta, ""ClosePlusOne"")); }
+		protected override void OnBarUpdate() { Values[0].Set(Input[0] + 1); }
+	}
+}";
+
+		/// <summary>
+		/// A chart in OHLC bars on a light yellow background with an indicator of the user's,
+		/// saved from its Templates > Save As..., and loaded on a new chart from its Templates >
+		/// Load...: the new chart has the style, the background and the indicator (computed for its
+		/// own bars).
+		/// </summary>
+		[Fact]
+		public void TemplateSavedFromAChartLoadsOnAnother()
+		{
+			ProgramStart.Run(() =>
+			{
+				string custom = TestEnvironment.UserDataDir + "bin/Custom/";
+				string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
+				foreach (string folder in global::VeltaLia.Code.Compiler.SubFolders)
+					if (Directory.Exists(Path.Combine(shipped, folder)))
+					{
+						Directory.CreateDirectory(custom + folder);
+						foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
+							if (!File.Exists(custom + folder + "/" + Path.GetFileName(file)))
+								File.Copy(file, custom + folder + "/" + Path.GetFileName(file));
+					}
+				File.WriteAllText(custom + "Indicator/T14cClosePlusOne.cs", ClosePlusOneScript);
+				foreach (CompilerError error in global::VeltaLia.Code.Compiler.Compile(false, false, null).Errors)
+					Assert.True(error.IsWarning, error.ToString());
+				Type closePlusOne = Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.T14cClosePlusOne", true);
+
+				ProgramStart.ConnectSimulator();
+				Instrument.GetObject("NQ 12-27").MasterInstrument.PriceLevel = 20000;
+				Instrument.GetObject("TF 12-27").MasterInstrument.PriceLevel = 2000;
+				ChartForm first = OpenFromMenu("NQ 12-27"), second = null;
+				try
+				{
+					ChartControl chart = first.ChartControl;
+					Ui.Field<ToolStripMenuItem>(chart, "mnuOhlc").PerformClick();
+					chart.BackColor = Color.LightYellow;
+					chart.Add((IndicatorBase) Activator.CreateInstance(closePlusOne));
+					Dialog<ChartTemplateForm>(() => Ui.Field<ToolStripMenuItem>(chart, "saveAsChartTemplateContextItem").PerformClick(), d =>
+					{
+						Ui.Field<ComboBox>(d, "cboName").Text = "T14c";
+						Ui.Field<Button>(d, "btnOk").PerformClick();
+					});
+					Assert.True(File.Exists(TestEnvironment.UserDataDir + "templates/Chart/T14c.xml"), "template");
+
+					second = OpenFromMenu("TF 12-27");
+					chart = second.ChartControl;
+					Assert.NotEqual(ChartStyleType.OHLC, chart.BarsArray[0].BarsData.ChartStyleType);
+					ToolStripItem load = null;
+					foreach (ToolStripItem item in Ui.Field<ToolStripMenuItem>(chart, "chartTemplateMenuItem").DropDownItems)
+						if (item.Text == "Load...")
+							load = item;
+					Dialog<ChartTemplateForm>(() => load.PerformClick(), d =>
+					{
+						Ui.Field<ComboBox>(d, "cboName").SelectedItem = "T14c";
+						Ui.Field<Button>(d, "btnOk").PerformClick();
+					});
+
+					Assert.Equal(ChartStyleType.OHLC, chart.BarsArray[0].BarsData.ChartStyleType);
+					Assert.Equal(Color.LightYellow.ToArgb(), chart.BackColor.ToArgb());
+					IndicatorBase indicator = Array.Find(chart.Indicators, x => x.GetType() == closePlusOne);
+					Assert.NotNull(indicator);
+					Bars bars = chart.BarsArray[0];
+					Assert.True(Ui.Until(() => indicator.Values[0].IsValidPlot(0)), "computed");
+					Assert.Equal(bars.GetClose(0) + 1, indicator.Values[0].Get(0), 6);
+				}
+				finally
+				{
+					first.Close();
+					if (second != null)
+						second.Close();
+				}
 			});
 		}
 	}
