@@ -4,7 +4,10 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
@@ -39,7 +42,7 @@ namespace VeltaLia.Tests.Gui
 
 		/// <summary>
 		/// Opens a modal dialog of type T through open; once it shows, fill acts on it (as the
-		/// user would, ending with its OK); returns the dialog.
+		/// user would, ending with its OK or Cancel); returns the dialog.
 		/// </summary>
 		private static T Dialog<T>(Action open, Action<T> fill) where T : Form
 		{
@@ -47,7 +50,7 @@ namespace VeltaLia.Tests.Gui
 			ProgramStart.ControlCenter.BeginInvoke(new MethodInvoker(delegate
 			{
 				foreach (Form form in Application.OpenForms)
-					if (form is T)
+					if (form is T && form.Modal)
 						dialog = (T) form;
 				if (dialog != null)
 					fill(dialog);
@@ -195,6 +198,8 @@ namespace VeltaLia.Tests.Gui
 		private const string ClosePlusOneScript = @"
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Indicator;
 namespace VeltaLia.Indicator
@@ -276,6 +281,87 @@ namespace VeltaLia.Indicator
 					if (second != null)
 						second.Close();
 				}
+			});
+		}
+
+		/// <summary>
+		/// A stand-in mail server on a free port of this machine: answers one SMTP client and
+		/// hands on the mail's data (headers and body) once it is sent.
+		/// </summary>
+		private static System.Threading.Tasks.Task<string> MailServer(out int port)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			port = ((IPEndPoint) listener.LocalEndpoint).Port;
+			return System.Threading.Tasks.Task.Run(() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				using (StreamReader reader = new StreamReader(client.GetStream()))
+				using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+				{
+					listener.Stop();
+					StringBuilder data = new StringBuilder();
+					writer.WriteLine("220 localhost");
+					for (string line; (line = reader.ReadLine()) != null; )
+						if (line.StartsWith("DATA"))
+						{
+							writer.WriteLine("354 end with .");
+							while ((line = reader.ReadLine()) != null && line != ".")
+								data.AppendLine(line);
+							writer.WriteLine("250 queued");
+						}
+						else if (line.StartsWith("QUIT"))
+						{
+							writer.WriteLine("221 bye");
+							break;
+						}
+						else
+							writer.WriteLine("250 OK");
+					return data.ToString();
+				}
+			});
+		}
+
+		/// <summary>
+		/// The chart's Image > Print... opens the print dialog (cancelled: no printer here), and
+		/// Image > Email... the e-mail dialog, whose Send mails the chart's image through the
+		/// SMTP server of Config.xml (Servers/MailPort, a stand-in on this machine).
+		/// </summary>
+		[Fact]
+		public void PrintAndEmailDialogsOpenAndTheImageIsMailed()
+		{
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				Instrument.GetObject("ZB 12-27").MasterInstrument.PriceLevel = 120;
+				ChartForm form = OpenFromMenu("ZB 12-27");
+				try
+				{
+					ChartControl chart = form.ChartControl;
+					string print = null;
+					Dialog<Form>(() => Ui.Field<ToolStripMenuItem>(chart, "printContextItem").PerformClick(), d =>
+					{
+						print = d.GetType().Name + " " + d.Text;
+						d.DialogResult = DialogResult.Cancel;
+					});
+					Assert.True(print.Contains("Print"), print);
+
+					int port;
+					System.Threading.Tasks.Task<string> mail = MailServer(out port);
+					new ConfigSerializer(new string[] { "Servers", "MailPort" }, port.ToString()).Serialize();
+					MailTo dialog = Dialog<MailTo>(() => Ui.Field<ToolStripMenuItem>(chart, "emailImageContextItem").PerformClick(), d =>
+					{
+						Ui.Field<TextBox>(d, "txtFrom").Text = "trader@localhost";
+						Ui.Field<TextBox>(d, "txtTo").Text = "desk@localhost";
+						Ui.Field<Button>(d, "btnOk").PerformClick();
+					});
+					Assert.Equal("Email Chart Image", dialog.Text);
+					Assert.True(mail.Wait(15000), "mail: " + string.Join("|", Ui.Messages));
+					Assert.Contains("desk@localhost", mail.Result);
+					Assert.Contains("Please see the attached chart.", mail.Result);
+					Assert.Contains("image/jpeg", mail.Result);
+				}
+				finally { form.Close(); }
 			});
 		}
 	}
