@@ -20,8 +20,9 @@ using Xunit;
 namespace VeltaLia.Tests.Gui
 {
 	/// <summary>
-	/// The chart window of the started program: opened from the Control Center's File > New >
-	/// Chart... and from its executions tab, trading Sim101 through its chart trader.
+	/// The chart window of the started program, opened from the Control Center's File > New >
+	/// Chart... and from its executions tab: its chart trader on Sim101, its templates, its print
+	/// and e-mail dialogs.
 	/// </summary>
 	public class ChartTraderTests
 	{
@@ -47,15 +48,19 @@ namespace VeltaLia.Tests.Gui
 		private static T Dialog<T>(Action open, Action<T> fill) where T : Form
 		{
 			T dialog = null;
+			Exception failed = null;
 			ProgramStart.ControlCenter.BeginInvoke(new MethodInvoker(delegate
 			{
 				foreach (Form form in Application.OpenForms)
 					if (form is T && form.Modal)
 						dialog = (T) form;
-				if (dialog != null)
-					fill(dialog);
+				// kept for the test: thrown out of a message it would end the program
+				try { if (dialog != null) fill(dialog); }
+				catch (Exception ex) { failed = ex; dialog.Close(); }
 			}));
 			open();
+			if (failed != null)
+				throw new Exception(failed.Message, failed);
 			Assert.True(dialog != null, typeof(T).Name + ": " + string.Join("|", Ui.Messages));
 			return dialog;
 		}
