@@ -226,6 +226,7 @@ namespace VeltaLia.Gui.Chart
 			}
 
 			chartObject.Panel		= panel.panel;
+			chartObject.AttachedTo	= bars;
 			chartObject.Time		= time;
 			chartObject.Y			= value;
 			if (EquidistantBars)
