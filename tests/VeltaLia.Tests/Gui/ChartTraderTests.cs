@@ -109,16 +109,20 @@ namespace VeltaLia.Tests.Gui
 					Call(chart, "OnAccountChanged", accounts, EventArgs.Empty);
 					Assert.Same(account, trader.GetType().GetProperty("Account").GetValue(trader, null));
 
-					// the price only rises (the Simulation Control Center's trend): a buy limit below stays working
+					// the price only rises (the Simulation Control Center's trend): a buy limit below
+					// the market stays working; the context menu at the lowest price the chart shows
+					// (the pointer below its canvas is held at its bottom) offers it once the market
+					// has risen above that price
 					Bars bars = chart.BarsArray[0];
-					Assert.True(Ui.Until(() => bars.MarketData != null && bars.MarketData.Last != null && bars.MarketData.Last.Price >= bars.GetLow(0) + 1, 30000), "market data");
-					// the lowest price the chart shows (the pointer below its canvas is held at its bottom)
-					Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, 1), chart.Height, MouseButtons.None);
-					Call(chart, "OnContextMenuPopup", chart.ContextMenuStrip, new CancelEventArgs());
 					ToolStripMenuItem limit = Ui.Field<ToolStripMenuItem>(chart, "limitOrderMenuItem");
-					Assert.StartsWith("Buy Limit 1 @ ", limit.Text);
-					double price = double.Parse(limit.Text.Substring("Buy Limit 1 @ ".Length), System.Globalization.CultureInfo.InvariantCulture);
-					Assert.True(price < bars.MarketData.Last.Price, limit.Text + " " + bars.MarketData.Last.Price);
+					double price = 0;
+					Assert.True(Ui.Until(() =>
+					{
+						Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, 1), chart.Height, MouseButtons.None);
+						Call(chart, "OnContextMenuPopup", chart.ContextMenuStrip, new CancelEventArgs());
+						return limit.Available && limit.Text.StartsWith("Buy Limit 1 @ ")
+							&& (price = double.Parse(limit.Text.Substring("Buy Limit 1 @ ".Length), System.Globalization.CultureInfo.InvariantCulture)) < bars.MarketData.Last.Price;
+					}, 60000), "limit order entry: " + limit.Text);
 					limit.PerformClick();
 
 					Order order = null;
