@@ -44,6 +44,13 @@ namespace VeltaLia.Gui.Chart
 			if (zoomModeCanvas)
 				return;
 
+			// a click on an order's line, label, quantity or cancel box is the chart trader's
+			if (chartTrader.OnMouseDown(e))
+			{
+				mouseDownX = -1;
+				return;
+			}
+
 			if (editMode != DrawType.Normal)
 			{
 				OnMouseDownDrawing(panel, e);
@@ -226,6 +233,7 @@ namespace VeltaLia.Gui.Chart
 			}
 
 			chartObject.Panel		= panel.panel;
+			chartObject.AttachedTo	= bars;
 			chartObject.Time		= time;
 			chartObject.Y			= value;
 			if (EquidistantBars)
