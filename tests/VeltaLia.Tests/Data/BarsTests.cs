@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using Xunit;
@@ -42,6 +43,28 @@ namespace VeltaLia.Tests.Data
 			Assert.Equal("Mon 09:30:40 100/101/100/101/2; Mon 09:31:50 102/102/99/99/2; Mon 15:59:30 103/103/103/103/1; Tue 09:45:30 104/105/104/105/2; ", Dump(Build(PeriodType.Tick, 2)));
 			Assert.Equal("Mon 09:31:00 100/101/100/101/2; Mon 09:32:00 102/102/99/99/2; Mon 16:00:00 103/103/103/103/1; Tue 09:31:00 104/104/104/104/1; Tue 09:46:00 105/105/105/105/1; ", Dump(Build(PeriodType.Minute, 1)));
 			Assert.Equal("Mon 00:00:00 100/103/99/103/5; Tue 00:00:00 104/105/104/105/2; ", Dump(Build(PeriodType.Day, 1)));
+		}
+
+		[Fact]
+		public void GetBarsOnAnotherThreadAfterDisposedBarsLeftThePool()
+		{
+			TestEnvironment.Start();
+			Instrument instrument	= Instrument.GetObject("YM 03-27");
+			Session session			= Session.String2Session("@Mon 09:30-Mon 16:00;Tue 09:30-Tue 16:00");
+			Period period			= new Period(PeriodType.Minute, 1, MarketDataType.Last);
+			Bars bars = Bars.GetBars(instrument, period, monday.AddDays(-3), monday.AddDays(1), session, false, false);
+			Assert.NotNull(bars.PoolSource);
+
+			// Dispose has a thread pool thread take the bars out of the pool under the instrument's lock.
+			bars.Dispose();
+			Assert.True(TestEnvironment.WaitFor(() => bars.PoolSource == null, 20000));
+
+			Bars again = null;
+			Thread thread = new Thread(() => again = Bars.GetBars(instrument, period, monday.AddDays(-3), monday.AddDays(1), session, false, false));
+			thread.IsBackground = true;
+			thread.Start();
+			Assert.True(thread.Join(20000), "GetBars still waits for the instrument's lock");
+			Assert.NotNull(again);
 		}
 	}
 }
