@@ -407,6 +407,15 @@ namespace Infragistics.Win.UltraWinGrid
 			if (!syncing) RefreshDisplay();
 		}
 
+		/// <summary>Between BeginUpdate and EndUpdate the rows still follow the data rows (only the display waits).</summary>
+		internal void SyncRows()
+		{
+			if (!dirty || syncing || ultraDataSource == null || layout.Bands.Count == 0) return;
+			syncing = true;
+			try { Rows.Sync(ultraDataSource.Rows); }
+			finally { syncing = false; }
+		}
+
 		/// <summary>Rebuilds the rows shown (filters, hidden rows, child rows) and the columns shown.</summary>
 		internal void RefreshDisplay()
 		{

@@ -650,6 +650,7 @@ namespace Infragistics.Win.UltraWinGrid
 
 		public UltraGridRow GetRowWithListIndex(int listIndex)
 		{
+			if (ParentRow == null) grid.SyncRows();
 			foreach (UltraGridRow row in list) if (row.ListIndex == listIndex) return row;
 			return null;
 		}

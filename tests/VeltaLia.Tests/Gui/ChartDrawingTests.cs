@@ -15,29 +15,6 @@ namespace VeltaLia.Tests.Gui
 	/// </summary>
 	public class ChartDrawingTests
 	{
-		/// <summary>
-		/// A new chart opened as File/New/Chart opens it (the Data Series dialog: the instrument
-		/// added, its period set, OK), shown once it paints the given number of bars.
-		/// </summary>
-		private static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars)
-		{
-			Ui.ConnectSimulator();
-			// the data box every chart registers with, made at the program's start
-			if (typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
-				Activator.CreateInstance(typeof(ChartControl).Assembly.GetType("VeltaLia.Gui.Chart.ChartDataBox"), true);
-			Instrument.GetObject(instrumentName).MasterInstrument.PriceLevel = priceLevel;
-			ChartBars dialog = new ChartBars(null, null);
-			dialog.Show();
-			Ui.Field<TextBox>(dialog, "txtInstrument").Text = instrumentName;
-			Ui.Field<Button>(dialog, "btnAdd").PerformClick();
-			((BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem).Period = period;
-			Ui.Field<Button>(dialog, "btnOk").PerformClick();
-			dialog.ChartForm.Show();
-			ChartControl chart = dialog.ChartForm.ChartControl;
-			Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Count >= bars && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "bars");
-			return dialog.ChartForm;
-		}
-
 		/// <summary>The chart panel's mouse handler of that name, called as the panel calls it.</summary>
 		private static void Mouse(ChartControl chart, string name, int x, int y, MouseButtons button)
 		{
@@ -85,7 +62,7 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
-				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
 				ChartControl chart = form.ChartControl;
 				Ui.Field<ToolStripMenuItem>(chart, "minToolStripMenuItem").PerformClick();
 				Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Period.Id == PeriodType.Minute && chart.BarsArray[0].Count >= 1, 20000), "minute bars");
@@ -96,7 +73,7 @@ namespace VeltaLia.Tests.Gui
 				Assert.IsType<CandleStickStyle>(bars.BarsData.ChartStyle);
 				Ui.Field<ToolStripMenuItem>(chart, "mnuOhlc").PerformClick();
 				Assert.IsType<OhlcStyle>(bars.BarsData.ChartStyle);
-				Ui.Until(() => false, 1000);
+				ChartTests.Repainted(chart);
 				Assert.Same(bars, chart.BarsArray[0]);
 				form.Close();
 			});
@@ -111,7 +88,7 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
-				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
 				ChartControl chart = form.ChartControl;
 				Bars bars = chart.BarsArray[0];
 				Ui.Field<ToolStripMenuItem>(chart, "mnuLine").PerformClick();
@@ -149,7 +126,7 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
-				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
 				ChartControl chart = form.ChartControl;
 				Bars bars = chart.BarsArray[0];
 				Ui.Field<ToolStripMenuItem>(chart, "mnuFibonacciRetracements").PerformClick();
@@ -175,6 +152,62 @@ namespace VeltaLia.Tests.Gui
 				list.SetItemChecked(0, true);
 				Ui.Field<Button>(dialog, "btnRemove").PerformClick();
 				Assert.Null(Find<FibonacciRetracements>(chart));
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// With the cross-hair cursor and the data box on, the mouse over a bar puts the cross-hair
+		/// at it and the data box shows that bar's time and prices and the price under the mouse.
+		/// </summary>
+		[Fact]
+		public void CrossHairAndDataBoxShowTheBarUnderTheMouse()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				MasterInstrument master = bars.Instrument.MasterInstrument;
+				// OHLC bars: the data box finds a candle by its time, which several ticks share
+				Ui.Field<ToolStripMenuItem>(chart, "mnuOhlc").PerformClick();
+				Ui.Field<ToolStripMenuItem>(chart, "mnuCrossHair").PerformClick();
+				Assert.Equal(ChartCursor.CrossHair, chart.ChartCursor);
+				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+				Form dataBox = (Form) typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				Assert.True(dataBox.Visible, "data box shown");
+				// the cross-hair is drawn once the program has started
+				bool started = global::VeltaLia.Gui.Globals.ApplicationStarted;
+				global::VeltaLia.Gui.Globals.ApplicationStarted = true;
+				try
+				{
+					foreach (int idx in new[] { 3, 6 })
+					{
+						int x = chart.GetXByBarIdx(bars, idx), y = Middle(chart) + 10 * idx;
+						Mouse(chart, "OnMouseMove", x, y, MouseButtons.None);
+						// the data box's timer, at once: bars that arrive meanwhile move the chart
+						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
+						Assert.Equal(x, Ui.Field<int>(chart, "crossHairX"));
+						Assert.Equal(idx, Ui.Field<int>(chart, "currentBar"));
+
+						Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(dataBox, "grid").DataTable;
+						Func<string, string> value = item =>
+						{
+							for (int row = 0; row < table.Rows.Count; row++)
+								if ((string) table.Rows[row].GetCellValue("Item") == item)
+									return (string) table.Rows[row].GetCellValue("Value");
+							return null;
+						};
+						Assert.Equal(bars.GetTimeEnd(idx).ToString("HH:mm:ss", Cbi.Globals.CurrentCulture), value("Time"));
+						Assert.Equal(master.FormatPrice(bars.GetOpen(idx)), value("Open"));
+						Assert.Equal(master.FormatPrice(bars.GetHigh(idx)), value("High"));
+						Assert.Equal(master.FormatPrice(bars.GetLow(idx)), value("Low"));
+						Assert.Equal(master.FormatPrice(bars.GetClose(idx)), value("Close"));
+						Assert.Equal(master.FormatPrice(Ui.Field<double>(chart, "crossHairValueRight")), value("Price"));
+					}
+				}
+				finally { global::VeltaLia.Gui.Globals.ApplicationStarted = started; }
+				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 				form.Close();
 			});
 		}
