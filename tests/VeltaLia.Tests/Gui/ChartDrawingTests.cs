@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
