@@ -170,42 +170,36 @@ namespace VeltaLia.Tests.Gui
 				MasterInstrument master = bars.Instrument.MasterInstrument;
 				// OHLC bars: the data box finds a candle by its time, which several ticks share
 				Ui.Field<ToolStripMenuItem>(chart, "mnuOhlc").PerformClick();
+				// the cross-hair is drawn as after the program's start (ChartTests.Open)
 				Ui.Field<ToolStripMenuItem>(chart, "mnuCrossHair").PerformClick();
 				Assert.Equal(ChartCursor.CrossHair, chart.ChartCursor);
 				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 				Form dataBox = (Form) typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 				Assert.True(dataBox.Visible, "data box shown");
-				// the cross-hair is drawn once the program has started
-				bool started = global::VeltaLia.Gui.Globals.ApplicationStarted;
-				global::VeltaLia.Gui.Globals.ApplicationStarted = true;
-				try
+				foreach (int idx in new[] { 3, 6 })
 				{
-					foreach (int idx in new[] { 3, 6 })
-					{
-						int x = chart.GetXByBarIdx(bars, idx), y = Middle(chart) + 10 * idx;
-						Mouse(chart, "OnMouseMove", x, y, MouseButtons.None);
-						// the data box's timer, at once: bars that arrive meanwhile move the chart
-						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
-						Assert.Equal(x, Ui.Field<int>(chart, "crossHairX"));
-						Assert.Equal(idx, Ui.Field<int>(chart, "currentBar"));
+					int x = chart.GetXByBarIdx(bars, idx), y = Middle(chart) + 10 * idx;
+					Mouse(chart, "OnMouseMove", x, y, MouseButtons.None);
+					// the data box's timer, at once: bars that arrive meanwhile move the chart
+					typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
+					Assert.Equal(x, Ui.Field<int>(chart, "crossHairX"));
+					Assert.Equal(idx, Ui.Field<int>(chart, "currentBar"));
 
-						Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(dataBox, "grid").DataTable;
-						Func<string, string> value = item =>
-						{
-							for (int row = 0; row < table.Rows.Count; row++)
-								if ((string) table.Rows[row].GetCellValue("Item") == item)
-									return (string) table.Rows[row].GetCellValue("Value");
-							return null;
-						};
-						Assert.Equal(bars.GetTimeEnd(idx).ToString("HH:mm:ss", Cbi.Globals.CurrentCulture), value("Time"));
-						Assert.Equal(master.FormatPrice(bars.GetOpen(idx)), value("Open"));
-						Assert.Equal(master.FormatPrice(bars.GetHigh(idx)), value("High"));
-						Assert.Equal(master.FormatPrice(bars.GetLow(idx)), value("Low"));
-						Assert.Equal(master.FormatPrice(bars.GetClose(idx)), value("Close"));
-						Assert.Equal(master.FormatPrice(Ui.Field<double>(chart, "crossHairValueRight")), value("Price"));
-					}
+					Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(dataBox, "grid").DataTable;
+					Func<string, string> value = item =>
+					{
+						for (int row = 0; row < table.Rows.Count; row++)
+							if ((string) table.Rows[row].GetCellValue("Item") == item)
+								return (string) table.Rows[row].GetCellValue("Value");
+						return null;
+					};
+					Assert.Equal(bars.GetTimeEnd(idx).ToString("HH:mm:ss", Cbi.Globals.CurrentCulture), value("Time"));
+					Assert.Equal(master.FormatPrice(bars.GetOpen(idx)), value("Open"));
+					Assert.Equal(master.FormatPrice(bars.GetHigh(idx)), value("High"));
+					Assert.Equal(master.FormatPrice(bars.GetLow(idx)), value("Low"));
+					Assert.Equal(master.FormatPrice(bars.GetClose(idx)), value("Close"));
+					Assert.Equal(master.FormatPrice(Ui.Field<double>(chart, "crossHairValueRight")), value("Price"));
 				}
-				finally { global::VeltaLia.Gui.Globals.ApplicationStarted = started; }
 				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 				form.Close();
 			});
