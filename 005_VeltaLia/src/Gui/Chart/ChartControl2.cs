@@ -605,7 +605,7 @@ namespace VeltaLia.Gui.Chart
 			else
 			{
 				// data box is toggled in chart windows, not individually per chart window
-				if (toolTip == "Show data box")
+				if (toolTip == "Show Data Box")
 					dataWindowMenuItem.Checked = !(btnDataBox.Checked);
 				
 				// pass eventargs to menu handler
