@@ -99,7 +99,10 @@ namespace VeltaLia.Tests.Gui
 			});
 		}
 
-		/// <summary>An indicator of the user's: its input (the bars' close) plus one, in magenta.</summary>
+		/// <summary>
+		/// An indicator of the user's: its input (the bars' close) plus one, in magenta, painted from
+		/// the first bar on (no warm-up bars).
+		/// </summary>
 		private const string CloseUpScript = @"
 using System.Drawing;
 using VeltaLia.Gui.Chart;
@@ -107,14 +110,15 @@ namespace VeltaLia.Indicator
 {
 	public class T14bCloseUp : Indicator
 	{
-		protected override void Initialize() { Overlay = true; Add(new Plot(Color.Magenta, ""CloseUp"")); }
+		protected override void Initialize() { Overlay = true; BarsRequired = 0; Add(new Plot(Color.Magenta, ""CloseUp"")); }
 		protected override void OnBarUpdate() { Values[0].Set(Input[0] + 1); }
 	}
 }";
 
 		/// <summary>
 		/// An indicator compiled from the user's folder, added through the chart's Indicators
-		/// dialog (its type picked, Add, OK), is on the chart and has computed its values for the bars.
+		/// dialog (its type picked, Add, OK), is on the chart, has computed its values for the bars,
+		/// and its plot (magenta) is painted on its input's panel through those values.
 		/// </summary>
 		[Fact]
 		public void IndicatorAddedThroughDialogIsPainted()
@@ -164,6 +168,24 @@ namespace VeltaLia.Indicator
 					Assert.True(indicator.Values[0].IsValidPlot(idx), "value " + idx);
 					Assert.Equal(bars.GetClose(idx) + 1, indicator.Values[0].Get(idx), 6);
 				}
+				// an overlay on its input's panel (Panel -1: same as input series), painted there
+				Func<object, int> panelIdx = x => (int) typeof(ChartControl).GetMethod("GetPanelIdx", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { x is IndicatorBase ? typeof(IndicatorBase) : typeof(Bars) }, null).Invoke(chart, new[] { x });
+				int panel = panelIdx(indicator);
+				Assert.Equal(panelIdx(bars), panel);
+				Assert.Contains(indicator, Ui.Field<IndicatorBase[]>(Ui.Field<Array>(chart, "panels").GetValue(panel), "indicators"));
+				Repainted(chart);
+				int top;
+				Bitmap bitmap = Render(chart, out top);
+				Ui.Capture("chartindicator");
+				Func<Color, bool> magenta = c => c.R > 180 && c.B > 180 && c.G < 100;
+				// looked for halfway between the bars, where no bar's mark covers the line
+				for (int idx = 0; idx < 4; idx++)
+				{
+					int x0 = chart.GetXByBarIdx(bars, idx), y0 = chart.GetYByValue(indicator, indicator.Values[0].Get(idx));
+					int x1 = chart.GetXByBarIdx(bars, idx + 1), y1 = chart.GetYByValue(indicator, indicator.Values[0].Get(idx + 1));
+					Assert.True(Near(bitmap, (x0 + x1) / 2, top + (y0 + y1) / 2, magenta), "plot " + idx);
+				}
+				Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(indicator, indicator.Values[0].Get(0)), magenta));
 				form.Close();
 			});
 		}
