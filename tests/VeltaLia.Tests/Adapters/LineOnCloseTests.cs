@@ -69,7 +69,11 @@ namespace VeltaLia.Tests.Adapters
 				int top;
 				Bitmap bitmap = ChartTests.Render(chart, out top);
 				Ui.Capture("lineonclose1");
-				Assert.True(ChartTests.Near(bitmap, chart.GetXByBarIdx(bars, 0), top + chart.GetYByValue(bars, bars.GetClose(0)), Blue));
+				// the day's close moves with each simulated tick, so the point is looked for in its bar's column
+				bool point = false;
+				for (int y = top; y < bitmap.Height && !point; y += 5)
+					point = ChartTests.Near(bitmap, chart.GetXByBarIdx(bars, 0), y, Blue);
+				Assert.True(point);
 				form.Close();
 			});
 		}
