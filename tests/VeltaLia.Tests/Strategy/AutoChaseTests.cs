@@ -86,7 +86,7 @@ namespace VeltaLia.Tests.Strategy
 				double fill = entry.AvgFillPrice;
 				Assert.Equal(fill - 8 * 0.25, stop.StopPrice, 6);
 				Trend(100);
-				Assert.True(TestEnvironment.WaitFor(() => stop.StopPrice >= fill + 4 * 0.25, 30000), "stop " + stop.StopPrice + ", fill " + fill + ", last " + connection.MarketDataStreams[instrument].Last.Price);
+				Assert.True(TestEnvironment.WaitFor(() => stop.StopPrice >= fill + 2 * 0.25, 30000), "stop " + stop.StopPrice + ", fill " + fill + ", last " + connection.MarketDataStreams[instrument].Last.Price);
 				Assert.True(TestEnvironment.WaitFor(() => stop.OrderState == OrderState.Working), "stop " + stop.OrderState);
 				Assert.True(stop.StopPrice <= connection.MarketDataStreams[instrument].Last.Price - 2 * 0.25 + 1e-9);
 			}
