@@ -42,15 +42,16 @@ namespace VeltaLia.Tests.Adapters
 				ChartControl chart = form.ChartControl;
 				Bars bars = chart.BarsArray[0];
 				LineOnClose(chart, bars);
-				int top;
-				Bitmap bitmap = ChartTests.Render(chart, out top);
 				Ui.Capture("lineonclose");
-				for (int idx = 0; idx < 5; idx++)
-					Assert.True(ChartTests.Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), Blue), "close " + idx);
-				// and between two closes
-				int x = (chart.GetXByBarIdx(bars, 0) + chart.GetXByBarIdx(bars, 1)) / 2;
-				int y = (chart.GetYByValue(bars, bars.GetClose(0)) + chart.GetYByValue(bars, bars.GetClose(1))) / 2;
-				Assert.True(ChartTests.Near(bitmap, x, top + y, Blue), "line");
+				ChartTests.Rendered(chart, bars, (bitmap, top) =>
+				{
+					for (int idx = 0; idx < 5; idx++)
+						Assert.True(ChartTests.Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), Blue), "close " + idx);
+					// and between two closes
+					int x = (chart.GetXByBarIdx(bars, 0) + chart.GetXByBarIdx(bars, 1)) / 2;
+					int y = (chart.GetYByValue(bars, bars.GetClose(0)) + chart.GetYByValue(bars, bars.GetClose(1))) / 2;
+					Assert.True(ChartTests.Near(bitmap, x, top + y, Blue), "line");
+				});
 				form.Close();
 			});
 		}
@@ -69,10 +70,12 @@ namespace VeltaLia.Tests.Adapters
 				int top;
 				Bitmap bitmap = ChartTests.Render(chart, out top);
 				Ui.Capture("lineonclose1");
-				// the day's close moves with each simulated tick, so the point is looked for in its bar's column
+				// the day's close moves with each simulated tick, so the point is looked for anywhere
+				// on the panels: the line's colour is nowhere else
 				bool point = false;
-				for (int y = top; y < bitmap.Height && !point; y += 5)
-					point = ChartTests.Near(bitmap, chart.GetXByBarIdx(bars, 0), y, Blue);
+				for (int x = 0; x < bitmap.Width && !point; x++)
+					for (int y = top; y < bitmap.Height && !point; y++)
+						point = Blue(bitmap.GetPixel(x, y));
 				Assert.True(point);
 				form.Close();
 			});

@@ -66,6 +66,22 @@ namespace VeltaLia.Tests.Gui
 			return (Bitmap) typeof(ChartControl).GetMethod("GetBitmap", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(chart, null);
 		}
 
+		/// <summary>
+		/// The chart rendered and checked. The simulated feed adds its bars from its own thread and
+		/// each new bar moves every bar's place, so a check that fails while a bar came in is run
+		/// again on a new rendering.
+		/// </summary>
+		internal static void Rendered(ChartControl chart, Bars bars, Action<Bitmap, int> check)
+		{
+			for (int attempt = 1; ; attempt++)
+			{
+				int count = bars.Count, top;
+				Bitmap bitmap = Render(chart, out top);
+				try { check(bitmap, top); return; }
+				catch (Exception) when (attempt < 5 && bars.Count != count) { }
+			}
+		}
+
 		/// <summary>Whether a pixel within two of (x, y) passes the test.</summary>
 		internal static bool Near(Bitmap bitmap, int x, int y, Func<Color, bool> test)
 		{
@@ -88,13 +104,14 @@ namespace VeltaLia.Tests.Gui
 				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
 				ChartControl chart = form.ChartControl;
 				Bars bars = chart.BarsArray[0];
-				int top;
-				Bitmap bitmap = Render(chart, out top);
 				Ui.Capture("chart");
-				for (int idx = 0; idx < 5; idx++)
-					Assert.True(Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), c => c.R + c.G + c.B < 150), "bar " + idx);
-				// nothing dark where no bar is: left of the first bar at the first close
-				Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(bars, bars.GetClose(0)), c => c.R + c.G + c.B < 150));
+				Rendered(chart, bars, (bitmap, top) =>
+				{
+					for (int idx = 0; idx < 5; idx++)
+						Assert.True(Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), c => c.R + c.G + c.B < 150), "bar " + idx);
+					// nothing dark where no bar is: left of the first bar at the first close
+					Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(bars, bars.GetClose(0)), c => c.R + c.G + c.B < 150));
+				});
 				form.Close();
 			});
 		}
@@ -174,18 +191,19 @@ namespace VeltaLia.Indicator
 				Assert.Equal(panelIdx(bars), panel);
 				Assert.Contains(indicator, Ui.Field<IndicatorBase[]>(Ui.Field<Array>(chart, "panels").GetValue(panel), "indicators"));
 				Repainted(chart);
-				int top;
-				Bitmap bitmap = Render(chart, out top);
 				Ui.Capture("chartindicator");
 				Func<Color, bool> magenta = c => c.R > 180 && c.B > 180 && c.G < 100;
-				// looked for halfway between the bars, where no bar's mark covers the line
-				for (int idx = 0; idx < 4; idx++)
+				Rendered(chart, bars, (bitmap, top) =>
 				{
-					int x0 = chart.GetXByBarIdx(bars, idx), y0 = chart.GetYByValue(indicator, indicator.Values[0].Get(idx));
-					int x1 = chart.GetXByBarIdx(bars, idx + 1), y1 = chart.GetYByValue(indicator, indicator.Values[0].Get(idx + 1));
-					Assert.True(Near(bitmap, (x0 + x1) / 2, top + (y0 + y1) / 2, magenta), "plot " + idx);
-				}
-				Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(indicator, indicator.Values[0].Get(0)), magenta));
+					// looked for halfway between the bars, where no bar's mark covers the line
+					for (int idx = 0; idx < 4; idx++)
+					{
+						int x0 = chart.GetXByBarIdx(bars, idx), y0 = chart.GetYByValue(indicator, indicator.Values[0].Get(idx));
+						int x1 = chart.GetXByBarIdx(bars, idx + 1), y1 = chart.GetYByValue(indicator, indicator.Values[0].Get(idx + 1));
+						Assert.True(Near(bitmap, (x0 + x1) / 2, top + (y0 + y1) / 2, magenta), "plot " + idx);
+					}
+					Assert.False(Near(bitmap, chart.GetXByBarIdx(bars, 0) - 20, top + chart.GetYByValue(indicator, indicator.Values[0].Get(0)), magenta));
+				});
 				form.Close();
 			});
 		}
@@ -222,17 +240,18 @@ namespace VeltaLia.Indicator
 						line = (ChartLine) chartObject;
 				Assert.NotNull(line);
 				Repainted(chart);
-				int top;
-				Bitmap bitmap = Render(chart, out top);
 				Ui.Capture("chartline");
-				// the scale follows the bars that keep arriving: the anchors where they are painted now
-				x0 = chart.GetXByBarIdx(bars, 0); y0 = chart.GetYByValue(bars, line.Y);
-				x1 = chart.GetXByBarIdx(bars, 4); y1 = chart.GetYByValue(bars, line.EndY);
 				Func<Color, bool> blue = c => c.B > 180 && c.R < 100 && c.G < 100;
-				// looked for halfway between the bars: where the closes are flat, the bars' marks cover the line
-				for (int i = 0; i < 4; i++)
-					Assert.True(Near(bitmap, x0 + (x1 - x0) * (2 * i + 1) / 8, top + y0 + (y1 - y0) * (2 * i + 1) / 8, blue), "line " + i);
-				Assert.False(Near(bitmap, x0 - 20, top + y0, blue));
+				Rendered(chart, bars, (bitmap, top) =>
+				{
+					// the scale follows the bars that keep arriving: the anchors where they are painted now
+					x0 = chart.GetXByBarIdx(bars, 0); y0 = chart.GetYByValue(bars, line.Y);
+					x1 = chart.GetXByBarIdx(bars, 4); y1 = chart.GetYByValue(bars, line.EndY);
+					// looked for halfway between the bars: where the closes are flat, the bars' marks cover the line
+					for (int i = 0; i < 4; i++)
+						Assert.True(Near(bitmap, x0 + (x1 - x0) * (2 * i + 1) / 8, top + y0 + (y1 - y0) * (2 * i + 1) / 8, blue), "line " + i);
+					Assert.False(Near(bitmap, x0 - 20, top + y0, blue));
+				});
 				form.Close();
 			});
 		}
