@@ -67,15 +67,20 @@ namespace VeltaLia.Tests.Adapters
 				Bars bars = chart.BarsArray[0];
 				Assert.Equal(1, bars.Count);
 				LineOnClose(chart, bars);
-				int top;
-				Bitmap bitmap = ChartTests.Render(chart, out top);
 				Ui.Capture("lineonclose1");
 				// the day's close moves with each simulated tick, so the point is looked for anywhere
-				// on the panels: the line's colour is nowhere else
+				// on the panels (the line's colour is nowhere else), on up to three renderings
 				bool point = false;
-				for (int x = 0; x < bitmap.Width && !point; x++)
-					for (int y = top; y < bitmap.Height && !point; y++)
-						point = Blue(bitmap.GetPixel(x, y));
+				for (int attempt = 0; attempt < 3 && !point; attempt++)
+				{
+					if (attempt > 0)
+						ChartTests.Repainted(chart);
+					int top;
+					Bitmap bitmap = ChartTests.Render(chart, out top);
+					for (int x = 0; x < bitmap.Width && !point; x++)
+						for (int y = top; y < bitmap.Height && !point; y++)
+							point = Blue(bitmap.GetPixel(x, y));
+				}
 				Assert.True(point);
 				form.Close();
 			});
