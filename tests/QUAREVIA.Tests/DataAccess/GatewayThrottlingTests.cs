@@ -42,14 +42,17 @@ namespace QUAREVIA.Tests.DataAccess
             session.Connect();
             Assert.Single(channel.Sent);
 
+            // A first command readies the command's serialization, whose first use takes longer than the interval.
+            session.ExecuteCommand(new CollateralsCommand(42, report => { }));
+            Assert.True(channel.WaitForCount(2, TimeSpan.FromSeconds(5)), "the first command was not sent");
+
             const int commands = 5;
             for (int i = 0; i < commands; i++)
                 session.ExecuteCommand(new CollateralsCommand(42, report => { }));
+            Assert.True(channel.WaitForCount(2 + commands, TimeSpan.FromSeconds(5)), "queued commands were not sent");
             // Commands are queued, not sent on the caller's thread.
-            Assert.Single(channel.Sent);
-
-            Assert.True(channel.WaitForCount(1 + commands, TimeSpan.FromSeconds(5)), "queued commands were not sent");
-            var times = channel.Times.Skip(1).ToList();
+            Assert.DoesNotContain(Thread.CurrentThread.ManagedThreadId, channel.Threads.Skip(1));
+            var times = channel.Times.Skip(2).ToList();
             for (int i = 1; i < times.Count; i++)
                 Assert.True(times[i] - times[i - 1] >= 5.0, "commands " + (i - 1) + " and " + i + " left " + (times[i] - times[i - 1]) + " ms apart");
             Assert.All(channel.Sent.Skip(1), xml => Assert.Contains("<COLLINQ", xml));
@@ -63,6 +66,7 @@ namespace QUAREVIA.Tests.DataAccess
             private readonly object _syncRoot = new object();
             public readonly List<string> Sent = new List<string>();
             public readonly List<double> Times = new List<double>();
+            public readonly List<int> Threads = new List<int>();
 
             public bool WaitForCount(int count, TimeSpan timeout)
             {
@@ -81,6 +85,7 @@ namespace QUAREVIA.Tests.DataAccess
                 lock (_syncRoot)
                 {
                     Times.Add(_clock.Elapsed.TotalMilliseconds);
+                    Threads.Add(Thread.CurrentThread.ManagedThreadId);
                     Sent.Add(System.Text.Encoding.ASCII.GetString(payloadData));
                 }
                 return true;

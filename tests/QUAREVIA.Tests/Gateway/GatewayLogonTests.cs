@@ -27,6 +27,7 @@ namespace QUAREVIA.Tests.Gateway
                 using (var done = new ManualResetEvent(false))
                 {
                     rig.SessionManager.Logoff((sender, args) => done.Set());
+                    Assert.True(done.WaitOne(30000), "logoff answered");
                     Assert.True(GatewayRig.WaitFor(() => rig.Session.State == LogicalSessionStates.Closed));
                 }
                 Assert.True(GatewayRig.WaitFor(() => rig.Gateway.ConnectionCount == 0));

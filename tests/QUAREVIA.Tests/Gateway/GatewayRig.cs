@@ -47,6 +47,9 @@ namespace QUAREVIA.Tests.Gateway
                 _smartClient.AddGateway("127.0.0.1", Gateways[i].Port);
             }
             _smartClient.AddTrader("trader", "secret", 7);
+            // the library's own one-thread context, as at the program's start: the test before
+            // left the thread-pool context that StopAndShutdown stops with
+            Synchronizer.Context = null;
             ComponentManager.LoadDefault();
             SessionManager = ComponentHome<ISessionManager>.GetComponent();
             SessionManager.SetSCWebService(new[] { _smartClient.Url }, new string[0]);

@@ -53,6 +53,9 @@ namespace QUAREVIA.Tests.Market
 
         private void logOnAll()
         {
+            // the library's own one-thread context, as at the program's start: the test before
+            // left the thread-pool context that StopAndShutdown stops with
+            Synchronizer.Context = null;
             ComponentManager.LoadDefault();
             SessionManager = ComponentHome<ISessionManager>.GetComponent();
             SessionManager.SetSCWebService(new[] { _smartClient.Url }, new string[0]);

@@ -18,6 +18,9 @@ namespace QUAREVIA.Tests.Start
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            // the library's own one-thread context, as at the program's start: the test before
+            // left the thread-pool context that StopAndShutdown stops with
+            Synchronizer.Context = null;
             ComponentManager.LoadDefault();
             try
             {

@@ -42,6 +42,9 @@ namespace QUAREVIA.Tests.Start
         [Fact]
         public void UpdateCheckGivesLoginServersAndGatewayAndTheEnablements()
         {
+            // the library's own one-thread context, as at the program's start: the test before
+            // left the thread-pool context that StopAndShutdown stops with
+            Synchronizer.Context = null;
             ComponentManager.LoadDefault();
             try
             {
