@@ -673,7 +673,8 @@ namespace QuareviaServers
         {
             sendToTrader(trader, new GatewayOrderEvent
             {
-                REJECT = new GatewayReject { RejectCode = "1", OrderActionGuid = guid, OrderActionType = type, OrderActonOrderId = orderId, When = now(), Message = message }
+                // A gateway returns the client order ids with every order action's reject, 0 when the client gave none.
+                REJECT = new GatewayReject { RejectCode = "1", OrderActionGuid = guid, OrderActionType = type, OrderActonOrderId = orderId, ClientOrderId = "0", OriginalClientOrderId = "0", When = now(), Message = message }
             });
         }
 

@@ -55,5 +55,39 @@ namespace QUAREVIA.Tests.Gateway
                 Assert.Equal(4500m, filled.AverageFillPrice.DecimalPrice);
             }
         }
+
+        [Fact]
+        public void ARefusedNewOrderAndARefusedChangeEndRejectedWithOrderRejectedRaised()
+        {
+            using (var rig = new GatewayRig(1, new GatewayServer.Account { Id = 101, FcmId = 5, FcmName = "Broker", Name = "ACC101", Balance = 50000m }))
+            {
+                rig.Gateway.SetPrice(Symbol, 4500m);
+                rig.LogOn();
+                var orderManager = ComponentHome<IOrderManager>.GetComponent();
+                var rejected = new System.Collections.Generic.List<string>();
+                GatewayRig.OnContext(() => { orderManager.OrderRejected += info => rejected.Add(info.Message); return 0; });
+
+                // account 999 is not the trader's
+                var refused = new PlaceOrderMessage(999, Symbol, 1, OrderSide.Buy, false, false, new PlaceOrderMetrics(), DateTime.UtcNow);
+                refused.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(4490m), OrderDuration.Day);
+                GatewayRig.OnContext(() => { orderManager.SendOrderAction(refused); return 0; });
+                Assert.True(GatewayRig.WaitFor(() => orderManager.GetOrderBiz(new OrderKey(refused.ActionGuid, 999)).State == OrderState.RejectedByGateway && rejected.Count == 1));
+                Assert.Equal("Account is not authorized.", rejected[0]);
+
+                var limit = new PlaceOrderMessage(101, Symbol, 1, OrderSide.Buy, false, false, new PlaceOrderMetrics(), DateTime.UtcNow);
+                limit.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(4490m), OrderDuration.Day);
+                IOrder order = place(orderManager, limit, OrderState.InOrderBook);
+                var cancel = GatewayRig.OnContext(() => new CancelOrderMessage(order.GetMostRecentIdFromGateway(), order.GuidFromClient, 101, DateTime.UtcNow));
+                GatewayRig.OnContext(() => { orderManager.SendOrderAction(cancel); return 0; });
+                Assert.True(GatewayRig.WaitFor(() => order.State == OrderState.Cancelled));
+
+                // a change of the cancelled order is refused and leaves it cancelled
+                var modify = GatewayRig.OnContext(() => new ModifyOrderMessage(order.GetMostRecentIdFromGateway(), order.GuidFromClient, 101, DateTime.UtcNow));
+                modify.ModifyLimitPrice(ScaledPrice.CreateScaledPriceSafe(4495m));
+                GatewayRig.OnContext(() => { orderManager.SendOrderAction(modify); return 0; });
+                Assert.True(GatewayRig.WaitFor(() => order.State == OrderState.Cancelled && rejected.Count == 2), "order state " + order.State);
+                Assert.Equal("Order is not working.", rejected[1]);
+            }
+        }
     }
 }

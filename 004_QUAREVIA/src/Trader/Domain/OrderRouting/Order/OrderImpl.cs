@@ -122,6 +122,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
             }
 
             _orderKey = new OrderKey(placeOrder.ActionGuid, placeOrder.AccountId);
+            // The place is the order's action until the gateway answers it; its reject rolls back to None.
+            _orderAction = placeOrder.ActionGuid;
             _nameFromClient = placeOrder.OrderName;
             _type = placeOrder.Type;
             _modifier = placeOrder.Modifier;
