@@ -91,7 +91,7 @@ namespace VeltaLia.Gain
 		#region Public Methods  ----------------------
 		/// <summary>
 		/// An order still waiting in the local queue is only removed from it. Any other order is
-		/// cancelled at the broker using the reference stored under its name. An unknown name sends
+		/// cancelled at the broker using the reference stored under its OrderId. An unknown id sends
 		/// an empty reference string.
 		/// </summary>
 		public void Cancel(VeltaLia.Cbi.Order order)
@@ -102,19 +102,19 @@ namespace VeltaLia.Gain
                 if (order.OrderState == OrderState.PendingSubmit) 
 				{
 					// The count is taken once so each entry is dequeued exactly once. Every entry
-					// with the same name is removed and the rest keep their order.
+					// with the same OrderId is removed and the rest keep their order.
 					int count = orders2Submit.Count;
 					for (int i = 0; i < count; i++)
 					{
 						VeltaLia.Cbi.Order queueOrder = (VeltaLia.Cbi.Order) orders2Submit.Dequeue();
-						if (order.Name != queueOrder.Name)
+						if (order.OrderId != queueOrder.OrderId)
 							orders2Submit.Enqueue(queueOrder);
 					}
 				}
 				else
 				{
 					gainService.cancelOrderByOrderIdAsync(
-                        Convert.ToString(orderId2OrderRef[order.Name]),
+                        Convert.ToString(orderId2OrderRef[order.OrderId]),
                         "y",
                         false, /* isAccountComplete */ 
                         1,    /* accountReference    */
@@ -143,7 +143,7 @@ namespace VeltaLia.Gain
                     // -1 for the limit and trigger prices leaves them unchanged, so the new price
                     // travels only in the rate argument.
                     gainService.modifySingleOrderAsync(
-                        Convert.ToString(orderId2OrderRef[ order.Name]), /* orderConfirmation*/
+                        Convert.ToString(orderId2OrderRef[ order.OrderId]), /* orderConfirmation*/
                         gainOrder.CurrencyPair,
                         Convert.ToString( gainOrder.Quantity),
                         gainOrder.Rate, /* orderRate */
@@ -397,13 +397,13 @@ namespace VeltaLia.Gain
             string triggerCondition = "crossing"; 
             GainOrder gainOrder = CreateGainOrder(order);
             
-            // The order name is passed as the async state for the completion callback.
+            // The order's OrderId is passed as the async state for the completion callback.
             gainService.placeSingleOrderAsync(wantsWhen,  gainOrder.OrderBasis,  gainOrder.BuySell,  gainOrder.Amount,  gainOrder.CurrencyPair,   
                 "",  gainOrder.Rate, gainOrder.StopPrice, gainOrder.LimitPrice, "stoploss",
                 triggerCondition, gainService.Url, gainService.Url, gainOrder.Expiry, gainOrder.BuySell,
                 Convert.ToString(accountLotSize),
                 30000 /* timeoutMs*/,
-                placeSingleOrderCallback, order.Name
+                placeSingleOrderCallback, order.OrderId
                 );
         }
 		
@@ -495,11 +495,12 @@ namespace VeltaLia.Gain
             // under neither.
             lock (orders2SubmitLock)
             {
-                if (orderId2OrderRef.Contains(oldOrder.Name))
+                if (orderId2OrderRef.Contains(oldOrder.OrderId))
                 {
-                    // Copied before the old key is removed, so the broker reference is never lost.
-                    orderId2OrderRef[newOrder.Name] = orderId2OrderRef[oldOrder.Name];
-                    orderId2OrderRef.Remove(oldOrder.Name);
+                    // Taken out before it is filed under the new order's id, which may be the same.
+                    object orderRef = orderId2OrderRef[oldOrder.OrderId];
+                    orderId2OrderRef.Remove(oldOrder.OrderId);
+                    orderId2OrderRef[newOrder.OrderId] = orderRef;
                 }
             }
         }
@@ -603,11 +604,11 @@ namespace VeltaLia.Gain
             };
         }
 
-        private VeltaLia.Cbi.Order FindOrder(string name)
+        private VeltaLia.Cbi.Order FindOrder(string orderId)
         {
             foreach (Account account in connection.Accounts)
                 foreach (VeltaLia.Cbi.Order order in account.Orders)
-                    if (order.Name == name)
+                    if (order.OrderId == orderId)
                         return order;
             return null;
         }
@@ -666,12 +667,13 @@ namespace VeltaLia.Gain
 
         private void OnPlaceSingleOrder(IAsyncResult ar)
         {
-            // the broker's reference, by which Change and Cancel find the order
+            // the broker's reference, by which Change and Cancel find the order: filed under the
+            // OrderId the answer gives the order
             VeltaLia.Cbi.Order order = FindOrder((string) ar.AsyncState);
             objPlaceOrderResponse response = gainService.EndPlaceSingleOrder(ar);
             if (response.Success)
                 lock (orders2SubmitLock)
-                    orderId2OrderRef[(string) ar.AsyncState] = response.OrderConfirmation;
+                    orderId2OrderRef[response.OrderConfirmation] = response.OrderConfirmation;
             if (order != null)
                 connection.ProcessEventArgs(new OrderStatusEventArgs(order, response.Success ? ErrorCode.NoError : ErrorCode.OrderRejected, response.ErrorDescription,
                     response.Success ? response.OrderConfirmation : order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled,

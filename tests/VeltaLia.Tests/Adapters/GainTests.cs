@@ -110,7 +110,7 @@ namespace VeltaLia.Tests.Adapters
 		}
 
 		[Fact]
-		public void MarketOrderFilledAndLimitOrderPlacedChangedCancelled()
+		public void UnnamedMarketOrderFilledAndLimitOrderPlacedChangedCancelled()
 		{
 			AdapterConnection.Run(() =>
 			{
@@ -123,13 +123,13 @@ namespace VeltaLia.Tests.Adapters
 					marketData.Start();
 					Assert.True(AdapterConnection.Pump(5000, () => marketData.Ask != null));
 
-					Order market = AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Market, 200000, 0, "market");
+					Order market = AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Market, 200000, 0);
 					Assert.True(AdapterConnection.Pump(5000, () => market.OrderState == OrderState.Filled));
 					Assert.Equal(200000, market.Filled);
 					Assert.InRange(market.AvgFillPrice, 0.5, 2);
 
 					double	pip		= instrument.MasterInstrument.TickSize;
-					Order	limit	= AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Limit, 100000, marketData.Bid.Price - 200 * pip, "limit");
+					Order	limit	= AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Limit, 100000, marketData.Bid.Price - 200 * pip);
 					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Working));
 					limit.LimitPrice = Math.Round(marketData.Bid.Price - 100 * pip, 4);
 					limit.Change();
