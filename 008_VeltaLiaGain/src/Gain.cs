@@ -185,11 +185,12 @@ namespace VeltaLia.Gain
         }
 
         /// <summary>
-        /// Broker symbols go straight to the platform lookup with no translation.
+        /// A broker symbol is the Gain name of a currency's master instrument.
         /// </summary>
         internal static Instrument FindInstrumentByGainSymbol( string gainSymbol)
         {
-            return Instrument.GetObject( gainSymbol);
+            MasterInstrument masterInstrument = MasterInstrument.GetByProviderName(gainSymbol, InstrumentType.Currency, Provider.Gain);
+            return masterInstrument == null ? null : Instrument.GetObject(masterInstrument.Name, InstrumentType.Currency, masterInstrument.Exchanges[0], Globals.MaxDate, 0, Right.Unknown);
         }
 
         /// <summary>

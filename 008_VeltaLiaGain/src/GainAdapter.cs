@@ -448,7 +448,7 @@ namespace VeltaLia.Gain
         private void UpdateOrders()
         {
             gainService.orderListAsync(gainUser, gainPwd, false /*isAccountComplete*/, gainService.Url, 0, -1,
-                -1, 30000, null, null );
+                -1, 30000, Logged(OnOrderList), null );
         }
 
         private void UpdateExecutions()
@@ -487,6 +487,7 @@ namespace VeltaLia.Gain
 
         private void UpdatePositions()
         {
+            gainService.positionListAsync(gainService.Url, false, gainService.Url, 30000, Logged(OnPositionList), null);
         }
 
         public void Remap(VeltaLia.Cbi.Order oldOrder, VeltaLia.Cbi.Order newOrder)
@@ -663,6 +664,53 @@ namespace VeltaLia.Gain
             connection.ProcessEventArgs(new OrderStatusEventArgs(order, response.Success ? ErrorCode.NoError : ErrorCode.UnableToChangeOrder, response.ErrorDescription,
                 order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.Working, connection.Now));
             UpdateOrders();
+        }
+
+        /// <summary>
+        /// A working order of the broker that the program doesn't know (placed before a reconnect)
+        /// becomes an order of the account, which Change and Cancel find by its reference.
+        /// </summary>
+        private void OnOrderList(IAsyncResult ar)
+        {
+            Account account = connection.Accounts.FindByName(accountName);
+            foreach (DataRow row in Rows(gainService.EndGetOrderBlotter(ar)))
+            {
+                string orderRef = (string) row["OrderConfirmation"];
+                Instrument instrument = Util.FindInstrumentByGainSymbol((string) row["Pair"]);
+                if (account == null || instrument == null || (string) row["Status"] != "Working" || FindOrder(orderRef) != null)
+                    continue;
+                OrderType orderType = Util.ConvertOrderBasisToOrderType((string) row["OrderBasis"]);
+                double rate = Convert.ToDouble(row["Rate"], CultureInfo.InvariantCulture);
+                lock (orders2SubmitLock)
+                    orderId2OrderRef[orderRef] = orderRef;
+                account.CreateOrder(instrument, Util.ConvertBuySellToAction((string) row["BuySell"]), orderType, Util.ConvertExpiryToTimeInForce((string) row["Expiry"]),
+                    Convert.ToInt32(row["Amount"], CultureInfo.InvariantCulture) * accountLotSize, orderType == OrderType.Limit ? rate : 0, orderType == OrderType.Stop ? rate : 0,
+                    0, 0, OrderState.Working, orderRef, string.Empty, null, null, true, "External", null, false, OrderEntry.Manual);
+            }
+        }
+
+        /// <summary>
+        /// The broker's open positions are the account's; one it no longer lists is closed.
+        /// </summary>
+        private void OnPositionList(IAsyncResult ar)
+        {
+            Account account = connection.Accounts.FindByName(accountName);
+            if (account == null)
+                return;
+            ArrayList open = new ArrayList();
+            foreach (DataRow row in Rows(gainService.EndGetPositionBlotter(ar)))
+            {
+                Instrument instrument = Util.FindInstrumentByGainSymbol((string) row["Pair"]);
+                if (instrument == null)
+                    continue;
+                open.Add(instrument);
+                connection.ProcessEventArgs(new PositionUpdateEventArgs(connection, ErrorCode.NoError, string.Empty, account.Positions.FindByInstrument(instrument) == null ? Operation.Insert : Operation.Update,
+                    account, instrument, Util.ConvertBuySellToMarketPosition((string) row["BuySell"]), Convert.ToInt32(row["Amount"], CultureInfo.InvariantCulture) * accountLotSize,
+                    accountCurrency, Convert.ToDouble(row["Rate"], CultureInfo.InvariantCulture)));
+            }
+            foreach (Position position in (PositionCollection) account.Positions.Clone())
+                if (!open.Contains(position.Instrument))
+                    connection.ProcessEventArgs(new PositionUpdateEventArgs(connection, ErrorCode.NoError, string.Empty, Operation.Remove, account, position.Instrument, position.MarketPosition, 0, position.Currency, 0));
         }
 
         private void OnPlaceSingleOrder(IAsyncResult ar)

@@ -5,7 +5,7 @@
 // - POST (any path): SOAP 1.1, document/literal, namespace https://api.efxnow.com/webservices2.3,
 //   the web methods the proxy calls: GetAccountObject, GetRatesServerAuth (login: a wrong password
 //   is refused), GetAccount, GetAccountServices, GetMarginBlotter, GetSymbolBlotter,
-//   GetOrderBlotter, GetDealBlotter, PlaceSingleOrder, ModifySingleOrder, CancelOrderByOrderID,
+//   GetOrderBlotter, GetDealBlotter, GetPositionBlotter, PlaceSingleOrder, ModifySingleOrder, CancelOrderByOrderID,
 //   DealRequestAtBest. Others answer with a SOAP fault.
 // - Rates: it moves each symbol's rate by a random walk twice a second; a deal is done at the ask
 //   (buy) or bid (sell), a working LIMIT or STOP order is filled when the rates cross its rate.
@@ -185,6 +185,10 @@ class Broker
 				case "GetOrderBlotter":
 					return Soap.Blotter("Orders", "Order", ByKey(arg).Orders.Select(o => new (string, object)[] { ("OrderConfirmation", o.Ref), ("Pair", o.Pair), ("BuySell", o.BuySell),
 						("Amount", o.Amount), ("Rate", o.Rate), ("OrderBasis", o.Basis), ("Expiry", o.Expiry), ("Status", o.Status), ("Time", o.Time) }));
+				case "GetPositionBlotter":
+					// each pair's net amount from the account's deals, at the average rate of the deals that opened it
+					return Soap.Blotter("Positions", "Position", ByKey(arg).Deals.GroupBy(d => d.Pair).Select(g => Position(g)).Where(p => p.Net != 0)
+						.Select(p => new (string, object)[] { ("Pair", p.Pair), ("BuySell", p.Net > 0 ? "B" : "S"), ("Amount", Math.Abs(p.Net)), ("Rate", Math.Round(p.Rate, 6)) }));
 				case "GetDealBlotter":
 					return Soap.Blotter("Deals", "Deal", ByKey(arg).Deals.Select(d => new (string, object)[] { ("DealReference", d.Ref), ("Pair", d.Pair), ("BuySell", d.BuySell),
 						("Amount", d.Amount), ("Rate", d.Rate), ("OrderConfirmation", d.OrderRef), ("Time", d.Time) }));
@@ -276,6 +280,24 @@ class Broker
 		a.Deals.Add(deal);
 		Send(a, null, "DEAL " + deal.Ref + " " + (orderRef == "" ? "-" : orderRef));
 		return deal;
+	}
+
+	// Deals in turn: one on the side of the position adds to it at the average rate, one against it
+	// reduces it, and one beyond it opens the other side at its own rate.
+	static (string Pair, int Net, double Rate) Position(IEnumerable<Deal> deals)
+	{
+		int net = 0; double rate = 0; string pair = null;
+		foreach (var deal in deals)
+		{
+			pair = deal.Pair;
+			int signed = deal.BuySell == "B" ? deal.Amount : -deal.Amount;
+			if (net == 0 || Math.Sign(net) == Math.Sign(signed))
+				rate = (rate * Math.Abs(net) + deal.Rate * deal.Amount) / (Math.Abs(net) + deal.Amount);
+			else if (Math.Abs(signed) > Math.Abs(net))
+				rate = deal.Rate;
+			net += signed;
+		}
+		return (pair, net, rate);
 	}
 
 	// A buy limit fills when the ask is at or below its rate, a buy stop when the ask is at or

@@ -32,11 +32,12 @@ namespace VeltaLia.Tests.Adapters
 
 	public class GainTests : IClassFixture<GainService>
 	{
-		private static Connection Connect(string password, Action<ConnectionStatusEventArgs> status)
+		private static Connection Connect(string password, Action<ConnectionStatusEventArgs> status, Mode mode = Mode.Live)
 		{
 			GainOptions options = new GainOptions();
 			options.User		= "demo";
 			options.Password	= password;
+			options.Mode		= mode;
 			Connection connection = AdapterConnection.Connect(options, status);
 			AdapterConnection.Pump(5000, () => connection.Accounts.FindByName("demo") != null);
 			return connection;
@@ -127,6 +128,8 @@ namespace VeltaLia.Tests.Adapters
 					Assert.True(AdapterConnection.Pump(5000, () => market.OrderState == OrderState.Filled));
 					Assert.Equal(200000, market.Filled);
 					Assert.InRange(market.AvgFillPrice, 0.5, 2);
+					// the broker reports a live account's position
+					Assert.True(AdapterConnection.Pump(5000, () => account.Positions.FindByInstrument(instrument) != null && account.Positions.FindByInstrument(instrument).Quantity == 200000));
 
 					double	pip		= instrument.MasterInstrument.TickSize;
 					Order	limit	= AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Limit, 100000, marketData.Bid.Price - 200 * pip);
@@ -137,6 +140,33 @@ namespace VeltaLia.Tests.Adapters
 					limit.Cancel();
 					Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Cancelled));
 					Assert.Equal(0, limit.Filled);
+				}
+				finally { connection.Disconnect(); }
+			});
+		}
+
+		[Fact]
+		public void AWorkingOrderIsBackAfterAReconnect()
+		{
+			AdapterConnection.Run(() =>
+			{
+				// Gain's demo: the default licence makes orders on simulation accounts only
+				Connection connection = Connect("demo", e => {}, Mode.Simulation);
+				Instrument instrument = Currency(connection, "EURUSD");
+				Order limit = AdapterConnection.Submit(connection.Accounts.FindByName("demo"), instrument, OrderAction.Sell, OrderType.Limit, 100000, 2);
+				Assert.True(AdapterConnection.Pump(5000, () => limit.OrderState == OrderState.Working));
+				connection.Disconnect();
+
+				connection = Connect("demo", e => {}, Mode.Simulation);
+				try
+				{
+					Account account = connection.Accounts.FindByName("demo");
+					Order order = null;
+					Assert.True(AdapterConnection.Pump(5000, () => (order = account.Orders.FindByOrderId(limit.OrderId)) != null && order.OrderState == OrderState.Working));
+					Assert.Equal(2, order.LimitPrice);
+					Assert.Equal(OrderAction.Sell, order.OrderAction);
+					order.Cancel();
+					Assert.True(AdapterConnection.Pump(5000, () => order.OrderState == OrderState.Cancelled));
 				}
 				finally { connection.Disconnect(); }
 			});

@@ -111,5 +111,11 @@ namespace VeltaLia.Gain.com.efxnow.api
             Timeout = timeoutMs;
             return BeginGetDealBlotter(key, callback, asyncState);
         }
+
+        public IAsyncResult positionListAsync(string requestUrl, bool isAccountComplete, string requestSource, int timeoutMs, AsyncCallback callback, object asyncState)
+        {
+            Timeout = timeoutMs;
+            return BeginGetPositionBlotter(key, callback, asyncState);
+        }
     }
 }

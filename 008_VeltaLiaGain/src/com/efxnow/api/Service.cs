@@ -800,17 +800,21 @@ namespace VeltaLia.Gain.com.efxnow.api {
         /// <remarks/>
         [System.Web.Services.Protocols.SoapDocumentMethodAttribute("https://api.efxnow.com/webservices2.3/GetPositionBlotter", RequestNamespace="https://api.efxnow.com/webservices2.3", ResponseNamespace="https://api.efxnow.com/webservices2.3", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
         public string GetPositionBlotter(string Key) {
-            return null;
+            object[] results = this.Invoke("GetPositionBlotter", new object[] {
+                        Key});
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
         public System.IAsyncResult BeginGetPositionBlotter(string Key, System.AsyncCallback callback, object asyncState) {
-            return null;
+            return this.BeginInvoke("GetPositionBlotter", new object[] {
+                        Key}, callback, asyncState);
         }
         
         /// <remarks/>
         public string EndGetPositionBlotter(System.IAsyncResult asyncResult) {
-            return null;
+            object[] results = this.EndInvoke(asyncResult);
+            return ((string)(results[0]));
         }
         
         /// <remarks/>
