@@ -667,8 +667,8 @@ namespace VeltaLia.Gain
         }
 
         /// <summary>
-        /// A working order of the broker that the program doesn't know (placed before a reconnect)
-        /// becomes an order of the account, which Change and Cancel find by its reference.
+        /// A working order of the broker whose reference the adapter doesn't hold (placed before a
+        /// reconnect) becomes an order of the account, which Change and Cancel find by it.
         /// </summary>
         private void OnOrderList(IAsyncResult ar)
         {
@@ -677,12 +677,14 @@ namespace VeltaLia.Gain
             {
                 string orderRef = (string) row["OrderConfirmation"];
                 Instrument instrument = Util.FindInstrumentByGainSymbol((string) row["Pair"]);
-                if (account == null || instrument == null || (string) row["Status"] != "Working" || FindOrder(orderRef) != null)
-                    continue;
+                lock (orders2SubmitLock)
+                {
+                    if (account == null || instrument == null || (string) row["Status"] != "Working" || orderId2OrderRef.Contains(orderRef))
+                        continue;
+                    orderId2OrderRef[orderRef] = orderRef;
+                }
                 OrderType orderType = Util.ConvertOrderBasisToOrderType((string) row["OrderBasis"]);
                 double rate = Convert.ToDouble(row["Rate"], CultureInfo.InvariantCulture);
-                lock (orders2SubmitLock)
-                    orderId2OrderRef[orderRef] = orderRef;
                 account.CreateOrder(instrument, Util.ConvertBuySellToAction((string) row["BuySell"]), orderType, Util.ConvertExpiryToTimeInForce((string) row["Expiry"]),
                     Convert.ToInt32(row["Amount"], CultureInfo.InvariantCulture) * accountLotSize, orderType == OrderType.Limit ? rate : 0, orderType == OrderType.Stop ? rate : 0,
                     0, 0, OrderState.Working, orderRef, string.Empty, null, null, true, "External", null, false, OrderEntry.Manual);
