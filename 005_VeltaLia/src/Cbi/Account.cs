@@ -711,6 +711,27 @@ namespace VeltaLia.Cbi
 				VeltaLia.Db.Globals.NewJob(new AccountUpdateJob(this));
 		} // SimulationAccountUpdate
 
+		/// <summary>
+		/// Sets the account values SimulationAccountUpdate stored; an account that has none stored
+		/// gets the values SimulationReset sets from the initial cash, which are stored.
+		/// </summary>
+		internal void SimulationRestore()
+		{
+			XmlElement		xmlAccountItems					= UserData[Globals.ProductName] == null || UserData[Globals.ProductName][simulationName] == null ? null : UserData[Globals.ProductName][simulationName]["AccountItems"];
+			if (xmlAccountItems == null)
+			{
+				GetAccountValue(AccountItem.BuyingPower, Currency.Unknown).Value = 2 * SimOptions.Options.InitialCash;
+				GetAccountValue(AccountItem.CashValue, Currency.Unknown).Value = SimOptions.Options.InitialCash;
+				GetAccountValue(AccountItem.ExcessEquity, Currency.Unknown).Value = 2 * SimOptions.Options.InitialCash;
+				GetAccountValue(AccountItem.InitialMargin, Currency.Unknown).Value = 0;
+				SimulationAccountUpdate();
+				return;
+			} // if
+
+			foreach (XmlElement xmlAccountItem in xmlAccountItems)
+				GetAccountValue((AccountItem) int.Parse(xmlAccountItem["AccountItemType"].InnerText, CultureInfo.InvariantCulture), (Currency) int.Parse(xmlAccountItem["Currency"].InnerText, CultureInfo.InvariantCulture)).Value = double.Parse(xmlAccountItem["Value"].InnerText, CultureInfo.InvariantCulture);
+		} // SimulationRestore
+
 		public void SimulationReset(bool clearAll)
 		{
 			if (Mode != Mode.Simulation)

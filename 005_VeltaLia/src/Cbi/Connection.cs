@@ -362,10 +362,21 @@ namespace VeltaLia.Cbi
 					lock (Globals.Accounts)
 						if (!Globals.Accounts.Contains(account))
 							Globals.Accounts.Add(account);
-					// the executions that make up the open positions, which realized P/L is
-					// computed from
+					// the stored orders and executions merged with the broker's, then the executions
+					// that make up the open positions, which realized P/L is computed from; a
+					// simulation account's positions and values come from its own
 					if (added)
+					{
+						Db.Globals.Recover(account);
 						account.RestorePositionExecutions(new ArrayList());
+						if (account.Mode == Mode.Simulation)
+						{
+							foreach (Position position in account.Executions.Positions)
+								ProcessEventArgs(new PositionUpdateEventArgs(this, ErrorCode.NoError, string.Empty, Operation.Insert, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
+							account.SimulationRestore();
+							account.UpdateProfitLoss();
+						}
+					}
 					e.Process();
 				}
 				else if (e is AccountUpdateEventArgs)
@@ -432,8 +443,16 @@ namespace VeltaLia.Cbi
 					lock (account2PositionExecutions)
 						if (account2PositionExecutions[account.Name] != null)
 							((ExecutionCollection) account2PositionExecutions[account.Name]).Add(execution);
+					// stored at once, after the account's last stored fill of the instrument, and
+					// given its entry/exit, running position and counter as an added execution is
+					// (recalculated from a second before it, since the database may keep whole
+					// seconds only)
 					if (account.Name != ReplayAccountName)
-						Db.Globals.NewJob(new Db.ExecutionInsertJob(execution));
+					{
+						execution.counterId = Execution.GetCounterId(account, e.Instrument, Globals.MaxDate, true) + 1;
+						Db.Globals.NewJob(new Db.ExecutionInsertJob(execution), true);
+						Execution.DbUpdateExecutions(account, e.Instrument, execution.Time.AddSeconds(-1), account.Executions);
+					}
 					break;
 				case Operation.Update:
 					if (execution == null)
@@ -463,7 +482,16 @@ namespace VeltaLia.Cbi
 				}
 				else
 					ProcessEventArgs(new PositionUpdateEventArgs(this, ErrorCode.NoError, string.Empty, current == null ? Operation.Insert : Operation.Update, account, e.Instrument, computed.MarketPosition, computed.Quantity, computed.Currency, computed.AvgPrice));
+				// the fill's realized profit moves the cash value, and buying power and excess
+				// equity stay twice the cash value, as SimulationReset sets them; they are stored
+				double realized = account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value;
 				account.UpdateProfitLoss();
+				realized = account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized;
+				double cash = account.GetAccountValue(AccountItem.CashValue, Currency.Unknown).Value + realized;
+				ProcessEventArgs(new AccountUpdateEventArgs(this, ErrorCode.NoError, string.Empty, account, AccountItem.CashValue, Currency.Unknown, cash, Now));
+				ProcessEventArgs(new AccountUpdateEventArgs(this, ErrorCode.NoError, string.Empty, account, AccountItem.BuyingPower, Currency.Unknown, 2 * cash, Now));
+				ProcessEventArgs(new AccountUpdateEventArgs(this, ErrorCode.NoError, string.Empty, account, AccountItem.ExcessEquity, Currency.Unknown, 2 * cash, Now));
+				account.SimulationAccountUpdate();
 			}
 		}
 

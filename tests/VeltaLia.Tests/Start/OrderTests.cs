@@ -141,6 +141,96 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
+		/// Sim101 after a restart (File > Disconnect and Connect, which reads Sim101 afresh from
+		/// the database): its working order, its fill and its position are back on their tabs,
+		/// and a new fill adds to that position.
+		/// </summary>
+		[Fact]
+		public void Sim101OrdersFillsAndPositionAreRecoveredOnConnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				Order market = Buy("FDAX 09-27", OrderType.Market, 2, 0);
+				Assert.True(Ui.Until(() => market.OrderState == OrderState.Filled, 10000), "filled");
+				Order limit = Buy("FDAX 09-27", OrderType.Limit, 1, 1000);
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + limit.Token + "'")) == (int) OrderState.Working, 15000), "working in the database");
+
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				Assert.NotSame(market.Account, account);
+				Order recovered = account.Orders.FindByOrderId(limit.OrderId);
+				Assert.Equal(OrderState.Working, recovered.OrderState);
+				Assert.True(Ui.Until(() => Column(Orders, "ID").Contains(limit.OrderId)), "orders tab");
+				Assert.True(Ui.Until(() => Column(Grid("executionGridDisplay", "grdExecution"), "Order ID").Contains(market.OrderId)), "executions tab");
+				UltraGrid positions = Grid("positionGridDisplay", "grdPosition");
+				Assert.True(Ui.Until(() => Column(positions, "Instrument").Contains("FDAX 09-27")), "positions tab");
+				Assert.Equal("2", Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("FDAX 09-27")]);
+				recovered.Cancel();
+
+				Order more = Buy("FDAX 09-27", OrderType.Market, 1, 0);
+				Assert.True(Ui.Until(() => more.OrderState == OrderState.Filled && Column(positions, "Instrument").Contains("FDAX 09-27")
+					&& Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("FDAX 09-27")] == "3", 10000), "position after a new fill");
+			});
+		}
+
+		/// <summary>
+		/// Fills from the connection get their entry/exit and running position on the executions
+		/// tab and in the database: a buy of 1 enters long 1, a sell of 2 exits and enters short 1.
+		/// </summary>
+		[Fact]
+		public void FillsShowEntryExitAndPosition()
+		{
+			ProgramStart.Run(() =>
+			{
+				Order buy = Buy("TF 09-27", OrderType.Market, 1, 0);
+				Assert.True(Ui.Until(() => buy.OrderState == OrderState.Filled, 10000), "buy filled");
+				Order sell = buy.Account.CreateOrder(buy.Instrument, OrderAction.Sell, OrderType.Market, TimeInForce.Day, 2, 0, 0, string.Empty, string.Empty);
+				sell.Submit();
+				Assert.True(Ui.Until(() => sell.OrderState == OrderState.Filled, 10000), "sell filled");
+
+				UltraGrid executions = Grid("executionGridDisplay", "grdExecution");
+				Func<Order, string> row = order => Ui.Until(() => Column(executions, "Order ID").Contains(order.OrderId))
+					? Column(executions, "E/X")[Column(executions, "Order ID").IndexOf(order.OrderId)] + " " + Column(executions, "Position")[Column(executions, "Order ID").IndexOf(order.OrderId)] : "none";
+				Assert.Equal("Entry 1L", row(buy));
+				Assert.Equal("Exit/Entry 1S", row(sell));
+				Assert.Equal(-1, Convert.ToInt32(Db("select pos from nt_execution where orderid = '" + sell.OrderId + "'")));
+				Assert.Equal(Convert.ToInt32(Db("select counterid from nt_execution where orderid = '" + buy.OrderId + "'")) + 1, Convert.ToInt32(Db("select counterid from nt_execution where orderid = '" + sell.OrderId + "'")));
+			});
+		}
+
+		/// <summary>
+		/// Sim101's buying power and cash value show on the accounts tab at connect, move with the
+		/// realized profit of its fills (buying power twice the cash value) and are there again,
+		/// as stored, at the next connect.
+		/// </summary>
+		[Fact]
+		public void Sim101CashValueAndBuyingPowerFollowFillsAndAreKept()
+		{
+			ProgramStart.Run(() =>
+			{
+				Order buy = Buy("FDAX 12-27", OrderType.Market, 1, 0);
+				Account account = buy.Account;
+				UltraGrid accounts = Grid("accountGridDisplay", "grdAccount");
+				Func<string, double> value = column => accounts.Rows[Column(accounts, "Account").IndexOf(Connection.SimulationAccountName)].Cells[column].Value as double? ?? double.NaN;
+				Assert.True(Ui.Until(() => buy.OrderState == OrderState.Filled && Column(accounts, "Account").Contains(Connection.SimulationAccountName)), "buy filled");
+				double cash = value("Cash Value"), realized = account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value;
+				Assert.True(cash > 0, "cash " + cash);
+				Assert.Equal(2 * cash, value("Buying Power"));
+
+				Order sell = account.CreateOrder(buy.Instrument, OrderAction.Sell, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
+				sell.Submit();
+				Assert.True(Ui.Until(() => sell.OrderState == OrderState.Filled && account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value != realized, 10000), "sell filled");
+				cash += account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized;
+				Assert.Equal(cash, value("Cash Value"), 6);
+				Assert.Equal(2 * cash, value("Buying Power"), 6);
+
+				string stored = "<AccountItemType>" + (int) AccountItem.CashValue + "</AccountItemType><Currency>" + (int) Currency.Unknown + "</Currency><Value>" + cash.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</Value>";
+				Assert.True(Ui.Until(() => System.Text.Encoding.Unicode.GetString((byte[]) Db("select userdata from nt_account where id = '" + account.Id + "'")).Contains(stored), 15000), "stored");
+				ProgramStart.ConnectSimulator();
+				Assert.True(Ui.Until(() => Column(accounts, "Account").Contains(Connection.SimulationAccountName) && Math.Abs(value("Cash Value") - cash) < 1e-6, 15000), "kept: " + value("Cash Value") + ", " + cash);
+			});
+		}
+
+		/// <summary>
 		/// A quantity of 0 typed on the orders tab is refused with the tab's message, and the
 		/// order keeps its quantity.
 		/// </summary>
