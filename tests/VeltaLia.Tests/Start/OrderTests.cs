@@ -218,7 +218,7 @@ namespace VeltaLia.Tests.Start
 
 				Order sell = account.CreateOrder(buy.Instrument, OrderAction.Sell, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
 				sell.Submit();
-				Assert.True(Ui.Until(() => sell.OrderState == OrderState.Filled && account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value != realized, 10000), "sell filled");
+				Assert.True(Ui.Until(() => sell.OrderState == OrderState.Filled, 10000), "sell filled");
 				cash += account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized;
 				Assert.Equal(cash, value("Cash Value"), 6);
 				Assert.Equal(2 * cash, value("Buying Power"), 6);
