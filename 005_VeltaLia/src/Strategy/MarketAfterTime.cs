@@ -31,6 +31,8 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Seconds an order may work before it goes to market.
 		/// </summary>
+		[System.ComponentModel.Description("Seconds an order may work before it goes to market.")]
+		[Data.GridCategory("Parameters")]
 		public int MarketAfterSeconds
 		{
 			get { return marketAfterSeconds; }

@@ -137,11 +137,11 @@ namespace VeltaLia.Gui.Chart
 			// The cell layout comes from the creation filter alone, and no draw filter is used.
 			grid.DrawFilter = null;
 
-			dataSeriesLabelCondition = new FilterCondition(grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.Equals, "Label");
+			dataSeriesLabelCondition = new FilterCondition(grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.NotEquals, "Label");
 			// The grid filters on the Type column. These three conditions each hide one kind of
 			// label row, and the show/hide handlers add or remove them.
-			indicatorLabelsCondition = new FilterCondition(grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.Equals, "Indicator|Label");
-			panelLabelCondition		 = new FilterCondition(grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.Equals, "Panel");
+			indicatorLabelsCondition = new FilterCondition(grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.NotEquals, "Indicator|Label");
+			panelLabelCondition		 = new FilterCondition(grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.NotEquals, "Panel");
 
 			mnuAlwaysOnTop.Checked = this.TopMost;
 			mnuAlwaysOnTop.Click += new EventHandler(OnAlwaysOnTopClick);

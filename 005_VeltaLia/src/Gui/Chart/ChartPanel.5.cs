@@ -152,7 +152,7 @@ namespace VeltaLia.Gui.Chart
 				// Add Execution Filter Condition
 				if (!Globals.ChartDataBox.dataSeries2ExecutionFilter.ContainsKey(barsArray[i].Instrument.FullName))
 				{
-					FilterCondition fc = new FilterCondition(Globals.ChartDataBox.Grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.Contains, seriesPrefix);
+					FilterCondition fc = new FilterCondition(Globals.ChartDataBox.Grid.DisplayLayout.Bands[0].Columns["Type"], FilterComparisionOperator.DoesNotContain, seriesPrefix);
 					Globals.ChartDataBox.dataSeries2ExecutionFilter.Add(barsArray[i].Instrument.FullName, fc);
 					Globals.ChartDataBox.Grid.Rows.ColumnFilters["Type"].FilterConditions.Add(fc);
 				}

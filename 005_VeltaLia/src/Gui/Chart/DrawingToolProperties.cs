@@ -1,7 +1,10 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Design;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
+using VeltaLia.Gui.Design;
 
 namespace VeltaLia.Gui.Chart
 {
@@ -59,12 +62,69 @@ namespace VeltaLia.Gui.Chart
 			set
 			{
 				chartObject = value;
-				grdProperties.SelectedObject = value;
+				grdProperties.SelectedObject = new Settings(value);
+			}
+		}
+
+		/// <summary>
+		/// The drawing's settings by property name and the name the grid shows; the pens get the
+		/// chart's pen editor and converter.
+		/// </summary>
+		private static readonly string[,] settings = {
+			{ "Pen", "Pen" }, { "PenUpper", "Pen upper" }, { "PenLower", "Pen lower" }, { "Color", "Color" }, { "AreaColor", "Area color" },
+			{ "AreaOpacity", "Area opacity" }, { "Text", "Text" }, { "TextColor", "Text color" }, { "Font", "Font" }, { "Alignment", "Alignment" },
+			{ "TextPosition", "Text position" }, { "StartTime", "Start time" }, { "StartY", "Start value" }, { "Time", "Time" }, { "Y", "Value" },
+			{ "MiddleTime", "Middle time" }, { "MiddleY", "Middle value" }, { "EndTime", "End time" }, { "EndY", "End value" },
+			{ "ExtendLeft", "Extend left" }, { "ExtendRight", "Extend right" }, { "PriceType", "Price type" }, { "StdDevUpper", "Std. dev. upper" },
+			{ "StdDevLower", "Std. dev. lower" }, { "AutoScale", "Auto scale" }, { "Locked", "Lock" } };
+
+		/// <summary>The drawing as the grid shows it: its settings only.</summary>
+		private class Settings : CustomTypeDescriptor
+		{
+			private ChartObject chartObject;
+
+			public Settings(ChartObject chartObject) : base(TypeDescriptor.GetProvider(chartObject).GetTypeDescriptor(chartObject))
+			{
+				this.chartObject = chartObject;
+			}
+
+			public override PropertyDescriptorCollection GetProperties()
+			{
+				return GetProperties(null);
+			}
+
+			public override PropertyDescriptorCollection GetProperties(Attribute[] attributes)
+			{
+				PropertyDescriptorCollection all = TypeDescriptor.GetProperties(chartObject);
+				PropertyDescriptorCollection shown = new PropertyDescriptorCollection(null);
+				for (int i = 0; i < settings.GetLength(0); i++)
+				{
+					PropertyDescriptor descriptor = all[settings[i, 0]];
+					// the start anchor is shown once, as start time and value where the drawing has them
+					if (descriptor == null || descriptor.IsReadOnly || (settings[i, 0] == "Time" || settings[i, 0] == "Y") && all["StartTime"] != null)
+						continue;
+					Attribute[] attribs = descriptor.PropertyType == typeof(Pen)
+						? new Attribute[] { new EditorAttribute(typeof(PenEditor), typeof(UITypeEditor)), new TypeConverterAttribute(typeof(PenConverter)) }
+						: new Attribute[0];
+					DynamicPropertyDescriptor setting = new DynamicPropertyDescriptor(descriptor, delegate(object component) { return chartObject; }, attribs);
+					setting.displayName = settings[i, 1];
+					shown.Add(setting);
+				}
+				return shown;
+			}
+
+			public override object GetPropertyOwner(PropertyDescriptor pd)
+			{
+				return chartObject;
 			}
 		}
 
 		protected override void OnClosed(EventArgs e)
 		{
+			// a time set here drops the anchor's bar: found again on the drawing's bars
+			Data.Bars bars = chartObject == null ? null : chartObject.GetBaseBars(chartControl);
+			if (chartObject != null && (bars != null || chartControl.BarsArray.Length > 0))
+				chartObject.UpdateBarTime(chartControl, bars != null ? bars : chartControl.BarsArray[0]);
 			if (chartObject != null && ChartControl.IsChartObjectOnInstrument(chartObject) && chartObject.AttachedTo is Instrument
 				&& ChartControl.globalChartObjectChangedEventHandler != null)
 				ChartControl.globalChartObjectChangedEventHandler(chartControl, new GlobalChartObjectChangedEventArgs((Instrument) chartObject.AttachedTo, chartObject, ChangedAction.Moved));

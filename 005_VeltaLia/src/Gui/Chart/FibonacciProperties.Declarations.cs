@@ -174,6 +174,12 @@ namespace VeltaLia.Gui.Chart
 		public FibonacciProperties(ChartControl chartControl, int panelIdx, Type fibClassType)
 		{
 			InitializeComponent();
+			// laid out at the designer's sizes: scaled down from its base font, the buttons are too
+			// low for their text
+			AutoScale = false;
+			// the percentages start at the left, where the spin buttons don't cover them
+			foreach (NumericUpDown nud in new NumericUpDown[] { nudValue0, nudValue1, nudValue2, nudValue3, nudValue4, nudValue5, nudValue6, nudValue7, nudValue8, nudValue9 })
+				nud.TextAlign = HorizontalAlignment.Left;
 
 			this.chartControl	= chartControl;
 			this.panelIdx		= panelIdx;
@@ -285,6 +291,10 @@ namespace VeltaLia.Gui.Chart
 
 					if (cboTemplate.SelectedItem != null)
 						fib.currentSettings = cboTemplate.Text;
+
+					// the times set drop the anchors' bars: found again on the drawing's bars
+					Data.Bars bars = fib.GetBaseBars(chartControl);
+					fib.UpdateBarTime(chartControl, bars != null ? bars : chartControl.BarsArray[0]);
 				}
 				anchorPen.Dispose();
 			}
