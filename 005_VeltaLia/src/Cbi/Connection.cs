@@ -412,7 +412,11 @@ namespace VeltaLia.Cbi
 			// Every connection trades the simulation account (the replay account on market
 			// replay) next to its own accounts.
 			if (e.Status == Cbi.ConnectionStatus.Connected && e.OldStatus == Cbi.ConnectionStatus.Connecting)
+			{
 				ProcessEventArgs(new AccountEventArgs(this, ErrorCode.NoError, string.Empty, options.Provider == Provider.Replay ? ReplayAccountName : SimulationAccountName, Mode.Simulation));
+				// bars whose connection went away go on with this one's data (or reload from it)
+				Data.Bars.OnConnect(this);
+			}
 		}
 
 		private void ProcessExecution(ExecutionUpdateEventArgs e)
