@@ -343,9 +343,9 @@ namespace VeltaLia.Data
 		{
 		 	foreach (string periodType in new string[] {"Day", "Minute", "Tick"})
 			{
-				// The period name is used as given ("Day", "Minute", "Tick") to build the path,
-				// and the instrument name is appended as a subdirectory.
-				DirectoryInfo dir = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + periodType + "\\" + instrumentName);
+				// The lower-cased period name ("day", "minute", "tick") names the folder, and the
+				// instrument name is appended as a subdirectory.
+				DirectoryInfo dir = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + periodType.ToLower() + "\\" + instrumentName);
 				if (dir.Exists)
 				{
 					foreach (FileInfo file in dir.GetFiles("*.nte"))
@@ -438,7 +438,7 @@ namespace VeltaLia.Data
 					// least one .ntd file, not only the directory currently being scanned.
 					foreach (string dataPeriod in new string[] {"Day", "Minute", "Tick"})
 					{
-						DirectoryInfo marketDir = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + dataPeriod.ToLower() + "\\" + dir.Name.ToLower());
+						DirectoryInfo marketDir = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + dataPeriod.ToLower() + "\\" + dir.Name);
 						if (marketDir.Exists && marketDir.GetFiles("*.ntd").Length > 0)
 						{
 							bFound = true;
@@ -502,7 +502,7 @@ namespace VeltaLia.Data
 					bool bFound = false;
 					foreach (string dataPeriod in new string[] {"Day", "Minute", "Tick"})
 					{
-						DirectoryInfo marketDir = new DirectoryInfo(string.Format("{0}{1}\\{2}", VeltaLia.Cbi.Core.DbDir, dataPeriod.ToLower(), dir.Name.ToLower()));
+						DirectoryInfo marketDir = new DirectoryInfo(string.Format("{0}{1}\\{2}", VeltaLia.Cbi.Core.DbDir, dataPeriod.ToLower(), dir.Name));
 						if (marketDir.Exists && marketDir.GetFiles("*.ntd").Length > 0)
 						{
 							bFound = true;

@@ -369,8 +369,8 @@ namespace VeltaLia.Data
 					foreach (string periodType in new string[]{"Day", "Minute", "Tick"})
 					{
 						// Each period type keeps its own directory per instrument, under the data
-						// folder, with lowercase names. Missing directories are skipped.
-						DirectoryInfo instrumentDir = new DirectoryInfo(Core.DbDir + periodType.ToLower() + @"\" + masterInstrumentNode.Key.ToLower());
+						// folder, the period lower-cased. Missing directories are skipped.
+						DirectoryInfo instrumentDir = new DirectoryInfo(Core.DbDir + periodType.ToLower() + @"\" + masterInstrumentNode.Key);
 						if (instrumentDir.Exists)
 						{									
 							FileInfo[] fiArray = instrumentDir.GetFiles("*.ntd");
@@ -418,7 +418,7 @@ namespace VeltaLia.Data
 					
 					foreach (string periodType in new string[]{"Day", "Minute", "Tick"})
 					{
-						DirectoryInfo instrumentDir = new DirectoryInfo(Core.DbDir + periodType.ToLower() + @"\" + masterInstrumentNode.Key.ToLower());
+						DirectoryInfo instrumentDir = new DirectoryInfo(Core.DbDir + periodType.ToLower() + @"\" + masterInstrumentNode.Key);
 						if (instrumentDir.Exists)
 						{					
 							// Only files whose name contains the level 1 name are listed.
@@ -463,7 +463,7 @@ namespace VeltaLia.Data
 					// name in lowercase.
 					string periodType							= instrumentPeriodTypeNode.Key.Split('|')[2];
 
-					DirectoryInfo instrumentDir					= new DirectoryInfo(Core.DbDir + periodType.ToLower() + @"\" + masterInstrumentNode.Key.ToLower());
+					DirectoryInfo instrumentDir					= new DirectoryInfo(Core.DbDir + periodType.ToLower() + @"\" + masterInstrumentNode.Key);
 					if (!instrumentDir.Exists)
 						return;
 

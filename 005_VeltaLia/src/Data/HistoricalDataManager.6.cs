@@ -48,7 +48,7 @@ namespace VeltaLia.Data
 				foreach (string cycleName in new string[] { "Day", "Minute", "Tick" })
 				{
 					// Find the file structure based on this instrument
-					System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(Core.DbDir + cycleName.ToLower() + "\\" + node.Key.ToLower());
+					System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(Core.DbDir + cycleName.ToLower() + "\\" + node.Key);
 					if (!dir.Exists) continue;
 
 					// Load specific files
@@ -103,7 +103,7 @@ namespace VeltaLia.Data
 				foreach (string cycleName in new string[] { "Day", "Minute", "Tick" })
 				{
 					// Find the file structure based on this instrument
-					System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(Core.DbDir + cycleName.ToLower() + "\\" + rootNode.Key.ToLower());
+					System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(Core.DbDir + cycleName.ToLower() + "\\" + rootNode.Key);
 					if (!dir.Exists) continue;
 							
 					// Load specific files

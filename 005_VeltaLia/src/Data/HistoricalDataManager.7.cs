@@ -81,9 +81,9 @@ namespace VeltaLia.Data
 			dataSeriesTree.Enabled = false;
 			if (dataSeriesTree.ActiveNode.Level == 0)
 			{
-				// The lower-cased root key names the instrument folder in each of the day, minute
-				// and tick directories.
-				string sInstrumentName = dataSeriesTree.ActiveNode.RootNode.Key.ToLower();
+				// The root key names the instrument folder in each of the day, minute and tick
+				// directories.
+				string sInstrumentName = dataSeriesTree.ActiveNode.RootNode.Key;
 				Instrument inst = ExternalAdapter.GetInstrument(sInstrumentName);
 				
 				// Every file removal happens under the data server's file lock, so bar files are
@@ -94,7 +94,7 @@ namespace VeltaLia.Data
 					foreach (String sDirectory in sDirs)
 					{
 						DirectoryInfo diTable= new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + sDirectory.ToLower() + "\\" +
-							dataSeriesTree.ActiveNode.RootNode.Key.ToLower());
+							dataSeriesTree.ActiveNode.RootNode.Key);
 						if (diTable.Exists)
 						{
 							// Only .ntd files are removed; the directories themselves stay in
@@ -133,7 +133,7 @@ namespace VeltaLia.Data
 					foreach (String sDirectory in sDirs)
 					{
 						DirectoryInfo diTable= new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + sDirectory.ToLower() + "\\" +
-							dataSeriesTree.ActiveNode.RootNode.Key.ToLower());
+							dataSeriesTree.ActiveNode.RootNode.Key);
 						if (diTable.Exists)
 						{
 							FileInfo[] files = diTable.GetFiles("*" + sDates[1] + "*.ntd");
@@ -167,7 +167,7 @@ namespace VeltaLia.Data
 				lock (VeltaLia.Server.DataServer.syncBarsBytesFiles)
 				{
 					DirectoryInfo diDir = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + 
-						sDates[2].ToLower() + "\\" + dataSeriesTree.ActiveNode.RootNode.Key.ToLower());
+						sDates[2].ToLower() + "\\" + dataSeriesTree.ActiveNode.RootNode.Key);
 					if (diDir.Exists)
 					{
 						FileInfo[] files = diDir.GetFiles("*" + sDates[1] + "*.ntd");
@@ -217,7 +217,7 @@ namespace VeltaLia.Data
 					
 					// File path: DbDir\period\instrument\date.marketdatatype.ntd. The date field
 					// is the last key part, for example "20240115" for minute data.
-					FileInfo bdf = new FileInfo(VeltaLia.Cbi.Core.DbDir + sDate[2] + "\\" + sDate[0] + "\\" +
+					FileInfo bdf = new FileInfo(VeltaLia.Cbi.Core.DbDir + sDate[2].ToLower() + "\\" + sDate[0] + "\\" +
 						 bdc + "." + sDate[1] + ".ntd");
 					lock (VeltaLia.Server.DataServer.syncBarsBytesFiles)
 					{
@@ -277,7 +277,7 @@ namespace VeltaLia.Data
 						// Month node, for example "012024": every file dated from the 1st of that
 						// month up to, but not including, the 1st of the next month is removed.
 						DirectoryInfo diTable = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + 
-							sDate[2].ToLower() + "\\" + sDate[0].ToLower());
+							sDate[2].ToLower() + "\\" + sDate[0]);
 						DateTime dtMonthFrom = DateTime.ParseExact(sDate[3], "MMyyyy", CultureInfo.InvariantCulture);
 						DateTime dtMonthTo = dtMonthFrom.AddMonths(1);
 
@@ -334,7 +334,7 @@ namespace VeltaLia.Data
 				else if (dataSeriesTree.ActiveNode.Level == 4 && sDate[2] == "Tick")
 				{	// Tick DAY Level
 					DirectoryInfo diTable = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + 
-						sDate[2].ToLower() + "\\" + sDate[0].ToLower());
+						sDate[2].ToLower() + "\\" + sDate[0]);
 					// Unlike the month level, this uses culture-sensitive DateTime.Parse on the
 					// key's day text. The tick files of that day fall within [day, day+1).
 					DateTime dtDayFrom = DateTime.Parse(sDate[4]);
@@ -611,7 +611,7 @@ namespace VeltaLia.Data
 								foreach( string sSubDir in arrSubDirs)
 								{
 									DirectoryInfo diSubDir = new DirectoryInfo(VeltaLia.Cbi.Core.DbDir + 
-										sSubDir.ToLower() + "\\" +	diInstrument.Name.ToLower());
+										sSubDir.ToLower() + "\\" +	diInstrument.Name);
 									// Only folders that actually hold .ntd files produce a tree
 									// node; empty folders are skipped.
 									if (diSubDir.Exists && diSubDir.GetFiles("*.ntd").Length > 0)

@@ -175,7 +175,8 @@ namespace VeltaLia.Data
 			btnAbortReload.Click += new EventHandler(OnAbortReload);
 
 			tabControl.Dock		= DockStyle.Fill;
-			tabControl.TabPages.AddRange(new TabPage[] { tbcDownload, tbcEdit, tbcExport, tbcImport, tbcReload });
+			// in the order whose indexes the tab change loads its trees by: export 1, edit 2, download 3
+			tabControl.TabPages.AddRange(new TabPage[] { tbcImport, tbcExport, tbcEdit, tbcDownload, tbcReload });
 			tabControl.SelectedIndexChanged += new EventHandler(OnTabControlSelectedIndexChanged);
 
 			ClientSize			= new Size(780, 520);
