@@ -124,8 +124,9 @@ namespace VeltaLia
 		}
 
 		/// <summary>
-		/// Config.xml of a fresh user folder: the database on this machine's MariaDB and the
-		/// simulated data feed; and the instrument list that Db.Globals.Init imports once.
+		/// Config.xml of a fresh user folder: the database on this machine's MariaDB, the
+		/// simulated data feed, the external data feed and market replay; and the instrument list
+		/// that Db.Globals.Init imports once.
 		/// </summary>
 		private static void WriteDefaults()
 		{
@@ -136,6 +137,13 @@ namespace VeltaLia
 			simulator.Name = "Simulated Data Feed";
 			Cbi.Globals.ConnectOptions = new ConnectOptionsCollection();
 			Cbi.Globals.ConnectOptions.Add(simulator);
+			// the connections the wizard leaves out: the feed of the ATI's clients and market replay
+			ExternalOptions external = new ExternalOptions();
+			external.Name = "External Data Feed";
+			Cbi.Globals.ConnectOptions.Add(external);
+			ReplayOptions replay = new ReplayOptions();
+			replay.Name = "Market Replay";
+			Cbi.Globals.ConnectOptions.Add(replay);
 			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
 			// the news feeds' hosts: the RSS feeds on this machine
 			foreach (string host in new string[] { "finance.yahoo.com", "finance.google.com", "www.economicnews.ca", "feeds.dailyfx.com" })
@@ -152,8 +160,8 @@ namespace VeltaLia
 				}
 
 			Directory.CreateDirectory(Core.DbDir);
-			// the bars folders, which the Historical Data Manager lists
-			foreach (string period in new string[] { "day", "minute", "tick" })
+			// the bars folders, which the Historical Data Manager lists, the bars cache and the recordings
+			foreach (string period in new string[] { "day", "minute", "tick", "cache", "data" })
 				Directory.CreateDirectory(Core.DbDir + period);
 			if (!File.Exists(Core.DbDir + "Instruments.txt"))
 				using (Stream resource = Assembly.GetExecutingAssembly().GetManifestResourceStream("VeltaLia.Db.Instruments.txt"))
