@@ -69,7 +69,8 @@ namespace VeltaLia.Data
         /// <summary>
         /// Exports each day from 'from' to 'to' as lines of
         /// "type;yyyyMMddHHmmssff;price;volume". Days with no recording
-        /// add no lines. Load reads the same layout back.
+        /// add no lines. Load reads the same layout back. The days are those that name the
+        /// folders, Eastern dates: each is read from its Eastern midnight in local time.
         /// </summary>
         internal static void Dump(Connection connection, Instrument instrument, DateTime from, DateTime to, string path)
         {
@@ -82,9 +83,9 @@ namespace VeltaLia.Data
 
             CultureInfo culture = new CultureInfo("en-US");
 
-            for (DateTime date = from.Date; date <= to.Date; date = date.AddDays(1))
+            for (DateTime date = DateTime.SpecifyKind(from.Date, DateTimeKind.Unspecified); date <= to.Date; date = date.AddDays(1))
             {
-                MarketDataBuf recorder = new MarketDataBuf(connection.MarketDataStreams[instrument], date);
+                MarketDataBuf recorder = new MarketDataBuf(connection.MarketDataStreams[instrument], TimeZoneInfo.ConvertTime(date, Globals.Est, TimeZoneInfo.Local));
                 recorder.Reset();
                 recorder.MoveNext();
 
