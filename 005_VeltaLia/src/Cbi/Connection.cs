@@ -407,12 +407,12 @@ namespace VeltaLia.Cbi
 				if (timer != null)			{ timer.Stop(); timer = null; }
 				if (recorderTimer != null)	{ recorderTimer.Stop(); recorderTimer = null; }
 			}
-			e.Process();
-
 			// Every connection trades the simulation account (the replay account on market
-			// replay) next to its own accounts.
+			// replay) next to its own accounts; it is there when the status's subscribers hook the
+			// connection's accounts.
 			if (e.Status == Cbi.ConnectionStatus.Connected && e.OldStatus == Cbi.ConnectionStatus.Connecting)
 				ProcessEventArgs(new AccountEventArgs(this, ErrorCode.NoError, string.Empty, options.Provider == Provider.Replay ? ReplayAccountName : SimulationAccountName, Mode.Simulation));
+			e.Process();
 		}
 
 		private void ProcessExecution(ExecutionUpdateEventArgs e)

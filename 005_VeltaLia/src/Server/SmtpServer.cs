@@ -111,6 +111,8 @@ namespace VeltaLia.Server
 				
 				thread = new Thread(new ThreadStart(ConnectNow));
 				thread.Name = "NT SMTP listener";
+				// the listener ends with the program (File > Exit)
+				thread.IsBackground = true;
 				thread.Start();
 			}
 		}
