@@ -230,7 +230,12 @@ namespace Infragistics.Win.UltraWinTree
 		public bool Expanded
 		{
 			get { return IsExpanded; }
-			set { if (value) Expand(); else Collapse(); }
+			set
+			{
+				// a node without children asks BeforeExpand too, whose handler may fill it
+				if (value && base.Nodes.Count == 0 && TreeView is UltraTree && !((UltraTree) TreeView).FillOnExpand(this)) return;
+				if (value) Expand(); else Collapse();
+			}
 		}
 
 		public bool Selected
@@ -362,6 +367,23 @@ namespace Infragistics.Win.UltraWinTree
 			if (node == null || !EventManager.AllEventsEnabled) return;
 			if (AfterSelect != null) AfterSelect(this, new NodeEventArgs(node));
 			if (AfterActivate != null) AfterActivate(this, new NodeEventArgs(node));
+		}
+
+		/// <summary>BeforeExpand of a node without children; false when cancelled.</summary>
+		internal bool FillOnExpand(UltraTreeNode node)
+		{
+			if (!EventManager.AllEventsEnabled || BeforeExpand == null) return true;
+			CancelableNodeEventArgs args = new CancelableNodeEventArgs(node);
+			BeforeExpand(this, args);
+			return !args.Cancel;
+		}
+
+		/// <summary>A double click expands a node without children, as one with children.</summary>
+		protected override void OnNodeMouseDoubleClick(TreeNodeMouseClickEventArgs e)
+		{
+			base.OnNodeMouseDoubleClick(e);
+			UltraTreeNode node = e.Node as UltraTreeNode;
+			if (node != null && ((TreeNode) node).Nodes.Count == 0) node.Expanded = true;
 		}
 
 		protected override void OnBeforeExpand(TreeViewCancelEventArgs e)

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
+using VeltaLia.Tests.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Data
@@ -10,10 +14,11 @@ namespace VeltaLia.Tests.Data
 	{
 		/// <summary>
 		/// Minute bars imported from text go into the data folder's bars files, are loaded back
-		/// from there and exported to the same text.
+		/// from there, and the Historical Data Manager's Export tree lists the instrument and
+		/// exports them to the same text.
 		/// </summary>
 		[Fact]
-		public void MinuteBarsImportedFromTextReloadFromDataFolderAndExportToSameText()
+		public void MinuteBarsImportedFromTextReloadFromDataFolderAndExportFromExportTreeToSameText()
 		{
 			TestEnvironment.Start();
 			string text =
@@ -33,7 +38,40 @@ namespace VeltaLia.Tests.Data
 			Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 12, 6), new DateTime(2026, 12, 9), Session.String2Session("@"), false, false);
 			Assert.Equal(3, bars.Count);
 			string export = file + ".export";
-			Assert.True(bars.Dump(export, ';', false));
+			File.Delete(export);
+			// the bars folders the program's start makes
+			foreach (string period in new string[] { "day", "minute", "tick" })
+				Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir + period);
+			ProgramStart.Run(delegate
+			{
+				ProgramStart.Click("Tools", "Historical Data Manager");
+				HistoricalDataManager manager = global::VeltaLia.Gui.Globals.HistoricalDataManager;
+				try
+				{
+					Ui.Field<TabControl>(manager, "tabControl").SelectedTab = Ui.Field<TabPage>(manager, "tbcExport");
+					UltraTree tree = Ui.Field<UltraTree>(manager, "exportTree");
+					Assert.True(tree.Nodes.IndexOf("NQ 03-27") >= 0, "not in the Export tree");
+					tree.Nodes["NQ 03-27"].Expanded = true;
+					tree.Nodes["NQ 03-27"].Nodes["NQ 03-27|Last"].Expanded = true;
+					tree.ActiveNode = tree.Nodes["NQ 03-27"].Nodes["NQ 03-27|Last"].Nodes[0];
+					Ui.Field<DateTimePicker>(manager, "startDateChooser").Value = new DateTime(2026, 12, 7);
+					Ui.Field<DateTimePicker>(manager, "endDateChooser").Value = new DateTime(2026, 12, 8);
+					// the save dialog answered with the export's file
+					manager.BeginInvoke(new MethodInvoker(delegate
+					{
+						foreach (Form form in Application.OpenForms)
+							if (form.Modal && form.GetType().Name == "DialogForm")
+							{
+								FileDialog dialog = Ui.Field<FileDialog>(form, "owner");
+								Ui.Field<ComboBox>(dialog, "fileNameComboBox").Text = export;
+								Ui.Field<Button>(dialog, "openSaveButton").PerformClick();
+							}
+					}));
+					Ui.Field<Button>(manager, "btnExport").PerformClick();
+					Assert.True(Ui.Until(() => Ui.Messages.Contains("Historical data successfully exported"), 15000), string.Join("|", Ui.Messages));
+				}
+				finally { manager.Close(); }
+			});
 			Assert.Equal(text, File.ReadAllText(export).Replace("\r\n", "\n").Replace("\n", "\r\n"));
 		}
 	}
