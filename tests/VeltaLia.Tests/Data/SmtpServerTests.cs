@@ -1,9 +1,14 @@
+using System;
+using System.Collections;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using VeltaLia.Cbi;
 using VeltaLia.Server;
+using VeltaLia.Tests.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Data
@@ -11,15 +16,16 @@ namespace VeltaLia.Tests.Data
 	public class SmtpServerTests
 	{
 		/// <summary>
-		/// An alert mail sent to the SMTP server (on a free port of this machine) becomes an order
-		/// on the default account, which fills.
+		/// An alert mail sent to the SMTP server (on a free port of this machine), which runs
+		/// before the simulated feed connects from File > Connect as at the program's start, becomes
+		/// an order on the default account, which fills; the server sees the fill, so no "still is
+		/// pending" alert follows.
 		/// </summary>
 		[Fact]
-		public void AlertMailBecomesOrder()
+		public void AlertMailBecomesOrderWhoseFillTheServerSees()
 		{
-			Connection connection	= Core.SimulationTests.Connect();
+			TestEnvironment.Start();
 			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 400);
-			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
 
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;
@@ -34,8 +40,16 @@ namespace VeltaLia.Tests.Data
 			try
 			{
 				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
-				new SmtpClient("127.0.0.1", port).Send("alerts@localhost", "orders@localhost", "TradeStation - Filled Order", "Order: Buy 100 MSFT @ Market");
-				Assert.True(TestEnvironment.WaitFor(() => account.Orders.Cast<Order>().Any(o => o.Instrument == instrument && o.OrderState == OrderState.Filled && o.Quantity == 100), 15000));
+				ProgramStart.Run(delegate
+				{
+					Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					// sent from a thread of its own: the server hands the mail to this (UI) thread
+					Task.Run(() => new SmtpClient("127.0.0.1", port).Send("alerts@localhost", "orders@localhost", "TradeStation - Filled Order", "Order: Buy 100 MSFT @ Market"));
+					Order order = null;
+					Assert.True(Ui.Until(() => (order = account.Orders.Cast<Order>().FirstOrDefault(o => o.Instrument == instrument && o.OrderState == OrderState.Filled && o.Quantity == 100)) != null, 15000));
+					object sync = Ui.Field<Hashtable>(server, "orders2Sync")[order];
+					Assert.True(Ui.Until(() => Ui.Field<DateTime>(sync, "filled") != Globals.MinDate), "the server did not see the fill");
+				});
 			}
 			finally
 			{

@@ -13,7 +13,8 @@ namespace VeltaLia.Tests.Start
 	/// <summary>
 	/// The program's exit, which ends the process: VeltaLia.Core.exe run under mono as a process
 	/// of its own (its own user folder, database and Xvfb display), its simulated feed connected
-	/// at start (Connect on startup), then closed as a window manager closes the Control Center.
+	/// at start (Connect on startup) and its SMTP order server on, then closed as a window manager
+	/// closes the Control Center.
 	/// </summary>
 	public class ExitTests
 	{
@@ -47,8 +48,49 @@ namespace VeltaLia.Tests.Start
 			ConnectOptionsCollection connectOptions = new ConnectOptionsCollection();
 			connectOptions.Add(simulator);
 			new Serializer(config, new string[] { "Options", "ConnectOptions" }, connectOptions).Serialize();
+			new Serializer(config, new string[] { "Options", "SmtpServerEnabled" }, true).Serialize();
+			new Serializer(config, new string[] { "Servers", "SmtpPort" }, VeltaLia.Tests.Adapters.StandIn.FreePort().ToString()).Serialize();
 			config.Save(userDataDir + "Config.xml");
 
+			RunAndClose(home, () => Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"));
+			string trace = Trace(userDataDir);
+			int connected = trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected");
+			Assert.True(connected >= 0, trace);
+			Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.Connection.Disconnect", connected) > connected, trace);
+			Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Disconnected Disconnected", connected) > connected, trace);
+			Assert.True(File.Exists(userDataDir + "workspaces/Untitled1.xml"), "Untitled1 not saved");
+			XmlDocument workspaces = new XmlDocument();
+			workspaces.Load(userDataDir + "workspaces/_Workspaces.xml");
+			Assert.Equal("Untitled1.xml", workspaces[global::VeltaLia.Cbi.Core.ProductName]["ActiveWorkspace"].InnerText);
+		}
+
+		/// <summary>
+		/// A fresh user folder gets the program's own Config.xml (its database is the one the
+		/// start names), which holds the External Data Feed and Market Replay beside the simulated feed.
+		/// </summary>
+		[Fact]
+		public void FreshConfigHoldsExternalDataFeedAndMarketReplay()
+		{
+			TestEnvironment.Start();
+			string home = Environment.GetEnvironmentVariable("HOME") + "/fresh";
+			if (Directory.Exists(home))
+				Directory.Delete(home, true);
+			RunAndClose(home, () => true);
+			XmlDocument config = new XmlDocument();
+			config.Load(home + "/VeltaLia 7/Config.xml");
+			ConnectOptionsCollection options = (ConnectOptionsCollection) new Deserializer(config, new string[] { "Options", "ConnectOptions" }, typeof(ConnectOptionsCollection)).Deserialize();
+			Assert.IsType<SimulatorOptions>(options.FindByName("Simulated Data Feed"));
+			Assert.IsType<ExternalOptions>(options.FindByName("External Data Feed"));
+			Assert.IsType<ReplayOptions>(options.FindByName("Market Replay"));
+		}
+
+		/// <summary>
+		/// Runs VeltaLia.Core.exe with its HOME on an Xvfb display of its own; once the Control
+		/// Center and Getting Started show and started holds, closes the Control Center as a window
+		/// manager does, answers Save Workspace Yes, and checks that the process ends.
+		/// </summary>
+		private static void RunAndClose(string home, Func<bool> started)
+		{
 			Process xvfb = null, program = null;
 			string output = string.Empty;
 			try
@@ -79,7 +121,7 @@ namespace VeltaLia.Tests.Start
 					// Getting Started opens last, before the message loop starts
 					IntPtr controlCenter = IntPtr.Zero;
 					Assert.True(Until(() => (controlCenter = x11.Find("Control Center")) != IntPtr.Zero && x11.Find("Getting Started") != IntPtr.Zero
-						&& Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"), 60000), "started: " + Trace(userDataDir) + output);
+						&& started(), 60000), "started: " + Trace(home + "/VeltaLia 7/") + output);
 					x11.Close(controlCenter);
 
 					// the question whether to save Untitled1, answered Yes (the default button)
@@ -90,16 +132,6 @@ namespace VeltaLia.Tests.Start
 				Assert.True(program.WaitForExit(30000), "the program did not end: " + output);
 				program.WaitForExit();
 				Assert.Equal(0, program.ExitCode);
-
-				string trace = Trace(userDataDir);
-				int connected = trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected");
-				Assert.True(connected >= 0, trace);
-				Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.Connection.Disconnect", connected) > connected, trace);
-				Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Disconnected Disconnected", connected) > connected, trace);
-				Assert.True(File.Exists(userDataDir + "workspaces/Untitled1.xml"), "Untitled1 not saved");
-				XmlDocument workspaces = new XmlDocument();
-				workspaces.Load(userDataDir + "workspaces/_Workspaces.xml");
-				Assert.Equal("Untitled1.xml", workspaces[global::VeltaLia.Cbi.Core.ProductName]["ActiveWorkspace"].InnerText);
 			}
 			finally
 			{
