@@ -15,7 +15,8 @@ namespace VeltaLia.Tests.Data
 		/// <summary>
 		/// Prices of a connection the code records (the external feed; the simulated feed and
 		/// replay itself are never recorded) are recorded by the Recorder window and played back,
-		/// in order and at their times, through the market replay connection.
+		/// in order and at their times, through the market replay connection; the Recorder's export
+		/// of their day holds them.
 		/// </summary>
 		[Fact]
 		public void RecordedPricesPlayBackThroughReplayConnection()
@@ -51,6 +52,11 @@ namespace VeltaLia.Tests.Data
 				Assert.True(TestEnvironment.WaitFor(() => external.MarketDataStreams[instrument].Last != null && external.MarketDataStreams[instrument].Last.Price == prices[2]));
 				TestEnvironment.OnUiThread(delegate { window.Close(); });
 				Assert.False(external.MarketDataStreams[instrument].RecordingReplayData);
+				// Recorder > Export... of the recording's day (From and To that day) holds its prices
+				string export = Path.Combine(Path.GetTempPath(), "replay-export.txt");
+				external.MarketDataStreams[instrument].Dump(start.Date, start.Date, export);
+				Assert.Equal(prices, File.ReadAllLines(export).Select(line => line.Split(';')).Where(field => field[0] == ((int) MarketDataType.Last).ToString())
+					.Select(field => double.Parse(field[2], System.Globalization.CultureInfo.InvariantCulture)).ToArray());
 			}
 			finally
 			{
