@@ -126,7 +126,8 @@ namespace VeltaLia.Tests.Gui
 				Assert.Equal(time, chart.BarsArray[0].GetTime(line.StartBar));
 
 				FibonacciRetracements fib = Draw<FibonacciRetracements>(chart, "mnuFibonacciRetracements");
-				double startBar = Ui.Field<double>(fib, "startBarIntern"), endBar = Ui.Field<double>(fib, "endBarIntern");
+				// the anchors' bars by their times: a new tick bar moves every bar's index
+				DateTime start = chart.BarsArray[0].GetTime((int) Ui.Field<double>(fib, "startBarIntern")), end = chart.BarsArray[0].GetTime((int) Ui.Field<double>(fib, "endBarIntern"));
 				Type type = typeof(ChartControl).Assembly.GetType("VeltaLia.Gui.Chart.FibonacciProperties");
 				Form fibDialog = (Form) Activator.CreateInstance(type, chart, 0, typeof(FibonacciRetracements));
 				type.GetProperty("ChartControl").SetValue(fibDialog, chart, null);
@@ -135,8 +136,8 @@ namespace VeltaLia.Tests.Gui
 				Button ok = Ui.Field<Button>(fibDialog, "btnOk");
 				Assert.Equal(new Size(88, 23), ok.Size);
 				ok.PerformClick();
-				Assert.Equal(startBar, Ui.Field<double>(fib, "startBarIntern"), 1);
-				Assert.Equal(endBar, Ui.Field<double>(fib, "endBarIntern"), 1);
+				Assert.Equal(start, chart.BarsArray[0].GetTime((int) Ui.Field<double>(fib, "startBarIntern")));
+				Assert.Equal(end, chart.BarsArray[0].GetTime((int) Ui.Field<double>(fib, "endBarIntern")));
 				form.Close();
 			});
 		}
