@@ -364,7 +364,8 @@ namespace VeltaLia.Cbi
 							Globals.Accounts.Add(account);
 					// the stored orders and executions merged with the broker's, then the executions
 					// that make up the open positions, which realized P/L is computed from; a
-					// simulation account's positions and values come from its own
+					// simulation account's positions and values come from its own, and its simulator
+					// works its recovered orders again
 					if (added)
 					{
 						Db.Globals.Recover(account);
@@ -375,6 +376,9 @@ namespace VeltaLia.Cbi
 								ProcessEventArgs(new PositionUpdateEventArgs(this, ErrorCode.NoError, string.Empty, Operation.Insert, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
 							account.SimulationRestore();
 							account.UpdateProfitLoss();
+							foreach (Order order in new ArrayList(account.Orders))
+								if (order.OrderState == OrderState.Accepted || order.OrderState == OrderState.Working)
+									(order.simulator = new Simulator(order)).Watch();
 						}
 					}
 					e.Process();

@@ -75,20 +75,30 @@ namespace VeltaLia.Cbi
 				{
 					if (order.OrderState != OrderState.Accepted)
 						return;
-					Report(OrderState.Working, 0, 0);
-					try
-					{
-						marketData = Connection.MarketDataStreams[order.Instrument];
-						marketData.MarketDataItem += new MarketDataItemEventHandler(OnMarketData);
-					}
-					catch (Exception ex)
-					{
-						marketData = null;
-						Trace.WriteLine("(" + Connection.Name + ") Cbi.Simulator.Submit: no market data for '" + order.Instrument.FullName + "': " + ex.Message);
-					}
-					TryFill();
+					Watch();
 				});
 			});
+		}
+
+		/// <summary>
+		/// Works the order (submitted, or recovered at connect) and fills it from the market data
+		/// once its price is reached.
+		/// </summary>
+		internal void Watch()
+		{
+			if (order.OrderState != OrderState.Working)
+				Report(OrderState.Working, order.AvgFillPrice, order.Filled);
+			try
+			{
+				marketData = Connection.MarketDataStreams[order.Instrument];
+				marketData.MarketDataItem += new MarketDataItemEventHandler(OnMarketData);
+			}
+			catch (Exception ex)
+			{
+				marketData = null;
+				Trace.WriteLine("(" + Connection.Name + ") Cbi.Simulator.Watch: no market data for '" + order.Instrument.FullName + "': " + ex.Message);
+			}
+			TryFill();
 		}
 
 		/// <summary>

@@ -143,7 +143,8 @@ namespace VeltaLia.Tests.Start
 		/// <summary>
 		/// Sim101 after a restart (File > Disconnect and Connect, which reads Sim101 afresh from
 		/// the database): its working order, its fill and its position are back on their tabs,
-		/// and a new fill adds to that position.
+		/// and the simulator works the order again: raised to the market, it fills and adds to
+		/// that position.
 		/// </summary>
 		[Fact]
 		public void Sim101OrdersFillsAndPositionAreRecoveredOnConnect()
@@ -164,11 +165,11 @@ namespace VeltaLia.Tests.Start
 				UltraGrid positions = Grid("positionGridDisplay", "grdPosition");
 				Assert.True(Ui.Until(() => Column(positions, "Instrument").Contains("FDAX 09-27")), "positions tab");
 				Assert.Equal("2", Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("FDAX 09-27")]);
-				recovered.Cancel();
 
-				Order more = Buy("FDAX 09-27", OrderType.Market, 1, 0);
-				Assert.True(Ui.Until(() => more.OrderState == OrderState.Filled && Column(positions, "Instrument").Contains("FDAX 09-27")
-					&& Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("FDAX 09-27")] == "3", 10000), "position after a new fill");
+				recovered.LimitPrice = 1000000;
+				recovered.Change();
+				Assert.True(Ui.Until(() => recovered.OrderState == OrderState.Filled && Column(positions, "Instrument").Contains("FDAX 09-27")
+					&& Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("FDAX 09-27")] == "3", 10000), "position after the recovered order's fill");
 			});
 		}
 
