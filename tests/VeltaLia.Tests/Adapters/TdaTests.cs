@@ -94,7 +94,7 @@ namespace VeltaLia.Tests.Adapters
 				try
 				{
 					Account account = connection.Accounts.FindByName("demo-1");
-					Assert.True(AdapterConnection.Pump(3000, () => account.GetAccountValue(AccountItem.NetLiquidation, Currency.UsDollar) != null));
+					Assert.True(AdapterConnection.Pump(3000, () => account.GetAccountValue(AccountItem.NetLiquidation, Currency.UsDollar).Value != 0));
 					Assert.Equal(100000, account.GetAccountValue(AccountItem.CashValue, Currency.UsDollar).Value);
 					Assert.Equal(200000, account.GetAccountValue(AccountItem.BuyingPower, Currency.UsDollar).Value);
 				}

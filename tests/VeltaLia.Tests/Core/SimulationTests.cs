@@ -70,7 +70,8 @@ namespace VeltaLia.Tests.Core
 		{
 			Connection connection	= Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			Instrument instrument	= Instrument("ES 03-27", 5000);
+			// an instrument no other test trades: Sim101's positions are kept from one connect to the next
+			Instrument instrument	= Instrument("ZB 09-27", 120);
 
 			Order buy = Submit(account, instrument, OrderAction.Buy, OrderType.Market, 0);
 			Assert.True(TestEnvironment.WaitFor(() => buy.OrderState == OrderState.Filled), "buy " + buy.OrderState);
