@@ -59,6 +59,7 @@ namespace VeltaLia
 
 			Data.HotKeyMessageFilter.ApplicationStart();
 			new Code.OutputWindow();
+			Gui.Globals.AlertWindow = new Gui.AlertWindow();
 			// the data box every chart registers with (the Strategy Analyzer's performance chart too)
 			new Gui.Chart.ChartDataBox();
 			RestoreWorkspaces();

@@ -27,6 +27,7 @@ namespace VeltaLia.Gui
 		private ListView						lvwLog;
 		private MenuStrip						menuStrip;
 		private ToolStripMenuItem				mnuConnect;
+		private ToolStripMenuItem				mnuConnections;
 		private ToolStripMenuItem				mnuDisconnect;
 		private ToolStripMenuItem				mnuFile;
 		private ToolStripMenuItem				mnuReplayControlCenter;
@@ -99,13 +100,16 @@ namespace VeltaLia.Gui
 				new ToolStripMenuItem("New", null,
 					new ToolStripMenuItem("Chart...", null, new EventHandler(OnNewChart)),
 					new ToolStripMenuItem("SuperDOM", null, delegate { new SuperDom.SuperDom().Show(); }),
+					new ToolStripMenuItem("SuperDOM (dynamic)", null, delegate { new SuperDom.SuperDom() { Dynamic = true }.Show(); }),
 					new ToolStripMenuItem("Level II", null, delegate { new Level2.Level2().Show(); }),
 					new ToolStripMenuItem("Time & Sales", null, delegate { new TimeAndSales.TimeAndSales().Show(); }),
 					new ToolStripMenuItem("News", null, delegate { new News.News().Show(); }),
 					new ToolStripMenuItem("Basic Entry", null, delegate { new BasicEntry.BasicEntry().Show(); }),
+					new ToolStripMenuItem("FX Entry", null, delegate { new FXEntry.FXEntry().Show(); }),
 					new ToolStripMenuItem("FX Pro", null, delegate { new FXPro.FXPro().Show(); }),
 					new ToolStripMenuItem("Market Analyzer", null, delegate { new VeltaLia.MarketAnalyzer.MarketAnalyzer().Show(); }),
-					new ToolStripMenuItem("Strategy Analyzer", null, delegate { new Strategy.StrategyAnalyzer().Show(); })),
+					new ToolStripMenuItem("Strategy Analyzer", null, delegate { new Strategy.StrategyAnalyzer().Show(); }),
+					new ToolStripMenuItem("Alerts", null, delegate { ShowForm(Globals.AlertWindow); })),
 				mnuWorkspaces,
 				mnuConnect,
 				mnuDisconnect,
@@ -115,18 +119,35 @@ namespace VeltaLia.Gui
 
 			mnuReplayControlCenter		= new ToolStripMenuItem("Replay Control Center", null, delegate { ShowForm(Globals.ReplayControlCenter); });
 			mnuSimulationControlCenter	= new ToolStripMenuItem("Simulation Control Center", null, delegate { ShowForm(Globals.SimulationControlCenter); });
+			mnuConnections				= new ToolStripMenuItem("Account Connections");
 			mnuTools = new ToolStripMenuItem("Tools", null,
-				new ToolStripMenuItem("Account Connections...", null, new EventHandler(OnConnectionWizard)),
+				mnuConnections,
+				new ToolStripMenuItem("Instrument Manager", null, delegate { new InstrumentManager().ShowDialog(this); }),
 				new ToolStripMenuItem("Historical Data Manager", null, delegate { ShowForm(Globals.HistoricalDataManager != null ? Globals.HistoricalDataManager : new Data.HistoricalDataManager()); }),
 				new ToolStripMenuItem("Recorder", null, delegate { ShowForm(Globals.Recorder != null ? Globals.Recorder : new Server.Recorder()); }),
 				mnuReplayControlCenter,
 				mnuSimulationControlCenter,
+				new ToolStripMenuItem("Hot Keys", null, delegate { new Data.HotKeyManager().ShowDialog(this); }),
+				new ToolStripMenuItem("Session Manager", null, delegate { new Data.SessionManager().ShowDialog(this); }),
 				new ToolStripSeparator(),
 				new ToolStripMenuItem("Edit Indicator...", null, delegate { Code.OpenFileForm.EditIndicator(); }),
 				new ToolStripMenuItem("Edit Strategy...", null, delegate { Code.OpenFileForm.EditStrategy(); }),
 				new ToolStripMenuItem("Output Window", null, delegate { ShowForm(Globals.OutputWindow); }));
 			mnuTools.DropDownOpening += delegate
 			{
+				// New..., then each configured connection with Edit... and Remove
+				mnuConnections.DropDownItems.Clear();
+				mnuConnections.DropDownItems.Add("New...", null, new EventHandler(OnConnectionWizard));
+				foreach (ConnectOptions options in Cbi.Globals.ConnectOptions)
+				{
+					ToolStripMenuItem item = new ToolStripMenuItem(options.Name, null,
+						new ToolStripMenuItem("Edit...", null, new EventHandler(OnConnectionEdit)),
+						new ToolStripMenuItem("Remove", null, new EventHandler(OnConnectionRemove)));
+					item.DropDownItems[0].Tag = item.DropDownItems[1].Tag = options;
+					// the simulated feed, which a fresh Config.xml holds, has no page in the wizard, nor can it be added back
+					item.Enabled = options.Provider != Provider.Simulator;
+					mnuConnections.DropDownItems.Add(item);
+				}
 				mnuReplayControlCenter.Enabled		= Globals.ReplayControlCenter != null;
 				mnuSimulationControlCenter.Enabled	= Globals.SimulationControlCenter != null;
 			};
@@ -225,6 +246,25 @@ namespace VeltaLia.Gui
 			if (wizard.ShowDialog(this) != DialogResult.OK || wizard.ConnectOptions == null || Cbi.Globals.ConnectOptions.FindByName(wizard.ConnectOptions.Name) != null)
 				return;
 			Cbi.Globals.ConnectOptions.Add(wizard.ConnectOptions);
+			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
+		}
+
+		/// <summary>
+		/// The wizard in its modify mode changes the connection's options themselves; OK saves
+		/// them to Config.xml.
+		/// </summary>
+		private void OnConnectionEdit(object sender, EventArgs e)
+		{
+			ConnectionOptionWizard wizard = new ConnectionOptionWizard();
+			wizard.Change			= true;
+			wizard.ConnectOptions	= (ConnectOptions) ((ToolStripItem) sender).Tag;
+			if (wizard.ShowDialog(this) == DialogResult.OK)
+				new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
+		}
+
+		private void OnConnectionRemove(object sender, EventArgs e)
+		{
+			Cbi.Globals.ConnectOptions.Remove(((ConnectOptions) ((ToolStripItem) sender).Tag).Name);
 			new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, Cbi.Globals.ConnectOptions).Serialize();
 		}
 

@@ -95,7 +95,7 @@ namespace VeltaLia.Gui
 		private Provider provider;
 		
 		public InstrumentProviderCommissionDescriptor(Provider provider)
-			: base(Globals.Provider2Brand(provider), null)
+			: base("Commission " + Globals.Provider2Brand(provider), null)
 		{
 			this.provider = provider;
 		}
@@ -147,7 +147,7 @@ namespace VeltaLia.Gui
 
 		public override string Name
 		{
-			get { return Globals.Provider2Brand(provider); }
+			get { return "Commission " + Globals.Provider2Brand(provider); }
 		}
 
 		public override Type PropertyType

@@ -73,10 +73,12 @@ namespace VeltaLia.Gui
 		{
 			if (editMode && masterInstrument != null)
 			{
-				// The settings the grid can change are its writable properties.
+				// The settings the grid can change are its writable properties and the provider symbols.
 				foreach (System.Reflection.PropertyInfo property in typeof(MasterInstrument).GetProperties())
 					if (property.CanRead && property.GetSetMethod() != null && property.GetIndexParameters().Length == 0)
 						property.SetValue(masterInstrument, property.GetValue(grdProperties.SelectedObject, null), null);
+				foreach (Provider provider in Enum.GetValues(typeof(Provider)))
+					masterInstrument.SetProviderName(provider, ((MasterInstrument) grdProperties.SelectedObject).GetProviderName(provider));
 				Db.Globals.NewJob(new Db.MasterInstrumentUpdateJob(masterInstrument));
 			}
 			DialogResult = DialogResult.OK;
