@@ -86,6 +86,7 @@ namespace VeltaLia.Cbi
 	/// Commission of one provider: its levels and minimum, or the global table of the
 	/// instrument type (UseGlobals).
 	/// </summary>
+	[TypeConverter(typeof(Gui.ProviderCommissionConverter))]
 	public class ProviderCommission : ICloneable
 	{
 		private CommissionItemCollection	commissionItems	= new CommissionItemCollection();
