@@ -24,6 +24,9 @@ namespace VeltaLia.Gui
 			InitializeComponent();
 			linkButton = new LinkButton(this);
 			Cbi.Globals.Alerts.Alert += new AlertEventHandler(OnAlert);
+			// It lives as long as the program and is disposed at its end: left to the finalizer,
+			// undoing the link button's ownership would lay the list out after GDI+ is gone.
+			Application.ApplicationExit += delegate { Dispose(); };
 		}
 
 		protected override void Dispose(bool disposing)
