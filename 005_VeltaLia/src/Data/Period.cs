@@ -244,7 +244,7 @@ namespace VeltaLia.Data
 		{
 			if (destType == typeof(PeriodType))
 				return true;
-			else return base.CanConvertFrom(context, destType);
+			else return base.CanConvertTo(context, destType);
 		}
 		#endregion
 		
@@ -336,7 +336,7 @@ namespace VeltaLia.Data
 		{
 			if (destType == typeof(PeriodType))
 				return true;
-			else return base.CanConvertFrom(context, destType);
+			else return base.CanConvertTo(context, destType);
 		}
 		#endregion
 		

@@ -827,7 +827,7 @@ namespace VeltaLia.Data
 			// Only conversion to MarketDataType is reported as supported.
 			if(destType == typeof(MarketDataType))
 				return true;
-			return base.CanConvertFrom(context, destType);
+			return base.CanConvertTo(context, destType);
 		}
 
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)

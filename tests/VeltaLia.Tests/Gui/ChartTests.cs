@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Drawing;
 using System.Reflection;
@@ -9,6 +10,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Indicator;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Gui
@@ -252,6 +254,124 @@ namespace VeltaLia.Indicator
 						Assert.True(Near(bitmap, x0 + (x1 - x0) * (2 * i + 1) / 8, top + y0 + (y1 - y0) * (2 * i + 1) / 8, blue), "line " + i);
 					Assert.False(Near(bitmap, x0 - 20, top + y0, blue));
 				});
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// Typing on a chart (an upper-case Y, typed with Shift) opens the instrument box with that
+		/// letter; the rest of the name and Enter switch the chart to that instrument.
+		/// </summary>
+		[Fact]
+		public void TypingANameSwitchesTheChart()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument.GetObject("YM 03-27").MasterInstrument.PriceLevel = 45000;
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 3);
+				ChartControl chart = form.ChartControl;
+				string typed = null;
+				ChartTraderTests.Dialog<MiniInstrumentSelector>(() => typeof(ChartControl).GetMethod("OnKeyPreview", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(chart, new object[] { chart, new PreviewKeyDownEventArgs(Keys.Y | Keys.Shift) }), d =>
+				{
+					TextBox text = Ui.Field<TextBox>(d, "txtInstrument");
+					typed = text.Text;
+					text.Text += "M 03-27";
+					typeof(MiniInstrumentSelector).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(object), typeof(KeyEventArgs) }, null).Invoke(d, new object[] { text, new KeyEventArgs(Keys.Enter) });
+				});
+				Assert.Equal("Y", typed);
+				Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Instrument.FullName == "YM 03-27", 10000), "switched");
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// A malformed name (its expiry no month) in the Data Series dialog of File > New > Chart...
+		/// is, like an unknown one, no valid instrument: the dialog says so and adds no series.
+		/// </summary>
+		[Fact]
+		public void MalformedNameIsNoValidInstrument()
+		{
+			ProgramStart.Run(() =>
+			{
+				int series = -1;
+				ChartTraderTests.Dialog<ChartBars>(() => ProgramStart.Click("File", "New", "Chart..."), d =>
+				{
+					Ui.Field<TextBox>(d, "txtInstrument").Text = "FOO 99-99";
+					Ui.Field<Button>(d, "btnAdd").PerformClick();
+					series = Ui.Field<ListBox>(d, "lstSeries").Items.Count;
+					d.Close();
+				});
+				Assert.Contains("'FOO 99-99' is not a valid instrument.", Ui.Messages);
+				Assert.Equal(0, series);
+			});
+		}
+
+		/// <summary>
+		/// The Data Series dialog's property grid shows the added series' period type, price
+		/// type and chart style.
+		/// </summary>
+		[Fact]
+		public void DataSeriesGridShowsThePeriod()
+		{
+			ProgramStart.Run(() =>
+			{
+				Dictionary<string, string> texts = new Dictionary<string, string>();
+				ChartTraderTests.Dialog<ChartBars>(() => ProgramStart.Click("File", "New", "Chart..."), d =>
+				{
+					Ui.Field<TextBox>(d, "txtInstrument").Text = "ES 03-27";
+					Ui.Field<Button>(d, "btnAdd").PerformClick();
+					GridItem root = Ui.Field<PropertyGrid>(d, "grdProperties").SelectedGridItem;
+					while (root.Parent != null)
+						root = root.Parent;
+					Action<GridItem> walk = null;
+					walk = item =>
+					{
+						if (item.PropertyDescriptor != null)
+							texts[item.PropertyDescriptor.Name] = (string) item.GetType().GetProperty("ValueText").GetValue(item, null);
+						foreach (GridItem child in item.GridItems)
+							walk(child);
+					};
+					walk(root);
+					d.Close();
+				});
+				Assert.Equal("Minute", texts["Id"]);
+				Assert.Equal("Last", texts["MarketDataType"]);
+				Assert.Equal(ChartStyle.GetInstance(ChartStyleType.CandleStick).DisplayName, texts["ChartStyleType"]);
+			});
+		}
+
+		/// <summary>
+		/// A template loaded from the chart's Templates > Load... dialog applies (its background)
+		/// and leaves the chart enabled, painting its new bars.
+		/// </summary>
+		[Fact]
+		public void TemplateLoadedFromTheDialogLeavesTheChartWorking()
+		{
+			ProgramStart.Run(() =>
+			{
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 3);
+				ChartControl chart = form.ChartControl;
+				chart.BackColor = Color.LightYellow;
+				ChartTraderTests.Dialog<ChartTemplateForm>(() => Ui.Field<ToolStripMenuItem>(chart, "saveAsChartTemplateContextItem").PerformClick(), d =>
+				{
+					Ui.Field<ComboBox>(d, "cboName").Text = "T32";
+					Ui.Field<Button>(d, "btnOk").PerformClick();
+				});
+				chart.BackColor = Color.White;
+				ToolStripItem load = null;
+				foreach (ToolStripItem item in Ui.Field<ToolStripMenuItem>(chart, "chartTemplateMenuItem").DropDownItems)
+					if (item.Text == "Load...")
+						load = item;
+				ChartTraderTests.Dialog<ChartTemplateForm>(() => load.PerformClick(), d =>
+				{
+					Ui.Field<ComboBox>(d, "cboName").SelectedItem = "T32";
+					Ui.Field<Button>(d, "btnOk").PerformClick();
+				});
+				Assert.Equal(Color.LightYellow.ToArgb(), chart.BackColor.ToArgb());
+				Assert.True(chart.Enabled, "enabled");
+				int count = chart.BarsArray[0].Count;
+				Assert.True(Ui.Until(() => chart.BarsArray[0].Count > count && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "painted");
 				form.Close();
 			});
 		}

@@ -45,7 +45,7 @@ namespace VeltaLia.Tests.Gui
 		/// Opens a modal dialog of type T through open; once it shows, fill acts on it (as the
 		/// user would, ending with its OK or Cancel); returns the dialog.
 		/// </summary>
-		private static T Dialog<T>(Action open, Action<T> fill) where T : Form
+		internal static T Dialog<T>(Action open, Action<T> fill) where T : Form
 		{
 			T dialog = null;
 			Exception failed = null;

@@ -174,7 +174,11 @@ namespace VeltaLia.Gui.Chart
 		private void OnAdd(object sender, EventArgs e)
 		{
 			string name = txtInstrument.Text.Trim();
-			if (name.Length == 0 || Instrument.GetObject(name) == null)
+			Instrument instrument = null;
+			// a malformed name (e.g. a bad expiry) throws: it is no valid instrument either
+			try { instrument = Instrument.GetObject(name); }
+			catch (ArgumentException) {}
+			if (name.Length == 0 || instrument == null)
 			{
 				MessageBox.Show("'" + name + "' is not a valid instrument.", "Data Series", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
@@ -187,7 +191,7 @@ namespace VeltaLia.Gui.Chart
 			BarsData barsData		= new BarsData();
 			barsData.Period			= new Period(PeriodType.Minute, 1, MarketDataType.Last);
 			BarsData.ApplyDefaultSettings(barsData, true);
-			barsData.Instrument		= Instrument.GetObject(name).FullName;
+			barsData.Instrument		= instrument.FullName;
 			barsData.RangeType		= RangeType.Days;
 			barsData.To				= lastTradingDay;
 			barsData.From			= lastTradingDay.AddDays(-barsData.DaysBack);

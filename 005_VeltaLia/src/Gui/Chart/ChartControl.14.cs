@@ -578,9 +578,9 @@ namespace VeltaLia.Gui.Chart
 			}
 			else
 			{
-				// Shift with a special key, or a plain letter or digit, opens the symbol picker
-				// seeded with that character; number pad keys are mapped to their digit
-				// characters.
+				// Shift with a special key or a letter (an upper-case one typed), or a plain letter
+				// or digit, opens the symbol picker seeded with that character; number pad keys are
+				// mapped to their digit characters.
 				string specialKey = e.Shift ? GetSpecialKeyPressed(e.KeyCode) : null;
 				if (!RestrictedMenu)
 				{
@@ -588,7 +588,7 @@ namespace VeltaLia.Gui.Chart
 											|| (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9)
 											|| (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9);
 
-					if (specialKey != null || (!e.Control && !e.Alt && !e.Shift && isLetterOrDigit))
+					if (specialKey != null || (!e.Control && !e.Alt && (!e.Shift || e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) && isLetterOrDigit))
 					{
 						string initialText = specialKey;
 						if (initialText == null)

@@ -748,6 +748,9 @@ namespace VeltaLia.Gui.Chart
 			// Shift alone gives no character.
 			if (keyPressed == Keys.ShiftKey)
 				return null;
+			// Off Windows there is no ToAscii: the keys of those symbols on a US keyboard.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return keyPressed == Keys.D4 ? "$" : keyPressed == Keys.D6 ? "^" : keyPressed == Keys.Oemplus ? "+" : null;
 		    
 			byte[] keyboardState = new byte[256];
 			// The key is translated as if Shift were held, so only the shifted symbols $, ^ and +

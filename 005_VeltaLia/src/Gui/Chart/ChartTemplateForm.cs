@@ -80,7 +80,16 @@ namespace VeltaLia.Gui.Chart
 			}
 
 			if (load)
+			{
+				// Under Mono this modal dialog disables the chart's window meanwhile, and the chart
+				// keeps the state it finds while it applies the template and puts it back after:
+				// the window reads enabled while the template is applied.
+				Form chartForm = chartControl.FindForm();
+				bool enabled = chartForm.Enabled;
+				chartForm.Enabled = true;
 				chartControl.ApplyChartTemplate(name, false);
+				chartForm.Enabled = enabled;
+			}
 			else
 			{
 				if (chartControl.BarsArray.Length == 0)

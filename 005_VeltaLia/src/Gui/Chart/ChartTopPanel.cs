@@ -419,7 +419,7 @@ namespace VeltaLia.Gui.Chart
 		{
 			if (destType == typeof(ChartStyleType))
 				return true;
-			return base.CanConvertFrom(context, destType);
+			return base.CanConvertTo(context, destType);
 		}
 
 		public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)

@@ -7,8 +7,8 @@ using VeltaLia.Data;
 namespace VeltaLia.Gui.Chart
 {
 	/// <summary>
-	/// Typing on a chart opens this box with the typed character; Enter changes the chart's
-	/// primary series to the instrument of that name, Escape closes it.
+	/// Typing on a chart opens this box with the typed character; Enter hands the typed text to
+	/// the chart, which changes to that instrument (or period), Escape closes it.
 	/// </summary>
 	public class MiniInstrumentSelector : Form
 	{
@@ -47,15 +47,9 @@ namespace VeltaLia.Gui.Chart
 			else if (e.KeyCode == Keys.Enter)
 			{
 				e.Handled = true;
-				Instrument instrument = Instrument.GetObject(txtInstrument.Text.Trim());
-				if (instrument == null)
-				{
-					MessageBox.Show("'" + txtInstrument.Text + "' is not a valid instrument.", "Instrument", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-					return;
-				}
-				Bars bars = chartControl.GetPrimarySeries();
-				if (bars != null && !bars.Instrument.IsEqual(instrument))
-					chartControl.ChangeBarsPeriodInstrument(bars, bars.Period, instrument);
+				// the chart takes the typed text as its instrument selectors give it (an instrument,
+				// a period or both, "+" for a new series) and tells of a name that is none
+				chartControl.OnInstrumentSelect(txtInstrument, EventArgs.Empty);
 				Close();
 			}
 		}
