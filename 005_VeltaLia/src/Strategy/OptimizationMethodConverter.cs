@@ -32,7 +32,7 @@ namespace VeltaLia.Strategy
 			if (destType.IsSubclassOf(typeof(OptimizationMethod)))
 				return true;
 			
-			return base.CanConvertFrom(context, destType);
+			return base.CanConvertTo(context, destType);
 		}
 
 		// Overrides the ConvertFrom method of TypeConverter.

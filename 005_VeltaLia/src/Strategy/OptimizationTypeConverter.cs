@@ -34,7 +34,7 @@ namespace VeltaLia.Strategy
 			if (destType.IsSubclassOf(typeof(OptimizationType)))
 				return true;
 			
-			return base.CanConvertFrom(context, destType);
+			return base.CanConvertTo(context, destType);
 		}
 
 		// Overrides the ConvertFrom method of TypeConverter.
