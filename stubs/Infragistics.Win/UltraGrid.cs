@@ -332,6 +332,7 @@ namespace Infragistics.Win.UltraWinGrid
 		}
 
 		private readonly Hashtable bandByData = new Hashtable();
+		private readonly Hashtable chapterByData = new Hashtable();
 
 		private void CollectBands(UltraDataBand dataBand, UltraGridBand parent, ArrayList list)
 		{
@@ -348,6 +349,14 @@ namespace Infragistics.Win.UltraWinGrid
 			{
 				UltraGridColumn column = (UltraGridColumn) byKey[dc] ?? new UltraGridColumn(band, dc, position);
 				columns.Add(column);
+				position++;
+			}
+			// as in the grid it stands in for, each child band has its chaptered column (never shown as cells) in its parent band
+			foreach (UltraDataBand child in dataBand.ChildBands)
+			{
+				UltraGridColumn chapter = (UltraGridColumn) chapterByData[child];
+				if (chapter == null) chapterByData[child] = chapter = new UltraGridColumn(band, new UltraDataColumn(child, child.Key, typeof(object)), position);
+				columns.Add(chapter);
 				position++;
 			}
 			list.Add(band);

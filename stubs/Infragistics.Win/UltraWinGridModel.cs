@@ -340,7 +340,8 @@ namespace Infragistics.Win.UltraWinGrid
 		public int Index { get { return Band.Columns.IndexOf(this); } }
 		public Type DataType { get { return DataColumn.DataType; } }
 		public ColumnHeader Header { get; private set; }
-		public bool Hidden { get { return hidden; } set { hidden = value; Changed(); } }
+		/// <summary>A chaptered column (a child band's, see UltraGrid.CollectBands) is never shown.</summary>
+		public bool Hidden { get { return hidden || DataColumn.Band != Band.DataBand; } set { hidden = value; Changed(); } }
 		public int Width { get { return width; } set { width = value; Changed(); } }
 		public int MinWidth { get; set; }
 		public string Format { get; set; }

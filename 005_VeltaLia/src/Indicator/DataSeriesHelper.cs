@@ -41,8 +41,8 @@ namespace VeltaLia.Indicator
 		}
 
 		/// <summary>
-		/// A bars series gives the price of PriceType counted back from its current bar; any other
-		/// series its own value.
+		/// A bars series gives the price of PriceType counted back from its current bar (a look-back
+		/// before the first bar gives the first bar's); any other series its own value.
 		/// </summary>
 		public virtual double this[int barsAgo]
 		{
@@ -52,7 +52,7 @@ namespace VeltaLia.Indicator
 				if (bars == null)
 					return dataSeries[barsAgo];
 
-				int index = bars.CurrentBar - barsAgo;
+				int index = Math.Max(0, bars.CurrentBar - barsAgo);
 				switch (priceType)
 				{
 					case PriceType.High:		return bars.GetHigh(index);

@@ -183,6 +183,15 @@ namespace VeltaLia.Indicator
 				SetUp();
 		}
 
+		/// <summary>Closes of the bars, [0] being the current bar</summary>
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Close { get { return new DataSeriesHelper(_BarsArray[0], PriceType.Close); } }
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries High { get { return new DataSeriesHelper(_BarsArray[0], PriceType.High); } }
+
 		/// <summary>
 		/// Called once before any bar is processed: set the indicator's properties here.
 		/// </summary>
@@ -231,6 +240,10 @@ namespace VeltaLia.Indicator
 			return values.Count > 0 && ((DataSeries) values[0]).IsValidPlot(barIdx);
 		}
 
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Low { get { return new DataSeriesHelper(_BarsArray[0], PriceType.Low); } }
+
 		/// <summary>Last bar OnBarUpdate ran for</summary>
 		[Browsable(false)]
 		[XmlIgnore]
@@ -278,6 +291,18 @@ namespace VeltaLia.Indicator
 		/// </summary>
 		protected virtual void OnBarUpdate()
 		{}
+
+		[Browsable(false)]
+		[XmlIgnore]
+		public IDataSeries Open { get { return new DataSeriesHelper(_BarsArray[0], PriceType.Open); } }
+
+		/// <summary>
+		/// Writes a line to the output window.
+		/// </summary>
+		public void Print(string text)
+		{
+			Code.OutputEventArgs.ProcessEventArgs(new Code.OutputEventArgs(text + "\r\n"));
+		}
 
 		[Browsable(false)]
 		[XmlIgnore]

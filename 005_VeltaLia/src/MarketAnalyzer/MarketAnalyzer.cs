@@ -45,6 +45,18 @@ namespace VeltaLia.MarketAnalyzer
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Failed to load Market Analyzer default template: " + exp.Message, LogLevel.Error));
 				}
 			}
+			else
+			{
+				// without a template a new analyzer starts with the instrument column, on which its rows and labels are keyed
+				Type instrumentColumn = Cbi.Globals.Assemblies.GetType("VeltaLia.MarketAnalyzer.Instrument");
+				if (instrumentColumn != null)
+				{
+					ColumnBase column	= (ColumnBase) instrumentColumn.Assembly.CreateInstance(instrumentColumn.FullName);
+					column.BoardControl	= marketAnalyzerControl;
+					marketAnalyzerControl.ColumnBaseCollection.Add(column);
+				}
+				marketAnalyzerControl.InitGrid();
+			}
 		}
 
 		private void InitializeComponent()

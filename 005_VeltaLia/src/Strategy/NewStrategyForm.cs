@@ -34,7 +34,7 @@ namespace VeltaLia.Strategy
 			newStrategy.Name		= "newStrategy";
 
 			pnlButtons.Dock			= DockStyle.Bottom;
-			pnlButtons.Height		= 36;
+			pnlButtons.Size			= new Size(400, 36);
 			pnlButtons.Controls.Add(btnOk);
 			pnlButtons.Controls.Add(btnCancel);
 

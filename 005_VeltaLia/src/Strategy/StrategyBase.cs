@@ -1318,7 +1318,7 @@ namespace VeltaLia.Strategy
 		/// </summary>
 		public void Print(string text)
 		{
-			Code.OutputEventArgs.ProcessEventArgs(new Code.OutputEventArgs(text));
+			Code.OutputEventArgs.ProcessEventArgs(new Code.OutputEventArgs(text + "\r\n"));
 		}
 		#endregion
 	}

@@ -96,10 +96,11 @@ namespace VeltaLia.MarketAnalyzer.UI
 			ResumeLayout(false);
 
 			foreach (Type type in Globals.Assemblies.GetTypes(typeof(ColumnBase)))
-				if (type != typeof(IndicatorColumn) && !type.IsAbstract)
+				if (type != typeof(ColumnBase) && type != typeof(IndicatorColumn) && !type.IsAbstract)
 					AddType(type);
+			// the base classes of indicators are no columns
 			foreach (Type type in Globals.Assemblies.GetTypes(typeof(IndicatorBase)))
-				if (!type.IsAbstract)
+				if (type != typeof(IndicatorBase) && type.Name != "Indicator" && !type.IsAbstract)
 					AddType(type);
 		}
 
