@@ -3,11 +3,13 @@ using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.MarketAnalyzer;
 using VeltaLia.MarketAnalyzer.UI;
+using VeltaLia.Tests.Start;
 using Xunit;
 using FilterCondition = VeltaLia.MarketAnalyzer.FilterCondition;
 
@@ -15,16 +17,16 @@ namespace VeltaLia.Tests.Gui
 {
 	public class MarketAnalyzerTests
 	{
-		/// <summary>An indicator of the user's: its input (the bars' close) plus one.</summary>
+		/// <summary>An indicator of the user's: the middle of the bar's high and low, printed.</summary>
 		private const string MidScript = @"
 using System.Drawing;
 using VeltaLia.Gui.Chart;
 namespace VeltaLia.Indicator
 {
-	public class T16CloseUp : Indicator
+	public class T16Mid : Indicator
 	{
-		protected override void Initialize() { Add(new Plot(Color.Orange, ""CloseUp"")); }
-		protected override void OnBarUpdate() { Values[0].Set(Input[0] + 1); }
+		protected override void Initialize() { Add(new Plot(Color.Orange, ""Mid"")); }
+		protected override void OnBarUpdate() { Values[0].Set((High[0] + Low[0]) / 2); Print(""T16 mid "" + Values[0][0]); }
 	}
 }";
 
@@ -44,7 +46,7 @@ namespace VeltaLia.Indicator
 					foreach (string file in Directory.GetFiles(shipped, "*.cs"))
 						File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
 			}
-			File.WriteAllText(custom + "Indicator/T16CloseUp.cs", MidScript);
+			File.WriteAllText(custom + "Indicator/T16Mid.cs", MidScript);
 			CompilerResults results = Code.Compiler.Compile(false, false, null);
 			foreach (CompilerError error in results.Errors)
 				Assert.True(error.IsWarning, error.ToString());
@@ -54,6 +56,56 @@ namespace VeltaLia.Indicator
 		private static object Call(object target, string method, params object[] args)
 		{
 			return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+		}
+
+		/// <summary>
+		/// File > New > Market Analyzer opens an analyzer with the instrument column; its Columns...
+		/// dialog lists the column types (no base classes), adds Last price, and an instrument
+		/// added then shows its last price.
+		/// </summary>
+		[Fact]
+		public void NewAnalyzerGetsLastPriceFromTheColumnsDialogAndShowsIt()
+		{
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				CompileCustom();
+				Instrument es = Instrument.GetObject("ES 03-27");
+				es.MasterInstrument.PriceLevel = 5000;
+				ProgramStart.Click("File", "New", "Market Analyzer");
+				Form form = Application.OpenForms.OfType<global::VeltaLia.MarketAnalyzer.MarketAnalyzer>().Last();
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					string[] listed = null;
+					Exception failed = null;
+					form.BeginInvoke(new MethodInvoker(delegate
+					{
+						try
+						{
+							Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "Columns" && f.Modal);
+							ListBox available = Ui.Field<ListBox>(dialog, "lstAvailable");
+							listed = available.Items.Cast<string>().ToArray();
+							available.SelectedItem = "Last price";
+							Ui.Field<Button>(dialog, "btnAdd").PerformClick();
+							Ui.Field<Button>(dialog, "btnOk").PerformClick();
+						}
+						catch (Exception ex) { failed = ex; }
+					}));
+					Ui.Field<ToolStripMenuItem>(control, "columnsMenuItem").PerformClick();
+					Assert.Null(failed);
+					Assert.Contains("Last price", listed);
+					Assert.Empty(listed.Intersect(new[] { "ColumnBase", "Indicator", "IndicatorBase" }));
+
+					Call(control, "AddInstrumentNow", es);
+					MarketAnalyzerRowDictionary rows = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows");
+					UltraGridRow row = Ui.Field<UltraGridRow>(rows[es], "row");
+					Assert.True(Ui.Until(() => row.Cells["Last price"].Value is double, 15000), "last " + row.Cells["Last price"].Value);
+					Assert.Equal("ES 03-27", row.Cells["Instrument"].Value);
+					Assert.InRange((double) row.Cells["Last price"].Value, 4900, 5100);
+				}
+				finally { form.Close(); }
+			});
 		}
 
 		/// <summary>
@@ -76,15 +128,15 @@ namespace VeltaLia.Indicator
 				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
 				try
 				{
-					ColumnBase name = (ColumnBase) customs.CreateInstance("VeltaLia.MarketAnalyzer.Instrument");
 					ColumnBase last = (ColumnBase) customs.CreateInstance("VeltaLia.MarketAnalyzer.LastPrice");
 					last.AlertConditions.Add(new AlertCondition { Condition = Condition.Greater, Value = 100, Message = "T16 last above 100" });
 					last.FilterConditions.Add(new FilterCondition { Condition = Condition.Less, Value = 1000 });
 					IndicatorColumn mid = new IndicatorColumn();
-					mid.IndicatorType = "T16CloseUp";
+					mid.IndicatorType = "T16Mid";
 					mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
 					mid.CalculateOnBarClose = false;
-					control.ColumnBaseCollection.Add(name);
+					// a new analyzer has the instrument column
+					Assert.Equal("VeltaLia.MarketAnalyzer.Instrument", control.ColumnBaseCollection[0].GetType().FullName);
 					control.ColumnBaseCollection.Add(last);
 					control.ColumnBaseCollection.Add(mid);
 					// the columns are in place before the window loads, as a template gives them
@@ -92,8 +144,11 @@ namespace VeltaLia.Indicator
 					form.Show();
 
 					string[] alerts = new string[0];
+					string output = string.Empty;
 					AlertEventHandler onAlert = (sender, e) => alerts = alerts.Concat(new[] { e.Instrument.FullName + ": " + e.Message }).ToArray();
+					Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
 					Globals.Alerts.Alert += onAlert;
+					Code.OutputEventArgs.OutputEvent += onOutput;
 					try
 					{
 						control.AlertsEnabled = true;
@@ -110,6 +165,8 @@ namespace VeltaLia.Indicator
 						Assert.InRange((double) cell(es, 2), 4900, 5100);
 						Ui.Capture("marketanalyzer");
 
+						// the indicator read the bars' high and low and printed its value, a line
+						Assert.Matches("^(T16 mid [0-9.]+\r\n)+$", output);
 						Assert.Contains("ES 03-27: T16 last above 100", alerts);
 						Assert.Contains("MSFT: T16 last above 100", alerts);
 
@@ -117,7 +174,7 @@ namespace VeltaLia.Indicator
 						Assert.True(Ui.Until(() => Ui.Field<UltraGridRow>(rows[msft], "row").Hidden, 5000), "filtered");
 						Assert.False(Ui.Field<UltraGridRow>(rows[es], "row").Hidden);
 					}
-					finally { Globals.Alerts.Alert -= onAlert; }
+					finally { Globals.Alerts.Alert -= onAlert; Code.OutputEventArgs.OutputEvent -= onOutput; }
 				}
 				finally { form.Close(); }
 			});

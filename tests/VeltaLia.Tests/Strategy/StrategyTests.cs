@@ -2,10 +2,16 @@ using System;
 using System.CodeDom.Compiler;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
+using VeltaLia.Gui;
 using VeltaLia.Data;
 using VeltaLia.Strategy;
+using VeltaLia.Tests.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Strategy
@@ -27,6 +33,7 @@ namespace VeltaLia.Strategy
 		protected override void Initialize() { CalculateOnBarClose = true; }
 		protected override void OnBarUpdate()
 		{
+			Print(""T11 bar "" + CurrentBar);
 			if (CurrentBar % 2 == 0)
 				EnterLong(1, ""L"");
 			else
@@ -95,7 +102,16 @@ namespace VeltaLia.Strategy
 			Instrument instrument	= ImportDailyBars(20);
 			StrategyBase strategy	= Compile("T11Alternate", AlternateScript);
 			SetUp(strategy, instrument, 20);
-			strategy.RunBackTest();
+			string output = string.Empty;
+			Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
+			Code.OutputEventArgs.OutputEvent += onOutput;
+			try
+			{
+				strategy.RunBackTest();
+				// each Print is a line of its own
+				Assert.True(TestEnvironment.WaitFor(() => output.Contains("T11 bar 0\r\nT11 bar 1\r\n")), output);
+			}
+			finally { Code.OutputEventArgs.OutputEvent -= onOutput; }
 
 			TradesPerformance performance = strategy.Performance.AllTrades.TradesPerformance;
 			// entries on bars 0, 2 ... 18 fill at the next open and exit one open later: 9 trades
@@ -153,27 +169,89 @@ namespace VeltaLia.Strategy
 			Assert.Equal(1 * 10 * 50, ((StrategyBase) results[3]).PerformanceValue, 6);
 		}
 	
-		private static StrategyWizardItem Series(string name)
+		/// <summary>Buys once on its first bar, printing each bar it gets.</summary>
+		private const string TabScript = @"
+namespace VeltaLia.Strategy
+{
+	public class T31Tab : Strategy
+	{
+		protected override void Initialize() { CalculateOnBarClose = false; }
+		protected override void OnBarUpdate()
+		{
+			Print(""T31 bar "" + CurrentBar);
+			if (Executions.Count == 0)
+				EnterLong(1, ""L"");
+		}
+	}
+}";
+
+		/// <summary>
+		/// The Control Center's Strategies tab opens; its New Strategy... form adds the strategy on
+		/// one-tick bars, Enable starts it on Sim101 and it buys on the simulated feed's ticks.
+		/// </summary>
+		[Fact]
+		public void StrategiesTabStartsANewStrategyThatTradesOnSim101()
+		{
+			ControlCenterForm controlCenter = ProgramStart.ControlCenter;
+			Compile("T31Tab", TabScript);
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				TabControl tabs = Ui.Field<TabControl>(controlCenter, "tabControl");
+				tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Strategies");
+				Control display = tabs.SelectedTab.Controls[0];
+				UltraGrid grid = Ui.Field<UltraGrid>(display, "grdStrategies");
+				Assert.True(Ui.Until(() => grid.Visible));
+
+				Exception failed = null;
+				controlCenter.BeginInvoke(new MethodInvoker(delegate
+				{
+					try
+					{
+						Form form = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "NewStrategyForm" && f.Modal);
+						Ui.Field<ComboBox>(Ui.Field<Control>(form, "newStrategy"), "cboStrategies").SelectedItem = "T31Tab";
+						((StrategyBase) form.GetType().GetProperty("Strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form, null)).BarsPeriods[0] = new Period(PeriodType.Tick, 1, MarketDataType.Last);
+						Ui.Field<Button>(form, "btnOk").PerformClick();
+					}
+					catch (Exception ex) { failed = ex; }
+				}));
+				Ui.Field<ToolStripMenuItem>(display, "newStrategyMenu").PerformClick();
+				Assert.Null(failed);
+				Assert.Equal(1, grid.Rows.Count);
+				Assert.Equal("T31Tab", grid.Rows[0].Cells["Strategy"].Value);
+
+				grid.Selected.Rows.Add(grid.Rows[0]);
+				Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
+				StrategyBase strategy = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
+				Assert.True(strategy.Running);
+				Assert.Equal(Connection.SimulationAccountName, strategy.Account.Name);
+				Assert.True(Ui.Until(() => strategy.Position.MarketPosition == MarketPosition.Long, 30000), "position " + strategy.Position.MarketPosition);
+				Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
+			});
+		}
+
+		private static StrategyWizardItem Series(string name, int barsAgo)
 		{
 			StrategyWizardItem item = new StrategyWizardItem();
 			item.MemberName = name;
 			item.Parameters.Add("\tbarsAgo");
-			item.Values.Add("0");
+			item.Values.Add(barsAgo.ToString());
 			item.IsSet = true;
 			return item;
 		}
 
 		/// <summary>
-		/// The wizard's settings (a condition "Close > Open" entering long) read as the wizard
-		/// reads a saved strategy, its generated code compiled from the script folder.
+		/// The wizard's settings (a condition "Close > Close one bar ago" entering long) read as the
+		/// wizard reads a saved strategy, its generated code compiled from the script folder; on
+		/// rising closes it enters on the second bar (the first has no bar before it to compare).
 		/// </summary>
 		[Fact]
-		public void StrategyWizardGeneratesCodeFromAConditionThatCompiles()
+		public void StrategyWizardGeneratesCodeFromAConditionThatCompilesAndTrades()
 		{
 			StrategyWizardCondition condition = new StrategyWizardCondition();
-			condition.Left		= Series("Close");
+			condition.Left		= Series("Close", 0);
 			condition.Operator	= ">";
-			condition.Right		= Series("Open");
+			condition.Right		= Series("Close", 1);
 			StrategyWizardAction action = new StrategyWizardAction();
 			action.MemberName	= "EnterLong";
 			action.Parameters.Add("quantity");
@@ -201,9 +279,14 @@ namespace VeltaLia.Strategy
 				wizardType.GetProperty("Document").SetValue(wizard, document, null);
 				code = (string) wizardType.GetMethod("GenerateCode", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(wizard, null);
 			});
-			Assert.Contains("if (Close[0] > Open[0])", code);
+			Assert.Contains("if (Close[0] > Close[1])", code);
 			Assert.Contains("EnterLong(1, \"Up\");", code);
-			Assert.NotNull(Compile("T11Wizard", code));
+			StrategyBase strategy = Compile("T11Wizard", code);
+			SetUp(strategy, ImportDailyBars(5), 5);
+			strategy.RunBackTest();
+			// the entry on bar 1 fills at bar 2's open
+			Assert.True(strategy.Executions.Count > 0, "no trade");
+			Assert.Equal(5020, strategy.Executions[0].Price, 6);
 		}
 	}
 }
