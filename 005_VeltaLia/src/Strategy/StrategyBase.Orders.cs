@@ -613,6 +613,9 @@ namespace VeltaLia.Strategy
 				Instrument = Orders[0].Instrument;
 
 			SetUp();
+			// started from the Strategies tab (not on a chart, not by the optimizer) it has no bars yet
+			if (requiresBars && _BarsArray[0] == null)
+				LoadBars();
 			strategyData.Running	= true;
 			strategyData.StartedAt	= DateTime.Now;
 			lifeTime				= LifeTimeStatus.RealTime;
