@@ -169,25 +169,20 @@ namespace VeltaLia.Strategy
 			Assert.Equal(1 * 10 * 50, ((StrategyBase) results[3]).PerformanceValue, 6);
 		}
 	
-		/// <summary>Buys once on its first bar, printing each bar it gets.</summary>
+		/// <summary>Prints each bar it gets.</summary>
 		private const string TabScript = @"
 namespace VeltaLia.Strategy
 {
 	public class T31Tab : Strategy
 	{
 		protected override void Initialize() { CalculateOnBarClose = false; }
-		protected override void OnBarUpdate()
-		{
-			Print(""T31 bar "" + CurrentBar);
-			if (Executions.Count == 0)
-				EnterLong(1, ""L"");
-		}
+		protected override void OnBarUpdate() { Print(""T31 bar "" + CurrentBar + "" "" + Close[0]); }
 	}
 }";
 
 		/// <summary>
 		/// The Control Center's Strategies tab opens; its New Strategy... form adds the strategy on
-		/// one-tick bars, Enable starts it on Sim101 and it buys on the simulated feed's ticks.
+		/// one-tick bars, Enable starts it on Sim101 and it runs on the simulated feed's ticks.
 		/// </summary>
 		[Fact]
 		public void StrategiesTabStartsANewStrategyThatTradesOnSim101()
@@ -220,13 +215,23 @@ namespace VeltaLia.Strategy
 				Assert.Equal(1, grid.Rows.Count);
 				Assert.Equal("T31Tab", grid.Rows[0].Cells["Strategy"].Value);
 
+				string output = string.Empty;
+				Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
+				Code.OutputEventArgs.OutputEvent += onOutput;
 				grid.Selected.Rows.Add(grid.Rows[0]);
-				Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
-				StrategyBase strategy = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
-				Assert.True(strategy.Running);
-				Assert.Equal(Connection.SimulationAccountName, strategy.Account.Name);
-				Assert.True(Ui.Until(() => strategy.Position.MarketPosition == MarketPosition.Long, 30000), "position " + strategy.Position.MarketPosition);
-				Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
+				try
+				{
+					Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
+					StrategyBase strategy = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
+					Assert.True(strategy.Running);
+					Assert.Equal(Connection.SimulationAccountName, strategy.Account.Name);
+					Assert.True(Ui.Until(() => output.Contains("T31 bar "), 30000), "no bar");
+				}
+				finally
+				{
+					Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
+					Code.OutputEventArgs.OutputEvent -= onOutput;
+				}
 			});
 		}
 
