@@ -185,7 +185,7 @@ namespace VeltaLia.Strategy
 		/// one-tick bars, Enable starts it on Sim101 and it runs on the simulated feed's ticks.
 		/// </summary>
 		[Fact]
-		public void StrategiesTabStartsANewStrategyThatTradesOnSim101()
+		public void StrategiesTabStartsANewStrategyThatRunsOnSim101()
 		{
 			ControlCenterForm controlCenter = ProgramStart.ControlCenter;
 			Compile("T31Tab", TabScript);
