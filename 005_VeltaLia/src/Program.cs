@@ -33,13 +33,13 @@ namespace VeltaLia
 
 			if (!File.Exists(Core.UserDataDir + "Config.xml"))
 				WriteDefaults();
-			// An installed copy finds its folder (Core.InstallDir) in the registry; one run where it
-			// was built registers the folder above its own, where the registry can be written.
+			// An installed copy finds its folder (Core.InstallDir) in the registry; a run where it
+			// was built registers the folder above its own (each copy its own, as the machine has
+			// one registry), where the registry can be written.
 			try
 			{
 				using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey((Core.Is64Bit ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
-					if (key.GetValue("InstallDir") == null)
-						key.SetValue("InstallDir", Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')) + Path.DirectorySeparatorChar);
+					key.SetValue("InstallDir", Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')) + Path.DirectorySeparatorChar);
 			}
 			catch (UnauthorizedAccessException) {}
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");

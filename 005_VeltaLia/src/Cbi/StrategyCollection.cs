@@ -31,15 +31,20 @@ namespace VeltaLia.Cbi
 		}
 
 		/// <summary>
-		/// The strategies that own the order.
+		/// The strategies that own the order, and those among their own strategies (an ATM
+		/// strategy's auto trail) that do.
 		/// </summary>
 		public StrategyCollection FindByOrder(Order order)
 		{
 			StrategyCollection found = new StrategyCollection();
 			lock (this)
 				foreach (StrategyBase strategy in List)
+				{
 					if (strategy.Orders.Contains(order))
 						found.Add(strategy);
+					foreach (StrategyBase child in strategy.Strategies.FindByOrder(order))
+						found.Add(child);
+				}
 			return found;
 		}
 

@@ -165,9 +165,10 @@ namespace VeltaLia.Data
 				System.Net.WebRequest request				= System.Net.WebRequest.Create("http://" + VeltaLia.Cbi.Globals.Server2Address(uri.Host) + uri.PathAndQuery);
 				// A 10 second limit, so one unresponsive feed cannot stall the whole run for long.
 				request.Timeout								= 10000;
-				System.Net.HttpWebResponse response			= (System.Net.HttpWebResponse) request.GetResponse();
-
-				doc.Load(response.GetResponseStream());
+				// The response is closed, else it keeps one of the host's two connections and later
+				// requests time out.
+				using (System.Net.HttpWebResponse response	= (System.Net.HttpWebResponse) request.GetResponse())
+					doc.Load(response.GetResponseStream());
 			}
 			catch
 			{

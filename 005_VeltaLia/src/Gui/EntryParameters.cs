@@ -105,6 +105,7 @@ namespace VeltaLia.Gui
 			this.cboExitStrategy.Location		= new Point(80, 88);
 			this.cboExitStrategy.Size			= new Size(120, 22);
 			this.cboExitStrategy.TabIndex		= 3;
+			this.cboExitStrategy.SelectedIndexChanged += new EventHandler(OnExitStrategySelectedIndexChanged);
 
 			this.cbxOco.Location				= new Point(4, 116);
 			this.cbxOco.Size					= new Size(96, 20);
@@ -225,7 +226,7 @@ namespace VeltaLia.Gui
 					return null;
 
 				AtmStrategy ret = null;
-				Wilson.ORMapper.SelectProcedure selectProcedure = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where name = @name and category = 2");
+				Wilson.ORMapper.SelectProcedure selectProcedure = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where name = @name and category in (1, 2)");
 				selectProcedure.AddParameter("@name", name);
 				lock (Db.Globals.Engine)
 					foreach (StrategyData strategyData in (CollectionBase) Db.Globals.Engine.GetObjectSet(selectProcedure))
@@ -338,8 +339,9 @@ namespace VeltaLia.Gui
 			object selected = cboExitStrategy.SelectedItem;
 			cboExitStrategy.Items.Clear();
 			cboExitStrategy.Items.Add("<None>");
+			cboExitStrategy.Items.Add("<Custom>");
 
-			Wilson.ORMapper.SelectProcedure selectProcedure = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where category = 2");
+			Wilson.ORMapper.SelectProcedure selectProcedure = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where category in (1, 2)");
 			lock (Db.Globals.Engine)
 				foreach (StrategyData strategyData in (CollectionBase) Db.Globals.Engine.GetObjectSet(selectProcedure))
 					if (strategyData.Strategy is AtmStrategy && !cboExitStrategy.Items.Contains(strategyData.Strategy.Name))
@@ -440,6 +442,23 @@ namespace VeltaLia.Gui
 		private void OnOcoCheckedChanged(object sender, EventArgs e)
 		{
 			ocoId = cbxOco.Checked ? Guid.NewGuid().ToString("N") : string.Empty;
+		}
+
+		/// <summary>
+		/// "&lt;Custom&gt;" opens the stop strategy form on a bracket of the order quantity; the
+		/// template saved there (its Save as Template) is listed and selected.
+		/// </summary>
+		private void OnExitStrategySelectedIndexChanged(object sender, EventArgs e)
+		{
+			if (cboExitStrategy.Text != "<Custom>")
+				return;
+			using (StopStrategyForm stopStrategyForm = new StopStrategyForm())
+			{
+				stopStrategyForm.Bracket = new Bracket(OrderQuantity, 0, 0);
+				stopStrategyForm.ShowDialog(this);
+				string name = stopStrategyForm.Cancelled ? string.Empty : stopStrategyForm.Bracket.StopStrategyName;
+				cboExitStrategy.SelectedItem = cboExitStrategy.Items.Contains(name) ? name : "<None>";
+			}
 		}
 
 		private void OnQuantityValueChanged(object sender, EventArgs e)

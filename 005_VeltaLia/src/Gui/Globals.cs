@@ -213,20 +213,29 @@ namespace VeltaLia.Gui
 		}
 
 		/// <summary>
-		/// Plays a sound file; a bare file name is taken from the sounds folder.
+		/// Plays a sound file; a bare file name is taken from the sounds folder. It plays on a pool
+		/// thread, where a sound that can't be played is traced. Without a sound device Mono's
+		/// player never ends a sound: it is stopped once the sound's time (the file's length at the
+		/// byte rate of its header) is up.
 		/// </summary>
 		public static void PlaySound(string file)
 		{
-			try
+			System.Threading.ThreadPool.QueueUserWorkItem(delegate
 			{
-				if (Path.GetFileName(file) == file)
-					file = Cbi.Core.InstallDir + "\\sounds\\" + file;
-				new System.Media.SoundPlayer(file).Play();
-			}
-			catch (Exception ex)
-			{
-				System.Diagnostics.Trace.WriteLine("Gui.Globals.PlaySound: unable to play '" + file + "': " + ex.Message);
-			}
+				try
+				{
+					if (Path.GetFileName(file) == file)
+						file = Cbi.Core.InstallDir + "\\sounds\\" + file;
+					byte[] bytes = File.ReadAllBytes(file);
+					System.Media.SoundPlayer player = new System.Media.SoundPlayer(new MemoryStream(bytes));
+					using (new System.Threading.Timer(delegate { player.Stop(); }, null, 200 + bytes.LongLength * 1000 / Math.Max(1, BitConverter.ToInt32(bytes, 28)), System.Threading.Timeout.Infinite))
+						player.PlaySync();
+				}
+				catch (Exception ex)
+				{
+					System.Diagnostics.Trace.WriteLine("Gui.Globals.PlaySound: unable to play '" + file + "': " + ex.Message);
+				}
+			});
 		}
 
 		public static void SetAutoScale(ContainerControl control)

@@ -242,7 +242,9 @@ namespace VeltaLia.Gui
 				strategy.Name		= name;
 				strategy.Category	= category;
 				strategy.Account	= null;	// a template belongs to no account
-				Db.Globals.NewJob(new Db.StrategyUpdateJob(strategy));
+				// written before the lists of templates hear of it
+				Db.Globals.NewJob(new Db.StrategyUpdateJob(strategy), true);
+				StrategyBase.OnStatusChanged(strategy, strategy, StatusChange.InsertedAtmTemplate);
 			}
 
 			DialogResult = DialogResult.OK;

@@ -56,6 +56,8 @@ namespace VeltaLia.Gui.BasicEntry
 			cboOrderType.SelectedItem = OrderType.Market;
 
 			linkButton	= new LinkButton(this);
+			ContextMenuStrip = new ContextMenuStrip();
+			ContextMenuStrip.Items.Add("Instruments...", null, new EventHandler(OnInstruments));
 			Load		+= new EventHandler(OnLoad);
 			Closing		+= new System.ComponentModel.CancelEventHandler(OnClosing);
 		}
@@ -183,6 +185,22 @@ namespace VeltaLia.Gui.BasicEntry
 		{
 			grdOrders.Account		= null;
 			grdOrders.Instrument	= null;
+		}
+
+		/// <summary>
+		/// Instruments...: the instrument picked in the instrument selector, which the linked
+		/// windows follow.
+		/// </summary>
+		private void OnInstruments(object sender, EventArgs e)
+		{
+			InstrumentSelector instrumentSelector = new InstrumentSelector();
+			instrumentSelector.InstantInstrumentValidation = false;
+			instrumentSelector.ShowDialog(this);
+			if (instrumentSelector.Instrument == null)
+				return;
+			Instrument = instrumentSelector.Instrument;
+			linkButton.Generation = ++Cbi.Globals.linkGenerationGlobal;
+			linkButton.OnInstrumentSelected(new InstrumentNotifyEventArgs(Instrument, Cbi.Globals.linkGenerationGlobal));
 		}
 
 		private void OnLoad(object sender, EventArgs e)

@@ -194,8 +194,10 @@ namespace VeltaLia.Gui.News
 			if (grdHeadlines.ActiveRow == null)
 				return;
 			
+			// A story's text (an RSS item's description) is shown as it is; only a story with no
+			// text but a link opens the link in the browser.
 			NewsEventArgs news	= (NewsEventArgs)rowInfo2News[grdHeadlines.ActiveRow];
-			if (news.Url.Length > 0)
+			if (news.Text.Length == 0 && news.Url.Length > 0)
 			{
 				webBrowser.Navigate(news.Url);
 				pnlBrowser.Visible   = true;

@@ -44,6 +44,11 @@ namespace VeltaLia.Gui.SuperDom
 		private NumericUpDownFix nudVolumeTrigger;
 		private Button btnCancel;
 		private Label label7;
+		private GroupBox grpStopTarget;
+		private Label lblStopLoss;
+		private Label lblTarget;
+		private PriceUpDown nudStopLoss;
+		private PriceUpDown nudTarget;
 		private VeltaLia.Strategy.Bracket bracket = new VeltaLia.Strategy.Bracket();
 		private bool cancelled = false;
 		private IContainer components;
@@ -115,6 +120,11 @@ namespace VeltaLia.Gui.SuperDom
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
 			this.label7 = new System.Windows.Forms.Label();
 			this.btnCancel = new System.Windows.Forms.Button();
+			this.grpStopTarget = new System.Windows.Forms.GroupBox();
+			this.lblStopLoss = new System.Windows.Forms.Label();
+			this.lblTarget = new System.Windows.Forms.Label();
+			this.nudStopLoss = new PriceUpDown();
+			this.nudTarget = new PriceUpDown();
 			this.nudVolumeTrigger = new NumericUpDownFix(components);
 			this.nudAutoBreakevenProfitTrigger = new PriceUpDown();
 			this.nudAutoBreakevenPlus = new PriceUpDown();
@@ -284,7 +294,7 @@ namespace VeltaLia.Gui.SuperDom
 			// 
 			// btnOk
 			// 
-			this.btnOk.Location = new System.Drawing.Point(75, 296);
+			this.btnOk.Location = new System.Drawing.Point(75, 360);
 			this.btnOk.Name = "btnOk";
 			this.btnOk.Size = new System.Drawing.Size(90, 27);
 			this.btnOk.TabIndex = 40;
@@ -321,10 +331,39 @@ namespace VeltaLia.Gui.SuperDom
 			this.label7.Text = "(Value of zero is disabled)";
 			this.label7.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			// 
+			// grpStopTarget: the stop loss and profit target of the bracket (of an ATM strategy
+			// saved as a template); zero places none
+			// 
+			this.lblStopLoss.Location = new System.Drawing.Point(8, 24);
+			this.lblStopLoss.Size = new System.Drawing.Size(88, 24);
+			this.lblStopLoss.Text = "Stop loss:";
+			this.lblStopLoss.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.nudStopLoss.Location = new System.Drawing.Point(104, 24);
+			this.nudStopLoss.Maximum = new decimal(1000000);
+			this.nudStopLoss.Name = "nudStopLoss";
+			this.nudStopLoss.Size = new System.Drawing.Size(90, 22);
+			this.nudStopLoss.TabIndex = 33;
+			this.lblTarget.Location = new System.Drawing.Point(208, 24);
+			this.lblTarget.Size = new System.Drawing.Size(56, 24);
+			this.lblTarget.Text = "Target:";
+			this.lblTarget.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			this.nudTarget.Location = new System.Drawing.Point(272, 24);
+			this.nudTarget.Maximum = new decimal(1000000);
+			this.nudTarget.Name = "nudTarget";
+			this.nudTarget.Size = new System.Drawing.Size(90, 22);
+			this.nudTarget.TabIndex = 34;
+			this.grpStopTarget.Controls.AddRange(new Control[] { this.lblStopLoss, this.nudStopLoss, this.lblTarget, this.nudTarget });
+			this.grpStopTarget.Location = new System.Drawing.Point(8, 288);
+			this.grpStopTarget.Name = "grpStopTarget";
+			this.grpStopTarget.Size = new System.Drawing.Size(376, 56);
+			this.grpStopTarget.TabIndex = 32;
+			this.grpStopTarget.TabStop = false;
+			this.grpStopTarget.Text = "Stop loss and target (ticks)";
+			// 
 			// btnCancel
 			// 
 			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.btnCancel.Location = new System.Drawing.Point(227, 296);
+			this.btnCancel.Location = new System.Drawing.Point(227, 360);
 			this.btnCancel.Name = "btnCancel";
 			this.btnCancel.Size = new System.Drawing.Size(90, 27);
 			this.btnCancel.TabIndex = 41;
@@ -496,7 +535,8 @@ namespace VeltaLia.Gui.SuperDom
 			this.AcceptButton = this.btnOk;
 			this.AutoScaleBaseSize = new System.Drawing.Size(6, 15);
 			this.CancelButton = this.btnCancel;
-			this.ClientSize = new System.Drawing.Size(394, 332);
+			this.ClientSize = new System.Drawing.Size(394, 396);
+			this.Controls.Add(this.grpStopTarget);
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.groupBox1);
 			this.Controls.Add(this.btnOk);
@@ -594,6 +634,8 @@ namespace VeltaLia.Gui.SuperDom
 			nudAutoBreakevenPlus.Value = (decimal)bracket.AutoBreakEvenPlus;
 			nudAutoBreakevenProfitTrigger.Value = (decimal)bracket.AutoBreakEvenProfitTrigger;
 			nudVolumeTrigger.Value = (decimal)bracket.VolumeTrigger;
+			nudStopLoss.Value = (decimal)bracket.StopLoss;
+			nudTarget.Value = (decimal)bracket.Target;
 			stopStrategyName = bracket.StopStrategyName;
 			
 			// init with zeroes
@@ -668,6 +710,8 @@ namespace VeltaLia.Gui.SuperDom
 			bracket.AutoBreakEvenPlus				= (double)nudAutoBreakevenPlus.Value;
 			bracket.AutoBreakEvenProfitTrigger		= (double)nudAutoBreakevenProfitTrigger.Value;
 			bracket.VolumeTrigger					= (int)nudVolumeTrigger.Value;
+			bracket.StopLoss						= (double)nudStopLoss.Value;
+			bracket.Target							= (double)nudTarget.Value;
 			bracket.StopStrategyName				= stopStrategyName;
 			// Only rows with a stop loss above zero become steps, and they are added in row order.
 			// If step 2 has a zero stop loss, step 3 is stored at index 1.
@@ -841,7 +885,9 @@ namespace VeltaLia.Gui.SuperDom
 				&& this.nudAutoTrailStopLoss1.Value == 0
 				&& this.nudAutoTrailStopLoss2.Value == 0
 				&& this.nudAutoTrailStopLoss3.Value == 0
-				&& this.nudVolumeTrigger.Value == 0)
+				&& this.nudVolumeTrigger.Value == 0
+				&& this.nudStopLoss.Value == 0
+				&& this.nudTarget.Value == 0)
 			{
 				if(messageBox) MessageBox.Show(this, "You must set at least one parameter", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return false;

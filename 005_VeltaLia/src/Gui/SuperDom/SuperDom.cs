@@ -44,6 +44,7 @@ namespace VeltaLia.Gui.SuperDom
 			OnAccountSelected(this, EventArgs.Empty);
 
 			linkButton		= new LinkButton(this);
+			contextMenuStrip.Items.Add("Instruments...", null, new EventHandler(OnInstruments));
 			contextMenuStrip.Items.Add("Properties...", null, new EventHandler(OnProperties));
 			ContextMenuStrip	= contextMenuStrip;
 
@@ -146,6 +147,22 @@ namespace VeltaLia.Gui.SuperDom
 		private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			priceLadder1.Instrument = null;
+		}
+
+		/// <summary>
+		/// Instruments...: the instrument picked in the instrument selector, which the linked
+		/// windows follow.
+		/// </summary>
+		private void OnInstruments(object sender, EventArgs e)
+		{
+			InstrumentSelector instrumentSelector = new InstrumentSelector();
+			instrumentSelector.InstantInstrumentValidation = false;
+			instrumentSelector.ShowDialog(this);
+			if (instrumentSelector.Instrument == null)
+				return;
+			Instrument = instrumentSelector.Instrument;
+			linkButton.Generation = ++Cbi.Globals.linkGenerationGlobal;
+			linkButton.OnInstrumentSelected(new InstrumentNotifyEventArgs(Instrument, Cbi.Globals.linkGenerationGlobal));
 		}
 
 		private void OnLoad(object sender, EventArgs e)
