@@ -10,8 +10,8 @@ namespace VeltaLia.Gui
 {
 	/// <summary>
 	/// The order entry settings that the SuperDOM, FX Pro and the chart trader share: account
-	/// (or account group), quantity, time in force, ATM strategy ("&lt;None&gt;", a stored template
-	/// or a running strategy "* A..."), OCO and simulated stop orders. The owner calls Init once,
+	/// (or account group), quantity, time in force, ATM strategy ("&lt;None&gt;", "&lt;Custom&gt;", a
+	/// stored template or a running strategy "* A..."), OCO and simulated stop orders. The owner calls Init once,
 	/// then follows AccountsChanged, QuantityChanged and StrategiesChanged to mirror the lists in
 	/// its own controls.
 	/// </summary>
@@ -331,8 +331,9 @@ namespace VeltaLia.Gui
 		}
 
 		/// <summary>
-		/// "&lt;None&gt;", the stored ATM templates, and the running ATM strategies of the account
-		/// under their display names; the selection is kept when it is still listed.
+		/// "&lt;None&gt;", "&lt;Custom&gt;", the stored ATM templates (those saved from the stop strategy
+		/// form too), and the running ATM strategies of the account under their display names; the
+		/// selection is kept when it is still listed ("&lt;Custom&gt;" goes back to "&lt;None&gt;").
 		/// </summary>
 		private void FillStrategies()
 		{
@@ -354,7 +355,7 @@ namespace VeltaLia.Gui
 								&& strategy.UserData[Cbi.Globals.ProductName]["StrategyDisplayName"] != null)
 							cboExitStrategy.Items.Add(strategy.UserData[Cbi.Globals.ProductName]["StrategyDisplayName"].InnerText);
 
-			cboExitStrategy.SelectedItem = selected != null && cboExitStrategy.Items.Contains(selected) ? selected : "<None>";
+			cboExitStrategy.SelectedItem = selected != null && cboExitStrategy.Items.Contains(selected) && !"<Custom>".Equals(selected) ? selected : "<None>";
 			if (StrategiesChanged != null)
 				StrategiesChanged(this, EventArgs.Empty);
 		}

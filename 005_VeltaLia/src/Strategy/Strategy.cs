@@ -191,6 +191,7 @@ namespace VeltaLia.Strategy
                 clone.OriginalTarget = OriginalTarget;
                 clone.Quantity = Quantity;
                 clone.StopLoss = StopLoss;
+                clone.StopStrategyName = StopStrategyName;
                 clone.Target = Target;
                 clone.VolumeTrigger = VolumeTrigger;
                 // Each step is added through its own Clone rather than by the source's reference.

@@ -1,5 +1,16 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
+using VeltaLia.Gui;
+using VeltaLia.Gui.SuperDom;
+using VeltaLia.Strategy;
+using VeltaLia.Tests.Core;
+using VeltaLia.Tests.Start;
 using Xunit;
 using BasicEntry = VeltaLia.Gui.BasicEntry.BasicEntry;
 
@@ -36,6 +47,78 @@ namespace VeltaLia.Tests.Gui
 				Assert.Same(instrument, order.Instrument);
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled), "filled " + order.OrderState);
 				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// The menu items of the order grid's context menu for the order's row.
+		/// </summary>
+		private static ToolStripItemCollection OrderMenu(Control grid, Order order)
+		{
+			UltraGrid orders = Ui.Field<UltraGrid>(grid, "grdOrderEntry");
+			object group = Ui.Field<ArrayList>(grid, "orderGroupCollection").Cast<object>().First(g => Ui.Field<OrderCollection>(g, "OrderCollection").Contains(order));
+			orders.ActiveRow = Ui.Field<UltraGridRow>(group, "RowInfo");
+			grid.GetType().GetMethod("OnContextMenuPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { orders.ContextMenuStrip, new CancelEventArgs() });
+			return ((ToolStripMenuItem) orders.ContextMenuStrip.Items[0]).DropDownItems;
+		}
+
+		/// <summary>
+		/// A right click on an ATM strategy's stop in Basic Entry's orders finds the strategy's
+		/// auto trail: Auto Trail shows it on and turns it off, and Auto Trail Properties... then
+		/// opens the stop strategy form with the trail's step.
+		/// </summary>
+		[Fact]
+		public void AtmStopsAutoTrailMenuFindsTheTrail()
+		{
+			ControlCenterForm started = ProgramStart.ControlCenter;
+			TestEnvironment.OnUiThread(delegate
+			{
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				Instrument instrument = SimulationTests.Instrument("TF 03-27", 2500);
+				BasicEntry form = new BasicEntry();
+				form.Show();
+				form.Instrument = instrument;
+				Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
+				AtmStrategy atm = new AtmStrategy();
+				atm.Account		= account;
+				atm.Instrument	= instrument;
+				atm.Brackets.Add(new Bracket(1, 40, 80));
+				atm.Brackets[0].AutoTrailSteps.Add(new AutoTrailStep(30, 7, 1));
+				atm.Orders.Add(account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, "Entry"));
+				atm.Running = true;
+				decimal shown = -1;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += delegate
+				{
+					foreach (StopStrategyForm open in Application.OpenForms.OfType<StopStrategyForm>().ToList())
+						if (open.Visible)
+						{
+							shown = Ui.Field<PriceUpDown>(open, "nudAutoTrailStopLoss1").Value;
+							Ui.Field<Button>(open, "btnCancel").PerformClick();
+						}
+				};
+				timer.Start();
+				try
+				{
+					Assert.True(Ui.Until(() => atm.GetStopOrders(0).Count == 1 && atm.GetStopOrders(0)[0].OrderState == OrderState.Working, 10000), "stop, running " + atm.Running);
+					Control grid = Ui.Field<Control>(form, "grdOrders");
+					Order stop = atm.GetStopOrders(0)[0];
+					Assert.True(Ui.Until(() => Ui.Field<ArrayList>(grid, "orderGroupCollection").Cast<object>().Any(g => Ui.Field<OrderCollection>(g, "OrderCollection").Contains(stop))), "stop's row");
+
+					ToolStripMenuItem autoTrail = OrderMenu(grid, stop).OfType<ToolStripMenuItem>().Single(i => i.Text == "Auto Trail");
+					Assert.True(autoTrail.Checked);
+					autoTrail.PerformClick();
+					ToolStripMenuItem properties = OrderMenu(grid, stop).OfType<ToolStripMenuItem>().Single(i => i.Text == "Auto Trail Properties...");
+					Assert.True(properties.Enabled);
+					properties.PerformClick();
+					Assert.Equal(7, shown);
+				}
+				finally
+				{
+					timer.Dispose();
+					atm.CloseStrategy();
+					form.Close();
+				}
 			});
 		}
 	}

@@ -1,8 +1,15 @@
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using VeltaLia.Cbi;
+using VeltaLia.Gui;
+using VeltaLia.Gui.SuperDom;
 using VeltaLia.Strategy;
 using VeltaLia.Tests.Core;
+using VeltaLia.Tests.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
+using BasicEntry = VeltaLia.Gui.BasicEntry.BasicEntry;
 
 namespace VeltaLia.Tests.Strategy
 {
@@ -44,6 +51,71 @@ namespace VeltaLia.Tests.Strategy
 
 			TestEnvironment.OnUiThread(delegate { atm.CloseStrategy(); });
 			Assert.True(TestEnvironment.WaitFor(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "after close " + stop.OrderState + " " + target.OrderState);
+		}
+
+		/// <summary>
+		/// Basic Entry's "&lt;Custom&gt;" ATM strategy opens the stop strategy form; the template saved
+		/// from its context menu (stop loss 10 ticks, target 20) is listed and selected, and a Buy
+		/// with it places that bracket on the fill.
+		/// </summary>
+		[Fact]
+		public void TemplateSavedFromTheStopStrategyFormIsListedAndPlacesItsBracket()
+		{
+			ControlCenterForm started = ProgramStart.ControlCenter;
+			string name = "ATM " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			TestEnvironment.OnUiThread(delegate
+			{
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				BasicEntry form = new BasicEntry();
+				form.Show();
+				form.Instrument = SimulationTests.Instrument("ES 03-27", 6000);
+				Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
+				bool saved = false;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += delegate
+				{
+					foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+						if (open is StopStrategyForm && open.Visible && !saved)
+						{
+							saved = true;
+							Ui.Field<PriceUpDown>(open, "nudStopLoss").Value	= 10;
+							Ui.Field<PriceUpDown>(open, "nudTarget").Value		= 20;
+							// the form's context menu saves it as a template, then OK
+							open.ContextMenu.MenuItems[0].PerformClick();
+							Ui.Field<Button>(open, "btnOk").PerformClick();
+						}
+						else if (open is TemplateForm && open.Visible)
+						{
+							((TemplateForm) open).SettingsName = name;
+							Ui.Field<Button>(open, "btnOk").PerformClick();
+						}
+						else if (open is ConfirmOrderSubmission && open.Visible)
+							open.DialogResult = DialogResult.Yes;
+				};
+				timer.Start();
+				AtmStrategy atm = null;
+				try
+				{
+					ComboBox strategies = Ui.Field<ComboBox>(form.EntryParameters, "cboExitStrategy");
+					strategies.SelectedItem = "<Custom>";
+					Assert.Equal(name, strategies.SelectedItem);
+
+					Ui.Field<Button>(form, "btnBuy").PerformClick();
+					atm = Ui.Field<AtmStrategy>(form, "strategy");
+					Assert.True(Ui.Until(() => atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetStopOrders(0)[0].OrderState == OrderState.Working, 10000), "bracket " + atm.ExitOrders.Count);
+					Order entry = atm.Orders.Cast<Order>().Single(AtmStrategy.IsEntry);
+					Assert.Equal(entry.AvgFillPrice - 10 * 0.25, atm.GetStopOrders(0)[0].StopPrice, 6);
+					Assert.Equal(entry.AvgFillPrice + 20 * 0.25, atm.GetTargetOrders(0)[0].LimitPrice, 6);
+					Assert.Equal(atm.GetStopOrders(0)[0].Oco, atm.GetTargetOrders(0)[0].Oco);
+				}
+				finally
+				{
+					timer.Dispose();
+					if (atm != null)
+						atm.CloseStrategy();
+					form.Close();
+				}
+			});
 		}
 	}
 }

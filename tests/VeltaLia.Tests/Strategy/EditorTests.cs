@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,13 +8,15 @@ using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Code;
 using VeltaLia.Tests.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Strategy
 {
 	/// <summary>
 	/// The script editor opened from the Control Center's Tools menu on a strategy of the user's
-	/// script folder, compiling it through the core's Compiler into the custom assembly.
+	/// script folder, compiling it through the core's Compiler into the custom assembly; a
+	/// successful compile plays its sound from the install folder's sounds folder.
 	/// </summary>
 	public class EditorTests
 	{
@@ -33,7 +36,7 @@ namespace VeltaLia.Tests.Strategy
 		[Fact]
 		public void EditorShowsTheCompileErrorOfAScriptAndCompilesItFixed()
 		{
-			TestEnvironment.Start();
+			global::VeltaLia.Gui.ControlCenterForm started = ProgramStart.ControlCenter;
 			string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
 			// the templates the start copies into a fresh user folder
 			string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Custom");
@@ -43,12 +46,15 @@ namespace VeltaLia.Tests.Strategy
 				Directory.CreateDirectory(Path.GetDirectoryName(target));
 				File.Copy(file, target, true);
 			}
-			// the install folder that an installation registers (read once by Core.InstallDir; the
-			// registry of Mono is the machine's, so it is set here for this test only)
+			// the install folder that the start registers, the one above the program's (read once by
+			// Core.InstallDir; the registry of Mono is the machine's, so it is set here for this test only)
 			FieldInfo installDir = typeof(Cbi.Core).GetField("installDir", BindingFlags.NonPublic | BindingFlags.Static);
 			string installed = (string) installDir.GetValue(null);
-			if (string.IsNullOrEmpty(installed))
-				installDir.SetValue(null, TestEnvironment.UserDataDir + "install/");
+			installDir.SetValue(null, Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')) + "/");
+			Assert.True(File.Exists(Cbi.Core.InstallDir + "sounds/CompiledSuccessfully.wav"));
+			StringWriter traced = new StringWriter();
+			TextWriterTraceListener listener = new TextWriterTraceListener(traced);
+			Trace.Listeners.Add(listener);
 			// the start's first compile of the shipped scripts into the custom assembly
 			TestEnvironment.OnUiThread(delegate { Assert.False(Code.Compiler.Compile(false, false, null).Errors.HasErrors); });
 			string script = custom + "Strategy/T15Edited.cs";
@@ -111,6 +117,7 @@ namespace VeltaLia.Tests.Strategy
 						Assert.Empty(messages);
 						Assert.Empty(errors.Rows.Cast<UltraGridRow>());
 						Assert.Contains("EnterLong(1, \"L\");", File.ReadAllText(script));
+						Assert.DoesNotContain("PlaySound", traced.ToString());
 					}
 					finally
 					{
@@ -119,6 +126,7 @@ namespace VeltaLia.Tests.Strategy
 				});
 				// the New Strategy dialog lists the strategies of the compiled custom assembly
 				Assert.Contains(Cbi.Globals.Assemblies.GetTypes(typeof(global::VeltaLia.Strategy.StrategyBase)), t => t.FullName == "VeltaLia.Strategy.T15Edited");
+				Assert.DoesNotContain("PlaySound", traced.ToString());
 			}
 			finally
 			{
@@ -126,6 +134,7 @@ namespace VeltaLia.Tests.Strategy
 					TestEnvironment.OnUiThread(delegate { editor.Modified = false; editor.Close(); });
 				File.Delete(script);
 				installDir.SetValue(null, installed);
+				Trace.Listeners.Remove(listener);
 			}
 		}
 	}
