@@ -34,12 +34,13 @@ namespace VeltaLia
 			if (!File.Exists(Core.UserDataDir + "Config.xml"))
 				WriteDefaults();
 			// An installed copy finds its folder (Core.InstallDir) in the registry; a run where it
-			// was built registers the folder above its own (each copy its own, as the machine has
-			// one registry), where the registry can be written.
+			// was built registers the folder above its own, where the registry can be written, and
+			// reads it at once (the machine has one registry, which another copy may write next).
 			try
 			{
 				using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey((Core.Is64Bit ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\VeltaLia\VeltaLia 7"))
 					key.SetValue("InstallDir", Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')) + Path.DirectorySeparatorChar);
+				string installDir = Core.InstallDir;
 			}
 			catch (UnauthorizedAccessException) {}
 			Directory.CreateDirectory(Core.UserDataDir + "workspaces");

@@ -80,9 +80,14 @@ namespace VeltaLia.Tests.Strategy
 							saved = true;
 							Ui.Field<PriceUpDown>(open, "nudStopLoss").Value	= 10;
 							Ui.Field<PriceUpDown>(open, "nudTarget").Value		= 20;
-							// the form's context menu saves it as a template, then OK
-							open.ContextMenu.MenuItems[0].PerformClick();
-							Ui.Field<Button>(open, "btnOk").PerformClick();
+							// the form's context menu saves it as a template, then OK (after this
+							// tick, as the template dialog's loop runs no tick of a busy timer)
+							Form stopStrategy = open;
+							open.BeginInvoke(new MethodInvoker(delegate
+							{
+								stopStrategy.ContextMenu.MenuItems[0].PerformClick();
+								Ui.Field<Button>(stopStrategy, "btnOk").PerformClick();
+							}));
 						}
 						else if (open is TemplateForm && open.Visible)
 						{
