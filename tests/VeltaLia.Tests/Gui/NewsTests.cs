@@ -29,7 +29,8 @@ namespace VeltaLia.Tests.Gui
 
 		/// <summary>
 		/// The News window lists the items read from the economic news feed (the RSS stand-in,
-		/// which Config.xml's Servers/www.economicnews.ca points at), and a keyword filter chosen in
+		/// which Config.xml's Servers/www.economicnews.ca points at), those posted later too (each
+		/// poll's connection freed), shows a clicked item's text, and a keyword filter chosen in
 		/// its filter box hides the rows whose headline and story lack the keyword.
 		/// </summary>
 		[Fact]
@@ -53,6 +54,18 @@ namespace VeltaLia.Tests.Gui
 						Func<string, UltraGridRow> row = headLine => rows.Keys.Cast<UltraGridRow>().FirstOrDefault(r => ((NewsEventArgs) rows[r]).HeadLine == headLine);
 						Assert.True(Ui.Until(() => row("Gold rallies on rate cut") != null && row("Oil slips as stocks build") != null, 10000), "items: " + rows.Count);
 						Assert.Equal(NewsProvider.RssEconomicNews, ((NewsEventArgs) rows[row("Gold rallies on rate cut")]).NewsProvider);
+						// items posted later come with the polls after (as the news timer polls),
+						// beyond the host's two connections
+						MethodInfo poll = typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic);
+						foreach (string later in new string[] { "Copper firms", "Wheat eases" })
+						{
+							Post(port, later, "Sat, 12 Dec 2026 " + (later.Length + 1) + ":00:00 GMT");
+							Assert.True(Ui.Until(() => poll.Invoke(null, new object[] { null }) == null && row(later) != null, 15000), later);
+						}
+						UltraGrid headlines = Ui.Field<UltraGrid>(form, "grdHeadlines");
+						headlines.ActiveRow = row("Wheat eases");
+						typeof(News).GetMethod("OnHeadLinesClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { headlines, EventArgs.Empty });
+						Assert.Equal("Wheat eases, the story", Ui.Field<RichTextBox>(form, "txtNews").Text);
 						Ui.Capture("news");
 
 						Filter gold = new Filter();

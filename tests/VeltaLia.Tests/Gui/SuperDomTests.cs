@@ -3,7 +3,10 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
+using VeltaLia.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
+using BasicEntry = VeltaLia.Gui.BasicEntry.BasicEntry;
 using PriceLadder = VeltaLia.Gui.SuperDom.PriceLadder;
 using SuperDom = VeltaLia.Gui.SuperDom.SuperDom;
 
@@ -83,6 +86,37 @@ namespace VeltaLia.Tests.Gui
 					Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled), "cancel " + order.OrderState);
 				}
 				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// The SuperDOM and Basic Entry take the instrument picked from the list of their context
+		/// menu's Instruments... (the instrument selector).
+		/// </summary>
+		[Fact]
+		public void InstrumentsMenuPicksTheInstrument()
+		{
+			ControlCenterForm started = ProgramStart.ControlCenter;
+			TestEnvironment.OnUiThread(delegate
+			{
+				foreach (Form form in new Form[] { new SuperDom(), new BasicEntry() })
+					try
+					{
+						form.Show();
+						Instrument picked = null;
+						// the dialog's list of the default instruments: the last one, then OK
+						form.BeginInvoke(new MethodInvoker(delegate
+						{
+							Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Select Instrument");
+							ComboBox list = Ui.Field<ComboBox>(dialog.Controls.OfType<InstrumentSelector>().Single(), "cbxInstrumentList");
+							list.SelectedItem = picked = list.Items.Cast<Instrument>().Last();
+							((Button) dialog.AcceptButton).PerformClick();
+						}));
+						form.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Instruments...").PerformClick();
+						Assert.NotNull(picked);
+						Assert.Same(picked, ((global::VeltaLia.Gui.Chart.IInstrumentProvider) form).Instrument);
+					}
+					finally { form.Close(); }
 			});
 		}
 	}
