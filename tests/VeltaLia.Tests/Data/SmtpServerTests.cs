@@ -43,10 +43,12 @@ namespace VeltaLia.Tests.Data
 				ProgramStart.Run(delegate
 				{
 					Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					// Sim101's earlier orders, recovered at connect
+					Order[] earlier = account.Orders.Cast<Order>().ToArray();
 					// sent from a thread of its own: the server hands the mail to this (UI) thread
 					Task.Run(() => new SmtpClient("127.0.0.1", port).Send("alerts@localhost", "orders@localhost", "TradeStation - Filled Order", "Order: Buy 100 MSFT @ Market"));
 					Order order = null;
-					Assert.True(Ui.Until(() => (order = account.Orders.Cast<Order>().FirstOrDefault(o => o.Instrument == instrument && o.OrderState == OrderState.Filled && o.Quantity == 100)) != null, 15000));
+					Assert.True(Ui.Until(() => (order = account.Orders.Cast<Order>().FirstOrDefault(o => !earlier.Contains(o) && o.Instrument == instrument && o.OrderState == OrderState.Filled && o.Quantity == 100)) != null, 15000));
 					object sync = Ui.Field<Hashtable>(server, "orders2Sync")[order];
 					Assert.True(Ui.Until(() => Ui.Field<DateTime>(sync, "filled") != Globals.MinDate), "the server did not see the fill");
 				});

@@ -118,11 +118,12 @@ namespace VeltaLia.Indicator
 		{
 			Ui.Run(() =>
 			{
-				Ui.ConnectSimulator();
 				Assembly customs = CompileCustom();
 				Instrument es = Instrument.GetObject("ES 03-27"), msft = Instrument.GetObject("MSFT");
 				es.MasterInstrument.PriceLevel = 5000;
 				msft.MasterInstrument.PriceLevel = 480;
+				// connected after the price levels: Sim101's recovered positions start their prices at connect
+				Ui.ConnectSimulator();
 
 				global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
 				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
