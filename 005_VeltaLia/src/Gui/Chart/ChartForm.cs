@@ -54,8 +54,8 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		/// <summary>
-		/// The instrument of the chart's primary series; setting it changes that series to the
-		/// instrument, keeping its period.
+		/// The instrument of the chart's primary series; setting it (a linked window's instrument)
+		/// changes the chart to the instrument, keeping its period, as the instrument typed on it.
 		/// </summary>
 		[Browsable(false)]
 		public Instrument Instrument
@@ -69,7 +69,11 @@ namespace VeltaLia.Gui.Chart
 			{
 				Bars bars = chartControl.GetPrimarySeries();
 				if (bars != null && value != null && !bars.Instrument.IsEqual(value))
-					chartControl.ChangeBarsPeriodInstrument(bars, bars.Period, value);
+					using (TextBox text = new TextBox())
+					{
+						text.Text = value.FullName;
+						chartControl.OnInstrumentSelect(text, EventArgs.Empty);
+					}
 			}
 		}
 
