@@ -29,6 +29,7 @@ namespace VeltaLia.Tests.Core
 		/// </summary>
 		internal static Instrument Instrument(string name, double priceLevel)
 		{
+			TestEnvironment.Start();
 			Instrument instrument = Cbi.Instrument.GetObject(name);
 			Assert.NotNull(instrument);
 			instrument.MasterInstrument.PriceLevel = priceLevel;
@@ -49,9 +50,9 @@ namespace VeltaLia.Tests.Core
 		[Fact]
 		public void Sim101MarketOrderFillsAtSimulatedPriceAndLimitOrderWaits()
 		{
+			Instrument instrument	= Instrument("NQ 03-27", 20000);
 			Connection connection	= Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			Instrument instrument	= Instrument("NQ 03-27", 20000);
 
 			Order market = Submit(account, instrument, OrderAction.Buy, OrderType.Market, 0);
 			Assert.True(TestEnvironment.WaitFor(() => market.OrderState == OrderState.Filled), "market order " + market.OrderState);
@@ -68,10 +69,11 @@ namespace VeltaLia.Tests.Core
 		[Fact]
 		public void PositionAndRealizedProfitFollowExecutions()
 		{
+			// an instrument no other test trades, priced before the connect: Sim101's positions are
+			// kept from one connect to the next and start their prices there
+			Instrument instrument	= Instrument("ZB 09-27", 120);
 			Connection connection	= Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			// an instrument no other test trades: Sim101's positions are kept from one connect to the next
-			Instrument instrument	= Instrument("ZB 09-27", 120);
 
 			Order buy = Submit(account, instrument, OrderAction.Buy, OrderType.Market, 0);
 			Assert.True(TestEnvironment.WaitFor(() => buy.OrderState == OrderState.Filled), "buy " + buy.OrderState);
@@ -93,8 +95,8 @@ namespace VeltaLia.Tests.Core
 		[Fact]
 		public void SimulatedFeedGivesPricesAndTenDepthRowsPerSide()
 		{
-			Connection connection	= Connect();
 			Instrument instrument	= Instrument("TF 03-27", 2000);
+			Connection connection	= Connect();
 			VeltaLia.Data.MarketData	data	= connection.MarketDataStreams[instrument];
 			VeltaLia.Data.MarketDepth	depth	= connection.MarketDepthStreams[instrument];
 			VeltaLia.Data.MarketDataItemEventHandler	onData	= delegate { };

@@ -28,13 +28,14 @@ namespace VeltaLia.Tests.Gui
 		/// </summary>
 		internal static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars)
 		{
+			// before the connect, at which Sim101's recovered positions start their prices
+			Instrument.GetObject(instrumentName).MasterInstrument.PriceLevel = priceLevel;
 			Ui.ConnectSimulator();
 			// as after the program's start (Program.Main sets it), when the chart's mouse moves draw the cross-hair
 			global::VeltaLia.Gui.Globals.ApplicationStarted = true;
 			// the data box every chart registers with, made at the program's start
 			if (typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == null)
 				Activator.CreateInstance(typeof(ChartControl).Assembly.GetType("VeltaLia.Gui.Chart.ChartDataBox"), true);
-			Instrument.GetObject(instrumentName).MasterInstrument.PriceLevel = priceLevel;
 
 			ChartBars dialog = new ChartBars(null, null);
 			dialog.Show();
