@@ -359,9 +359,17 @@ namespace VeltaLia.Cbi
 							accounts.Add(account);
 							added = true;
 						}
+					// the account of an earlier connection with the same record gives way to this one
 					lock (Globals.Accounts)
-						if (!Globals.Accounts.Contains(account))
+					{
+						int index = 0;
+						while (index < Globals.Accounts.Count && Globals.Accounts[index].Id != account.Id)
+							index++;
+						if (index < Globals.Accounts.Count)
+							((IList) Globals.Accounts)[index] = account;
+						else
 							Globals.Accounts.Add(account);
+					}
 					// the stored orders and executions merged with the broker's, then the executions
 					// that make up the open positions, which realized P/L is computed from; a
 					// simulation account's positions and values come from its own, and its simulator

@@ -249,5 +249,20 @@ namespace VeltaLia.Tests.Start
 				order.Cancel();
 			});
 		}
+
+		/// <summary>
+		/// After File > Disconnect and Connect, Sim101 looked up by name among all accounts is the
+		/// new connection's, not the first connection's.
+		/// </summary>
+		[Fact]
+		public void ReconnectedSim101IsTheOneFoundByName()
+		{
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				Connection connection = ProgramStart.ConnectSimulator();
+				Assert.Same(connection.Accounts.FindByName(Connection.SimulationAccountName), global::VeltaLia.Cbi.Globals.Accounts.FindByName(Connection.SimulationAccountName));
+			});
+		}
 	}
 }
