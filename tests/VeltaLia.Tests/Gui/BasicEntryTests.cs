@@ -27,6 +27,8 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
+				Instrument instrument = Instrument.GetObject("FDAX 03-27");
+				instrument.MasterInstrument.PriceLevel = 24000;
 				Connection connection = Ui.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				BasicEntry form = new BasicEntry();
@@ -36,8 +38,6 @@ namespace VeltaLia.Tests.Gui
 				buy.PerformClick();
 				Assert.Contains("Please select an instrument.", Ui.Messages);
 
-				Instrument instrument = Instrument.GetObject("FDAX 03-27");
-				instrument.MasterInstrument.PriceLevel = 24000;
 				form.Instrument = instrument;
 				Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
 				int orders = account.Orders.Count;
@@ -73,8 +73,8 @@ namespace VeltaLia.Tests.Gui
 			ControlCenterForm started = ProgramStart.ControlCenter;
 			TestEnvironment.OnUiThread(delegate
 			{
-				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 				Instrument instrument = SimulationTests.Instrument("TF 03-27", 2500);
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 				BasicEntry form = new BasicEntry();
 				form.Show();
 				form.Instrument = instrument;

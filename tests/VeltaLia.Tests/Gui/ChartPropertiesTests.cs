@@ -152,17 +152,7 @@ namespace VeltaLia.Tests.Gui
 			Ui.Run(() =>
 			{
 				// the strategies' fill type is compiled from the user's folder, as at the program's start
-				string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
-				string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
-				foreach (string folder in global::VeltaLia.Code.Compiler.SubFolders)
-					if (Directory.Exists(Path.Combine(shipped, folder)))
-					{
-						Directory.CreateDirectory(custom + folder);
-						foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
-							File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
-					}
-				foreach (CompilerError error in global::VeltaLia.Code.Compiler.Compile(false, false, null).Errors)
-					Assert.True(error.IsWarning, error.ToString());
+				MarketAnalyzerTests.CompileCustom();
 
 				ChartForm form = ChartTests.Open("ES 03-27", 5000, Tick, 3);
 				ChartControl chart = form.ChartControl;

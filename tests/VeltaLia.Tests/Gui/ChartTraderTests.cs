@@ -93,9 +93,9 @@ namespace VeltaLia.Tests.Gui
 		{
 			ProgramStart.Run(() =>
 			{
+				Instrument.GetObject("ES 12-27").MasterInstrument.PriceLevel = 4000;
 				Connection connection = ProgramStart.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
-				Instrument.GetObject("ES 12-27").MasterInstrument.PriceLevel = 4000;
 				global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 100;
 				ChartForm form = OpenFromMenu("ES 12-27");
 				try
@@ -165,10 +165,10 @@ namespace VeltaLia.Tests.Gui
 		{
 			ProgramStart.Run(() =>
 			{
-				Connection connection = ProgramStart.ConnectSimulator();
-				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				Instrument instrument = Instrument.GetObject("YM 12-27");
 				instrument.MasterInstrument.PriceLevel = 45000;
+				Connection connection = ProgramStart.ConnectSimulator();
+				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				Order order = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
 				order.Submit();
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled, 10000), "filled " + order.OrderState);
@@ -246,9 +246,9 @@ namespace VeltaLia.Indicator
 					Assert.True(error.IsWarning, error.ToString());
 				Type closePlusOne = Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.T14cClosePlusOne", true);
 
-				ProgramStart.ConnectSimulator();
 				Instrument.GetObject("NQ 12-27").MasterInstrument.PriceLevel = 20000;
 				Instrument.GetObject("TF 12-27").MasterInstrument.PriceLevel = 2000;
+				ProgramStart.ConnectSimulator();
 				ChartForm first = OpenFromMenu("NQ 12-27"), second = null;
 				try
 				{
@@ -341,8 +341,8 @@ namespace VeltaLia.Indicator
 		{
 			ProgramStart.Run(() =>
 			{
-				ProgramStart.ConnectSimulator();
 				Instrument.GetObject("ZB 12-27").MasterInstrument.PriceLevel = 120;
+				ProgramStart.ConnectSimulator();
 				ChartForm form = OpenFromMenu("ZB 12-27");
 				try
 				{

@@ -48,12 +48,12 @@ namespace VeltaLia.Tests.Gui
 				form.Show();
 				Application.DoEvents();
 
+				Instrument instrument = Instrument.GetObject("TF 03-27");
+				instrument.MasterInstrument.PriceLevel = 2000;
 				Connection connection = Ui.ConnectSimulator();
 				Assert.True(Ui.Until(() => Column(accounts, "grdAccount", "Account").Contains(Connection.SimulationAccountName)), "accounts");
 
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
-				Instrument instrument = Instrument.GetObject("TF 03-27");
-				instrument.MasterInstrument.PriceLevel = 2000;
 				Order order = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 2, 0, 0, string.Empty, string.Empty);
 				order.Submit();
 				Assert.True(Ui.Until(() => Column(orders, "grdOrders", "ID").Contains(order.OrderId)), "orders");

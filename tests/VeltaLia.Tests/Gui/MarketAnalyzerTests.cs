@@ -34,7 +34,7 @@ namespace VeltaLia.Indicator
 		/// The shipped scripts, the Market Analyzer's columns and the indicator above, compiled
 		/// into the custom assembly by the program's compiler.
 		/// </summary>
-		private static Assembly CompileCustom()
+		internal static Assembly CompileCustom()
 		{
 			string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
 			string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/");
@@ -68,10 +68,10 @@ namespace VeltaLia.Indicator
 		{
 			ProgramStart.Run(() =>
 			{
-				ProgramStart.ConnectSimulator();
-				CompileCustom();
 				Instrument es = Instrument.GetObject("ES 03-27");
 				es.MasterInstrument.PriceLevel = 5000;
+				ProgramStart.ConnectSimulator();
+				CompileCustom();
 				ProgramStart.Click("File", "New", "Market Analyzer");
 				Form form = Application.OpenForms.OfType<global::VeltaLia.MarketAnalyzer.MarketAnalyzer>().Last();
 				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");

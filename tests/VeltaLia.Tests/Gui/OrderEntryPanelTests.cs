@@ -22,14 +22,14 @@ namespace VeltaLia.Tests.Gui
 				form.Controls.Add(panel);
 				form.Show();
 				Application.DoEvents();
+				Instrument instrument = Instrument.GetObject("ZB 03-27");
+				instrument.MasterInstrument.PriceLevel = 110;
 				Connection connection = Ui.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				ComboBox accounts = Ui.Field<ComboBox>(panel, "cboAccount");
 				Assert.True(Ui.Until(() => accounts.Items.Contains(account)), "accounts");
 				accounts.SelectedItem = account;
 
-				Instrument instrument = Instrument.GetObject("ZB 03-27");
-				instrument.MasterInstrument.PriceLevel = 110;
 				panel.Instrument = instrument;
 				PriceUpDown limit = Ui.Field<PriceUpDown>(panel, "nudLimitPrice");
 				Assert.Equal(0.03125m, limit.Increment);

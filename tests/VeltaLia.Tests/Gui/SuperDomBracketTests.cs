@@ -31,10 +31,10 @@ namespace VeltaLia.Tests.Gui
 				template.Close();
 				Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy where category = 2 and name = '" + name + "'")) == 1, 8000), "template saved");
 
-				Connection connection = Ui.ConnectSimulator();
-				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				Instrument instrument = Instrument.GetObject("MSFT");
 				instrument.MasterInstrument.PriceLevel = 480;
+				Connection connection = Ui.ConnectSimulator();
+				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				SuperDom form = new SuperDom();
 				form.Show();
 				try

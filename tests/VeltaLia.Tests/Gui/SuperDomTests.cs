@@ -55,6 +55,7 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
+				Instrument.GetObject("MSFT").MasterInstrument.PriceLevel = 480;
 				Connection connection = Ui.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				SuperDom form = Open(account, "MSFT", 480);

@@ -17,26 +17,6 @@ namespace VeltaLia.Tests.Start
 	/// </summary>
 	public class ControlCenterMenuTests
 	{
-		/// <summary>Runs fill on the modal T that open shows, once its loop runs.</summary>
-		private static void Modal<T>(Action open, Action<T> fill) where T : Form
-		{
-			T dialog = null;
-			Exception failed = null;
-			ProgramStart.ControlCenter.BeginInvoke(new MethodInvoker(delegate
-			{
-				foreach (Form form in Application.OpenForms)
-					if (form is T && form.Modal)
-						dialog = (T) form;
-				// kept for the test: thrown out of a message it would end the program
-				try { if (dialog != null) fill(dialog); }
-				catch (Exception ex) { failed = ex; dialog.Close(); }
-			}));
-			open();
-			if (failed != null)
-				throw new Exception(failed.Message, failed);
-			Assert.True(dialog != null, typeof(T).Name + ": " + string.Join("|", Ui.Messages));
-		}
-
 		private static Form Open(Func<Form, bool> match)
 		{
 			foreach (Form form in Application.OpenForms)
@@ -105,7 +85,7 @@ namespace VeltaLia.Tests.Start
 				CbiGlobals.ConnectOptions.Add(added);
 				new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, CbiGlobals.ConnectOptions).Serialize();
 
-				Modal<ConnectionOptionWizard>(() => ProgramStart.Click("Tools", "Account Connections", "T28 BarChart", "Edit..."), wizard =>
+				ChartTraderTests.Dialog<ConnectionOptionWizard>(() => ProgramStart.Click("Tools", "Account Connections", "T28 BarChart", "Edit..."), wizard =>
 				{
 					WizardForm pages = Ui.Field<WizardForm>(wizard, "wzdConnectOptions");
 					Button next = Ui.Field<Button>(pages, "btnNext");
@@ -136,12 +116,12 @@ namespace VeltaLia.Tests.Start
 			ProgramStart.Run(() =>
 			{
 				MasterInstrument master = null;
-				Modal<InstrumentManager>(() => ProgramStart.Click("Tools", "Instrument Manager"), manager =>
+				ChartTraderTests.Dialog<InstrumentManager>(() => ProgramStart.Click("Tools", "Instrument Manager"), manager =>
 				{
 					ListBox instruments = Ui.Field<ListBox>(manager, "lstInstruments");
 					instruments.SelectedIndex = 0;
 					master = ((Instrument) instruments.SelectedItem).MasterInstrument;
-					Modal<InstrumentEditor>(() => Ui.Field<Button>(manager, "btnEdit").PerformClick(), editor =>
+					ChartTraderTests.Dialog<InstrumentEditor>(() => Ui.Field<Button>(manager, "btnEdit").PerformClick(), editor =>
 					{
 						PropertyGrid grid = Ui.Field<PropertyGrid>(editor, "grdProperties");
 						GridItem root = grid.SelectedGridItem;

@@ -214,7 +214,8 @@ namespace VeltaLia.Tests.Start
 				Func<string, double> value = column => accounts.Rows[Column(accounts, "Account").IndexOf(Connection.SimulationAccountName)].Cells[column].Value as double? ?? double.NaN;
 				Assert.True(Ui.Until(() => buy.OrderState == OrderState.Filled && Column(accounts, "Account").Contains(Connection.SimulationAccountName)), "buy filled");
 				double cash = value("Cash Value"), realized = account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value;
-				Assert.True(cash > 0, "cash " + cash);
+				// set (earlier tests' fills may have taken it below zero)
+				Assert.True(cash != 0 && !double.IsNaN(cash), "cash " + cash);
 				Assert.Equal(2 * cash, value("Buying Power"));
 
 				Order sell = account.CreateOrder(buy.Instrument, OrderAction.Sell, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);

@@ -65,10 +65,11 @@ namespace VeltaLia.Tests.Strategy
 			string name = "ATM " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			TestEnvironment.OnUiThread(delegate
 			{
+				Instrument es = SimulationTests.Instrument("ES 03-27", 6000);
 				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 				BasicEntry form = new BasicEntry();
 				form.Show();
-				form.Instrument = SimulationTests.Instrument("ES 03-27", 6000);
+				form.Instrument = es;
 				Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
 				bool saved = false;
 				Timer timer = new Timer { Interval = 100 };
