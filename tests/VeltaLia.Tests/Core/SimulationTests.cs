@@ -95,7 +95,9 @@ namespace VeltaLia.Tests.Core
 		[Fact]
 		public void SimulatedFeedGivesPricesAndTenDepthRowsPerSide()
 		{
-			Instrument instrument	= Instrument("TF 03-27", 2000);
+			// an instrument that other tests price alike: a connection kept from an earlier test
+			// started the prices of Sim101's recovered positions at its connect
+			Instrument instrument	= Instrument("TF 06-27", 2000);
 			Connection connection	= Connect();
 			VeltaLia.Data.MarketData	data	= connection.MarketDataStreams[instrument];
 			VeltaLia.Data.MarketDepth	depth	= connection.MarketDepthStreams[instrument];
