@@ -48,7 +48,8 @@ namespace VeltaLia.Tests.Gui
 				form.Show();
 				Application.DoEvents();
 
-				Instrument instrument = Instrument.GetObject("TF 03-27");
+				// an instrument of its own: Sim101's positions are kept from one connect to the next
+				Instrument instrument = Instrument.GetObject("TF 12-26");
 				instrument.MasterInstrument.PriceLevel = 2000;
 				Connection connection = Ui.ConnectSimulator();
 				Assert.True(Ui.Until(() => Column(accounts, "grdAccount", "Account").Contains(Connection.SimulationAccountName)), "accounts");
