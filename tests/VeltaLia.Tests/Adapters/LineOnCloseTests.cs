@@ -38,7 +38,8 @@ namespace VeltaLia.Tests.Adapters
 		{
 			Ui.Run(() =>
 			{
-				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
+				// an instrument no test trades: Sim101's fills of earlier tests are marked on their charts
+				ChartForm form = ChartTests.Open("YM 12-26", 45000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
 				ChartControl chart = form.ChartControl;
 				Bars bars = chart.BarsArray[0];
 				LineOnClose(chart, bars);
