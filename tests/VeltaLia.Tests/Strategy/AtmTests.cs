@@ -65,7 +65,8 @@ namespace VeltaLia.Tests.Strategy
 			string name = "ATM " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			TestEnvironment.OnUiThread(delegate
 			{
-				Instrument es = SimulationTests.Instrument("ES 03-27", 6000);
+				// an instrument the chart tests (ES 03-27 at 5000) don't chart: Sim101 keeps this test's fills
+				Instrument es = SimulationTests.Instrument("ES 12-26", 6000);
 				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 				BasicEntry form = new BasicEntry();
 				form.Show();
