@@ -292,6 +292,8 @@ namespace VeltaLia.Data
 				}
 				
 				barsEditCollection = barsEditDictionary[currentInstrument, currentMarketDataType, currentPeriodType];
+				if (barsEditCollection == null)		// no edit log yet: the edits of this series start afresh
+					barsEditDictionary.Add(currentInstrument, currentMarketDataType, currentPeriodType, barsEditCollection = new BarsEditCollection());
 				foreach (BarsEdit barsEdit in barsEditCollection)
 				{
 					switch (barsEdit.Operation)

@@ -820,6 +820,10 @@ namespace VeltaLia.Data
 			minTimeAvailable																				= DateTime.MaxValue;
 			Cursor cursorSave																				= Cursor.Current;
 			Cursor.Current																					= Cursors.WaitCursor;
+			// The picked dates name the recording folders, Eastern dates: each day runs from its
+			// Eastern midnight in local time.
+			DateTime fromLocal																				= TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dtpFrom.Value.Date, DateTimeKind.Unspecified), VeltaLia.Cbi.Globals.Est, TimeZoneInfo.Local);
+			DateTime toLocal																					= TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dtpTo.Value.Date.AddDays(1), DateTimeKind.Unspecified), VeltaLia.Cbi.Globals.Est, TimeZoneInfo.Local);
 			
 			// Tick
 			// header not checked for existance and version - we assume a .ntm file lives in the latest version (created in _adm driver)
@@ -851,9 +855,9 @@ namespace VeltaLia.Data
 							continue;	
 						}
 							
-						// Files whose data reaches outside the picked days are skipped. The end is
-						// allowed through the next midnight.
-						if (timeFromLocal < dtpFrom.Value.Date || timeToLocal > dtpTo.Value.Date.AddDays(1))
+						// Files whose data lies wholly outside the picked days are skipped. The end is
+						// allowed through the next Eastern midnight.
+						if (timeFromLocal < fromLocal || timeToLocal > toLocal)
 							continue;
 						if (timeFromLocal > maxTimeAvailable)
 							maxTimeAvailable										= timeFromLocal;
@@ -895,7 +899,7 @@ namespace VeltaLia.Data
 							continue;	
 						}
 							
-						if (timeFromLocal < dtpFrom.Value.Date || timeToLocal > dtpTo.Value.Date.AddDays(1))
+						if (timeFromLocal < fromLocal || timeToLocal > toLocal)
 							continue;
 						if (timeFromLocal > maxTimeAvailable)
 							maxTimeAvailable										= timeFromLocal;

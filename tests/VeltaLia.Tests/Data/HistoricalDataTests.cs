@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
@@ -73,6 +75,70 @@ namespace VeltaLia.Tests.Data
 				finally { manager.Close(); }
 			});
 			Assert.Equal(text, File.ReadAllText(export).Replace("\r\n", "\n").Replace("\n", "\r\n"));
+		}
+
+		/// <summary>
+		/// A bar of a fresh import (no edit log yet) changed and another excluded in the Historical
+		/// Data Manager's Edit tab are saved: the bars file holds the change without the excluded bar,
+		/// and the manager opened again reads them back from its edit log.
+		/// </summary>
+		[Fact]
+		public void BarOfFreshImportChangedAndExcludedAreSavedAndReadBack()
+		{
+			TestEnvironment.Start();
+			string file = Path.Combine(Path.GetTempPath(), "edit-import", "ZB 12-26.Last.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "20261116 143100;115;115.5;114.5;115.25;10\r\n20261116 143200;115.25;116;115;115.5;20\r\n20261116 143300;115.5;116.25;115.25;116;30\r\n");
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			DateTime changed = new DateTime(2026, 11, 16, 14, 31, 0), excluded = changed.AddMinutes(1);
+			ProgramStart.Run(delegate
+			{
+				for (int pass = 0; pass < 2; pass++)
+				{
+					ProgramStart.Click("Tools", "Historical Data Manager");
+					HistoricalDataManager manager = global::VeltaLia.Gui.Globals.HistoricalDataManager;
+					try
+					{
+						Ui.Field<TabControl>(manager, "tabControl").SelectedTab = Ui.Field<TabPage>(manager, "tbcEdit");
+						UltraTree tree = Ui.Field<UltraTree>(manager, "dataSeriesTree");
+						UltraTreeNode node = tree.Nodes["ZB 12-26"];
+						for (; node.Level < 4; node = node.Nodes[0])	// Last, Minute, the year, the day
+							node.Expanded = true;
+						tree.ActiveNode = node;
+						UltraGrid grid = Ui.Field<UltraGrid>(manager, "grdEdit");
+						UltraGridRow changedRow = null, excludedRow = null;
+						foreach (UltraGridRow row in grid.Rows)
+							if ((DateTime) row.Cells["Time"].Value == changed)
+								changedRow = row;
+							else if ((DateTime) row.Cells["Time"].Value == excluded)
+								excludedRow = row;
+						if (pass == 1)
+						{
+							Assert.Equal(115.0, changedRow.Cells["Close"].Value);
+							Assert.Equal("Changed", changedRow.Cells["Status"].Value);
+							Assert.Equal("Excluded", excludedRow.Cells["Status"].Value);
+							break;
+						}
+						// the close typed into its cell, the other bar excluded from the grid's menu, then Save
+						grid.ActiveCell = changedRow.Cells["Close"];
+						DataGridViewCellValueEventArgs e = new DataGridViewCellValueEventArgs(grid.CurrentCell.ColumnIndex, grid.CurrentCell.RowIndex);
+						e.Value = "115";
+						typeof(DataGridView).GetMethod("OnCellValuePushed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
+						grid.ActiveRow = excludedRow;
+						foreach (ToolStripItem item in grid.ContextMenuStrip.Items)
+							if (item.Text == "Exclude")
+								item.PerformClick();
+						Ui.Field<Button>(manager, "btnSaveEdits").PerformClick();
+					}
+					finally { manager.Close(); }
+				}
+			});
+			Bars bars = Bars.GetBars(Instrument.GetObject("ZB 12-26"), new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 11, 15), new DateTime(2026, 11, 17), Session.String2Session("@"), false, false);
+			Assert.Equal(2, bars.Count);
+			Assert.Equal(115.0, bars.GetClose(0));
+			Assert.Equal(changed.AddMinutes(2), bars.GetTime(1));
 		}
 	}
 }

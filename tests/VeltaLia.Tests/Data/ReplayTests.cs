@@ -16,14 +16,16 @@ namespace VeltaLia.Tests.Data
 		/// Prices of a connection the code records (the external feed; the simulated feed and
 		/// replay itself are never recorded) are recorded by the Recorder window and played back,
 		/// in order and at their times, through the market replay connection; the Recorder's export
-		/// of their day holds them.
+		/// of their day holds them. They are recorded between local midnight and Eastern midnight
+		/// (this machine's clock runs on UTC), so their day, the Eastern date that names their
+		/// folder, is yesterday: the replay's default dates.
 		/// </summary>
 		[Fact]
 		public void RecordedPricesPlayBackThroughReplayConnection()
 		{
 			Connection external	= ExternalFeedTests.Connect();
 			Instrument instrument	= Instrument.GetObject("FDAX 06-27");
-			DateTime start			= DateTime.Now.AddDays(-1).Date.AddHours(14);
+			DateTime start			= DateTime.Now.Date.AddHours(2);
 			// the Recorder records on the first connected connection that serves the instrument
 			TestEnvironment.OnUiThread(delegate
 			{
@@ -54,7 +56,7 @@ namespace VeltaLia.Tests.Data
 				Assert.False(external.MarketDataStreams[instrument].RecordingReplayData);
 				// Recorder > Export... of the recording's day (From and To that day) holds its prices
 				string export = Path.Combine(Path.GetTempPath(), "replay-export.txt");
-				external.MarketDataStreams[instrument].Dump(start.Date, start.Date, export);
+				external.MarketDataStreams[instrument].Dump(start.Date.AddDays(-1), start.Date.AddDays(-1), export);
 				Assert.Equal(prices, File.ReadAllLines(export).Select(line => line.Split(';')).Where(field => field[0] == ((int) MarketDataType.Last).ToString())
 					.Select(field => double.Parse(field[2], System.Globalization.CultureInfo.InvariantCulture)).ToArray());
 			}
