@@ -13,10 +13,10 @@ namespace VeltaLia.Data
 	/// </summary>
 	public class BarsEdit
 	{
-		private double		close;
-		private double		high;
-		private double		low;
-		private double		open;
+		private double		close				= double.MinValue;
+		private double		high				= double.MinValue;
+		private double		low					= double.MinValue;
+		private double		open				= double.MinValue;
 		private Operation	operation			= Operation.Insert;
 		private double		originalClose;
 		private double		originalHigh;

@@ -117,6 +117,7 @@ namespace VeltaLia.Tests.Data
 						if (pass == 1)
 						{
 							Assert.Equal(115.0, changedRow.Cells["Close"].Value);
+							Assert.NotEqual(System.Drawing.Color.Yellow, changedRow.Cells["High"].Appearance.BackColor);	// only the changed price is marked
 							Assert.Equal("Changed", changedRow.Cells["Status"].Value);
 							Assert.Equal("Excluded", excludedRow.Cells["Status"].Value);
 							break;
