@@ -68,6 +68,7 @@ namespace VeltaLia.Strategy
 		private int						keepBestResults			= 10;
 		private IndicatorBase			leadIndicator;
 		private LifeTimeStatus			lifeTime				= LifeTimeStatus.Initialized;
+		private ArrayList				loadedBars				= new ArrayList();
 		private MarketData				marketData;
 		private bool					multiThreadSupport;
 		internal StrategyBase			newGeneration;
@@ -414,7 +415,7 @@ namespace VeltaLia.Strategy
 				if (i < _BarsArray.Length && _BarsArray[i] != null)
 					barsArray[i] = _BarsArray[i];
 				else if (Instruments[i] != null && barsPeriods[i] != null)
-					barsArray[i] = Bars.GetBars(Instruments[i], barsPeriods[i], backTestFrom, backTestTo, GetSession(Instruments[i]), Bars.SplitAdjust, Bars.DividendAdjust);
+					loadedBars.Add(barsArray[i] = Bars.GetBars(Instruments[i], barsPeriods[i], backTestFrom, backTestTo, GetSession(Instruments[i]), Bars.SplitAdjust, Bars.DividendAdjust));
 				if (barsArray[i] == null)
 					throw new InvalidOperationException("No bars for " + (Instruments[i] == null ? "(no instrument)" : Instruments[i].FullName) + " " + barsPeriods[i]);
 			}
@@ -1120,6 +1121,10 @@ namespace VeltaLia.Strategy
 				leadIndicator.Dispose();
 			foreach (IndicatorBase indicator in indicators)
 				indicator.Dispose();
+			// the bars it loaded itself leave the pool, as a chart's do when it removes them
+			foreach (Bars bars in loadedBars)
+				if (bars != null)
+					bars.Dispose();
 			lifeTime = LifeTimeStatus.Terminated;
 		}
 

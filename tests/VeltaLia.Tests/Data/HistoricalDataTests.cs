@@ -37,6 +37,7 @@ namespace VeltaLia.Tests.Data
 
 			Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 12, 6), new DateTime(2026, 12, 9), Session.String2Session("@"), false, false);
 			Assert.Equal(3, bars.Count);
+			bars.Dispose();
 			string export = file + ".export";
 			File.Delete(export);
 			// the bars folders the program's start makes

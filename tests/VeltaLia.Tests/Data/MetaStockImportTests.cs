@@ -128,6 +128,7 @@ namespace VeltaLia.Tests.Data
 				Assert.Equal(days[i][4], bars.GetClose(i), 6);
 				Assert.Equal((long) days[i][5], bars.GetVolume(i));
 			}
+			bars.Dispose();
 		}
 
 		private static void Text(string text, byte[] bytes, int offset, int length)

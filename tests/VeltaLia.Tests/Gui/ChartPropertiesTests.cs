@@ -186,7 +186,9 @@ namespace VeltaLia.Tests.Gui
 				MarketAfterTime added = (MarketAfterTime) Array.Find((StrategyBase[]) typeof(ChartControl).GetProperty("Strategies", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(chart, null), s => s is MarketAfterTime);
 				Assert.NotNull(added);
 				Assert.Equal(5, added.MarketAfterSeconds);
-				added.Running = false;
+				// taken off the chart first, as Remove on the Strategies tab does: a chart closed
+				// with a strategy on it keeps its series loaded
+				chart.Remove(added);
 				form.Close();
 			});
 		}

@@ -17,6 +17,8 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
+				Instrument instrument = Instrument.GetObject("$EURUSD");
+				instrument.MasterInstrument.PriceLevel = 1.16;
 				Connection connection = Ui.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				FXPro form = new FXPro();
@@ -29,8 +31,6 @@ namespace VeltaLia.Tests.Gui
 					buy.PerformClick();
 					Assert.Contains("Please select an instrument.", Ui.Messages);
 
-					Instrument instrument = Instrument.GetObject("$EURUSD");
-					instrument.MasterInstrument.PriceLevel = 1.16;
 					form.Instrument = instrument;
 					Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
 					int orders = account.Orders.Count;

@@ -18,9 +18,9 @@ namespace VeltaLia.Tests.Gui
 		{
 			Ui.Run(() =>
 			{
-				Ui.ConnectSimulator();
 				Instrument instrument = Instrument.GetObject("ES 03-27");
 				instrument.MasterInstrument.PriceLevel = 5000;
+				Ui.ConnectSimulator();
 				Level2 form = new Level2();
 				form.Show();
 				try

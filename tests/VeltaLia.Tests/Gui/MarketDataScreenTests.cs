@@ -10,9 +10,9 @@ namespace VeltaLia.Tests.Gui
 	{
 		private static Instrument Simulated(string name, double priceLevel)
 		{
-			Ui.ConnectSimulator();
 			Instrument instrument = Instrument.GetObject(name);
 			instrument.MasterInstrument.PriceLevel = priceLevel;
+			Ui.ConnectSimulator();
 			return instrument;
 		}
 

@@ -219,19 +219,25 @@ namespace VeltaLia.Strategy
 				Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
 				Code.OutputEventArgs.OutputEvent += onOutput;
 				grid.Selected.Rows.Add(grid.Rows[0]);
+				StrategyBase strategy = null;
 				try
 				{
 					Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
-					StrategyBase strategy = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
+					strategy = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
 					Assert.True(strategy.Running);
 					Assert.Equal(Connection.SimulationAccountName, strategy.Account.Name);
 					Assert.True(Ui.Until(() => output.Contains("T31 bar "), 30000), "no bar");
+					Assert.NotNull(strategy.BarsArray[0].PoolSource);
 				}
 				finally
 				{
 					Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
+					Ui.Field<ToolStripMenuItem>(display, "removeMenu").PerformClick();
 					Code.OutputEventArgs.OutputEvent -= onOutput;
 				}
+				// removed, it leaves the bars it loaded for itself out of the pool
+				Assert.Equal(0, grid.Rows.Count);
+				Assert.True(Ui.Until(() => strategy.BarsArray[0].PoolSource == null, 10000), "the strategy's series is still in the pool");
 			});
 		}
 
