@@ -712,11 +712,13 @@ namespace VeltaLia.Cbi
 		} // SimulationAccountUpdate
 
 		/// <summary>
-		/// Sets the account values SimulationAccountUpdate stored; an account that has none stored
-		/// gets the values SimulationReset sets from the initial cash, which are stored.
+		/// Sets the account values SimulationAccountUpdate stored and returns the instruments of
+		/// the positions it stored; an account that has none stored gets the values
+		/// SimulationReset sets from the initial cash, which are stored.
 		/// </summary>
-		internal void SimulationRestore()
+		internal ArrayList SimulationRestore()
 		{
+			ArrayList		positionInstruments				= new ArrayList();
 			XmlElement		xmlAccountItems					= UserData[Globals.ProductName] == null || UserData[Globals.ProductName][simulationName] == null ? null : UserData[Globals.ProductName][simulationName]["AccountItems"];
 			if (xmlAccountItems == null)
 			{
@@ -725,11 +727,14 @@ namespace VeltaLia.Cbi
 				GetAccountValue(AccountItem.ExcessEquity, Currency.Unknown).Value = 2 * SimOptions.Options.InitialCash;
 				GetAccountValue(AccountItem.InitialMargin, Currency.Unknown).Value = 0;
 				SimulationAccountUpdate();
-				return;
+				return positionInstruments;
 			} // if
 
 			foreach (XmlElement xmlAccountItem in xmlAccountItems)
 				GetAccountValue((AccountItem) int.Parse(xmlAccountItem["AccountItemType"].InnerText, CultureInfo.InvariantCulture), (Currency) int.Parse(xmlAccountItem["Currency"].InnerText, CultureInfo.InvariantCulture)).Value = double.Parse(xmlAccountItem["Value"].InnerText, CultureInfo.InvariantCulture);
+			foreach (XmlElement xmlPositionInstrument in UserData[Globals.ProductName][simulationName]["PositionInstruments"])
+				positionInstruments.Add(Instrument.GetObject(xmlPositionInstrument.InnerText));
+			return positionInstruments;
 		} // SimulationRestore
 
 		public void SimulationReset(bool clearAll)

@@ -372,17 +372,17 @@ namespace VeltaLia.Cbi
 					}
 					// the stored orders and executions merged with the broker's, then the executions
 					// that make up the open positions, which realized P/L is computed from; a
-					// simulation account's positions and values come from its own, and its simulator
-					// works its recovered orders again
+					// simulation account's values come as stored, its positions from the executions
+					// of those it stored open (of earlier days too), and its simulator works its
+					// recovered orders again
 					if (added)
 					{
 						Db.Globals.Recover(account);
-						account.RestorePositionExecutions(new ArrayList());
+						account.RestorePositionExecutions(account.Mode == Mode.Simulation ? account.SimulationRestore() : new ArrayList());
 						if (account.Mode == Mode.Simulation)
 						{
-							foreach (Position position in account.Executions.Positions)
+							foreach (Position position in ((ExecutionCollection) account2PositionExecutions[account.Name]).Positions)
 								ProcessEventArgs(new PositionUpdateEventArgs(this, ErrorCode.NoError, string.Empty, Operation.Insert, account, position.Instrument, position.MarketPosition, position.Quantity, position.Currency, position.AvgPrice));
-							account.SimulationRestore();
 							account.UpdateProfitLoss();
 							foreach (Order order in new ArrayList(account.Orders))
 								if (order.OrderState == OrderState.Accepted || order.OrderState == OrderState.Working)
@@ -489,7 +489,7 @@ namespace VeltaLia.Cbi
 			// executions; brokers report those of live accounts.
 			if (account.Mode == Mode.Simulation && execution != null)
 			{
-				Position	computed	= account.Executions.Positions == null ? null : account.Executions.Positions.FindByInstrument(e.Instrument);
+				Position	computed	= ((ExecutionCollection) account2PositionExecutions[account.Name]).Positions.FindByInstrument(e.Instrument);
 				Position	current		= account.Positions.FindByInstrument(e.Instrument);
 				if (computed == null || computed.Quantity == 0)
 				{

@@ -156,6 +156,40 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// After File > Disconnect and Connect, the chart trader follows the reconnected Sim101: it
+		/// shows Sim101's position, and its Buy Market adds to it.
+		/// </summary>
+		[Fact]
+		public void ChartTraderFollowsSim101AcrossAReconnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument instrument = Instrument.GetObject("NQ 12-26");
+				instrument.MasterInstrument.PriceLevel = 20000;
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				Order order = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
+				order.Submit();
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled, 10000), "filled " + order.OrderState);
+				ChartForm form = OpenFromMenu("NQ 12-26");
+				try
+				{
+					ChartControl chart = form.ChartControl;
+					Ui.Field<ToolStripButton>(chart, "btnChartTrader").PerformClick();
+					UserControl trader = Ui.Field<UserControl>(chart, "ctrChartTraderControl");
+					Label position = Ui.Field<Label>(trader, "lblPosition");
+					int quantity = account.Positions.FindByInstrument(instrument).Quantity;
+					Assert.True(Ui.Until(() => position.Text == quantity.ToString()), "position before " + position.Text);
+
+					account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					Assert.True(Ui.Until(() => position.Text == quantity.ToString()), "position " + position.Text);
+					Call(trader, "OnBuyMarket_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					Assert.True(Ui.Until(() => position.Text == (quantity + 1).ToString() && account.Positions.FindByInstrument(instrument).Quantity == quantity + 1, 10000), "after Buy Market " + position.Text);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
 		/// A filled Sim101 order's execution, picked on the Control Center's executions tab, opens
 		/// a one-minute chart of its instrument from the tab's Chart...; that chart doesn't trade.
 		/// (The simulated feed has no history: the execution's bar isn't there yet.)

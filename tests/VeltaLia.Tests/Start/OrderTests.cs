@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
@@ -170,6 +171,34 @@ namespace VeltaLia.Tests.Start
 				recovered.Change();
 				Assert.True(Ui.Until(() => recovered.OrderState == OrderState.Filled && Column(positions, "Instrument").Contains("FDAX 09-27")
 					&& Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("FDAX 09-27")] == "3", 10000), "position after the recovered order's fill");
+			});
+		}
+
+		/// <summary>
+		/// A Sim101 position opened on an earlier day (its order and fill stored three days back,
+		/// as a start on a later day finds them) is back on the positions tab at Connect, its fill
+		/// among the position's executions, and a new buy adds to it.
+		/// </summary>
+		[Fact]
+		public void Sim101PositionOfAnEarlierDayIsRecoveredOnConnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument.GetObject("ZB 12-26").MasterInstrument.PriceLevel = 110;
+				Order market = Buy("ZB 12-26", OrderType.Market, 2, 0);
+				Assert.True(Ui.Until(() => Convert.ToInt32(Db("select orderstate from nt_order where token = '" + market.Token + "'")) == (int) OrderState.Filled
+					&& System.Text.Encoding.Unicode.GetString((byte[]) Db("select userdata from nt_account where id = '" + market.Account.Id + "'")).Contains("<PositionInstrument>ZB 12-26"), 15000), "stored");
+				Db("update nt_order set updatetime = updatetime - interval 3 day where token = '" + market.Token + "'");
+				Db("update nt_execution set executiontime = executiontime - interval 3 day, ordertime = ordertime - interval 3 day where orderid = '" + market.OrderId + "'");
+
+				Connection connection = ProgramStart.ConnectSimulator();
+				UltraGrid positions = Grid("positionGridDisplay", "grdPosition");
+				Assert.True(Ui.Until(() => Column(positions, "Instrument").Contains("ZB 12-26")), "positions tab");
+				Assert.Equal("2", Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("ZB 12-26")]);
+				Assert.Contains(market.OrderId, ((ExecutionCollection) Ui.Field<System.Collections.Hashtable>(connection, "account2PositionExecutions")[Connection.SimulationAccountName]).Cast<Execution>().Select(execution => execution.OrderId));
+
+				Order buy = Buy("ZB 12-26", OrderType.Market, 1, 0);
+				Assert.True(Ui.Until(() => buy.OrderState == OrderState.Filled && Column(positions, "Qty")[Column(positions, "Instrument").IndexOf("ZB 12-26")] == "3", 10000), "position after the new buy");
 			});
 		}
 

@@ -1224,6 +1224,11 @@ namespace VeltaLia.Gui.Chart
 						this.cboAccount.SelectedItem = o;
 						break;
 					}
+
+			// A reconnected account takes the place of its earlier object in Cbi.Globals.Accounts:
+			// the chart trader follows the live one.
+			if (account != null && Cbi.Globals.Accounts.FindByName(account.Name) != account)
+				Account = Cbi.Globals.Accounts.FindByName(account.Name);
         
       this.cboAccount.Enabled = !Gui.Globals.GlobalSimulationMode;
 		}
