@@ -434,17 +434,25 @@ namespace VeltaLia.Gui
 		{
 			InitializeComponent();
 
-			// The providers the licence allows, but those the program connects by itself
-			// (simulation, replay, external and Collective2 need no account settings here).
 			foreach (Provider provider in Cbi.License.LicensedProviders)
-				if (provider != Provider.Collective2 && provider != Provider.External
-						&& provider != Provider.Replay && provider != Provider.Simulator)
+				if (Makes(provider))
 					cboProvider.Items.Add(Globals.Provider2Brand(provider));
 			// A new connection starts on the first provider, whose options the pages fill (Load reads them).
 			if (cboProvider.Items.Count > 0)
 				cboProvider.SelectedIndex = 0;
 
 			HelpRequested += new HelpEventHandler(OnHelpRequested);
+		}
+
+		/// <summary>
+		/// The wizard makes (and edits) connections of the providers the licence allows, but those the
+		/// program connects by itself (simulation, replay, external and Collective2 need no account
+		/// settings here).
+		/// </summary>
+		internal static bool Makes(Provider provider)
+		{
+			return System.Array.IndexOf(Cbi.License.LicensedProviders, provider) >= 0 && provider != Provider.Collective2
+				&& provider != Provider.External && provider != Provider.Replay && provider != Provider.Simulator;
 		}
 
 		protected override void Dispose(bool disposing)

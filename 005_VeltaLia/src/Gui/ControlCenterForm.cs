@@ -102,7 +102,7 @@ namespace VeltaLia.Gui
 					new ToolStripMenuItem("SuperDOM", null, delegate { new SuperDom.SuperDom().Show(); }),
 					new ToolStripMenuItem("SuperDOM (dynamic)", null, delegate { new SuperDom.SuperDom() { Dynamic = true }.Show(); }),
 					new ToolStripMenuItem("Level II", null, delegate { new Level2.Level2().Show(); }),
-					new ToolStripMenuItem("Time & Sales", null, delegate { new TimeAndSales.TimeAndSales().Show(); }),
+					new ToolStripMenuItem("Time && Sales", null, delegate { new TimeAndSales.TimeAndSales().Show(); }),
 					new ToolStripMenuItem("News", null, delegate { new News.News().Show(); }),
 					new ToolStripMenuItem("Basic Entry", null, delegate { new BasicEntry.BasicEntry().Show(); }),
 					new ToolStripMenuItem("FX Entry", null, delegate { new FXEntry.FXEntry().Show(); }),
@@ -146,6 +146,8 @@ namespace VeltaLia.Gui
 					item.DropDownItems[0].Tag = item.DropDownItems[1].Tag = options;
 					// the simulated feed, which a fresh Config.xml holds, has no page in the wizard, nor can it be added back
 					item.Enabled = options.Provider != Provider.Simulator;
+					// nor have the others the wizard doesn't make (the external feed, replay)
+					item.DropDownItems[0].Enabled = ConnectionOptionWizard.Makes(options.Provider);
 					mnuConnections.DropDownItems.Add(item);
 				}
 				mnuReplayControlCenter.Enabled		= Globals.ReplayControlCenter != null;

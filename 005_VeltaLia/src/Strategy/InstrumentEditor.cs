@@ -73,9 +73,13 @@ namespace VeltaLia.Gui
 		{
 			if (editMode && masterInstrument != null)
 			{
-				// The settings the grid can change are its writable properties and the provider symbols.
+				// The settings the grid can change are its writable properties and the provider symbols;
+				// those that the copy doesn't carry (price level, session template, statistics) or the grid
+				// left as they were are kept.
+				MasterInstrument unchanged = (MasterInstrument) masterInstrument.Clone();
 				foreach (System.Reflection.PropertyInfo property in typeof(MasterInstrument).GetProperties())
-					if (property.CanRead && property.GetSetMethod() != null && property.GetIndexParameters().Length == 0)
+					if (property.CanRead && property.GetSetMethod() != null && property.GetIndexParameters().Length == 0
+							&& !Equals(property.GetValue(grdProperties.SelectedObject, null), property.GetValue(unchanged, null)))
 						property.SetValue(masterInstrument, property.GetValue(grdProperties.SelectedObject, null), null);
 				foreach (Provider provider in Enum.GetValues(typeof(Provider)))
 					masterInstrument.SetProviderName(provider, ((MasterInstrument) grdProperties.SelectedObject).GetProviderName(provider));

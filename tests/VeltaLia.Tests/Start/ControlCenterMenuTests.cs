@@ -70,8 +70,9 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
-		/// Tools > Account Connections: a connection's Edit... changes its user in the wizard, and
-		/// Remove drops it, as Config.xml then holds.
+		/// Tools > Account Connections: the external feed's and the replay's rows, which the wizard
+		/// has no pages for, offer no Edit...; a connection's Edit... changes its user in the wizard,
+		/// and Remove drops it, as Config.xml then holds.
 		/// </summary>
 		[Fact]
 		public void ConnectionIsEditedAndRemoved()
@@ -82,8 +83,23 @@ namespace VeltaLia.Tests.Start
 				added.Name		= "T28 BarChart";
 				added.User		= "NTold";
 				added.Password	= "secret";
+				ExternalOptions external = new ExternalOptions();
+				external.Name	= "T40 External";
+				ReplayOptions replay = new ReplayOptions();
+				replay.Name		= "T40 Replay";
 				CbiGlobals.ConnectOptions.Add(added);
+				CbiGlobals.ConnectOptions.Add(external);
+				CbiGlobals.ConnectOptions.Add(replay);
 				new ConfigSerializer(new string[] { "Options", "ConnectOptions" }, CbiGlobals.ConnectOptions).Serialize();
+
+				ToolStripMenuItem tools = (ToolStripMenuItem) ProgramStart.ControlCenter.MainMenuStrip.Items[1];
+				tools.ShowDropDown();
+				string rows = string.Empty;
+				foreach (ToolStripMenuItem row in ((ToolStripMenuItem) tools.DropDownItems[0]).DropDownItems)
+					rows += row.Text + (row.DropDownItems.Count > 0 && row.DropDownItems[0].Enabled ? " Edit...; " : "; ");
+				tools.HideDropDown();
+				Assert.Contains("T40 External; ", rows);
+				Assert.Contains("T40 Replay; ", rows);
 
 				ChartTraderTests.Dialog<ConnectionOptionWizard>(() => ProgramStart.Click("Tools", "Account Connections", "T28 BarChart", "Edit..."), wizard =>
 				{
@@ -99,10 +115,72 @@ namespace VeltaLia.Tests.Start
 				CbiGlobals.ConnectOptions = null;
 				Assert.Equal("NTnew", ((BarChartOptions) CbiGlobals.ConnectOptions.FindByName("T28 BarChart")).User);
 
-				ProgramStart.Click("Tools", "Account Connections", "T28 BarChart", "Remove");
+				foreach (string name in new[] { "T28 BarChart", "T40 External", "T40 Replay" })
+					ProgramStart.Click("Tools", "Account Connections", name, "Remove");
 				global::VeltaLia.Cbi.Core.ConfigFile = null;
 				CbiGlobals.ConnectOptions = null;
 				Assert.Null(CbiGlobals.ConnectOptions.FindByName("T28 BarChart"));
+			});
+		}
+
+		/// <summary>
+		/// Tools > Instrument Manager > Edit... > OK keeps the price level and session template,
+		/// which the editor doesn't show, and the simulated feed prices the instrument from them.
+		/// </summary>
+		[Fact]
+		public void InstrumentEditKeepsPriceLevelAndSessionTemplate()
+		{
+			ProgramStart.Run(() =>
+			{
+				// an instrument no other test prices, listed (not saved) in a list while it is edited
+				Instrument instrument = Instrument.GetObject("$USDJPY");
+				InstrumentList list = InstrumentList.GetObject("Futures");
+				double priceLevel = instrument.MasterInstrument.PriceLevel;
+				instrument.MasterInstrument.PriceLevel		= 150;
+				instrument.MasterInstrument.SessionTemplate	= "@|UTC";
+				list.Instruments.Add(instrument);
+				try
+				{
+					ChartTraderTests.Dialog<InstrumentManager>(() => ProgramStart.Click("Tools", "Instrument Manager"), manager =>
+					{
+						manager.SelectedInstrumentList = list;
+						Ui.Field<ListBox>(manager, "lstInstruments").SelectedItem = instrument;
+						ChartTraderTests.Dialog<InstrumentEditor>(() => Ui.Field<Button>(manager, "btnEdit").PerformClick(), editor => Ui.Field<Button>(editor, "btnOk").PerformClick());
+						manager.Close();
+					});
+					Assert.Equal(150, instrument.MasterInstrument.PriceLevel);
+					Assert.Equal("@|UTC", instrument.MasterInstrument.SessionTemplate);
+					global::VeltaLia.Data.MarketData data = ProgramStart.ConnectSimulator().MarketDataStreams[instrument];
+					global::VeltaLia.Data.MarketDataItemEventHandler onData = delegate { };
+					data.MarketDataItem += onData;
+					Assert.True(Ui.Until(() => data.Last != null && data.Last.Price > 149 && data.Last.Price < 151, 10000), "last " + data.Last);
+					data.MarketDataItem -= onData;
+				}
+				finally
+				{
+					list.Instruments.Remove(instrument);
+					instrument.MasterInstrument.PriceLevel		= priceLevel;
+					instrument.MasterInstrument.SessionTemplate	= global::VeltaLia.Data.Session.SystemDefault;
+					global::VeltaLia.Db.Globals.Engine.PersistChanges(instrument.MasterInstrument);
+				}
+			});
+		}
+
+		/// <summary>
+		/// File > New's Time &amp; Sales item shows its "&amp;": no character of its text is taken as
+		/// its mnemonic.
+		/// </summary>
+		[Fact]
+		public void TimeAndSalesItemShowsItsAmpersand()
+		{
+			ProgramStart.Run(() =>
+			{
+				ToolStripItem item = null;
+				foreach (ToolStripItem candidate in ((ToolStripMenuItem) ((ToolStripMenuItem) ProgramStart.ControlCenter.MainMenuStrip.Items[0]).DropDownItems[0]).DropDownItems)
+					if (candidate.Text.EndsWith(" Sales"))
+						item = candidate;
+				Assert.Equal("Time & Sales", item.Text.Replace("&&", "&"));
+				Assert.DoesNotContain(item.Text, c => Control.IsMnemonic(c, item.Text));
 			});
 		}
 

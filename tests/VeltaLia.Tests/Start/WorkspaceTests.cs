@@ -37,7 +37,7 @@ namespace VeltaLia.Tests.Start
 				Form old = OpenTimeAndSales();
 				if (old != null)
 					old.Close();
-				ProgramStart.Click("File", "New", "Time & Sales");
+				ProgramStart.Click("File", "New", "Time && Sales");
 				Form timeAndSales = OpenTimeAndSales();
 				Assert.NotNull(timeAndSales);
 				ProgramStart.Click("File", "Workspaces", "Save");
