@@ -14,7 +14,7 @@ namespace VeltaLia.Tests.Core
 		public void OrderInstructionFilePlacesOrderAndWritesStateFiles()
 		{
 			Connection connection = SimulationTests.Connect();
-			SimulationTests.Instrument("YM 03-27", 40000);
+			SimulationTests.Instrument("YM 03-27", 45000);
 			// the options: orders placed without the confirmation dialog, automated trading on
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;

@@ -71,7 +71,7 @@ namespace VeltaLia.Tests.Core
 		{
 			// an instrument no other test trades, priced before the connect: Sim101's positions are
 			// kept from one connect to the next and start their prices there
-			Instrument instrument	= Instrument("ZB 09-27", 120);
+			Instrument instrument	= Instrument("ZB 09-27", 110);
 			Connection connection	= Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
 

@@ -25,7 +25,7 @@ namespace VeltaLia.Tests.Data
 		public void AlertMailBecomesOrderWhoseFillTheServerSees()
 		{
 			TestEnvironment.Start();
-			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 400);
+			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 480);
 
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;

@@ -94,7 +94,7 @@ namespace VeltaLia.Tests.Db
 		{
 			Connection connection	= SimulationTests.Connect();
 			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
-			Instrument instrument	= SimulationTests.Instrument("YM 06-27", 40000);
+			Instrument instrument	= SimulationTests.Instrument("YM 06-27", 45000);
 			Order order				= SimulationTests.Submit(account, instrument, OrderAction.Sell, OrderType.Market, 0);
 			Assert.True(TestEnvironment.WaitFor(() => order.OrderState == OrderState.Filled), "order " + order.OrderState);
 

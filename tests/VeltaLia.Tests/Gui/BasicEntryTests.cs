@@ -73,7 +73,7 @@ namespace VeltaLia.Tests.Gui
 			ControlCenterForm started = ProgramStart.ControlCenter;
 			TestEnvironment.OnUiThread(delegate
 			{
-				Instrument instrument = SimulationTests.Instrument("TF 03-27", 2500);
+				Instrument instrument = SimulationTests.Instrument("TF 03-27", 2000);
 				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 				BasicEntry form = new BasicEntry();
 				form.Show();

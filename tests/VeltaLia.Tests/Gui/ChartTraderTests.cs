@@ -93,7 +93,7 @@ namespace VeltaLia.Tests.Gui
 		{
 			ProgramStart.Run(() =>
 			{
-				Instrument.GetObject("ES 12-27").MasterInstrument.PriceLevel = 4000;
+				Instrument.GetObject("ES 12-27").MasterInstrument.PriceLevel = 5000;
 				Connection connection = ProgramStart.ConnectSimulator();
 				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
 				global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 100;
@@ -375,7 +375,7 @@ namespace VeltaLia.Indicator
 		{
 			ProgramStart.Run(() =>
 			{
-				Instrument.GetObject("ZB 12-27").MasterInstrument.PriceLevel = 120;
+				Instrument.GetObject("ZB 12-27").MasterInstrument.PriceLevel = 110;
 				ProgramStart.ConnectSimulator();
 				ChartForm form = OpenFromMenu("ZB 12-27");
 				try

@@ -66,7 +66,7 @@ namespace VeltaLia.Tests.Strategy
 			TestEnvironment.OnUiThread(delegate
 			{
 				// an instrument the chart tests (ES 03-27 at 5000) don't chart: Sim101 keeps this test's fills
-				Instrument es = SimulationTests.Instrument("ES 12-26", 6000);
+				Instrument es = SimulationTests.Instrument("ES 12-26", 5000);
 				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 				BasicEntry form = new BasicEntry();
 				form.Show();
