@@ -40,6 +40,7 @@ namespace VeltaLia.Data
 		{
 			if (disposing && components != null)
 				components.Dispose();
+			Cbi.InstrumentList.Updated -= new EventHandler(OnInstrumentListUpdated);
 			base.Dispose(disposing);
 		}
 

@@ -136,6 +136,7 @@ namespace VeltaLia.Tests.Data
 					}
 					finally { manager.Close(); }
 				}
+				InstrumentList.GetObject("Futures").OnUpdated(null);	// a list saved once the manager is closed
 			});
 			Bars bars = Bars.GetBars(Instrument.GetObject("ZB 12-26"), new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 11, 15), new DateTime(2026, 11, 17), Session.String2Session("@"), false, false);
 			Assert.Equal(2, bars.Count);
