@@ -254,7 +254,8 @@ namespace VeltaLia.Gui
 		}
 
 		/// <summary>
-		/// Reads a quantity as FormatQuantity writes it (with K or M for thousands or millions).
+		/// Reads a quantity as FormatQuantity writes it (with K or M for thousands or millions);
+		/// text it can't read gives 0, which the quantity boxes clamp up to their Minimum.
 		/// </summary>
 		public static int ToQuantity(string text)
 		{
@@ -262,7 +263,8 @@ namespace VeltaLia.Gui
 			double factor = 1;
 			if (text.EndsWith("K", StringComparison.OrdinalIgnoreCase))		{ factor = 1000;	text = text.Substring(0, text.Length - 1); }
 			else if (text.EndsWith("M", StringComparison.OrdinalIgnoreCase))	{ factor = 1000000;	text = text.Substring(0, text.Length - 1); }
-			return (int) Math.Round(double.Parse(text, NumberStyles.Any, CurrentCulture) * factor);
+			double quantity;
+			return double.TryParse(text, NumberStyles.Any, CurrentCulture, out quantity) ? (int) Math.Round(quantity * factor) : 0;
 		}
 		#endregion
 	}

@@ -39,7 +39,8 @@ namespace VeltaLia.Strategy
 			this.includeCommission	= includeCommission;
 
 			int		direction	= entryExecution.MarketPosition == MarketPosition.Long ? 1 : -1;
-			double	pointValue	= entryExecution.Instrument.MasterInstrument.PointValue;
+			// a currency's executions carry its multiplier (a tenth pip) as Position.GetProfitLoss applies it
+			double	pointValue	= entryExecution.Instrument.MasterInstrument.PointValue * exitExecution.Multiplier;
 			double	rate		= exitExecution.Rate == 0 ? 1 : exitExecution.Rate;
 
 			profitPoints	= direction * (exitExecution.Price - entryExecution.Price);

@@ -1,5 +1,10 @@
+using System;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
+using VeltaLia.Gui.Grid;
+using VeltaLia.Strategy;
+using VeltaLia.Tests.Start;
 using Xunit;
 using FXPro = VeltaLia.Gui.FXPro.FXPro;
 
@@ -43,6 +48,57 @@ namespace VeltaLia.Tests.Gui
 					Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled), "filled " + order.OrderState);
 					Assert.InRange(order.AvgFillPrice, 1.1, 1.22);
 					Ui.Capture("fxpro");
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// A $EURUSD position bought from FX Pro (opened from the Control Center's menu): its
+		/// P/L on the Positions tab and in FX Pro is the price move from its average price times
+		/// its units, in dollars, and once closed Sim101's realized P/L moves by that amount.
+		/// </summary>
+		[Fact]
+		public void CurrencyProfitLossIsThePriceMoveTimesTheUnits()
+		{
+			ProgramStart.Run(() =>
+			{
+				// priced before the connect (Sim101's kept positions start their prices there), as
+				// the other test prices it; that test's position may be there: the average and the
+				// quantity are the position's
+				Instrument instrument = Instrument.GetObject("$EURUSD");
+				instrument.MasterInstrument.PriceLevel = 1.16;
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				ProgramStart.Click("File", "New", "FX Pro");
+				FXPro form = null;
+				foreach (Form open in Application.OpenForms)
+					form = open as FXPro ?? form;
+				try
+				{
+					form.Instrument = instrument;
+					Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
+					form.PerformanceUnit = PerformanceUnit.Currency;
+					Ui.Field<global::VeltaLia.Gui.QuantityUpDown>(form, "nudQuantity").Value = 100000;
+					Ui.Field<Button>(form, "btnBuyMarket").PerformClick();
+					Position position = null;
+					Assert.True(Ui.Until(() => (position = account.Positions.FindByInstrument(instrument)) != null && position.MarketPosition == MarketPosition.Long && position.Quantity >= 100000, 10000), "position");
+
+					Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl").SelectedIndex = 3;	// the Positions tab
+					global::VeltaLia.Data.MarketData data = account.Connection.MarketDataStreams[instrument];
+					UltraGrid positions = Ui.Field<NTGrid2>(Ui.Field<UserControl>(ProgramStart.ControlCenter, "positionGridDisplay"), "grdPosition");
+					Func<double> open = () => (data.Bid.Price - position.AvgPrice) * position.Quantity;
+					Func<object> cell = () => { for (int i = 0; i < positions.Rows.Count; i++) if (string.Concat(positions.Rows[i].Cells["Instrument"].Value) == instrument.FullName) return positions.Rows[i].Cells["PnL"].Value; return null; };
+					Assert.True(Ui.Until(() => data.Bid != null && cell() is double && Math.Abs((double) cell() - open()) < 1e-6, 10000), "Positions tab " + cell() + ", expected " + (data.Bid == null ? 0 : open()));
+					Label label = Ui.Field<Label>(form, "lblProfitLoss");
+					Assert.True(Ui.Until(() => label.Text == global::VeltaLia.Gui.Globals.FormatCurrency(open(), Currency.UsDollar), 10000), "FX Pro " + label.Text + ", expected " + open());
+
+					double realized = account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value, average = position.AvgPrice;
+					int quantity = position.Quantity, orders = account.Orders.Count;
+					position.Close();
+					Assert.True(Ui.Until(() => account.Orders.Count > orders && account.Orders[account.Orders.Count - 1].OrderState == OrderState.Filled && account.Positions.FindByInstrument(instrument) == null, 10000), "closed");
+					double expected = (account.Orders[account.Orders.Count - 1].AvgFillPrice - average) * quantity;
+					Assert.True(Ui.Until(() => Math.Abs(account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized - expected) < 1e-6),
+						"realized " + (account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized) + ", expected " + expected);
 				}
 				finally { form.Close(); }
 			});

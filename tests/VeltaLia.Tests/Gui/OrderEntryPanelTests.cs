@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Gui;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Gui
@@ -50,6 +51,28 @@ namespace VeltaLia.Tests.Gui
 				order.Cancel();
 				Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled), "cancel");
 				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// The Control Center's order entry: its Qty field emptied and left for another control
+		/// goes back to a valid quantity, and the program stays open.
+		/// </summary>
+		[Fact]
+		public void EmptiedQuantityGoesBackToAValidQuantity()
+		{
+			ProgramStart.Run(() =>
+			{
+				Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl").SelectedIndex = 0;	// the order entry shows on the orders tab
+				OrderEntryPanel entry = Ui.Field<OrderEntryPanel>(ProgramStart.ControlCenter, "orderEntryPanel");
+				QuantityUpDown quantity = Ui.Field<QuantityUpDown>(entry, "nudQty");
+				quantity.Focus();
+				quantity.Text = string.Empty;
+				Ui.Field<ComboBox>(entry, "cboOrderType").Focus();
+				Application.DoEvents();
+				Assert.Equal(quantity.Minimum, quantity.Value);
+				Assert.Equal(quantity.Minimum.ToString(), quantity.Text);
+				Assert.True(ProgramStart.ControlCenter.Visible && !ProgramStart.ControlCenter.IsDisposed, "the Control Center closed");
 			});
 		}
 
