@@ -226,7 +226,7 @@ namespace VeltaLia.Gui
 					return null;
 
 				AtmStrategy ret = null;
-				Wilson.ORMapper.SelectProcedure selectProcedure = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where name = @name and category in (1, 2)");
+				Wilson.ORMapper.SelectProcedure selectProcedure = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select * from nt_strategy where name = @name and category in (1, 2) and account is null");
 				selectProcedure.AddParameter("@name", name);
 				lock (Db.Globals.Engine)
 					foreach (StrategyData strategyData in (CollectionBase) Db.Globals.Engine.GetObjectSet(selectProcedure))

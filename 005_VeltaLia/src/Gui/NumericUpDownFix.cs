@@ -6,7 +6,8 @@ namespace VeltaLia.Gui
 {
 	/// <summary>
 	/// NumericUpDown that moves one Increment per mouse wheel notch (the framework's control
-	/// moves by the system's scroll line count) and can be created in a designer container.
+	/// moves by the system's scroll line count), takes what is typed into its value and can be
+	/// created in a designer container.
 	/// </summary>
 	public class NumericUpDownFix : NumericUpDown
 	{
@@ -18,6 +19,17 @@ namespace VeltaLia.Gui
 		{
 			if (container != null)
 				container.Add(this);
+		}
+
+		/// <summary>
+		/// Mono keeps ChangingText set when the text shown stays the same, and then takes the next
+		/// key typed for that change, not for the user's edit, so Value ignored it: cleared here,
+		/// as Windows clears it once the text is set.
+		/// </summary>
+		protected override void UpdateEditText()
+		{
+			base.UpdateEditText();
+			ChangingText = false;
 		}
 
 		protected override void OnMouseWheel(MouseEventArgs e)

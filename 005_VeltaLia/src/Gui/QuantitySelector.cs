@@ -190,7 +190,9 @@ namespace VeltaLia.Gui
 
 		private void OnQuantityLeave(object sender, EventArgs e)
 		{
-			if (Visible && !btnOk.Focused)
+			// Mono leaves the box for a click on OK before the button has the focus (it is the
+			// active control already), which would close it unsent.
+			if (Visible && !btnOk.Focused && ActiveControl != btnOk)
 				Close(false);
 		}
 	}

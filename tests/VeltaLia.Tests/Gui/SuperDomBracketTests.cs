@@ -14,7 +14,8 @@ namespace VeltaLia.Tests.Gui
 		/// <summary>
 		/// An ATM template (one bracket: stop 10 ticks, target 20) saved through the template
 		/// form is listed in the SuperDOM; with it chosen, a click on the buy MARKET button places
-		/// the entry on Sim101 and, on its fill, the stop and target at the template's distances.
+		/// the entry on Sim101 and, on its fill, the stop and target at the template's distances;
+		/// a second entry with it, at another price, takes them from its own fill.
 		/// </summary>
 		[Fact]
 		public void AtmTemplatePlacesStopAndTargetOnTheEntryFill()
@@ -25,6 +26,10 @@ namespace VeltaLia.Tests.Gui
 				VeltaLia.Gui.TemplateForm template = new VeltaLia.Gui.TemplateForm();
 				template.Strategy = new AtmStrategy();
 				template.Strategy.Brackets.Add(new Bracket(1, 10, 20));
+				// the template's row is read first (the lowest id), the ATM strategies run from it
+				// and kept under its name after it
+				object data = Ui.Field<object>(template.Strategy, "strategyData");
+				data.GetType().GetField("id", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, new string('0', 32));
 				template.Show();
 				template.SettingsName = name;
 				template.AcceptButton.PerformClick();
@@ -67,6 +72,19 @@ namespace VeltaLia.Tests.Gui
 					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy where id = '" + atm.Id + "' and account = '" + account.Id + "'")) == 1, 8000), "strategy kept on Sim101");
 					atm.CloseStrategy();
 					Assert.True(Ui.Until(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "closed");
+
+					// the second entry, once the market has left the first one's fill
+					Assert.True(Ui.Until(() => Ui.Field<VeltaLia.Data.MarketData>(ladder, "marketData").Ask.Price != filled.AvgFillPrice, 20000), "market moved");
+					typeof(PriceLadder).GetMethod("lblQuickButtons_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(ladder, new object[] { buy, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+					AtmStrategy second = null;
+					Assert.True(Ui.Until(() => (second = ladder.Strategy) != atm && second != null && second.GetStopOrders(0).Count == 1 && second.GetTargetOrders(0).Count == 1, 8000), "second entry: " + string.Join(" / ", Ui.Messages));
+					stop = second.GetStopOrders(0)[0];
+					target = second.GetTargetOrders(0)[0];
+					second.CloseStrategy();
+					Assert.Equal(second.Orders[0].AvgFillPrice - 10 * 0.01, stop.StopPrice, 6);
+					Assert.Equal(second.Orders[0].AvgFillPrice + 20 * 0.01, target.LimitPrice, 6);
+					Assert.True(Ui.Until(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "second closed");
 				}
 				finally { form.Close(); }
 			});

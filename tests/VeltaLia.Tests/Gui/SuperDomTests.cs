@@ -25,12 +25,12 @@ namespace VeltaLia.Tests.Gui
 			return Rows(form).First(r => Math.Abs(Ui.Field<double>(r, "price") - price) < 1e-6);
 		}
 
-		/// <summary>A left click in the buy column of a row, or on its buy cancel label ("lblCancel_Click").</summary>
-		private static void Click(object row, string handler)
+		/// <summary>A click (left unless told) in the buy column of a row, or on its buy cancel label ("lblCancel_Click").</summary>
+		private static void Click(object row, string handler, MouseButtons button = MouseButtons.Left)
 		{
 			MethodInfo method = row.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
 			object sender = handler == "lblCancel_Click" ? Ui.Field<Label>(row, "lblBuyCancel") : null;
-			method.Invoke(row, new object[] { sender, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+			method.Invoke(row, new object[] { sender, new MouseEventArgs(button, 1, 0, 0, 0) });
 		}
 
 		private static SuperDom Open(Account account, string instrumentName, double priceLevel)
@@ -84,6 +84,43 @@ namespace VeltaLia.Tests.Gui
 
 					Assert.True(Ui.Until(() => Ui.Field<OrderCollection>(Row(form, lower), "orderCollection").Contains(order)), "order on its new row");
 					Click(Row(form, lower), "lblCancel_Click");
+					Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled), "cancel " + order.OrderState);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// A middle click in the buy column of a row above the market asks for the stop limit's
+		/// offset (none is set); 2 typed and OK clicked place a Sim101 buy stop limit with its stop
+		/// at the row's price and its limit 2 ticks above.
+		/// </summary>
+		[Fact]
+		public void MiddleClickPlacesAStopLimitAtTheOffsetTyped()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument.GetObject("FDAX 12-26").MasterInstrument.PriceLevel = 24000;
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				SuperDom form = Open(account, "FDAX 12-26", 24000);
+				try
+				{
+					Assert.True(Ui.Until(() => Rows(form).All(r => Ui.Field<double>(r, "price") > 0), 8000), "prices");
+					double price = Rows(form).Max(r => Ui.Field<double>(r, "price"));
+					Click(Row(form, price), "lblBuy_MouseDown", MouseButtons.Middle);
+					QuantitySelector offset = Ui.Field<PriceLadder>(form, "priceLadder1").QuantitySelector;
+					Assert.True(offset.Visible, "offset prompt");
+					Ui.Field<QuantityUpDown>(offset, "nudQuantity").Text = "2";
+					// the mouse on OK takes the focus from the box first
+					Ui.Field<Button>(offset, "btnOk").Focus();
+					Ui.Field<Button>(offset, "btnOk").PerformClick();
+
+					Order order = null;
+					Assert.True(Ui.Until(() => (order = account.Orders.Cast<Order>().LastOrDefault(o => o.Instrument == form.Instrument && o.OrderType == OrderType.StopLimit && !o.TerminatedState)) != null), "stop limit: " + string.Join(" / ", Ui.Messages));
+					Assert.Equal(OrderAction.Buy, order.OrderAction);
+					Assert.Equal(price, order.StopPrice, 6);
+					Assert.Equal(price + 2 * 0.5, order.LimitPrice, 6);
+					order.Cancel();
 					Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled), "cancel " + order.OrderState);
 				}
 				finally { form.Close(); }

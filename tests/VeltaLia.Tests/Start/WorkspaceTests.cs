@@ -1,10 +1,15 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
+using VeltaLia.Cbi;
 using VeltaLia.Gui;
 using VeltaLia.Tests.Gui;
 using Xunit;
+using PriceLadder = VeltaLia.Gui.SuperDom.PriceLadder;
+using SuperDom = VeltaLia.Gui.SuperDom.SuperDom;
 
 namespace VeltaLia.Tests.Start
 {
@@ -68,6 +73,36 @@ namespace VeltaLia.Tests.Start
 				Assert.Equal("3", controlCenter["SelectedTab"].InnerText);
 				Assert.NotNull(global::VeltaLia.Cbi.Globals.Assemblies[controlCenter["Assembly"].InnerText].GetType(controlCenter["Class"].InnerText));
 				Assert.Equal(name + ".xml", workspaces.DocumentElement["ActiveWorkspace"].InnerText);
+			});
+		}
+
+		/// <summary>
+		/// A SuperDOM saved with its workspace and restored from it before any connection shows
+		/// its instrument's prices once File > Connect brings the account.
+		/// </summary>
+		[Fact]
+		public void SuperDomRestoredBeforeConnectShowsPricesAfterConnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				string name = Path.GetFileNameWithoutExtension(WorkspaceOptions.GetCurrentFilename().Replace('\\', '/'));
+				Instrument instrument = Instrument.GetObject("ZB 12-26");
+				instrument.MasterInstrument.PriceLevel = 112;
+				SuperDom saved = new SuperDom();
+				saved.Show();
+				saved.Instrument = instrument;
+				ProgramStart.Click("File", "Workspaces", "Save");
+				ProgramStart.Click("File", "Workspaces", "New");
+				Assert.False(saved.Visible);
+				ProgramStart.Click("File", "Workspaces", name);
+				SuperDom restored = Application.OpenForms.OfType<SuperDom>().Single(f => f.Visible);
+				Assert.Equal(instrument.ToString(), restored.Instrument.ToString());
+
+				ProgramStart.ConnectSimulator();
+				PriceLadder ladder = Ui.Field<PriceLadder>(restored, "priceLadder1");
+				Assert.True(Ui.Until(() => Ui.Field<Array>(Ui.Field<object>(ladder, "priceLadderRows1"), "displayRows").Cast<object>().Any(r => Ui.Field<double>(r, "price") > 100), 8000), "prices");
+				restored.Close();
+				ProgramStart.Click("File", "Workspaces", "Save");
 			});
 		}
 	}

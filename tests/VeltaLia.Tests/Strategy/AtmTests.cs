@@ -55,8 +55,8 @@ namespace VeltaLia.Tests.Strategy
 
 		/// <summary>
 		/// Basic Entry's "&lt;Custom&gt;" ATM strategy opens the stop strategy form; the template saved
-		/// from its context menu (stop loss 10 ticks, target 20) is listed and selected, and a Buy
-		/// with it places that bracket on the fill.
+		/// from its context menu (stop loss 8 ticks and target 16 typed in) is listed and selected,
+		/// and a Buy with it places that bracket on the fill.
 		/// </summary>
 		[Fact]
 		public void TemplateSavedFromTheStopStrategyFormIsListedAndPlacesItsBracket()
@@ -80,8 +80,10 @@ namespace VeltaLia.Tests.Strategy
 						if (open is StopStrategyForm && open.Visible && !saved)
 						{
 							saved = true;
-							Ui.Field<PriceUpDown>(open, "nudStopLoss").Value	= 10;
-							Ui.Field<PriceUpDown>(open, "nudTarget").Value		= 20;
+							// typed over the "0" shown: the stop loss in one key, the target in two
+							Ui.Field<PriceUpDown>(open, "nudStopLoss").Text	= "8";
+							Ui.Field<PriceUpDown>(open, "nudTarget").Text	= "1";
+							Ui.Field<PriceUpDown>(open, "nudTarget").Text	= "16";
 							// the form's context menu saves it as a template, then OK (after this
 							// tick, as the template dialog's loop runs no tick of a busy timer)
 							Form stopStrategy = open;
@@ -111,8 +113,8 @@ namespace VeltaLia.Tests.Strategy
 					atm = Ui.Field<AtmStrategy>(form, "strategy");
 					Assert.True(Ui.Until(() => atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetStopOrders(0)[0].OrderState == OrderState.Working, 10000), "bracket " + atm.ExitOrders.Count);
 					Order entry = atm.Orders.Cast<Order>().Single(AtmStrategy.IsEntry);
-					Assert.Equal(entry.AvgFillPrice - 10 * 0.25, atm.GetStopOrders(0)[0].StopPrice, 6);
-					Assert.Equal(entry.AvgFillPrice + 20 * 0.25, atm.GetTargetOrders(0)[0].LimitPrice, 6);
+					Assert.Equal(entry.AvgFillPrice - 8 * 0.25, atm.GetStopOrders(0)[0].StopPrice, 6);
+					Assert.Equal(entry.AvgFillPrice + 16 * 0.25, atm.GetTargetOrders(0)[0].LimitPrice, 6);
 					Assert.Equal(atm.GetStopOrders(0)[0].Oco, atm.GetTargetOrders(0)[0].Oco);
 				}
 				finally

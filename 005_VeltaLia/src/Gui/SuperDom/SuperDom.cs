@@ -141,6 +141,10 @@ namespace VeltaLia.Gui.SuperDom
 		private void OnAccountSelected(object sender, EventArgs e)
 		{
 			priceLadder1.Account = entryParameters.Account;
+			// The ladder subscribes to prices when it is given its instrument with an account: one
+			// restored from a workspace before any connection does so once Connect brings the account.
+			if (priceLadder1.Account != null && Instrument != null)
+				Instrument = Instrument;
 			BackColor = priceLadder1.Account != null && priceLadder1.Account.Mode == Mode.Simulation ? simulationBackColor : SystemColors.Control;
 		}
 
