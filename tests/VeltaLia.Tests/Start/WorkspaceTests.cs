@@ -87,7 +87,7 @@ namespace VeltaLia.Tests.Start
 			{
 				string name = Path.GetFileNameWithoutExtension(WorkspaceOptions.GetCurrentFilename().Replace('\\', '/'));
 				Instrument instrument = Instrument.GetObject("ZB 12-26");
-				instrument.MasterInstrument.PriceLevel = 112;
+				instrument.MasterInstrument.PriceLevel = 110;
 				SuperDom saved = new SuperDom();
 				saved.Show();
 				saved.Instrument = instrument;
