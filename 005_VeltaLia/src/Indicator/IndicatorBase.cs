@@ -100,7 +100,7 @@ namespace VeltaLia.Indicator
 
 		/// <summary>
 		/// Creates an instance of the same type (resolved through the loaded assemblies) and copies
-		/// the writable public properties to it.
+		/// the writable public properties and the chart series it is on to it.
 		/// </summary>
 		public virtual object Clone()
 		{
@@ -133,6 +133,7 @@ namespace VeltaLia.Indicator
 			}
 			indicator.Input = new DataSeriesHelper(input.DataSeries, input.PriceType);
 			indicator.SetBarsPeriodInstrument(barsPeriods[0], instruments[0]);
+			indicator.chartBarsSeriesIdx = chartBarsSeriesIdx;
 			return indicator;
 		}
 

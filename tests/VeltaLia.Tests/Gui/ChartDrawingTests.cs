@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Gui
@@ -201,6 +203,58 @@ namespace VeltaLia.Tests.Gui
 					Assert.Equal(master.FormatPrice(Ui.Field<double>(chart, "crossHairValueRight")), value("Price"));
 				}
 				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+				form.Close();
+			});
+		}
+	
+
+		/// <summary>
+		/// A line's properties dialog (a double-click on the drawn line) refuses a start value
+		/// that is no number, and goes on listing the line's settings, not its members.
+		/// </summary>
+		[Fact]
+		public void DrawingDialogKeepsItsSettingsAfterARefusedValue()
+		{
+			ProgramStart.Run(() =>
+			{
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				Ui.Field<ToolStripMenuItem>(chart, "mnuLine").PerformClick();
+				int x0 = chart.GetXByBarIdx(bars, 1), x1 = chart.GetXByBarIdx(bars, 5), y = Middle(chart);
+				Click(chart, x0, y);
+				Mouse(chart, "OnMouseMove", x1, y, MouseButtons.None);
+				Click(chart, x1, y);
+				// a double-click: its first click selects the line
+				Click(chart, (x0 + x1) / 2, y);
+				List<string> shown = null;
+				ChartTraderTests.Dialog<ChartLineProperties>(() => typeof(ChartControl).GetMethod("OnDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(object), typeof(EventArgs) }, null)
+					.Invoke(chart, new object[] { chart, new MouseEventArgs(MouseButtons.Left, 2, (x0 + x1) / 2, y, 0) }), d =>
+				{
+					PropertyGrid grid = Ui.Field<PropertyGrid>(d, "grdProperties");
+					// the grid's rows, under its categories
+					Func<List<GridItem>> rows = () =>
+					{
+						GridItem root = grid.SelectedGridItem;
+						while (root.Parent != null)
+							root = root.Parent;
+						List<GridItem> items = new List<GridItem>();
+						foreach (GridItem category in root.GridItems)
+							foreach (GridItem item in category.GridItems)
+								items.Add(item);
+						return items;
+					};
+					grid.SelectedGridItem = rows().Find(item => item.PropertyDescriptor.Name == "StartY");
+					// typed into the grid's text box, Enter
+					Control view = Ui.Field<Control>(grid, "property_grid_view");
+					Ui.Field<Control>(Ui.Field<Control>(view, "grid_textbox"), "textbox").Text = "abc";
+					typeof(Control).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { Keys.Enter });
+					shown = rows().ConvertAll(item => item.PropertyDescriptor.Name);
+					d.Close();
+				});
+				Assert.Contains(Ui.Messages, m => m.Contains("'abc'"));
+				Assert.Contains("StartY", shown);
+				Assert.DoesNotContain("CreatedOnBar", shown);
 				form.Close();
 			});
 		}

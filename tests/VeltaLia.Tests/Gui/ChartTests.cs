@@ -135,6 +135,25 @@ namespace VeltaLia.Indicator
 	}
 }";
 
+		/// <summary>The indicator above, compiled from the user's folder with the shipped scripts.</summary>
+		internal static Type CloseUp()
+		{
+			string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
+			string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
+			foreach (string folder in global::VeltaLia.Code.Compiler.SubFolders)
+				if (Directory.Exists(Path.Combine(shipped, folder)))
+				{
+					Directory.CreateDirectory(custom + folder);
+					foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
+						File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
+				}
+			File.WriteAllText(custom + "Indicator/T14bCloseUp.cs", CloseUpScript);
+			CompilerResults results = global::VeltaLia.Code.Compiler.Compile(false, false, null);
+			foreach (CompilerError error in results.Errors)
+				Assert.True(error.IsWarning, error.ToString());
+			return Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.T14bCloseUp", true);
+		}
+
 		/// <summary>
 		/// An indicator compiled from the user's folder, added through the chart's Indicators
 		/// dialog (its type picked, Add, OK), is on the chart, has computed its values for the bars,
@@ -145,20 +164,7 @@ namespace VeltaLia.Indicator
 		{
 			Ui.Run(() =>
 			{
-				string custom = Cbi.Core.UserDataDir.Replace('\\', '/') + "bin/Custom/";
-				string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../005_VeltaLia/Custom");
-				foreach (string folder in global::VeltaLia.Code.Compiler.SubFolders)
-					if (Directory.Exists(Path.Combine(shipped, folder)))
-					{
-						Directory.CreateDirectory(custom + folder);
-						foreach (string file in Directory.GetFiles(Path.Combine(shipped, folder), "*.cs"))
-							File.Copy(file, custom + folder + "/" + Path.GetFileName(file), true);
-					}
-				File.WriteAllText(custom + "Indicator/T14bCloseUp.cs", CloseUpScript);
-				CompilerResults results = global::VeltaLia.Code.Compiler.Compile(false, false, null);
-				foreach (CompilerError error in results.Errors)
-					Assert.True(error.IsWarning, error.ToString());
-				Type closeUp = Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.T14bCloseUp", true);
+				Type closeUp = CloseUp();
 
 				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 5);
 				ChartControl chart = form.ChartControl;
@@ -373,6 +379,83 @@ namespace VeltaLia.Indicator
 				Assert.True(chart.Enabled, "enabled");
 				int count = chart.BarsArray[0].Count;
 				Assert.True(Ui.Until(() => chart.BarsArray[0].Count > count && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "painted");
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// The chart's Indicators... button: in its dialog the indicator type picked, Add, OK;
+		/// returns the indicator on the chart.
+		/// </summary>
+		private static IndicatorBase AddIndicator(ChartControl chart, Type type)
+		{
+			ChartTraderTests.Dialog<ChartIndicators>(() => Ui.Field<ToolStripButton>(chart, "btnIndicators").PerformClick(), d =>
+			{
+				Control editor = Ui.Field<Control>(d, "indicatorListEditor");
+				ArrayList types = Ui.Field<ArrayList>(editor, "name2Types");
+				for (int i = 0; i < types.Count; i++)
+					if (Ui.Field<Type>(types[i], "type") == type)
+						Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = i;
+				Ui.Field<Button>(editor, "addButton").PerformClick();
+				Ui.Field<Button>(d, "btnOk").PerformClick();
+			});
+			return Array.Find(chart.Indicators, x => x.GetType() == type);
+		}
+
+		/// <summary>
+		/// A chart with an indicator added through its Indicators... dialog goes on after the
+		/// Intervals menu's 1 Min: the indicator runs on the minute bars.
+		/// </summary>
+		[Fact]
+		public void IndicatorGoesOnAfterThePeriodMenu()
+		{
+			ProgramStart.Run(() =>
+			{
+				Type closeUp = CloseUp();
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 3);
+				ChartControl chart = form.ChartControl;
+				Assert.NotNull(AddIndicator(chart, closeUp));
+				Ui.Field<ToolStripMenuItem>(chart, "minToolStripMenuItem").PerformClick();
+				Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Period.Id == PeriodType.Minute && chart.BarsArray[0].Count >= 1, 20000), "minute bars");
+				IndicatorBase indicator = Array.Find(chart.Indicators, x => x.GetType() == closeUp);
+				Assert.NotNull(indicator);
+				Bars bars = chart.BarsArray[0];
+				Assert.Same(bars, indicator.BarsArray[0]);
+				Assert.Equal(bars.GetClose(0) + 1, indicator.Values[0].Get(0), 6);
+				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// On an open chart with an indicator, the Data Series dialog's period set to 2 ticks, OK:
+		/// the chart shows two-tick bars and the indicator is computed and painted on them.
+		/// </summary>
+		[Fact]
+		public void DataSeriesDialogChangesThePeriod()
+		{
+			ProgramStart.Run(() =>
+			{
+				Type closeUp = CloseUp();
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 3);
+				ChartControl chart = form.ChartControl;
+				Assert.NotNull(AddIndicator(chart, closeUp));
+				ChartTraderTests.Dialog<ChartBars>(() => Ui.Field<ToolStripButton>(chart, "btnDataSeries").PerformClick(), d =>
+				{
+					((BarsData) Ui.Field<ListBox>(d, "lstSeries").SelectedItem).Period = new Period(PeriodType.Tick, 2, MarketDataType.Last);
+					Ui.Field<Button>(d, "btnOk").PerformClick();
+				});
+				Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Period.Value == 2 && chart.BarsArray[0].Count >= 3, 20000), "two-tick bars");
+				Bars bars = chart.BarsArray[0];
+				IndicatorBase indicator = Array.Find(chart.Indicators, x => x.GetType() == closeUp);
+				Assert.Same(bars, indicator.BarsArray[0]);
+				Repainted(chart);
+				Rendered(chart, bars, (bitmap, top) =>
+				{
+					int x0 = chart.GetXByBarIdx(bars, 0), y0 = chart.GetYByValue(indicator, indicator.Values[0].Get(0));
+					int x1 = chart.GetXByBarIdx(bars, 1), y1 = chart.GetYByValue(indicator, indicator.Values[0].Get(1));
+					Assert.Equal(bars.GetClose(0) + 1, indicator.Values[0].Get(0), 6);
+					Assert.True(Near(bitmap, (x0 + x1) / 2, top + (y0 + y1) / 2, c => c.R > 180 && c.B > 180 && c.G < 100), "plot");
+				});
 				form.Close();
 			});
 		}

@@ -235,7 +235,7 @@ namespace VeltaLia.Gui.Chart
 				chartForm = new ChartForm();
 				chartForm.ChartControl.ApplyChartTemplate("Default", false);
 				foreach (BarsData barsData in barsDatas)
-					LoadSeries(chartForm.ChartControl, barsData);
+					LoadSeries(chartForm.ChartControl, null, barsData);
 			}
 			else
 			{
@@ -250,13 +250,13 @@ namespace VeltaLia.Gui.Chart
 				{
 					Bars series = (Bars) barsData2Bars[barsData];
 					if (series == null)
-						LoadSeries(chartControl, barsData);
+						LoadSeries(chartControl, null, barsData);
 					else
 					{
 						BarsData.CopyTemplate(barsData, series.BarsData, barsData.Period);
 						series.BarsData.Label = barsData.Label;
-						if (!series.Period.Equals(barsData.Period) || series.Instrument.FullName != barsData.Instrument)
-							chartControl.ChangeBarsPeriodInstrument(series, barsData.Period, Instrument.GetObject(barsData.Instrument));
+						if (!series.Period.Equals(barsData.Period) || series.Instrument.ToString() != barsData.Instrument)
+							LoadSeries(chartControl, series, barsData);
 					}
 				}
 				chartControl.Arrange();
@@ -273,10 +273,10 @@ namespace VeltaLia.Gui.Chart
 			return null;
 		}
 
-		private static void LoadSeries(ChartControl target, BarsData barsData)
+		private static void LoadSeries(ChartControl target, Bars series, BarsData barsData)
 		{
 			target.pendingBarsToLoad += 1;
-			ThreadPool.QueueUserWorkItem(new WaitCallback(target.AddBarsInWorkerThreadBarsData), new object[] { null, barsData });
+			ThreadPool.QueueUserWorkItem(new WaitCallback(target.AddBarsInWorkerThreadBarsData), new object[] { series, barsData });
 		}
 	}
 }

@@ -464,7 +464,10 @@ namespace VeltaLia.Gui.Chart
 				return;
 			
 			if (BarsArray.Length > 0)
+			{
 				indicator.Input = BarsArray[0];
+				indicator.chartBarsSeriesIdx = 0;
+			}
 			indicator.ChartControl = this;
 			
 			AddNow(indicator);

@@ -536,11 +536,11 @@ namespace VeltaLia.Gui.Chart
 					newIndicator.SetBarsPeriodInstrument(BarsArray[newIndicator.chartBarsSeriesIdx].Period, BarsArray[newIndicator.chartBarsSeriesIdx].Instrument);
 
 					// note: pricetype applys to indy itself and only to indicator input when its an indicator
-					// if the inout is a bars object one has to apply pricyTypes to the bars object in Indicator.Input
+					// if the inout is a bars object, it is the chart's series the indicator is on (loaded anew), with the pricetype
 					if ((newIndicator.Inputs[0] as DataSeriesHelper).DataSeries is IndicatorBase)
 						((newIndicator.Inputs[0] as DataSeriesHelper).DataSeries as IndicatorBase).PriceType = (oldIndicator.Inputs[0] as DataSeriesHelper).PriceType;
 					else
-						(newIndicator.Inputs[0] as DataSeriesHelper).PriceType = (oldIndicator.Inputs[0] as DataSeriesHelper).PriceType;
+						newIndicator.Input = new DataSeriesHelper(BarsArray[newIndicator.chartBarsSeriesIdx], (oldIndicator.Inputs[0] as DataSeriesHelper).PriceType);
 
 					newIndicator.ChartControl = this;
 					newIndicator.SetUp();

@@ -113,9 +113,11 @@ namespace VeltaLia.Gui.Chart
 				return shown;
 			}
 
+			// the settings own them (each reaches the drawing itself): Mono's grid shows the owner
+			// in place of its object once a value is refused
 			public override object GetPropertyOwner(PropertyDescriptor pd)
 			{
-				return chartObject;
+				return this;
 			}
 		}
 
