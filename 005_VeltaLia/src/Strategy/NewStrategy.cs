@@ -193,6 +193,7 @@ namespace VeltaLia.Strategy
 	    foreach (Type strategy in VeltaLia.Cbi.Globals.Assemblies.GetTypes(typeof(StrategyBase)))
 	    {
 		if (strategy.IsAbstract ||
+		    strategy == typeof(StrategyBase) ||
 		    strategy == typeof(AutoChase) || 
 		    strategy == typeof(AutoTrail) ||
 		    strategy == typeof(MarketAfterTime) ||
@@ -253,7 +254,7 @@ namespace VeltaLia.Strategy
 	    
 	    if (lastSelectedStrategy.Length > 0 && cboStrategies.Text != lastSelectedStrategy)
 		cboStrategies.Text = lastSelectedStrategy;
-	    else if (cboStrategies.Text.Length == 0)
+	    else if (cboStrategies.Text.Length == 0 && cboStrategies.Items.Count > 0)
 		cboStrategies.SelectedIndex = 0;
 	}
 	#endregion
@@ -388,6 +389,8 @@ namespace VeltaLia.Strategy
 		    }
 		}
 		grdProperties.SelectedObject = value;
+		// the flags above change the rows: Mono's grid shows the same object again only on Refresh
+		grdProperties.Refresh();
 	    }
 	}
 	#endregion

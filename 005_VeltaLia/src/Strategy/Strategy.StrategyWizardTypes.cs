@@ -413,8 +413,9 @@ namespace VeltaLia.Strategy
 		{
 			Type parameterType = (Type) parameterTypes[parameters.IndexOf(parameterName)];
 			
-			if (parameterType == typeof(double) 
-				|| parameterType == typeof(int))
+			// A number without a wizard item (bars ago, offset) is stored by the branches below.
+			if ((parameterType == typeof(double) 
+				|| parameterType == typeof(int)) && wizardItems[parameters.IndexOf(parameterName)].DisplayName.Length > 0)
 			{
 				if (wizardItems[parameters.IndexOf(parameterName)].DisplayName.Length > 0)
 				{

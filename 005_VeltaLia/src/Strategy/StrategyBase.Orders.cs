@@ -613,9 +613,14 @@ namespace VeltaLia.Strategy
 				Instrument = Orders[0].Instrument;
 
 			SetUp();
-			// started from the Strategies tab (not on a chart, not by the optimizer) it has no bars yet
+			// started from the Strategies tab (not on a chart, not by the optimizer) it has no bars yet:
+			// its Days2Load days up to today
 			if (requiresBars && _BarsArray[0] == null)
+			{
+				backTestFrom	= DateTime.Now.Date.AddDays(-days2Load);
+				backTestTo		= DateTime.Now.Date;
 				LoadBars();
+			}
 			strategyData.Running	= true;
 			strategyData.StartedAt	= DateTime.Now;
 			lifeTime				= LifeTimeStatus.RealTime;
@@ -635,7 +640,7 @@ namespace VeltaLia.Strategy
 				if (_BarsArray[i] != null)
 				{
 					if (CurrentBarArray[i] < 0)
-						CurrentBarArray[i] = _BarsArray[i].Count - 2;
+						CurrentBarArray[i] = Math.Max(_BarsArray[i].Count - 2, -1);
 					_BarsArray[i].Bar += new BarUpdateEventHandler(OnBarsUpdate);
 				}
 

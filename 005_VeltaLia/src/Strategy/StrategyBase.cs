@@ -119,7 +119,8 @@ namespace VeltaLia.Strategy
 		}
 
 		#region Identity and account
-		[Browsable(false)]
+		[Category("General")]
+		[TypeConverter(typeof(AccountConverter))]
 		[XmlIgnore]
 		public Account Account
 		{
@@ -281,7 +282,7 @@ namespace VeltaLia.Strategy
 		[XmlIgnore]
 		public int BarsInProgress { get { return barsInProgress; } }
 
-		[Browsable(false)]
+		[Category("\r\r\r\rData series")]
 		[XmlIgnore]
 		public Period BarsPeriod
 		{
@@ -301,9 +302,9 @@ namespace VeltaLia.Strategy
 		public int CurrentBar { get { return CurrentBarArray[Math.Min(barsInProgress, CurrentBarArray.Length - 1)]; } }
 
 		/// <summary>
-		/// Days of data a chart loads for this strategy.
+		/// Days of bars, up to today, a strategy started in real time without bars loads.
 		/// </summary>
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
 		public int Days2Load
 		{
 			get { return days2Load; }
@@ -333,7 +334,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// The instrument, or the instrument list ("&lt;name&gt;") the Strategy Analyzer runs the strategy on.
 		/// </summary>
-		[Browsable(false)]
+		[Category("General")]
 		public string InstrumentOrInstrumentList
 		{
 			get { return instrumentOrInstrumentList; }
@@ -386,7 +387,8 @@ namespace VeltaLia.Strategy
 			set { requiresBars = value; }
 		}
 
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
+		[TypeConverter(typeof(SessionDataConverter))]
 		public string SessionData
 		{
 			get { return sessionData; }
@@ -706,6 +708,7 @@ namespace VeltaLia.Strategy
 		#endregion
 
 		#region Settings
+		[Category("Optimize")]
 		public bool Aggregated
 		{
 			get { return aggregated; }
@@ -716,13 +719,14 @@ namespace VeltaLia.Strategy
 		/// In real time, OnBarUpdate is called once a bar closes; otherwise on each update of the
 		/// forming bar.
 		/// </summary>
+		[Category("General")]
 		public bool CalculateOnBarClose
 		{
 			get { return calculateOnBarClose; }
 			set { calculateOnBarClose = value; }
 		}
 
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
 		public DateTime BackTestFrom
 		{
 			get { return backTestFrom; }
@@ -736,7 +740,7 @@ namespace VeltaLia.Strategy
 			set { backTestMode = value; }
 		}
 
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
 		public DateTime BackTestTo
 		{
 			get { return backTestTo; }
@@ -746,6 +750,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// The range of bars periods the optimizer tries when OptimizeDataSeries is on.
 		/// </summary>
+		[Category("Optimize")]
 		public Parameter BarsPeriodParameter
 		{
 			get { return barsPeriodParameter; }
@@ -760,6 +765,7 @@ namespace VeltaLia.Strategy
 			set { dataSeriesConfigurable = value; }
 		}
 
+		[Category("Order Properties")]
 		public int DefaultQuantity
 		{
 			get { return defaultQuantity; }
@@ -807,7 +813,8 @@ namespace VeltaLia.Strategy
 			set { exitOnCloseSeconds = Math.Max(0, value); }
 		}
 
-		[Browsable(false)]
+		[Category("Historical Fill Processing")]
+		[TypeConverter(typeof(FillTypeConverter))]
 		[XmlIgnore]
 		public FillType FillType
 		{
@@ -830,6 +837,7 @@ namespace VeltaLia.Strategy
 		[XmlIgnore]
 		public bool Historical { get { return historical; } }
 
+		[Category("General")]
 		public bool IncludeCommission
 		{
 			get { return includeCommission; }
@@ -841,6 +849,7 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		[Category("Optimize")]
 		public int KeepBestResults
 		{
 			get { return keepBestResults; }
@@ -855,7 +864,8 @@ namespace VeltaLia.Strategy
 			set { multiThreadSupport = value; }
 		}
 
-		[Browsable(false)]
+		[Category("Optimize")]
+		[TypeConverter(typeof(OptimizationMethodConverter))]
 		[XmlIgnore]
 		public OptimizationMethod OptimizationMethod
 		{
@@ -866,13 +876,15 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Days of each walk-forward optimization window.
 		/// </summary>
+		[Category("Optimize")]
 		public int OptimizationPeriod
 		{
 			get { return optimizationPeriod; }
 			set { optimizationPeriod = Math.Max(1, value); }
 		}
 
-		[Browsable(false)]
+		[Category("Optimize")]
+		[TypeConverter(typeof(OptimizationTypeConverter))]
 		[XmlIgnore]
 		public OptimizationType OptimizationType
 		{
@@ -891,6 +903,7 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		[Category("Optimize")]
 		public bool OptimizeDataSeries
 		{
 			get { return optimizeDataSeries; }
@@ -904,6 +917,7 @@ namespace VeltaLia.Strategy
 			set { parameters = value; }
 		}
 
+		[Category("Order Properties")]
 		public QuantityType QuantityType
 		{
 			get { return quantityType; }
@@ -913,6 +927,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Ticks of slippage the historical fills get.
 		/// </summary>
+		[Category("Historical Fill Processing")]
 		public int Slippage
 		{
 			get { return slippage; }
@@ -922,6 +937,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Days each walk-forward window is tested after its optimization period.
 		/// </summary>
+		[Category("Optimize")]
 		public int TestPeriod
 		{
 			get { return testPeriod; }
@@ -936,6 +952,7 @@ namespace VeltaLia.Strategy
 			set { timeElapsedOptimizer = value; }
 		}
 
+		[Category("General")]
 		public bool TraceOrders
 		{
 			get { return traceOrders; }

@@ -40,7 +40,7 @@ namespace VeltaLia.Strategy
 
 			Panel buttons = new Panel();
 			buttons.Dock			= DockStyle.Bottom;
-			buttons.Height			= 36;
+			buttons.Size			= new Size(560, 36);
 			btnOk.Text				= "OK";
 			btnOk.Anchor			= AnchorStyles.Top | AnchorStyles.Right;
 			btnOk.Location			= new Point(398, 6);

@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -171,12 +172,16 @@ namespace VeltaLia.Indicator
 				dialog.Show();
 				Control editor = Ui.Field<Control>(dialog, "indicatorListEditor");
 				ArrayList types = Ui.Field<ArrayList>(editor, "name2Types");
+				// the scripts' base class is no indicator to add
+				Assert.DoesNotContain(types.Cast<object>(), t => Ui.Field<Type>(t, "type").Name == "Indicator");
 				int pick = -1;
 				for (int i = 0; i < types.Count; i++)
 					if (Ui.Field<Type>(types[i], "type") == closeUp)
 						pick = i;
 				Assert.True(pick >= 0, "type listed");
-				Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = pick;
+				// one type is offered without a list to pick from: Add takes it
+				if (types.Count > 1)
+					Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = pick;
 				Ui.Field<Button>(editor, "addButton").PerformClick();
 				Ui.Field<Button>(dialog, "btnOk").PerformClick();
 				current.SetValue(null, null);

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
+using VeltaLia.Data;
 using VeltaLia.Strategy;
 using VeltaLia.Tests.Gui;
 using Xunit;
@@ -44,8 +45,8 @@ namespace VeltaLia.Strategy
 
 		/// <summary>
 		/// Opens the analyzer (after the program's start has made the chart data box), chooses
-		/// T15Size and ES 06-27 on daily bars after clicking the toolbar button, lets the test set
-		/// the strategy's properties as the property grid does, and clicks the run button.
+		/// T15Size after clicking the toolbar button, sets ES 06-27, daily bars and the dates in its
+		/// grid, lets the test set the strategy's other properties, and clicks the run button.
 		/// </summary>
 		private static void Run(string toolbarButton, Action<StrategyBase> properties, Action<StrategyAnalyzer> check)
 		{
@@ -61,6 +62,9 @@ namespace VeltaLia.Strategy
 					analyzer.Show();
 					Application.DoEvents();
 
+					TreeView tree = Ui.Field<TreeView>(analyzer, "trvItems");
+					tree.SelectedNode = tree.Nodes[0];
+					Assert.Equal("<On the fly>", tree.SelectedNode.Text);
 					// the button flies the strategy pane out: the strategies load as it shows
 					Ui.Field<ToolStripButton>(analyzer, toolbarButton).PerformClick();
 					Application.DoEvents();
@@ -68,14 +72,14 @@ namespace VeltaLia.Strategy
 					Ui.Field<ComboBox>(newStrategy, "cboStrategies").SelectedItem = "T15Size";
 					StrategyBase strategy = (StrategyBase) newStrategy.GetType().GetProperty("Strategy").GetValue(newStrategy, null);
 					Assert.Equal("T15Size", strategy.GetType().Name);
-					StrategyTests.SetUp(strategy, instrument, Days);
-					strategy.InstrumentOrInstrumentList = instrument.FullName;
+					// daily bars of the instrument over the dates chosen in the pane's grid
+					StrategyTests.Set(strategy, "Id", PeriodType.Day);
+					StrategyTests.Set(strategy, "InstrumentOrInstrumentList", instrument.FullName);
+					StrategyTests.Set(strategy, "BackTestFrom", StrategyTests.First);
+					StrategyTests.Set(strategy, "BackTestTo", StrategyTests.First.AddDays(Days));
 					strategy.OptimizationType = (OptimizationType) Activator.CreateInstance(Cbi.Globals.Assemblies.GetType("VeltaLia.Strategy.MaxNetProfit"));
 					properties(strategy);
 
-					TreeView tree = Ui.Field<TreeView>(analyzer, "trvItems");
-					tree.SelectedNode = tree.Nodes[0];
-					Assert.Equal("<On the fly>", tree.SelectedNode.Text);
 					Button run = Ui.Field<Button>(analyzer, "btnOk");
 					run.PerformClick();
 					Assert.True(Ui.Until(() => run.Enabled, 60000), "the run ends");

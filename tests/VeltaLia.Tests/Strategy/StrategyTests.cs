@@ -41,7 +41,7 @@ namespace VeltaLia.Strategy
 		}
 	}
 }";
-		private static readonly DateTime First = new DateTime(2026, 11, 2);
+		internal static readonly DateTime First = new DateTime(2026, 11, 2);
 
 		/// <summary>
 		/// The script folder with the shipped templates and the given strategy, compiled into the
@@ -86,6 +86,17 @@ namespace VeltaLia.Strategy
 			import.Import(false, MarketDataType.Last, null, false, false);
 			Assert.Contains(instrument, import.ImportedInstruments.ToArray());
 			return instrument;
+		}
+
+		/// <summary>
+		/// Sets a row of a strategy's property grid (the rows its converter lays out) as the user
+		/// edits it: a text through the row's converter.
+		/// </summary>
+		internal static void Set(StrategyBase strategy, string name, object value)
+		{
+			System.ComponentModel.PropertyDescriptor row = System.ComponentModel.TypeDescriptor.GetConverter(strategy).GetProperties(null, strategy, new Attribute[] { System.ComponentModel.BrowsableAttribute.Yes })[name];
+			Assert.True(row != null, "no row " + name);
+			row.SetValue(strategy, value is string && row.PropertyType != typeof(string) ? row.Converter.ConvertFrom(value) : value);
 		}
 
 		internal static void SetUp(StrategyBase strategy, Instrument instrument, int days)
@@ -175,14 +186,15 @@ namespace VeltaLia.Strategy
 {
 	public class T31Tab : Strategy
 	{
-		protected override void Initialize() { CalculateOnBarClose = false; }
 		protected override void OnBarUpdate() { Print(""T31 bar "" + CurrentBar + "" "" + Close[0]); }
 	}
 }";
 
 		/// <summary>
-		/// The Control Center's Strategies tab opens; its New Strategy... form adds the strategy on
-		/// one-tick bars, Enable starts it on Sim101 and it runs on the simulated feed's ticks.
+		/// The Control Center's Strategies tab opens; its New Strategy... form offers the strategies
+		/// (not their base class) and adds the strategy on the instrument, one-tick bars and account
+		/// chosen in its grid; Enable starts it there, with no bars stored, and each tick closing a
+		/// bar calls it from bar 0 on.
 		/// </summary>
 		[Fact]
 		public void StrategiesTabStartsANewStrategyThatRunsOnSim101()
@@ -204,8 +216,13 @@ namespace VeltaLia.Strategy
 					try
 					{
 						Form form = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "NewStrategyForm" && f.Modal);
-						Ui.Field<ComboBox>(Ui.Field<Control>(form, "newStrategy"), "cboStrategies").SelectedItem = "T31Tab";
-						((StrategyBase) form.GetType().GetProperty("Strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form, null)).BarsPeriods[0] = new Period(PeriodType.Tick, 1, MarketDataType.Last);
+						ComboBox strategies = Ui.Field<ComboBox>(Ui.Field<Control>(form, "newStrategy"), "cboStrategies");
+						Assert.DoesNotContain("StrategyBase", strategies.Items.Cast<string>());
+						strategies.SelectedItem = "T31Tab";
+						StrategyBase chosen = (StrategyBase) form.GetType().GetProperty("Strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form, null);
+						Set(chosen, "InstrumentOrInstrumentList", "ZB 12-26");
+						Set(chosen, "Id", PeriodType.Tick);
+						Set(chosen, "Account", Connection.SimulationAccountName);
 						Ui.Field<Button>(form, "btnOk").PerformClick();
 					}
 					catch (Exception ex) { failed = ex; }
@@ -224,8 +241,9 @@ namespace VeltaLia.Strategy
 					Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
 					StrategyBase strategy = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
 					Assert.True(strategy.Running);
-					Assert.Equal(Connection.SimulationAccountName, strategy.Account.Name);
+					Assert.Equal("ZB 12-26 1 Tick " + Connection.SimulationAccountName, strategy.Instrument.FullName + " " + strategy.BarsPeriod + " " + strategy.Account.Name);
 					Assert.True(Ui.Until(() => output.Contains("T31 bar "), 30000), "no bar");
+					Assert.StartsWith("T31 bar 0 ", output.Substring(output.IndexOf("T31 bar ")));
 				}
 				finally
 				{
@@ -235,28 +253,42 @@ namespace VeltaLia.Strategy
 			});
 		}
 
-		private static StrategyWizardItem Series(string name, int barsAgo)
+		/// <summary>
+		/// "Close > Close 1 bar ago" made in the condition builder: Close picked in both trees,
+		/// Bars ago set in the right one's grid as the user edits it, the operator, OK.
+		/// </summary>
+		private static StrategyWizardCondition CloseAboveCloseOneBarAgo()
 		{
-			StrategyWizardItem item = new StrategyWizardItem();
-			item.MemberName = name;
-			item.Parameters.Add("\tbarsAgo");
-			item.Values.Add(barsAgo.ToString());
-			item.IsSet = true;
-			return item;
+			StrategyWizardCondition condition = null;
+			Ui.Run(() =>
+			{
+				Form form = (Form) Activator.CreateInstance(typeof(StrategyBase).Assembly.GetType("VeltaLia.Strategy.StrategyWizardConditionForm"), true);
+				form.Show();
+				StrategyWizardItem right = null;
+				foreach (string side in new string[] { "ctrLeft", "ctrRight" })
+				{
+					Control builder = Ui.Field<Control>(form, side);
+					TreeView tree = Ui.Field<TreeView>(builder, "trvItems");
+					tree.SelectedNode = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "Price data").Nodes.Cast<TreeNode>().Single(n => n.Text == "Close");
+					right = Ui.Field<StrategyWizardItem>(builder, "conditionItem");
+				}
+				System.ComponentModel.TypeDescriptor.GetConverter(right).GetProperties(right)["\tbarsAgo"].SetValue(right, 1);
+				Ui.Field<ComboBox>(form, "cbxOperator").SelectedItem = ">";
+				Ui.Field<Button>(form, "btnOk").PerformClick();
+				condition = Ui.Field<StrategyWizardCondition>(form, "condition");
+			});
+			return condition;
 		}
 
 		/// <summary>
-		/// The wizard's settings (a condition "Close > Close one bar ago" entering long) read as the
-		/// wizard reads a saved strategy, its generated code compiled from the script folder; on
-		/// rising closes it enters on the second bar (the first has no bar before it to compare).
+		/// The wizard's settings (the condition builder's "Close > Close one bar ago" entering long)
+		/// read as the wizard reads a saved strategy, its generated code compiled from the script
+		/// folder; on rising closes it enters on the second bar (the first has no bar before it).
 		/// </summary>
 		[Fact]
 		public void StrategyWizardGeneratesCodeFromAConditionThatCompilesAndTrades()
 		{
-			StrategyWizardCondition condition = new StrategyWizardCondition();
-			condition.Left		= Series("Close", 0);
-			condition.Operator	= ">";
-			condition.Right		= Series("Close", 1);
+			StrategyWizardCondition condition = CloseAboveCloseOneBarAgo();
 			StrategyWizardAction action = new StrategyWizardAction();
 			action.MemberName	= "EnterLong";
 			action.Parameters.Add("quantity");
@@ -276,7 +308,6 @@ namespace VeltaLia.Strategy
 			document.LoadXml("<StrategyWizard>" + System.Text.RegularExpressions.Regex.Replace(writer.ToString(), "^<\\?xml[^>]*>", "") + "</StrategyWizard>");
 
 			string code = null;
-			TestEnvironment.Start();
 			TestEnvironment.OnUiThread(delegate
 			{
 				Type wizardType = typeof(StrategyBase).Assembly.GetType("VeltaLia.Strategy.StrategyWizard");
@@ -292,6 +323,42 @@ namespace VeltaLia.Strategy
 			// the entry on bar 1 fills at bar 2's open
 			Assert.True(strategy.Executions.Count > 0, "no trade");
 			Assert.Equal(5020, strategy.Executions[0].Price, 6);
+		}
+
+		/// <summary>
+		/// The wizard's Add... under the actions opens the action dialog with its OK button in
+		/// view; an action picked there and OK add it to the set.
+		/// </summary>
+		[Fact]
+		public void StrategyWizardActionDialogsOkAddsTheAction()
+		{
+			Ui.Run(() =>
+			{
+				Form wizard = (Form) Activator.CreateInstance(typeof(StrategyBase).Assembly.GetType("VeltaLia.Strategy.StrategyWizard"), true);
+				wizard.Show();
+				Exception failed = null;
+				wizard.BeginInvoke(new MethodInvoker(delegate
+				{
+					Form form = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "StrategyWizardActionForm");
+					try
+					{
+						Button ok = Ui.Field<Button>(form, "btnOk");
+						Assert.True(ok.Parent.ClientRectangle.Contains(ok.Bounds), "OK at " + ok.Bounds + " in " + ok.Parent.ClientRectangle);
+						TreeView actions = Ui.Field<TreeView>(form, "trvActions");
+						actions.SelectedNode = actions.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == "EnterLong");
+						ok.PerformClick();
+					}
+					catch (Exception ex) { failed = ex; form.Close(); }
+				}));
+				TabControl tabs = Ui.Field<TabControl>(wizard, "tabs");
+				tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Conditions and Actions");
+				Ui.Field<Button>(wizard, "btnAddAction").PerformClick();
+				ListBox added = Ui.Field<ListBox>(wizard, "lstActions");
+				wizard.Close();
+				if (failed != null)
+					throw new Exception(failed.Message, failed);
+				Assert.StartsWith("EnterLong(", (string) Assert.Single(added.Items.Cast<object>()));
+			});
 		}
 	}
 }

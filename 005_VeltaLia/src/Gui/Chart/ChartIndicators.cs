@@ -64,7 +64,10 @@ namespace VeltaLia.Gui.Chart
 			set { selectedIndicator = value; }
 		}
 
-		/// <summary>The non-abstract subclasses of a type in the assemblies loaded.</summary>
+		/// <summary>
+		/// The non-abstract subclasses of a type in the assemblies loaded, but the scripts' base
+		/// classes (Indicator, Strategy).
+		/// </summary>
 		internal static Type[] GetTypes(Type baseType)
 		{
 			ArrayList types = new ArrayList();
@@ -76,7 +79,7 @@ namespace VeltaLia.Gui.Chart
 				try { assemblyTypes = assembly.GetTypes(); }
 				catch (System.Reflection.ReflectionTypeLoadException e) { assemblyTypes = e.Types; }
 				foreach (Type type in assemblyTypes)
-					if (type != null && type.IsSubclassOf(baseType) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
+					if (type != null && type.IsSubclassOf(baseType) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null && type.Name != "Indicator" && type.Name != "Strategy")
 						types.Add(type);
 			}
 			return (Type[]) types.ToArray(typeof(Type));
