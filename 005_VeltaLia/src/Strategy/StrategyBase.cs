@@ -120,7 +120,8 @@ namespace VeltaLia.Strategy
 		}
 
 		#region Identity and account
-		[Browsable(false)]
+		[Category("General")]
+		[TypeConverter(typeof(AccountConverter))]
 		[XmlIgnore]
 		public Account Account
 		{
@@ -282,7 +283,7 @@ namespace VeltaLia.Strategy
 		[XmlIgnore]
 		public int BarsInProgress { get { return barsInProgress; } }
 
-		[Browsable(false)]
+		[Category("\r\r\r\rData series")]
 		[XmlIgnore]
 		public Period BarsPeriod
 		{
@@ -302,9 +303,9 @@ namespace VeltaLia.Strategy
 		public int CurrentBar { get { return CurrentBarArray[Math.Min(barsInProgress, CurrentBarArray.Length - 1)]; } }
 
 		/// <summary>
-		/// Days of data a chart loads for this strategy.
+		/// Days of bars, up to today, a strategy started in real time without bars loads.
 		/// </summary>
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
 		public int Days2Load
 		{
 			get { return days2Load; }
@@ -334,7 +335,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// The instrument, or the instrument list ("&lt;name&gt;") the Strategy Analyzer runs the strategy on.
 		/// </summary>
-		[Browsable(false)]
+		[Category("General")]
 		public string InstrumentOrInstrumentList
 		{
 			get { return instrumentOrInstrumentList; }
@@ -387,7 +388,8 @@ namespace VeltaLia.Strategy
 			set { requiresBars = value; }
 		}
 
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
+		[TypeConverter(typeof(SessionDataConverter))]
 		public string SessionData
 		{
 			get { return sessionData; }
@@ -707,6 +709,7 @@ namespace VeltaLia.Strategy
 		#endregion
 
 		#region Settings
+		[Category("Optimize")]
 		public bool Aggregated
 		{
 			get { return aggregated; }
@@ -717,13 +720,14 @@ namespace VeltaLia.Strategy
 		/// In real time, OnBarUpdate is called once a bar closes; otherwise on each update of the
 		/// forming bar.
 		/// </summary>
+		[Category("General")]
 		public bool CalculateOnBarClose
 		{
 			get { return calculateOnBarClose; }
 			set { calculateOnBarClose = value; }
 		}
 
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
 		public DateTime BackTestFrom
 		{
 			get { return backTestFrom; }
@@ -737,7 +741,7 @@ namespace VeltaLia.Strategy
 			set { backTestMode = value; }
 		}
 
-		[Browsable(false)]
+		[Category("\r\r\rTime frame")]
 		public DateTime BackTestTo
 		{
 			get { return backTestTo; }
@@ -747,6 +751,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// The range of bars periods the optimizer tries when OptimizeDataSeries is on.
 		/// </summary>
+		[Category("Optimize")]
 		public Parameter BarsPeriodParameter
 		{
 			get { return barsPeriodParameter; }
@@ -761,6 +766,7 @@ namespace VeltaLia.Strategy
 			set { dataSeriesConfigurable = value; }
 		}
 
+		[Category("Order Properties")]
 		public int DefaultQuantity
 		{
 			get { return defaultQuantity; }
@@ -808,7 +814,8 @@ namespace VeltaLia.Strategy
 			set { exitOnCloseSeconds = Math.Max(0, value); }
 		}
 
-		[Browsable(false)]
+		[Category("Historical Fill Processing")]
+		[TypeConverter(typeof(FillTypeConverter))]
 		[XmlIgnore]
 		public FillType FillType
 		{
@@ -831,6 +838,7 @@ namespace VeltaLia.Strategy
 		[XmlIgnore]
 		public bool Historical { get { return historical; } }
 
+		[Category("General")]
 		public bool IncludeCommission
 		{
 			get { return includeCommission; }
@@ -842,6 +850,7 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		[Category("Optimize")]
 		public int KeepBestResults
 		{
 			get { return keepBestResults; }
@@ -856,7 +865,8 @@ namespace VeltaLia.Strategy
 			set { multiThreadSupport = value; }
 		}
 
-		[Browsable(false)]
+		[Category("Optimize")]
+		[TypeConverter(typeof(OptimizationMethodConverter))]
 		[XmlIgnore]
 		public OptimizationMethod OptimizationMethod
 		{
@@ -867,13 +877,15 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Days of each walk-forward optimization window.
 		/// </summary>
+		[Category("Optimize")]
 		public int OptimizationPeriod
 		{
 			get { return optimizationPeriod; }
 			set { optimizationPeriod = Math.Max(1, value); }
 		}
 
-		[Browsable(false)]
+		[Category("Optimize")]
+		[TypeConverter(typeof(OptimizationTypeConverter))]
 		[XmlIgnore]
 		public OptimizationType OptimizationType
 		{
@@ -892,6 +904,7 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		[Category("Optimize")]
 		public bool OptimizeDataSeries
 		{
 			get { return optimizeDataSeries; }
@@ -905,6 +918,7 @@ namespace VeltaLia.Strategy
 			set { parameters = value; }
 		}
 
+		[Category("Order Properties")]
 		public QuantityType QuantityType
 		{
 			get { return quantityType; }
@@ -914,6 +928,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Ticks of slippage the historical fills get.
 		/// </summary>
+		[Category("Historical Fill Processing")]
 		public int Slippage
 		{
 			get { return slippage; }
@@ -923,6 +938,7 @@ namespace VeltaLia.Strategy
 		/// <summary>
 		/// Days each walk-forward window is tested after its optimization period.
 		/// </summary>
+		[Category("Optimize")]
 		public int TestPeriod
 		{
 			get { return testPeriod; }
@@ -937,6 +953,7 @@ namespace VeltaLia.Strategy
 			set { timeElapsedOptimizer = value; }
 		}
 
+		[Category("General")]
 		public bool TraceOrders
 		{
 			get { return traceOrders; }
