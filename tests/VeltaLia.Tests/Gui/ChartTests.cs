@@ -399,7 +399,7 @@ namespace VeltaLia.Indicator
 				Control editor = Ui.Field<Control>(d, "indicatorListEditor");
 				ArrayList types = Ui.Field<ArrayList>(editor, "name2Types");
 				for (int i = 0; i < types.Count; i++)
-					if (Ui.Field<Type>(types[i], "type") == type)
+					if (Ui.Field<Type>(types[i], "type") == type && types.Count > 1)	// one type is offered without a list
 						Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = i;
 				Ui.Field<Button>(editor, "addButton").PerformClick();
 				Ui.Field<Button>(d, "btnOk").PerformClick();

@@ -51,6 +51,8 @@ namespace VeltaLia.Tests.Strategy
 
 			TestEnvironment.OnUiThread(delegate { atm.CloseStrategy(); });
 			Assert.True(TestEnvironment.WaitFor(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "after close " + stop.OrderState + " " + target.OrderState);
+			// flat again before the next test reconnects (OrderTests buys NQ 06-27 from flat)
+			Assert.True(TestEnvironment.WaitFor(() => account.Positions.FindByInstrument(instrument) == null), "flat after close");
 		}
 
 		/// <summary>
