@@ -26,6 +26,9 @@ namespace VeltaLia.Tests.Strategy
 			Instrument instrument	= SimulationTests.Instrument("NQ 06-27", 20000);
 			AtmStrategy atm			= new AtmStrategy();
 			Order entry				= null;
+			// OrderTests leaves Sim101 long NQ 06-27: the close brings the position back to where it was
+			Func<int> position		= () => { Position p = account.Positions.FindByInstrument(instrument); return p == null ? 0 : p.MarketPosition == MarketPosition.Short ? -p.Quantity : p.Quantity; };
+			int before				= position();
 			TestEnvironment.OnUiThread(delegate
 			{
 				atm.Account		= account;
@@ -51,8 +54,8 @@ namespace VeltaLia.Tests.Strategy
 
 			TestEnvironment.OnUiThread(delegate { atm.CloseStrategy(); });
 			Assert.True(TestEnvironment.WaitFor(() => stop.OrderState == OrderState.Cancelled && target.OrderState == OrderState.Cancelled), "after close " + stop.OrderState + " " + target.OrderState);
-			// flat again before the next test reconnects (OrderTests buys NQ 06-27 from flat)
-			Assert.True(TestEnvironment.WaitFor(() => account.Positions.FindByInstrument(instrument) == null), "flat after close");
+			// closed before the next test reconnects (OrderTests buys NQ 06-27 from where it was)
+			Assert.True(TestEnvironment.WaitFor(() => position() == before), "position after close " + position() + ", before " + before);
 		}
 
 		/// <summary>
