@@ -547,6 +547,17 @@ namespace VeltaLia.Cbi
             set { multiplier = value; }
         }
         private double multiplier = 1;
+
+        /// <summary>
+        /// The multiplier a connection's fill of the instrument gets in ExecutionUpdateEventArgs
+        /// (Gain's own aside): a currency's tick size over the sub-pip setting, else 1.
+        /// </summary>
+        internal static double CurrencyMultiplier(Instrument instrument)
+        {
+            if (instrument.MasterInstrument.InstrumentType != InstrumentType.Currency || instrument.MasterInstrument.IsCfd)
+                return 1;
+            return instrument.MasterInstrument.TickSize / (MasterInstrument.SubPipSupport == SubPipSupport.TenthPip ? 1 : MasterInstrument.SubPipSupport == SubPipSupport.HalfPip ? 5 : 10);
+        }
         public string Name
         {
             get { return name; }

@@ -353,9 +353,7 @@ namespace VeltaLia.Strategy
 					execution.MaxPrice			= price;
 					execution.MinPrice			= price;
 					execution.fromEntrySignal	= order.FromEntrySignal.Length > 0 ? order.FromEntrySignal : order.Name;
-					// a currency's fill carries the multiplier (a tenth pip) a connection's fill gets in ExecutionUpdateEventArgs
-					if (order.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency && !order.Instrument.MasterInstrument.IsCfd)
-						execution.Multiplier	= order.Instrument.MasterInstrument.TickSize / (MasterInstrument.SubPipSupport == SubPipSupport.TenthPip ? 1 : MasterInstrument.SubPipSupport == SubPipSupport.HalfPip ? 5 : 10);
+					execution.Multiplier		= Execution.CurrencyMultiplier(order.Instrument);	// a currency's tenth pip
 					if (order.Account != null && order.Account.Connection != null)
 						order.Account.Executions.CalculateCommission(execution);
 

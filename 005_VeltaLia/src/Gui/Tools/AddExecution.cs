@@ -169,9 +169,7 @@ namespace VeltaLia.Gui.Tools
 			execution = new Execution(Guid.NewGuid().ToString("N"), account, instrument, instrument.Exchange, dtpTime.Value,
 				(OrderAction) cboAction.SelectedItem == OrderAction.Buy ? MarketPosition.Long : MarketPosition.Short,
 				string.Empty, (int) nudQuantity.Value, (double) nudPrice.Value);
-			// a currency's fill carries the multiplier (a tenth pip) a connection's fill gets in ExecutionUpdateEventArgs
-			if (instrument.MasterInstrument.InstrumentType == InstrumentType.Currency && !instrument.MasterInstrument.IsCfd)
-				execution.Multiplier = instrument.MasterInstrument.TickSize / (MasterInstrument.SubPipSupport == SubPipSupport.TenthPip ? 1 : MasterInstrument.SubPipSupport == SubPipSupport.HalfPip ? 5 : 10);
+			execution.Multiplier = Execution.CurrencyMultiplier(instrument);	// a currency's tenth pip
 			account.Executions.CalculateCommission(execution);
 
 			// Stored right away: the caller recalculates the positions from the database next.
