@@ -400,18 +400,22 @@ namespace VeltaLia.Strategy
 				target.Submit();
 			}
 
-			if (stop != null && (bracket.AutoBreakEvenProfitTrigger > 0 || bracket.AutoTrailSteps.Count > 0))
+			// The breakeven and the trail steps each run in their own AutoTrail on the stop.
+			foreach (bool breakEven in new bool[] { true, false })
 			{
+				if (stop == null || (breakEven ? bracket.AutoBreakEvenProfitTrigger <= 0 : bracket.AutoTrailSteps.Count == 0))
+					continue;
 				AutoTrail autoTrail = new AutoTrail();
 				autoTrail.Account			= Account;
 				autoTrail.Instrument		= Instrument;
 				autoTrail.CalculationMode	= calculationMode;
 				autoTrail.AverageEntryPrice	= initialEntryPrice;
-				autoTrail.AutoBreakEven		= bracket.AutoBreakEvenProfitTrigger > 0;
-				foreach (AutoTrailStep step in bracket.AutoTrailSteps)
-					autoTrail.Steps.Add((AutoTrailStep) step.Clone());
-				if (bracket.AutoBreakEvenProfitTrigger > 0)
-					autoTrail.Steps.Add(new AutoTrailStep(bracket.AutoBreakEvenProfitTrigger, bracket.AutoBreakEvenProfitTrigger - bracket.AutoBreakEvenPlus, 1));
+				autoTrail.AutoBreakEven		= breakEven;
+				if (!breakEven)
+					foreach (AutoTrailStep step in bracket.AutoTrailSteps)
+						autoTrail.Steps.Add((AutoTrailStep) step.Clone());
+				else
+					autoTrail.Steps.Add(new AutoTrailStep(bracket.AutoBreakEvenProfitTrigger, bracket.AutoBreakEvenPlus, 1));
 				autoTrail.Orders.Add(stop);
 				autoTrail.topLevel = false;
 				autoTrail.Enabled = true;

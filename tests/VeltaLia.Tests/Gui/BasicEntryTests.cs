@@ -121,5 +121,75 @@ namespace VeltaLia.Tests.Gui
 				}
 			});
 		}
+
+		/// <summary>
+		/// An ATM strategy whose bracket has breakeven 4 / plus 1 and a trail step (8 ticks, 3 behind,
+		/// every tick), prices rising: the stop goes to entry + 1 tick, then trails 3 ticks behind;
+		/// Basic Entry shows the breakeven and the trail each under its own item.
+		/// </summary>
+		[Fact]
+		public void AtmBreakevenAndTrailStepsEachMoveTheStop()
+		{
+			ControlCenterForm started = ProgramStart.ControlCenter;
+			TestEnvironment.OnUiThread(delegate
+			{
+				Instrument instrument = SimulationTests.Instrument("YM 12-26", 45000);
+				Connection connection = ProgramStart.ConnectSimulator();
+				Account account = connection.Accounts.FindByName(Connection.SimulationAccountName);
+				BasicEntry form = new BasicEntry();
+				form.Show();
+				form.Instrument = instrument;
+				Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
+				AtmStrategy atm = new AtmStrategy();
+				atm.Account		= account;
+				atm.Instrument	= instrument;
+				atm.Brackets.Add(new Bracket(1, 10, 400));
+				atm.Brackets[0].AutoBreakEvenProfitTrigger	= 4;
+				atm.Brackets[0].AutoBreakEvenPlus			= 1;
+				atm.Brackets[0].AutoTrailSteps.Add(new AutoTrailStep(8, 3, 1));
+				Order entry = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, "Entry");
+				atm.Orders.Add(entry);
+				atm.Running = true;
+				string shown = null;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += delegate
+				{
+					foreach (StopStrategyForm open in Application.OpenForms.OfType<StopStrategyForm>().ToList())
+						if (open.Visible)
+						{
+							shown = Ui.Field<PriceUpDown>(open, "nudAutoBreakevenProfitTrigger").Value + "/" + Ui.Field<PriceUpDown>(open, "nudAutoBreakevenPlus").Value;
+							Ui.Field<Button>(open, "btnCancel").PerformClick();
+						}
+				};
+				timer.Start();
+				try
+				{
+					Assert.True(Ui.Until(() => atm.GetStopOrders(0).Count == 1 && atm.GetStopOrders(0)[0].OrderState == OrderState.Working, 10000), "stop, running " + atm.Running);
+					Control grid = Ui.Field<Control>(form, "grdOrders");
+					Order stop = atm.GetStopOrders(0)[0];
+					double fill = entry.AvgFillPrice;
+					Assert.True(Ui.Until(() => Ui.Field<ArrayList>(grid, "orderGroupCollection").Cast<object>().Any(g => Ui.Field<OrderCollection>(g, "OrderCollection").Contains(stop))), "stop's row");
+					Assert.True(OrderMenu(grid, stop).OfType<ToolStripMenuItem>().Single(i => i.Text == "Auto Breakeven").Checked, "Auto Breakeven");
+					Assert.True(OrderMenu(grid, stop).OfType<ToolStripMenuItem>().Single(i => i.Text == "Auto Trail").Checked, "Auto Trail");
+
+					global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 100;
+					Assert.True(Ui.Until(() => stop.StopPrice > fill - 10, 60000), "breakeven: stop " + stop.StopPrice + ", fill " + fill);
+					Assert.Equal(fill + 1, stop.StopPrice, 6);
+					OrderMenu(grid, stop).OfType<ToolStripMenuItem>().Single(i => i.Text == "Auto Breakeven Properties...").PerformClick();
+					Assert.Equal("4/1", shown);
+					Assert.True(Ui.Until(() => stop.StopPrice >= fill + 5, 60000), "trail: stop " + stop.StopPrice + ", fill " + fill);
+					Assert.True(stop.StopPrice <= connection.MarketDataStreams[instrument].Last.Price - 3 + 1e-9, "trail: stop " + stop.StopPrice + ", last " + connection.MarketDataStreams[instrument].Last.Price);
+				}
+				finally
+				{
+					global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 50;
+					timer.Dispose();
+					atm.CloseStrategy();
+					// flat before a later test's reconnect
+					Ui.Until(() => atm.Position.MarketPosition == MarketPosition.Flat, 10000);
+					form.Close();
+				}
+			});
+		}
 	}
 }
