@@ -1937,7 +1937,7 @@ namespace VeltaLia.Db
 					dbExecutions.Add(execution);
 				}
 
-				dbExecutions.Sort(new Execution.CompareCounterId());
+				dbExecutions.Sort(new Execution.CompareTimeCounterId());
 
 				// backtested or orphaned executions can still have minimum values, which are not good
 				DateTime lastDate = Cbi.Globals.MinDate;

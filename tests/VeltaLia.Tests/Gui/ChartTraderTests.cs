@@ -190,6 +190,64 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// A chart whose chart trader is open across File > Disconnect and Connect: its A: quote
+		/// follows the reconnected feed's ask, and Sim101's position line and working order's
+		/// line are drawn again.
+		/// </summary>
+		[Fact]
+		public void ChartTraderShowsQuotesPositionAndOrderLinesAfterAReconnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument instrument = Instrument.GetObject("YM 12-26");
+				instrument.MasterInstrument.PriceLevel = 45000;
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				Order buy = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
+				buy.Submit();
+				Order limit = account.CreateOrder(instrument, OrderAction.Buy, OrderType.Limit, TimeInForce.Day, 1, 1000, 0, string.Empty, string.Empty);
+				limit.Submit();
+				Assert.True(Ui.Until(() => buy.OrderState == OrderState.Filled && limit.OrderState == OrderState.Working, 10000), "orders " + buy.OrderState + " " + limit.OrderState);
+				ChartForm form = OpenFromMenu("YM 12-26");
+				try
+				{
+					global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 100;	// the price rises: the ask changes
+					ChartControl chart = form.ChartControl;
+					Ui.Field<ToolStripButton>(chart, "btnChartTrader").PerformClick();
+					Label ask = Ui.Field<Label>(Ui.Field<UserControl>(chart, "ctrChartTraderControl"), "lblAskPrice");
+					object trader = Ui.Field<object>(chart, "chartTrader");
+					SortedList levels = Ui.Field<SortedList>(trader, "priceLevels");
+					Assert.True(Ui.Until(() => levels.Contains(1000.0) && Ui.Field<Position>(trader, "position") != null), "lines before");
+
+					Connection connection = ProgramStart.ConnectSimulator();
+					account = connection.Accounts.FindByName(Connection.SimulationAccountName);
+					MarketData data = connection.MarketDataStreams[instrument];
+					// the label shows the live ask at two of its prices (a stream left behind shows one)
+					string first = null;
+					Assert.True(Ui.Until(() =>
+					{
+						string live = data.Ask == null ? null : "A: " + instrument.MasterInstrument.FormatPrice(data.Ask.Price);
+						if (ask.Text == live && first == null)
+							first = live;
+						return ask.Text == live && live != first;
+					}, 20000), "quote " + ask.Text + ", live " + (data.Ask == null ? "none" : data.Ask.Price.ToString()));
+					Assert.True(Ui.Until(() => levels.Contains(1000.0)), "order line");
+					Assert.True(Ui.Until(() => Ui.Field<Position>(trader, "position") != null && Ui.Field<Position>(trader, "position").Account == account), "position line");
+				}
+				finally
+				{
+					form.Close();
+					global::VeltaLia.Gui.Globals.SimulationControlCenter.Value = 50;
+					Order recovered = account.Orders.FindByOrderId(limit.OrderId);
+					if (recovered != null && !recovered.TerminatedState)
+						recovered.Cancel();
+					Order sell = account.CreateOrder(instrument, OrderAction.Sell, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
+					sell.Submit();
+					Ui.Until(() => sell.OrderState == OrderState.Filled && (recovered == null || recovered.TerminatedState), 10000);
+				}
+			});
+		}
+
+		/// <summary>
 		/// A filled Sim101 order's execution, picked on the Control Center's executions tab, opens
 		/// a one-minute chart of its instrument from the tab's Chart...; that chart doesn't trade.
 		/// (The simulated feed has no history: the execution's bar isn't there yet.)

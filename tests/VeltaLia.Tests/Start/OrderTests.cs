@@ -175,6 +175,39 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
+		/// Fills of two instruments, a fifth of a second apart, show their own times on the
+		/// executions tab after a restart (File > Disconnect and Connect).
+		/// </summary>
+		[Fact]
+		public void RecoveredFillsOfTwoInstrumentsKeepTheirTimes()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument.GetObject("TF 12-26").MasterInstrument.PriceLevel = 2000;
+				Instrument.GetObject("FDAX 06-27").MasterInstrument.PriceLevel = 24000;
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				Dictionary<string, DateTime> times = new Dictionary<string, DateTime>();
+				foreach (string name in new string[] { "TF 12-26", "TF 12-26", "FDAX 06-27", "FDAX 06-27" })
+				{
+					Order order = account.CreateOrder(Instrument.GetObject(name), times.Count % 2 == 0 ? OrderAction.Buy : OrderAction.Sell, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
+					order.Submit();
+					Assert.True(Ui.Until(() => order.OrderState == OrderState.Filled, 10000), name + " filled");
+					times[order.OrderId] = account.Executions.Cast<Execution>().Single(execution => execution.OrderId == order.OrderId).Time;
+					Ui.Until(() => false, 200);
+				}
+
+				ProgramStart.ConnectSimulator();
+				UltraGrid executions = Grid("executionGridDisplay", "grdExecution");
+				Assert.True(Ui.Until(() => times.Keys.All(Column(executions, "Order ID").Contains)), "executions tab");
+				foreach (string orderId in times.Keys)
+				{
+					DateTime shown = (DateTime) executions.Rows[Column(executions, "Order ID").IndexOf(orderId)].Cells["Time"].Value;
+					Assert.True(Math.Abs((shown - times[orderId]).TotalMilliseconds) < 10, orderId + ": " + shown.ToString("HH:mm:ss.fff") + ", filled " + times[orderId].ToString("HH:mm:ss.fff"));
+				}
+			});
+		}
+
+		/// <summary>
 		/// A Sim101 position opened on an earlier day (its order and fill stored three days back,
 		/// as a start on a later day finds them) is back on the positions tab at Connect, its fill
 		/// among the position's executions, and a new buy adds to it.

@@ -771,6 +771,14 @@ namespace VeltaLia.Gui.Chart
 					account.OrderStatus     += new OrderStatusEventHandler(chartTrader.OnOrderStatus);
 					account.PositionUpdate  += new PositionUpdateEventHandler(chartTrader.OnPositionUpdate);
 				}
+
+				// A feed without history reloads no bars on connect, and the accounts' recovered orders
+				// and positions came before this status: the trader gets its instrument (the new
+				// connection's quotes) and its display as after a reload.
+				Bars primary = GetPrimarySeries();
+				if (primary != null)
+					ctrChartTraderControl.Instrument = primary.Instrument;
+				chartTrader.ResetDisplay();
 			}
 			else if (e.Status == ConnectionStatus.Disconnected)
 			{
