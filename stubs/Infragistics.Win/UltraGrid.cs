@@ -68,6 +68,7 @@ namespace Infragistics.Win.UltraWinGrid
 		private int updating;
 		private bool dirty;
 		private bool syncing;
+		private bool userSizing;
 		private bool dragChecked;
 		private Point mouseDownAt;
 		private RowScrollRegion rowScrollRegion;
@@ -517,7 +518,9 @@ namespace Infragistics.Win.UltraWinGrid
 				UltraGridColumn column = (UltraGridColumn) shownColumns[i];
 				DataGridViewColumn dc = base.Columns[i];
 				dc.HeaderText = column.Header.Caption;
-				if (dc.Width != column.Width && column.Width > 0) dc.Width = column.Width;
+				// the view shows a width below its minimum at the minimum; the column keeps the width it was given
+				int width = Math.Max(column.Width, dc.MinimumWidth);
+				if (dc.Width != width && column.Width > 0) dc.Width = width;
 				dc.HeaderCell.SortGlyphDirection = column.SortIndicator == SortIndicator.Ascending ? SortOrder.Ascending : column.SortIndicator == SortIndicator.Descending ? SortOrder.Descending : SortOrder.None;
 				dc.ReadOnly = !CanEdit(column, null);
 				dc.ToolTipText = column.Header.ToolTipText ?? string.Empty;
@@ -769,7 +772,8 @@ namespace Infragistics.Win.UltraWinGrid
 			syncing = true;
 			try { column.Width = e.Column.Width; }
 			finally { syncing = false; }
-			if (AfterColPosChanged != null) AfterColPosChanged(this, new AfterColPosChangedEventArgs(PosChanged.Sized, new ColumnHeader[] { column.Header }));
+			// raised only when the user has sized a column, not for the view's own fill
+			if (userSizing && AfterColPosChanged != null) AfterColPosChanged(this, new AfterColPosChangedEventArgs(PosChanged.Sized, new ColumnHeader[] { column.Header }));
 		}
 
 		protected override void OnColumnDisplayIndexChanged(DataGridViewColumnEventArgs e)
@@ -837,6 +841,14 @@ namespace Infragistics.Win.UltraWinGrid
 			mouseDownAt = e.Location;
 			dragChecked = false;
 			base.OnMouseDown(e);
+		}
+
+		/// <summary>The view sets the width of a column the user drags when the button is let go.</summary>
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			userSizing = true;
+			try { base.OnMouseUp(e); }
+			finally { userSizing = false; }
 		}
 
 		protected override void OnMouseMove(MouseEventArgs e)

@@ -79,6 +79,9 @@ namespace Infragistics.Win.UltraWinGrid
 		public int MaxColScrollRegions { get; set; }
 		public int MaxRowScrollRegions { get; set; }
 		public int MaxBandDepth { get; set; }
+		internal EmbeddableEditorBase DefaultEditor { get { return defaultEditor ?? (defaultEditor = new EditorWithText()); } }
+		internal bool HasDefaultEditor { get { return defaultEditor != null; } }
+		private EmbeddableEditorBase defaultEditor;
 		public int InterBandSpacing { get; set; }
 		public RowConnectorStyle RowConnectorStyle { get; set; }
 		public Color RowConnectorColor { get; set; }
@@ -359,10 +362,11 @@ namespace Infragistics.Win.UltraWinGrid
 		public int ColSpan { get; set; } = 1;
 		public bool AutoSizeEdit { get; set; }
 		public IValueAppearance ValueBasedAppearance { get; set; }
-		public EmbeddableEditorBase Editor { get { return editor ?? (editor = new EditorWithText()); } set { editor = value; } }
+		/// <summary>A column given no editor of its own shows its values through the layout's default editor, which all such columns share.</summary>
+		public EmbeddableEditorBase Editor { get { return editor ?? Band.Layout.DefaultEditor; } set { editor = value; } }
 		private EmbeddableEditorBase editor;
-		internal bool HasEditor { get { return editor != null || EditorControl != null; } }
-		internal EmbeddableEditorBase ActiveEditor { get { return EditorControl is IProvidesEmbeddableEditor ? ((IProvidesEmbeddableEditor) EditorControl).Editor : editor; } }
+		internal bool HasEditor { get { return editor != null || EditorControl != null || Band.Layout.HasDefaultEditor; } }
+		internal EmbeddableEditorBase ActiveEditor { get { return EditorControl is IProvidesEmbeddableEditor ? ((IProvidesEmbeddableEditor) EditorControl).Editor : Editor; } }
 
 		/// <summary>A control (editor) whose editor the column's cells use.</summary>
 		public Control EditorControl { get; set; }

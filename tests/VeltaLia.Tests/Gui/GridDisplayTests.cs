@@ -1,9 +1,14 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Gui;
 using VeltaLia.Gui.Grid;
+using VeltaLia.Strategy;
+using VeltaLia.Tests.Start;
 using Xunit;
 using Globals = VeltaLia.Cbi.Globals;
 
@@ -19,6 +24,55 @@ namespace VeltaLia.Tests.Gui
 			for (int i = 0; i < ultraGrid.Rows.Count; i++)
 				values.Add(string.Concat(ultraGrid.Rows[i].Cells[column].Value));
 			return values;
+		}
+
+		private static IEnumerable<NTGrid2> Grids(Control control)
+		{
+			foreach (Control child in control.Controls)
+				foreach (NTGrid2 grid in child is NTGrid2 ? new[] { (NTGrid2) child } : Grids(child))
+					yield return grid;
+		}
+
+		/// <summary>
+		/// The Control Center on its Accounts tab and the Strategy Analyzer (File > New), widened,
+		/// narrowed to a sliver and sized back: every grid takes the widths it computes, and its
+		/// column ratios (which the workspace saves) stay as they were.
+		/// </summary>
+		[Fact]
+		public void ResizedWindowsKeepTheirGridsColumnRatios()
+		{
+			ProgramStart.Run(() =>
+			{
+				Form controlCenter = ProgramStart.ControlCenter;
+				TabControl tabs = Ui.Field<TabControl>(controlCenter, "tabControl");
+				int tab = tabs.SelectedIndex;
+				tabs.SelectedIndex = 4;
+				// the analyzer lists the strategy scripts' folder, which a real start fills with its templates
+				Directory.CreateDirectory(TestEnvironment.UserDataDir + "bin/Custom/Strategy");
+				ProgramStart.Click("File", "New", "Strategy Analyzer");
+				Form analyzer = Application.OpenForms.OfType<StrategyAnalyzer>().Last();
+				try
+				{
+					foreach (Form form in new[] { controlCenter, analyzer })
+					{
+						Size size = form.Size;
+						Dictionary<NTGrid2, double[]> ratios = Grids(form).ToDictionary(g => g, g => g.ColumnRatios.Cast<double>().ToArray());
+						Assert.NotEmpty(ratios.Values.Where(r => r.Length > 0));
+						foreach (int width in new[] { size.Width + 400, 300, 80, size.Width })
+						{
+							form.Width = width;
+							Application.DoEvents();
+						}
+						foreach (KeyValuePair<NTGrid2, double[]> grid in ratios)
+							Assert.Equal(grid.Value, grid.Key.ColumnRatios.Cast<double>().ToArray());
+					}
+				}
+				finally
+				{
+					analyzer.Close();
+					tabs.SelectedIndex = tab;
+				}
+			});
 		}
 
 		/// <summary>

@@ -109,6 +109,47 @@ namespace VeltaLia.Indicator
 		}
 
 		/// <summary>
+		/// The analyzer's cells show through its formatting filter: ZB's last price in its tick
+		/// format (32nds) and an indicator column's value to its 2 decimal places.
+		/// </summary>
+		[Fact]
+		public void ShowsPricesInTheirTickFormatAndIndicatorsToTheirDecimalPlaces()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument zb = Instrument.GetObject("ZB 12-27");
+				zb.MasterInstrument.PriceLevel = 110;
+				ProgramStart.ConnectSimulator();
+				Assembly customs = CompileCustom();
+				ProgramStart.Click("File", "New", "Market Analyzer");
+				Form form = Application.OpenForms.OfType<global::VeltaLia.MarketAnalyzer.MarketAnalyzer>().Last();
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					IndicatorColumn mid = new IndicatorColumn();
+					mid.IndicatorType = "T16Mid";
+					mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+					mid.CalculateOnBarClose = false;
+					mid.FormatDecimals = 2;
+					control.ColumnBaseCollection.Add((ColumnBase) customs.CreateInstance("VeltaLia.MarketAnalyzer.LastPrice"));
+					control.ColumnBaseCollection.Add(mid);
+					Call(control, "Apply");
+					Call(control, "AddInstrumentNow", zb);
+
+					UltraGridRow row = Ui.Field<UltraGridRow>(Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[zb], "row");
+					Func<int, double> value = column => row.Cells[column].Value is double ? (double) row.Cells[column].Value : 0;
+					// a middle of high and low with more than 2 decimals (most are: ZB's tick is 1/32)
+					Assert.True(Ui.Until(() => value(1) > 50 && value(1) < 500 && value(2) > 50 && value(2) < 500 && Math.Round(value(2), 2) != value(2), 30000),
+						"values " + row.Cells[1].Value + " " + row.Cells[2].Value);
+					Assert.Matches("^[0-9]+'[0-9][0-9]$", row.Cells[1].Text);
+					Assert.Equal(zb.MasterInstrument.FormatPrice(value(1)), row.Cells[1].Text);
+					Assert.Equal(Math.Round(value(2), 2).ToString(), row.Cells[2].Text);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
 		/// The Market Analyzer lists two simulated instruments with their last price and an
 		/// indicator column; an alert condition on the last price fires for each, and a filter
 		/// condition hides the row whose last price is below it.
