@@ -214,7 +214,8 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			int start = editor.Box.SelectionStart;
 			string t = editor.Box.Text;
-			editor.Document.SetText(t.Substring(0, start) + value + t.Substring(start + editor.Box.SelectionLength), type, start + value.Length);
+			// Mono's SelectionLength counts a line break as two: the selected text's length is the text's
+			editor.Document.SetText(t.Substring(0, start) + value + t.Substring(start + editor.Box.SelectedText.Length), type, start + value.Length);
 		}
 
 		public void EnsureVisible(int offset, bool centre)

@@ -759,6 +759,8 @@ namespace VeltaLia.Data
 
 					marketData.Connection.ProcessEventArgs(readCurrent);
 				}
+				if (!more)
+					readCurrent = null;
 				return more;
 			}
 		}

@@ -523,9 +523,9 @@ namespace VeltaLia.Gui
 		{
 			if (UserEdit)
 			{
-				// User input is read as a quantity and clamped into Minimum..Maximum before the
-				// text is reformatted.
-				Value = Math.Min(Maximum, Math.Max(Minimum, Globals.ToQuantity(Text)));
+				// User input is read as a quantity and clamped into Minimum..Maximum (at least 1, as
+				// Value reports, while a currency lot step is active) before the text is reformatted.
+				Value = Math.Min(Maximum, Math.Max(oldMinimum != -1 ? 1 : Minimum, Globals.ToQuantity(Text)));
 				UserEdit = false;
 			}
 			string val = Globals.FormatQuantity((int)base.Value, false);

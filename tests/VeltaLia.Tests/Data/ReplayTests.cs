@@ -81,6 +81,8 @@ namespace VeltaLia.Tests.Data
 				object controlCenter = typeof(global::VeltaLia.Gui.Globals).GetField("ReplayControlCenter", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 				TestEnvironment.OnUiThread(delegate { controlCenter.GetType().GetProperty("ReplaySpeed").SetValue(controlCenter, 1, null); });
 				Assert.True(TestEnvironment.WaitFor(() => played.Count >= prices.Length, 30000), "played " + played.Count);
+				// each recorded trade once: none comes again in the replay's next seconds
+				TestEnvironment.WaitFor(() => played.Count > prices.Length, 2000);
 				Assert.Equal(prices, played.Select(e => e.Price).ToArray());
 				Assert.Equal(new long[] { 2, 3, 4 }, played.Select(e => e.Volume).ToArray());
 				Assert.Equal(start.AddSeconds(3), played[2].Time);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
@@ -99,6 +100,34 @@ namespace VeltaLia.Tests.Gui
 					double expected = (account.Orders[account.Orders.Count - 1].AvgFillPrice - average) * quantity;
 					Assert.True(Ui.Until(() => Math.Abs(account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized - expected) < 1e-6),
 						"realized " + (account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized) + ", expected " + expected);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// FX Pro's Qty box of a currency pair (opened from the Control Center's menu), emptied and
+		/// left, shows the quantity that an order from it takes.
+		/// </summary>
+		[Fact]
+		public void EmptiedCurrencyQuantityShowsWhatAnOrderTakes()
+		{
+			ProgramStart.Run(() =>
+			{
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				ProgramStart.Click("File", "New", "FX Pro");
+				FXPro form = null;
+				foreach (Form open in Application.OpenForms)
+					form = open as FXPro ?? form;
+				try
+				{
+					Ui.Field<ComboBox>(form.EntryParameters, "cboAccount").SelectedItem = account;
+					form.Instrument = Instrument.GetObject("$USDJPY");
+					global::VeltaLia.Gui.QuantityUpDown quantity = Ui.Field<global::VeltaLia.Gui.QuantityUpDown>(form, "nudQuantity");
+					quantity.Focus();
+					quantity.Controls.OfType<TextBox>().Single().Text = string.Empty;
+					Ui.Field<ComboBox>(form, "cboOrderType").Focus();
+					Assert.Equal(global::VeltaLia.Gui.Globals.FormatQuantity((int) quantity.Value, false), quantity.Text);
 				}
 				finally { form.Close(); }
 			});

@@ -137,5 +137,49 @@ namespace VeltaLia.Tests.Strategy
 				Trace.Listeners.Remove(listener);
 			}
 		}
+
+		/// <summary>
+		/// An indicator opened from Tools > Edit Indicator...: Edit > Select All, then Edit > Delete
+		/// empties the editor.
+		/// </summary>
+		[Fact]
+		public void SelectAllThenDeleteEmptiesTheEditor()
+		{
+			global::VeltaLia.Gui.ControlCenterForm started = ProgramStart.ControlCenter;
+			string script = TestEnvironment.UserDataDir + "bin/Custom/Indicator/T52Empty.cs";
+			Directory.CreateDirectory(Path.GetDirectoryName(script));
+			File.WriteAllText(script, string.Join("\n", Broken));
+			Editor editor = null;
+			try
+			{
+				TestEnvironment.OnUiThread(delegate
+				{
+					using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+					{
+						timer.Tick += delegate
+						{
+							foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+								if (form.GetType().Name == "OpenFileForm" && form.Visible)
+								{
+									Ui.Field<ListBox>(form, "lstFiles").SelectedItem = "T52Empty";
+									form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+								}
+						};
+						timer.Start();
+						ProgramStart.Click("Tools", "Edit Indicator...");
+					}
+					editor = Application.OpenForms.OfType<Editor>().Single();
+					Ui.Field<ToolStripMenuItem>(editor, "selectAllMenuItem").PerformClick();
+					Ui.Field<ToolStripMenuItem>(editor, "deleteMenuItem").PerformClick();
+					Assert.Equal(string.Empty, editor.Code);
+				});
+			}
+			finally
+			{
+				if (editor != null)
+					TestEnvironment.OnUiThread(delegate { editor.Modified = false; editor.Close(); });
+				File.Delete(script);
+			}
+		}
 	}
 }
