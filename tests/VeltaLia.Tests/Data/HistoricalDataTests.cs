@@ -27,14 +27,14 @@ namespace VeltaLia.Tests.Data
 				"20261207 143100;5000;5001;4999.75;5000.5;10\r\n" +
 				"20261207 143200;5000.5;5002;5000.25;5001.75;20\r\n" +
 				"20261208 150000;5002;5003;5001;5002.5;30\r\n";
-			string file = Path.Combine(Path.GetTempPath(), "t9-import", "NQ 03-27.Last.txt");
+			string file = Path.Combine(Path.GetTempPath(), "t9-import", "NQ 12-26.Last.txt");
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			File.WriteAllText(file, text);
 
 			TextImportType import = new TextImportType();
 			import.FileNames = new string[] { file };
 			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
-			Instrument instrument = Instrument.GetObject("NQ 03-27");
+			Instrument instrument = Instrument.GetObject("NQ 12-26");
 			Assert.Contains(instrument, import.ImportedInstruments.ToArray());
 
 			Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 12, 6), new DateTime(2026, 12, 9), Session.String2Session("@"), false, false);
@@ -53,10 +53,10 @@ namespace VeltaLia.Tests.Data
 				{
 					Ui.Field<TabControl>(manager, "tabControl").SelectedTab = Ui.Field<TabPage>(manager, "tbcExport");
 					UltraTree tree = Ui.Field<UltraTree>(manager, "exportTree");
-					Assert.True(tree.Nodes.IndexOf("NQ 03-27") >= 0, "not in the Export tree");
-					tree.Nodes["NQ 03-27"].Expanded = true;
-					tree.Nodes["NQ 03-27"].Nodes["NQ 03-27|Last"].Expanded = true;
-					tree.ActiveNode = tree.Nodes["NQ 03-27"].Nodes["NQ 03-27|Last"].Nodes[0];
+					Assert.True(tree.Nodes.IndexOf("NQ 12-26") >= 0, "not in the Export tree");
+					tree.Nodes["NQ 12-26"].Expanded = true;
+					tree.Nodes["NQ 12-26"].Nodes["NQ 12-26|Last"].Expanded = true;
+					tree.ActiveNode = tree.Nodes["NQ 12-26"].Nodes["NQ 12-26|Last"].Nodes[0];
 					Ui.Field<DateTimePicker>(manager, "startDateChooser").Value = new DateTime(2026, 12, 7);
 					Ui.Field<DateTimePicker>(manager, "endDateChooser").Value = new DateTime(2026, 12, 8);
 					// the save dialog answered with the export's file

@@ -45,7 +45,7 @@ namespace VeltaLia.Strategy
 
 		/// <summary>
 		/// Opens the analyzer (after the program's start has made the chart data box), chooses
-		/// T15Size after clicking the toolbar button, sets ES 06-27, daily bars and the dates in its
+		/// T15Size after clicking the toolbar button, sets ES 12-26, daily bars and the dates in its
 		/// grid, lets the test set the strategy's other properties, and clicks the run button.
 		/// </summary>
 		private static void Run(string toolbarButton, Action<StrategyBase> properties, Action<StrategyAnalyzer> check)

@@ -69,14 +69,14 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
-		/// Daily bars of ES 06-27 imported from a text file, as the historical data manager imports
+		/// Daily bars of ES 12-26 imported from a text file, as the historical data manager imports
 		/// them: opens rising by 10 points a day, so each one-day long trade wins 10 points.
 		/// </summary>
 		internal static Instrument ImportDailyBars(int days)
 		{
 			TestEnvironment.Start();
-			Instrument instrument = Instrument.GetObject("ES 06-27");
-			string file = TestEnvironment.UserDataDir + "ES 06-27.Last.txt";
+			Instrument instrument = Instrument.GetObject("ES 12-26");
+			string file = TestEnvironment.UserDataDir + "ES 12-26.Last.txt";
 			StringBuilder lines = new StringBuilder();
 			for (int i = 0; i < days; i++)
 				lines.AppendLine(First.AddDays(i).ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ";" + (5000 + 10 * i) + ";" + (5008 + 10 * i) + ";" + (4995 + 10 * i) + ";" + (5005 + 10 * i) + ";1000");
