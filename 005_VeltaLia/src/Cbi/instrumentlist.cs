@@ -52,7 +52,9 @@ namespace VeltaLia.Cbi
             {
                 // Instrument names are looked up upper-cased, while list names are matched exactly
                 // as given.
-                Instrument instrument = Instrument.GetObject(instrumentOrInstrumentList.ToUpper());
+                Instrument instrument = null;
+                try { instrument = Instrument.GetObject(instrumentOrInstrumentList.ToUpper()); }
+                catch (ArgumentException) {}	// a name GetObject refuses is unknown
                 if (instrument != null)
                     instruments.Add(instrument.FullName);
             }

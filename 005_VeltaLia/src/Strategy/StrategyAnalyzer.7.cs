@@ -322,7 +322,9 @@ namespace VeltaLia.Strategy
 					{
 						// The instrument name is upper-cased for the lookup. An unknown name adds
 						// nothing.
-						Instrument instrument = Instrument.GetObject(strategy.InstrumentOrInstrumentList.ToUpper());
+						Instrument instrument = null;
+						try { instrument = Instrument.GetObject(strategy.InstrumentOrInstrumentList.ToUpper()); }
+						catch (ArgumentException) {}	// a name GetObject refuses is unknown
 						if (instrument != null) {
 							i.Add(instrument.ToString());
 							i2.Add(instrument);

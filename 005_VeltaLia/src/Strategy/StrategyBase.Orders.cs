@@ -188,8 +188,9 @@ namespace VeltaLia.Strategy
 			order.barIndex				= CurrentBarArray[Math.Min(barsInProgress, CurrentBarArray.Length - 1)];
 			order.Time					= GetTraceTime(barsInProgress);
 
-			lock (Orders)
-				Orders.Add(order);
+			if (!historical || !Running)	// a running strategy's historical orders are its own, not the account's
+				lock (Orders)
+					Orders.Add(order);
 			AddAllOrders(order);
 
 			if (traceOrders)
@@ -354,13 +355,14 @@ namespace VeltaLia.Strategy
 					execution.MinPrice			= price;
 					execution.fromEntrySignal	= order.FromEntrySignal.Length > 0 ? order.FromEntrySignal : order.Name;
 					execution.Multiplier		= Execution.CurrencyMultiplier(order.Instrument);	// a currency's tenth pip
+					execution.RealTime			= false;
 					if (order.Account != null && order.Account.Connection != null)
 						order.Account.Executions.CalculateCommission(execution);
 
 					bool entry = order.OrderAction == OrderAction.Buy || order.OrderAction == OrderAction.SellShort;
 					if (traceOrders)
 						OnOrderTrace(execution.Time, "Filled: " + order);
-					AddAllExecutions(order, execution, entry ? order.Name : null, true, true, false);
+					AddAllExecutions(order, execution, entry ? order.Name : null, true, !Running, false);
 					TrackOpenEntries(execution, Positions[Math.Min(series, Positions.Length - 1)]);
 					NotifyOrderStatus(order);
 				}
@@ -430,7 +432,8 @@ namespace VeltaLia.Strategy
 					for (int i = 0; i < _BarsArray.Length; i++)
 					{
 						Bars bars = _BarsArray[i];
-						if (bars == null || CurrentBarArray[i] + 1 >= bars.Count)
+						// a running strategy leaves the bar still forming to real time
+						if (bars == null || CurrentBarArray[i] + 1 >= bars.Count - (Running && calculateOnBarClose ? 1 : 0))
 							continue;
 						DateTime next = bars.GetTime(CurrentBarArray[i] + 1);
 						if (next < time)
@@ -530,7 +533,8 @@ namespace VeltaLia.Strategy
 				return;
 			bool entry = order.OrderAction == OrderAction.Buy || order.OrderAction == OrderAction.SellShort;
 			e.Execution.fromEntrySignal = order.FromEntrySignal.Length > 0 ? order.FromEntrySignal : order.Name;
-			AddAllExecutions(order, e.Execution, entry ? order.Name : null, true, true, true);
+			// the account's fill keeps the account's position and entry/exit
+			AddAllExecutions(order, e.Execution, entry ? order.Name : null, false, true, true);
 			Db.Globals.NewJob(new Db.StrategyUpdateJob(this));
 		}
 
@@ -601,8 +605,8 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
-		/// Starts the real-time run on the account: Initialize once, then order states, executions and
-		/// the first instrument's prices reach the strategy; it joins the account's strategies.
+		/// Starts the run on the account: Initialize once, the historical run over its bars, then order
+		/// states, executions and the first instrument's prices reach the strategy; it joins the account's strategies.
 		/// </summary>
 		private void Start()
 		{
@@ -623,6 +627,9 @@ namespace VeltaLia.Strategy
 				LoadBars();
 			}
 			strategyData.Running	= true;
+			// its historical run over the closed bars it has; real time goes on from the bar after
+			if (requiresBars)
+				RunBackTest();
 			strategyData.StartedAt	= DateTime.Now;
 			lifeTime				= LifeTimeStatus.RealTime;
 
@@ -639,11 +646,7 @@ namespace VeltaLia.Strategy
 
 			for (int i = 0; i < _BarsArray.Length; i++)
 				if (_BarsArray[i] != null)
-				{
-					if (CurrentBarArray[i] < 0)
-						CurrentBarArray[i] = Math.Max(_BarsArray[i].Count - 2, -1);
 					_BarsArray[i].Bar += new BarUpdateEventHandler(OnBarsUpdate);
-				}
 
 			lock (Account.Strategies)
 				if (topLevel && !Account.Strategies.Contains(this))

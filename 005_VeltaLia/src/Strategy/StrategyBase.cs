@@ -16,8 +16,8 @@ namespace VeltaLia.Strategy
 	/// <summary>
 	/// Base of every strategy: the built-in order helpers (ATM, auto chase/trail, simulated stops) and
 	/// user scripts. Its identity, account, orders, executions, positions and child strategies live in
-	/// its StrategyData, which the database persists. It runs either historically over its bars
-	/// (RunBackTest, orders filled by its FillType) or in real time on an account (Running).
+	/// its StrategyData, which the database persists. It runs historically over its bars
+	/// (RunBackTest, orders filled by its FillType), started on an account (Running) then in real time.
 	/// </summary>
 	[TypeConverter(typeof(StrategyBaseConverter))]
 	public partial class StrategyBase
