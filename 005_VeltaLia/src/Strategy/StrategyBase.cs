@@ -32,8 +32,8 @@ namespace VeltaLia.Strategy
 		private Execution				allExecutionsLast;
 		internal Order					allOrders;
 		private Order					allOrdersLast;
-		private ColorSeries				backColorAllSeries;
-		private ColorSeries				backColorSeries;
+		private ColorSeries				backColorAllSeries		= new ColorSeries();
+		private ColorSeries				backColorSeries			= new ColorSeries();
 		private DateTime				backTestFrom			= DateTime.Now.Date.AddDays(-5);
 		private BackTestMode			backTestMode			= BackTestMode.BackTest;
 		private DateTime				backTestTo				= DateTime.Now.Date;
@@ -1002,7 +1002,7 @@ namespace VeltaLia.Strategy
 		[XmlIgnore]
 		public bool Disposed { get { return disposed; } }
 
-		[Browsable(false)]
+		[Category("General")]
 		public virtual bool Enabled
 		{
 			get { return enabled; }

@@ -11,6 +11,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.Gui.Chart;
 using VeltaLia.Strategy;
+using VeltaLia.Tests.Start;
 using Xunit;
 
 namespace VeltaLia.Tests.Gui
@@ -190,6 +191,50 @@ namespace VeltaLia.Tests.Gui
 				// with a strategy on it keeps its series loaded
 				chart.Remove(added);
 				form.Close();
+			});
+		}
+
+		/// <summary>
+		/// A strategy added in the chart's Strategies... with Enabled set true in its grid runs on
+		/// the chart, and the chart still paints its bars (a candle's outline at each close).
+		/// </summary>
+		[Fact]
+		public void ChartWithAnEnabledStrategyPaintsItsBars()
+		{
+			ProgramStart.Run(() =>
+			{
+				MarketAnalyzerTests.CompileCustom();
+				ChartForm form = ChartTests.Open("ES 06-27", 5000, Tick, 3);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				ChartTraderTests.Dialog<ChartStrategies>(() => Ui.Field<ToolStripButton>(chart, "btnStrategies").PerformClick(), d =>
+				{
+					Control editor = Ui.Field<Control>(d, "strategyListEditor");
+					ArrayList types = Ui.Field<ArrayList>(editor, "name2Types");
+					for (int i = 0; i < types.Count; i++)
+						if (Ui.Field<Type>(types[i], "type") == typeof(MarketAfterTime))
+							Ui.Field<ListBox>(editor, "typesListBox").SelectedIndex = i;
+					Ui.Field<Button>(editor, "addButton").PerformClick();
+					Tests.Strategy.StrategyTests.Set((StrategyBase) Ui.Field<PropertyGrid>(editor, "grdProperties").SelectedObject, "Enabled", true);
+					Ui.Field<Button>(d, "btnOk").PerformClick();
+				});
+				StrategyBase added = Array.Find((StrategyBase[]) typeof(ChartControl).GetProperty("Strategies", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(chart, null), s => s is MarketAfterTime);
+				try
+				{
+					Assert.True(added != null && added.Running, "running on the chart");
+					ChartTests.Repainted(chart);
+					ChartTests.Rendered(chart, bars, (bitmap, top) =>
+					{
+						for (int idx = 0; idx < 3; idx++)
+							Assert.True(ChartTests.Near(bitmap, chart.GetXByBarIdx(bars, idx), top + chart.GetYByValue(bars, bars.GetClose(idx)), c => c.R + c.G + c.B < 150), "bar " + idx);
+					});
+				}
+				finally
+				{
+					if (added != null)
+						chart.Remove(added);
+					form.Close();
+				}
 			});
 		}
 
