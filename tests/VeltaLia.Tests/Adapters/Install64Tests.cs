@@ -33,6 +33,9 @@ namespace VeltaLia.Tests.Adapters
 			System.IO.File.WriteAllText(dir + "bin/X64/VeltaLia.Native.dll", "x64");
 			System.IO.File.WriteAllText(dir + "bin/X64/VeltaLia.Vendor.dll", "x64");
 			Environment.SetEnvironmentVariable("ProgramFiles(x86)", "/tmp");
+			// the program's start registered its own folder under the same key: it is put back after
+			RegistryKey started = Registry.LocalMachine.OpenSubKey(keyPath);
+			string startedDir = started == null ? null : (string) started.GetValue("InstallDir");
 			Registry.LocalMachine.CreateSubKey(keyPath).SetValue("InstallDir", dir);
 			// the installer host is a process of its own, where Core.InstallDir reads the key afresh
 			FieldInfo installDir = typeof(Cbi.Core).GetField("installDir", BindingFlags.NonPublic | BindingFlags.Static);
@@ -63,7 +66,10 @@ namespace VeltaLia.Tests.Adapters
 			{
 				Environment.SetEnvironmentVariable("ProgramFiles(x86)", null);
 				installDir.SetValue(null, installed);
-				Registry.LocalMachine.DeleteSubKeyTree(keyPath.Substring(0, keyPath.LastIndexOf('\\')), false);
+				if (startedDir != null)
+					Registry.LocalMachine.CreateSubKey(keyPath).SetValue("InstallDir", startedDir);
+				else
+					Registry.LocalMachine.DeleteSubKeyTree(keyPath.Substring(0, keyPath.LastIndexOf('\\')), false);
 			}
 		}
 	}
