@@ -404,7 +404,8 @@ namespace Infragistics.Win
 		{
 			Type target = Owner.Settings.DataType ?? type;
 			if (target == null || target == typeof(string) || target == typeof(object)) return text;
-			if (text == null || text.Length == 0) return DBNull.Value;
+			// an empty cell a value type can't hold is unreadable text: the conversion below throws and the cell keeps its value
+			if ((text == null || text.Length == 0) && (!target.IsValueType || Nullable.GetUnderlyingType(target) != null)) return DBNull.Value;
 			if (target.IsEnum) return Enum.Parse(target, text, true);
 			return System.Convert.ChangeType(text, Nullable.GetUnderlyingType(target) ?? target, System.Globalization.CultureInfo.CurrentCulture);
 		}

@@ -314,6 +314,34 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
+		/// The Limit, Stop and Qty cells of a working order emptied on the orders tab keep their
+		/// values, as does the order; a new limit price typed after reaches the order, and a
+		/// quantity of 0 is refused with the tab's message.
+		/// </summary>
+		[Fact]
+		public void EmptiedCellsKeepTheirValuesAndLaterEditsReachTheOrder()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument.GetObject("ES 06-27").MasterInstrument.PriceLevel = 5000;
+				Order order = Buy("ES 06-27", OrderType.Limit, 2, 1000);
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Working, 10000), "working");
+				int row = Column(Orders, "ID").IndexOf(order.OrderId);
+				foreach (string column in new[] { "Limit", "Stop", "Qty" })
+					Edit(order, column, string.Empty);
+				Assert.Equal("1000 0 2", Column(Orders, "Limit")[row] + " " + Column(Orders, "Stop")[row] + " " + Column(Orders, "Qty")[row]);
+				Assert.Equal(1000, order.LimitPrice);
+
+				Edit(order, "Limit", "990");
+				Assert.True(Ui.Until(() => order.LimitPrice == 990 && order.OrderState == OrderState.Working, 10000), "changed: " + order.LimitPrice);
+				Edit(order, "Qty", "0");
+				Assert.True(Ui.Until(() => Ui.Messages.Contains("You can't set an order quantity smaller/equal 0.")), string.Join("|", Ui.Messages));
+				order.Cancel();
+				Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled, 10000), "cancelled");
+			});
+		}
+
+		/// <summary>
 		/// After File > Disconnect and Connect, Sim101 looked up by name among all accounts is the
 		/// new connection's, not the first connection's.
 		/// </summary>
