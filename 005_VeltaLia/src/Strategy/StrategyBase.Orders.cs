@@ -432,8 +432,8 @@ namespace VeltaLia.Strategy
 					for (int i = 0; i < _BarsArray.Length; i++)
 					{
 						Bars bars = _BarsArray[i];
-						// a running strategy leaves the bar still forming to real time
-						if (bars == null || CurrentBarArray[i] + 1 >= bars.Count - (Running && calculateOnBarClose ? 1 : 0))
+						// a running strategy leaves the bar still forming (closing after the connection's time) to real time
+						if (bars == null || CurrentBarArray[i] + 1 >= bars.Count - (Running && calculateOnBarClose && bars.Count > 0 && bars.GetTimeEnd(bars.Count - 1) > Account.Connection.Now ? 1 : 0))
 							continue;
 						DateTime next = bars.GetTime(CurrentBarArray[i] + 1);
 						if (next < time)

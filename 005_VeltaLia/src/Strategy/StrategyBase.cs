@@ -1203,6 +1203,7 @@ namespace VeltaLia.Strategy
 			template.newGeneration		= this;
 			newGeneration				= this;
 			strategyData.Id				= template.strategyData.Id;
+			strategyData.Workspace		= template.strategyData.Workspace;
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,10 +9,12 @@ using System.Windows.Forms;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
+using VeltaLia.Gui;
 using VeltaLia.Strategy;
 using VeltaLia.Tests.Core;
 using VeltaLia.Tests.Gui;
 using VeltaLia.Tests.Start;
+using Wilson.ORMapper;
 using Xunit;
 
 namespace VeltaLia.Tests.Strategy
@@ -106,9 +109,9 @@ namespace VeltaLia.Strategy
 
 		/// <summary>
 		/// Ticks of $USDJPY stored today (bars 0-7) before the start: the strategy's historical
-		/// run gets them with Historical true (the last one, as the bar still forming, once the
-		/// next tick closes it), its historical trade is under Strategy Performance > Historical,
-		/// and the feed's ticks then reach it in real time.
+		/// run gets them all with Historical true (the last one too, closed before the start),
+		/// its historical trade is under Strategy Performance > Historical, and the feed's ticks
+		/// then reach it in real time.
 		/// </summary>
 		[Fact]
 		public void StartedStrategyRunsItsLoadedBarsHistoricallyThenInRealTime()
@@ -141,7 +144,7 @@ namespace VeltaLia.Strategy
 						Enable(display);
 						Assert.True(Ui.Until(() => output.Contains("T49 bar 8 False"), 30000), output);
 						Assert.StartsWith("T49 bar 0 True Flat\r\nT49 bar 1 True Flat\r\nT49 bar 2 True Long\r\nT49 bar 3 True Long\r\nT49 bar 4 True Flat\r\n"
-							+ "T49 bar 5 True Flat\r\nT49 bar 6 True Flat\r\nT49 bar 7 False Flat\r\n", output);
+							+ "T49 bar 5 True Flat\r\nT49 bar 6 True Flat\r\nT49 bar 7 True Flat\r\nT49 bar 8 False Flat\r\n", output);
 
 						ToolStripMenuItem performance = Ui.Field<ToolStripMenuItem>(display, "strategyPerformanceMenu");
 						performance.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Historical").PerformClick();
@@ -197,6 +200,32 @@ namespace VeltaLia.Strategy
 					sell.Submit();
 					Assert.True(Ui.Until(() => account.Positions.FindByInstrument(instrument) == null, 10000), "flat");
 				}
+			});
+		}
+
+		/// <summary>
+		/// Enabling starts a clone that takes over the strategy's database row: the row it writes
+		/// keeps the workspace the next start loads the Strategies tab by.
+		/// </summary>
+		[Fact]
+		public void EnabledStrategyKeepsItsWorkspace()
+		{
+			StrategyTests.Compile("T55Idle", "namespace VeltaLia.Strategy { public class T55Idle : Strategy { protected override void OnBarUpdate() {} } }");
+			SimulationTests.Instrument("YM 12-27", 45000);
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				Control display = StrategiesTab();
+				NewStrategy(display, "T55Idle", "YM 12-27");
+				try
+				{
+					SelectProcedure row = new SelectProcedure(typeof(StrategyData), "select workspace from nt_strategy where id = @id and running = 1");
+					row.AddParameter("@id", Enable(display).Id);
+					DataRowCollection saved = null;
+					Assert.True(Ui.Until(() => (saved = global::VeltaLia.Db.Globals.Engine.GetDataSet(row).Tables[0].Rows).Count == 1, 10000), "saved running");
+					Assert.Equal(Path.GetFileNameWithoutExtension(WorkspaceOptions.GetCurrentFilename().Replace('\\', '/')), saved[0][0]);
+				}
+				finally { DisableAndRemove(display); }
 			});
 		}
 
