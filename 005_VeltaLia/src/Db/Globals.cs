@@ -1317,7 +1317,7 @@ namespace VeltaLia.Db
 								continue;
 							}
 
-							if (fields.Length == 4 && fields[0].Trim().ToLower() == "@session")
+							if (fields.Length >= 4 && fields[0].Trim().ToLower() == "@session")
 							{
 								try
 								{
@@ -1804,8 +1804,9 @@ namespace VeltaLia.Db
 			}
 			
 			session.TimeZone = fields[2].Trim();
-			// The session text is parsed with a leading "@" and only its SessionsOfDay is kept.
-			session.SessionsOfDay = Session.String2Session("@" + fields[3].Trim()).SessionsOfDay;
+			// The sessions of day (the fields from the fourth on, each ';' separated) are parsed with a
+			// leading "@" and only their SessionsOfDay is kept.
+			session.SessionsOfDay = Session.String2Session("@" + string.Join(";", fields, 3, fields.Length - 3).Trim()).SessionsOfDay;
 			transaction.PersistChanges(session, PersistDepth.SingleObject);
 		}
 

@@ -79,6 +79,31 @@ namespace VeltaLia.Tests.Data
 		}
 
 		/// <summary>
+		/// Imported 1-minute bars asked for at 5 minutes in the instrument's session are built
+		/// into 5-minute bars: open of the first, high and low of all, close of the last, volumes summed.
+		/// </summary>
+		[Fact]
+		public void MinuteBarsImportedFromTextBuildFiveMinuteBars()
+		{
+			TestEnvironment.Start();
+			string text = string.Empty;
+			for (int i = 1; i <= 10; i++)
+				text += "20261118 1" + (400 + i).ToString("000") + "00;" + (24000 + i) + ";" + (24005 + i) + ";" + (23995 + i) + ";" + (24001 + i) + ";" + i + "\r\n";
+			string file = Path.Combine(Path.GetTempPath(), "five-import", "FDAX 12-26.Last.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, text);
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+
+			Instrument instrument = Instrument.GetObject("FDAX 12-26");
+			Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Minute, 5, MarketDataType.Last), new DateTime(2026, 11, 17), new DateTime(2026, 11, 19), instrument.MasterInstrument.Session, false, false);
+			Assert.Equal(2, bars.Count);
+			Assert.Equal(new object[] { new DateTime(2026, 11, 18, 14, 5, 0), 24001.0, 24010.0, 23996.0, 24006.0, 15L }, new object[] { bars.GetTime(0), bars.GetOpen(0), bars.GetHigh(0), bars.GetLow(0), bars.GetClose(0), bars.GetVolume(0) });
+			bars.Dispose();
+		}
+
+		/// <summary>
 		/// A bar of a fresh import (no edit log yet) changed and another excluded in the Historical
 		/// Data Manager's Edit tab are saved: the bars file holds the change without the excluded bar,
 		/// and the manager opened again reads them back from its edit log.
