@@ -296,8 +296,9 @@ namespace VeltaLia.Gui
 		}
 
 		/// <summary>
-		/// The program's shutdown: the workspaces are saved (the user may cancel), then every
-		/// connection is disconnected and the hot keys, Collective2 and database threads stop.
+		/// The program's shutdown: the workspaces are saved (the user may cancel), the other windows
+		/// are disposed, then every connection is disconnected and the hot keys, Collective2 and
+		/// database threads stop.
 		/// </summary>
 		private void OnFormClosing(object sender, FormClosingEventArgs e)
 		{
@@ -309,6 +310,12 @@ namespace VeltaLia.Gui
 				return;
 			}
 			Globals.ApplicationExiting = true;
+
+			// the other windows, saved above, are disposed here on the UI thread before the message
+			// loop ends (left to the finalizer thread, their Dispose waits on the ended loop)
+			foreach (Form form in new System.Collections.ArrayList(Application.OpenForms))
+				if (form != this)
+					form.Dispose();
 
 			System.Collections.ArrayList connections;
 			lock (Cbi.Globals.Connections)

@@ -18,6 +18,38 @@ namespace VeltaLia.Tests.Start
 	/// </summary>
 	public class ExitTests
 	{
+		/// <summary>
+		/// Untitled1 with a SuperDOM, a Basic Entry, a chart and a Market Analyzer with two
+		/// instruments and an indicator column, restored at start.
+		/// </summary>
+		private const string Workspace = @"<VeltaLia><Forms>
+<SuperDom-1><AskPriceForeColor>DarkGreen</AskPriceForeColor><Advanced>False</Advanced><AtmStrategySelectionMode>SelectActiveAtmStrategyOnOrderSubmission</AtmStrategySelectionMode>
+<AutoCenter>True</AutoCenter><BidPriceForeColor>Blue</BidPriceForeColor><BuyColumnBackColor>Gainsboro</BuyColumnBackColor><CaptionDisplay>Account</CaptionDisplay>
+<DisplayLastWithPrice>True</DisplayLastWithPrice><Juice>False</Juice><EntryPriceBackColor>BurlyWood</EntryPriceBackColor><Font>DejaVu Sans, 8pt</Font><ForeColor>Black</ForeColor>
+<HighLightColor>PaleGoldenrod</HighLightColor><LastPriceBackColor>Yellow</LastPriceBackColor><LimitOrderBackColor>Cyan</LimitOrderBackColor><ParameterType>Percent</ParameterType>
+<PerformanceUnit>Points</PerformanceUnit><PriceColumnBackColor>White</PriceColumnBackColor><PriceLadderRows>23</PriceLadderRows><ProfitTargetBackColor>Lime</ProfitTargetBackColor>
+<RelocateCenterButton>False</RelocateCenterButton><ScaleQuantity>0</ScaleQuantity><SellColumnBackColor>Gainsboro</SellColumnBackColor><ShowDepth>False</ShowDepth>
+<ShowDepthTotal>False</ShowDepthTotal><ShowQuickButtons>False</ShowQuickButtons><SimulatedOrderVolumeTrigger>0</SimulatedOrderVolumeTrigger><SimulationBackColor>SlateGray</SimulationBackColor>
+<SingleClick>False</SingleClick><StopLimitOrderBackColor>Violet</StopLimitOrderBackColor><StopLossBackColor>Red</StopLossBackColor><StopMarketDefault>False</StopMarketDefault>
+<StopMarketOrderBackColor>Pink</StopMarketOrderBackColor><UseStopMarket>True</UseStopMarket><Instrument>ES 09-27</Instrument>
+<Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.SuperDom.SuperDom</Class></SuperDom-1>
+<BasicEntry-1><Instrument>NQ 09-27</Instrument><AlwaysOnTop>False</AlwaysOnTop><LinkColor>Control</LinkColor><Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.BasicEntry.BasicEntry</Class></BasicEntry-1>
+<ChartForm-1><Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.Chart.ChartForm</Class></ChartForm-1>
+<MarketAnalyzer-1><AlertsEnabled>True</AlertsEnabled><AlwaysOnTop>False</AlwaysOnTop><AutoSortEnabled>False</AutoSortEnabled><AutoSortSeconds>30</AutoSortSeconds>
+<BackColor>White</BackColor><BarsBack>50</BarsBack><Font>DejaVu Sans, 8.25pt</Font><ForeColor>Black</ForeColor><GridLineColor>Silver</GridLineColor><RowFilterEnabled>False</RowFilterEnabled>
+<TotalRowBackColor>WhiteSmoke</TotalRowBackColor><TotalRowEnabled>False</TotalRowEnabled><Labels /><Instruments><Row><Column>ES 09-27</Column></Row><Row><Column>NQ 09-27</Column></Row></Instruments>
+<Columns><Column0><ClassName>VeltaLia.MarketAnalyzer.Instrument</ClassName><Width>100</Width><Column><Name>Instrument</Name></Column></Column0>
+<Column1><ClassName>VeltaLia.MarketAnalyzer.IndicatorColumn</ClassName><Width>100</Width><Column><CalculateOnBarClose>false</CalculateOnBarClose></Column>
+<IndicatorClassName>VeltaLia.Indicator.T57Mid</IndicatorClassName><IndicatorColumnName>T57Mid</IndicatorColumnName><Indicator /></Column1></Columns>
+<Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.MarketAnalyzer.MarketAnalyzer</Class></MarketAnalyzer-1>
+</Forms></VeltaLia>";
+
+		/// <summary>
+		/// The Control Center closed with the windows of the workspace open: the workspace is saved
+		/// with them, the feed disconnected, and the process ends without an exception (windows left
+		/// undisposed were finalized at shutdown: their Dispose waited 40 s on the ended message
+		/// loop, or logged to the closed trace file).
+		/// </summary>
 		[Fact]
 		public void ClosingTheControlCenterSavesTheWorkspaceAndDisconnects()
 		{
@@ -51,6 +83,19 @@ namespace VeltaLia.Tests.Start
 			new Serializer(config, new string[] { "Options", "SmtpServerEnabled" }, true).Serialize();
 			new Serializer(config, new string[] { "Servers", "SmtpPort" }, VeltaLia.Tests.Adapters.StandIn.FreePort().ToString()).Serialize();
 			config.Save(userDataDir + "Config.xml");
+			Directory.CreateDirectory(userDataDir + "workspaces");
+			File.WriteAllText(userDataDir + "workspaces/Untitled1.xml", Workspace);
+			// the scripts the program ships (the analyzer's columns among them), as a fresh folder
+			// gets them, and an indicator for the analyzer's column
+			string shipped = Path.GetDirectoryName(typeof(global::VeltaLia.Cbi.Core).Assembly.Location) + "/Custom/";
+			foreach (string file in Directory.GetFiles(shipped, "*.cs", SearchOption.AllDirectories))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(userDataDir + "bin/Custom/" + file.Substring(shipped.Length)));
+				File.Copy(file, userDataDir + "bin/Custom/" + file.Substring(shipped.Length));
+			}
+			File.WriteAllText(userDataDir + "bin/Custom/Indicator/T57Mid.cs", "namespace VeltaLia.Indicator { public class T57Mid : Indicator {"
+				+ " protected override void Initialize() { Add(new VeltaLia.Gui.Chart.Plot(System.Drawing.Color.Orange, \"Mid\")); }"
+				+ " protected override void OnBarUpdate() { Values[0].Set((High[0] + Low[0]) / 2); } } }");
 
 			RunAndClose(home, () => Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"));
 			string trace = Trace(userDataDir);
@@ -58,7 +103,13 @@ namespace VeltaLia.Tests.Start
 			Assert.True(connected >= 0, trace);
 			Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.Connection.Disconnect", connected) > connected, trace);
 			Assert.True(trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Disconnected Disconnected", connected) > connected, trace);
-			Assert.True(File.Exists(userDataDir + "workspaces/Untitled1.xml"), "Untitled1 not saved");
+			// the analyzer's columns are disposed with it on the UI thread, not by its finalizer at
+			// shutdown, where they fail
+			Assert.DoesNotContain("Failed to call 'Dispose'", trace);
+			string saved = File.ReadAllText(userDataDir + "workspaces/Untitled1.xml");
+			Assert.Contains("<SingletonForms>", saved);
+			foreach (string window in new string[] { "<Instrument>ES 09-27", "<Instrument>NQ 09-27", "ChartForm", "<Column>ES 09-27", "T57Mid" })
+				Assert.Contains(window, saved);
 			XmlDocument workspaces = new XmlDocument();
 			workspaces.Load(userDataDir + "workspaces/_Workspaces.xml");
 			Assert.Equal("Untitled1.xml", workspaces[global::VeltaLia.Cbi.Core.ProductName]["ActiveWorkspace"].InnerText);
@@ -131,6 +182,7 @@ namespace VeltaLia.Tests.Start
 				}
 				Assert.True(program.WaitForExit(30000), "the program did not end: " + output);
 				program.WaitForExit();
+				Assert.DoesNotContain("Unhandled Exception", output);
 				Assert.Equal(0, program.ExitCode);
 			}
 			finally
