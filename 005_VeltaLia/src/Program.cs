@@ -71,7 +71,12 @@ namespace VeltaLia
 			if (autoTrade)
 				Cbi.Globals.AtiServer.Connect();
 			if (Server.SmtpServer.Enabled)
-				new Server.SmtpServer().Connect();
+			{
+				Server.SmtpServer smtpServer = new Server.SmtpServer();
+				smtpServer.Connect();
+				// the exit stops it (its thread, aborted at shutdown, logged a failure and waited 10 s to start again)
+				Gui.Globals.MainForm.FormClosing += delegate { if (Gui.Globals.ApplicationExiting) smtpServer.Close(); };
+			}
 			// a data server licence runs the data server and shows its window
 			if (License.IsServer)
 			{

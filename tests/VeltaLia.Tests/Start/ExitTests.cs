@@ -46,9 +46,9 @@ namespace VeltaLia.Tests.Start
 
 		/// <summary>
 		/// The Control Center closed with the windows of the workspace open: the workspace is saved
-		/// with them, the feed disconnected, and the process ends without an exception (windows left
-		/// undisposed were finalized at shutdown: their Dispose waited 40 s on the ended message
-		/// loop, or logged to the closed trace file).
+		/// with them, the feed disconnected, and the process ends within seconds without an exception
+		/// (windows left undisposed were finalized at shutdown: their Dispose waited 40 s on the ended
+		/// message loop, or logged to the closed trace file; the SMTP server left running waited 10 s).
 		/// </summary>
 		[Fact]
 		public void ClosingTheControlCenterSavesTheWorkspaceAndDisconnects()
@@ -180,7 +180,7 @@ namespace VeltaLia.Tests.Start
 					Assert.True(Until(() => (question = x11.Find("Save Workspace")) != IntPtr.Zero, 20000), "no question: " + output);
 					x11.PressEnter(question);
 				}
-				Assert.True(program.WaitForExit(30000), "the program did not end: " + output);
+				Assert.True(program.WaitForExit(8000), "the program did not end: " + output);
 				program.WaitForExit();
 				Assert.DoesNotContain("Unhandled Exception", output);
 				Assert.Equal(0, program.ExitCode);
