@@ -5,7 +5,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using VeltaLia.Cbi;
+using VeltaLia.Data;
 using VeltaLia.Gui;
+using VeltaLia.Gui.Chart;
 using VeltaLia.Tests.Gui;
 using Xunit;
 using PriceLadder = VeltaLia.Gui.SuperDom.PriceLadder;
@@ -28,17 +30,19 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
-		/// A Time &amp; Sales window saved with its workspace is gone when the workspace closes and
-		/// comes back when it is opened again; the shutdown's save keeps the Control Center, with
-		/// its selected tab, in _Workspaces.xml as the class the start creates it from.
+		/// A Time &amp; Sales window and a chart saved with their workspace are gone when the
+		/// workspace closes and come back when it is opened again, the chart with its series' bars;
+		/// the shutdown's save keeps the Control Center, with its selected tab, in _Workspaces.xml
+		/// as the class the start creates it from.
 		/// </summary>
 		[Fact]
-		public void SavedWorkspaceReopensItsWindowAndKeepsTheControlCenter()
+		public void SavedWorkspaceReopensItsWindowsAndKeepsTheControlCenter()
 		{
 			ProgramStart.Run(() =>
 			{
 				string workspace = WorkspaceOptions.GetCurrentFilename();
 				string name = Path.GetFileNameWithoutExtension(workspace.Replace('\\', '/'));
+				ChartForm chart = ChartTests.Open("ZB 09-27", 110, new Period(PeriodType.Tick, 1, MarketDataType.Last), 3);
 				Form old = OpenTimeAndSales();
 				if (old != null)
 					old.Close();
@@ -60,6 +64,11 @@ namespace VeltaLia.Tests.Start
 				WorkspaceOptions.SwitchWorkspace(workspace, false);
 				Assert.True(Ui.Until(() => OpenTimeAndSales() != null), "Time & Sales reopened");
 				Assert.NotSame(timeAndSales, OpenTimeAndSales());
+				ChartForm restored = Application.OpenForms.OfType<ChartForm>().Single(f => f.Visible);
+				Assert.NotSame(chart, restored);
+				Assert.True(Ui.Until(() => restored.ChartControl.BarsArray.Length == 1 && restored.ChartControl.BarsArray[0].Count >= 3, 20000), "chart's bars");
+				Assert.Equal("ZB 09-27 1 Tick", restored.Instrument.FullName + " " + restored.ChartControl.BarsArray[0].Period);
+				restored.Close();
 
 				Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl").SelectedIndex = 3;
 				typeof(WorkspaceOptions).GetMethod("SaveAll", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { false });

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using VeltaLia.Cbi;
@@ -111,6 +112,17 @@ namespace VeltaLia.Gui.Chart
 				linkButton.Color = SerializableColor.FromString(element["LinkColor"].InnerText);
 			if (element["AlwaysOnTop"] != null)
 				TopMost = Convert.ToBoolean(element["AlwaysOnTop"].InnerText);
+			// the saved series load as a new chart's, pending while the rest is restored; a To of
+			// MaxDate is a range that runs up to the present
+			if (element["Bars"] != null)
+				foreach (XmlElement bars in element["Bars"])
+				{
+					BarsData barsData = (BarsData) new Deserializer(document, new string[0], typeof(BarsData)) { Root = bars["Bars"] }.Deserialize();
+					if (barsData.To == Cbi.Globals.MaxDate)
+						barsData.To = DateTime.Now.Date;
+					chartControl.pendingBarsToLoad++;
+					ThreadPool.QueueUserWorkItem(new WaitCallback(chartControl.AddBarsInWorkerThreadBarsData), new object[] { null, barsData });
+				}
 			chartControl.RestoreFromXml(document, element, false);
 		}
 
@@ -125,7 +137,10 @@ namespace VeltaLia.Gui.Chart
 
 			// a chart without bars has nothing to save
 			if (chartControl.BarsArray.Length > 0)
+			{
 				chartControl.SaveToXml(document, element, new string[0], false);
+				chartControl.SaveBarsDataToXml(document, element, false);
+			}
 		}
 	}
 }
