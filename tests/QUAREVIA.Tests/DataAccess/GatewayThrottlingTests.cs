@@ -47,14 +47,17 @@ namespace QUAREVIA.Tests.DataAccess
             Assert.True(channel.WaitForCount(2, TimeSpan.FromSeconds(5)), "the first command was not sent");
 
             const int commands = 5;
+            double queued = channel.Now;
             for (int i = 0; i < commands; i++)
                 session.ExecuteCommand(new CollateralsCommand(42, report => { }));
             Assert.True(channel.WaitForCount(2 + commands, TimeSpan.FromSeconds(5)), "queued commands were not sent");
             // Commands are queued, not sent on the caller's thread.
             Assert.DoesNotContain(Thread.CurrentThread.ManagedThreadId, channel.Threads.Skip(1));
+            // The k-th is taken from the queue no earlier than k intervals after the first was queued
+            // (each is serialized after it is taken, so two sends may still come close together).
             var times = channel.Times.Skip(2).ToList();
-            for (int i = 1; i < times.Count; i++)
-                Assert.True(times[i] - times[i - 1] >= 5.0, "commands " + (i - 1) + " and " + i + " left " + (times[i] - times[i - 1]) + " ms apart");
+            for (int i = 0; i < times.Count; i++)
+                Assert.True(times[i] - queued >= (i + 1) * 10 - 2, "command " + i + " left " + (times[i] - queued) + " ms after the first was queued");
             Assert.All(channel.Sent.Skip(1), xml => Assert.Contains("<COLLINQ", xml));
             // Logging off drops the logon timeout still pending.
             session.Disconnect();
@@ -67,6 +70,7 @@ namespace QUAREVIA.Tests.DataAccess
             public readonly List<string> Sent = new List<string>();
             public readonly List<double> Times = new List<double>();
             public readonly List<int> Threads = new List<int>();
+            public double Now { get { return _clock.Elapsed.TotalMilliseconds; } }
 
             public bool WaitForCount(int count, TimeSpan timeout)
             {
