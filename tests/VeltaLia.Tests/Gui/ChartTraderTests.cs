@@ -67,9 +67,10 @@ namespace VeltaLia.Tests.Gui
 
 		/// <summary>
 		/// File > New > Chart... of the Control Center: in the Data Series dialog the instrument is
-		/// added with one-tick bars, OK; returns the chart window shown once it has painted bars.
+		/// added with one-tick bars, OK; returns the chart window shown once it has painted bars
+		/// (at once when painted is false: before a connect, no bars come).
 		/// </summary>
-		private static ChartForm OpenFromMenu(string instrumentName)
+		private static ChartForm OpenFromMenu(string instrumentName, bool painted = true)
 		{
 			ChartBars dialog = Dialog<ChartBars>(() => ProgramStart.Click("File", "New", "Chart..."), d =>
 			{
@@ -80,7 +81,7 @@ namespace VeltaLia.Tests.Gui
 			});
 			Assert.True(dialog.ChartForm != null && dialog.ChartForm.Visible, "chart window");
 			ChartControl chart = dialog.ChartForm.ChartControl;
-			Assert.True(Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Count >= 3 && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "bars " + string.Join("|", Ui.Messages));
+			Assert.True(!painted || Ui.Until(() => chart.BarsArray.Length == 1 && chart.BarsArray[0].Count >= 3 && chart.LastBarPainted == chart.BarsArray[0].Count - 1, 20000), "bars " + string.Join("|", Ui.Messages));
 			return dialog.ChartForm;
 		}
 
@@ -186,6 +187,52 @@ namespace VeltaLia.Tests.Gui
 					Assert.True(Ui.Until(() => position.Text == (quantity + 1).ToString() && account.Positions.FindByInstrument(instrument).Quantity == quantity + 1, 10000), "after Buy Market " + position.Text);
 				}
 				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// On a chart opened before File > Connect, the chart trader follows Sim101 once it comes:
+		/// its Buy Market shows Sim101's position, its average price and its P/L, and its Close
+		/// FLAT.
+		/// </summary>
+		[Fact]
+		public void ChartTraderOfAChartOpenedBeforeTheConnectShowsItsPosition()
+		{
+			ProgramStart.Run(() =>
+			{
+				Instrument instrument = Instrument.GetObject("FDAX 12-27");
+				instrument.MasterInstrument.PriceLevel = 24000;
+				ChartForm form = OpenFromMenu("FDAX 12-27", false);
+				Account account = null;
+				try
+				{
+					ChartControl chart = form.ChartControl;
+					Ui.Field<ToolStripButton>(chart, "btnChartTrader").PerformClick();
+					UserControl trader = Ui.Field<UserControl>(chart, "ctrChartTraderControl");
+					Label position = Ui.Field<Label>(trader, "lblPosition"), average = Ui.Field<Label>(trader, "lblAverageEntry"), pl = Ui.Field<Label>(trader, "lblProfitLoss");
+					Assert.Null(trader.GetType().GetProperty("Account").GetValue(trader, null));
+					account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					Assert.True(Ui.Until(() => chart.BarsArray[0].Count >= 3, 20000), "bars " + chart.BarsArray[0].Count);
+
+					Call(trader, "OnBuyMarket_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					Position held = null;
+					Assert.True(Ui.Until(() => (held = account.Positions.FindByInstrument(instrument)) != null
+						&& position.Text == held.Quantity.ToString() && average.Text == instrument.MasterInstrument.FormatPrice(held.AvgPrice) && pl.Text != "PnL", 10000),
+						"after Buy Market: " + position.Text + " | " + average.Text + " | " + pl.Text);
+
+					Call(trader, "OnCloseMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					Assert.True(Ui.Until(() => account.Positions.FindByInstrument(instrument) == null && position.Text == "FLAT" && average.Text == "ENTRY", 10000), "after Close: " + position.Text + " | " + average.Text);
+				}
+				finally
+				{
+					form.Close();
+					// a position left by a failure is closed
+					if (account != null && account.Positions.FindByInstrument(instrument) != null)
+					{
+						account.Positions.FindByInstrument(instrument).Close();
+						Ui.Until(() => account.Positions.FindByInstrument(instrument) == null, 10000);
+					}
+				}
 			});
 		}
 

@@ -1226,9 +1226,11 @@ namespace VeltaLia.Gui.Chart
 					}
 
 			// A reconnected account takes the place of its earlier object in Cbi.Globals.Accounts:
-			// the chart trader follows the live one.
-			if (account != null && Cbi.Globals.Accounts.FindByName(account.Name) != account)
-				Account = Cbi.Globals.Accounts.FindByName(account.Name);
+			// the chart trader follows the live one. One made before the accounts came follows
+			// none yet: it takes the account selected in its box.
+			Account live = account != null ? account : this.cboAccount.SelectedItem as Account;
+			if (live != null && Cbi.Globals.Accounts.FindByName(live.Name) != account)
+				Account = Cbi.Globals.Accounts.FindByName(live.Name);
         
       this.cboAccount.Enabled = !Gui.Globals.GlobalSimulationMode;
 		}
