@@ -181,13 +181,17 @@ namespace VeltaLia.Data
 		/// <summary>
 		/// True if the time falls in a session. Intraday times are checked against the session's
 		/// begin and end (kept in NextBeginTime/NextEndTime for the next call); daily and longer
-		/// bars are checked by date: a date is in session when a session ends on it.
+		/// bars are checked by date: a date is in session when a session ends on it. Without a
+		/// bars type, the period's is taken.
 		/// </summary>
 		public bool InSession(DateTime time, Period period, bool includesEndTimeStamp, BarsType barsType)
 		{
 			SessionOfDay[] sessions = SessionsOfDay;
 			if (sessions.Length == 0)
 				return true;
+
+			if (barsType == null)
+				barsType = BarsType.GetInstance(period);
 
 			if (!barsType.IsIntraday)
 			{
