@@ -151,7 +151,8 @@ namespace VeltaLia.Data
 		/// <summary>
 		/// Trading day of the session that holds (or follows) the local time, and that session's
 		/// local end. The trading day is the date, in the session's time zone, on which the
-		/// session ends.
+		/// session ends; a session ending at 00:00 is the previous day's, and its end is then
+		/// given as that day's last moment, so that a daily bar ends on its own date.
 		/// </summary>
 		public void GetSessionDate(DateTime time, bool includesEndTimeStamp, out DateTime sessionDate, out DateTime sessionEnd)
 		{
@@ -162,6 +163,8 @@ namespace VeltaLia.Data
 				return;
 			}
 			sessionDate = ToZone(sessionEnd.AddSeconds(-1)).Date;
+			if (ToZone(sessionEnd) == sessionDate.AddDays(1))
+				sessionEnd = sessionEnd.AddTicks(-1);
 		}
 
 		/// <summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
@@ -207,6 +209,67 @@ namespace VeltaLia.Tests.Gui
 			});
 		}
 	
+		/// <summary>
+		/// Daily bars of $EURUSD imported as the Historical Data Manager imports them, on weekdays
+		/// with closes of their own, charted at 1 Day in the Default session (each day
+		/// 00:00-00:00 UTC): the data box over each bar shows that bar's date and close, and the
+		/// time axis is labelled.
+		/// </summary>
+		[Fact]
+		public void DataBoxOfADailyChartShowsEachBarsDateAndPrices()
+		{
+			TestEnvironment.Start();
+			string file = TestEnvironment.UserDataDir + "$EURUSD.Last.txt";
+			List<DateTime> days = new List<DateTime>();
+			for (DateTime day = new DateTime(2026, 11, 30); day <= new DateTime(2026, 12, 11); day = day.AddDays(1))
+				if (day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday)
+					days.Add(day);
+			Func<int, double> close = i => 1.1605 + 0.001 * i;
+			string text = string.Empty;
+			for (int i = 0; i < days.Count; i++)
+				text += string.Format(CultureInfo.InvariantCulture, "{0:yyyyMMdd};{1};{2};{3};{4};{5}\r\n", days[i], 1.16 + 0.001 * i, 1.161 + 0.001 * i, 1.159 + 0.001 * i, close(i), 100 + i);
+			File.WriteAllText(file, text);
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			try
+			{
+				Ui.Run(() =>
+				{
+					ChartForm form = ChartTests.Open("$EURUSD", 1.16, new Period(PeriodType.Day, 1, MarketDataType.Last), days.Count, 30);
+					ChartControl chart = form.ChartControl;
+					Bars bars = chart.BarsArray[0];
+					MasterInstrument master = bars.Instrument.MasterInstrument;
+					Assert.True(Ui.Field<int>(chart, "xLabels") > 0, "no labels on the time axis");
+					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+					Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
+					Func<string, string> value = item =>
+					{
+						for (int row = 0; row < table.Rows.Count; row++)
+							if ((string) table.Rows[row].GetCellValue("Item") == item)
+								return (string) table.Rows[row].GetCellValue("Value");
+						return null;
+					};
+					for (int idx = 0; idx < days.Count; idx++)
+					{
+						Assert.Equal(days[idx], bars.GetTime(idx));
+						Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx), Middle(chart), MouseButtons.None);
+						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
+						Assert.StartsWith(days[idx].ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " ", value("Date"));
+						Assert.Equal(master.FormatPrice(close(idx)), value("Close"));
+					}
+					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+					form.Close();
+				});
+			}
+			finally
+			{
+				File.Delete(file);
+				// the bars imported and the chart's bars cache
+				foreach (string folder in Directory.GetDirectories(TestEnvironment.UserDataDir + "db", "$EURUSD", SearchOption.AllDirectories))
+					Directory.Delete(folder, true);
+			}
+		}
 
 		/// <summary>
 		/// A line's properties dialog (a double-click on the drawn line) refuses a start value

@@ -25,9 +25,10 @@ namespace VeltaLia.Tests.Gui
 		/// <summary>
 		/// A new chart opened as the Control Center's File/New/Chart opens it: the Data Series
 		/// dialog with an instrument added and its period set, OK, the chart window shown; returns
-		/// once the chart shows at least the given number of bars.
+		/// once the chart shows at least the given number of bars. Days back, when given, are set
+		/// as the dialog's field sets them.
 		/// </summary>
-		internal static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars)
+		internal static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars, int daysBack = 0)
 		{
 			// before the connect, at which Sim101's recovered positions start their prices
 			Instrument.GetObject(instrumentName).MasterInstrument.PriceLevel = priceLevel;
@@ -42,7 +43,13 @@ namespace VeltaLia.Tests.Gui
 			dialog.Show();
 			Ui.Field<TextBox>(dialog, "txtInstrument").Text = instrumentName;
 			Ui.Field<Button>(dialog, "btnAdd").PerformClick();
-			((BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem).Period = period;
+			BarsData data = (BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem;
+			data.Period = period;
+			if (daysBack > 0)
+			{
+				data.DaysBack = daysBack;
+				data.From = data.To.AddDays(-daysBack);
+			}
 			Ui.Field<Button>(dialog, "btnOk").PerformClick();
 			Assert.NotNull(dialog.ChartForm);
 			dialog.ChartForm.Show();
