@@ -68,6 +68,7 @@ namespace Infragistics.Win.UltraWinGrid
 		private int updating;
 		private bool dirty;
 		private bool syncing;
+		private bool exiting;
 		private bool userSizing;
 		private bool dragChecked;
 		private Point mouseDownAt;
@@ -241,7 +242,8 @@ namespace Infragistics.Win.UltraWinGrid
 					return current != null && BeginEdit(true);
 				case UltraGridAction.ExitEditMode:
 				case UltraGridAction.CommitRow:
-					return !IsCurrentCellInEditMode || EndEdit();
+					// asked again while BeforeExitEditMode runs, the exit under way goes on: nothing is done
+					return !IsCurrentCellInEditMode || (!exiting && EndEdit());
 				case UltraGridAction.CancelCellEditMode:
 				case UltraGridAction.UndoCell:
 					if (!IsCurrentCellInEditMode) return false;
@@ -657,7 +659,9 @@ namespace Infragistics.Win.UltraWinGrid
 			if (IsCurrentCellInEditMode && BeforeExitEditMode != null)
 			{
 				BeforeExitEditModeEventArgs args = new BeforeExitEditModeEventArgs(false);
-				BeforeExitEditMode(this, args);
+				exiting = true;
+				try { BeforeExitEditMode(this, args); }
+				finally { exiting = false; }
 				if (args.Cancel) { e.Cancel = true; return; }
 			}
 			if (BeforeCellDeactivate != null && CellAt(e.RowIndex, e.ColumnIndex) != null)
@@ -821,6 +825,13 @@ namespace Infragistics.Win.UltraWinGrid
 			if ((action == CellClickAction.Edit || action == CellClickAction.EditAndSelectText) && CanEdit(cell.Column, cell)) BeginEdit(action == CellClickAction.EditAndSelectText);
 		}
 
+		/// <summary>The view begins the edit of a cell pressed again, with any button; here the cell click action alone
+		/// (OnCellClick) does, as in the grid it stands in for.</summary>
+		protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+		{
+			return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, false);
+		}
+
 		protected override void OnRowHeaderMouseClick(DataGridViewCellMouseEventArgs e)
 		{
 			base.OnRowHeaderMouseClick(e);
@@ -902,6 +913,14 @@ namespace Infragistics.Win.UltraWinGrid
 
 		// ------------------------------------------------ painting
 
+		/// <summary>The cells paint their own background (OnCellPainting): the view's white fill before each cell would wipe
+		/// a cell that a creation filter widens over the cells after it.</summary>
+		protected override void OnRowPrePaint(DataGridViewRowPrePaintEventArgs e)
+		{
+			base.OnRowPrePaint(e);
+			e.PaintParts &= ~DataGridViewPaintParts.Background;
+		}
+
 		protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
 		{
 			base.OnCellPainting(e);
@@ -923,9 +942,10 @@ namespace Infragistics.Win.UltraWinGrid
 			AppearanceData data = ResolveAppearance(cell);
 			Font font = cell.HasAppearance && cell.Appearance.HasFont ? cell.Appearance.FontData.Apply(e.CellStyle.Font) : e.CellStyle.Font;
 
+			// a cell's elements nest as in the grid it stands in for: grid, data area, region, row, cell area, cell
 			UltraGridUIElement root = new UltraGridUIElement(this);
-			RowUIElement rowElement = new RowUIElement(root, cell.Row, GetRowDisplayRectangle(e.RowIndex, false));
-			CellUIElement cellElement = new CellUIElement(rowElement, cell, e.CellBounds);
+			RowUIElement rowElement = new RowUIElement(new RowColRegionIntersectionUIElement(new DataAreaUIElement(root, DisplayRectangle), DisplayRectangle), cell.Row, GetRowDisplayRectangle(e.RowIndex, false));
+			CellUIElement cellElement = new CellUIElement(new RowCellAreaUIElement(rowElement, rowElement.Rect), cell, e.CellBounds);
 			if (CreationFilter != null && CreationFilter.BeforeCreateChildElements(cellElement)) { e.Handled = true; return; }
 			Rectangle rect = cellElement.Rect;
 			if (rect.Width <= 0 || rect.Height <= 0) { e.Handled = true; return; }
@@ -1027,7 +1047,7 @@ namespace Infragistics.Win.UltraWinGrid
 		internal UIElement BuildUIElement()
 		{
 			UltraGridUIElement root = new UltraGridUIElement(this);
-			RowColRegionIntersectionUIElement region = new RowColRegionIntersectionUIElement(root, DisplayRectangle);
+			RowColRegionIntersectionUIElement region = new RowColRegionIntersectionUIElement(new DataAreaUIElement(root, DisplayRectangle), DisplayRectangle);
 			if (VerticalScrollBar.Visible)
 				new RowScrollbarUIElement(root, new Rectangle(ClientSize.Width - VerticalScrollBar.Width, 0, VerticalScrollBar.Width, ClientSize.Height));
 			for (int c = 0; c < shownColumns.Count && ColumnHeadersVisible; c++)
@@ -1036,10 +1056,11 @@ namespace Infragistics.Win.UltraWinGrid
 			for (int r = first; r < first + count && r < displayRows.Count; r++)
 			{
 				RowUIElement rowElement = new RowUIElement(region, (UltraGridRow) displayRows[r], GetRowDisplayRectangle(r, false));
+				RowCellAreaUIElement cellArea = new RowCellAreaUIElement(rowElement, rowElement.Rect);
 				for (int c = 0; c < shownColumns.Count; c++)
 				{
 					UltraGridCell cell = CellAt(r, c);
-					if (cell != null) new CellUIElement(rowElement, cell, GetCellDisplayRectangle(c, r, false));
+					if (cell != null) new CellUIElement(cellArea, cell, GetCellDisplayRectangle(c, r, false));
 				}
 			}
 			return root;

@@ -597,8 +597,8 @@ namespace Infragistics.Win.UltraWinGrid
 
 		public object OriginalValue { get { return Value; } }
 
-		/// <summary>The value as shown: through the column's editor data filter, else its format.</summary>
-		public string Text { get { return Row.Grid.FormatCell(this); } }
+		/// <summary>The value as shown: through the column's editor data filter, else its format; in edit mode the text typed.</summary>
+		public string Text { get { return IsInEditMode && Row.Grid.EditingControl != null ? Row.Grid.EditingControl.Text : Row.Grid.FormatCell(this); } }
 
 		public string ToolTipText { get; set; }
 		public ColumnStyle Style { get; set; }
@@ -1060,6 +1060,18 @@ namespace Infragistics.Win.UltraWinGrid
 	public class RowColRegionIntersectionUIElement : UIElement
 	{
 		internal RowColRegionIntersectionUIElement(UIElement parent, Rectangle rect) : base(parent, null, rect) { }
+	}
+
+	/// <summary>The grid's data area, between the grid element and its row/column region.</summary>
+	public class DataAreaUIElement : UIElement
+	{
+		internal DataAreaUIElement(UIElement parent, Rectangle rect) : base(parent, null, rect) { }
+	}
+
+	/// <summary>The part of a row that holds its cells.</summary>
+	public class RowCellAreaUIElement : UIElement
+	{
+		internal RowCellAreaUIElement(UIElement parent, Rectangle rect) : base(parent, null, rect) { }
 	}
 
 	internal class CellTextUIElement : TextUIElementBase

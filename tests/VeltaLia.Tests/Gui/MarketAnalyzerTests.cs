@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -217,6 +218,113 @@ namespace VeltaLia.Indicator
 						Assert.False(Ui.Field<UltraGridRow>(rows[es], "row").Hidden);
 					}
 					finally { Globals.Alerts.Alert -= onAlert; Code.OutputEventArgs.OutputEvent -= onOutput; }
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>A new analyzer (File > New) with the Last price column and, when asked, the indicator above.</summary>
+		private static global::VeltaLia.MarketAnalyzer.MarketAnalyzer NewAnalyzer(Assembly customs, bool indicator)
+		{
+			ProgramStart.Click("File", "New", "Market Analyzer");
+			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = Application.OpenForms.OfType<global::VeltaLia.MarketAnalyzer.MarketAnalyzer>().Last();
+			MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+			control.ColumnBaseCollection.Add((ColumnBase) customs.CreateInstance("VeltaLia.MarketAnalyzer.LastPrice"));
+			if (indicator)
+			{
+				IndicatorColumn mid = new IndicatorColumn();
+				mid.IndicatorType = "T16Mid";
+				mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+				control.ColumnBaseCollection.Add(mid);
+			}
+			Call(control, "Apply");
+			return form;
+		}
+
+		/// <summary>
+		/// A right-click on a price cell and on an indicator cell of an instrument row activates the
+		/// cell and opens the analyzer's menu. The cell is not put in edit mode by the click (leaving
+		/// that edit, the menu's opening ran the instrument cell's symbol check on the price, which
+		/// asked the grid to leave the edit again, over and over until the stack overflowed).
+		/// </summary>
+		[Fact]
+		public void RightClickOnAPriceOrIndicatorCellOpensTheMenu()
+		{
+			ProgramStart.Run(() =>
+			{
+				Assembly customs = CompileCustom();
+				Form form = NewAnalyzer(customs, true);
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					// contracts no other test trades: the indicator's bars stay subscribed, and their ticks would go into another test's bars
+					Instrument nq = Instrument.GetObject("NQ 06-27");
+					Call(control, "AddInstrumentNow", Instrument.GetObject("YM 06-27"));
+					Call(control, "AddInstrumentNow", nq);
+					UltraGrid grid = Ui.Field<UltraGrid>(control, "grid");
+					UltraGridRow row = Ui.Field<UltraGridRow>(Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[nq], "row");
+					foreach (int column in new[] { 1, 2 })
+					{
+						Rectangle bounds = ((DataGridView) grid).GetCellDisplayRectangle(column, row.Index, false);
+						MouseEventArgs right = new MouseEventArgs(MouseButtons.Right, 1, bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2, 0);
+						typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { right });
+						typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { right });
+						Assert.Same(row.Cells[column], grid.ActiveCell);
+						Assert.False(grid.ActiveCell.IsInEditMode, "column " + column + " in edit mode");
+
+						grid.ContextMenuStrip.Show(grid, right.Location);
+						try
+						{
+							Assert.True(grid.ContextMenuStrip.Visible);
+							Assert.Equal("Add Label Row", grid.ContextMenuStrip.Items[4].Text);
+							Assert.True(grid.ContextMenuStrip.Items[4].Visible);
+						}
+						finally { grid.ContextMenuStrip.Close(); }
+					}
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// Add Label Row puts a label row in the place of the active row, its text typed in its
+		/// instrument cell; the label is painted across the grid, over the Last price column too.
+		/// </summary>
+		[Fact]
+		public void AddLabelRowSpansTheGridWithTheTextTyped()
+		{
+			ProgramStart.Run(() =>
+			{
+				Assembly customs = CompileCustom();
+				Form form = NewAnalyzer(customs, false);
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					Instrument ym = Instrument.GetObject("YM 06-27");
+					Call(control, "AddInstrumentNow", ym);
+					UltraGrid grid = Ui.Field<UltraGrid>(control, "grid");
+					DataGridView view = grid;
+					Ui.Field<UltraGridRow>(Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[ym], "row").Activated = true;
+					Ui.Field<ToolStripMenuItem>(control, "addLabelRowMenuItem").PerformClick();
+
+					UltraGridRow label = grid.ActiveRow;
+					Assert.Equal(0, label.Index);
+					Assert.True(label.Cells[0].IsInEditMode);
+					const string text = "T65 equity index futures of the US exchanges, the minis and the micros";
+					view.EditingControl.Text = text;
+					Assert.True(grid.PerformAction(UltraGridAction.ExitEditMode));
+					Assert.Equal(text, label.Cells[0].Value);
+
+					Rectangle last = view.GetCellDisplayRectangle(1, label.Index, false);
+					using (Bitmap bitmap = new Bitmap(grid.Width, grid.Height))
+					{
+						grid.DrawToBitmap(bitmap, new Rectangle(Point.Empty, grid.Size));
+						bool written = false;
+						for (int x = last.Left + 2; x < last.Right - 2 && !written; x++)
+							for (int y = last.Top + 2; y < last.Bottom - 2 && !written; y++)
+								written = bitmap.GetPixel(x, y).GetBrightness() < 0.5;
+						Assert.True(written, "no text over the Last price column");
+					}
 				}
 				finally { form.Close(); }
 			});

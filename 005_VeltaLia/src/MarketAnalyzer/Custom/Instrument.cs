@@ -10,6 +10,12 @@ namespace VeltaLia.MarketAnalyzer
 	[DisplayName("Instrument")]
 	public class Instrument : ColumnBase
 	{
+		/// <summary>The grid's column takes its type from this column before any Initialize: names and label texts are strings.</summary>
+		public Instrument()
+		{
+			DataType		= typeof(string);
+		}
+
 		protected override void Initialize()
 		{
 			DataType		= typeof(string);
