@@ -169,9 +169,19 @@ namespace VeltaLia.Data
 
 		public abstract string ToString(Period period);
 
-		/// <summary>Extends the last bar.</summary>
+		/// <summary>
+		/// Extends the last bar. A daily or longer bar is found by the date of its time, so its
+		/// session bar, keyed by the date the bar opened on, moves to the date it now ends on.
+		/// </summary>
 		protected void UpdateBar(Bars bars, double open, double high, double low, double close, DateTime time, long volume, bool isRealtime)
 		{
+			Bar sessionBar = IsIntraday ? null : bars.GetSessionBar(bars.TimeLastBar.Date);
+			if (sessionBar != null)
+				lock (bars.sessionBars)
+				{
+					bars.RemoveSessionBar(bars.TimeLastBar.Date);
+					bars.sessionBars[time.Date] = sessionBar;
+				}
 			if (bars.UseMemBars)
 				bars.memBars.UpdateLastBar(high, low, close, time, volume, false, bars);
 			else

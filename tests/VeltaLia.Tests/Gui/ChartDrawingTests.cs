@@ -213,7 +213,8 @@ namespace VeltaLia.Tests.Gui
 		/// Daily bars of $EURUSD imported as the Historical Data Manager imports them, on weekdays
 		/// with closes of their own, charted at 1 Day in the Default session (each day
 		/// 00:00-00:00 UTC): the data box over each bar shows that bar's date and close, and the
-		/// time axis is labelled.
+		/// time axis is labelled; switched to 1 Week, the data box over each week's bar shows that
+		/// week's last day and close.
 		/// </summary>
 		[Fact]
 		public void DataBoxOfADailyChartShowsEachBarsDateAndPrices()
@@ -250,14 +251,23 @@ namespace VeltaLia.Tests.Gui
 								return (string) table.Rows[row].GetCellValue("Value");
 						return null;
 					};
-					for (int idx = 0; idx < days.Count; idx++)
+					// the bar's time, and the data box's date and close over the bar
+					Action<int, int, string> shows = (idx, day, item) =>
 					{
-						Assert.Equal(days[idx], bars.GetTime(idx));
+						Assert.Equal(days[day], bars.GetTime(idx));
 						Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx), Middle(chart), MouseButtons.None);
 						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
-						Assert.StartsWith(days[idx].ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " ", value("Date"));
-						Assert.Equal(master.FormatPrice(close(idx)), value("Close"));
-					}
+						Assert.StartsWith(days[day].ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern), value(item));
+						Assert.Equal(master.FormatPrice(close(day)), value("Close"));
+					};
+					for (int idx = 0; idx < days.Count; idx++)
+						shows(idx, idx, "Date");
+					// at 1 Week a bar per week, stamped with its last day
+					Ui.Field<ToolStripMenuItem>(chart, "weeklyToolStripMenuItem").PerformClick();
+					Assert.True(Ui.Until(() => chart.BarsArray[0].Period.Id == PeriodType.Week && chart.BarsArray[0].Count >= 2, 20000), "weekly bars");
+					bars = chart.BarsArray[0];
+					shows(0, 4, "Week");
+					shows(1, 9, "Week");
 					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 					form.Close();
 				});
