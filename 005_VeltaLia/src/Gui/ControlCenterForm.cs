@@ -336,9 +336,12 @@ namespace VeltaLia.Gui
 
 		private void OnNewChart(object sender, EventArgs e)
 		{
-			Chart.ChartBars chartBars = new Chart.ChartBars(null, null);
-			if (chartBars.ShowDialog() == DialogResult.OK && chartBars.ChartForm != null)
-				chartBars.ChartForm.Show();
+			// disposed here, the dialog lets go of the message boxes it showed (Mono makes it their owner);
+			// left undisposed, it and they were finalized at shutdown, where letting go laid the dialog out
+			// again with its fonts freed (a fatal GDI+ ArgumentException)
+			using (Chart.ChartBars chartBars = new Chart.ChartBars(null, null))
+				if (chartBars.ShowDialog() == DialogResult.OK && chartBars.ChartForm != null)
+					chartBars.ChartForm.Show();
 		}
 
 		private void OnWorkspaceOpen(object sender, EventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using MySql.Data.MySqlClient;
@@ -45,10 +46,13 @@ namespace VeltaLia.Tests.Start
 </Forms></VeltaLia>";
 
 		/// <summary>
-		/// The Control Center closed with the windows of the workspace open: the workspace is saved
-		/// with them, the feed disconnected, and the process ends within seconds without an exception
-		/// (windows left undisposed were finalized at shutdown: their Dispose waited 40 s on the ended
-		/// message loop, or logged to the closed trace file; the SMTP server left running waited 10 s).
+		/// The Control Center closed with the windows of the workspace open, after File > New >
+		/// Chart... was cancelled past its "Add at least one instrument." message: the workspace is
+		/// saved with them, the feed disconnected, and the process ends within seconds without an
+		/// exception (windows left undisposed were finalized at shutdown: their Dispose waited 40 s on
+		/// the ended message loop, or logged to the closed trace file; the SMTP server left running
+		/// waited 10 s; the dialog and its message box, left undisposed, were finalized at shutdown,
+		/// where one laid the dialog out again with its fonts freed).
 		/// </summary>
 		[Fact]
 		public void ClosingTheControlCenterSavesTheWorkspaceAndDisconnects()
@@ -97,7 +101,23 @@ namespace VeltaLia.Tests.Start
 				+ " protected override void Initialize() { Add(new VeltaLia.Gui.Chart.Plot(System.Drawing.Color.Orange, \"Mid\")); }"
 				+ " protected override void OnBarUpdate() { Values[0].Set((High[0] + Low[0]) / 2); } } }");
 
-			RunAndClose(home, () => Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"));
+			RunAndClose(home, () => Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"), delegate(X11 x11, IntPtr controlCenter)
+			{
+				// File > New > Chart..., OK with no series (the message), then Cancel
+				foreach (int[] item in new int[][] { new int[] { 29, 14 }, new int[] { 66, 37 }, new int[] { 249, 39 } })
+				{
+					x11.Click(controlCenter, item[0], item[1]);
+					Thread.Sleep(1000);
+				}
+				IntPtr dialog = IntPtr.Zero, message = IntPtr.Zero;
+				Assert.True(Until(() => (dialog = x11.Find("Data Series")) != IntPtr.Zero, 20000), "no Data Series dialog");
+				x11.PressEnter(dialog);
+				Assert.True(Until(() => (message = x11.Find("Data Series")) != dialog && message != IntPtr.Zero, 20000), "no message");
+				x11.PressEnter(message);
+				Assert.True(Until(() => x11.Find("Data Series") == dialog, 20000), "the message stays");
+				x11.Close(dialog);
+				Assert.True(Until(() => x11.Find("Data Series") == IntPtr.Zero, 20000), "the dialog stays");
+			});
 			string trace = Trace(userDataDir);
 			int connected = trace.IndexOf("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected");
 			Assert.True(connected >= 0, trace);
@@ -126,7 +146,7 @@ namespace VeltaLia.Tests.Start
 			string home = Environment.GetEnvironmentVariable("HOME") + "/fresh";
 			if (Directory.Exists(home))
 				Directory.Delete(home, true);
-			RunAndClose(home, () => true);
+			RunAndClose(home, () => true, null);
 			XmlDocument config = new XmlDocument();
 			config.Load(home + "/VeltaLia 7/Config.xml");
 			ConnectOptionsCollection options = (ConnectOptionsCollection) new Deserializer(config, new string[] { "Options", "ConnectOptions" }, typeof(ConnectOptionsCollection)).Deserialize();
@@ -137,10 +157,14 @@ namespace VeltaLia.Tests.Start
 
 		/// <summary>
 		/// Runs VeltaLia.Core.exe with its HOME on an Xvfb display of its own; once the Control
-		/// Center and Getting Started show and started holds, closes the Control Center as a window
-		/// manager does, answers Save Workspace Yes, and checks that the process ends.
+		/// Center and Getting Started show and started holds, does what before does (if any), closes
+		/// the Control Center as a window manager does, answers Save Workspace Yes, and checks that
+		/// the process ends, and that no form was left to the finalizer owned: Mono's trace of
+		/// Form.RemoveOwnedForm shows every form detached from its owner on the UI thread (where
+		/// the Control Center closes), none by the finalizer, whose layout of the owner at shutdown
+		/// meets freed fonts (a fatal GDI+ ArgumentException, or not, as the finalizers run).
 		/// </summary>
-		private static void RunAndClose(string home, Func<bool> started)
+		private static void RunAndClose(string home, Func<bool> started, Action<X11, IntPtr> before)
 		{
 			Process xvfb = null, program = null;
 			string output = string.Empty;
@@ -153,7 +177,8 @@ namespace VeltaLia.Tests.Start
 				xvfb = Process.Start(xvfbInfo);
 				string display = ":" + xvfb.StandardOutput.ReadLine().Trim();
 
-				ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(global::VeltaLia.Cbi.Core).Assembly.Location + "\"");
+				ProcessStartInfo info = new ProcessStartInfo("mono", "--trace=M:System.Windows.Forms.Form:RemoveOwnedForm,M:VeltaLia.Gui.ControlCenterForm:OnFormClosing \""
+					+ typeof(global::VeltaLia.Cbi.Core).Assembly.Location + "\"");
 				info.UseShellExecute					= false;
 				info.RedirectStandardOutput				= true;
 				info.RedirectStandardError				= true;
@@ -173,6 +198,8 @@ namespace VeltaLia.Tests.Start
 					IntPtr controlCenter = IntPtr.Zero;
 					Assert.True(Until(() => (controlCenter = x11.Find("Control Center")) != IntPtr.Zero && x11.Find("Getting Started") != IntPtr.Zero
 						&& started(), 60000), "started: " + Trace(home + "/VeltaLia 7/") + output);
+					if (before != null)
+						before(x11, controlCenter);
 					x11.Close(controlCenter);
 
 					// the question whether to save Untitled1, answered Yes (the default button)
@@ -184,6 +211,11 @@ namespace VeltaLia.Tests.Start
 				program.WaitForExit();
 				Assert.DoesNotContain("Unhandled Exception", output);
 				Assert.Equal(0, program.ExitCode);
+				// trace lines start with [thread: time depth]
+				string uiThread = Regex.Match(output, @"\[(\w+):[^\]]*\] ENTER: VeltaLia.Gui.ControlCenterForm:OnFormClosing").Groups[1].Value;
+				Assert.NotEqual(string.Empty, uiThread);
+				foreach (Match removed in Regex.Matches(output, @"\[(\w+):[^\]]*\] ENTER: System.Windows.Forms.Form:RemoveOwnedForm .*"))
+					Assert.True(removed.Groups[1].Value == uiThread, "a form left to the finalizer detached from its owner: " + removed.Value);
 			}
 			finally
 			{
@@ -229,6 +261,8 @@ namespace VeltaLia.Tests.Start
 			[DllImport("libX11.so.6")] private static extern int XKeysymToKeycode(IntPtr display, IntPtr keysym);
 			[DllImport("libX11.so.6")] private static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, IntPtr[] xevent);
 			[DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+			[DllImport("libX11.so.6")] private static extern int XWarpPointer(IntPtr display, IntPtr source, IntPtr destination, int sourceX, int sourceY, uint sourceWidth, uint sourceHeight, int x, int y);
+			[DllImport("libX11.so.6")] private static extern bool XTranslateCoordinates(IntPtr display, IntPtr source, IntPtr destination, int x, int y, out int destinationX, out int destinationY, out IntPtr child);
 
 			private IntPtr display;
 
@@ -276,6 +310,36 @@ namespace VeltaLia.Tests.Start
 				xevent[6] = (IntPtr) 32;
 				xevent[7] = XInternAtom(display, "WM_DELETE_WINDOW", false);
 				XSendEvent(display, window, false, IntPtr.Zero, xevent);
+				XFlush(display);
+			}
+
+			/// <summary>
+			/// Moves the pointer to x, y of window (a menu reads where it is) and presses and releases
+			/// the left button there, on the deepest window shown (a menu's drop-down too); XButtonEvent
+			/// is type, serial, send_event, display, window, root, subwindow, time, x|y, x_root|y_root,
+			/// state|button, same_screen.
+			/// </summary>
+			public void Click(IntPtr window, int x, int y)
+			{
+				IntPtr root = XDefaultRootWindow(display), child, target = root;
+				int rootX, rootY, targetX, targetY;
+				XTranslateCoordinates(display, window, root, x, y, out rootX, out rootY, out child);
+				XWarpPointer(display, IntPtr.Zero, root, 0, 0, 0, 0, rootX, rootY);
+				while (XTranslateCoordinates(display, root, target, rootX, rootY, out targetX, out targetY, out child) && child != IntPtr.Zero)
+					target = child;
+				foreach (int type in new int[] { 4, 5 })
+				{
+					IntPtr[] xevent = new IntPtr[24];
+					xevent[0] = (IntPtr) type;
+					xevent[3] = display;
+					xevent[4] = target;
+					xevent[5] = root;
+					xevent[8] = (IntPtr) ((long) targetY << 32 | (uint) targetX);
+					xevent[9] = (IntPtr) ((long) rootY << 32 | (uint) rootX);
+					xevent[10] = (IntPtr) (1L << 32);
+					xevent[11] = (IntPtr) 1;
+					XSendEvent(display, target, false, IntPtr.Zero, xevent);
+				}
 				XFlush(display);
 			}
 
