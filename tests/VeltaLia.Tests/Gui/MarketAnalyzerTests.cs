@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
@@ -325,6 +326,41 @@ namespace VeltaLia.Indicator
 								written = bitmap.GetPixel(x, y).GetBrightness() < 0.5;
 						Assert.True(written, "no text over the Last price column");
 					}
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// An analyzer saved with the workspace and restored (as the next start does, before any
+		/// connection) shows its instruments' names as a new one does; they came only with the first
+		/// real-time update, a connection's.
+		/// </summary>
+		[Fact]
+		public void RestoredAnalyzerShowsItsInstrumentsBeforeTheConnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				CompileCustom();
+				ProgramStart.Click("File", "New", "Market Analyzer");
+				global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = Application.OpenForms.OfType<global::VeltaLia.MarketAnalyzer.MarketAnalyzer>().Last();
+				Instrument nq = Instrument.GetObject("NQ 03-27");
+				XmlDocument document = new XmlDocument();
+				XmlElement element = document.CreateElement("MarketAnalyzer-1");
+				try
+				{
+					Call(Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl"), "AddInstrumentNow", nq);
+					form.Save(document, element);
+				}
+				finally { form.Close(); }
+
+				form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+				try
+				{
+					form.Restore(document, element);
+					form.Show();
+					MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+					Assert.Equal("NQ 03-27", Ui.Field<UltraGridRow>(Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[nq], "row").Cells["Instrument"].Value);
 				}
 				finally { form.Close(); }
 			});

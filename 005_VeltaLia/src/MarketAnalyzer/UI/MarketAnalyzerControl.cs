@@ -944,8 +944,8 @@ namespace VeltaLia.MarketAnalyzer.UI
 		/// </summary>
 		private void DoUpdate()
 		{
-			// Skipped while the UI is disabled or the control is hidden. The next real-time tick
-			// catches up.
+			// Skipped while the UI is disabled or the control is hidden. The control's load or the
+			// next real-time tick catches up.
 			if (Gui.Globals.UIDisabled || !Visible)
 				return;
 
@@ -2402,6 +2402,8 @@ namespace VeltaLia.MarketAnalyzer.UI
 			loaded							= true;
 			addEmptyRow						= true;
 			EmptyRowMaintenance();
+			// rows restored while hidden get their texts (the instrument names) as added rows do
+			DoUpdate();
 		}
 
 		/// <summary>
