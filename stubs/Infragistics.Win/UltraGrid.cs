@@ -604,7 +604,8 @@ namespace Infragistics.Win.UltraWinGrid
 		protected override void OnCellValueNeeded(DataGridViewCellValueEventArgs e)
 		{
 			UltraGridCell cell = CellAt(e.RowIndex, e.ColumnIndex);
-			e.Value = cell == null ? string.Empty : cell.Text;
+			// the value as shown, not the text typed (Text in edit mode): the editor opens with it
+			e.Value = cell == null ? string.Empty : FormatCell(cell);
 			base.OnCellValueNeeded(e);
 		}
 

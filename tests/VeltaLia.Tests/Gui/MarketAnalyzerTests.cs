@@ -287,8 +287,8 @@ namespace VeltaLia.Indicator
 		}
 
 		/// <summary>
-		/// Add Label Row puts a label row in the place of the active row, its text typed in its
-		/// instrument cell; the label is painted across the grid, over the Last price column too.
+		/// Add Label Row puts a label row in the place of the active row, its editor opening with "Label"; the text typed over it
+		/// stays in its instrument cell; the label is painted across the grid, over the Last price column too.
 		/// </summary>
 		[Fact]
 		public void AddLabelRowSpansTheGridWithTheTextTyped()
@@ -310,6 +310,7 @@ namespace VeltaLia.Indicator
 					UltraGridRow label = grid.ActiveRow;
 					Assert.Equal(0, label.Index);
 					Assert.True(label.Cells[0].IsInEditMode);
+					Assert.Equal("Label", view.EditingControl.Text);
 					const string text = "T65 equity index futures of the US exchanges, the minis and the micros";
 					view.EditingControl.Text = text;
 					Assert.True(grid.PerformAction(UltraGridAction.ExitEditMode));
