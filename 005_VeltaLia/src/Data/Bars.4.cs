@@ -606,8 +606,8 @@ namespace VeltaLia.Data
 		internal DateTime GetSessionDate(DateTime time)
 	    {
 			// if implicit sessions of day and needed get next begin end reinitialized nextBeginTime may be MinDate...
-			if (time < Session.NextBeginTime || time > Session.NextEndTime)
-				Session.InSession(time, period, false, barsType);
+			// A bar stamped at its end (time-compared in IsNewSession) belongs to the session it closes.
+			Session.InSession(time, period, period.Id == PeriodType.Second || period.BasePeriodType == PeriodType.Second || barsType.BuiltFrom == PeriodType.Minute, barsType);
 
 			// A minimum begin time means no session was set; intraday times then use the
 			// one-second back-off so a midnight end stays on the prior day.

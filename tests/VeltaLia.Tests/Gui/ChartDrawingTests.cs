@@ -282,6 +282,65 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// Minutes of MSFT imported as the Historical Data Manager imports them, the last one
+		/// stamped 00:00 (the end of the Default session's day), charted at 1 Min on the simulated
+		/// feed: the data box over that minute shows its own date and close, also once the mouse
+		/// was over a live bar, and over the first live bar that bar's date, time and close.
+		/// </summary>
+		[Fact]
+		public void DataBoxOverAMinuteStampedAtTheSessionsEndShowsThatMinute()
+		{
+			TestEnvironment.Start();
+			string file = TestEnvironment.UserDataDir + "MSFT.Last.txt";
+			DateTime midnight = DateTime.Now.Date.AddDays(-2);
+			File.WriteAllText(file, string.Format("{0:yyyyMMdd} 235900;480;481;479;480.5;10\r\n{1:yyyyMMdd} 000000;482;483;481;482.25;77\r\n", midnight.AddDays(-1), midnight));
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			try
+			{
+				Ui.Run(() =>
+				{
+					ChartForm form = ChartTests.Open("MSFT", 480, new Period(PeriodType.Minute, 1, MarketDataType.Last), 3, 5);
+					ChartControl chart = form.ChartControl;
+					Bars bars = chart.BarsArray[0];
+					int idx = 0;
+					while (bars.GetTime(idx) != midnight)
+						idx++;
+					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+					Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
+					Func<string, string> value = item =>
+					{
+						for (int row = 0; row < table.Rows.Count; row++)
+							if ((string) table.Rows[row].GetCellValue("Item") == item)
+								return (string) table.Rows[row].GetCellValue("Value");
+						return null;
+					};
+					// the data box over the bar: its date and time, and its close
+					Func<int, string> shown = i =>
+					{
+						Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, i), Middle(chart), MouseButtons.None);
+						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
+						return value("Date") + " " + value("Time") + " " + value("Close");
+					};
+					string live = bars.GetTime(idx + 1).ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " " + bars.GetTime(idx + 1).ToString("HH:mm", Cbi.Globals.CurrentCulture) + " ";
+					Assert.StartsWith(live, shown(idx + 1));
+					Assert.Equal(midnight.ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " 00:00 482.25", shown(idx));
+					Assert.StartsWith(live, shown(idx + 1));
+					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+					form.Close();
+				});
+			}
+			finally
+			{
+				File.Delete(file);
+				// the bars imported and recorded, and the chart's bars cache
+				foreach (string folder in Directory.GetDirectories(TestEnvironment.UserDataDir + "db", "MSFT", SearchOption.AllDirectories))
+					Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
 		/// A line's properties dialog (a double-click on the drawn line) refuses a start value
 		/// that is no number, and goes on listing the line's settings, not its members.
 		/// </summary>
