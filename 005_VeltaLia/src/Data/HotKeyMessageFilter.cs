@@ -142,9 +142,9 @@ namespace VeltaLia.Data
             {
                 // The chart opens only if the bars dialog is confirmed with OK and a ChartForm was
                 // produced. The key is consumed even when the dialog is cancelled.
-                ChartBars chartBars = new ChartBars(null, null);
-                if (chartBars.ShowDialog() == DialogResult.OK && chartBars.ChartForm != null)
-                    chartBars.ChartForm.Show();
+                using (ChartBars chartBars = new ChartBars(null, null))
+                    if (chartBars.ShowDialog() == DialogResult.OK && chartBars.ChartForm != null)
+                        chartBars.ChartForm.Show();
                 return true;
             }
             else if (HotKeyManager.GlobalHotKeys.NewDynamicSuperDom == (int)key)

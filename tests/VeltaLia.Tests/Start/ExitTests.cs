@@ -20,8 +20,8 @@ namespace VeltaLia.Tests.Start
 	public class ExitTests
 	{
 		/// <summary>
-		/// Untitled1 with a SuperDOM, a Basic Entry, a chart and a Market Analyzer with two
-		/// instruments and an indicator column, restored at start.
+		/// Untitled1 with a SuperDOM, a Basic Entry, a chart of ES 09-27 and a Market Analyzer with
+		/// two instruments and an indicator column, restored at start.
 		/// </summary>
 		private const string Workspace = @"<VeltaLia><Forms>
 <SuperDom-1><AskPriceForeColor>DarkGreen</AskPriceForeColor><Advanced>False</Advanced><AtmStrategySelectionMode>SelectActiveAtmStrategyOnOrderSubmission</AtmStrategySelectionMode>
@@ -35,7 +35,7 @@ namespace VeltaLia.Tests.Start
 <StopMarketOrderBackColor>Pink</StopMarketOrderBackColor><UseStopMarket>True</UseStopMarket><Instrument>ES 09-27</Instrument>
 <Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.SuperDom.SuperDom</Class></SuperDom-1>
 <BasicEntry-1><Instrument>NQ 09-27</Instrument><AlwaysOnTop>False</AlwaysOnTop><LinkColor>Control</LinkColor><Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.BasicEntry.BasicEntry</Class></BasicEntry-1>
-<ChartForm-1><Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.Chart.ChartForm</Class></ChartForm-1>
+<ChartForm-1><Bars><Bars0><Bars><Instrument>ES 09-27</Instrument><IsPrimarySeries>true</IsPrimarySeries></Bars></Bars0></Bars><Assembly>VeltaLia.Core</Assembly><Class>VeltaLia.Gui.Chart.ChartForm</Class></ChartForm-1>
 <MarketAnalyzer-1><AlertsEnabled>True</AlertsEnabled><AlwaysOnTop>False</AlwaysOnTop><AutoSortEnabled>False</AutoSortEnabled><AutoSortSeconds>30</AutoSortSeconds>
 <BackColor>White</BackColor><BarsBack>50</BarsBack><Font>DejaVu Sans, 8.25pt</Font><ForeColor>Black</ForeColor><GridLineColor>Silver</GridLineColor><RowFilterEnabled>False</RowFilterEnabled>
 <TotalRowBackColor>WhiteSmoke</TotalRowBackColor><TotalRowEnabled>False</TotalRowEnabled><Labels /><Instruments><Row><Column>ES 09-27</Column></Row><Row><Column>NQ 09-27</Column></Row></Instruments>
@@ -46,8 +46,8 @@ namespace VeltaLia.Tests.Start
 </Forms></VeltaLia>";
 
 		/// <summary>
-		/// The Control Center closed with the windows of the workspace open, after File > New >
-		/// Chart... was cancelled past its "Add at least one instrument." message: the workspace is
+		/// The Control Center closed with the windows of the workspace open, after the chart's Data
+		/// Series dialog was cancelled past its "'' is not a valid instrument." message: the workspace is
 		/// saved with them, the feed disconnected, and the process ends within seconds without an
 		/// exception (windows left undisposed were finalized at shutdown: their Dispose waited 40 s on
 		/// the ended message loop, or logged to the closed trace file; the SMTP server left running
@@ -103,15 +103,12 @@ namespace VeltaLia.Tests.Start
 
 			RunAndClose(home, () => Trace(userDataDir).Contains("(Simulated Data Feed) Cbi.ConnectionStatusEventArgs.Process: Connected"), delegate(X11 x11, IntPtr controlCenter)
 			{
-				// File > New > Chart..., OK with no series (the message), then Cancel
-				foreach (int[] item in new int[][] { new int[] { 29, 14 }, new int[] { 66, 37 }, new int[] { 249, 39 } })
-				{
-					x11.Click(controlCenter, item[0], item[1]);
-					Thread.Sleep(1000);
-				}
-				IntPtr dialog = IntPtr.Zero, message = IntPtr.Zero;
-				Assert.True(Until(() => (dialog = x11.Find("Data Series")) != IntPtr.Zero, 20000), "no Data Series dialog");
-				x11.PressEnter(dialog);
+				// the chart's toolbar button Data Series (once its bars are there), Add with no
+				// instrument (the message), then Cancel
+				IntPtr chart = x11.Find("Chart"), dialog = IntPtr.Zero, message = IntPtr.Zero;
+				Assert.True(Until(() => { x11.Click(chart, 367, 11); return Until(() => (dialog = x11.Find("Data Series")) != IntPtr.Zero, 2000); }, 30000), "no Data Series dialog");
+				Thread.Sleep(1000);
+				x11.Click(dialog, 253, 18);
 				Assert.True(Until(() => (message = x11.Find("Data Series")) != dialog && message != IntPtr.Zero, 20000), "no message");
 				x11.PressEnter(message);
 				Assert.True(Until(() => x11.Find("Data Series") == dialog, 20000), "the message stays");

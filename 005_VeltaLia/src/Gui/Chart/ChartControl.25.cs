@@ -173,9 +173,11 @@ namespace VeltaLia.Gui.Chart
 		
 		private void ShowBarsProperties(Bars bars)
 		{
-			ChartBars dlg = new ChartBars(this, bars);
-			dlg.TopMost = AlwaysOnTop;
-			dlg.ShowDialog();
+			using (ChartBars dlg = new ChartBars(this, bars))
+			{
+				dlg.TopMost = AlwaysOnTop;
+				dlg.ShowDialog();
+			}
 			selectedObject = null;
 			Arrange();
 		}
