@@ -243,22 +243,12 @@ namespace VeltaLia.Tests.Gui
 					MasterInstrument master = bars.Instrument.MasterInstrument;
 					Assert.True(Ui.Field<int>(chart, "xLabels") > 0, "no labels on the time axis");
 					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
-					Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
-					Func<string, string> value = item =>
-					{
-						for (int row = 0; row < table.Rows.Count; row++)
-							if ((string) table.Rows[row].GetCellValue("Item") == item)
-								return (string) table.Rows[row].GetCellValue("Value");
-						return null;
-					};
 					// the bar's time, and the data box's date and close over the bar
 					Action<int, int, string> shows = (idx, day, item) =>
 					{
 						Assert.Equal(days[day], bars.GetTime(idx));
-						Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx), Middle(chart), MouseButtons.None);
-						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
-						Assert.StartsWith(days[day].ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern), value(item));
-						Assert.Equal(master.FormatPrice(close(day)), value("Close"));
+						Assert.StartsWith(days[day].ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern), DataBox(chart, bars, idx, item));
+						Assert.Equal(master.FormatPrice(close(day)), DataBox(chart, bars, idx, "Close"));
 					};
 					for (int idx = 0; idx < days.Count; idx++)
 						shows(idx, idx, "Date");
@@ -279,6 +269,18 @@ namespace VeltaLia.Tests.Gui
 				foreach (string folder in Directory.GetDirectories(TestEnvironment.UserDataDir + "db", "$EURUSD", SearchOption.AllDirectories))
 					Directory.Delete(folder, true);
 			}
+		}
+
+		/// <summary>The data box's value of the item with the mouse over the bar.</summary>
+		private static string DataBox(ChartControl chart, Bars bars, int idx, string item)
+		{
+			Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx), Middle(chart), MouseButtons.None);
+			typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
+			Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
+			for (int row = 0; row < table.Rows.Count; row++)
+				if ((string) table.Rows[row].GetCellValue("Item") == item)
+					return (string) table.Rows[row].GetCellValue("Value");
+			return null;
 		}
 
 		/// <summary>
@@ -308,21 +310,8 @@ namespace VeltaLia.Tests.Gui
 					while (bars.GetTime(idx) != midnight)
 						idx++;
 					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
-					Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
-					Func<string, string> value = item =>
-					{
-						for (int row = 0; row < table.Rows.Count; row++)
-							if ((string) table.Rows[row].GetCellValue("Item") == item)
-								return (string) table.Rows[row].GetCellValue("Value");
-						return null;
-					};
 					// the data box over the bar: its date and time, and its close
-					Func<int, string> shown = i =>
-					{
-						Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, i), Middle(chart), MouseButtons.None);
-						typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
-						return value("Date") + " " + value("Time") + " " + value("Close");
-					};
+					Func<int, string> shown = i => DataBox(chart, bars, i, "Date") + " " + DataBox(chart, bars, i, "Time") + " " + DataBox(chart, bars, i, "Close");
 					string live = bars.GetTime(idx + 1).ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " " + bars.GetTime(idx + 1).ToString("HH:mm", Cbi.Globals.CurrentCulture) + " ";
 					Assert.StartsWith(live, shown(idx + 1));
 					Assert.Equal(midnight.ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " 00:00 482.25", shown(idx));
