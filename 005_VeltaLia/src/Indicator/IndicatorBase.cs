@@ -68,6 +68,8 @@ namespace VeltaLia.Indicator
 					if (input.DataSeries == null)
 						input.DataSeries = _BarsArray[0];
 					_BarsArray[0].Bar += new BarUpdateEventHandler(OnBarUpdate);
+					// ahead of the handlers attached before (a Market Analyzer column's), so they read the values with the tick
+					_BarsArray[0].barUpdateEventHandler = new BarUpdateEventHandler(OnBarUpdate) + (_BarsArray[0].barUpdateEventHandler - new BarUpdateEventHandler(OnBarUpdate));
 				}
 			}
 		}

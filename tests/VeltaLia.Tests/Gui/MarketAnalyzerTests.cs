@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -11,6 +12,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.MarketAnalyzer;
 using VeltaLia.MarketAnalyzer.UI;
+using VeltaLia.Tests.Data;
 using VeltaLia.Tests.Start;
 using Xunit;
 using FilterCondition = VeltaLia.MarketAnalyzer.FilterCondition;
@@ -222,6 +224,56 @@ namespace VeltaLia.Indicator
 				}
 				finally { form.Close(); }
 			});
+		}
+
+		/// <summary>
+		/// An indicator column on tick (the middle of the forming bar's high and low) shows, after
+		/// each trade the External Data Feed gets over the ATI, the value with that trade: its
+		/// indicator takes the trade before the column reads it.
+		/// </summary>
+		[Fact]
+		public void IndicatorColumnShowsTheValueAfterEachTrade()
+		{
+			Connection external = ExternalFeedTests.Connect();
+			Instrument es = Instrument.GetObject("ES 09-27");
+			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = null;
+			IndicatorColumn mid = new IndicatorColumn();
+			ColumnBaseDictionary columns = null;
+			try
+			{
+				TestEnvironment.OnUiThread(delegate
+				{
+					CompileCustom();
+					form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+					MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+					mid.IndicatorType = "T16Mid";
+					mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+					mid.CalculateOnBarClose = false;
+					control.ColumnBaseCollection.Add(mid);
+					Call(control, "Apply");
+					form.Show();
+					Call(control, "AddInstrumentNow", es);
+					columns = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[es];
+				});
+				// the row's copy of the column runs once its bars are loaded
+				IndicatorColumn column = columns.Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
+				Assert.True(TestEnvironment.WaitFor(() => column.Running, 15000));
+				UltraGridRow row = Ui.Field<UltraGridRow>(columns, "row");
+				// trades of one minute, and the middle of their high and low after each
+				DateTime minute = DateTime.Now.Date.AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute);
+				double[] prices = { 6000, 6004, 6010 }, mids = { 6000, 6002, 6005 };
+				for (int i = 0; i < prices.Length; i++)
+				{
+					ExternalFeedTests.Ati("LAST;ES 09-27;" + prices[i] + ";1;" + minute.AddSeconds(i + 1).ToString("yyyyMMddHHmmss"));
+					Assert.True(TestEnvironment.WaitFor(() => row.Cells[1].Value as double? == mids[i]), "after " + prices[i] + ": " + row.Cells[1].Value);
+				}
+			}
+			finally
+			{
+				if (form != null)
+					TestEnvironment.OnUiThread(delegate { form.Close(); });
+				ExternalFeedTests.Disconnect(external);
+			}
 		}
 
 		/// <summary>A new analyzer (File > New) with the Last price column and, when asked, the indicator above.</summary>
