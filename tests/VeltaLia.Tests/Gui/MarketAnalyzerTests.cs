@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Infragistics.Win.UltraWinGrid;
@@ -276,6 +277,60 @@ namespace VeltaLia.Indicator
 			}
 		}
 
+		/// <summary>
+		/// An analyzer closed while its indicator column's bars load (held here at the bars pool)
+		/// leaves no indicator on the bars loaded after: a trade then prints nothing.
+		/// </summary>
+		[Fact]
+		public void AnalyzerClosedWhileItsBarsLoadLeavesNoIndicatorOnThem()
+		{
+			Connection external = ExternalFeedTests.Connect();
+			object pool = ((ArrayList) typeof(Bars).GetField("poolBars", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).SyncRoot;
+			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = null;
+			ColumnBase column = null;
+			string output = string.Empty;
+			Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
+			Code.OutputEventArgs.OutputEvent += onOutput;
+			try
+			{
+				Monitor.Enter(pool);
+				try
+				{
+					TestEnvironment.OnUiThread(delegate
+					{
+						CompileCustom();
+						form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+						MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+						IndicatorColumn mid = new IndicatorColumn();
+						mid.IndicatorType = "T16Mid";
+						mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+						mid.CalculateOnBarClose = false;
+						control.ColumnBaseCollection.Add(mid);
+						Call(control, "Apply");
+						form.Show();
+						Call(control, "AddInstrumentNow", Instrument.GetObject("ES 09-27"));
+						column = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[Instrument.GetObject("ES 09-27")].Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
+					});
+					Thread.Sleep(500);
+					TestEnvironment.OnUiThread(delegate { form.Close(); });
+				}
+				finally { Monitor.Exit(pool); }
+				// the loading goes on, and hands its bars back to the closed analyzer
+				Assert.True(TestEnvironment.WaitFor(() => column.Bars != null, 15000));
+				Thread.Sleep(500);
+				TestEnvironment.OnUiThread(delegate { });
+				ExternalFeedTests.Ati("LAST;ES 09-27;6000;1;" + DateTime.Now.ToString("yyyyMMddHHmmss"));
+				Thread.Sleep(1000);
+				TestEnvironment.OnUiThread(delegate { });
+				Assert.DoesNotContain("T16 mid", output);
+			}
+			finally
+			{
+				Code.OutputEventArgs.OutputEvent -= onOutput;
+				ExternalFeedTests.Disconnect(external);
+			}
+		}
+
 		/// <summary>A new analyzer (File > New) with the Last price column and, when asked, the indicator above.</summary>
 		private static global::VeltaLia.MarketAnalyzer.MarketAnalyzer NewAnalyzer(Assembly customs, bool indicator)
 		{
@@ -310,7 +365,6 @@ namespace VeltaLia.Indicator
 				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
 				try
 				{
-					// contracts no other test trades: the indicator's bars stay subscribed, and their ticks would go into another test's bars
 					Instrument nq = Instrument.GetObject("NQ 06-27");
 					Call(control, "AddInstrumentNow", Instrument.GetObject("YM 06-27"));
 					Call(control, "AddInstrumentNow", nq);

@@ -1543,9 +1543,12 @@ namespace VeltaLia.MarketAnalyzer.UI
 		private void LoadBarsInMainThread(object columnBase, object bars)
 		{
 			// A column disposed while its bars were loading, for example by RemoveRow or a
-			// rebuild, is ignored.
+			// rebuild, is ignored; the bars its indicator was put on are disposed with it.
 			if ((columnBase as ColumnBase).Disposed)
+			{
+				(bars as Data.Bars).Dispose();
 				return;
+			}
 
 			// dispose any old column(s) that have not disposed after apply()
 			ColumnBase columnToDispose = null;
