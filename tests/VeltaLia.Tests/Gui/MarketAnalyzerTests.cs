@@ -1,9 +1,11 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Infragistics.Win.UltraWinGrid;
@@ -11,6 +13,7 @@ using VeltaLia.Cbi;
 using VeltaLia.Data;
 using VeltaLia.MarketAnalyzer;
 using VeltaLia.MarketAnalyzer.UI;
+using VeltaLia.Tests.Data;
 using VeltaLia.Tests.Start;
 using Xunit;
 using FilterCondition = VeltaLia.MarketAnalyzer.FilterCondition;
@@ -224,6 +227,110 @@ namespace VeltaLia.Indicator
 			});
 		}
 
+		/// <summary>
+		/// An indicator column on tick (the middle of the forming bar's high and low) shows, after
+		/// each trade the External Data Feed gets over the ATI, the value with that trade: its
+		/// indicator takes the trade before the column reads it.
+		/// </summary>
+		[Fact]
+		public void IndicatorColumnShowsTheValueAfterEachTrade()
+		{
+			Connection external = ExternalFeedTests.Connect();
+			Instrument es = Instrument.GetObject("ES 09-27");
+			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = null;
+			IndicatorColumn mid = new IndicatorColumn();
+			ColumnBaseDictionary columns = null;
+			try
+			{
+				TestEnvironment.OnUiThread(delegate
+				{
+					CompileCustom();
+					form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+					MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+					mid.IndicatorType = "T16Mid";
+					mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+					mid.CalculateOnBarClose = false;
+					control.ColumnBaseCollection.Add(mid);
+					Call(control, "Apply");
+					form.Show();
+					Call(control, "AddInstrumentNow", es);
+					columns = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[es];
+				});
+				// the row's copy of the column runs once its bars are loaded
+				IndicatorColumn column = columns.Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
+				Assert.True(TestEnvironment.WaitFor(() => column.Running, 15000));
+				UltraGridRow row = Ui.Field<UltraGridRow>(columns, "row");
+				// trades of one minute, and the middle of their high and low after each
+				DateTime minute = DateTime.Now.Date.AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute);
+				double[] prices = { 6000, 6004, 6010 }, mids = { 6000, 6002, 6005 };
+				for (int i = 0; i < prices.Length; i++)
+				{
+					ExternalFeedTests.Ati("LAST;ES 09-27;" + prices[i] + ";1;" + minute.AddSeconds(i + 1).ToString("yyyyMMddHHmmss"));
+					Assert.True(TestEnvironment.WaitFor(() => row.Cells[1].Value as double? == mids[i]), "after " + prices[i] + ": " + row.Cells[1].Value);
+				}
+			}
+			finally
+			{
+				if (form != null)
+					TestEnvironment.OnUiThread(delegate { form.Close(); });
+				ExternalFeedTests.Disconnect(external);
+			}
+		}
+
+		/// <summary>
+		/// An analyzer closed while its indicator column's bars load (held here at the bars pool)
+		/// leaves no indicator on the bars loaded after: a trade then prints nothing.
+		/// </summary>
+		[Fact]
+		public void AnalyzerClosedWhileItsBarsLoadLeavesNoIndicatorOnThem()
+		{
+			Connection external = ExternalFeedTests.Connect();
+			object pool = ((ArrayList) typeof(Bars).GetField("poolBars", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).SyncRoot;
+			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = null;
+			ColumnBase column = null;
+			string output = string.Empty;
+			Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
+			Code.OutputEventArgs.OutputEvent += onOutput;
+			try
+			{
+				Monitor.Enter(pool);
+				try
+				{
+					TestEnvironment.OnUiThread(delegate
+					{
+						CompileCustom();
+						form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+						MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+						IndicatorColumn mid = new IndicatorColumn();
+						mid.IndicatorType = "T16Mid";
+						mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+						mid.CalculateOnBarClose = false;
+						control.ColumnBaseCollection.Add(mid);
+						Call(control, "Apply");
+						form.Show();
+						Call(control, "AddInstrumentNow", Instrument.GetObject("ES 09-27"));
+						column = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[Instrument.GetObject("ES 09-27")].Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
+					});
+					Thread.Sleep(500);
+					TestEnvironment.OnUiThread(delegate { form.Close(); });
+				}
+				finally { Monitor.Exit(pool); }
+				// the loading goes on, and hands its bars back to the closed analyzer
+				Assert.True(TestEnvironment.WaitFor(() => column.Bars != null, 15000));
+				Thread.Sleep(500);
+				TestEnvironment.OnUiThread(delegate { });
+				ExternalFeedTests.Ati("LAST;ES 09-27;6000;1;" + DateTime.Now.ToString("yyyyMMddHHmmss"));
+				Thread.Sleep(1000);
+				TestEnvironment.OnUiThread(delegate { });
+				Assert.DoesNotContain("T16 mid", output);
+			}
+			finally
+			{
+				Code.OutputEventArgs.OutputEvent -= onOutput;
+				ExternalFeedTests.Disconnect(external);
+			}
+		}
+
 		/// <summary>A new analyzer (File > New) with the Last price column and, when asked, the indicator above.</summary>
 		private static global::VeltaLia.MarketAnalyzer.MarketAnalyzer NewAnalyzer(Assembly customs, bool indicator)
 		{
@@ -258,7 +365,6 @@ namespace VeltaLia.Indicator
 				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
 				try
 				{
-					// contracts no other test trades: the indicator's bars stay subscribed, and their ticks would go into another test's bars
 					Instrument nq = Instrument.GetObject("NQ 06-27");
 					Call(control, "AddInstrumentNow", Instrument.GetObject("YM 06-27"));
 					Call(control, "AddInstrumentNow", nq);
