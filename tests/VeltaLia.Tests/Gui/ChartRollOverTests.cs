@@ -46,6 +46,8 @@ namespace VeltaLia.Tests.Gui
 							});
 					}
 					finally { manager.Close(); }
+					// a simulated feed an earlier test left connected would give the chart its live bar before the connect
+					ProgramStart.DisconnectSimulators();
 					foreach (bool connected in new[] { false, true })
 					{
 						if (connected)

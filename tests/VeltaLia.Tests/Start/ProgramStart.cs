@@ -109,7 +109,7 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>Disconnects the simulated feeds from File > Disconnect.</summary>
-		private static void DisconnectSimulators()
+		internal static void DisconnectSimulators()
 		{
 			for (int left; (left = Simulators().Count) > 0; )
 			{
