@@ -238,24 +238,10 @@ namespace VeltaLia.Indicator
 			Connection external = ExternalFeedTests.Connect();
 			Instrument es = Instrument.GetObject("ES 09-27");
 			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = null;
-			IndicatorColumn mid = new IndicatorColumn();
 			ColumnBaseDictionary columns = null;
 			try
 			{
-				TestEnvironment.OnUiThread(delegate
-				{
-					CompileCustom();
-					form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
-					MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
-					mid.IndicatorType = "T16Mid";
-					mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
-					mid.CalculateOnBarClose = false;
-					control.ColumnBaseCollection.Add(mid);
-					Call(control, "Apply");
-					form.Show();
-					Call(control, "AddInstrumentNow", es);
-					columns = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[es];
-				});
+				TestEnvironment.OnUiThread(delegate { form = AnalyzerOnTick(es, out columns); });
 				// the row's copy of the column runs once its bars are loaded
 				IndicatorColumn column = columns.Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
 				Assert.True(TestEnvironment.WaitFor(() => column.Running, 15000));
@@ -287,7 +273,7 @@ namespace VeltaLia.Indicator
 			Connection external = ExternalFeedTests.Connect();
 			object pool = ((ArrayList) typeof(Bars).GetField("poolBars", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).SyncRoot;
 			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = null;
-			ColumnBase column = null;
+			ColumnBaseDictionary columns = null;
 			string output = string.Empty;
 			Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
 			Code.OutputEventArgs.OutputEvent += onOutput;
@@ -296,26 +282,13 @@ namespace VeltaLia.Indicator
 				Monitor.Enter(pool);
 				try
 				{
-					TestEnvironment.OnUiThread(delegate
-					{
-						CompileCustom();
-						form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
-						MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
-						IndicatorColumn mid = new IndicatorColumn();
-						mid.IndicatorType = "T16Mid";
-						mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
-						mid.CalculateOnBarClose = false;
-						control.ColumnBaseCollection.Add(mid);
-						Call(control, "Apply");
-						form.Show();
-						Call(control, "AddInstrumentNow", Instrument.GetObject("ES 09-27"));
-						column = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[Instrument.GetObject("ES 09-27")].Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
-					});
+					TestEnvironment.OnUiThread(delegate { form = AnalyzerOnTick(Instrument.GetObject("ES 09-27"), out columns); });
 					Thread.Sleep(500);
 					TestEnvironment.OnUiThread(delegate { form.Close(); });
 				}
 				finally { Monitor.Exit(pool); }
 				// the loading goes on, and hands its bars back to the closed analyzer
+				IndicatorColumn column = columns.Cast<DictionaryEntry>().Select(entry => entry.Value).OfType<IndicatorColumn>().Single();
 				Assert.True(TestEnvironment.WaitFor(() => column.Bars != null, 15000));
 				Thread.Sleep(500);
 				TestEnvironment.OnUiThread(delegate { });
@@ -329,6 +302,24 @@ namespace VeltaLia.Indicator
 				Code.OutputEventArgs.OutputEvent -= onOutput;
 				ExternalFeedTests.Disconnect(external);
 			}
+		}
+
+		/// <summary>A new analyzer, shown, with the indicator above on each tick and a row of the instrument, whose columns are given out.</summary>
+		private static global::VeltaLia.MarketAnalyzer.MarketAnalyzer AnalyzerOnTick(Instrument instrument, out ColumnBaseDictionary columns)
+		{
+			CompileCustom();
+			global::VeltaLia.MarketAnalyzer.MarketAnalyzer form = new global::VeltaLia.MarketAnalyzer.MarketAnalyzer();
+			MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+			IndicatorColumn mid = new IndicatorColumn();
+			mid.IndicatorType = "T16Mid";
+			mid.Period = new Period(PeriodType.Minute, 1, MarketDataType.Last);
+			mid.CalculateOnBarClose = false;
+			control.ColumnBaseCollection.Add(mid);
+			Call(control, "Apply");
+			form.Show();
+			Call(control, "AddInstrumentNow", instrument);
+			columns = Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[instrument];
+			return form;
 		}
 
 		/// <summary>A new analyzer (File > New) with the Last price column and, when asked, the indicator above.</summary>
