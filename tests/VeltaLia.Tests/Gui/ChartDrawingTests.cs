@@ -262,13 +262,15 @@ namespace VeltaLia.Tests.Gui
 					form.Close();
 				});
 			}
-			finally
-			{
-				File.Delete(file);
-				// the bars imported and the chart's bars cache
-				foreach (string folder in Directory.GetDirectories(TestEnvironment.UserDataDir + "db", "$EURUSD", SearchOption.AllDirectories))
-					Directory.Delete(folder, true);
-			}
+			finally { DeleteImported(file, "$EURUSD"); }
+		}
+
+		/// <summary>Deletes the file imported, and the instrument's bars imported, recorded and cached by the chart.</summary>
+		private static void DeleteImported(string file, string instrument)
+		{
+			File.Delete(file);
+			foreach (string folder in Directory.GetDirectories(TestEnvironment.UserDataDir + "db", instrument, SearchOption.AllDirectories))
+				Directory.Delete(folder, true);
 		}
 
 		/// <summary>The data box's value of the item with the mouse over the bar.</summary>
@@ -320,13 +322,7 @@ namespace VeltaLia.Tests.Gui
 					form.Close();
 				});
 			}
-			finally
-			{
-				File.Delete(file);
-				// the bars imported and recorded, and the chart's bars cache
-				foreach (string folder in Directory.GetDirectories(TestEnvironment.UserDataDir + "db", "MSFT", SearchOption.AllDirectories))
-					Directory.Delete(folder, true);
-			}
+			finally { DeleteImported(file, "MSFT"); }
 		}
 
 		/// <summary>
