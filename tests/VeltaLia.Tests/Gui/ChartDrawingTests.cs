@@ -237,7 +237,7 @@ namespace VeltaLia.Tests.Gui
 			{
 				Ui.Run(() =>
 				{
-					ChartForm form = ChartTests.Open("$EURUSD", 1.16, new Period(PeriodType.Day, 1, MarketDataType.Last), days.Count, 30);
+					ChartForm form = ChartTests.Open("$EURUSD", 1.16, new Period(PeriodType.Day, 1, MarketDataType.Last), days.Count, (DateTime.Today - days[0]).Days + 1);
 					ChartControl chart = form.ChartControl;
 					Bars bars = chart.BarsArray[0];
 					MasterInstrument master = bars.Instrument.MasterInstrument;

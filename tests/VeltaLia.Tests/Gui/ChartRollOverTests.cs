@@ -48,12 +48,14 @@ namespace VeltaLia.Tests.Gui
 					finally { manager.Close(); }
 					// a simulated feed an earlier test left connected would give the chart its live bar before the connect
 					ProgramStart.DisconnectSimulators();
+					// back to the first day imported, whichever day the test runs
+					int daysBack = (DateTime.Today - new DateTime(2026, 12, 8)).Days + 1;
 					foreach (bool connected in new[] { false, true })
 					{
 						if (connected)
 							ProgramStart.ConnectSimulator();
-						Charted(new Period(PeriodType.Day, 1, MarketDataType.Last), 30, "MM/dd", days, connected);
-						Charted(new Period(PeriodType.Minute, 1, MarketDataType.Last), 5, "MM/dd HH:mm", minutes, connected);
+						Charted(new Period(PeriodType.Day, 1, MarketDataType.Last), daysBack, "MM/dd", days, connected);
+						Charted(new Period(PeriodType.Minute, 1, MarketDataType.Last), daysBack, "MM/dd HH:mm", minutes, connected);
 					}
 				});
 			}
