@@ -82,7 +82,9 @@ namespace VeltaLia.Gui
 			InstrumentList list = SelectedInstrumentList;
 			if (list == null)
 				return;
-			Instrument instrument = Instrument.GetObject(txtInstrument.Text.Trim());
+			Instrument instrument = null;
+			try { instrument = Instrument.GetObject(txtInstrument.Text.Trim()); }
+			catch (ArgumentException) {}	// a name GetObject refuses is no instrument either
 			if (instrument == null)
 			{
 				MessageBox.Show("Instrument '" + txtInstrument.Text.Trim() + "' is not supported.", "Instrument Manager", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -167,6 +167,25 @@ namespace VeltaLia.Tests.Start
 		}
 
 		/// <summary>
+		/// Tools > Instrument Manager > Add with a name that is no instrument shows that it is not
+		/// supported.
+		/// </summary>
+		[Fact]
+		public void InstrumentManagerRefusesAnUnknownName()
+		{
+			ProgramStart.Run(() =>
+			{
+				ChartTraderTests.Dialog<InstrumentManager>(() => ProgramStart.Click("Tools", "Instrument Manager"), manager =>
+				{
+					Ui.Field<TextBox>(manager, "txtInstrument").Text = "XYZ 03-27";
+					Ui.Field<Button>(manager, "btnAdd").PerformClick();
+					manager.Close();
+				});
+				Assert.Contains("Instrument 'XYZ 03-27' is not supported.", Ui.Messages);
+			});
+		}
+
+		/// <summary>
 		/// File > New's Time &amp; Sales item shows its "&amp;": no character of its text is taken as
 		/// its mnemonic.
 		/// </summary>
