@@ -476,7 +476,7 @@ namespace Infragistics.Win.UltraWinGrid
 					try { if (CurrentCell == null || CurrentCell.RowIndex != active) CurrentCell = base.Rows[active].Cells[c]; }
 					catch (InvalidOperationException) { }
 				}
-				else if (activeRow == null && CurrentCell != null && !Focused)
+				else if (activeRow == null && CurrentCell != null && !Focused && !exiting)
 				{
 					try { CurrentCell = null; } catch (InvalidOperationException) { }
 				}

@@ -430,6 +430,43 @@ namespace VeltaLia.Indicator
 		}
 
 		/// <summary>
+		/// An instrument below a label row, double-clicked and replaced by a symbol typed, changes only its row: the edit was
+		/// committed a second time while the program deleted the row, writing the symbol into the row below and into the first row.
+		/// </summary>
+		[Fact]
+		public void ReplacingAnInstrumentBelowALabelRowChangesOnlyItsRow()
+		{
+			ProgramStart.Run(() =>
+			{
+				Assembly customs = CompileCustom();
+				Form form = NewAnalyzer(customs, false);
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					Instrument es = Instrument.GetObject("ES 03-27");
+					Call(control, "AddInstrumentNow", es);
+					Call(control, "AddInstrumentNow", Instrument.GetObject("NQ 03-27"));
+					Call(control, "DoUpdate");
+					UltraGrid grid = Ui.Field<UltraGrid>(control, "grid");
+					DataGridView view = grid;
+					UltraGridRow row = Ui.Field<UltraGridRow>(Ui.Field<MarketAnalyzerRowDictionary>(control, "rows")[es], "row");
+					row.Activated = true;
+					Ui.Field<ToolStripMenuItem>(control, "addLabelRowMenuItem").PerformClick();
+					view.EditingControl.Text = "T74 indices";
+					Assert.True(grid.PerformAction(UltraGridAction.ExitEditMode));
+
+					view.CurrentCell = view.Rows[row.Index].Cells[0];
+					typeof(DataGridView).GetMethod("OnCellDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, row.Index) });
+					view.EditingControl.Text = "TF 03-27";
+					Assert.True(grid.PerformAction(UltraGridAction.ExitEditMode));
+					string[] texts = grid.Rows.Cast<UltraGridRow>().Select(r => Convert.ToString(r.Cells["Instrument"].Value)).ToArray();
+					Assert.Equal(new[] { "T74 indices", "TF 03-27", "NQ 03-27" }.Concat(Enumerable.Repeat(string.Empty, texts.Length - 3)), texts);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
 		/// An analyzer saved with the workspace and restored (as the next start does, before any
 		/// connection) shows its instruments' names as a new one does; they came only with the first
 		/// real-time update, a connection's.
