@@ -326,6 +326,42 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// On a 1 second candlestick chart (the default style) of the simulated feed, the mouse a
+		/// third of a bar space right of a bar's centre: the data box's time and prices are all
+		/// that bar's, not the next bar's.
+		/// </summary>
+		[Fact]
+		public void DataBoxRightOfACandlesCentreShowsThatCandle()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Second, 1, MarketDataType.Last), 6);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				MasterInstrument master = bars.Instrument.MasterInstrument;
+				Assert.IsType<CandleStickStyle>(bars.BarsData.ChartStyle);
+				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+				int idx = bars.Count - 4;
+				Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx) + chart.BarSpace / 3, Middle(chart), MouseButtons.None);
+				Assert.Equal(idx, Ui.Field<int>(chart, "currentBar"));
+				// the data box's values, as its timer writes them
+				typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
+				Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
+				Func<string, string> shown = item =>
+				{
+					for (int row = 0; row < table.Rows.Count; row++)
+						if ((string) table.Rows[row].GetCellValue("Item") == item)
+							return (string) table.Rows[row].GetCellValue("Value");
+					return null;
+				};
+				Assert.Equal(bars.GetTimeEnd(idx).ToString("HH:mm:ss", Cbi.Globals.CurrentCulture) + " " + master.FormatPrice(bars.GetOpen(idx)) + " " + master.FormatPrice(bars.GetHigh(idx)) + " " + master.FormatPrice(bars.GetLow(idx)) + " " + master.FormatPrice(bars.GetClose(idx)),
+					shown("Time") + " " + shown("Open") + " " + shown("High") + " " + shown("Low") + " " + shown("Close"));
+				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
+				form.Close();
+			});
+		}
+
+		/// <summary>
 		/// A line's properties dialog (a double-click on the drawn line) refuses a start value
 		/// that is no number, and goes on listing the line's settings, not its members.
 		/// </summary>

@@ -52,14 +52,9 @@ namespace VeltaLia.Gui.Chart
 	                    {
 	                        try
 	                        {
-	                            // For candlesticks the bar is found from the time
-	                            // under the mouse. Otherwise it comes from the equidistant current
-	                            // bar or from the X position.
-	                            int barClose;
-	                            if (bars.barsData.ChartStyle.ChartStyleType == ChartStyleType.CandleStick)
-	                                barClose = bars.GetBarIdxByTime(chartControl, chartControl.GetTimeByX(chartControl.actualMouseX));
-	                            else
-	                                barClose = chartControl.EquidistantBars ? chartControl.CurrentBar : chartControl.GetBarIdxByXNonEquidistant(bars, chartControl.actualMouseX);
+	                            // The bar comes from the equidistant current bar or from the X
+	                            // position, for every chart style.
+	                            int barClose = chartControl.EquidistantBars ? chartControl.CurrentBar : chartControl.GetBarIdxByXNonEquidistant(bars, chartControl.actualMouseX);
 
 	                            if (bars.DisplayInDataBox && Globals.ChartDataBox.series2FirstRow.ContainsKey(bars.GetHashCode()))
 	                            {
@@ -117,8 +112,7 @@ namespace VeltaLia.Gui.Chart
 	                                            if (barClose != bars.LastBarIdx)
 	                                            {
 	                                                // On equidistant charts the time comes from
-	                                                // CurrentBar even when barClose was found from the
-	                                                // mouse time.
+	                                                // CurrentBar, the same bar as barClose.
 	                                                DateTime time = chartControl.EquidistantBars ? bars.GetTimeEnd(chartControl.CurrentBar) : bars.GetTimeEnd(barClose);
 	                                                Globals.ChartDataBox.Grid.DataTable.Rows[0].SetCellValue("Value", time.ToShortDateString());
 	                                                Globals.ChartDataBox.Grid.DataTable.Rows[row++].SetCellValue("Value", time.ToString("HH:mm:ss", Cbi.Globals.CurrentCulture));
