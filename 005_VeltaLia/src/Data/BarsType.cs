@@ -29,6 +29,8 @@ namespace VeltaLia.Data
 		protected void AddBar(Bars bars, double open, double high, double low, double close, DateTime time, long volume, bool isRealtime)
 		{
 			bars.Add2(open, high, low, close, time, volume, 0, isRealtime);
+			if (isRealtime)
+				bars.LastPrice = close;
 			bars.tickCount	= 1;
 			operation		= Operation.Insert;
 		}
@@ -187,6 +189,8 @@ namespace VeltaLia.Data
 			else
 				((Bar) bars.Get(bars.Count - 1)).Update(high, low, close, time, volume, false);
 
+			if (isRealtime)
+				bars.LastPrice = close;
 			bars.timeLastBar = time;
 			bars.tickCount++;
 			operation = Operation.Update;

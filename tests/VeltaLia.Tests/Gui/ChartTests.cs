@@ -128,6 +128,28 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// A 1 Min chart on the simulated feed: after each trade that starts or updates its last
+		/// bar, the bars' last price (the price axis marker's value) is that bar's close.
+		/// </summary>
+		[Fact]
+		public void LastPriceFollowsEachTrade()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = Open("ES 03-27", 5000, new Period(PeriodType.Minute, 1, MarketDataType.Last), 1);
+				Bars bars = form.ChartControl.BarsArray[0];
+				List<double[]> seen = new List<double[]>();
+				BarUpdateEventHandler onBar = (sender, e) => seen.Add(new[] { bars.LastPrice, bars.GetClose(bars.Count - 1) });
+				bars.Bar += onBar;
+				try { Assert.True(Ui.Until(() => seen.Count >= 5, 20000), "trades"); }
+				finally { bars.Bar -= onBar; }
+				foreach (double[] pair in seen)
+					Assert.Equal(pair[1], pair[0]);
+				form.Close();
+			});
+		}
+
+		/// <summary>
 		/// An indicator of the user's: its input (the bars' close) plus one, in magenta, painted from
 		/// the first bar on (no warm-up bars).
 		/// </summary>
