@@ -89,6 +89,7 @@ namespace VeltaLia.Code
 			sb.Append("\t\t\t" + typeName + " indicator = new " + typeName + "();\r\n");
 			sb.Append("\t\t\tindicator.BarsArray = BarsArray;\r\n");
 			sb.Append("\t\t\tindicator.Input = input;\r\n");
+			sb.Append("\t\t\tindicator.CalculateOnBarClose = CalculateOnBarClose;\r\n");
 			sb.Append(assign);
 			sb.Append("\t\t\tindicator.SetUp();\r\n");
 			sb.Append("\t\t\t" + cache + ".Add(indicator);\r\n");

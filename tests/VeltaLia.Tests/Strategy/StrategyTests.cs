@@ -259,6 +259,100 @@ namespace VeltaLia.Strategy
 			});
 		}
 
+		/// <summary>An indicator of the user's: the average of the last 3 closes.</summary>
+		private const string Average3Script = @"
+using System.Drawing;
+using VeltaLia.Gui.Chart;
+namespace VeltaLia.Indicator
+{
+	public class T77Avg3 : Indicator
+	{
+		protected override void Initialize() { Add(new Plot(Color.Orange, ""Avg3"")); }
+		protected override void OnBarUpdate() { Values[0].Set((Close[0] + Close[System.Math.Min(CurrentBar, 1)] + Close[System.Math.Min(CurrentBar, 2)]) / 3); }
+	}
+}";
+
+		/// <summary>On every trade in real time: its bar, close, the indicator's value and the same average worked out here.</summary>
+		private const string EveryTradeScript = @"
+namespace VeltaLia.Strategy
+{
+	public class T77EveryTrade : Strategy
+	{
+		protected override void Initialize() { CalculateOnBarClose = false; }
+		protected override void OnBarUpdate()
+		{
+			if (!Historical)
+				Print(""T77 "" + CurrentBar + "" "" + Close[0] + "" "" + T77Avg3()[0] + "" "" + (Close[0] + Close[System.Math.Min(CurrentBar, 1)] + Close[System.Math.Min(CurrentBar, 2)]) / 3);
+		}
+	}
+}";
+
+		/// <summary>
+		/// A strategy calculating on every trade, started from the Strategies tab on ES 03-27 1 Min
+		/// and Sim101, reads the indicator it creates through the wrapper the editor generates at
+		/// the indicator's value with that trade, also after the bar's first one.
+		/// </summary>
+		[Fact]
+		public void StrategyOnEveryTradeReadsItsIndicatorWithEachTrade()
+		{
+			ControlCenterForm controlCenter = ProgramStart.ControlCenter;
+			string custom = TestEnvironment.UserDataDir + "bin/Custom/";
+			Directory.CreateDirectory(custom + "Indicator");
+			File.WriteAllText(custom + "Indicator/T77Avg3.cs", Average3Script);
+			Cbi.Globals.GenerateNSWrapper(custom + "Indicator/T77Avg3.cs");
+			Compile("T77EveryTrade", EveryTradeScript);
+			try
+			{
+				ProgramStart.Run(() =>
+				{
+					ProgramStart.ConnectSimulator();
+					TabControl tabs = Ui.Field<TabControl>(controlCenter, "tabControl");
+					tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Strategies");
+					Control display = tabs.SelectedTab.Controls[0];
+					UltraGrid grid = Ui.Field<UltraGrid>(display, "grdStrategies");
+					Assert.True(Ui.Until(() => grid.Visible));
+					controlCenter.BeginInvoke(new MethodInvoker(delegate
+					{
+						Form form = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "NewStrategyForm" && f.Modal);
+						Ui.Field<ComboBox>(Ui.Field<Control>(form, "newStrategy"), "cboStrategies").SelectedItem = "T77EveryTrade";
+						StrategyBase chosen = (StrategyBase) form.GetType().GetProperty("Strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form, null);
+						Set(chosen, "InstrumentOrInstrumentList", "ES 03-27");
+						Set(chosen, "Account", Connection.SimulationAccountName);
+						Ui.Field<Button>(form, "btnOk").PerformClick();
+					}));
+					Ui.Field<ToolStripMenuItem>(display, "newStrategyMenu").PerformClick();
+					Assert.Equal(1, grid.Rows.Count);
+
+					string output = string.Empty;
+					Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
+					Code.OutputEventArgs.OutputEvent += onOutput;
+					grid.Selected.Rows.Add(grid.Rows[0]);
+					try
+					{
+						Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
+						Assert.Equal("ES 03-27 1 Min", ((StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value).Instrument.FullName + " " + ((StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value).BarsPeriod);
+						// lines of a bar whose close moved after its first trade
+						Func<string[][]> lines = () => output.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')).Where(l => l[0] == "T77").ToArray();
+						Assert.True(Ui.Until(() => lines().GroupBy(l => l[1]).Any(g => g.Select(l => l[2]).Distinct().Count() > 1), 60000), output);
+						foreach (string[] line in lines())
+							Assert.True(line[3] == line[4], string.Join(" ", line));
+					}
+					finally
+					{
+						Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
+						Ui.Field<ToolStripMenuItem>(display, "removeMenu").PerformClick();
+						Code.OutputEventArgs.OutputEvent -= onOutput;
+					}
+					Assert.Equal(0, grid.Rows.Count);
+				});
+			}
+			finally
+			{
+				File.Delete(custom + "Strategy/T77EveryTrade.cs");
+				File.Delete(custom + "Indicator/T77Avg3.cs");
+			}
+		}
+
 		/// <summary>
 		/// "Close > Close 1 bar ago" made in the condition builder: Close picked in both trees,
 		/// Bars ago set in the right one's grid as the user edits it, the operator, OK.
