@@ -185,7 +185,9 @@ namespace VeltaLia.Data
 		/// True if the time falls in a session. Intraday times are checked against the session's
 		/// begin and end (kept in NextBeginTime/NextEndTime for the next call); daily and longer
 		/// bars are checked by date: a date is in session when a session ends on it. Without a
-		/// bars type, the period's is taken.
+		/// bars type, the period's is taken. Bars built from minutes are stamped at their end
+		/// whatever includesEndTimeStamp says: a time equal to a session's end is in it, one equal
+		/// to its begin is not.
 		/// </summary>
 		public bool InSession(DateTime time, Period period, bool includesEndTimeStamp, BarsType barsType)
 		{
@@ -204,6 +206,7 @@ namespace VeltaLia.Data
 				return false;
 			}
 
+			includesEndTimeStamp = includesEndTimeStamp || barsType.BuiltFrom == PeriodType.Minute;
 			bool contains = includesEndTimeStamp ? (nextBeginTime < time && time <= nextEndTime) : (nextBeginTime <= time && time < nextEndTime);
 			if (!contains)
 			{

@@ -326,6 +326,48 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// Minutes of ES 03-27 imported as the Historical Data Manager imports them, 13:59-15:31,
+		/// charted at 1 Min with two sessions on their day, 14:00-14:30 and 14:45-15:30: each
+		/// minute stamped at a session's end is a bar of that session, each stamped at a session's
+		/// begin or in the break is none, and no bar holds another minute's volume.
+		/// </summary>
+		[Fact]
+		public void MinuteChartWithTwoSessionsKeepsTheMinutesEndingEachSession()
+		{
+			TestEnvironment.Start();
+			string file = TestEnvironment.UserDataDir + "ES 03-27.Last.txt";
+			DateTime day = DateTime.Today.AddDays(-2);
+			string text = string.Empty, expected = string.Empty;
+			for (int i = 0; i <= 92; i++)
+			{
+				DateTime time = day.AddHours(13).AddMinutes(59 + i);
+				text += string.Format(CultureInfo.InvariantCulture, "{0:yyyyMMdd HHmmss};5000;5001;4999;5000.5;{1}\r\n", time, 100 + i);
+				if (time > day.AddHours(14) && time <= day.AddHours(14.5) || time > day.AddHours(14.75) && time <= day.AddHours(15.5))
+					expected += time.ToString("HH:mm", CultureInfo.InvariantCulture) + " " + (100 + i) + "|";
+			}
+			File.WriteAllText(file, text);
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Local, false, false);
+			string dayName = day.ToString("ddd", CultureInfo.InvariantCulture);
+			try
+			{
+				Ui.Run(() =>
+				{
+					ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Minute, 1, MarketDataType.Last), 70, 4,
+						string.Format("@{0} 14:00-{0} 14:30;{0} 14:45-{0} 15:30|", dayName));
+					Bars bars = form.ChartControl.BarsArray[0];
+					string shown = string.Empty;
+					for (int i = 0; i < bars.Count; i++)
+						shown += bars.GetTime(i).ToString("HH:mm", CultureInfo.InvariantCulture) + " " + bars.GetVolume(i) + "|";
+					Assert.Equal(expected, shown);
+					form.Close();
+				});
+			}
+			finally { DeleteImported(file, "ES 03-27"); }
+		}
+
+		/// <summary>
 		/// A line's properties dialog (a double-click on the drawn line) refuses a start value
 		/// that is no number, and goes on listing the line's settings, not its members.
 		/// </summary>

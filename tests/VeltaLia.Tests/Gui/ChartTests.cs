@@ -25,10 +25,10 @@ namespace VeltaLia.Tests.Gui
 		/// <summary>
 		/// A new chart opened as the Control Center's File/New/Chart opens it: the Data Series
 		/// dialog with an instrument added and its period set, OK, the chart window shown; returns
-		/// once the chart shows at least the given number of bars. Days back, when given, are set
-		/// as the dialog's field sets them.
+		/// once the chart shows at least the given number of bars. Days back and the session data,
+		/// when given, are set as the dialog's fields set them.
 		/// </summary>
-		internal static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars, int daysBack = 0)
+		internal static ChartForm Open(string instrumentName, double priceLevel, Period period, int bars, int daysBack = 0, string sessionData = null)
 		{
 			// before the connect, at which Sim101's recovered positions start their prices
 			Instrument.GetObject(instrumentName).MasterInstrument.PriceLevel = priceLevel;
@@ -50,6 +50,8 @@ namespace VeltaLia.Tests.Gui
 				data.DaysBack = daysBack;
 				data.From = data.To.AddDays(-daysBack);
 			}
+			if (sessionData != null)
+				data.SessionData = sessionData;
 			Ui.Field<Button>(dialog, "btnOk").PerformClick();
 			Assert.NotNull(dialog.ChartForm);
 			dialog.ChartForm.Show();
