@@ -172,7 +172,7 @@ namespace VeltaLia.Tests.Gui
 				ChartControl chart = form.ChartControl;
 				Bars bars = chart.BarsArray[0];
 				MasterInstrument master = bars.Instrument.MasterInstrument;
-				// OHLC bars: the data box finds a candle by its time, which several ticks share
+				// OHLC bars
 				Ui.Field<ToolStripMenuItem>(chart, "mnuOhlc").PerformClick();
 				// the cross-hair is drawn as after the program's start (ChartTests.Open)
 				Ui.Field<ToolStripMenuItem>(chart, "mnuCrossHair").PerformClick();
