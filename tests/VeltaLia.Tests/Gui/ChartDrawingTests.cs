@@ -314,9 +314,9 @@ namespace VeltaLia.Tests.Gui
 					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 					// the data box over the bar: its date and time, and its close
 					Func<int, string> shown = i => DataBox(chart, bars, i, "Date") + " " + DataBox(chart, bars, i, "Time") + " " + DataBox(chart, bars, i, "Close");
-					string live = bars.GetTime(idx + 1).ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " " + bars.GetTime(idx + 1).ToString("HH:mm", Cbi.Globals.CurrentCulture) + " ";
+					string live = bars.GetTime(idx + 1).ToShortDateString() + " " + bars.GetTime(idx + 1).ToString("HH:mm", Cbi.Globals.CurrentCulture) + " ";
 					Assert.StartsWith(live, shown(idx + 1));
-					Assert.Equal(midnight.ToString(Cbi.Globals.CurrentCulture.DateTimeFormat.ShortDatePattern) + " 00:00 482.25", shown(idx));
+					Assert.Equal(midnight.ToShortDateString() + " 00:00 482.25", shown(idx));
 					Assert.StartsWith(live, shown(idx + 1));
 					Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 					form.Close();
