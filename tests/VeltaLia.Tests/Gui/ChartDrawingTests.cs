@@ -273,10 +273,10 @@ namespace VeltaLia.Tests.Gui
 				Directory.Delete(folder, true);
 		}
 
-		/// <summary>The data box's value of the item with the mouse over the bar.</summary>
-		private static string DataBox(ChartControl chart, Bars bars, int idx, string item)
+		/// <summary>The data box's value of the item with the mouse over the bar (right: pixels right of its centre).</summary>
+		private static string DataBox(ChartControl chart, Bars bars, int idx, string item, int right = 0)
 		{
-			Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx), Middle(chart), MouseButtons.None);
+			Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx) + right, Middle(chart), MouseButtons.None);
 			typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
 			Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
 			for (int row = 0; row < table.Rows.Count; row++)
@@ -342,20 +342,11 @@ namespace VeltaLia.Tests.Gui
 				Assert.IsType<CandleStickStyle>(bars.BarsData.ChartStyle);
 				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 				int idx = bars.Count - 4;
-				Mouse(chart, "OnMouseMove", chart.GetXByBarIdx(bars, idx) + chart.BarSpace / 3, Middle(chart), MouseButtons.None);
-				Assert.Equal(idx, Ui.Field<int>(chart, "currentBar"));
-				// the data box's values, as its timer writes them
-				typeof(ChartControl).GetMethod("OnUpdateDataBoxTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, EventArgs.Empty });
-				Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null), "grid").DataTable;
-				Func<string, string> shown = item =>
-				{
-					for (int row = 0; row < table.Rows.Count; row++)
-						if ((string) table.Rows[row].GetCellValue("Item") == item)
-							return (string) table.Rows[row].GetCellValue("Value");
-					return null;
-				};
+				Func<string, string> shown = item => DataBox(chart, bars, idx, item, chart.BarSpace / 3);
 				Assert.Equal(bars.GetTimeEnd(idx).ToString("HH:mm:ss", Cbi.Globals.CurrentCulture) + " " + master.FormatPrice(bars.GetOpen(idx)) + " " + master.FormatPrice(bars.GetHigh(idx)) + " " + master.FormatPrice(bars.GetLow(idx)) + " " + master.FormatPrice(bars.GetClose(idx)),
 					shown("Time") + " " + shown("Open") + " " + shown("High") + " " + shown("Low") + " " + shown("Close"));
+				// the mouse was still over that bar
+				Assert.Equal(idx, Ui.Field<int>(chart, "currentBar"));
 				Ui.Field<ToolStripButton>(chart, "btnDataBox").PerformClick();
 				form.Close();
 			});
