@@ -44,7 +44,8 @@ namespace QUAREVIA.Tests.Market
                 double bid = ScaledPrice.GetDoublePriceSafe(instrument.BestBid), ask = ScaledPrice.GetDoublePriceSafe(instrument.BestAsk);
                 Assert.True(bid < ask, bid + " < " + ask);
                 Assert.Equal(0, bid % 0.25, 6);
-                Assert.Equal(InstrumentSubscriptionLevel.RealTimeTicks, instrument.SubscriptionLevel);
+                // The master table already brings a bid and ask; the level is set once the real time filtering reply completes the subscription.
+                MarketSession.WaitFor(() => instrument.SubscriptionLevel == InstrumentSubscriptionLevel.RealTimeTicks, "the RealTimeTicks subscription of EP completes");
             }
         }
     }

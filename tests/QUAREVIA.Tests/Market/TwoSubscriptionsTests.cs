@@ -26,8 +26,8 @@ namespace QUAREVIA.Tests.Market
                 cle.BestBidAskArrived += args => { };
                 MarketSession.WaitFor(() => ep.BestBid != null && ep.BestAsk != null && cle.BestBid != null && cle.BestAsk != null, "the best bid and ask of EP and CLE arrive");
                 Assert.Equal(new[] { 5001, 5002 }, market.DataServer.Subscribed(1).OrderBy(c => c));
-                Assert.Equal(InstrumentSubscriptionLevel.RealTimeTicks, ep.SubscriptionLevel);
-                Assert.Equal(InstrumentSubscriptionLevel.RealTimeTicks, cle.SubscriptionLevel);
+                // The master table already brings a bid and ask; the level is set once the real time filtering reply completes each subscription.
+                MarketSession.WaitFor(() => ep.SubscriptionLevel == InstrumentSubscriptionLevel.RealTimeTicks && cle.SubscriptionLevel == InstrumentSubscriptionLevel.RealTimeTicks, "the RealTimeTicks subscriptions of EP and CLE complete");
             }
         }
     }
