@@ -1656,8 +1656,10 @@ namespace VeltaLia.Db
 			{
 				lock (syncNewJobs)
 				{
+					// The wait gives up Engine (a caller's hold too, as Recover's): the DB thread may
+					// have taken a batch that it writes under Engine before it takes the queue again.
 					while (jobQueue.Count > 0)
-						Thread.Sleep(10);
+						Monitor.Wait(Engine, 10);
 					
 					Transaction transaction = Engine.BeginTransaction(System.Data.IsolationLevel.Serializable);
 					try

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using VeltaLia.Cbi;
 using VeltaLia.Tests.Core;
 using Xunit;
@@ -115,6 +116,36 @@ namespace VeltaLia.Tests.Db
 			Assert.Equal(4.5, Convert.ToDouble(DbGlobals.Engine.ExecuteScalar("select commission from nt_execution where token = '" + execution.Token + "'")));
 			Assert.Equal((int) MarketPosition.Short, Count("select marketposition from nt_execution where token = '" + execution.Token + "'"));
 			Assert.Contains("<PositionInstrument>YM 06-27 Globex</PositionInstrument>", System.Text.Encoding.Unicode.GetString((byte[]) DbGlobals.Engine.ExecuteScalar("select userdata from nt_account where name = '" + Connection.SimulationAccountName + "'")));
+		}
+	
+		/// <summary>
+		/// A job written at once while the database lock is held, as Recover writes a finished ATM
+		/// strategy on a reconnect, with the job thread holding a batch it took from the queue and
+		/// another job queued behind it: the job thread gets the lock to write its batch, takes the
+		/// queue, and the job is written.
+		/// </summary>
+		[Fact]
+		public void JobWrittenAtOnceUnderTheDatabaseLockLetsTheJobThreadWriteItsBatch()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			FieldInfo batch			= typeof(DbGlobals).GetField("jobs2Process", BindingFlags.Static | BindingFlags.NonPublic);
+			Thread recover			= new Thread(() =>
+			{
+				lock (DbGlobals.Engine)
+				{
+					NewJob("AccountUpdateJob", account);
+					while (((Array) batch.GetValue(null)).Length == 0)	// the job thread has a batch and waits for the lock
+						Thread.Sleep(10);
+					NewJob("AccountUpdateJob", account);
+					Call("NewJob", Activator.CreateInstance(typeof(DbGlobals).Assembly.GetType("VeltaLia.Db.AccountUpdateJob"), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { account }, null), true);
+				}
+			});
+			recover.Start();
+			bool written = recover.Join(20000);
+			if (!written)
+				recover.Abort();	// gives the lock back to the tests after
+			Assert.True(written, "the job written at once waits for the job thread, which waits for the lock");
 		}
 	
 		/// <summary>
