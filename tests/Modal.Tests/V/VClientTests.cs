@@ -43,7 +43,7 @@ namespace Modal.Tests.V
         [InlineData(false)]
         public async Task SubscribesWithSnapshotLiveAndUnsubscribes(bool webSockets)
         {
-            await using var hub = new VHub();
+            await using var hub = new VHub(new HubOptions { PingInterval = TimeSpan.FromMilliseconds(100) });
             using var client = await hub.Connect("Test", webSockets);
             client.State(1, "p", "A");
             var states = new Inbox<Token<int>>();

@@ -21,7 +21,7 @@ namespace Modal.Tests.V
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Uri = new Uri($"http://127.0.0.1:{port}/");
-            App = Program.Start(port, options ?? new HubOptions { PingInterval = TimeSpan.FromMilliseconds(100) });
+            App = Program.Start(port, options ?? new HubOptions());
         }
 
         public Uri Uri { get; }
