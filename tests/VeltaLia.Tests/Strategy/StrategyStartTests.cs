@@ -57,7 +57,7 @@ namespace VeltaLia.Strategy
 }";
 
 		/// <summary>The Strategies tab shown; its grid display.</summary>
-		private static Control StrategiesTab()
+		internal static Control StrategiesTab()
 		{
 			TabControl tabs = Ui.Field<TabControl>(ProgramStart.ControlCenter, "tabControl");
 			tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Strategies");
@@ -66,8 +66,8 @@ namespace VeltaLia.Strategy
 			return display;
 		}
 
-		/// <summary>New Strategy... with the strategy, instrument, one-tick bars and Sim101 set in its grid, then OK.</summary>
-		private static void NewStrategy(Control display, string className, string instrument)
+		/// <summary>New Strategy... with the strategy, instrument, bars of the period type (one tick unless given) and Sim101 set in its grid, then OK.</summary>
+		internal static void NewStrategy(Control display, string className, string instrument, PeriodType period = PeriodType.Tick)
 		{
 			Exception failed = null;
 			display.BeginInvoke(new MethodInvoker(delegate
@@ -78,7 +78,7 @@ namespace VeltaLia.Strategy
 					Ui.Field<ComboBox>(Ui.Field<Control>(form, "newStrategy"), "cboStrategies").SelectedItem = className;
 					StrategyBase chosen = (StrategyBase) form.GetType().GetProperty("Strategy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form, null);
 					StrategyTests.Set(chosen, "InstrumentOrInstrumentList", instrument);
-					StrategyTests.Set(chosen, "Id", PeriodType.Tick);
+					StrategyTests.Set(chosen, "Id", period);
 					StrategyTests.Set(chosen, "Account", Connection.SimulationAccountName);
 					Ui.Field<Button>(form, "btnOk").PerformClick();
 				}
@@ -89,7 +89,7 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>The strategy of the tab's only row enabled.</summary>
-		private static StrategyBase Enable(Control display)
+		internal static StrategyBase Enable(Control display)
 		{
 			UltraGrid grid = Ui.Field<UltraGrid>(display, "grdStrategies");
 			Assert.Equal(1, grid.Rows.Count);
@@ -100,7 +100,7 @@ namespace VeltaLia.Strategy
 			return strategy;
 		}
 
-		private static void DisableAndRemove(Control display)
+		internal static void DisableAndRemove(Control display)
 		{
 			Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
 			Ui.Field<ToolStripMenuItem>(display, "removeMenu").PerformClick();

@@ -295,7 +295,6 @@ namespace VeltaLia.Strategy
 		[Fact]
 		public void StrategyOnEveryTradeReadsItsIndicatorWithEachTrade()
 		{
-			ControlCenterForm controlCenter = ProgramStart.ControlCenter;
 			string custom = TestEnvironment.UserDataDir + "bin/Custom/";
 			Directory.CreateDirectory(custom + "Indicator");
 			File.WriteAllText(custom + "Indicator/T77Avg3.cs", Average3Script);
@@ -306,31 +305,15 @@ namespace VeltaLia.Strategy
 				ProgramStart.Run(() =>
 				{
 					ProgramStart.ConnectSimulator();
-					TabControl tabs = Ui.Field<TabControl>(controlCenter, "tabControl");
-					tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => p.Text == "Strategies");
-					Control display = tabs.SelectedTab.Controls[0];
-					UltraGrid grid = Ui.Field<UltraGrid>(display, "grdStrategies");
-					Assert.True(Ui.Until(() => grid.Visible));
-					controlCenter.BeginInvoke(new MethodInvoker(delegate
-					{
-						Form form = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "NewStrategyForm" && f.Modal);
-						Ui.Field<ComboBox>(Ui.Field<Control>(form, "newStrategy"), "cboStrategies").SelectedItem = "T77EveryTrade";
-						StrategyBase chosen = (StrategyBase) form.GetType().GetProperty("Strategy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form, null);
-						Set(chosen, "InstrumentOrInstrumentList", "ES 03-27");
-						Set(chosen, "Account", Connection.SimulationAccountName);
-						Ui.Field<Button>(form, "btnOk").PerformClick();
-					}));
-					Ui.Field<ToolStripMenuItem>(display, "newStrategyMenu").PerformClick();
-					Assert.Equal(1, grid.Rows.Count);
-
+					Control display = StrategyStartTests.StrategiesTab();
+					StrategyStartTests.NewStrategy(display, "T77EveryTrade", "ES 03-27", PeriodType.Minute);
 					string output = string.Empty;
 					Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
 					Code.OutputEventArgs.OutputEvent += onOutput;
-					grid.Selected.Rows.Add(grid.Rows[0]);
 					try
 					{
-						Ui.Field<ToolStripMenuItem>(display, "enableMenu").PerformClick();
-						Assert.Equal("ES 03-27 1 Min", ((StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value).Instrument.FullName + " " + ((StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value).BarsPeriod);
+						StrategyBase strategy = StrategyStartTests.Enable(display);
+						Assert.Equal("ES 03-27 1 Min", strategy.Instrument.FullName + " " + strategy.BarsPeriod);
 						// lines of a bar whose close moved after its first trade
 						Func<string[][]> lines = () => output.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')).Where(l => l[0] == "T77").ToArray();
 						Assert.True(Ui.Until(() => lines().GroupBy(l => l[1]).Any(g => g.Select(l => l[2]).Distinct().Count() > 1), 60000), output);
@@ -339,11 +322,9 @@ namespace VeltaLia.Strategy
 					}
 					finally
 					{
-						Ui.Field<ToolStripMenuItem>(display, "disableMenu").PerformClick();
-						Ui.Field<ToolStripMenuItem>(display, "removeMenu").PerformClick();
 						Code.OutputEventArgs.OutputEvent -= onOutput;
+						StrategyStartTests.DisableAndRemove(display);
 					}
-					Assert.Equal(0, grid.Rows.Count);
 				});
 			}
 			finally
