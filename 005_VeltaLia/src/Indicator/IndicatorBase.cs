@@ -127,7 +127,7 @@ namespace VeltaLia.Indicator
 					continue;
 				if (propertyInfo.Name == "BarsArray" || propertyInfo.Name == "Input")
 					continue;
-				try { propertyInfo.SetValue(indicator, propertyInfo.GetValue(this, null), null); }
+				try { type.GetProperty(propertyInfo.Name).SetValue(indicator, propertyInfo.GetValue(this, null), null); }
 				catch (Exception ex)
 				{
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Failed to set property '" + propertyInfo.Name + "' for indicator '" + ToString() + "': " + ex.Message, LogLevel.Error));

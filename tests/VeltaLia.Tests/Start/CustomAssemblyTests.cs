@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using VeltaLia.Gui.Chart;
+using VeltaLia.Indicator;
 using VeltaLia.Strategy;
 using VeltaLia.Tests.Strategy;
 using Xunit;
@@ -34,6 +36,34 @@ namespace VeltaLia.Tests.Start
 			finally
 			{
 				assemblies.SetValue(null, started);
+			}
+		}
+
+		/// <summary>
+		/// An indicator and a strategy made from the custom assembly keep their own property's value
+		/// in a copy (a chart's period change, its Indicators dialog) made after a compile; the
+		/// Indicators dialog lists the indicator once.
+		/// </summary>
+		[Fact]
+		public void CloneAfterACompileKeepsTheScriptsOwnProperty()
+		{
+			string script = "namespace VeltaLia.Indicator { public class H86Avg : Indicator { private int period = 3; public int Period { get { return period; } set { period = value; } } } }"
+				+ " namespace VeltaLia.Strategy { public class H86Strategy : Strategy { private int period = 3; public int Period { get { return period; } set { period = value; } } protected override void OnBarUpdate() {} } }";
+			StrategyBase strategy = StrategyTests.Compile("H86Strategy", script);
+			IndicatorBase indicator = (IndicatorBase) Activator.CreateInstance(global::VeltaLia.Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.H86Avg"));
+			try
+			{
+				foreach (object made in new object[] { indicator, strategy })
+					made.GetType().GetProperty("Period").SetValue(made, 5, null);
+				StrategyTests.Compile("H86Strategy", script);
+				foreach (object copy in new object[] { indicator.Clone(), strategy.Clone() })
+					Assert.Equal(5, copy.GetType().GetProperty("Period").GetValue(copy, null));
+				Type[] listed = (Type[]) typeof(ChartIndicators).GetMethod("GetTypes", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(IndicatorBase) });
+				Assert.Single(listed, t => t.FullName == "VeltaLia.Indicator.H86Avg");
+			}
+			finally
+			{
+				File.Delete(TestEnvironment.UserDataDir + "bin/Custom/Strategy/H86Strategy.cs");
 			}
 		}
 	}

@@ -65,23 +65,15 @@ namespace VeltaLia.Gui.Chart
 		}
 
 		/// <summary>
-		/// The non-abstract subclasses of a type in the assemblies loaded, but the scripts' base
-		/// classes (Indicator, Strategy).
+		/// The non-abstract subclasses of a type in the current assemblies (Cbi.Globals.Assemblies),
+		/// but the scripts' base classes (Indicator, Strategy).
 		/// </summary>
 		internal static Type[] GetTypes(Type baseType)
 		{
 			ArrayList types = new ArrayList();
-			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				if (assembly.IsDynamic)
-					continue;
-				Type[] assemblyTypes;
-				try { assemblyTypes = assembly.GetTypes(); }
-				catch (System.Reflection.ReflectionTypeLoadException e) { assemblyTypes = e.Types; }
-				foreach (Type type in assemblyTypes)
-					if (type != null && type.IsSubclassOf(baseType) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null && type.Name != "Indicator" && type.Name != "Strategy")
-						types.Add(type);
-			}
+			foreach (Type type in Cbi.Globals.Assemblies.GetTypes(baseType))
+				if (type.IsSubclassOf(baseType) && type.GetConstructor(Type.EmptyTypes) != null && type.Name != "Indicator" && type.Name != "Strategy")
+					types.Add(type);
 			return (Type[]) types.ToArray(typeof(Type));
 		}
 
