@@ -636,6 +636,8 @@ namespace VeltaLia.Data
 				if (dt >= minTime && session.InSession(dt, period, BarsType.BuiltFrom == PeriodType.Tick, barsType))
 					Add(source.GetOpen(i), source.GetHigh(i), source.GetLow(i), source.GetClose(i), dt, source.GetVolume(i), source.GetTickSize(i), false);
 			}
+			if (Count > 0)
+				LastPrice = GetClose(Count - 1);
 		}
 
 		internal void CopyTo(Bars target)

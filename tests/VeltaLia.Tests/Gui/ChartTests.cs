@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Drawing;
+using System.Globalization;
 using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
@@ -149,6 +150,34 @@ namespace VeltaLia.Tests.Gui
 					Assert.Equal(pair[1], pair[0]);
 				form.Close();
 			});
+		}
+
+		/// <summary>
+		/// Before a connect, 1 Min bars stamped today (imported), loaded as a chart loads them in
+		/// the instrument's session: their last price (the marker's value) is the last bar's close.
+		/// </summary>
+		[Fact]
+		public void LastPriceOfBarsStampedTodayIsTheLastClose()
+		{
+			TestEnvironment.Start();
+			string file = TestEnvironment.UserDataDir + "NQ 03-27.Last.txt", text = string.Empty;
+			DateTime first = DateTime.UtcNow.AddMinutes(-6);
+			for (int i = 0; i < 5; i++)
+				text += first.AddMinutes(i).ToString("yyyyMMdd HHmm00", CultureInfo.InvariantCulture) + ";21000;21005;20995;" + (21000 + i) + ";10\r\n";
+			File.WriteAllText(file, text);
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			File.Delete(file);
+			Instrument instrument = Instrument.GetObject("NQ 03-27");
+			try
+			{
+				Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Minute, 1, MarketDataType.Last), DateTime.Today.AddDays(-3), DateTime.Today, instrument.MasterInstrument.Session, false, false);
+				Assert.Equal(5, bars.Count);
+				Assert.Equal(21004, bars.LastPrice);
+				bars.Dispose();
+			}
+			finally { Directory.Delete(Cbi.Core.DbDir.Replace('\\', '/') + "minute/NQ 03-27", true); }
 		}
 
 		/// <summary>
