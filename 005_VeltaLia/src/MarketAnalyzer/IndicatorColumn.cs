@@ -78,7 +78,7 @@ namespace VeltaLia.MarketAnalyzer
 		/// </summary>
 		[Description("Type of the indicator.")]
 		[Category("General")]
-		[DisplayName("Indicator")]
+		[DisplayName("Indicator type")]
 		[TypeConverter(typeof(IndicatorTypeConverter))]
 		[XmlIgnore]
 		public string IndicatorType

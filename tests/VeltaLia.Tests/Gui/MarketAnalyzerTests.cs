@@ -22,7 +22,7 @@ namespace VeltaLia.Tests.Gui
 {
 	public class MarketAnalyzerTests
 	{
-		/// <summary>An indicator of the user's: the middle of the bar's high and low, printed.</summary>
+		/// <summary>An indicator of the user's: the middle of the bar's high and low, printed; its Period a parameter.</summary>
 		private const string MidScript = @"
 using System.Drawing;
 using VeltaLia.Gui.Chart;
@@ -32,6 +32,7 @@ namespace VeltaLia.Indicator
 	{
 		protected override void Initialize() { Add(new Plot(Color.Orange, ""Mid"")); }
 		protected override void OnBarUpdate() { Values[0].Set((High[0] + Low[0]) / 2); Print(""T16 mid "" + Values[0][0]); }
+		[VeltaLia.Data.GridCategory(""Parameters"")] public int Period { get; set; }
 	}
 }";
 
@@ -108,6 +109,50 @@ namespace VeltaLia.Indicator
 					Assert.True(Ui.Until(() => row.Cells["Last price"].Value is double, 15000), "last " + row.Cells["Last price"].Value);
 					Assert.Equal("ES 03-27", row.Cells["Instrument"].Value);
 					Assert.InRange((double) row.Cells["Last price"].Value, 4900, 5100);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// An indicator added in the Columns... dialog shows its parameters in the column's
+		/// property grid, category "Indicator" (they were put under the column's row of that
+		/// name, the indicator type); Period typed there is the analyzer's column's.
+		/// </summary>
+		[Fact]
+		public void ColumnsDialogSetsTheIndicatorsPeriod()
+		{
+			ProgramStart.Run(() =>
+			{
+				CompileCustom();
+				ProgramStart.Click("File", "New", "Market Analyzer");
+				Form form = Application.OpenForms.OfType<global::VeltaLia.MarketAnalyzer.MarketAnalyzer>().Last();
+				MarketAnalyzerControl control = Ui.Field<MarketAnalyzerControl>(form, "marketAnalyzerControl");
+				try
+				{
+					Exception failed = null;
+					form.BeginInvoke(new MethodInvoker(delegate
+					{
+						try
+						{
+							Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "Columns" && f.Modal);
+							Ui.Field<ListBox>(dialog, "lstAvailable").SelectedItem = "T16Mid";
+							Ui.Field<Button>(dialog, "btnAdd").PerformClick();
+							GridItem root = Ui.Field<PropertyGrid>(dialog, "propertyGrid").SelectedGridItem;
+							while (root.Parent != null)
+								root = root.Parent;
+							GridItem period = root.GridItems["Indicator"].GridItems["Period"];
+							// the text typed into the row, as the grid sets it
+							object[] args = { "5", null };
+							Assert.True((bool) period.GetType().GetMethod("SetValue").Invoke(period, args), (string) args[1]);
+							Ui.Field<Button>(dialog, "btnOk").PerformClick();
+						}
+						catch (Exception ex) { failed = ex; }
+					}));
+					Ui.Field<ToolStripMenuItem>(control, "columnsMenuItem").PerformClick();
+					Assert.Null(failed);
+					object indicator = ((IndicatorColumn) control.ColumnBaseCollection[1]).Indicator;
+					Assert.Equal(5, indicator.GetType().GetProperty("Period").GetValue(indicator, null));
 				}
 				finally { form.Close(); }
 			});
