@@ -566,7 +566,7 @@ namespace VeltaLia.Strategy
 				return;
 			int last = e.Bars.Count - (calculateOnBarClose ? 2 : 1);
 			lock (this)
-				for (int bar = calculateOnBarClose ? CurrentBarArray[series] + 1 : Math.Max(CurrentBarArray[series], 0); bar <= last && !hadException; bar++)
+				for (int bar = CurrentBarArray[series] + (calculateOnBarClose || e.First != CurrentBarArray[series] || e.First != last ? 1 : 0); bar <= last && !hadException; bar++)
 				{
 					int currentBar = e.Bars.CurrentBar;
 					CurrentBarArray[series] = bar;

@@ -334,6 +334,51 @@ namespace VeltaLia.Strategy
 			}
 		}
 
+		/// <summary>Prints the bar of each call in real time.</summary>
+		private const string OncePerTradeScript = @"
+namespace VeltaLia.Strategy
+{
+	public class T83OncePerTrade : Strategy
+	{
+		protected override void Initialize() { CalculateOnBarClose = false; }
+		protected override void OnBarUpdate() { if (!Historical) Print(""T83 bar "" + CurrentBar); }
+	}
+}";
+
+		/// <summary>
+		/// A strategy calculating on every trade, started on one-tick bars, is called once for each
+		/// trade: the bar the next trade closes is not called again.
+		/// </summary>
+		[Fact]
+		public void StrategyOnEveryTradeIsCalledOncePerTrade()
+		{
+			Compile("T83OncePerTrade", OncePerTradeScript);
+			try
+			{
+				ProgramStart.Run(() =>
+				{
+					ProgramStart.ConnectSimulator();
+					Control display = StrategyStartTests.StrategiesTab();
+					StrategyStartTests.NewStrategy(display, "T83OncePerTrade", "ZB 06-27");
+					string output = string.Empty;
+					Code.OutputEventHandler onOutput = (sender, e) => output += e.Message;
+					Code.OutputEventArgs.OutputEvent += onOutput;
+					try
+					{
+						StrategyStartTests.Enable(display);
+						Assert.True(Ui.Until(() => output.Contains("T83 bar 3\r\n"), 30000), output);
+						Assert.StartsWith("T83 bar 0\r\nT83 bar 1\r\nT83 bar 2\r\nT83 bar 3\r\n", output);
+					}
+					finally
+					{
+						Code.OutputEventArgs.OutputEvent -= onOutput;
+						StrategyStartTests.DisableAndRemove(display);
+					}
+				});
+			}
+			finally { File.Delete(TestEnvironment.UserDataDir + "bin/Custom/Strategy/T83OncePerTrade.cs"); }
+		}
+
 		/// <summary>
 		/// "Close > Close 1 bar ago" made in the condition builder: Close picked in both trees,
 		/// Bars ago set in the right one's grid as the user edits it, the operator, OK.
