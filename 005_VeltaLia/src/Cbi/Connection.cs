@@ -232,7 +232,7 @@ namespace VeltaLia.Cbi
 			if (Globals.TraceSwitch.Connect)
 				Trace.WriteLine("(" + Name + ") Cbi.Connection.Disconnect");
 			if (timer != null)			{ timer.Stop(); timer = null; }
-			if (recorderTimer != null)	{ recorderTimer.Stop(); recorderTimer = null; }
+			if (recorderTimer != null)	{ recorderTimer.Stop(); RecorderTimerElapsed(this, null); recorderTimer = null; }
 
 			if (adapter != null && Status != Cbi.ConnectionStatus.Disconnected)
 				adapter.Disconnect();
@@ -428,7 +428,7 @@ namespace VeltaLia.Cbi
 			if (e.Status == Cbi.ConnectionStatus.Disconnected)
 			{
 				if (timer != null)			{ timer.Stop(); timer = null; }
-				if (recorderTimer != null)	{ recorderTimer.Stop(); recorderTimer = null; }
+				if (recorderTimer != null)	{ recorderTimer.Stop(); RecorderTimerElapsed(this, null); recorderTimer = null; }
 			}
 			// Every connection trades the simulation account (the replay account on market
 			// replay) next to its own accounts; it is there when the status's subscribers hook the
