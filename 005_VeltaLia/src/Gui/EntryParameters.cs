@@ -232,6 +232,9 @@ namespace VeltaLia.Gui
 					foreach (StrategyData strategyData in (CollectionBase) Db.Globals.Engine.GetObjectSet(selectProcedure))
 						if (strategyData.Strategy is AtmStrategy)
 							ret = (AtmStrategy) ((AtmStrategy) strategyData.Strategy).Clone();
+				// a strategy started from the template is a regular one, recovered at a connect
+				if (ret != null)
+					ret.Category = Category.Regular;
 				return ret;
 			}
 		}

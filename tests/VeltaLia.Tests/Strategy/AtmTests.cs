@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using VeltaLia.Cbi;
 using VeltaLia.Gui;
@@ -127,6 +128,63 @@ namespace VeltaLia.Tests.Strategy
 					timer.Dispose();
 					if (atm != null)
 						atm.CloseStrategy();
+					form.Close();
+				}
+			});
+		}
+
+		/// <summary>
+		/// An ATM strategy started from the SuperDOM with a stored template is, after File >
+		/// Disconnect and File > Connect, recovered running with its stop and target; the target's
+		/// fill then cancels the stop and the strategy's row ends not running.
+		/// </summary>
+		[Fact]
+		public void AtmStrategyStartedFromTheSuperDomIsRecoveredAtAConnectAndEnds()
+		{
+			ProgramStart.Run(() =>
+			{
+				TemplateForm template = new TemplateForm();
+				template.Strategy = new AtmStrategy();
+				template.Strategy.Brackets.Add(new Bracket(1, 10, 20));
+				template.Show();
+				string name = "ATM " + Guid.NewGuid().ToString("N").Substring(0, 6);
+				template.SettingsName = name;
+				template.AcceptButton.PerformClick();
+				template.Close();
+				Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy where category = 2 and name = '" + name + "'")) == 1, 8000), "template saved");
+				// an instrument no other test trades: Sim101 keeps this test's fills
+				Instrument instrument = SimulationTests.Instrument("YM 09-27", 45000);
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				SuperDom form = new SuperDom();
+				form.Show();
+				EntryParameters entry = Ui.Field<EntryParameters>(form, "entryParameters");
+				Ui.Field<ComboBox>(entry, "cboAccount").SelectedItem = account;
+				form.Instrument = instrument;
+				PriceLadder ladder = Ui.Field<PriceLadder>(form, "priceLadder1");
+				AtmStrategy atm = null, recovered = null;
+				try
+				{
+					Ui.Field<ComboBox>(entry, "cboExitStrategy").SelectedItem = name;
+					Assert.True(Ui.Until(() => Ui.Field<VeltaLia.Data.MarketData>(ladder, "marketData") != null && Ui.Field<VeltaLia.Data.MarketData>(ladder, "marketData").Ask != null, 8000), "market data");
+					typeof(PriceLadder).GetMethod("lblQuickButtons_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(ladder, new object[] { Ui.Field<Label>(Ui.Field<object>(ladder, "priceLadderRows1"), "lblBuyMarket"), new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+					Assert.True(Ui.Until(() => (atm = ladder.Strategy) != null && atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetStopOrders(0)[0].OrderState == OrderState.Working, 8000), "bracket: " + string.Join(" / ", Ui.Messages));
+
+					// kept with its orders by the job thread, as a user's few seconds before the reconnect give it
+					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy2order where strategy = '" + atm.Id + "'")) == 3, 8000), "strategy orders in the database");
+					account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					Assert.True(Ui.Until(() => (recovered = account.Strategies.Cast<StrategyBase>().FirstOrDefault(s => s.Id == atm.Id && s.Running) as AtmStrategy) != null
+						&& recovered.GetStopOrders(0).Count == 1 && recovered.GetTargetOrders(0).Count == 1, 8000), "recovered");
+					// the target moved below the market fills, and the strategy cancels the stop and ends
+					Order stop = recovered.GetStopOrders(0)[0], target = recovered.GetTargetOrders(0)[0];
+					target.LimitPrice = 1;
+					target.Change();
+					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select running from nt_strategy where id = '" + atm.Id + "'")) == 0, 8000), "ended");
+					Assert.Equal(OrderState.Cancelled, stop.OrderState);
+				}
+				finally
+				{
+					(recovered ?? atm)?.CloseStrategy();
 					form.Close();
 				}
 			});
