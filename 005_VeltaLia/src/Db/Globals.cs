@@ -2320,6 +2320,12 @@ namespace VeltaLia.Db
 						{
 							strategy.StrategyData.Running = false;
 							strategy.StrategyData.Terminal = true;
+							// its AutoTrail and AutoChase helpers end with it
+							foreach (VeltaLia.Strategy.StrategyBase helper in strategy.Strategies)
+							{
+								helper.StrategyData.Terminal = true;
+								NewJob(new StrategyUpdateJob(helper), true);
+							}
 							NewJob(new StrategyUpdateJob(strategy), true);
 	                        terminatedStrategies.Add(strategy);
 						}

@@ -63,6 +63,8 @@ namespace VeltaLia.Strategy
 			autoChase.Instrument	= Instrument;
 			autoChase.ChaseIfTouched = IsTarget(order);
 			autoChase.Orders.Add(order);
+			autoChase.topLevel		= false;
+			Strategies.Add(autoChase);
 			autoChase.Running		= true;
 		}
 

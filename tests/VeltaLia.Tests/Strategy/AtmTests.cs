@@ -175,12 +175,16 @@ namespace VeltaLia.Tests.Strategy
 					account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
 					Assert.True(Ui.Until(() => (recovered = account.Strategies.Cast<StrategyBase>().FirstOrDefault(s => s.Id == atm.Id && s.Running) as AtmStrategy) != null
 						&& recovered.GetStopOrders(0).Count == 1 && recovered.GetTargetOrders(0).Count == 1, 8000), "recovered");
+					Assert.True(Ui.Until(() => ladder.Strategy == recovered && Ui.Field<System.Collections.Hashtable>(ladder, "order2PriceLadderRow").Contains(recovered.GetStopOrders(0)[0]), 8000), "the SuperDOM's stop and target");
 					// the target moved below the market fills, and the strategy cancels the stop and ends
 					Order stop = recovered.GetStopOrders(0)[0], target = recovered.GetTargetOrders(0)[0];
 					target.LimitPrice = 1;
 					target.Change();
 					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select running from nt_strategy where id = '" + atm.Id + "'")) == 0, 8000), "ended");
 					Assert.Equal(OrderState.Cancelled, stop.OrderState);
+					// a further Connect ends its helper (the target's AutoChase) with it, so none starts again
+					ProgramStart.ConnectSimulator();
+					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy s join nt_strategy2strategy l on l.strategydetail = s.id where l.strategymaster = '" + atm.Id + "' and s.terminal = 1")) == 1, 8000), "helper ended");
 				}
 				finally
 				{

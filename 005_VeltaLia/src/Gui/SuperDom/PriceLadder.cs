@@ -1849,9 +1849,13 @@ namespace VeltaLia.Gui.SuperDom
 
 		private void OnStrategyStatus(object sender, StatusChangedEventArgs e)
 		{
-			// A stopped strategy is released so its orders and position stop driving the display.
+			// A stopped strategy is released so its orders and position stop driving the display;
+			// an ATM strategy started on this account and instrument (recovered at a Connect after
+			// the account came) is taken up by a reset.
 			if (e.StatusChange == StatusChange.Stopped && Strategy != null && Strategy.Equals(e.Strategy))
 				Strategy = null;
+			else if (e.StatusChange == StatusChange.Started && Strategy == null && e.Strategy is AtmStrategy && e.Strategy.Account == Account && Instrument != null && Instrument.IsEqual(e.Strategy.Instrument))
+				ResetDisplay();
 		}
 
 		private void Orders_InsertComplete(object sender, CollectionEventArgs e)
@@ -2571,13 +2575,13 @@ namespace VeltaLia.Gui.SuperDom
 
 			if (Account != null && Instrument != null)
 			{															
-				// An active strategy whose display name matches the selected "* A" entry is
-				// re-adopted after a reset.
-				if (Strategy == null && entryParameters.cboExitStrategy.Text.Length > 2 && entryParameters.cboExitStrategy.Text.Substring(0,3) == "* A")		
+				// With an exit strategy selected, an active ATM strategy of this instrument (one
+				// recovered at a Connect) is re-adopted after a reset.
+				if (Strategy == null && entryParameters.cboExitStrategy.Text != "<None>")		
 				{
 					lock (Account.Strategies)
 						foreach (StrategyBase strategy in Account.Strategies)
-							if (strategy is AtmStrategy && strategy.UserData[VeltaLia.Cbi.Globals.ProductName]["StrategyDisplayName"] != null && strategy.UserData[VeltaLia.Cbi.Globals.ProductName]["StrategyDisplayName"].InnerText == entryParameters.cboExitStrategy.Text)
+							if (strategy is AtmStrategy && strategy.Instrument.IsEqual(Instrument))
 							{
 								Strategy = (AtmStrategy) strategy;
 								break;
