@@ -113,6 +113,7 @@ namespace VeltaLia.Indicator
 		public bool AllowRemovalOfDrawObjects { get { return allowRemovalOfDrawObjects; } set { allowRemovalOfDrawObjects = value; } }
 
 		[Category("Visual")]
+		[VeltaLia.MarketAnalyzer.VisualizationOnly]
 		public bool AutoScale { get { return autoScale; } set { autoScale = value; } }
 
 		[Browsable(false)]
@@ -129,6 +130,7 @@ namespace VeltaLia.Indicator
 		public bool DisableScaleBuffer { get { return disableScaleBuffer; } set { disableScaleBuffer = value; } }
 
 		[Category("Visual")]
+		[VeltaLia.MarketAnalyzer.VisualizationOnly]
 		public bool DisplayInDataBox { get { return displayInDataBox; } set { displayInDataBox = value; } }
 
 		/// <summary>
@@ -155,13 +157,16 @@ namespace VeltaLia.Indicator
 		public bool Overlay { get { return overlay; } set { overlay = value; } }
 
 		[Category("Visual")]
+		[VeltaLia.MarketAnalyzer.VisualizationOnly]
 		public bool PaintPriceMarkers { get { return paintPriceMarkers; } set { paintPriceMarkers = value; } }
 
 		[Category("Visual")]
+		[VeltaLia.MarketAnalyzer.VisualizationOnly]
 		[TypeConverter(typeof(PanelConverter))]
 		public int Panel { get { return panel; } set { panel = value; } }
 
 		[Category("Visual")]
+		[VeltaLia.MarketAnalyzer.VisualizationOnly]
 		public ScaleJustification ScaleJustification { get { return scaleJustification; } set { scaleJustification = value; } }
 
 		[Browsable(false)]

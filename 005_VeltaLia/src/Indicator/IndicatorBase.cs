@@ -149,6 +149,7 @@ namespace VeltaLia.Indicator
 		/// <summary>Bars the values are shifted by when they are read</summary>
 		[Description("Number of bars the plots are shifted by")]
 		[Category("Visual")]
+		[VeltaLia.MarketAnalyzer.VisualizationOnly]
 		public int Displacement
 		{
 			get { return displacement; }

@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Collections;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -155,6 +156,25 @@ namespace VeltaLia.Indicator
 					Assert.Equal(5, indicator.GetType().GetProperty("Period").GetValue(indicator, null));
 				}
 				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// An indicator column's properties, as its converter lists them for the Columns... dialog,
+		/// hold the indicator's Period but none of its chart-only settings (Panel's converter needs a
+		/// chart's Indicators dialog and threw in the column's grid).
+		/// </summary>
+		[Fact]
+		public void IndicatorColumnListsPeriodButNoChartOnlyProperty()
+		{
+			ProgramStart.Run(() =>
+			{
+				CompileCustom();
+				IndicatorColumn mid = new IndicatorColumn();
+				mid.IndicatorType = "T16Mid";
+				string[] names = TypeDescriptor.GetConverter(mid).GetProperties(mid).Cast<PropertyDescriptor>().Where(p => p.Category == "Indicator").Select(p => p.Name).ToArray();
+				Assert.Contains("Period", names);
+				Assert.Empty(names.Intersect(new[] { "Panel", "AutoScale", "DisplayInDataBox", "Displacement", "PaintPriceMarkers", "ScaleJustification" }));
 			});
 		}
 
