@@ -127,7 +127,7 @@ namespace VeltaLia.Indicator
 					continue;
 				if (propertyInfo.Name == "BarsArray" || propertyInfo.Name == "Input")
 					continue;
-				try { type.GetProperty(propertyInfo.Name).SetValue(indicator, propertyInfo.GetValue(this, null), null); }
+				try { object value = propertyInfo.GetValue(this, null); PropertyInfo property = type.GetProperty(propertyInfo.Name); property.SetValue(indicator, value is Enum ? Enum.Parse(property.PropertyType, value.ToString()) : value, null); }
 				catch (Exception ex)
 				{
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Failed to set property '" + propertyInfo.Name + "' for indicator '" + ToString() + "': " + ex.Message, LogLevel.Error));

@@ -1073,7 +1073,7 @@ namespace VeltaLia.Strategy
 						|| propertyInfo.Name == "Parameters" || propertyInfo.Name == "BarsPeriodParameter" || propertyInfo.Name == "FillType" || propertyInfo.Name == "OptimizationMethod"
 						|| propertyInfo.Name == "OptimizationType" || propertyInfo.Name == "BarsPeriods" || propertyInfo.Name == "BarsPeriod")
 					continue;
-				try { type.GetProperty(propertyInfo.Name).SetValue(strategy, propertyInfo.GetValue(this, null), null); }
+				try { object value = propertyInfo.GetValue(this, null); PropertyInfo property = type.GetProperty(propertyInfo.Name); property.SetValue(strategy, value is Enum ? Enum.Parse(property.PropertyType, value.ToString()) : value, null); }
 				catch (Exception ex)
 				{
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Failed to set property '" + propertyInfo.Name + "' for strategy '" + ToString() + "': " + ex.Message, LogLevel.Error, LogCategory.Strategy));

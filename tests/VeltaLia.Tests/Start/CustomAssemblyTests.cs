@@ -66,5 +66,32 @@ namespace VeltaLia.Tests.Start
 				File.Delete(TestEnvironment.UserDataDir + "bin/Custom/Strategy/H86Strategy.cs");
 			}
 		}
+
+		/// <summary>
+		/// An indicator's and a strategy's property of an enum that the script declares keeps its
+		/// value in a copy made after a compile (the copy's enum is the new assembly's type).
+		/// </summary>
+		[Fact]
+		public void CloneAfterACompileKeepsTheScriptsOwnEnum()
+		{
+			string script = "namespace VeltaLia.Indicator { public enum H95Pick { Close, High, Low } public class H95Avg : Indicator { private H95Pick mode; public H95Pick Mode { get { return mode; } set { mode = value; } } } }"
+				+ " namespace VeltaLia.Strategy { public class H95Strategy : Strategy { private VeltaLia.Indicator.H95Pick source; public VeltaLia.Indicator.H95Pick Source { get { return source; } set { source = value; } } protected override void OnBarUpdate() {} } }";
+			StrategyBase strategy = StrategyTests.Compile("H95Strategy", script);
+			IndicatorBase indicator = (IndicatorBase) Activator.CreateInstance(global::VeltaLia.Cbi.Globals.Assemblies["VeltaLia.Custom"].GetType("VeltaLia.Indicator.H95Avg"));
+			try
+			{
+				PropertyInfo mode = indicator.GetType().GetProperty("Mode"), source = strategy.GetType().GetProperty("Source");
+				mode.SetValue(indicator, Enum.Parse(mode.PropertyType, "High"), null);
+				source.SetValue(strategy, Enum.Parse(source.PropertyType, "High"), null);
+				StrategyTests.Compile("H95Strategy", script);
+				object indicatorCopy = indicator.Clone(), strategyCopy = strategy.Clone();
+				Assert.Equal("High", indicatorCopy.GetType().GetProperty("Mode").GetValue(indicatorCopy, null).ToString());
+				Assert.Equal("High", strategyCopy.GetType().GetProperty("Source").GetValue(strategyCopy, null).ToString());
+			}
+			finally
+			{
+				File.Delete(TestEnvironment.UserDataDir + "bin/Custom/Strategy/H95Strategy.cs");
+			}
+		}
 	}
 }
