@@ -4,6 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -290,6 +291,58 @@ namespace VeltaLia.Tests.Gui
 					Order sell = account.CreateOrder(instrument, OrderAction.Sell, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, string.Empty);
 					sell.Submit();
 					Ui.Until(() => sell.OrderState == OrderState.Filled && (recovered == null || recovered.TerminatedState), 10000);
+				}
+			});
+		}
+
+		/// <summary>
+		/// An ATM strategy started from a chart trader with a stored template is, after File >
+		/// Disconnect and Connect, recovered running: the chart trader's reset takes it up again,
+		/// with its stop's line on the chart.
+		/// </summary>
+		[Fact]
+		public void ChartTraderTakesUpItsAtmStrategyAfterAReconnect()
+		{
+			ProgramStart.Run(() =>
+			{
+				global::VeltaLia.Gui.TemplateForm template = new global::VeltaLia.Gui.TemplateForm();
+				template.Strategy = new global::VeltaLia.Strategy.AtmStrategy();
+				template.Strategy.Brackets.Add(new global::VeltaLia.Strategy.Bracket(1, 10, 20));
+				template.Show();
+				string name = "ATM " + Guid.NewGuid().ToString("N").Substring(0, 6);
+				template.SettingsName = name;
+				template.AcceptButton.PerformClick();
+				template.Close();
+				Instrument.GetObject("ES 12-27").MasterInstrument.PriceLevel = 5000;
+				Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				ChartForm form = OpenFromMenu("ES 12-27");
+				global::VeltaLia.Strategy.AtmStrategy atm = null, recovered = null;
+				try
+				{
+					ChartControl chart = form.ChartControl;
+					Ui.Field<ToolStripButton>(chart, "btnChartTrader").PerformClick();
+					UserControl trader = Ui.Field<UserControl>(chart, "ctrChartTraderControl");
+					ComboBox accounts = Ui.Field<ComboBox>(trader, "cboAccount"), strategies = Ui.Field<ComboBox>(trader, "cboStrategy");
+					accounts.SelectedItem = account;
+					Call(chart, "OnAccountChanged", accounts, EventArgs.Empty);
+					Assert.True(Ui.Until(() => strategies.Items.Contains(name), 8000), "template listed");
+					strategies.SelectedItem = name;
+					Call(trader, "OnSelectedStrategyChanged", strategies, EventArgs.Empty);
+					Func<global::VeltaLia.Strategy.AtmStrategy> held = () => (global::VeltaLia.Strategy.AtmStrategy) trader.GetType().GetProperty("Strategy").GetValue(trader, null);
+					Call(trader, "OnBuyMarket_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+					Assert.True(Ui.Until(() => (atm = held()) != null && atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetStopOrders(0)[0].OrderState == OrderState.Working, 10000), "bracket: " + string.Join(" / ", Ui.Messages));
+					Assert.True(Ui.Until(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy2order where strategy = '" + atm.Id + "'")) == 3, 8000), "strategy orders in the database");
+
+					account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					Assert.True(Ui.Until(() => (recovered = account.Strategies.Cast<global::VeltaLia.Strategy.StrategyBase>().FirstOrDefault(s => s.Id == atm.Id && s.Running) as global::VeltaLia.Strategy.AtmStrategy) != null
+						&& recovered.GetStopOrders(0).Count == 1, 8000), "recovered");
+					SortedList levels = Ui.Field<SortedList>(Ui.Field<object>(chart, "chartTrader"), "priceLevels");
+					Assert.True(Ui.Until(() => held() == recovered && levels.Contains(recovered.GetStopOrders(0)[0].StopPrice), 8000), "the chart trader's strategy and stop line");
+				}
+				finally
+				{
+					(recovered ?? atm)?.CloseStrategy();
+					form.Close();
 				}
 			});
 		}

@@ -1499,9 +1499,13 @@ namespace VeltaLia.Gui.Chart
 
 		private void OnStrategyStatus(object sender, StatusChangedEventArgs e)
 		{
-			// A stopped strategy is dropped so it is no longer shown or sent orders.
+			// A stopped strategy is dropped so it is no longer shown or sent orders; an ATM strategy
+			// started on this account and instrument (recovered at a Connect after the account
+			// came) is taken up by a reset.
 			if (e.StatusChange == StatusChange.Stopped && this.Strategy != null && this.Strategy.Equals(e.Strategy))
 				this.Strategy = null;
+			else if (e.StatusChange == StatusChange.Started && Strategy == null && e.Strategy is AtmStrategy && e.Strategy.Account == Account && Instrument != null && Instrument.IsEqual(e.Strategy.Instrument))
+				this.ChartControl.chartTrader.ResetDisplay();
 		}
 
 		public void ResetDisplay()
@@ -1525,14 +1529,12 @@ namespace VeltaLia.Gui.Chart
 
 			if (EntryParameters.Account != null && Instrument != null)
 			{
-				// A strategy box entry starting with "* A" names a running strategy by display
-				// name. The tracked strategy is recovered from the account's strategies by that
-				// name.
-				if (Strategy == null && cboStrategy.Text.Length > 2 && cboStrategy.Text.Substring(0, 3) == "* A")
+				// With an exit strategy selected, an active ATM strategy of this instrument (one
+				// recovered at a Connect) is re-adopted after a reset.
+				if (Strategy == null && cboStrategy.Text != "<None>")
 					lock (Account.Strategies)
 						foreach (StrategyBase strat in Account.Strategies)
-							if (strat is AtmStrategy && strat.UserData[Cbi.Globals.ProductName]["StrategyDisplayName"] != null &&
-								strat.UserData[Cbi.Globals.ProductName]["StrategyDisplayName"].InnerText == cboStrategy.Text)
+							if (strat is AtmStrategy && strat.Instrument.IsEqual(Instrument))
 							{
 								Strategy = strat as AtmStrategy;
 								break;

@@ -2659,9 +2659,10 @@ namespace VeltaLia.Gui.FXPro
 
         private void OnConnectionStatus(object sender, ConnectionStatusEventArgs e)
         {
-			// After a reconnect, the instrument is re-assigned so a new stream can be picked up.
+			// After a reconnect, the instrument the box still shows (a disconnect cleared it) is
+			// re-assigned so a new stream can be picked up.
 			if (e.Status == ConnectionStatus.Connected && e.OldStatus == ConnectionStatus.Connecting)
-                Instrument                            = Instrument;
+                Instrument                            = cboInstrument.SelectedItem as Instrument;
 			else if (e.Status == ConnectionStatus.Disconnected)
             {
 				// On a disconnect, that connection's accounts are removed. The previous account is
@@ -2918,7 +2919,8 @@ namespace VeltaLia.Gui.FXPro
 		}
 
 		/// <summary>
-		/// A stopped strategy is dropped so that buttons and hot keys no longer act on it.
+		/// A stopped strategy is dropped so that buttons and hot keys no longer act on it; an ATM
+		/// strategy started on this account and instrument (recovered at a Connect) is taken up.
 		/// </summary>
 		private void OnStrategyStatus(object sender, VeltaLia.Strategy.StatusChangedEventArgs e)
         {
@@ -2927,6 +2929,8 @@ namespace VeltaLia.Gui.FXPro
 				strategy.Equals(e.Strategy)) {
 				Strategy = null;
 			}
+			else if (e.StatusChange == StatusChange.Started && strategy == null && e.Strategy is AtmStrategy && e.Strategy.Account == Account && Instrument != null && Instrument.IsEqual(e.Strategy.Instrument))
+				ResetDisplay();
 		}
 
 		/// <summary>
@@ -3169,8 +3173,8 @@ namespace VeltaLia.Gui.FXPro
         }
 
 		/// <summary>
-		/// The window is rebuilt from the account's current state: the active strategy by display
-		/// name, the newest qualifying working order, the instrument position, and the profit and
+		/// The window is rebuilt from the account's current state: the active ATM strategy of the
+		/// instrument, the newest qualifying working order, the instrument position, and the profit and
 		/// loss and quotes. Nothing is done until both an account and an instrument are set.
 		/// </summary>
 		public void ResetDisplay()
@@ -3179,13 +3183,12 @@ namespace VeltaLia.Gui.FXPro
 			{
 				UpdatePosition((Position)null);
 
-				// "* A" marks an entry that names a running ATM strategy. It is matched against
-				// the StrategyDisplayName stored in each strategy's UserData.
-				if (Strategy == null && EntryParameters != null && EntryParameters.cboExitStrategy.Text.Length > 2 && EntryParameters.cboExitStrategy.Text.Substring(0, 3) == "* A")
+				// With an exit strategy selected, an active ATM strategy of this instrument (one
+				// recovered at a Connect) is re-adopted.
+				if (Strategy == null && EntryParameters != null && EntryParameters.cboExitStrategy.Text != "<None>")
 					lock (Account.Strategies)
 						foreach (StrategyBase strategyBase in Account.Strategies)
-                            if (strategyBase is AtmStrategy && strategyBase.UserData[Globals.ProductName]["StrategyDisplayName"] != null &&
-                                strategyBase.UserData[Globals.ProductName]["StrategyDisplayName"].InnerText == EntryParameters.cboExitStrategy.Text)
+                            if (strategyBase is AtmStrategy && strategyBase.Instrument.IsEqual(Instrument))
                             {
                                 Strategy = (AtmStrategy)strategyBase;
                                 break;
