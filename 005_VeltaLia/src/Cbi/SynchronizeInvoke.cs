@@ -40,7 +40,7 @@ namespace VeltaLia.Cbi
 			if (Thread.CurrentThread != targetThread)	// operation needs to be synchronized
 					return synchronizingObject.Invoke( method, args );
 
-			return	method.Method.Invoke( method.Target, args );
+			return	method.DynamicInvoke( args );
 		}
 
 		///<summary>

@@ -157,5 +157,28 @@ namespace VeltaLia.Tests.Gui
 					finally { form.Close(); }
 			});
 		}
+
+		/// <summary>
+		/// With two SuperDOMs on Sim101, a strategy added to the account's strategies on the
+		/// program's thread reaches both ladders: each waits for the orders of a simulated stop that
+		/// has none yet.
+		/// </summary>
+		[Fact]
+		public void StrategyAddedReachesEverySuperDomOfTheAccount()
+		{
+			Ui.Run(() =>
+			{
+				Account account = Ui.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+				SuperDom es = Open(account, "ES 03-27", 5000), nq = Open(account, "NQ 03-27", 20000);
+				VeltaLia.Strategy.SimulatedStop stop = new VeltaLia.Strategy.SimulatedStop();
+				try
+				{
+					account.Strategies.Add(stop);
+					Delegate waiting = Ui.Field<Delegate>(stop.Orders, "insertComplete");
+					Assert.Equal(2, waiting == null ? 0 : waiting.GetInvocationList().Length);
+				}
+				finally { if (account.Strategies.Contains(stop)) account.Strategies.Remove(stop); es.Close(); nq.Close(); }
+			});
+		}
 	}
 }
