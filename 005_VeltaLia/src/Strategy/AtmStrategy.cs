@@ -342,17 +342,24 @@ namespace VeltaLia.Strategy
 					PlaceBracket(i, quantity);
 				}
 			}
+			else
+				EndIfDone();
+		}
+
+		protected override void OnOrderStatus(OrderStatusEventArgs e)
+		{
+			if (e.Order.TerminatedState)
+				EndIfDone();
 		}
 
 		/// <summary>
 		/// The strategy is done once nothing works any more and either no entry filled, or exits
 		/// filled and left it flat. An entry's fill may be reported before its execution, so a
-		/// filled entry with no exit filled yet keeps the strategy running.
+		/// filled entry with no exit filled yet keeps the strategy running; an exit's fill may be
+		/// reported before its execution too, so the check is made again at each exit execution.
 		/// </summary>
-		protected override void OnOrderStatus(OrderStatusEventArgs e)
+		private void EndIfDone()
 		{
-			if (!e.Order.TerminatedState)
-				return;
 			bool entryFilled	= false;
 			bool exitFilled		= false;
 			lock (Orders)

@@ -60,6 +60,34 @@ namespace VeltaLia.Tests.Strategy
 		}
 
 		/// <summary>
+		/// An ATM strategy whose position its CLOSE closes at market (the stop and target
+		/// cancelled first) ends at the close's fill: its row not running, with its stop time.
+		/// </summary>
+		[Fact]
+		public void AtmStrategyClosedAtMarketEndsWhenFlat()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			// an instrument no other test trades: Sim101 keeps this test's fills
+			Instrument instrument	= SimulationTests.Instrument("FDAX 06-27", 24000);
+			AtmStrategy atm			= new AtmStrategy();
+			TestEnvironment.OnUiThread(delegate
+			{
+				atm.Account		= account;
+				atm.Instrument	= instrument;
+				atm.Brackets.Add(new Bracket(1, 8, 16));
+				atm.Orders.Add(account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, "Entry"));
+				atm.Running = true;
+			});
+			Assert.True(TestEnvironment.WaitFor(() => atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetTargetOrders(0)[0].OrderState == OrderState.Working), "bracket");
+			Assert.True(atm.Running);
+
+			TestEnvironment.OnUiThread(delegate { atm.CloseStrategy(); });
+			Assert.True(TestEnvironment.WaitFor(() => Convert.ToInt32(global::VeltaLia.Db.Globals.Engine.ExecuteScalar("select count(*) from nt_strategy where running = 0 and stoppedat > startedat and id = '" + atm.Id + "'")) == 1),
+				"running " + atm.Running + ", position " + atm.Position.MarketPosition);
+		}
+
+		/// <summary>
 		/// Basic Entry's "&lt;Custom&gt;" ATM strategy opens the stop strategy form; the template saved
 		/// from its context menu (stop loss 8 ticks and target 16 typed in) is listed and selected,
 		/// and a Buy with it places that bracket on the fill.
