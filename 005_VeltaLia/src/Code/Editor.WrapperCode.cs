@@ -53,7 +53,7 @@ namespace VeltaLia.Code
 			region.Append(indicatorPart.ToString());
 			region.Append("\t}\r\n}\r\n\r\n");
 			region.Append("// This namespace holds all strategies and is required. Do not change it.\r\n");
-			region.Append("namespace VeltaLia.Strategy\r\n{\r\n\tpublic partial class Strategy : StrategyBase\r\n\t{\r\n");
+			region.Append("namespace VeltaLia.Strategy\r\n{\r\n\tusing VeltaLia.Indicator;\r\n\r\n\tpublic partial class Strategy : StrategyBase\r\n\t{\r\n");
 			region.Append(strategyPart.ToString());
 			region.Append("\t}\r\n}\r\n");
 			region.Append(WrapperRegionEnd + "\r\n");

@@ -93,5 +93,28 @@ namespace VeltaLia.Tests.Start
 				File.Delete(TestEnvironment.UserDataDir + "bin/Custom/Strategy/H95Strategy.cs");
 			}
 		}
+
+		/// <summary>
+		/// The wrapper generated for an indicator whose parameter is of an enum its script declares
+		/// compiles with a strategy calling it (the Strategy part sees the Indicator namespace's types).
+		/// </summary>
+		[Fact]
+		public void WrapperOfAnIndicatorWithItsOwnEnumParameterCompiles()
+		{
+			string custom = TestEnvironment.UserDataDir + "bin/Custom/";
+			Directory.CreateDirectory(custom + "Indicator");
+			File.WriteAllText(custom + "Indicator/H100Pick.cs", "using System.ComponentModel; namespace VeltaLia.Indicator { public enum H100Mode { Close, High, Low }"
+				+ " public class H100Pick : Indicator { private H100Mode mode; [Category(\"Parameters\")] public H100Mode Mode { get { return mode; } set { mode = value; } } } }");
+			try
+			{
+				Cbi.Globals.GenerateNSWrapper(custom + "Indicator/H100Pick.cs");
+				StrategyTests.Compile("H100Strategy", "using VeltaLia.Indicator; namespace VeltaLia.Strategy { public class H100Strategy : Strategy { protected override void OnBarUpdate() { Print(H100Pick(H100Mode.High).Mode.ToString()); } } }");
+			}
+			finally
+			{
+				File.Delete(custom + "Strategy/H100Strategy.cs");
+				File.Delete(custom + "Indicator/H100Pick.cs");
+			}
+		}
 	}
 }
