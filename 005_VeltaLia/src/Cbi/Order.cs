@@ -474,9 +474,9 @@ namespace VeltaLia.Cbi
 				if (Array.IndexOf(orderStatusEventArgs.Order.Connection.Features, Feature.NativeOcoOrders) >= 0 && 
 					orderStatusEventArgs.Order.Account.Mode != Mode.Simulation && 
 					!(order.SubmitIfTouched && (order.OrderType != OrderType.Market || order.OrderState == OrderState.Initialized))) continue;
-				// Only orders sharing this OCO id are partners, and the order that raised the
-				// event is skipped.
-				if (order.Oco != orderStatusEventArgs.Order.Oco || order == orderStatusEventArgs.Order) continue;
+				// Only orders sharing this OCO id are partners (an empty one makes none), and the
+				// order that raised the event is skipped.
+				if (order.Oco != orderStatusEventArgs.Order.Oco || order.Oco.Length == 0 || order == orderStatusEventArgs.Order) continue;
 
 				// A partner is cancelled once this order is rejected, filled or cancelled, or
 				// starts to cancel, unless that partner is already cancelling or finished.

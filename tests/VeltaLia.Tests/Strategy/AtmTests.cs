@@ -88,6 +88,32 @@ namespace VeltaLia.Tests.Strategy
 		}
 
 		/// <summary>
+		/// A position closed through Position.Close while its ATM strategy runs ends flat: the
+		/// strategy's own close order is no OCO partner of its stop, whose OCO the close empties.
+		/// </summary>
+		[Fact]
+		public void PositionClosedWithARunningAtmStrategyEndsFlat()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			// an instrument no other test holds: the close closes this test's position alone
+			Instrument instrument	= SimulationTests.Instrument("NQ 09-27", 20000);
+			AtmStrategy atm			= new AtmStrategy();
+			TestEnvironment.OnUiThread(delegate
+			{
+				atm.Account		= account;
+				atm.Instrument	= instrument;
+				atm.Brackets.Add(new Bracket(2, 4, 8));
+				atm.Orders.Add(account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 2, 0, 0, string.Empty, "Entry"));
+				atm.Running = true;
+			});
+			Assert.True(TestEnvironment.WaitFor(() => atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetTargetOrders(0)[0].OrderState == OrderState.Working), "bracket");
+
+			TestEnvironment.OnUiThread(delegate { account.Positions.FindByInstrument(instrument).Close(); });
+			Assert.True(TestEnvironment.WaitFor(() => account.Positions.FindByInstrument(instrument) == null && !atm.Running), "position " + atm.Position.MarketPosition + ", running " + atm.Running);
+		}
+
+		/// <summary>
 		/// Basic Entry's "&lt;Custom&gt;" ATM strategy opens the stop strategy form; the template saved
 		/// from its context menu (stop loss 8 ticks and target 16 typed in) is listed and selected,
 		/// and a Buy with it places that bracket on the fill.
