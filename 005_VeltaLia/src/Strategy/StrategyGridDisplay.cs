@@ -749,7 +749,7 @@ namespace VeltaLia.Strategy
 				return;
 			}
 
-            NewStrategyForm form = new NewStrategyForm();
+            using NewStrategyForm form = new NewStrategyForm();
 			form.IsStrategySelectable = false;
             form.newStrategy.propertyBacktest = false;
             form.newStrategy.propertyBacktestAccount = false;
@@ -1473,7 +1473,7 @@ namespace VeltaLia.Strategy
 		
         private void OnNewStrategy(object sender, EventArgs e)
         {
-            NewStrategyForm form = new NewStrategyForm();
+            using NewStrategyForm form = new NewStrategyForm();
             form.newStrategy.propertyBacktest = false;
             form.newStrategy.propertyBacktestAccount = false;
             form.newStrategy.propertyOnChart = false;

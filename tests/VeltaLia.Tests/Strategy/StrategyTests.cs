@@ -380,6 +380,41 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
+		/// A strategy of the Strategies tab restored from the database (the workspace loaded as at
+		/// the start) has no optimization method: after Edit Strategy... on it is cancelled, a
+		/// compile keeps the program up and the strategy in the tab.
+		/// </summary>
+		[Fact]
+		public void CompileAfterEditingARestoredStrategy()
+		{
+			Compile("T99Edit", "namespace VeltaLia.Strategy { public class T99Edit : Strategy { protected override void OnBarUpdate() {} } }");
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				Control display = StrategyStartTests.StrategiesTab();
+				StrategyStartTests.NewStrategy(display, "T99Edit", "ES 03-27", PeriodType.Minute);
+				UltraGrid grid = Ui.Field<UltraGrid>(display, "grdStrategies");
+				StrategyBase made = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
+				Wilson.ORMapper.SelectProcedure row = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select id from nt_strategy where id = @id");
+				row.AddParameter("@id", made.Id);
+				Assert.True(Ui.Until(() => global::VeltaLia.Db.Globals.Engine.GetDataSet(row).Tables[0].Rows.Count == 1, 10000), "saved");
+				grid.Rows[0].Delete(false);
+				made.Dispose();
+				display.GetType().GetMethod("LoadStrategiesByWorkspace", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(display, new object[] { Path.GetFileNameWithoutExtension(WorkspaceOptions.GetCurrentFilename().Replace('\\', '/')) });
+				try
+				{
+					Assert.Null(((StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value).OptimizationMethod);
+					grid.Selected.Rows.Add(grid.Rows[0]);
+					display.BeginInvoke(new MethodInvoker(() => Ui.Field<Button>(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "NewStrategyForm" && f.Modal), "btnCancel").PerformClick()));
+					Ui.Field<ToolStripMenuItem>(display, "editStrategyMenu").PerformClick();
+					Code.Compiler.Compile(false, false, null);
+					Assert.Equal(made.Id, ((StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value).Id);
+				}
+				finally { Ui.Field<ToolStripMenuItem>(display, "removeMenu").PerformClick(); }
+			});
+		}
+
+		/// <summary>
 		/// "Close > Close 1 bar ago" made in the condition builder: Close picked in both trees,
 		/// Bars ago set in the right one's grid as the user edits it, the operator, OK.
 		/// </summary>
