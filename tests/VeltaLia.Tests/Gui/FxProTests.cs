@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 using Infragistics.Win.UltraWinGrid;
 using VeltaLia.Cbi;
 using VeltaLia.Gui.Grid;
@@ -8,6 +9,7 @@ using VeltaLia.Strategy;
 using VeltaLia.Tests.Start;
 using Xunit;
 using FXPro = VeltaLia.Gui.FXPro.FXPro;
+using Level2Control = VeltaLia.Gui.Level2.Level2Control;
 
 namespace VeltaLia.Tests.Gui
 {
@@ -128,6 +130,39 @@ namespace VeltaLia.Tests.Gui
 					quantity.Controls.OfType<TextBox>().Single().Text = string.Empty;
 					Ui.Field<ComboBox>(form, "cboOrderType").Focus();
 					Assert.Equal(global::VeltaLia.Gui.Globals.FormatQuantity((int) quantity.Value, false), quantity.Text);
+				}
+				finally { form.Close(); }
+			});
+		}
+
+		/// <summary>
+		/// FX Pro restored from its saved workspace element before it is shown, as a workspace
+		/// opens it, shows its depth columns as wide as they were saved.
+		/// </summary>
+		[Fact]
+		public void RestoredDepthColumnsKeepTheirWidths()
+		{
+			Ui.Run(() =>
+			{
+				string[] names = { "splAsk1", "splAsk2", "splAsk3", "splBid1", "splBid2", "splBid3" };
+				Func<FXPro, int[]> widths = fxPro => names.Select(name => Ui.Field<SplitContainer>(Ui.Field<Level2Control>(fxPro, "level2Control"), name).SplitterDistance).ToArray();
+				XmlDocument document = new XmlDocument();
+				XmlElement element = document.CreateElement("FXPro");
+				FXPro form = new FXPro();
+				form.Show();
+				Application.DoEvents();
+				Ui.Field<SplitContainer>(Ui.Field<Level2Control>(form, "level2Control"), "splAsk2").SplitterDistance = 60;
+				int[] saved = widths(form);
+				form.Save(document, element);
+				form.Close();
+
+				form = new FXPro();
+				try
+				{
+					form.Restore(document, element);
+					form.Show();
+					Application.DoEvents();
+					Assert.Equal(saved, widths(form));
 				}
 				finally { form.Close(); }
 			});

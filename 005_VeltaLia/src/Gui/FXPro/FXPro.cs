@@ -951,7 +951,7 @@ namespace VeltaLia.Gui.FXPro
 
 			// The detail scrollbar is hidden and the layout recomputed before the window is first
 			// shown.
-			level2Control.scrDetail.Visible = false;
+			level2Control.scrDetail.Visible = level2Control.scrollBarVisible = false;
 			level2Control.Arrange();
 
 			// Inside the designer host, runtime wiring to entry parameters, accounts and

@@ -41,6 +41,7 @@ namespace VeltaLia.Gui.Level2
 			Name					= "Level2";
 			Text					= "Level II";
 			ResumeLayout(false);
+			PerformLayout();
 		}
 
 		public Instrument Instrument

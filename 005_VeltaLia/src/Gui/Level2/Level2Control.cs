@@ -49,6 +49,8 @@ namespace VeltaLia.Gui.Level2
 		private		PriceSelectedEventHandler	priceSelectedEventHandler;
 		private		int							rowHeight;
 		internal	VScrollBar					scrDetail;
+		// the scroll bar's own setting: its Visible reads false until the form is shown
+		internal	bool						scrollBarVisible			= true;
 		private		Panel						pnlAsk;
 		private		Level2Canvas 				pnlAskRows;
 		private		Panel						pnlBid;
@@ -183,9 +185,9 @@ namespace VeltaLia.Gui.Level2
 		/// </summary>
 		internal void Arrange()
 		{
-             pnlBid.Size = new Size((splitContainer.Panel2.Width - (scrDetail.Visible ? scrDetail.Width : 0)) / 2, splitContainer.Panel2.Height);
+             pnlBid.Size = new Size((splitContainer.Panel2.ClientSize.Width - (scrollBarVisible ? scrDetail.Width : 0)) / 2, splitContainer.Panel2.ClientSize.Height);
 			pnlAsk.Location = new Point(pnlBid.Location.X + pnlBid.Width, pnlAsk.Location.Y);
-			pnlAsk.Size = new Size(splitContainer.Panel2.Width - (scrDetail.Visible ? scrDetail.Width : 0) - pnlBid.Width, splitContainer.Panel2.Height);
+			pnlAsk.Size = new Size(splitContainer.Panel2.ClientSize.Width - (scrollBarVisible ? scrDetail.Width : 0) - pnlBid.Width, splitContainer.Panel2.ClientSize.Height);
 		}
 
 		public object Clone()
@@ -1360,7 +1362,7 @@ namespace VeltaLia.Gui.Level2
 				Font = SerializableFont.FromString(element["Font"].InnerText);
 				MMEnabled = Convert.ToBoolean(element["MMEnabled"].InnerText);
 				QuotesEnabled = Convert.ToBoolean(element["QuotesEnabled"].InnerText);
-				scrDetail.Visible = Convert.ToBoolean(element["ScrollBarVisible"].InnerText);
+				scrDetail.Visible = scrollBarVisible = Convert.ToBoolean(element["ScrollBarVisible"].InnerText);
 				ShowDetails = Convert.ToBoolean(element["ShowDetails"].InnerText);
 				ShowQuotes = Convert.ToBoolean(element["ShowQuotes"].InnerText);
 				ShowSummary = Convert.ToBoolean(element["ShowSummary"].InnerText);
