@@ -66,20 +66,8 @@ namespace VeltaLia.Tests.Strategy
 		[Fact]
 		public void AtmStrategyClosedAtMarketEndsWhenFlat()
 		{
-			Connection connection	= SimulationTests.Connect();
-			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
 			// an instrument no other test trades: Sim101 keeps this test's fills
-			Instrument instrument	= SimulationTests.Instrument("FDAX 06-27", 24000);
-			AtmStrategy atm			= new AtmStrategy();
-			TestEnvironment.OnUiThread(delegate
-			{
-				atm.Account		= account;
-				atm.Instrument	= instrument;
-				atm.Brackets.Add(new Bracket(1, 8, 16));
-				atm.Orders.Add(account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 1, 0, 0, string.Empty, "Entry"));
-				atm.Running = true;
-			});
-			Assert.True(TestEnvironment.WaitFor(() => atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetTargetOrders(0)[0].OrderState == OrderState.Working), "bracket");
+			AtmStrategy atm = StartAtm(SimulationTests.Instrument("FDAX 06-27", 24000), new Bracket(1, 8, 16));
 			Assert.True(atm.Running);
 
 			TestEnvironment.OnUiThread(delegate { atm.CloseStrategy(); });
@@ -94,23 +82,29 @@ namespace VeltaLia.Tests.Strategy
 		[Fact]
 		public void PositionClosedWithARunningAtmStrategyEndsFlat()
 		{
-			Connection connection	= SimulationTests.Connect();
-			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
 			// an instrument no other test holds: the close closes this test's position alone
 			Instrument instrument	= SimulationTests.Instrument("NQ 09-27", 20000);
-			AtmStrategy atm			= new AtmStrategy();
+			AtmStrategy atm			= StartAtm(instrument, new Bracket(2, 4, 8));
+
+			TestEnvironment.OnUiThread(delegate { atm.Account.Positions.FindByInstrument(instrument).Close(); });
+			Assert.True(TestEnvironment.WaitFor(() => atm.Account.Positions.FindByInstrument(instrument) == null && !atm.Running), "position " + atm.Position.MarketPosition + ", running " + atm.Running);
+		}
+
+		/// <summary>An ATM strategy on Sim101 bought at market with the bracket's quantity, once its stop and target work.</summary>
+		private static AtmStrategy StartAtm(Instrument instrument, Bracket bracket)
+		{
+			Account account	= SimulationTests.Connect().Accounts.FindByName(Connection.SimulationAccountName);
+			AtmStrategy atm	= new AtmStrategy();
 			TestEnvironment.OnUiThread(delegate
 			{
 				atm.Account		= account;
 				atm.Instrument	= instrument;
-				atm.Brackets.Add(new Bracket(2, 4, 8));
-				atm.Orders.Add(account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, 2, 0, 0, string.Empty, "Entry"));
+				atm.Brackets.Add(bracket);
+				atm.Orders.Add(account.CreateOrder(instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Day, bracket.Quantity, 0, 0, string.Empty, "Entry"));
 				atm.Running = true;
 			});
 			Assert.True(TestEnvironment.WaitFor(() => atm.GetStopOrders(0).Count == 1 && atm.GetTargetOrders(0).Count == 1 && atm.GetTargetOrders(0)[0].OrderState == OrderState.Working), "bracket");
-
-			TestEnvironment.OnUiThread(delegate { account.Positions.FindByInstrument(instrument).Close(); });
-			Assert.True(TestEnvironment.WaitFor(() => account.Positions.FindByInstrument(instrument) == null && !atm.Running), "position " + atm.Position.MarketPosition + ", running " + atm.Running);
+			return atm;
 		}
 
 		/// <summary>
