@@ -1499,7 +1499,7 @@ namespace VeltaLia.Gui.Level2
 			element["Font"].InnerText = SerializableFont.ToString(Font);
 			element["MMEnabled"].InnerText = MMEnabled.ToString();
 			element["QuotesEnabled"].InnerText = QuotesEnabled.ToString();
-			element["ScrollBarVisible"].InnerText = scrDetail.Visible.ToString();
+			element["ScrollBarVisible"].InnerText = scrollBarVisible.ToString();
 			element["ShowDetails"].InnerText = ShowDetails.ToString();
 			element["ShowQuotes"].InnerText = ShowQuotes.ToString();
 			element["ShowSummary"].InnerText = ShowSummary.ToString();
