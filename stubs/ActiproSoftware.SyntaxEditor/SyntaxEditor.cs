@@ -373,6 +373,7 @@ namespace ActiproSoftware.SyntaxEditor
 			settingText = true;
 			try
 			{
+				box.Select(0, 0);
 				box.Text = value;
 				lastText = box.Text;
 				if (caret.HasValue) box.Select(Math.Max(0, Math.Min(caret.Value, box.TextLength)), 0);
