@@ -183,7 +183,7 @@ internal static class Program
 
             using (var done = new ManualResetEvent(false))
             {
-                sessionManager.Logoff((sender, args) => done.Set());
+                onContext(() => { sessionManager.Logoff((sender, args) => done.Set()); return 0; });
                 Console.WriteLine("logoff: " + (waitFor(() => session.State == LogicalSessionStates.Closed) ? "closed" : session.State.ToString()));
             }
         }

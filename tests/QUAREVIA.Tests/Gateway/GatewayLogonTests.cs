@@ -26,7 +26,7 @@ namespace QUAREVIA.Tests.Gateway
 
                 using (var done = new ManualResetEvent(false))
                 {
-                    rig.SessionManager.Logoff((sender, args) => done.Set());
+                    GatewayRig.OnContext(() => { rig.SessionManager.Logoff((sender, args) => done.Set()); return 0; });
                     Assert.True(done.WaitOne(30000), "logoff answered");
                     Assert.True(GatewayRig.WaitFor(() => rig.Session.State == LogicalSessionStates.Closed));
                 }
