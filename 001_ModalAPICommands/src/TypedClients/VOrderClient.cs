@@ -28,8 +28,8 @@ namespace Modal.API.Commands.TypedClients
         IStateExecutionMonitor<TOrderModel> OrderMonitor { get; set; }
 
         /// <summary>
-        /// Cache of create paths keyed by account. The dictionary is only written under its own
-        /// lock, but reads in GetOrAddCreatePath and ClearMonitor take no lock.
+        /// Cache of create paths keyed by account. The dictionary is only read and written under
+        /// its own lock.
         /// </summary>
         Dictionary<int, string[]> CreatePaths { get; }
         string Source { get; set; }
@@ -68,21 +68,17 @@ namespace Modal.API.Commands.TypedClients
         }
 
         /// <summary>
-        /// Double-checked lookup: the first read avoids the lock when the path is cached, and the
-        /// second read under the lock keeps two threads from both calling Add, which would throw on
-        /// a duplicate key.
+        /// The lookup and the add run under one lock, so two threads never both call Add, which
+        /// would throw on a duplicate key.
         /// </summary>
         string[] GetOrAddCreatePath(TOrderModel request)
         {
-            if (!CreatePaths.TryGetValue(request.Account, out var GetOrAddCreatePathResult))
+            lock(CreatePaths)
             {
-                lock(CreatePaths)
-                {
-                    if (!CreatePaths.TryGetValue(request.Account, out GetOrAddCreatePathResult))
-                        CreatePaths.Add(request.Account, GetOrAddCreatePathResult = new string[] { Source, "Create", PublishChannel, request.Account.ToString() });
-                }
+                if (!CreatePaths.TryGetValue(request.Account, out var GetOrAddCreatePathResult))
+                    CreatePaths.Add(request.Account, GetOrAddCreatePathResult = new string[] { Source, "Create", PublishChannel, request.Account.ToString() });
+                return GetOrAddCreatePathResult;
             }
-            return GetOrAddCreatePathResult;
         }
 
         string[] GetUpdatePath(TOrderModel request)
@@ -97,15 +93,16 @@ namespace Modal.API.Commands.TypedClients
             OrderMonitor.Clear();
             // The cache is emptied along with the monitor so that paths are rebuilt from the
             // current Source on next use.
-            CreatePaths.Clear();
+            lock(CreatePaths)
+                CreatePaths.Clear();
         }
 
         public Task OrderMonitorSetup(string source, int account, Func<TOrderModel, Token<ExchangeOrderSummary>, Task> stateHandler = null)
             => OrderMonitorSetup(source, account, null, stateHandler);
         /// <summary>
         /// Calling this again replaces the previous monitor, which is disposed first. Source is set
-        /// before the new monitor exists, so create paths cached earlier keep the old source until
-        /// ClearMonitor runs.
+        /// before the new monitor exists, and create paths cached earlier are dropped so they are
+        /// rebuilt from the new source.
         /// </summary>
         public async Task OrderMonitorSetup(string source, int account, Func<TOrderModel, Token<RequestResult>, Task> pipeHandler = null, Func<TOrderModel, Token<ExchangeOrderSummary>, Task> stateHandler = null)
         {
@@ -113,6 +110,8 @@ namespace Modal.API.Commands.TypedClients
                 OrderMonitor.Dispose();
 
             Source = source;
+            lock(CreatePaths)
+                CreatePaths.Clear();
             // An account of 0 means every account, so the wildcard is used. For example, 0 gives
             // "*" and 1234 gives "1234".
             var accountPath = account == 0 ? "*" : account.ToString();

@@ -118,6 +118,19 @@ namespace Modal.Tests.V
         }
 
         [Fact]
+        public async Task OrdersGoToTheSourceOfTheLatestSetup()
+        {
+            await using var hub = new VHub();
+            using var client = await hub.Connect(VHubType.Order);
+            var orders = new VOrderClient<ClientOrderRequest>(client);
+            await orders.OrderMonitorSetup("OMS", 10, stateHandler: null);
+            Assert.True((await orders.SendOrderAsync(new ClientOrderRequest { Account = 10, OrderID = "A1", Symbol = "PETR4", Side = OrderSides.Buy, Qty = 100, Price = 30 }, 3000)).Success);
+
+            await orders.OrderMonitorSetup("OMS2", 10, stateHandler: null);
+            Assert.True((await orders.SendOrderAsync(new ClientOrderRequest { Account = 10, OrderID = "A2", Symbol = "PETR4", Side = OrderSides.Buy, Qty = 100, Price = 30 }, 3000)).Success);
+        }
+
+        [Fact]
         public async Task OfferBookResetsUpdatesAndPriceLevels()
         {
             await using var hub = new VHub();
