@@ -39,16 +39,14 @@ namespace Modal.API.Commands.Util
                 token =>
                 {
                     var key = GetKey(token.Path);
-                    if (!CurrentState.TryGetValue(key, out var model))
+                    TValue model;
+                    // The lookup and add under one lock stop two first updates for one key from
+                    // creating separate models.
+                    lock (CurrentState)
                     {
-                        // The recheck under the lock stops two first updates for one key from
-                        // creating separate models.
-                        lock (CurrentState)
+                        if (!CurrentState.TryGetValue(key, out model))
                         {
-                            if (!CurrentState.TryGetValue(key, out model))
-                            {
-                                CurrentState.Add(key, model = GetNew(key));
-                            }
+                            CurrentState.Add(key, model = GetNew(key));
                         }
                     }
                     // Every member update for a key writes onto, and passes along, the same model
