@@ -633,12 +633,11 @@ namespace Modal.OpenApi.Client.Hubs
                 if (!response.Ok)
                     return response;
 
-                // If the snapshot fetch fails, the method returns the successful subscribe
-                // response rather than the fetch error. Callers see Ok and only notice empty
-                // snapshots.
+                // If the snapshot fetch fails, the method returns the fetch error, and the
+                // snapshots are completed with empty arrays.
                 var responseSnapshot = await GetInnerQuote(request.Symbols);
                 if (!responseSnapshot.Ok)
-                    return response;
+                    return ResponseMessage<bool>.Create(false, responseSnapshot.Message);
 
                 // Each Quote returned by the server is split into its per-event parts. A part is
                 // added only when its flag was requested and the part is non-null, so a symbol
