@@ -51,10 +51,11 @@ namespace QUAREVIA.Framework.Core.Utility.DotZLib
       // byte count is zero.
       FlushType = FlushTypes.Finish;
 
-      // Negative zlib codes are errors; positive ones such as end-of-stream or need-dictionary are
-      // not treated as failures here.
+      // Negative zlib codes are errors, except the buffer code (-5), which only means the output
+      // space ran out before the stream finished; positive ones such as end-of-stream or
+      // need-dictionary are not treated as failures here.
       int err = inflate(ref stream, (int)FlushType);
-      if ( err < 0 )
+      if ( err < 0 && err != -5 )
         throw new System.ApplicationException("Failed to decompress the data");
 
       // This is output capacity minus space left unused; a zero result tells the caller that no
