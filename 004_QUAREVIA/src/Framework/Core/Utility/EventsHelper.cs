@@ -67,14 +67,23 @@ namespace QUAREVIA.Framework.Core.Utility
 
     private static void invokeDelegate(Delegate del, object[] args)
     {
-        del.DynamicInvoke(args);
+        // A handler exception is reported here, naming the handler, rather than left to escape
+        // from EndInvoke on the pool thread.
+        try
+        {
+            del.DynamicInvoke(args);
+        }
+        catch (Exception e)
+        {
+            ReportDelegateInvocationError(del, e);
+        }
     }
 
     private static void processAsyncCallComplete(IAsyncResult ar)
     {   
         AsyncDelegate ad = (AsyncDelegate)ar.AsyncState;
-        // EndInvoke is required to pair with BeginInvoke; a handler exception is rethrown here, on
-        // the pool thread, with no catch around it.
+        // EndInvoke is required to pair with BeginInvoke; invokeDelegate has already caught any
+        // handler exception.
         ad.EndInvoke(ar);
     }
     
