@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -83,7 +84,10 @@ namespace QUAREVIA.Framework.Core.Utility
         /// <summary>Writes a string value into specified section and against specified key.</summary>
         public void WriteValue(string sectionName, string keyName, string value)
         {
-            WritePrivateProfileString(sectionName, keyName, value, _iniFilePath);
+            if ((int)WritePrivateProfileString(sectionName, keyName, value, _iniFilePath) == 0)
+            {
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+            }
         }
 
         /// <summary>
@@ -274,7 +278,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
         #endregion
 
-        [DllImport(Kernel32_DLL_NAME, CharSet = CharSet.Unicode)]
+        [DllImport(Kernel32_DLL_NAME, CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern long WritePrivateProfileString(
             string section,
             string key,
