@@ -68,8 +68,8 @@ namespace QUAREVIA.Framework.Core.Utility
 
         private static readonly bool _isInitialized;
         /// <summary>
-        /// Filled from the root appenders on each repository configuration change and never
-        /// cleared. The last entry is the one treated as current.
+        /// Refilled from the root appenders on each repository configuration change. The last
+        /// entry is the one treated as current.
         /// </summary>
         private static readonly List<FileAppender> _fileAppenders = new List<FileAppender>();
         private static string _log4NetConfigurationFilePath = string.Empty;
@@ -166,7 +166,7 @@ namespace QUAREVIA.Framework.Core.Utility
                 return _fileAppenders[_fileAppenders.Count - 1] as CustomRollingFileAppender;
             }
         }
-        private static int maxTotalLogsSizeInBytes
+        private static long maxTotalLogsSizeInBytes
         {
             get
             {
@@ -174,9 +174,8 @@ namespace QUAREVIA.Framework.Core.Utility
                 {
                     return EMPTY_VALUE;
                 }
-                // Megabytes to bytes in int arithmetic, e.g. 100 MB gives 104,857,600. The product
-                // fits in an int only up to 2047 MB.
-                return customAppender.MaxTotalLogsSizeInMegabytes * 1024 * 1024;
+                // Megabytes to bytes in long arithmetic, e.g. 100 MB gives 104,857,600.
+                return (long)customAppender.MaxTotalLogsSizeInMegabytes * 1024 * 1024;
             }
         }
 
@@ -311,14 +310,17 @@ namespace QUAREVIA.Framework.Core.Utility
             {
                 // Any failure while reading the root appenders is logged and leaves the list as it
                 // was.
+                var current = new List<FileAppender>();
                 foreach (var appender in h.Root.Appenders)
                 {
                     var fa = appender as FileAppender;
                     if (fa != null)
                     {
-                        _fileAppenders.Add(fa);
+                        current.Add(fa);
                     }
                 }
+                _fileAppenders.Clear();
+                _fileAppenders.AddRange(current);
             }
             catch (Exception ex)
             {
