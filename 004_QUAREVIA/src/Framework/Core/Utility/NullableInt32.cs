@@ -242,7 +242,7 @@ namespace QUAREVIA.Framework.Core.Utility
             nullableInt32Sequence.Items.Add(valueElement);
             XmlSchemaElement hasValueElement = new XmlSchemaElement();
             hasValueElement.Name = "hasValue";
-            hasValueElement.SchemaTypeName = new XmlQualifiedName("Boolean", "http://www.w3.org/2001/XMLSchema");
+            hasValueElement.SchemaTypeName = new XmlQualifiedName("boolean", "http://www.w3.org/2001/XMLSchema");
             nullableInt32Sequence.Items.Add(hasValueElement);
             nullableInt32Type.Particle = nullableInt32Sequence;
 
