@@ -281,6 +281,18 @@ namespace QUAREVIA.Framework.Core.Utility.Processing
                     return;
                 }
 
+                // A worker that was asked to stop may not have left its loop yet. Called from
+                // that worker, the loop simply keeps running; any other caller waits for it to exit.
+                if (_thread != null && _thread.IsAlive)
+                {
+                    if (_thread == Thread.CurrentThread)
+                    {
+                        _keepRunning = true;
+                        return;
+                    }
+                    _thread.Join();
+                }
+
                 _keepRunning = true;
 
                 Log.Debug("[ProcessingThread] {0} Starting", _threadName);
