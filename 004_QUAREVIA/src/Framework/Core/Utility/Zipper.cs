@@ -245,6 +245,7 @@ namespace QUAREVIA.Framework.Core.Utility
             // of the archive so far.
             using (var zip = ZipFile.Create(stream))
             {
+                zip.IsStreamOwner = false;
                 foreach (var pair in inputStreams)
                 {
                     zip.BeginUpdate();
@@ -616,6 +617,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
             using (ZipFile activeZipFile = ZipFile.Create(outputStream))
             {
+                activeZipFile.IsStreamOwner = false;
                 activeZipFile.BeginUpdate();
 
                 // Ensure relative path is calculated from the sourceDirectory.
@@ -627,12 +629,12 @@ namespace QUAREVIA.Framework.Core.Utility
 		            {
                         var sourceDir = Path.GetDirectoryName(Path.GetFullPath(filePath));
                         var fileName = Path.GetFileName(filePath);
-	                    var scanner = new FileSystemScanner(fileName);
+	                    var scanner = new FileSystemScanner(string.Empty);
                         scanner.ProcessFile = (sender, args) =>
                         {
                             if (args != null
                                 && args.Name != null
-                                && args.Name.EndsWith(fileName, StringComparison.InvariantCultureIgnoreCase))
+                                && string.Equals(Path.GetFileName(args.Name), fileName, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 activeZipFile.Add(args.Name);
                             }
