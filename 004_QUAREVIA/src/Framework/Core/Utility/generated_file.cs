@@ -110,7 +110,7 @@ namespace QUAREVIA.Framework.Core.Utility
 
         public void CopyTo(Array array, Int32 index)
         {
-            _list.CopyTo(array, index);
+            Array.Copy(_list, 0, array, index, _size);
         }
 
         #endregion
@@ -119,7 +119,8 @@ namespace QUAREVIA.Framework.Core.Utility
 
         public IEnumerator GetEnumerator()
         {
-            return _list.GetEnumerator();
+            for (var i = 0; i < _size; i++)
+                yield return _list[i];
         }
 
         #endregion
