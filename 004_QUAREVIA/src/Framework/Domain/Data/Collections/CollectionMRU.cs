@@ -35,9 +35,9 @@ namespace QUAREVIA.Framework.Domain.Data.Collections
 		protected override void InsertItemOnOverflow(int index, T item)
 		{
 			// The oldest item, at the tail, is evicted, and the new one goes in at the requested
-			// index.
+			// index, or at the end when that index is now past it.
 			RemoveItem(Count - 1);
-			InsertItem(index, item);
+			InsertItem(index > Count ? Count : index, item);
 		}
 	}
 }
