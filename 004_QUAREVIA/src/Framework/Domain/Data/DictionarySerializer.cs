@@ -48,10 +48,11 @@ namespace QUAREVIA.Framework.Domain.Data
             var keySer = new XmlSerializer(typeof(TKey));
             var valueSer = new XmlSerializer(typeof(TValue));
 
-            // For an empty element there is nothing to read, and the reader is not advanced past
+            // For an empty element there is nothing to read, and the reader is advanced past
             // it.
             if (reader.IsEmptyElement)
             {
+                reader.Read();
                 return;
             }
 
