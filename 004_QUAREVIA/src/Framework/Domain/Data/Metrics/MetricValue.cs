@@ -301,9 +301,12 @@ namespace QUAREVIA.Framework.Domain.Data.Metrics
 
         public override bool Equals(object obj)
         {
-            // The direct cast throws on a null or an object of another type instead of returning
-            // false.
-            MetricValue other = (MetricValue)obj;
+            // A null or an object of another type is never equal.
+            MetricValue other = obj as MetricValue;
+            if (other == null)
+            {
+                return false;
+            }
 
             if (other.MetricId != this.MetricId)
             {
