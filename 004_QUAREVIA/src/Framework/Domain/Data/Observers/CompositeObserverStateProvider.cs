@@ -103,6 +103,7 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
     private void onObserverStateChanged(Object sender, DataEventArgs<ObserverState> e)
     {
       ObserverState newState;
+      bool changed = false;
       lock (_syncRoot)
       {
         // After Release, notifications that are already in flight are ignored.
@@ -113,16 +114,21 @@ namespace QUAREVIA.Framework.Domain.Data.Observers
 
         Log.Debug("[CompositeObserverStateProvider.onObserverStateChanged] A some Observer changed its state. Corresponded state provider '{0}'", sender);
         newState = _stateAggregator.GetCompositeState(_stateProviders);
+
+        // Only a change in Status counts. Other differences in the aggregated state are not
+        // reported.
+        if(newState.Status != _state.Status)
+        {
+          _state = newState;
+          changed = true;
+        }
       }
 
-      // Only a change in Status counts. Other differences in the aggregated state are not
-      // reported.
-      if(newState.Status != _state.Status)
+      if(changed)
       {
-        _state = newState;
         // Runs outside the lock, so subscriber code never runs while _syncRoot is held.
         onStateChanged();
-        Log.Debug("[CompositeObserverStateProvider.onObserverStateChanged] The composite state changed. New state is '{0}'", _state);
+        Log.Debug("[CompositeObserverStateProvider.onObserverStateChanged] The composite state changed. New state is '{0}'", newState);
       }
     }
 
