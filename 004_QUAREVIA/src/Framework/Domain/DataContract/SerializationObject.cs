@@ -102,7 +102,10 @@ namespace QUAREVIA.Framework.Domain.DataContract
       {
         return false;
       }
-      return true;
+      SerializationObject other = (SerializationObject)obj;
+      return object.Equals(_type, other._type)
+        && _subType == other._subType
+        && object.Equals(_serializationData, other._serializationData);
     }
 
     public override int GetHashCode()
