@@ -39,5 +39,24 @@ namespace QUAREVIA.Tests
             Assert.Equal(98765UL, copy.CumulativeVolumeOfDay);
             Assert.Equal((ushort)3, copy.ExchangeSequenceNumber);
         }
+
+        [Fact]
+        public void CorrectionWithoutDataRoundTrips()
+        {
+            var time = new DateTime(2024, 3, 15, 14, 30, 5, DateTimeKind.Utc);
+            var correction = new QPCorrection(time)
+            {
+                ExchangeSequenceNumber = 7,
+                CorrectedQuoteTime = time.AddSeconds(-1),
+                CorrectionOperationType = CorrectionOperationType.ExchangeDelete
+            };
+
+            var copy = new QPCorrection(5, new BitReader(correction.Serialize(5).Bytes));
+
+            Assert.Equal((ushort)7, copy.ExchangeSequenceNumber);
+            Assert.Equal(time.AddSeconds(-1), copy.CorrectedQuoteTime);
+            Assert.Null(copy.CorrectionData);
+            Assert.Equal(CorrectionOperationType.ExchangeDelete, copy.CorrectionOperationType);
+        }
     }
 }

@@ -177,15 +177,18 @@ namespace QUAREVIA.Market.Domain.Data.Quote
 			targetWriter.WriteQUAREVIADateTime(_utcDateTime);
 			targetWriter.WriteUInt(_exchangeSequenceNumber, USHORT_BITS); 
 			targetWriter.WriteQUAREVIADateTime(_correctedQuoteTime);
-			// When there is no correction data, neither the type byte nor the counted array is
-			// written, but Deserialize always reads the type byte, so such a record does not read
-			// back in step.
+			// When there is no correction data, an unrecognised type byte is written and no
+			// counted array, so Deserialize leaves the data unset and stays in step.
 			if (_correctionData != null)
 			{
 				targetWriter.WriteByte((byte)_correctionQuoteType);
 				// The nested record is written as a counted byte array so the reader can hand it a
 				// bounded sub-reader.
 				targetWriter.WriteCountedByteArray(_correctionData.Serialize(version).Bytes);
+			}
+			else
+			{
+				targetWriter.WriteByte(byte.MaxValue);
 			}
 			// The operation type value must fit in 3 bits (0 to 7).
 			targetWriter.WriteUInt((uint)_correctionOperationType, CORRECTIONOPERATIONTYPE_BITS); 
