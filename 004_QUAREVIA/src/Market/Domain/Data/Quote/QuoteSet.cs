@@ -140,8 +140,12 @@ namespace QUAREVIA.Market.Domain.Data.Quote
 			
 			targetWriter.WriteBool(_isFirst);
 			targetWriter.WriteBool(_isLast);
-			// The count is written in 8 bits, so more than 255 quotes wrap. For example, 256
-			// quotes are written as a count of 0 while all 256 bodies are still written.
+			// The count is written in 8 bits, so a set of more than 255 quotes cannot be
+			// written and is refused rather than written with a wrapped count.
+			if (_quotes.Count > (1 << QUOTE_COUNT_BITS) - 1)
+			{
+				throw new InvalidOperationException("The quote set holds more quotes than its count field can store.");
+			}
 			targetWriter.WriteUInt((uint)_quotes.Count, QUOTE_COUNT_BITS);
 			for (int i = 0; i < _quotes.Count; i++)
 			{
