@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QUAREVIA.Framework.Core.Utility;
 using QUAREVIA.Framework.Domain.Data;
 using QUAREVIA.Framework.Domain.DataContract;
@@ -302,8 +303,11 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
         /// </summary>
         private void serialize(byte version, IBitWriter writer)
         {
-            // The count is read once into a local variable, and the stream uses that value.
-            var localCount = _instrumentsCount;
+            // The count is read once into a local variable, and the stream uses that value. Counts
+            // made unknown by a removal from a deserialized commodity are written as those of the
+            // instruments held.
+            var localCount = CountsAreCalculated ? _instruments.Count : _instrumentsCount ?? _instruments.Count;
+            var countsByType = _instrumentsCountByType ?? _instruments.Values.GroupBy(i => i.InstrumentType).ToDictionary(g => g.Key, g => g.Count());
             //mandatory
             writer.WriteVarByteULong((ulong)_commodityId);
             writer.WriteUInt((uint)_commodityType, COMMODITY_TYPE_WIDTH);
@@ -329,7 +333,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             writer.WriteVarByteULong((ulong)_exchangeId);
             writer.WriteVarByteULong((ulong)_currencyId);
             writer.WriteVarByteULong((ulong)_foreignCurrencyId);
-            writer.WriteVarByteULong((ulong)localCount.Value);
+            writer.WriteVarByteULong((ulong)localCount);
 
             writer.WriteBool(false);
             writer.WriteUInt(0, 8);
@@ -346,8 +350,8 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
             // The count of pairs comes first, because the reader uses it as the number of pairs to
             // read.
-            writer.WriteVarByteULong((ulong)_instrumentsCountByType.Count);
-            foreach (var pair in _instrumentsCountByType)
+            writer.WriteVarByteULong((ulong)countsByType.Count);
+            foreach (var pair in countsByType)
             {
                 writer.WriteUInt((uint)pair.Key, INSTRUMENT_TYPE_WIDTH);
                 writer.WriteVarByteULong((ulong)pair.Value);
@@ -790,7 +794,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
         /// </summary>
         public int? InstrumentsCount
         {
-            get { return _instrumentsCount; }
+            get { lock (SyncRoot) { return CountsAreCalculated ? _instruments.Count : _instrumentsCount; } }
         }
 
         /// <summary>
@@ -971,7 +975,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
                 }
                 else
                 {
-                    if (_instrumentsCountByType == null)
+                    if (_instrumentsCountByType == null || ReferenceEquals(_instrumentsCountByType, obj._instrumentsCountByType))
                     {
                         _instrumentsCountByType = new Dictionary<InstrumentType, int>();
                     }
@@ -1128,7 +1132,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
                 return false;
             }
             // Two commodities with unknown, null counts compare as equal on this field.
-            if (this._instrumentsCount != other._instrumentsCount)
+            if (this.InstrumentsCount != other.InstrumentsCount)
             {
                 return false;
             }
