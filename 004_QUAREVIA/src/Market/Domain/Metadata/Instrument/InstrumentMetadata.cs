@@ -286,9 +286,9 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             writer.WriteUInt((uint) _contractScale, 8);
             writer.WriteUInt(0, 1);
             writer.WriteString(_gatewayInstrumentName);
-            // Throws InvalidOperationException when the count is null, which
-            // RemoveDerivedInstrument sets after a removal on a deserialized instance.
-            writer.WriteVarByteULong((ulong) num.Value);
+            // When the count is null, which RemoveDerivedInstrument sets after a removal on a
+            // deserialized instance, the number of derived instruments held is written instead.
+            writer.WriteVarByteULong((ulong) (num ?? _derivedInstruments.Count));
             // Three zero placeholders keep the slots that deserialize reads and discards, one
             // unconditional and two optional.
             writer.WriteVarByteULong(0ul);
