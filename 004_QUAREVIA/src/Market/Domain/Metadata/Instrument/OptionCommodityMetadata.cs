@@ -194,9 +194,9 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
         private void serialize(IBitWriter writer)
         {
-            // A null count makes the cast below throw InvalidOperationException, so serialization
-            // needs a known count.
-            var optionSeriesCount = _optionSeriesCount;
+            // A null count is written as the number of loaded series, so serialization always
+            // has a known count.
+            var optionSeriesCount = _optionSeriesCount ?? _optionSeries.Count;
 
             writer.WriteUInt((uint)_exerciseType, EXERCISE_TYPE_WIDTH);
 
