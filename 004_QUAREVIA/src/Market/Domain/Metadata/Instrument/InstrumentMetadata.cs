@@ -129,12 +129,12 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
         }
 
         /// <summary>
-        /// Shares the source's derived-instrument dictionary rather than copying it, so both
-        /// instances see each other's adds and removes, and they also share one lock.
+        /// Copies the source's derived-instrument dictionary, so each instance keeps its own adds
+        /// and removes, in step with its own count, and its own lock.
         /// </summary>
         public InstrumentMetadata(InstrumentMetadata obj)
         {
-            _derivedInstruments = obj._derivedInstruments;
+            _derivedInstruments = new Dictionary<int, IInstrumentMetadata>(obj._derivedInstruments);
             _derivedInstrumentsCount = obj._derivedInstrumentsCount;
             // Set before assign, which rejects a source whose InstrumentId differs.
             _instrumentId = obj._instrumentId;
@@ -144,7 +144,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
         /// <summary>
         /// Locking on the readonly dictionary gives one lock object for the lifetime of the
-        /// instance; a copy made with the copy constructor locks on the same object as its source.
+        /// instance; a copy made with the copy constructor has a lock object of its own.
         /// </summary>
         protected object SyncRoot
         {

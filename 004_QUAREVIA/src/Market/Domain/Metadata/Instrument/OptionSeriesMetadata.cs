@@ -90,9 +90,9 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 		/// <param name="obj">Object to construct a copy of.</param>
 		public OptionSeriesMetadata(OptionSeriesMetadata obj)
 		{
-			// The copy shares the same dictionary, and therefore the same lock, as the source;
-			// adding or removing on either object changes both member sets.
-			this._instruments = obj._instruments;
+			// The copy gets its own dictionary, and therefore its own lock, holding the source's
+			// members; adding or removing on either object leaves the other's member set alone.
+			this._instruments = new Dictionary<int, IBaseOptionInstrumentMetadata>(obj._instruments);
             // Copied before assign so the count is kept even when the source still counts its own
             // members, because assign copies the count only when counts are not calculated.
             this._instrumentsCount = obj._instrumentsCount;
@@ -111,8 +111,8 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 		}
 
         /// <summary>
-        /// All locking goes through the member dictionary, so copies made by the copy constructor
-        /// or Clone lock together with their source.
+        /// All locking goes through the member dictionary, which each object, including copies
+        /// made by the copy constructor or Clone, owns separately.
         /// </summary>
         private object syncRoot
         {
@@ -384,9 +384,9 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 
 		private void serialize(IBitWriter writer)
 		{
-		    // Taken into a local once; a null count makes Value throw here, so a series with an
-		    // unknown count cannot be written.
-		    var instrumentsCount = _instrumentsCount;
+		    // Taken into a local once; a null count, after a removal from a deserialized series, is
+		    // written as the number of members held.
+		    var instrumentsCount = _instrumentsCount ?? _instruments.Count;
 
 			writer.WriteVarByteULong((ulong)this._optionSeriesId);
 			writer.WriteQUAREVIADate((this._expirationDate));
@@ -394,7 +394,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
 			writer.WriteString(this._symbol);
 			writer.WriteVarByteULong((ulong)this._commodityId);
 		    // The count, not the members, goes into the stream; members are never written.
-		    writer.WriteVarByteULong((ulong)instrumentsCount.Value);
+		    writer.WriteVarByteULong((ulong)instrumentsCount);
 			writer.WriteVarByteULong((ulong)this._leadingDigitsRemovedFromStrikeSymbol);
 			writer.WriteVarByteULong((ulong)this._trailingDigitsRemovedFromStrikeSymbol);
 			writer.WriteVarByteULong((ulong)this._derivedFromInstrumentKey);
