@@ -23,8 +23,8 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
 
 		private int	_commodityId					= 0;
 		/// <summary>
-		/// Readonly, so it is set only by the first and second constructors; the byte-array
-		/// constructor never assigns it and it stays 0 after deserializing.
+		/// Readonly, so it is set only by the constructors; the byte-array constructor takes it
+		/// from the parent session.
 		/// </summary>
 		private readonly int _sessionId				= 0;
 
@@ -212,6 +212,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
 			// The parent is assigned before Deserialize so that validation messages can show its
 			// SessionId.
 			this._parentSession = parentSession;
+			_sessionId = parentSession != null ? parentSession.SessionId : 0;
 
 			Deserialize(version, reader);
 			
@@ -609,10 +610,11 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
 			}
 
 			ExchangeSessionDOWDescriptor	comparing = (ExchangeSessionDOWDescriptor)obj;
-			// Both parents are dereferenced, so comparing a descriptor that has no parent throws
-			// instead of returning false. The descriptor's own _sessionId and CommodityId are not
+			// Parents are compared by SessionId; a descriptor without a parent only equals another
+			// without a parent. The descriptor's own _sessionId and CommodityId are not
 			// compared.
-			if		(comparing._parentSession.SessionId				!= this._parentSession.SessionId)		return false;		
+			if		((comparing._parentSession == null)				!= (this._parentSession == null))		return false;
+			else if	(comparing._parentSession != null && comparing._parentSession.SessionId	!= this._parentSession.SessionId)		return false;		
 			else if	(comparing._tradingDOW							!= this._tradingDOW)		return false;		
 			else if	(comparing._nominalOpenTimeSpan					!= this._nominalOpenTimeSpan)		return false;		
 			else if	(comparing._nominalCloseTimeSpan				!= this._nominalCloseTimeSpan)		return false;		
