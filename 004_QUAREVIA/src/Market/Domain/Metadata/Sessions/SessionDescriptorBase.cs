@@ -146,6 +146,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
 				// moved past this descriptor.
 				throw new ArgumentException("Trying to deserialize a SessionHolidayDescriptor without a parent.  Descriptor: " + this.ToString());
 			}
+			_sessionId = parentSession.SessionId;
 		}
 
 		public void SetParentSession(IExchangeSessionDescriptor parentSession)
@@ -307,9 +308,9 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
 
 				SessionHolidayDescriptor s = (SessionHolidayDescriptor)obj;
 
-				// Holidays with the same fields but different parent objects are equal if the
-				// parents have the same session id.
-				if (s._parentSession.SessionId != this._parentSession.SessionId)
+				// Holidays with the same fields but different parent objects are equal if they
+				// have the same session id.
+				if (s._sessionId != this._sessionId)
 				{
 					return false;
 				}
@@ -343,13 +344,13 @@ namespace QUAREVIA.Market.Domain.Metadata.Sessions
 
 		public override int GetHashCode()
 		{
-			// Unlike Equals, this hashes the parent object itself and the full date and time, not
-			// the session id and the date alone.
+			// Like Equals, this hashes the session id and the date alone, not the parent object
+			// itself or the time of day.
 			int result = HashCodeUtility.SEED;
 
-			result = HashCodeUtility.hash(result, this._parentSession);
+			result = HashCodeUtility.hash(result, this._sessionId);
 			result = HashCodeUtility.hash(result, this._holidayName);
-			result = HashCodeUtility.hash(result, this._holidayDate);
+			result = HashCodeUtility.hash(result, this._holidayDate.Date);
 			result = HashCodeUtility.hash(result, this._isYearly);
 			result = HashCodeUtility.hash(result, this._isDailyBarContinuing);
 
