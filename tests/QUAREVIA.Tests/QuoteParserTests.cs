@@ -43,6 +43,37 @@ namespace QUAREVIA.Tests
             Assert.Equal(12UL, quote.BestAsk.Volume);
         }
 
+        [Fact]
+        public void AFullBidAskCorrectionKeepsItsAskPrice()
+        {
+            var adapter = new CapturingAdapter();
+            new QUAREVIA2005CorrectionParser(new OneInstrument(), adapter).Start();
+            // cnum 1234 (3 bytes, low first), correction type, session bits, seconds, days since 1900,
+            // fast flag, cid, sales condition, price/price/volume lengths 16/16/8, bid 10050,
+            // ask 10075, bid volume 7, ask volume 12.
+            byte[] message = pack(new[] { 0xD2L, 0x04, 0, 0, 0, 3600, 45000, 0, 0, 0, 16, 16, 8, 10050, 10075, 7, 12 },
+                new[] { 8, 8, 8, 3, 5, 17, 16, 1, 8, 6, 5, 5, 5, 16, 16, 8, 8 });
+            var args = parse(adapter, QUAREVIA2005MsgType.QUAREVIA_2005_GV_FULL_BIDASK_CORRECTION, message);
+
+            var correction = Assert.IsType<QPCorrection>(Assert.Single(args.ParsedObjectList));
+            var quote = Assert.IsType<BestBidAsk>(correction.CorrectionData);
+            Assert.Equal(100.50, quote.BestBid.Price, 10);
+            Assert.Equal(100.75, quote.BestAsk.Price, 10);
+        }
+
+        private static ParseMessageArgs parse(CapturingAdapter adapter, QUAREVIA2005MsgType type, byte[] message)
+        {
+            var reader = new QUAREVIA2005MessageReader();
+            reader.SetMessage(message);
+            var args = new ParseMessageArgs(new QUAREVIA2005PacketHeader { Timestamp = new DateTime(2024, 3, 15, 14, 30, 5, DateTimeKind.Utc) }, reader, new ArrayList())
+            {
+                MessageType = type,
+                MessageLength = message.Length
+            };
+            adapter.Parsers[type](args);
+            return args;
+        }
+
         private static byte[] pack(long[] values, int[] widths)
         {
             var bits = new List<bool>();

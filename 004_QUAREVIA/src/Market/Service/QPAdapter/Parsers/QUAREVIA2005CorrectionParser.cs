@@ -120,7 +120,7 @@ namespace QUAREVIA.Market.Service.QPAdapter.Parsers
                 // Bid and ask volumes share one length field, read once above.
                 var askVolume = _parseMessageData.MessageReader.ReadULongBitField(volumeFieldSize);
 
-                createCorrectionQuoteByBate(correction, Bate.BidAsk, bidPrice, bidVolume, askPrice, askVolume, isFast, cid);
+                createCorrectionQuoteByBate(correction, Bate.BidAsk, bidPrice, bidVolume, askPrice - bidPrice, askVolume, isFast, cid);
             }
         }
 
