@@ -61,6 +61,27 @@ namespace QUAREVIA.Tests
             Assert.Equal(100.75, quote.BestAsk.Price, 10);
         }
 
+        [Fact]
+        public void ABitmapBookOfFortyLevelsPlacesEachVolumeAtItsLevel()
+        {
+            var adapter = new CapturingAdapter();
+            new QUAREVIA2005QuoteParser(new OneInstrument(), adapter).Start();
+            // invariant id 5 (4 bytes, low first), flags, subtype BITMAP, size and volume multipliers,
+            // price 10000 (3 bytes), bitmap size 7 (40 levels a side), bid level 1 and ask level 1
+            // set, volume length 8, bid volume 7, ask volume 12.
+            byte[] message = pack(new[] { 5L, 0, 0, 0, 0, 1, 0, 0, 10000, 7, 1L << 39, 1L << 39, 5, 7, 12 },
+                new[] { 8, 8, 8, 8, 3, 5, 8, 8, 24, 3, 40, 40, 5, 8, 8 });
+            var args = parse(adapter, QUAREVIA2005MsgType.DomTrade, message);
+
+            var book = Assert.IsType<DoM>(Assert.Single(args.ParsedObjectList));
+            var bid = Assert.Single(book.Bids.List);
+            Assert.Equal(100.00, bid.Price, 10);
+            Assert.Equal(7UL, bid.Volume);
+            var ask = Assert.Single(book.Asks.List);
+            Assert.Equal(100.40, ask.Price, 10);
+            Assert.Equal(12UL, ask.Volume);
+        }
+
         private static ParseMessageArgs parse(CapturingAdapter adapter, QUAREVIA2005MsgType type, byte[] message)
         {
             var reader = new QUAREVIA2005MessageReader();

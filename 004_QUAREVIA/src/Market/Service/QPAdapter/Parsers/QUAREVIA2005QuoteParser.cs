@@ -831,8 +831,8 @@ namespace QUAREVIA.Market.Service.QPAdapter.Parsers
             price *= sizeMultiplier;
 
             var shiftAmount = (_parseMessageData.MessageReader.ReadBitField(BITMAP_BITMAPSIZE_LEN_BIT) + 1) * DM_INC_BITMAP / 2;
-            var bidBitField = _parseMessageData.MessageReader.ReadBitField(shiftAmount);
-            var askBitField = _parseMessageData.MessageReader.ReadBitField(shiftAmount);
+            var bidBitField = _parseMessageData.MessageReader.ReadULongBitField(shiftAmount);
+            var askBitField = _parseMessageData.MessageReader.ReadULongBitField(shiftAmount);
 
             var bits = _parseMessageData.MessageReader.ReadBitField(BITMAP_VOLUME_LEN_BIT) + DM_MIN_SIZE_BITS;
 
@@ -840,7 +840,7 @@ namespace QUAREVIA.Market.Service.QPAdapter.Parsers
 
             for (; i <= shiftAmount; i++)
             {
-                int b = 1 << shiftAmount - i;
+                ulong b = 1UL << shiftAmount - i;
 
                 if ((bidBitField & b) == b)
                 {
@@ -859,7 +859,7 @@ namespace QUAREVIA.Market.Service.QPAdapter.Parsers
             i = 0;
             for (; i <= shiftAmount; i++)
             {
-                int b = 1 << shiftAmount - i;
+                ulong b = 1UL << shiftAmount - i;
                 if ((askBitField & b) == b)
                 {
                     long workingPrice = price + (i - 1 + shiftAmount) * sizeMultiplier;
