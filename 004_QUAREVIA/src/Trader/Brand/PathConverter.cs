@@ -68,13 +68,12 @@ namespace QUAREVIA.Trader.Brand
                 return pathTemplate.Replace(specialFolderTemplate, specialFolderPath);
             }
 
-            // With no special-folder placeholder, every directory in the template is dropped and
-            // only the file name is kept under the application base: "Logs\app.log" becomes
-            // "<ApplicationBase>\app.log".
-            string fileName = Path.GetFileName(pathTemplate);
+            // With no special-folder placeholder, a relative template is placed under the
+            // application base: "Logs\app.log" becomes "<ApplicationBase>\Logs\app.log"; an
+            // absolute template is kept as it is.
             string applicationDirectory = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
 
-            return Path.Combine(applicationDirectory, fileName);
+            return Path.Combine(applicationDirectory, pathTemplate);
 
         }
     }
