@@ -39,9 +39,16 @@ namespace QUAREVIA.Trader.Core.Utility
         {
             // TBase must be the enum's exact underlying type, or these unboxing casts throw. An
             // enum with no members fails on index 0.
-            var lastIndex = _values.Length - 1;
-            _enumMinValue = (TBase)_values.GetValue(0);
-            _enumMaxValue = (TBase)_values.GetValue(lastIndex);
+            var min = (TBase)_values.GetValue(0);
+            var max = min;
+            for (var i = 1; i < _values.Length; i++)
+            {
+                var current = (TBase)_values.GetValue(i);
+                if (current.CompareTo(min) < 0) min = current;
+                if (current.CompareTo(max) > 0) max = current;
+            }
+            _enumMinValue = min;
+            _enumMaxValue = max;
         }
 
         private EnumHelper()
