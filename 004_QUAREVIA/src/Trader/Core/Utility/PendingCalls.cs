@@ -194,8 +194,13 @@ namespace QUAREVIA.Trader.Core.Utility
                         // React only if the component is working
                         if (ComponentHome<IFrameworkLifecycle>.GetComponent().IsWorking)
                         {
-                            // A null SynContext throws here, and the finally block still restarts
-                            // the timer.
+                            // A null SynContext marks a thread-safe callback, which is called
+                            // directly on the timer thread.
+                            if (null == pendingCall.SynContext)
+                            {
+                                pendingCall.Callback.DynamicInvoke(pendingCall.TimeoutArgs);
+                            }
+                            else
                             pendingCall.SynContext.Post(
                                 (obj) => { // Call back in correct thread of control
                                     pendingCall.Callback.DynamicInvoke(pendingCall.TimeoutArgs);
