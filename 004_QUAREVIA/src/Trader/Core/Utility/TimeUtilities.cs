@@ -91,19 +91,19 @@ namespace QUAREVIA.Trader.Core.Utility
             DateTimeFormatInfo dateTimeFormatInfo)
         {
             return string.Format("{0} {1}",
-                transactionTime.ToString(dateTimeFormatInfo.ShortDatePattern),
-                transactionTime.ToString(getCustomTimeFormatPattern(showMilliseconds, dateTimeFormatInfo)));
+                transactionTime.ToString(dateTimeFormatInfo.ShortDatePattern, dateTimeFormatInfo),
+                transactionTime.ToString(getCustomTimeFormatPattern(showMilliseconds, dateTimeFormatInfo), dateTimeFormatInfo));
         }
 
         private static string getCustomShortMonthDayTime(DateTime displayTime,
             DateTimeFormatInfo dateTimeFormatInfo)
         {
             DateTime now = DateTime.Today;
-            // Today is midnight, so values at or before the start of today show only the time.
-            // Later values, including those later today, get a date prefix.
-            if (displayTime <= now)
+            // Today is midnight, so values on today's date show only the time.
+            // Values on any other date get a date prefix.
+            if (displayTime.Date == now)
             {
-                return displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo));
+                return displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo), dateTimeFormatInfo);
             }
 
             string shortDatePattern;
@@ -116,8 +116,8 @@ namespace QUAREVIA.Trader.Core.Utility
                 shortDatePattern = dateTimeFormatInfo.ShortDatePattern;
             }
 
-            string str = displayTime.ToString(shortDatePattern);
-            return string.Format("{0} {1}", str, displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo)));
+            string str = displayTime.ToString(shortDatePattern, dateTimeFormatInfo);
+            return string.Format("{0} {1}", str, displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo), dateTimeFormatInfo));
         }
 
 	    [SuppressMessage("Microsoft.Naming", "CA1308:NormalizeStringsToUppercase")]
