@@ -133,7 +133,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 				ClientDataRequestType.FilterListRequest3,
 				UNDEFINED_REQUEST_SUBTYPE,
 				!RESPONSE_RETURN_DIRECTLY,
-				(uint)mtRequestContractListData.StructureSize);
+				(uint)(mtRequestContractListData.StructureSize + 4 * numberOfCNums));
 
 			// The response is awaited directly only when at least one contract number is sent.
 			var req = new DataServerRequest<LongClientRequestData>(cd, numberOfCNums != 0,
