@@ -42,7 +42,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol
 				}
 				// The bytes are built once here; the stored RequestData is a copy and is not
 				// re-serialized later.
-				_binaryRequestData = writer.MemoryStream.GetBuffer();
+				_binaryRequestData = writer.MemoryStream.ToArray();
 			}
 		}
 
