@@ -280,7 +280,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
 				_earlyBATime = (ushort) ((bauB & 0xe0) << 3);
 				// Example: bauB 0xA0 and next byte 0x2C give 0x500 | 0x2C = 0x52C, which is 1324.
 				_earlyBATime |= reader.ReadByte();
-				// The low byte is only peeked at. The two-byte skip below consumes it, so the
+				// The low byte is only peeked at. The one-byte skip below consumes it, so the
 				// stream must be seekable.
 				reader.BaseStream.Position -= 1;
 			}
@@ -365,7 +365,7 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.Protocol.MasterTable
 				totalDeltaBitLength -= 4;
 			} else
 			{
-				reader.ReadInt16();
+				reader.ReadByte();
 			}
 			// Delta bytes are appended little-endian, and the length is rounded up to whole bytes.
 			// Example: two 6-bit fields are 12 bits; minus the 4-bit nibble, that leaves 8 bits,
