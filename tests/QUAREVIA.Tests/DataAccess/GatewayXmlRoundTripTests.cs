@@ -54,5 +54,19 @@ namespace QUAREVIA.Tests.DataAccess
             // Serializing what was read back gives the very same text.
             Assert.Equal(xml, transformer.SerializeGatewayXmlRoot(back));
         }
+
+        [Fact]
+        public void AnAllOrNoneOrderCarriesItsExecutionInstruction()
+        {
+            DataAccessComponents.RegisterLogger();
+            DataAccessComponents.Register<IUENameProvider>(new ApiUENameProvider("T"));
+            DataAccessComponents.Register<ILocalConfigurator>(new LocalConfiguratorImpl(Path.Combine(Path.GetTempPath(), "QUAREVIA.Tests"), ComponentHome<ILogger>.GetComponent()));
+            var message = new PlaceOrderMessage(42, "F.US.EPH24", 3, OrderSide.Buy, false, false,
+                new PlaceOrderMetrics(), new DateTime(2024, 3, 15, 14, 30, 5, DateTimeKind.Utc));
+            message.NewLimitOrder(ScaledPrice.CreateScaledPriceSafe(4500.25m), OrderDuration.Day);
+            message.ApplyAONModifier();
+
+            Assert.Contains("type=\"AON\"", new XmlTransformerImpl().SerializeGatewayXmlRoot(message.GetXmlRoot()));
+        }
     }
 }

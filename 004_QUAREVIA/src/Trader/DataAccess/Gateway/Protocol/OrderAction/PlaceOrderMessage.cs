@@ -229,9 +229,9 @@ namespace QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction
 
         public void ApplyAONModifier()
         {
-            // AllOrNone is only recorded in the flags; ExecutionInstructions is refreshed later
-            // only when another modifier is applied.
+            // AllOrNone is recorded in the flags and ExecutionInstructions is rebuilt from them.
             _modifier |= OrderModifier.AllOrNone;
+            _placeOrderXML.ExecutionInstructions = _modifier.ExecutionInstructionsAttribute();
         }
 
         public void ApplyICEBRGModifier(int visibleSize)
