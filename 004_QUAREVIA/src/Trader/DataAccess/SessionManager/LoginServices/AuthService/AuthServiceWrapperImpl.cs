@@ -380,6 +380,10 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
             byte[] sessionInfo;
             lock (_authResultSyncLock)
             {
+                if (_authenticateResult == null)
+                {
+                    return;
+                }
                 romNumber = _authenticateResult.Token.ClientRomNumber;
                 sessionInfo = new byte[_authenticateResult.Token.SessionInfo.Length];
                 _authenticateResult.Token.SessionInfo.CopyTo(sessionInfo, 0);
