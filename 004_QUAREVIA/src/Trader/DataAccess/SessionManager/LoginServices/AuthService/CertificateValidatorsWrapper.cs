@@ -63,7 +63,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
             }
             else
             {
-                return _originalCertificateValidationCallback == null || _originalCertificateValidationCallback(sender, certificate, chain, sslPolicyErrors);
+                return _originalCertificateValidationCallback == null ? sslPolicyErrors == SslPolicyErrors.None : _originalCertificateValidationCallback(sender, certificate, chain, sslPolicyErrors);
             }
         }
 
