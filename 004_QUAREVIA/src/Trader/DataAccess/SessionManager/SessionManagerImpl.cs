@@ -389,7 +389,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager
         {
             // With no balancing flags, both overrides are on and sessions are never configured
             // from the balancer.
-            if (_balancingServiceFlags == 0)
+            if (_balancingServiceFlags == 0 || _lastAuthResult == null)
             {
                 return;
             }
