@@ -455,6 +455,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 		private static long getFractionalPartForHalvesOrQuarters(ref long integral, long numerator,
 			bool isRounding, bool isHalves)
 		{
+			checkOverflow(ref integral, ref numerator, (long)10);
 			numerator = isHalves ? (isRounding ? _halvesRounded[numerator] : _halvesTruncated[numerator]) :
 				(isRounding ? _quartersRounded[numerator] : _quartersTruncated[numerator]);
 			checkOverflow(ref integral, ref numerator, (long)10);
