@@ -891,7 +891,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data
                 }
                 if (ContractStatus.CurrentSubscriptionLevel == InstrumentSubscriptionLevel.RealTimeDOM &&
                     ContractStatus.CurrentSubscriptionLevel != _requestedSubscriptionLevel &&
-                    _requestedSubscriptionLevel != InstrumentSubscriptionLevel.Resubscribe)
+                    _requestedSubscriptionLevel != InstrumentSubscriptionLevel.Resubscribe &&
+                    null != _instrumentState)
                 {
                     _instrumentState.ClearDomSnapshot();
                 }
