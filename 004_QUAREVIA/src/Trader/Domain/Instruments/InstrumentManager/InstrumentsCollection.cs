@@ -62,11 +62,12 @@ namespace QUAREVIA.Trader.Domain.Instruments.InstrumentManager
         }
 
         /// <summary>
-        /// Clears only the id index; the name index and Values keep their entries.
+        /// Clears both the id index and the name index.
         /// </summary>
         internal void Clear()
         {
             _instrumentsByInstrumentID.Clear();
+            _instrumentsByFullNameInGatewayFormat.Clear();
         }
 
         internal IInstrumentInternal GetInstrumentByInstrumentID(int instrumentID)
