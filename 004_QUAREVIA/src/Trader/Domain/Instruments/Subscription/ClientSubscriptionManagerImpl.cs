@@ -752,10 +752,16 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
                     _queuedBatchResolutionResponses.Count));
             }
             // Each replayed response may queue itself again if enablement data has become
-            // incomplete again meanwhile. This loop does not take a lock.
-            while (_queuedBatchResolutionResponses.Count > 0)
+            // incomplete again meanwhile; it then waits for the next enablement event.
+            List<Response<BatchInstrumentResolutionResponse>> queuedResponses;
+            lock (_issuedResolutionRequestList)
             {
-                processBatchInstrumentResolutionResponse(_queuedBatchResolutionResponses.Dequeue());
+                queuedResponses = _queuedBatchResolutionResponses.ToList();
+                _queuedBatchResolutionResponses.Clear();
+            }
+            foreach (var queuedResponse in queuedResponses)
+            {
+                processBatchInstrumentResolutionResponse(queuedResponse);
             }
         }
 
