@@ -281,6 +281,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
                 ComponentHome<ILogger>.GetComponent().Debug("ST: Abort subscription task for " + _logMessageInstrumentInfo);
             }
 
+            clearActiveRequestAndTask();
             processNextRequest();
         }
 
@@ -387,15 +388,18 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
         public void CompletePendingUnsubscribeOperation()
         {
-            if (!PendingForUnsubscription)
+            lock (_syncRoot)
             {
-                return;
-            }
+                if (!PendingForUnsubscription)
+                {
+                    return;
+                }
 
-            // A queued request is replaced by the unsubscription.
-            _nextRequestLevel = InstrumentSubscriptionLevel.Unsubscribe;
-            PendingForUnsubscription = false;
-            processNextRequest();
+                // A queued request is replaced by the unsubscription.
+                _nextRequestLevel = InstrumentSubscriptionLevel.Unsubscribe;
+                PendingForUnsubscription = false;
+                processNextRequest();
+            }
         }
 
         private SubscriptionTask buildSubscriptionTask()
