@@ -132,13 +132,13 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
 			if (_underlyingInstrument.CurrentPrice != null)
 			{
-				// The handler stays attached when no price came, so a later update can still
-				// arrive after the failure callback.
+				// The handler is detached before the request is sent.
 				_underlyingInstrument.StateArrived -= processStateArrived;
 				sendResolveOptionRequest();
 			}
 			else
 			{
+				_underlyingInstrument.StateArrived -= processStateArrived;
 				_originalRequest.Callback(
 					new InstrumentResolutionResponseEventArgs(
 						new UnderlyingPriceIsNotValidException(_originalRequest.ProposedString), _originalRequest.ProposedString, string.Empty, string.Empty));
@@ -147,7 +147,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 
 		private void processInstrumentStateArrivedTimeout()
 		{
-			// The StateArrived handler is not detached here.
+			// The StateArrived handler is detached here.
+			_underlyingInstrument.StateArrived -= processStateArrived;
 			_originalRequest.Callback(new InstrumentResolutionResponseEventArgs(QUAREVIATimeoutException.CreateSymbolResolutionTimeoutException(
 				_originalRequest.ProposedString), _originalRequest.ProposedString, string.Empty, string.Empty));
 		}
