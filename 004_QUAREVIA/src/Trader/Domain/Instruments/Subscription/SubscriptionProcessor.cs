@@ -247,10 +247,13 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
 		#region private methods
 		private void unsubscribeHandler()
 		{
-			// Returns without rescheduling, so while disconnected the force unsubscribe check
-			// stops running.
+			// Reschedules while disconnected so the force unsubscribe check resumes after
+			// reconnecting.
 			if(!ComponentHome<IDataServerSession>.GetComponent().IsConnected)
+			{
+				PendingCalls.Add(UNSUBSCRIPTION_CALL_KEY, new Action(unsubscribeHandler), Synchronizer.Context, new object[0], SUSPEND_UNSUBSCRIBE_IN_SECONDS);
 				return;
+			}
 
 			lock(_subscriptionCollection)
 			{
