@@ -129,10 +129,13 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
 
         private void unitsConfigurationFileChanged()
         {
-            // While the throttle window is open, further Changed events are dropped here; the
+            // While the throttle window is open, further Changed events are only recorded here; the
             // timer callback then reports the file once when the window closes.
             if (_isTimerActive)
+            {
+                _isForcedNextCall = true;
                 return;
+            }
 
             // Only the first event in a burst is posted at once; events from the same write that
             // arrive later fall into the throttle window.
@@ -165,9 +168,13 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
             if (_isTimerActive)
                 stopTimer();
 
-            // Forcing the next call means that when the window expires, a change that happened
-            // inside it is reported once and a new window begins.
-            _isForcedNextCall = true;
+            // A change recorded inside the window is reported once when it expires and a new
+            // window begins; otherwise the next change is reported at once.
+            if (!_isForcedNextCall)
+            {
+                _isForcedNextCall = true;
+                return;
+            }
             unitsConfigurationFileChanged();
         }
         #endregion
