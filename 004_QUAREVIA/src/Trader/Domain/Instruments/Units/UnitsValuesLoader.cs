@@ -187,6 +187,12 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
                 IsValid = false;
                 setErrorMessage(ResourceUtility.CommonResourceManager.GetString("UnitsLoaded.AccessDenied.Subject"), string.Format(ResourceUtility.CommonResourceManager.GetString("UnitsLoaded.AccessDenied.Message"), fileName));
             }
+            catch (UnauthorizedAccessException)
+            {
+                ErrorOcured = true;
+                IsValid = false;
+                setErrorMessage(ResourceUtility.CommonResourceManager.GetString("UnitsLoaded.AccessDenied.Subject"), string.Format(ResourceUtility.CommonResourceManager.GetString("UnitsLoaded.AccessDenied.Message"), fileName));
+            }
 
             // Assigned even after a failure, so a partial or empty set is what completion hands
             // out.
