@@ -84,10 +84,10 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
 
         public void TentativeValuesReset()
         {
-            // Discards any tentative load by pointing it back at the applied set; both fields then
-            // refer to the same dictionary.
+            // Discards any tentative load by resetting it to a copy of the applied set; the two
+            // fields then refer to separate dictionaries.
             TentativeIsValid = IsValid;
-            _tentativeUnitItems = _unitItems;
+            _tentativeUnitItems = _unitItems != null ? new Dictionary<string, UnitItem>(_unitItems) : null;
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace QUAREVIA.Trader.Domain.Instruments.Units
         /// </summary>
         public void Reset()
         {
-            // The tentative set may be the same object as the applied set, so clearing one can
-            // empty the other.
+            // The tentative set is a separate object from the applied set, so each is cleared
+            // on its own.
             clearUnitsDictionary(_unitItems);
             clearUnitsDictionary(_unitItemsByFullGatewayName);
             clearUnitsDictionary(_tentativeUnitItems);
