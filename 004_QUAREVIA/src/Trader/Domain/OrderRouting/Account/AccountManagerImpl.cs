@@ -90,15 +90,17 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Account
             // so replies to requests made before the failover cannot reach accounts whose
             // authorization is about to change.
             cancelAllAccountsBalancesAndPositionsRequests();
+            var cancelledAccounts = new HashSet<int>(_waitingForInitialization.Keys);
             cancelNewAuthorizedAccountsRequest();
             
             _currencyRates.StopRequest();
             foreach (var accountData in accountList)
             {
                 IAccount account;
-                // Accounts that are still authorized are left alone; only ids not seen before, or
-                // seen but revoked earlier, go through the authorization process again.
-                if (!_allAccountsByAccountId.TryGetValue(accountData.AccountID, out account) || !account.IsAuthorized)
+                // Accounts that are still authorized and initialized are left alone; only ids not
+                // seen before, seen but revoked earlier, or whose initialization was cancelled
+                // above, go through the authorization process again.
+                if (!_allAccountsByAccountId.TryGetValue(accountData.AccountID, out account) || !account.IsAuthorized || cancelledAccounts.Contains(accountData.AccountID))
                 {
                     processNewAuthorization(accountData);
                 }
@@ -1029,6 +1031,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Account
             {
                 return; //query already processed
             }
+            _requestedTradingInterfaceEnablements.Remove(queryId);
             ComponentHome<IConnectionStatusMonitor>.GetComponent().HasApplicationLevelCommunicationErrors = true;
             _logger.Warn("AccAuth: Timeout on getting Trading Interface enablements for fcm " + fcmId);
             var cache = readTradingInterfaceEnablementsFromCache(ComponentHome<ILocalConfigurator>.IsComponentConfigured());
