@@ -169,7 +169,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Currency
         /// </summary>
         private decimal? getCrossCurrenciesRate(int fcmId, string currency, string baseCurrency)
         {
-            var baseCurrencyToUsd = getCurrencyRate(fcmId, currency, "USD");
+            var baseCurrencyToUsd = currency == "USD" ? 1.0M : getCurrencyRate(fcmId, currency, "USD");
             var currencyToUsd = getCurrencyRate(fcmId, baseCurrency, "USD");
             if (currencyToUsd != null && baseCurrencyToUsd != null)
             {
