@@ -196,6 +196,17 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
 		    Stop();
 		}
 
+		/// <summary>
+		/// Cleans and hands back the listeners, and whether automatic updates were running.
+		/// </summary>
+		internal Action Release(out bool automaticUpdate)
+		{
+			Action changed = _changed;
+			automaticUpdate = isStateFlagSet(State.DataEventsSubscribed);
+			Clean();
+			return changed;
+		}
+
         private void recalculateValues(decimal? totalMargin, decimal? collateralBalance, decimal? profitLoss, string currencyOfValues)
 		{
             // All three values are converted with the same currency. If the currency is null or

@@ -208,6 +208,22 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
 			_requestsState = RequestsState.NoPendingUpdates;
     	}
 
+		/// <summary>
+		/// Drops the applied MarginInfo, so all figures read null; its listeners and automatic
+		/// updates wait for the next Apply.
+		/// </summary>
+		public void Release()
+		{
+			if (_marginInfo == null)
+				return;
+			bool automaticUpdate;
+			_changed = _marginInfo.Release(out automaticUpdate);
+			_marginInfo = null;
+			_requestsState = automaticUpdate ? RequestsState.AutomaticUpdatePending : RequestsState.NoPendingUpdates;
+			if (_changed != null)
+				_changed();
+		}
+
 		[Flags]
 		private enum RequestsState : byte
 		{

@@ -206,8 +206,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
                     continue;
                 }
                 var marginInfoProxy = getMarginInfoProxyByAccountId(responseRow.AccountId);
-                // When margins are disabled for the account the proxy is left as it is and only
-                // the empty proxy from the lookup remains.
+                // When margins are disabled for the account the proxy releases its margin info, so
+                // no earlier figures remain; its listeners wait for margins to be enabled again.
                 if (orderRoutingMarginSettings.MarginEnabled)
                 {
                     // Only non-final current-day orders of this account, filtered by
@@ -217,6 +217,10 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
                         & new AccountIdOrderFilter(responseAccount.AccountId)
                         & new OrderLegsFilter());
                     marginInfoProxy.Apply(new MarginInfo(responseAccount, orderRoutingMarginSettings, orders, _currencyRates, _marginInfoQueue));
+                }
+                else
+                {
+                    marginInfoProxy.Release();
                 }
             }
         }
