@@ -182,6 +182,16 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 				}
 				_collectionBracketOrderChainRootsByGuid.Add(firstLeg.GuidFromClient, chain);
 				_collectionBracketOrders.Add(firstLeg.GuidFromClient, firstLeg);
+				foreach (Guid legGuid in _collectionBracketFirstLegBySecondLegGuid.Where(pair => pair.Value == oldGuid).Select(pair => pair.Key).ToList())
+				{
+					_collectionBracketFirstLegBySecondLegGuid[legGuid] = newGuid;
+				}
+				IList<Guid> placedChainOrder;
+				if (_collectionBracketPlacedOrderByFirstLegGuid.TryGetValue(oldGuid, out placedChainOrder))
+				{
+					_collectionBracketPlacedOrderByFirstLegGuid.Remove(oldGuid);
+					_collectionBracketPlacedOrderByFirstLegGuid[newGuid] = placedChainOrder;
+				}
 				bracketOrderChanged(chain);
 				
 				_collectionBracketOrderChainRootsByGuid.Remove(oldGuid);
@@ -244,6 +254,14 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 			foreach (IOrder secondLeg in placedChainOrder)
 			{
 				_collectionBracketFirstLegBySecondLegGuid.Remove(secondLeg.GuidFromClient);
+			}
+			IList<Guid> placedLegGuids;
+			if (_collectionBracketPlacedOrderByFirstLegGuid.TryGetValue(guidFromClient, out placedLegGuids))
+			{
+				foreach (Guid placedLegGuid in placedLegGuids)
+				{
+					_collectionBracketFirstLegBySecondLegGuid.Remove(placedLegGuid);
+				}
 			}
 
 			_collectionBracketOrderChainRootsByGuid.Remove(guidFromClient);
@@ -573,7 +591,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 		private void updateBracketOrderPrice(Guid guidFromClient, ScaledPrice price)
 		{
 			FirstLeg firstLegOrder = _collectionBracketOrders[guidFromClient];
-			firstLegOrder.PrimaryPrice = price ?? firstLegOrder.PrimaryPrice;
+			price = price ?? firstLegOrder.PrimaryPrice;
+			firstLegOrder.PrimaryPrice = price;
 			IEnumerable<IOrder>secondLegOrders = _collectionBracketOrderChainRootsByGuid[guidFromClient].GetAllOrdersList();
 			IOrder targetLeg = secondLegOrders.GetTargetOrder();
 			IOrder stopLossLeg = secondLegOrders.GetStopLossOrder();
