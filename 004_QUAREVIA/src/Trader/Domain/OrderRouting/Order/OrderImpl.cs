@@ -976,6 +976,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         // ReSharper disable once CyclomaticComplexity
         private void updateTransactions(GatewayOrderStatus orderUpdate, bool isOrderFromQueryUpdate)
         {
+            if (orderUpdate.Transactions == null)
+                return;
+
             foreach (GatewayTransaction gatewayTransaction in orderUpdate.Transactions)
             {
                 var transactionKey = new TransactionKey(gatewayTransaction.TransactionID, orderUpdate.AccountID);

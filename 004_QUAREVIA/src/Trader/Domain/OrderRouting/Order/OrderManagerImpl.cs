@@ -1025,6 +1025,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
 
         private void updateTransactions(GatewayOrderStatus gwOrderStatus, IOrder parentOrder, bool isOrderUpdateFromQueryResponse)
         {
+            if (gwOrderStatus.Transactions == null)
+                return;
+
             foreach (var gwTran in gwOrderStatus.Transactions)
             {
                 var transactionKey = new TransactionKey(gwTran.TransactionID, gwOrderStatus.AccountID);

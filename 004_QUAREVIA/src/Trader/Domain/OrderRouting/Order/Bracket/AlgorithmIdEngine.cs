@@ -65,7 +65,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order.Bracket
 				return;
 
 			foreach (GatewayOrderStatus status in gatewayOrderStatuses)
-				foreach (GatewayTransaction transaction in status.Transactions)
+				foreach (GatewayTransaction transaction in status.Transactions ?? new GatewayTransaction[0])
 					if (!string.IsNullOrEmpty(transaction.AlgorithmDescription) &&
 						!string.IsNullOrEmpty(transaction.AlgorithmId) &&
 						_waitingForMapping.Contains(transaction.AlgorithmDescription))
