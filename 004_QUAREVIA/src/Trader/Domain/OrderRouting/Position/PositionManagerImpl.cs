@@ -63,13 +63,13 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
 
 			_orderManager = orderManager;
 
+			// PositionCollection will raise PositionCreated event.
+			_positionCollection = new PositionCollection(_orderRoutingSettings, subscriptionManager, marginProvider, logger, _instrumentPositionThrottler, _realtimePositionThrottler, onPositionCreated);
+
 			// Process transactions that are already received
 			loadTransactions();
 
 			_orderManager.TransactionReceived += processTransactionReceived;
-
-			// PositionCollection will raise PositionCreated event.
-			_positionCollection = new PositionCollection(_orderRoutingSettings, subscriptionManager, marginProvider, logger, _instrumentPositionThrottler, _realtimePositionThrottler, onPositionCreated);
 		}
 
 		public event Action<IRealtimeInstrumentPosition> PositionCreated;
@@ -201,6 +201,12 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
 				accountOldRealtimePositions.Clear();
 			}
 
+			// Resume before the replay and before UpdateCollectionsForAccount, because resuming
+			// removes pending changes keyed by the old positions. Changes made by the replay below
+			// are recorded afterwards and therefore survive.
+			_instrumentPositionThrottler.ResumeCollectionsUpdate(accountId);
+			_realtimePositionThrottler.ResumeCollectionsUpdate(accountId);
+
 			// Transactions held back during the reload are replayed only after the old positions
 			// were released and dropped. The replay therefore builds on the freshly loaded
 			// positions, in arrival order.
@@ -212,12 +218,6 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
 				}
 			}
 			_collectedTransaction.Remove(accountId);
-
-			// Resume before UpdateCollectionsForAccount, because resuming removes pending changes
-			// keyed by the old positions. Changes made by the replay above survive only when their
-			// identifier differs from every old one.
-			_instrumentPositionThrottler.ResumeCollectionsUpdate(accountId);
-			_realtimePositionThrottler.ResumeCollectionsUpdate(accountId);
 
 			// The account must leave _suspendedPositionsCopy here. processTransactionReceived uses
 			// that key to decide whether to queue a fill, so leaving it in would queue this
@@ -966,10 +966,10 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Position
 
 			private static string getPositionKey(int accountId, string gatewaySymbolName)
 			{
-				// Key is the account id followed by the symbol with no separator, so account 1
-				// with "2AB" and account 12 with "AB" both give "12AB". Every lookup, insert and
+				// Key is the account id, a ':' separator and the symbol, so account 1 with "2AB"
+				// and account 12 with "AB" give different keys. Every lookup, insert and
 				// removal must build the key here so the three dictionaries stay in step.
-				return accountId + gatewaySymbolName;
+				return accountId + ":" + gatewaySymbolName;
 			}
 		}
 	}
