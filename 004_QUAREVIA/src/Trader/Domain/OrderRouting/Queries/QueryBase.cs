@@ -27,6 +27,11 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Queries
         /// </summary>
         private List<QueryBase<TItem>> _linkedQueries;
 
+        /// <summary>
+        /// Set once any chunk of the response carries an error code.
+        /// </summary>
+        private bool _responseFailed;
+
         #endregion Fields
 
         #region Constructors
@@ -165,8 +170,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Queries
             ResponseReceived = queryResponseMessage.IsLastChunk();
             // Int32.MinValue means no error. Any other code marks the whole query as failed, even
             // on an intermediate chunk.
-            ResponseSuccessful = queryResponseMessage.ErrorCode == Int32.MinValue;
-            if (!ResponseSuccessful)
+            _responseFailed |= queryResponseMessage.ErrorCode != Int32.MinValue;
+            ResponseSuccessful = !_responseFailed;
+            if (queryResponseMessage.ErrorCode != Int32.MinValue)
             {
                 ComponentHome<ILogger>.GetComponent().Error(string.Format("Gateway query error for message {0}, error {1}: {2}",
                     queryResponseMessage.MessageId, queryResponseMessage.ErrorCode, queryResponseMessage.FailureMessage));
