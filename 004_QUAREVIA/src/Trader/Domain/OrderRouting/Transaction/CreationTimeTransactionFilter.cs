@@ -17,8 +17,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Transaction
 
         public override bool Matches(ITransaction transaction)
         {
-            // Both the creation time and the transaction time must be at or after the given time.
-            return transaction.TimeOfCreation >= FilterValue && transaction.TimeOfTransaction >= FilterValue;
+            // The creation time must be at or after the given time.
+            return transaction.TimeOfCreation >= FilterValue;
         }
     }
 }
