@@ -304,6 +304,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Transaction
             NewOrderDuration = gatewayTransaction.NewOrderDuration;
             _message = gatewayTransaction.Message;
             _rejectCode = gatewayTransaction.RejectCode;
+            _localizedMessage = null;
+            _isFullyLocalized = false;
             _accountId = parentOrder.AccountId;
             _symbol = parentOrder.Symbol;
             // The legs collection is rebuilt on every apply, so legs from an earlier transaction
