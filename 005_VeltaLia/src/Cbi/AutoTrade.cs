@@ -317,7 +317,7 @@ namespace VeltaLia.Cbi
 								// published under that name. Only the first alias per external
 								// name is kept.
 								int index = accounts2Extern.GetValueList().IndexOf(accountName);
-								if (index < 0)
+								if (index < 0 && !accounts2Extern.Contains(innerAccount.Name))
 									accounts2Extern.Add(innerAccount.Name, accountName);
 								
 								return innerAccount;

@@ -33,5 +33,31 @@ namespace VeltaLia.Tests.Core
 				TestEnvironment.OnUiThread(delegate { AutoTrade.Enabled = false; });
 			}
 		}
+
+		/// <summary>
+		/// An instruction file with no account trades the default account Sim101, also after one
+		/// that named Sim101.
+		/// </summary>
+		[Fact]
+		public void InstructionWithoutAccountTradesTheDefaultAccountAfterOneNamingIt()
+		{
+			SimulationTests.Connect();
+			SimulationTests.Instrument("YM 03-27", 45000);
+			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
+			Order.ConfirmOrderPlacement = false;
+			TestEnvironment.OnUiThread(delegate { AutoTrade.Enabled = true; });
+			try
+			{
+				File.WriteAllText(TestEnvironment.UserDataDir + "incoming/oif2.txt", "PLACE;Sim101;YM 03-27;BUY;1;MARKET;;;DAY;;ati2;;\r\n");
+				Assert.True(TestEnvironment.WaitFor(() => AutoTrade.FindOrderByUserOrderId("ati2") != null && AutoTrade.FindOrderByUserOrderId("ati2").OrderState == OrderState.Filled), "ati2");
+				File.WriteAllText(TestEnvironment.UserDataDir + "incoming/oif3.txt", "PLACE;;YM 03-27;SELL;1;MARKET;;;DAY;;ati3;;\r\n");
+				Assert.True(TestEnvironment.WaitFor(() => AutoTrade.FindOrderByUserOrderId("ati3") != null && AutoTrade.FindOrderByUserOrderId("ati3").OrderState == OrderState.Filled), "ati3");
+				Assert.Equal(Connection.SimulationAccountName, AutoTrade.FindOrderByUserOrderId("ati3").Account.Name);
+			}
+			finally
+			{
+				TestEnvironment.OnUiThread(delegate { AutoTrade.Enabled = false; });
+			}
+		}
 	}
 }
