@@ -219,11 +219,11 @@ namespace VeltaLia.Cbi
 		/// </summary>
 		public override string ToString()
 		{
-			// This dereferences instrument and account without null checks. A Remove event built
-			// with a null instrument throws here.
+			// This dereferences account without a null check. An event built with a null
+			// instrument prints an empty instrument name.
 			return
 			"Execution='"			+ executionId +
-			"' Instrument='"		+ instrument.FullName +
+			"' Instrument='"		+ (instrument != null ? instrument.FullName : string.Empty) +
 			"' Account='"			+ account.Name +
 			"' Exchange="			+ exchange +
 			" Price="				+ price +
