@@ -214,11 +214,12 @@ namespace VeltaLia.Cbi
             masterInstrument.instrumentType       = InstrumentType;
             masterInstrument.name                 = Name;
             masterInstrument.Margin               = Margin;
+            masterInstrument.SessionTemplate      = SessionTemplate;
             masterInstrument.mergePolicy          = mergePolicy;
             masterInstrument.PointValue           = PointValue;
             masterInstrument.RollOverCollection   = (RollOverCollection) RollOverCollection.Clone();
             masterInstrument.Splits               = (SplitCollection) Splits.Clone();
-            masterInstrument.TickSize             = TickSize;
+            masterInstrument.tickSize             = tickSize;
             // Shares the byte array reference; SaveXml replaces the array rather than editing it.
             masterInstrument.userDataImpl         = userDataImpl;
             masterInstrument.Url                  = Url;
@@ -1464,8 +1465,13 @@ namespace VeltaLia.Cbi
                     
                 // Keys are collected first and removed after enumeration, since a Hashtable cannot
                 // be changed while it is being enumerated.
-                foreach (string id in tobeRemoved)
-                    Instrument.cache.Remove(id);
+                Monitor.Enter(Instrument.cache);
+                try
+                {
+                    foreach (string id in tobeRemoved)
+                        Instrument.cache.Remove(id);
+                }
+                finally { Monitor.Exit(Instrument.cache); }
             }
             finally { Monitor.Exit(cache); }
         }

@@ -74,7 +74,7 @@ namespace VeltaLia.Gui
 			if (editMode && masterInstrument != null)
 			{
 				// The settings the grid can change are its writable properties and the provider symbols;
-				// those that the copy doesn't carry (price level, session template, statistics) or the grid
+				// those that the copy doesn't carry (price level, statistics) or the grid
 				// left as they were are kept.
 				MasterInstrument unchanged = (MasterInstrument) masterInstrument.Clone();
 				foreach (System.Reflection.PropertyInfo property in typeof(MasterInstrument).GetProperties())
