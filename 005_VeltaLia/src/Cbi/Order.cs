@@ -241,15 +241,15 @@ namespace VeltaLia.Cbi
 					if (submitIfTouched != null && order.OrderState == OrderState.Initialized)
 					{
 						submitIfTouched.Running = false;
-						Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, "", OrderId, LimitPrice, StopPrice, Quantity, AvgFillPrice, Filled, OrderState.PendingCancel, Connection.Now));
-						Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, "", OrderId, LimitPrice, StopPrice, Quantity, AvgFillPrice, Filled, OrderState.Cancelled, Connection.Now));
+						Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, "", order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.PendingCancel, Connection.Now));
+						Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, "", order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.Cancelled, Connection.Now));
 					}
 					else
 					{
 						if (Globals.TraceSwitch.Strict)
                         lock (account.Connection.trackOrderCancel)
 						{
-							if (!account.Connection.trackOrderCancel.Contains(this)) account.Connection.trackOrderCancel.Add(this, DateTime.Now);
+							if (!account.Connection.trackOrderCancel.Contains(order)) account.Connection.trackOrderCancel.Add(order, DateTime.Now);
 						}
 						if (order.Account.Mode == Mode.Simulation)
 						{
