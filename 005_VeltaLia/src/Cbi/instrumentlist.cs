@@ -42,11 +42,11 @@ namespace VeltaLia.Cbi
             // one character or one not starting with '<' is read as a single instrument name.
             if (instrumentOrInstrumentList.Length > 1 && instrumentOrInstrumentList[0] == '<')
             {
-                // GetObject returns null for an unknown list name, and the foreach below then
-                // throws.
+                // GetObject returns null for an unknown list name, and the result is then empty.
                 InstrumentList list = GetObject(instrumentOrInstrumentList.Substring(1, instrumentOrInstrumentList.Length - 2));
-                foreach (Instrument instrument in list.Instruments)
-                    instruments.Add(instrument.FullName);
+                if (list != null)
+                    foreach (Instrument instrument in list.Instruments)
+                        instruments.Add(instrument.FullName);
             }
             else
             {
