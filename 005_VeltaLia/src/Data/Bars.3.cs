@@ -654,7 +654,7 @@ namespace VeltaLia.Data
                                 emptyPoolBar.clientBars.Clear();
                             }
 
-                            lock (poolBars)
+                            lock (poolBars.SyncRoot)
                             {
                                 poolBars.Remove(emptyPoolBar);
                             }
