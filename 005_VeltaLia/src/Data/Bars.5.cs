@@ -175,7 +175,7 @@ namespace VeltaLia.Data
 
 									// fileBytes is null when the file disappeared between the
 									// directory scan and this read.
-									if (fileBytes.Length > 0)
+									if (fileBytes != null && fileBytes.Length > 0)
 										new BarsBytes(Period, Instrument, true).FromBytes(new Bytes(fileBytes), false, this, Globals.MinDate, true);
 								}
 
@@ -196,6 +196,8 @@ namespace VeltaLia.Data
 					{
 						Trace.WriteLine("ERROR: Data.Bars.Load1: " + exc);
 						VeltaLia.Cbi.LogEventArgs.ProcessEventArgs(new VeltaLia.Cbi.LogEventArgs("Unable to read cache data", LogLevel.Alert));
+						Clear();
+						inRange.Clear();
 					}
 				}
 				
