@@ -341,7 +341,10 @@ namespace VeltaLia.Data
 			
 			if (isRealtime)
 			{
-				foreach (IndicatorBase indicator in indicators)
+				ArrayList indicatorsCopy;
+				lock (indicators)
+					indicatorsCopy = (ArrayList) indicators.Clone();
+				foreach (IndicatorBase indicator in indicatorsCopy)
 				{
 					if (indicator.ChartControl != null && indicator.ChartControl.BarsArray != null && indicator.ChartControl.BarsArray.Length > 0)
 					{
