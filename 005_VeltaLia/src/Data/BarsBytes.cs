@@ -865,6 +865,7 @@ namespace VeltaLia.Data
 						Close();
 
 						count = 0;
+						bytesInBuf = -1;
 
 						ToBytes(open, high, low, close, volume, time);
 						return;
@@ -1091,6 +1092,7 @@ namespace VeltaLia.Data
 				catch (Exception e)
 				{
 					Trace.WriteLine("Data.BarsBytes.Write: ERRROR: " + e.Message);
+					return;
 				}
 
 				// This resets the buffer after every write. Other series must rebuild buf with
