@@ -123,7 +123,6 @@ namespace VeltaLia.Data
 			lock (this)
 			{
 				if (sessions.Count == 0) Recalculate();
-				else
 				{
 					if (InSession(time, false)) return time;
 					if (time < barsMinTime) return barsMinTime; if (time > barsMaxTime) return barsMaxTime;
