@@ -42,6 +42,7 @@ namespace VeltaLia.Data
 		}
 		private static Hashtable instrument2MarketData		= null;
 		private static int runningAdapters					= 0;
+		private bool countsAsRunning						= false;
 		#endregion
 
 		#region Adapter methods
@@ -62,13 +63,14 @@ namespace VeltaLia.Data
 				if (runningAdapters != 0)
 				{
 					// The rejected instance reports Disconnected and returns without touching
-					// runningAdapters, so its later Disconnect would still decrement the counter.
+					// runningAdapters, so its later Disconnect leaves the counter alone.
 					connection.ProcessEventArgs(new ConnectionStatusEventArgs(connection, ErrorCode.Panic, "There can only run one external adapter instance at a time", ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
 					return;	
 				}
 				
 				// We have one instance running now
 				runningAdapters++;
+				countsAsRunning = true;
 			}
 
 			// Report available currencies and exchanges
@@ -105,8 +107,15 @@ namespace VeltaLia.Data
 			if (Globals.TraceSwitch.Connect)
 				Trace.WriteLine("(" + connection.Name + ") ExternalAdapter.Adapter.Disconnect");
 			
-			// Decremented without the lock used in Connect.
-			runningAdapters--;
+			// Decremented under the lock used in Connect, only by the instance that incremented.
+			lock (typeof(ExternalAdapter))
+			{
+				if (countsAsRunning)
+				{
+					runningAdapters--;
+					countsAsRunning = false;
+				}
+			}
 
 			connection.ProcessEventArgs(new ConnectionStatusEventArgs(connection, ErrorCode.NoError, "", ConnectionStatus.Disconnected, ConnectionStatus.Disconnected));
 		}
@@ -531,10 +540,10 @@ namespace VeltaLia.Data
 				only_letters &= char.IsLetter(c) || c == '_';
 			if (only_letters)
 			{
-				// The result is cached even when GetStock returns null.
+				// The result is cached only when GetStock resolves the name.
 				instrument = Instrument.GetStock(trimmed2, eExchange);
 				
-				if (!Extern2Instrument.Contains(name))
+				if (instrument != null && !Extern2Instrument.Contains(name))
 					Extern2Instrument.Add(name, instrument);
 				return instrument;
 			}
