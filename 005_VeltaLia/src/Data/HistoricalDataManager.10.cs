@@ -360,6 +360,12 @@ namespace VeltaLia.Data
 						MessageBox.Show("'High' value can't be less than the 'Open' value.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						e.Cancel = true;
 					}
+					else if (!(e.Cell.Row.Cells["Close"].Value is DBNull) && (double)e.NewValue < (double)e.Cell.Row.Cells["Close"].Value)
+					{
+						this.grdEdit.PerformAction(UltraGridAction.CancelCellEditMode);
+						MessageBox.Show("'High' value can't be less than the 'Close' value.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						e.Cancel = true;
+					}
 					break;
 
 				case "Low":
@@ -373,6 +379,12 @@ namespace VeltaLia.Data
 					{
 						this.grdEdit.PerformAction(UltraGridAction.CancelCellEditMode);
 						MessageBox.Show("'Low' value can't be greater than the 'Open' value.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						e.Cancel = true;
+					}
+					else if (!(e.Cell.Row.Cells["Close"].Value is DBNull) && (double)e.NewValue > (double)e.Cell.Row.Cells["Close"].Value)
+					{
+						this.grdEdit.PerformAction(UltraGridAction.CancelCellEditMode);
+						MessageBox.Show("'Low' value can't be greater than the 'Close' value.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 						e.Cancel = true;
 					}
 					break;
