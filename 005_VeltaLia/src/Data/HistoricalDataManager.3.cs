@@ -12,6 +12,8 @@ namespace VeltaLia.Data
 			// reverse order at the end.
 			grdEdit.BeforeCellUpdate -= new Infragistics.Win.UltraWinGrid.BeforeCellUpdateEventHandler(this.OnBeforeCellUpdate);
 			grdEdit.AfterCellUpdate -= new Infragistics.Win.UltraWinGrid.CellEventHandler(this.OnAfterCellUpdate);
+			try
+			{
 			
 			switch(e.Cell.Column.Key)
 			{
@@ -93,8 +95,12 @@ namespace VeltaLia.Data
 			// column is none of the price columns.
 			tickChangesAfterUpdate.Clear();
 
+			}
+			finally
+			{
 			grdEdit.AfterCellUpdate += new Infragistics.Win.UltraWinGrid.CellEventHandler(this.OnAfterCellUpdate);
 			grdEdit.BeforeCellUpdate += new Infragistics.Win.UltraWinGrid.BeforeCellUpdateEventHandler(this.OnBeforeCellUpdate);
+			}
 		}
 		
 		private void OnAfterInitializeLayout(object sender, System.EventArgs e)
