@@ -241,7 +241,7 @@ namespace VeltaLia.Data
 			}
 
 			// Edit structure
-			if (dataSeriesTree.ActiveNode.Level >= 1 && dataSeriesTree.ActiveNode.Key.Split('|')[1] == "Edit")
+			if (dataSeriesTree.ActiveNode != null && dataSeriesTree.ActiveNode.Level >= 1 && dataSeriesTree.ActiveNode.Key.Split('|')[1] == "Edit")
 			{
 				OnRemoveTreeNodeChanges(this, new EventArgs());
 				return;
