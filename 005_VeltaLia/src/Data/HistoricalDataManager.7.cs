@@ -521,7 +521,12 @@ namespace VeltaLia.Data
 											"Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 				
 				if(diagResult == DialogResult.No)
+				{
+					lblProcessing.SendToBack();				// Hide processing label
+					lblProcessing.Visible = false;
+					tbcReload.Enabled = true;
 					return;
+				}
 			}
 			
 			tbcDownload.Enabled = false;					// Disable download screen
