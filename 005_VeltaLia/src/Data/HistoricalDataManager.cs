@@ -204,7 +204,7 @@ namespace VeltaLia.Data
 						endDT = startDT.AddYears(1).AddDays(-1);
 						break;
 					case PeriodType.Tick:
-						startDT = DateTime.ParseExact((string) instrumentSplit[5], "yyyyMMddHH00", System.Globalization.CultureInfo.InvariantCulture);
+						startDT = DateTime.ParseExact((string) instrumentSplit[5], "yyyyMMddHH00", System.Globalization.CultureInfo.InvariantCulture).AddHours(-1);	// the stamp is the end of the ticks' hour
 						endDT	= startDT.AddHours(1).AddMinutes(-1);
 						break;
 				}
@@ -250,7 +250,7 @@ namespace VeltaLia.Data
 				// add row to grid first
 				UltraDataRow addDataRow = grdEdit.DataTable.Rows.Add(false);
 				addDataRow.SetCellValue("Date", testDT);
-				if (currentPeriodType == PeriodType.Minute || currentPeriodType == PeriodType.Second)
+				if (currentPeriodType == PeriodType.Minute || currentPeriodType == PeriodType.Second || currentPeriodType == PeriodType.Tick)
 					addDataRow.SetCellValue("Time", testDT);
 				addDataRow.SetCellValue("Status", "Added");
 				
@@ -310,13 +310,13 @@ namespace VeltaLia.Data
 				// create a new barsedit entry for every added row
 				BarsEdit be = new BarsEdit();
 
-				// build the datetime
-				DateTime d = (DateTime) row.Cells["Date"].Value;
-				DateTime t = (currentPeriodType == PeriodType.Day) ? DateTime.MinValue : (DateTime) row.Cells["Time"].Value;
 				// Empty cells hold DBNull, so the unboxing casts throw. The catch turns any
 				// missing value into a message, activates the row that failed and returns false.
 				try
 				{
+					// build the datetime
+					DateTime d = (DateTime) row.Cells["Date"].Value;
+					DateTime t = (currentPeriodType == PeriodType.Day) ? DateTime.MinValue : (DateTime) row.Cells["Time"].Value;
 					be.Operation	= Operation.Insert;
 					be.Time			= new DateTime(d.Year, d.Month, d.Day, t.Hour, t.Minute, t.Second);
 					if (currentPeriodType == PeriodType.Day || currentPeriodType == PeriodType.Minute)

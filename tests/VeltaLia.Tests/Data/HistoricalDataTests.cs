@@ -168,5 +168,57 @@ namespace VeltaLia.Tests.Data
 			Assert.Equal(115.0, bars.GetClose(0));
 			Assert.Equal(changed.AddMinutes(2), bars.GetTime(1));
 		}
+
+		/// <summary>
+		/// A tick row added in the Historical Data Manager's Edit tab (Add Row Above) gets its time,
+		/// so with its price and volume typed in it is saved into the ticks file.
+		/// </summary>
+		[Fact]
+		public void TickRowAddedInEditTabIsSaved()
+		{
+			TestEnvironment.Start();
+			string file = Path.Combine(Path.GetTempPath(), "tick-edit-import", "YM 12-26.Last.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "20261117 143105;48000;5\r\n20261117 143110;48001;7\r\n");
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			foreach (string period in new string[] { "day", "minute", "tick" })
+				Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir + period);
+			ProgramStart.Run(delegate
+			{
+				ProgramStart.Click("Tools", "Historical Data Manager");
+				HistoricalDataManager manager = global::VeltaLia.Gui.Globals.HistoricalDataManager;
+				try
+				{
+					Ui.Field<TabControl>(manager, "tabControl").SelectedTab = Ui.Field<TabPage>(manager, "tbcEdit");
+					UltraTree tree = Ui.Field<UltraTree>(manager, "dataSeriesTree");
+					UltraTreeNode node = tree.Nodes["YM 12-26"];
+					for (; node.Level < 5; node = node.Nodes[0])	// Last, Tick, the year, the day, the hour
+						node.Expanded = true;
+					tree.ActiveNode = node;
+					UltraGrid grid = Ui.Field<UltraGrid>(manager, "grdEdit");
+					grid.ActiveRow = grid.Rows[0];
+					grid.ContextMenuStrip.Items[0].PerformClick();
+					UltraGridRow added = null;
+					foreach (UltraGridRow row in grid.Rows)
+						if (row.Cells["Status"].Text == "Added")
+							added = row;
+					foreach (string column in new string[] { "Price", "Volume" })
+					{
+						grid.ActiveCell = added.Cells[column];
+						DataGridViewCellValueEventArgs e = new DataGridViewCellValueEventArgs(grid.CurrentCell.ColumnIndex, grid.CurrentCell.RowIndex);
+						e.Value = column == "Price" ? "48002" : "9";
+						typeof(DataGridView).GetMethod("OnCellValuePushed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { e });
+					}
+					Ui.Field<Button>(manager, "btnSaveEdits").PerformClick();
+				}
+				finally { manager.Close(); }
+			});
+			Bars bars = Bars.GetBars(Instrument.GetObject("YM 12-26"), new Period(PeriodType.Tick, 1, MarketDataType.Last), new DateTime(2026, 11, 16), new DateTime(2026, 11, 18), Session.String2Session("@"), false, false);
+			Assert.Equal(3, bars.Count);
+			Assert.Equal(48002.0, bars.GetClose(2));
+			bars.Dispose();
+		}
 	}
 }
