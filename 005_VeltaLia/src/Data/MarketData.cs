@@ -64,6 +64,7 @@ namespace VeltaLia.Data
 		private BarsBytes recordedTickBid = null;
 		private BarsBytes recordedTickLast = null;
 		private bool recordingChartData = false;
+		private int chartDataGeneration = 0;
 		private DateTime recordedBarsSaveTime = Globals.MinDate;
 		internal MarketDataEventArgs lastAsk = null;
 		internal MarketDataEventArgs lastBid = null;
@@ -182,6 +183,9 @@ namespace VeltaLia.Data
 							Trace.WriteLine("(" + Connection.Name + ") Data.MarketData.CancelNow: " + Instrument.FullName);
 
 						Connection.marketData.Unsubscribe(this);
+						// The relay to the backup stream is detached while stopped; StartNow attaches it again.
+						if (backup != null)
+							backup.MarketDataItem -= new MarketDataItemEventHandler(Backup);
 						running = false;
 						RecordingReplayData = false;
 						RecordingChartData = false;
@@ -309,24 +313,37 @@ namespace VeltaLia.Data
 			}
 			barsBytes.Start(this);
 
-			if (periodType == PeriodType.Day && marketDataType == MarketDataType.Ask)
-				recordedDayAsk = barsBytes;
-			else if (periodType == PeriodType.Day && marketDataType == MarketDataType.Bid)
-				recordedDayBid = barsBytes;
-			else if (periodType == PeriodType.Day && marketDataType == MarketDataType.Last)
-				recordedDayLast = barsBytes;
-			else if (periodType == PeriodType.Minute && marketDataType == MarketDataType.Ask)
-				recordedMinuteAsk = barsBytes;
-			else if (periodType == PeriodType.Minute && marketDataType == MarketDataType.Bid)
-				recordedMinuteBid = barsBytes;
-			else if (periodType == PeriodType.Minute && marketDataType == MarketDataType.Last)
-				recordedMinuteLast = barsBytes;
-			else if (periodType == PeriodType.Tick && marketDataType == MarketDataType.Ask)
-				recordedTickAsk = barsBytes;
-			else if (periodType == PeriodType.Tick && marketDataType == MarketDataType.Bid)
-				recordedTickBid = barsBytes;
-			else if (periodType == PeriodType.Tick && marketDataType == MarketDataType.Last)
-				recordedTickLast = barsBytes;
+			// A load queued by an earlier enabling of recording stops its own recorder instead of
+			// storing it.
+			bool current = false;
+			lock (this)
+			{
+				current = recordingChartData && (int) (((object[]) state)[3]) == chartDataGeneration;
+				if (current)
+				{
+					if (periodType == PeriodType.Day && marketDataType == MarketDataType.Ask)
+						recordedDayAsk = barsBytes;
+					else if (periodType == PeriodType.Day && marketDataType == MarketDataType.Bid)
+						recordedDayBid = barsBytes;
+					else if (periodType == PeriodType.Day && marketDataType == MarketDataType.Last)
+						recordedDayLast = barsBytes;
+					else if (periodType == PeriodType.Minute && marketDataType == MarketDataType.Ask)
+						recordedMinuteAsk = barsBytes;
+					else if (periodType == PeriodType.Minute && marketDataType == MarketDataType.Bid)
+						recordedMinuteBid = barsBytes;
+					else if (periodType == PeriodType.Minute && marketDataType == MarketDataType.Last)
+						recordedMinuteLast = barsBytes;
+					else if (periodType == PeriodType.Tick && marketDataType == MarketDataType.Ask)
+						recordedTickAsk = barsBytes;
+					else if (periodType == PeriodType.Tick && marketDataType == MarketDataType.Bid)
+						recordedTickBid = barsBytes;
+					else if (periodType == PeriodType.Tick && marketDataType == MarketDataType.Last)
+						recordedTickLast = barsBytes;
+				}
+			}
+
+			if (!current)
+				barsBytes.Stop();
 		}
 		
 		private void MarketDataItemAddNow(object arg)
@@ -489,6 +506,7 @@ namespace VeltaLia.Data
 					if (ConnectOptions.StoreChartData && Connection.Options.Provider != Provider.Replay && Connection.Options.Provider != Provider.Simulator)
 					{
 						// Lock to prevent multiple data recorders being setup at the same time
+						int generation;
 						lock (this)
 						{
 							// The flag is checked and set under the lock, so a second caller
@@ -496,6 +514,7 @@ namespace VeltaLia.Data
 							if (recordingChartData)
 								return;
 							recordingChartData = true;
+							generation = ++chartDataGeneration;
 						}
 
 						// Don't enable recording if another provider is already supplying it
@@ -525,20 +544,20 @@ namespace VeltaLia.Data
 							// Each recorder is loaded on a pool thread, so the fields are filled
 							// in later and in any order; RecordData skips a recorder whose field
 							// is still null.
-							ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Day, MarketDataType.Ask, instrument});
-							ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Day, MarketDataType.Bid, instrument});
-							ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Day, MarketDataType.Last, instrument});
+							ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Day, MarketDataType.Ask, instrument, generation});
+							ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Day, MarketDataType.Bid, instrument, generation});
+							ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Day, MarketDataType.Last, instrument, generation});
 						}
 
 						// Load previous minutes data
-						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Minute, MarketDataType.Ask, instrument});
-						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Minute, MarketDataType.Bid, instrument});
-						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Minute, MarketDataType.Last, instrument});
+						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Minute, MarketDataType.Ask, instrument, generation});
+						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Minute, MarketDataType.Bid, instrument, generation});
+						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Minute, MarketDataType.Last, instrument, generation});
 
 						// Load previous ticks data
-						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Tick, MarketDataType.Ask, instrument});
-						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Tick, MarketDataType.Bid, instrument});
-						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Tick, MarketDataType.Last, instrument});
+						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Tick, MarketDataType.Ask, instrument, generation});
+						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Tick, MarketDataType.Bid, instrument, generation});
+						ThreadPool.QueueUserWorkItem(new WaitCallback(LoadRecordedData), new object[] {PeriodType.Tick, MarketDataType.Last, instrument, generation});
 					}
 				}
 				else
@@ -731,6 +750,10 @@ namespace VeltaLia.Data
 
 							Connection.marketData.Subscribe(this);
 							running = true;
+							if (backup != null && Connection.PriceStatus == VeltaLia.Cbi.ConnectionStatus.ConnectionLost && backup.Connection.PriceStatus != VeltaLia.Cbi.ConnectionStatus.Disconnected)
+								backup.MarketDataItem += new MarketDataItemEventHandler(Backup);
+							else
+								backup = null;
 						}
 
 				}
