@@ -215,7 +215,10 @@ namespace VeltaLia.Data
                 }
 
                 if (recorder == null)
+                {
                     recorder = new MarketDataBuf(connection.MarketDataStreams[instrument], datetime);
+                    recorder.Init();
+                }
 
                 // The start time is set from the first imported line rather than from the
                 // connection clock. Otherwise the one-hour check in MarketData could replace it
@@ -681,6 +684,7 @@ namespace VeltaLia.Data
 
 
 						timeCurrent		= timeLocalFirst.ToUniversalTime().Date;
+						timeFirst		= Globals.MinDate;
 						totalBytes2Read	= 0;
 
 					}

@@ -258,7 +258,10 @@ namespace VeltaLia.Data
                 }
 
                 if (recorder == null)
+                {
                     recorder = new MarketDepthBuf(connection.MarketDepthStreams[instrument], datetime);
+                    recorder.Init();
+                }
 
                 // The start time is set from the first imported line rather than from the
                 // connection clock. Otherwise the one-hour check in MarketDepth could replace it
@@ -802,6 +805,7 @@ namespace VeltaLia.Data
 						marketMakers[0]		= @"";
 
 						timeCurrent		= timeLocalFirst.ToUniversalTime().Date;
+						timeFirst		= Globals.MinDate;
 						totalBytes2Read	= 0;
 
 					}
