@@ -184,7 +184,7 @@ namespace VeltaLia.Data
 				double second = ((metaStockTime-hour*10000)-(minute*100));
 				
 				if (hour <= 24 && minute <= 59 && second <= 59)
-					return new DateTime(date.Year, date.Month, date.Day, hour, minute, (int) second);
+					return date.AddHours(hour).AddMinutes(minute).AddSeconds((int) second);
 				else
 					return Globals.MinDate;
 			}
@@ -208,7 +208,7 @@ namespace VeltaLia.Data
 				double second = 59;
 							
 				if (hour <= 24 && minute <= 59)
-					return new DateTime(date.Year, date.Month, date.Day, hour, minute, (int) second);
+					return date.AddHours(hour).AddMinutes(minute).AddSeconds((int) second);
 				else
 					return Globals.MinDate;
 			}
@@ -250,6 +250,8 @@ namespace VeltaLia.Data
 			}
 			else if (reader.MaPeriodicity == PERIODICITY.Intraday && reader.MaInterval == INTERVAL.TF_1M)
 			{
+                PeriodType = PeriodType.Minute;
+
 				if (reader.iSeRecordsLeft == 0)
 				{
 					try { reader.CloseSecurity(); }
@@ -356,7 +358,7 @@ namespace VeltaLia.Data
 
 					try { reader.CloseSecurity(); }
 					catch { }
-					reader = null;
+					Instrument = null;
 				}
 				
 				return true;
