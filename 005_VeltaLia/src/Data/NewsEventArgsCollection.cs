@@ -10,6 +10,16 @@ namespace VeltaLia.Data
 		/// </summary>
 		private System.Collections.Hashtable	byId	= new System.Collections.Hashtable();
 
+		protected override void OnClearComplete()
+		{
+			byId.Clear();
+		}
+
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			byId.Remove(((NewsEventArgs) value).Id);
+		}
+
 		/// <summary>
 		/// Kept here so NewsEventArgs can raise the event directly.
 		/// </summary>
