@@ -32,9 +32,9 @@ namespace VeltaLia.Data
 			}
 
 			// here, we go through all the custom order entry hot keys and add them
-			for (int i = 0; i < ((OrderEntryHotKeys)context.Instance).CustomOrders.Length ; i++)
+			for (int i = 0; i < ((OrderEntryHotKeys)component).CustomOrders.Length ; i++)
 			{
-				CustomOrdersPropertyDescriptor cpd = new CustomOrdersPropertyDescriptor(context.Instance as OrderEntryHotKeys, i);
+				CustomOrdersPropertyDescriptor cpd = new CustomOrdersPropertyDescriptor(component as OrderEntryHotKeys, i);
 				cpd.SetReadOnly(VeltaLia.Cbi.License.IsDirect && !VeltaLia.Cbi.License.IsDirectLegacy);
 				returnCollection.Add(cpd);
 			}
