@@ -106,9 +106,20 @@ namespace VeltaLia.Data
 
 		public override int GetHashCode()
 		{
-			// The hash stays the default per-instance hash even though Equals compares field
-			// values, so two equal periods can land in different hash buckets.
-			return base.GetHashCode ();
+			// The hash is built from the same field values that Equals compares, so two equal
+			// periods always land in the same hash bucket.
+			unchecked
+			{
+				int hash = id.GetHashCode();
+				hash = hash * 31 + marketDataType.GetHashCode();
+				hash = hash * 31 + pointAndFigurePriceType.GetHashCode();
+				hash = hash * 31 + reversalType.GetHashCode();
+				hash = hash * 31 + basePeriodType.GetHashCode();
+				hash = hash * 31 + basePeriodVal;
+				hash = hash * 31 + val;
+				hash = hash * 31 + val2;
+				return hash;
+			}
 		}
 
 		/// <summary>
