@@ -612,7 +612,7 @@ namespace VeltaLia.Gui.BasicEntry
 					{
 						// Positive values add to the orders and negative values cut them.
 						// Increases go to the first order in the group. Decreases walk the group
-						// and cancel an order when the cut covers its whole quantity.
+						// and cancel an order when the cut covers its whole unfilled quantity.
 						int deltaQty = Globals.ToQuantity(gridQty) - orderGroup.QuantityRemaining;
 	
 						foreach (Order order in orderGroup.OrderCollection)
@@ -628,10 +628,10 @@ namespace VeltaLia.Gui.BasicEntry
 							}
 							else
 							{
-								if (Math.Abs(deltaQty) >= order.Quantity)
+								if (Math.Abs(deltaQty) >= order.Quantity - order.Filled)
 								{
 									order.Cancel();
-									deltaQty += order.Quantity;
+									deltaQty += order.Quantity - order.Filled;
 								}
 								else
 								{
@@ -810,7 +810,7 @@ namespace VeltaLia.Gui.BasicEntry
 
 			if (autoTrail != null)
 			{
-				AutoTrailStep step = (AutoTrailStep)autoTrail.Steps[0];
+				AutoTrailStep step = autoTrail.Steps.Count > 0 ? (AutoTrailStep)autoTrail.Steps[0] : new AutoTrailStep(0, 0, 0);
 
 				// The breakeven editor shows and saves one step. Saving replaces all steps with
 				// one step whose frequency is 0.
