@@ -484,7 +484,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							ChartControl c = chartControl;
 							chartControl.ChartObjects.Remove(this);
-							middleBarIntern		= CurrentBar - value;
+							MiddleBar			= CurrentBar - value;
 							c.ChartObjects.Add(this);
 						}
 					}
@@ -548,9 +548,9 @@ namespace VeltaLia.Gui.Chart
 				return true;
 			
 			// to catch middle-anchored items and 1-anchor items. middle-anchored items are treated as a fib retracement
-			if (Time < MiddleTime.AddSeconds(MiddleTime.Subtract(EndTime).TotalSeconds/2) && firstTimeOnChart > Time)
+			if (Time < MiddleTime.AddSeconds(EndTime.Subtract(MiddleTime).TotalSeconds/2) && firstTimeOnChart > Time)
 				return true;
-			if (Time > MiddleTime.AddSeconds(MiddleTime.Subtract(EndTime).TotalSeconds/2) && firstTimeOnChart < Time)
+			if (Time > MiddleTime.AddSeconds(EndTime.Subtract(MiddleTime).TotalSeconds/2) && firstTimeOnChart < Time)
 				return true;
 			
 			return false;
