@@ -126,6 +126,7 @@ namespace VeltaLia.Gui.Chart
 			finally
 			{
 				Pen.Width = penWidth;
+				g.Dispose();
 			}
 
 			// Points outside the bitmap would make GetPixel throw, so they are treated as a miss.
