@@ -287,13 +287,14 @@ namespace VeltaLia.Cbi
                 " and nt_masterinstrument.name = @mastername" +
                 " and nt_masterinstrument.type = " + (int)instrument.MasterInstrument.InstrumentType +
                 " and nt_instrument.optionright = " + (int)instrument.Right + 
-                " and nt_instrument.strikeprice = " + (int)instrument.StrikePrice + 
+                " and nt_instrument.strikeprice = @strikeprice" +
                 " and nt_instrument.expiry = @expiry" +
                 " and counterid >= @counterid" +
                 " order by executiontime, counterid");
             proc.AddParameter("@accountname", account.Name);
             proc.AddParameter("@mastername", instrument.MasterInstrument.Name);
             proc.AddParameter("@expiry", instrument.Expiry);
+            proc.AddParameter("@strikeprice", instrument.StrikePrice);
             proc.AddParameter("@counterid", counterId);
 
             ExecutionCollection executions = new ExecutionCollection();
@@ -461,12 +462,13 @@ namespace VeltaLia.Cbi
                 " and nt_masterinstrument.name = @mastername" +
                 " and nt_masterinstrument.type = " + (int)instrument.MasterInstrument.InstrumentType + 
                 " and nt_instrument.optionright = " + (int)instrument.Right +
-                " and nt_instrument.strikeprice = " + (int)instrument.StrikePrice +
+                " and nt_instrument.strikeprice = @strikeprice" +
                 " and nt_instrument.expiry = @expiry" +
                 " and executiontime " + (maxOfSmaller ? "<" : ">=") + " @maxtime");
             proc.AddParameter("@accountname", account.Name);
             proc.AddParameter("@mastername", instrument.MasterInstrument.Name);
             proc.AddParameter("@expiry", instrument.Expiry);
+            proc.AddParameter("@strikeprice", instrument.StrikePrice);
             proc.AddParameter("@maxtime", time);
 
             int counterId = 0;

@@ -807,10 +807,11 @@ namespace VeltaLia.Cbi
 		/// <returns>The Execution class that was written to the database, or null if no object was added</returns>
 		public Execution DBSync()
 		{
-			SelectProcedure qry = new SelectProcedure(typeof(Execution), "select nt_execution.executionid from nt_execution, nt_instrument, nt_masterinstrument, nt_account where nt_execution.instrument = nt_instrument.id and nt_execution.account = nt_account.id and nt_account.name = @account and nt_instrument.masterinstrument = nt_masterinstrument.id and nt_masterinstrument.name = @name and nt_masterinstrument.type = " + (int) Instrument.MasterInstrument.InstrumentType + " and nt_instrument.optionright = " + (int) Instrument.Right + " and nt_instrument.strikeprice = " + (int) Instrument.StrikePrice + " and nt_instrument.expiry = @expiry");
+			SelectProcedure qry = new SelectProcedure(typeof(Execution), "select nt_execution.executionid from nt_execution, nt_instrument, nt_masterinstrument, nt_account where nt_execution.instrument = nt_instrument.id and nt_execution.account = nt_account.id and nt_account.name = @account and nt_instrument.masterinstrument = nt_masterinstrument.id and nt_masterinstrument.name = @name and nt_masterinstrument.type = " + (int) Instrument.MasterInstrument.InstrumentType + " and nt_instrument.optionright = " + (int) Instrument.Right + " and nt_instrument.strikeprice = @strikeprice and nt_instrument.expiry = @expiry");
 			qry.AddParameter("@account", Account.Name);
 			qry.AddParameter("@name", Instrument.MasterInstrument.Name);
 			qry.AddParameter("@expiry", Instrument.Expiry);
+			qry.AddParameter("@strikeprice", Instrument.StrikePrice);
 		
 			// Any existing execution for this account and instrument means the position is already
 			// stored, so nothing is written.

@@ -318,7 +318,7 @@ namespace VeltaLia.Gui.Chart
 					+	"and nt_masterinstrument.name = @name "
 					+	"and nt_masterinstrument.type = " + (int)instrumentToLoad.MasterInstrument.InstrumentType + " "
 					+	"and nt_instrument.optionright = " + (int)instrumentToLoad.Right + " "
-					+	"and nt_instrument.strikeprice = " + (int)instrumentToLoad.StrikePrice + " "
+					+	"and nt_instrument.strikeprice = @strikeprice "
 					+	"and nt_instrument.expiry = @expiry "
 					+	(account != null ? "and nt_execution.account = @account " : String.Empty)
 					+	"and executiontime >= @mintime and executiontime <= @maxtime "
@@ -326,6 +326,7 @@ namespace VeltaLia.Gui.Chart
 				);
 				select.AddParameter("@name",					 instrumentToLoad.MasterInstrument.Name);
 				select.AddParameter("@expiry",					 instrumentToLoad.Expiry);
+				select.AddParameter("@strikeprice",				 instrumentToLoad.StrikePrice);
 				if (account != null)
 					select.AddParameter("@account",					 account.Id);
 
