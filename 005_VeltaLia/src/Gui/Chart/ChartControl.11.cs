@@ -356,7 +356,7 @@ namespace VeltaLia.Gui.Chart
 			if ((e as MouseEventArgs).Button == MouseButtons.Left && this.StayInDrawMode && this.editMode != DrawType.Normal) return;
 
 			// y axis
-			if ((e as MouseEventArgs).Y < CanvasBottom && (e as MouseEventArgs).X >= CanvasRight || (e as MouseEventArgs).X <= CanvasLeft)
+			if ((e as MouseEventArgs).Y < CanvasBottom && ((e as MouseEventArgs).X >= CanvasRight || (e as MouseEventArgs).X <= CanvasLeft))
 			{
 				contextMenuOnPanelIdx = this.GetPanel((e as MouseEventArgs).Y).panel;
 				ShowPanelProperties();
