@@ -347,9 +347,9 @@ namespace VeltaLia.Gui.Chart
 				// Remove panels beyond those restored
 				if (!asTemplate && Panels.Length > undoValues.panelData.Count)
 				{
-					// Bars on the last panel or beyond are moved to the last restored panel, at
+					// Bars on any panel beyond those restored are moved to the last restored panel, at
 					// index panelData.Count - 1, before the extra panels are removed.
-					int toBeRemoved = Panels.Length - 1;
+					int toBeRemoved = undoValues.panelData.Count;
 					ArrayList barsToBeMoved = new ArrayList();
 					foreach (Bars bars in BarsArray)
 					{
