@@ -776,7 +776,7 @@ namespace VeltaLia.Gui.Chart
 				// maxBarSeriesPosition only covers the series visited so far, so a later series
 				// can still hold the reassigned value.
 				if (sortedList.ContainsKey(bars.BarsData.barSeriesPosition))
-					bars.BarsData.barSeriesPosition = maxBarSeriesPosition + 1;
+					bars.BarsData.barSeriesPosition = ++maxBarSeriesPosition;
 					
 				sortedList.Add(bars.BarsData.barSeriesPosition, bars);
 			}
