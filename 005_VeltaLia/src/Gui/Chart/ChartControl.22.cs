@@ -545,7 +545,7 @@ namespace VeltaLia.Gui.Chart
 							globalChartObjects.Add(instrumentName, new ChartObjectCollection());
 
 						ChartObjectCollection chartObjectCollection = ((ChartObjectCollection) globalChartObjects[instrumentName]);
-						lock ("ChartObjects_" + instrumentName)
+						lock (chartObjectCollection)
 						{
 							// A loaded shared object counts as seen now, and its bar time is
 							// recalculated against the new bars.

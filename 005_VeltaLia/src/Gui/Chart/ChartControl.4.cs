@@ -53,7 +53,7 @@ namespace VeltaLia.Gui.Chart
 			ChartObjectCollection globalChartObjectsForSelectedInstrument = (ChartObjectCollection)globalChartObjects[instrumentName];
 			
 
-			lock ("ChartObjects_" + instrumentName)
+			lock (globalChartObjectsForSelectedInstrument)
 			{
 				// The repository holds a clone, not the object drawn on this chart.
 				ChartObject p = (ChartObject)objectOnChart.Clone();
@@ -361,7 +361,7 @@ namespace VeltaLia.Gui.Chart
 			// The selected object's z-order is parked on tmpZOrder during the swaps and restored
 			// at the end.
 			this.SwapZOrder(oss, selectedObject.ZOrder, this.tmpZOrder);
-			while ((idx = zs.IndexOf(selectedObject.ZOrder)) < zs.Count)
+			while ((idx = zs.IndexOf(selectedObject.ZOrder)) < zs.Count - 1)
 				this.SwapZOrder(oss, selectedObject.ZOrder, (int)zs[idx + 1]);
 			this.SwapZOrder(oss, this.tmpZOrder, selectedObject.ZOrder);
 			

@@ -676,9 +676,7 @@ namespace VeltaLia.Gui.Chart
 			foreach (DictionaryEntry de in globalChartObjects)
 				if (((ChartObjectCollection)de.Value).Contains(globalObject))
 				{
-					// Locking on a concatenated string serializes only if the runtime returns the
-					// same string instance.
-					lock ("ChartObjects_" + de.Key)
+					lock (de.Value)
 					{
 						globalChartObjectChangedEventHandler.Invoke(this, new GlobalChartObjectChangedEventArgs(Instrument.GetObject((string)de.Key), objectOnChart, ChangedAction.Removed));
 						((ChartObjectCollection)de.Value).Remove(globalObject);
