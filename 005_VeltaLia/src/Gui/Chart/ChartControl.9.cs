@@ -484,6 +484,7 @@ namespace VeltaLia.Gui.Chart
 				g.ResetTransform();
 			}
 			disableArrangeOnSet					= false;
+			g.Dispose();
 			
 			// Any non-empty pixel under the cursor counts as a hit, because the bitmap was cleared
 			// to transparent first.
@@ -533,6 +534,7 @@ namespace VeltaLia.Gui.Chart
 					{
 						for (int i = 0; i < tmpIndicator.Plots.Length; i++)
 							tmpIndicator.Plots[i].Pen.Width = (float) ar[i];
+						g.Dispose();
 					}
 					if (x >= 0 && x < seriesHitTestBitmap.Width 
 						&& y >= 0 && y < seriesHitTestBitmap.Height)
