@@ -92,7 +92,7 @@ namespace VeltaLia.Gui.Chart
 			}
 			
 			// If no panel holds the indicator, deletedIndicatorIdx stays -1 and the
-			// Panels[deletedIndicatorIdx] accesses below will throw.
+			// panel-specific steps below are skipped.
 			if (deletedIndicatorIdx >= 0)
 			{
 				Indicator.IndicatorBase[] indicatorArray = new Indicator.IndicatorBase[tmpIndicatorArray.Count];
@@ -103,7 +103,7 @@ namespace VeltaLia.Gui.Chart
 
 			//remove yscale values
 
-			if (Panels[deletedIndicatorIdx].indicators.Length > 0 || Panels[deletedIndicatorIdx].barsArray.Length > 0)
+			if (deletedIndicatorIdx >= 0 && (Panels[deletedIndicatorIdx].indicators.Length > 0 || Panels[deletedIndicatorIdx].barsArray.Length > 0))
 			{
 				// A scale side's settings are reset only when no remaining bars and no remaining
 				// indicator on the panel still use that side.
@@ -165,7 +165,8 @@ namespace VeltaLia.Gui.Chart
 			// barsPanelsToKeep.
 			ArrayList tmpPanelArray = new ArrayList();
 
-			if (Panels[deletedIndicatorIdx].indicators.Length == 0
+			if (deletedIndicatorIdx >= 0
+				&& Panels[deletedIndicatorIdx].indicators.Length == 0
 				&& Panels[deletedIndicatorIdx].barsArray.Length == 0
 				&& !barsPanelsToKeep.Contains(Panels[deletedIndicatorIdx]))
 			{
@@ -244,7 +245,8 @@ namespace VeltaLia.Gui.Chart
 				
 				// Only the panel data entry at deletedIndicatorIdx is removed, even when the sweep
 				// above dropped more than one panel.
-				chartData.panelData.RemoveAt(deletedIndicatorIdx);
+				if (deletedIndicatorIdx >= 0)
+					chartData.panelData.RemoveAt(deletedIndicatorIdx);
                 
 				ReadjustPanelHeightRatios(false, null);
 				DoSizeChanged();
