@@ -354,8 +354,9 @@ namespace VeltaLia.Gui.Chart
 			to.LabelFormatMonth						= from.LabelFormatMonth;
 			to.LabelFormatYear						= from.LabelFormatYear;
 			to.LabelFormatDay						= from.LabelFormatDay;
-			// LabelFormatSecond is not part of this copy, so the target keeps its own second
+			// LabelFormatSecond is part of this copy, so the target takes the source's second
 			// format.
+			to.LabelFormatSecond					= from.LabelFormatSecond;
 			to.LabelFormatMinute					= from.LabelFormatMinute;
 			to.LabelFormatTick						= from.LabelFormatTick;
 			to.LimitOrderPen						= Gui.Globals.Clone(from.LimitOrderPen);

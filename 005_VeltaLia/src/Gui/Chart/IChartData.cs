@@ -57,6 +57,7 @@ namespace VeltaLia.Gui.Chart
 		string							LabelFormatDay { get; set; }
 		string							LabelFormatMinute { get; set; }
 		string							LabelFormatMonth { get; set; }
+		string							LabelFormatSecond { get; set; }
 		string							LabelFormatTick { get; set; }
 		string							LabelFormatYear { get; set; }
 		Pen								LimitOrderPen { get; set; }
