@@ -273,6 +273,27 @@ namespace VeltaLia.Tests.Gui
 				Directory.Delete(folder, true);
 		}
 
+		/// <summary>
+		/// The data box shown from one of two charts stays shown when the other chart closes, and
+		/// hides once the last chart closes.
+		/// </summary>
+		[Fact]
+		public void DataBoxStaysShownWhileAChartUsesIt()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 2);
+				ChartForm other = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 2);
+				Form dataBox = (Form) typeof(global::VeltaLia.Gui.Globals).GetField("ChartDataBox", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				if (!dataBox.Visible)
+					Ui.Field<ToolStripButton>(form.ChartControl, "btnDataBox").PerformClick();
+				other.Close();
+				Assert.True(dataBox.Visible, "data box shown");
+				form.Close();
+				Assert.False(dataBox.Visible, "data box hidden");
+			});
+		}
+
 		/// <summary>The data box's value of the item with the mouse over the bar (right: pixels right of its centre).</summary>
 		private static string DataBox(ChartControl chart, Bars bars, int idx, string item, int right = 0)
 		{

@@ -155,10 +155,10 @@ namespace VeltaLia.Gui.Chart
 			mnuDataSeriesLabels.Click += new EventHandler(OnShowDataSeriesLabels);
 			grid.ContextMenuStrip.Items.Add(mnuDataSeriesLabels);
 
-			mnuIndicatorLabels.Checked = true;
+			mnuIndicatorLabels.Checked = false;
 			mnuIndicatorLabels.Click += new EventHandler(OnShowIndicatorLabels);
 			grid.ContextMenuStrip.Items.Add(mnuIndicatorLabels);
-			// Indicator label rows are filtered out here even though the menu item starts checked.
+			// Indicator label rows are filtered out here, and the menu item starts unchecked to match.
 			// Because of this, the first click on that item removes a condition that was already
 			// present instead of adding a duplicate.
 			grid.Rows.ColumnFilters["Type"].FilterConditions.Add(indicatorLabelsCondition);
@@ -564,8 +564,8 @@ namespace VeltaLia.Gui.Chart
 
 		internal void Unregister(ChartControl control)
 		{
-			// The window is hidden once the count drops to 1 or below, not only when it reaches 0.
-			if (--usingChartDataBox <= 1)
+			// The window is hidden once no chart uses it any more.
+			if (--usingChartDataBox <= 0)
 				this.Visible = false;
 		}
 
