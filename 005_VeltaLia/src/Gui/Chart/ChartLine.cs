@@ -175,7 +175,7 @@ namespace VeltaLia.Gui.Chart
 							// placed again.
 							this.chartControl.ChartObjects.Remove(this);
 
-							this.endBarIntern = CurrentBar - value; 
+							this.EndBar = CurrentBar - value;
 
 							cc2.ChartObjects.Add(this);
 						}
