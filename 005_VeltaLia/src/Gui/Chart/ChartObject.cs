@@ -249,7 +249,7 @@ namespace VeltaLia.Gui.Chart
             double newEndVal = oldEndVal;
 
             if (oldEndX == startX && oldEndVal == startVal)
-                return new Point(oldEndX, (int)oldEndVal);
+                return new Point(oldEndX, chartPanel.GetYByValue(oldEndVal, ScaleJustification));
 
             // This works in value space rather than pixels. The step is the value and bar
             // difference, and it is converted to Y with the object's scale justification only at
