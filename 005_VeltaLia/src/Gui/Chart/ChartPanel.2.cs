@@ -528,7 +528,7 @@ namespace VeltaLia.Gui.Chart
 			// The chart trader is painted only on the panel holding the primary series, using the
 			// price range of that series' scale.
 			if (barsArray.Length > 0 && ctBar != null && ctBar.Panel == panel)
-				chartControl.chartTrader.DoPaint(graphics, new Rectangle(bounds.X, bounds.Y + bounds.Height, bounds.Width, bounds.Height),
+				chartControl.chartTrader.DoPaint(graphics, new Rectangle(bounds.X, bounds.Y, bounds.Width, bounds.Height),
 				yAxisTmpValues[(int)barsArray[0].ScaleJustification].min, yAxisTmpValues[(int)barsArray[0].ScaleJustification].max);
 
 			graphics.ResetClip();
