@@ -430,7 +430,7 @@ namespace VeltaLia.Gui.Chart
 	                                                if (chartControl.GetTimeByX(chartControl.actualMouseX) < new DateTime((t0.Ticks + t1.Ticks) / 2))
 	                                                    barClose = barIdx - (barIdx == 0 ? 0 : 1);
 	                                                else if (chartControl.GetTimeByX(chartControl.actualMouseX) > new DateTime((t1.Ticks + t2.Ticks) / 2))
-	                                                    barClose = barIdx + 1;
+	                                                    barClose = barIdx + (barIdx == idxBars.Count - 1 ? 0 : 1);
 	                                                else
 	                                                    barClose = barIdx;
 	                                            }
