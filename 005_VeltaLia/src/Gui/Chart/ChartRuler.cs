@@ -181,8 +181,8 @@ namespace VeltaLia.Gui.Chart
 			}
 		}
 		/// <summary>
-		/// Works like Anchor1BarsAgo. It writes endBarIntern directly, so endTime is left unchanged
-		/// here.
+		/// Works like Anchor1BarsAgo. It sets EndBar, which also resets endTime so it is
+		/// recomputed.
 		/// </summary>
 		[XmlIgnore()]
 		public int Anchor2BarsAgo
@@ -198,7 +198,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							ChartControl localChartControl = chartControl;
 							chartControl.ChartObjects.Remove(this);
-							endBarIntern = CurrentBar - value;
+							EndBar = CurrentBar - value;
 							localChartControl.ChartObjects.Add(this);
 						}
 					}
@@ -565,7 +565,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							ChartControl localChartControl = chartControl;
 							chartControl.ChartObjects.Remove(this);
-							middleBarIntern = CurrentBar - value;
+							MiddleBar = CurrentBar - value;
 							localChartControl.ChartObjects.Add(this);
 						}
 					}

@@ -174,7 +174,7 @@ namespace VeltaLia.Gui.Chart
 							ChartControl tempChartControl = chartControl;
 
 							chartControl.ChartObjects.Remove(this);
-							startBarIntern = CurrentBar - value;
+							StartBar = CurrentBar - value;
 							tempChartControl.ChartObjects.Add(this);
 						}
 					}
@@ -204,7 +204,7 @@ namespace VeltaLia.Gui.Chart
 							ChartControl tempChartControl = chartControl;
 
 							chartControl.ChartObjects.Remove(this);
-							middleBarIntern = CurrentBar - value;
+							MiddleBar = CurrentBar - value;
 							tempChartControl.ChartObjects.Add(this);
 						}
 					}
@@ -234,7 +234,7 @@ namespace VeltaLia.Gui.Chart
 							ChartControl tempChartControl = chartControl;
 
 							chartControl.ChartObjects.Remove(this);
-							endBarIntern = CurrentBar - value;
+							EndBar = CurrentBar - value;
 							tempChartControl.ChartObjects.Add(this);
 						}
 					}
@@ -351,7 +351,7 @@ namespace VeltaLia.Gui.Chart
 							ChartControl tempChartControl = chartControl;
 
 							chartControl.ChartObjects.Remove(this);
-							endBarIntern = CurrentBar - value;
+							EndBar = CurrentBar - value;
 							tempChartControl.ChartObjects.Add(this);
 						}
 					}
@@ -819,7 +819,7 @@ namespace VeltaLia.Gui.Chart
 							ChartControl tempChartControl = chartControl;
 
 							chartControl.ChartObjects.Remove(this);
-							middleBarIntern = CurrentBar - value;
+							MiddleBar = CurrentBar - value;
 							tempChartControl.ChartObjects.Add(this);
 						}
 					}
