@@ -90,7 +90,7 @@ namespace VeltaLia.Gui.Chart
 					int etchD = 0;
 					// For HLine plots the scan runs backwards, so etchD holds the Y of the newest
 					// valid value; if none is valid it stays 0 and markers sit at the panel top.
-					if (indicator.Plots[v].PlotStyle == PlotStyle.HLine)
+					if ((v < indicator.Plots.Length) && (indicator.Plots[v].PlotStyle == PlotStyle.HLine))
 					{
 						for (int i = lastBar; i >= firstBar; i--)
 							if (values.IsValidPlot(i))
@@ -126,7 +126,7 @@ namespace VeltaLia.Gui.Chart
 						if ((i % pointStep == 0) || lastPointBad)
 						{
 							// hline markers are drawn at the height of the last valid point
-							if (indicator.Plots[v].PlotStyle == PlotStyle.HLine)
+							if ((v < indicator.Plots.Length) && (indicator.Plots[v].PlotStyle == PlotStyle.HLine))
 								graphics.FillRectangle(chartControl.axisBrush, x-4, etchD-4, 8, 8);
 							else
 								graphics.FillRectangle(chartControl.axisBrush, x-4, y-4, 8, 8);
