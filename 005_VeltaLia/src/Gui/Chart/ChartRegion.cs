@@ -124,7 +124,7 @@ namespace VeltaLia.Gui.Chart
                         {
                             ChartControl toInvalidate = chartControl;
                             chartControl.ChartObjects.Remove(this);
-                            endBarIntern = CurrentBar - value;
+                            EndBar = CurrentBar - value;
                             toInvalidate.ChartObjects.Add(this);
                         }
                     }

@@ -225,7 +225,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							ChartControl cc = chartControl;
 							chartControl.ChartObjects.Remove(this);
-							endBarIntern	= CurrentBar - value;
+							endBarDouble	= CurrentBar - value;
 							cc.ChartObjects.Add(this);
 						}
 					}
