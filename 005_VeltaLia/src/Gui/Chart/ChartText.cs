@@ -41,10 +41,9 @@ namespace VeltaLia.Gui.Chart
 		public Color AreaColor
 		{
 			get{ return backColor; }
-			// An empty colour is stored as-is, with no opacity applied and backColor left
-			// unchanged; any other colour is kept in backColor and the brush gets it with the
-			// AreaOpacity alpha.
-			set{ brush.Color = value == Color.Empty ? Color.Empty : brush.Color = Color.FromArgb(AreaOpacity, backColor = value); }
+			// Every colour is kept in backColor. An empty colour goes to the brush as-is, with no
+			// opacity applied; any other colour reaches the brush with the AreaOpacity alpha.
+			set{ backColor = value; brush.Color = value == Color.Empty ? Color.Empty : Color.FromArgb(AreaOpacity, value); }
 		}
 
 		public string BackColorSerialize
