@@ -377,6 +377,8 @@ namespace VeltaLia.Gui.Chart
 						zoomImageLower = null;
 						zoomImageRight = null;
 						zoomImageUpper = null;
+						if (chartTrader.orderImage != null)
+							chartTrader.orderImage.Dispose();
 						chartTrader.orderImage = null;
 
 						chartTrader.MovedOrderSet(e.Graphics);

@@ -955,7 +955,7 @@ namespace VeltaLia.Gui.Chart
 				quantitySelector.Location = new Point(topMost.QuantityRectangle0.X + topMost.QuantityRectangle0.Width / 2 - quantitySelector.Width / 2, topMost.QuantityRectangle0.Y + topMost.QuantityRectangle0.Height / 2 - quantitySelector.Height / 2);
 				// The selector opens one increment above the current quantity, never below 1. The
 				// sell flag is set afterwards so the close handler edits the right side.
-				quantitySelector.Quantity = Math.Max(1, (topMost.BuyQuantity != 0 ? topMost.BuyQuantity : topMost.SellQuantity) + (e.Button == MouseButtons.Left ? 1 : -1) * quantitySelector.Increment);
+				quantitySelector.Quantity = Math.Max(1, (topMost.SellQuantity != 0 ? topMost.SellQuantity : topMost.BuyQuantity) + (e.Button == MouseButtons.Left ? 1 : -1) * quantitySelector.Increment);
 				quantitySelector.VisibleChanged += new EventHandler(OnQuantitySelectorVisibleChanged);
 				quantitySelector.Visible = true;
 				changeSellQuantity = topMost.SellOrders.Count > 0;
@@ -1205,6 +1205,7 @@ namespace VeltaLia.Gui.Chart
 			if (orderImage != null)
 			{
 				graphics.DrawImage(orderImage, orderX, orderY);
+				orderImage.Dispose();
 				orderImage = null;
 			}
 
@@ -1242,6 +1243,7 @@ namespace VeltaLia.Gui.Chart
 							// The raster code copies source pixels unchanged.
 							ChartControl.BitBlt(fromHdc, 0, 0, orderImage.Width, orderImage.Height, toHdc, orderX, orderY, 0xCC0020);
 							orderGraphics.ReleaseHdc(fromHdc);
+							orderGraphics.Dispose();
 							graphics.ReleaseHdc(toHdc);
 
 							// Line
