@@ -957,7 +957,10 @@ namespace VeltaLia.Gui.Chart
 				reverseOrder = null;
 
 				if (marketData != null)
+				{
 					marketData.MarketDataItem -= new MarketDataItemEventHandler(OnMarketData);
+					marketData = null;
+				}
 
 				if (Instrument == null)
 					return;
