@@ -508,9 +508,9 @@ namespace VeltaLia.Gui.Chart
                             if (this.chartControl.ChartObjects.Contains(this))
                             {
                                 this.chartControl.ChartObjects.Remove(this);
-                                // This writes the field directly, so unlike the MiddleBar setter
-                                // the cached middle time is kept.
-                                this.middleBarIntern = this.CurrentBar - value;
+                                // This goes through the MiddleBar setter, so the cached middle
+                                // time is cleared.
+                                this.MiddleBar = this.CurrentBar - value;
                                 chartControl.ChartObjects.Add(this);
                             }
                         }
@@ -587,6 +587,7 @@ namespace VeltaLia.Gui.Chart
                     int bottom = panel.bounds.Y + panel.bounds.Height;
                     Rectangle rect = new Rectangle(left, top, right - left, bottom - top);
                     Point[] points = new Point[] { new Point(xStart, yStart), new Point(xMiddle, yMiddle), new Point(xEnd, yEnd), new Point(xStart, yStart) };
+                    Region clip = graphics.Clip;
                     graphics.SetClip(rect);
                     graphics.DrawPolygon(this.Pen, points);
                     // Filling is skipped when the brush is fully transparent.
@@ -594,6 +595,8 @@ namespace VeltaLia.Gui.Chart
                     {
                         graphics.FillPolygon(this.brush, points);
                     }
+                    graphics.Clip = clip;
+                    clip.Dispose();
                 }
                 else
                 {
