@@ -170,7 +170,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							chart = chartControl;
 							chartControl.ChartObjects.Remove(this);
-							middleBarIntern = CurrentBar - value;
+							middleBarDouble = CurrentBar - value;
 
 							chart.ChartObjects.Add(this);
 						}
