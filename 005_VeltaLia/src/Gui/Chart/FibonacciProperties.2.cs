@@ -81,7 +81,8 @@ namespace VeltaLia.Gui.Chart
 			else if (fibClassType == typeof(FibonacciCircle) && ((FibonacciCircle)workFibonacciRetracements).DivideTimePrice)
 				chkDivide.Checked = true;
 				
-			Globals.ArrangeAttachedTo(cboAttachTo, chartControl.Panels[panelIdx], orgFibonacciRetracements);
+			if (panelIdx < chartControl.Panels.Length)
+				Globals.ArrangeAttachedTo(cboAttachTo, chartControl.Panels[panelIdx], orgFibonacciRetracements);
 			
 			chkShowText.Checked = workFibonacciRetracements.ShowText;
 			chkAutoScale.Checked = workFibonacciRetracements.AutoScale;
