@@ -226,7 +226,7 @@ namespace VeltaLia.Gui.Chart
 							{
 								currentChartControl = chartControl;
 								chartControl.ChartObjects.Remove(this);
-								endBarIntern = CurrentBar - value;
+								EndBar = CurrentBar - value;
 								currentChartControl.ChartObjects.Add(this);
 							}
 						}
