@@ -160,6 +160,44 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// A regression channel from the chart's first bar to its last: its middle line is the
+		/// least-squares fit of the closes of every bar it spans, the last one's too.
+		/// </summary>
+		[Fact]
+		public void RegressionChannelFitsEveryBarItSpans()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 8);
+				ChartControl chart = form.ChartControl;
+				Bars bars = chart.BarsArray[0];
+				for (int attempt = 1; ; attempt++)
+				{
+					int n = bars.Count;
+					RegressionChannel channel = new RegressionChannel(0, false, 0, 0, n - 1, 0);
+					typeof(ChartObject).GetProperty("AttachedTo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(channel, bars);
+					typeof(RegressionChannel).GetMethod("CalculateStartYEndY", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(channel, new object[] { chart });
+					// the fit's prices at the first and the last bar: mean -/+ slope * (n - 1) / 2
+					double x = (n - 1) / 2.0, y = 0, xy = 0, xx = 0;
+					for (int i = 0; i < n; i++)
+						y += bars.GetClose(i) / n;
+					for (int i = 0; i < n; i++)
+					{
+						xy += (i - x) * (bars.GetClose(i) - y);
+						xx += (i - x) * (i - x);
+					}
+					// a bar that came in meanwhile is the channel's no more
+					if (bars.Count != n && attempt < 5)
+						continue;
+					Assert.Equal(y - xy / xx * x, channel.Y, 6);
+					Assert.Equal(y + xy / xx * x, channel.EndY, 6);
+					break;
+				}
+				form.Close();
+			});
+		}
+
+		/// <summary>
 		/// With the cross-hair cursor and the data box on, the mouse over a bar puts the cross-hair
 		/// at it and the data box shows that bar's time and prices and the price under the mouse.
 		/// </summary>

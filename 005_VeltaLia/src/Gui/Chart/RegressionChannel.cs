@@ -71,9 +71,9 @@ namespace VeltaLia.Gui.Chart
 			double divisor			= sum_x * sum_x - n * n * (n - 1) * (2 * n - 1) / 6.0;
 			double sum_xy			= 0;
 			double yAverage			= 0;
-			// The loop runs to Math.Min(n, bars.Count - 1), so when the range reaches the last bar
-			// that bar is never added, while n still counts it in sum_x and the divisor.
-			for (int i = 0, count = Math.Min(n, bars.Count - 1); i < count; i++)
+			// The loop runs to Math.Min(n, bars.Count), so when the range reaches the last bar
+			// that bar is added too, matching n in sum_x and the divisor.
+			for (int i = 0, count = Math.Min(n, bars.Count); i < count; i++)
 			{
 				int index = Math.Min(startBar, endBar) + i;
 				if (index < bars.Count)
@@ -208,7 +208,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							cc = chartControl;
 							chartControl.ChartObjects.Remove(this);
-							endBarIntern = CurrentBar - value;
+							EndBar = CurrentBar - value;
 							cc.ChartObjects.Add(this);
 						}							
 					}	// end lock
@@ -381,7 +381,9 @@ namespace VeltaLia.Gui.Chart
 			using (GraphicsPath path = new GraphicsPath())
 			{
 				path.AddLine(saveUpper0.X,		saveUpper0.Y,	saveUpper1.X,		saveUpper1.Y);
+				path.StartFigure();
 				path.AddLine(saveMiddle0.X,		saveMiddle0.Y,	saveMiddle1.X,	saveMiddle1.Y);
+				path.StartFigure();
 				path.AddLine(saveLower0.X,		saveLower0.Y,	saveLower1.X,		saveLower1.Y);
 				// A 10-pixel pen gives the mouse a band about 5 pixels wide around any of the
 				// three lines when hit testing.
@@ -497,7 +499,7 @@ namespace VeltaLia.Gui.Chart
 			double divisor			= sum_x * sum_x - n * n * (n - 1) * (2 * n - 1) / 6.0;
 			double sum_xy			= 0;
 			double yAverage			= 0;
-			int count				= Math.Min(n, bars.Count - 1);
+			int count				= Math.Min(n, bars.Count);
 			for (int i = 0; i < count; i++)
 			{
 				int index = Math.Min(startBar, endBar) + i;
@@ -527,8 +529,8 @@ namespace VeltaLia.Gui.Chart
 					dev					+= absDev;
 				}
 			}
-			// Both passes divide by count, not n, so when the last bar is excluded the averages
-			// use the bars actually summed. If count is zero, avgDev and std become NaN.
+			// Both passes divide by count, not n, so the averages use the bars actually summed.
+			// If count is zero, avgDev and std become NaN.
 			double avgDev			= dev / count;
 			dev						= 0;
 			for (int i = 0; i < count; i++)
@@ -574,9 +576,9 @@ namespace VeltaLia.Gui.Chart
 				int minBarIndex			= int.MaxValue;
 				double maxValue			= double.MinValue;
 				double minValue			= double.MaxValue;
-				// Like the fit loop, this stops one bar short of max(startBar, endBar), so the bar
-				// at the later end never sets the extremes.
-				for (int i = 0; i < Math.Abs(endBar - startBar); i++)
+				// Like the fit loop, this runs through max(startBar, endBar), so the bar at the
+				// later end can also set the extremes.
+				for (int i = 0; i <= Math.Abs(endBar - startBar); i++)
 				{
 					int index = Math.Min(endBar, startBar) + i;
 					if (maxValue < bars.GetHigh(index))
@@ -593,8 +595,8 @@ namespace VeltaLia.Gui.Chart
 				// The channel edge is offset from the middle line at the bar where the extreme
 				// occurred, so the highest high touches the upper line. The line position is
 				// measured with the same end-based x as the forecast.
-				diffUpper = maxValue - (intercept + slope * (endBar - maxBarIndex));
-				diffLower = intercept + slope * (endBar - minBarIndex) - minValue;
+				diffUpper = maxValue - (intercept + slope * (Math.Max(startBar, endBar) - maxBarIndex));
+				diffLower = intercept + slope * (Math.Max(startBar, endBar) - minBarIndex) - minValue;
 			}
 
 			// calculate distance between (x1,y1) and (endx, endy) when left extension
