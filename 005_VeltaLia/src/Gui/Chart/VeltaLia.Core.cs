@@ -127,13 +127,12 @@ namespace VeltaLia.Gui.Chart
 			// When the application is exiting, removing series and stopping strategies is skipped.
 			if (!VeltaLia.Gui.Globals.ApplicationExiting) 
 			{
-				// With no strategies, every bar series is removed. Remove is expected to shrink
-				// BarsArray on each pass, and if a removal throws and leaves the array unchanged,
-				// this loop never ends.
+				// With no strategies, every bar series is removed. Each series is tried once from
+				// a copy of BarsArray, so a removal that throws cannot stop the rest.
 				if (Strategies.Length == 0)
 				{
-					while (BarsArray.Length > 0)
-						try { Remove(BarsArray[0], true); }
+					foreach (Bars bars in (Bars[]) BarsArray.Clone())
+						try { Remove(bars, true); }
 						catch { }
 				}
 				else
