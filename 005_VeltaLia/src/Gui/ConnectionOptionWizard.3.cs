@@ -201,7 +201,7 @@ namespace VeltaLia.Gui
 			appearance120.TextHAlignAsString = "Left";
 			appearance120.TextVAlignAsString = "Middle";
 			this.grdTTAccounts.DisplayLayout.Override.HeaderAppearance = appearance120;
-			this.grdTTAccounts.DisplayLayout.Override.HeaderClickAction = Infragistics.Win.UltraWinGrid.HeaderClickAction.CycleExpansion;
+			this.grdTTAccounts.DisplayLayout.Override.HeaderClickAction = Infragistics.Win.UltraWinGrid.HeaderClickAction.Select;
 			this.grdTTAccounts.DisplayLayout.Override.RowSelectors = Infragistics.Win.DefaultableBoolean.False;
 			this.grdTTAccounts.DisplayLayout.Override.SelectTypeCell = Infragistics.Win.UltraWinGrid.SelectType.SingleAutoDrag;
 			this.grdTTAccounts.DisplayLayout.Override.SelectTypeCol = Infragistics.Win.UltraWinGrid.SelectType.Single;
