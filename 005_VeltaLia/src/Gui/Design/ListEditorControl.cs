@@ -248,8 +248,8 @@ namespace VeltaLia.Gui.Design
 					// strategies and indicators have default constructors
 					//
 					Type type = ((Name2Type) name2Types[0]).type ;
-					// Abstract types are dropped when SelectedTypes is set, so this only returns
-					// if name2Types holds an entry from an earlier assignment.
+					// Abstract types are dropped when SelectedTypes is set, so this does not
+					// return in practice.
 					if (type.IsAbstract) return;								// no instantiation possible
 					object obj = null;
 					if (type.IsSubclassOf(typeof(StrategyBase)))
@@ -298,9 +298,9 @@ namespace VeltaLia.Gui.Design
 			}
 			catch (Exception ex)
 			{
-				// The message names the picker's selected entry; with a single type the picker is
-				// hidden and its selection is not set by this control.
-				MessageBox.Show("Unable to create instance of class '" + typesListBox.Items[typesListBox.SelectedIndex] + "'. Most likely there is no default constructor defined, or the default constructor does not work correctly: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				// The message names the picker's selected entry, or the single type's name when the
+				// picker is hidden and its selection is not set by this control.
+				MessageBox.Show("Unable to create instance of class '" + (typesListBox.SelectedIndex >= 0 ? typesListBox.Items[typesListBox.SelectedIndex] : ((Name2Type) name2Types[0]).name) + "'. Most likely there is no default constructor defined, or the default constructor does not work correctly: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;
 			}
 
@@ -735,10 +735,11 @@ namespace VeltaLia.Gui.Design
 
 				// maintain sort order in name2Types dictionaray
 				sorted.Sort();
+				name2Types.Clear();
 				foreach (Name2Type n2t in sorted)
 				{
-					// Entries are appended without clearing name2Types first, so only the first
-					// assignment keeps picker rows and name2Types indices in step.
+					// name2Types is rebuilt on each assignment, keeping picker rows and
+					// name2Types indices in step.
 					name2Types.Add(n2t);
 					typesListBox.Items.Add(n2t.name);
 				}
