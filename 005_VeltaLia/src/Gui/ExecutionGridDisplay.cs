@@ -294,7 +294,7 @@ namespace VeltaLia.Gui
 			// The sort is reapplied so a row inserted at the top moves to its sorted place before
 			// its grid row is taken for the map.
 			grdExecution.DisplayLayout.Bands[0].SortedColumns.RefreshSort(false);
-			executionToRowInfo.Add(e.Execution, grdExecution.Rows[row.Index]);
+			executionToRowInfo.Add(e.Execution, grdExecution.Rows.GetRowWithListIndex(row.Index));
 		}
 
 		private void AddGridRow(Execution execution)
@@ -321,17 +321,19 @@ namespace VeltaLia.Gui
 			{
 				try
 				{
-					// Account handlers were attached only to accounts on connected connections, so
-					// only those are detached.
+					// Handlers are detached from every connection and its accounts; detaching a
+					// handler that was never attached has no effect.
 					lock (VeltaLia.Cbi.Globals.Connections)
 						foreach (Connection connection in VeltaLia.Cbi.Globals.Connections)
-							if (connection.Status == ConnectionStatus.Connected)
-								lock (connection.Accounts)
-									foreach (Account account in connection.Accounts)
-									{
-										account.Execution -= new ExecutionUpdateEventHandler(OnAccountExecution);
-										account.Executions.RemoveComplete -= new CollectionEventHandler(OnExecutionsRemoveComplete);
-									}
+						{
+							connection.Accounts.Account -= new AccountEventHandler(OnAccounts);
+							lock (connection.Accounts)
+								foreach (Account account in connection.Accounts)
+								{
+									account.Execution -= new ExecutionUpdateEventHandler(OnAccountExecution);
+									account.Executions.RemoveComplete -= new CollectionEventHandler(OnExecutionsRemoveComplete);
+								}
+						}
 					VeltaLia.Cbi.Globals.Connections.ConnectionStatus -= new ConnectionStatusEventHandler(OnConnectionStatus);
 				}
 				catch {}
