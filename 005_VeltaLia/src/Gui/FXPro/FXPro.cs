@@ -3083,7 +3083,14 @@ namespace VeltaLia.Gui.FXPro
 					Account.Connection.Options.Provider == Provider.Provider6 ||
 					Account.Connection.Options.Provider == Provider.Provider10 ||
 					Account.Connection.Options.Provider == Provider.Provider21)
+				{
+					// The workspace reads the size right after Save: it gets the 25 pixels the
+					// Account setter takes off again on restore. The open window gets its height
+					// back once that size is read.
 					this.Height = this.Height + 25;
+					if (IsHandleCreated)
+						BeginInvoke(new MethodInvoker(delegate { if (!IsDisposed) this.Height = this.Height - 25; }));
+				}
 			}
 		}
 		#endregion
