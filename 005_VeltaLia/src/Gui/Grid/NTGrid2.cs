@@ -145,6 +145,8 @@ namespace VeltaLia.Gui.Grid
 		
 		protected override void Dispose(bool disposing)
 		{
+			if(disposing)
+				HotKeyManager.Updated -= new EventHandler(this.OnHotKeysUpdated);
 			if(disposing && components != null)
 				components.Dispose();
 			base.Dispose(disposing);
@@ -464,7 +466,7 @@ namespace VeltaLia.Gui.Grid
 						UltraGridRow row	= ActiveRow;
 						
 						for(int i=0; i<row.Cells.Count; i++)
-							clip += row.Cells[i].Value.ToString() + "\t";
+							clip += Convert.ToString(row.Cells[i].Value) + "\t";
 						clip += "\n";
 					}
 					// if have rows selected
@@ -475,7 +477,7 @@ namespace VeltaLia.Gui.Grid
 							UltraGridRow row	= Selected.Rows[j];
 						
 							for(int i=0; i<row.Cells.Count; i++)
-								clip += row.Cells[i].Value.ToString() + "\t";
+								clip += Convert.ToString(row.Cells[i].Value) + "\t";
 							clip += "\n";
 						}								
 					}
@@ -515,7 +517,7 @@ namespace VeltaLia.Gui.Grid
 				+ Cbi.Globals.ProductName + " is a FREE application for advanced charting, market analytics, automated strategy development and trade simulation. Download it now at " + Cbi.Globals.WebSite;
 			
 			string filename = Cbi.Core.UserDataDir + "tmp\\" + Globals.ToFileName(this.PrintPageHeader) + ".jpg";
-			using(FileStream fstream = new FileStream(filename, FileMode.Append))
+			using(FileStream fstream = new FileStream(filename, FileMode.Create))
 			{
 				// This computes the grid's screen origin, and the pixels are copied from the
 				// screen. Any window covering the grid appears in the image.
