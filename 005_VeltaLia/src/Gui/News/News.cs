@@ -184,7 +184,7 @@ namespace VeltaLia.Gui.News
 				else
 				{
 					cbxAlerts.Items.Remove(cbxAlerts.SelectedItems[0]);
-					cbxAlerts.Items.Add(f.Filter);
+					cbxAlerts.Items.Add(f.Filter, f.Filter.Active);
 					cbxAlerts.SelectedItem = f.Filter;
 				}
 		}
@@ -266,11 +266,10 @@ namespace VeltaLia.Gui.News
 				{
 					NewsEventArgs news = NewsEventArgs.News[i];
 				
-					// This leaves the whole method once any item is already in the grid. The title
-					// update, the final sort, hiding Back/Forward and the OnNews subscription
-					// below are then skipped.
+					// An item already in the grid is skipped, and the rest of the backlog is still
+					// loaded.
 					if (newsId2RowInfo.Contains(news.Id))
-						return;
+						continue;
 				
 					UltraDataRow row = grdHeadlines.DataTable.Rows.Add(true, new object[] {
 						news.Text.Length != 0 || news.Url.Length != 0 ? news.HeadLine : "*" + news.HeadLine,
