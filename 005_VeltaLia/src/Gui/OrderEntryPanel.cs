@@ -124,6 +124,11 @@ namespace VeltaLia.Gui
                 VeltaLia.Gui.Globals.GlobalSimulationModeChanged -= new GlobalSimulationModeChangedEventHandler(Globals_GlobalSimulationModeChanged);
                 VeltaLia.Cbi.Account.Reset -= new EventHandler(Account_Reset);
                 VeltaLia.Cbi.Globals.Connections.ConnectionStatus -= new ConnectionStatusEventHandler(Connection_Status_Handler);
+                VeltaLia.Cbi.AccountGroup.Changed -= new VeltaLia.Cbi.ChangedEventHandler(AccountGroup_Changed);
+                if (account != null)
+                    account.OrderStatus -= new OrderStatusEventHandler(account_OrderStatus);
+                if (marketData != null)
+                    marketData.MarketDataItem -= new MarketDataItemEventHandler(OnMarketData);
 			}
 			catch { }
 
