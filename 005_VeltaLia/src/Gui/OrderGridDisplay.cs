@@ -263,6 +263,8 @@ namespace VeltaLia.Gui
 		{
 			this.grdOrders.DataTable.Rows.Clear();
 			this.orderToRowInfo.Clear();
+			previousColIndex = -1;
+			previousRowIndex = -1;
 		}
 
 		protected override void Dispose( bool disposing )
@@ -415,6 +417,11 @@ namespace VeltaLia.Gui
 						Order order = (Order) entry.Key;
 						// Both the cell and the order use double, so an equal value is treated as
 						// no change and nothing is sent.
+						if (!(e.Cell.Value is double))
+						{
+							e.Cell.Value = order.LimitPrice;
+							break;
+						}
 						double value = (double) e.Cell.Value;
 						double oldValue = order.LimitPrice;
 						
@@ -473,6 +480,11 @@ namespace VeltaLia.Gui
 					if (entry.Value == row)
 					{
 						Order order = (Order) entry.Key;
+						if (!(e.Cell.Value is int))
+						{
+							e.Cell.Value = order.Quantity;
+							break;
+						}
 						int value = (int) e.Cell.Value;
 						int oldValue = order.Quantity;
 						
@@ -615,6 +627,11 @@ namespace VeltaLia.Gui
 					if ((UltraGridRow) entry.Value == row)
 					{
 						Order order = (Order) entry.Key;
+						if (!(e.Cell.Value is double))
+						{
+							e.Cell.Value = order.StopPrice;
+							break;
+						}
 						double value = (double) e.Cell.Value;
 						double oldValue = order.StopPrice;
 						
