@@ -168,6 +168,7 @@ namespace VeltaLia.Gui
 					grdPosition.Rows[index].Cells["Account"].Value = position.Account.Name;
 					grdPosition.Rows[index].Cells["Connection"].Value = position.Account.Connection.Options.Name;
 	
+					positionInfo.LastPrice = double.MinValue;
 					UpdateProfitLoss(positionInfo);
 					return;
 				}
@@ -229,15 +230,15 @@ namespace VeltaLia.Gui
 					{
 						foreach (Connection connection in Globals.Connections)
 						{
-							if (connection.Status == ConnectionStatus.Connected)
-							{
-								lock (connection.Accounts)
-									foreach (Account account in connection.Accounts)
-										account.PositionUpdate -= new PositionUpdateEventHandler(OnPositionsUpdate);
-							}	
+							connection.Accounts.Account -= new AccountEventHandler(OnAccountsAccount);
+							lock (connection.Accounts)
+								foreach (Account account in connection.Accounts)
+									account.PositionUpdate -= new PositionUpdateEventHandler(OnPositionsUpdate);
 						}
 					}
 					Globals.Connections.ConnectionStatus -= new ConnectionStatusEventHandler(OnConnectionsStatus);
+					foreach (MarketData marketData in marketDataStreams)
+						marketData.MarketDataItem -= new MarketDataItemEventHandler(PositionGridDisplayMarketData);
 				}
 				catch {}
 			}
