@@ -221,6 +221,8 @@ namespace VeltaLia.Gui
 			
 			if ( InvokeRequired )
 				BeginInvoke ( new MethodInvoker ( InitialiseNow ) );
+			else if ( !IsHandleCreated && parent != null && parent.InvokeRequired )
+				parent.BeginInvoke ( new MethodInvoker ( InitialiseNow ) );
 			else
 				InitialiseNow ();
 			#endregion
