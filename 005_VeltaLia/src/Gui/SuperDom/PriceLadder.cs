@@ -1957,7 +1957,7 @@ namespace VeltaLia.Gui.SuperDom
 
 				// Bracket focus compares the click to the bid. At or above the bid it looks
 				// upward, otherwise downward.
-				if (marketData.Bid == null)
+				if (marketData == null || marketData.Bid == null)
 					return;
 
 				if (e.Price >= marketData.Bid.Price)
