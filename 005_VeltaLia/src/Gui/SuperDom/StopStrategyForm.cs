@@ -584,8 +584,8 @@ namespace VeltaLia.Gui.SuperDom
 			}
 			set
 			{
-				// The form keeps this reference, not a copy. OK and template saving later write
-				// the edited values straight into the caller's object.
+				// The form keeps this reference, not a copy. OK later writes the edited values
+				// straight into the caller's object.
 				bracket = value;			
 				Bracket2Gui();
 			}
@@ -739,11 +739,14 @@ namespace VeltaLia.Gui.SuperDom
 			t.Strategy			= new VeltaLia.Strategy.AtmStrategy();
 			t.Text				= "Save as Template";
 			
-			// The controls are copied into the bracket first so the template gets the values on
-			// screen. Bracket then adds a clone, so the template does not share this form's
-			// object.
+			// The controls are copied into a working copy of the bracket so the template gets the
+			// values on screen. Bracket then adds a clone, so the template does not share this
+			// form's object.
+			VeltaLia.Strategy.Bracket saved = bracket;
+			bracket = (VeltaLia.Strategy.Bracket) saved.Clone();
 			Gui2Bracket();
 			t.Strategy.Brackets.Add(Bracket);
+			bracket = saved;
 			
 			t.ShowDialog(); // modal
 		}
@@ -792,7 +795,7 @@ namespace VeltaLia.Gui.SuperDom
 				VeltaLia.Strategy.AtmStrategy strategy = (VeltaLia.Strategy.AtmStrategy) e.Strategy;
 				
 				// Only stop-template strategies pass this check. The name they carry is written
-				// into the bracket on the next OK or template save.
+				// into the bracket on the next OK.
 				if (strategy.Category != Category.StopTemplate)
 					return;
 
