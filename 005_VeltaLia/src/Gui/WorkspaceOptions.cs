@@ -603,6 +603,7 @@ namespace VeltaLia.Gui
             {
                 try {
                     System.Xml.XmlDocument document = GetWorkspacesDocument();
+                    if (document[VeltaLia.Cbi.Globals.ProductName]["Forms"] != null)
                     foreach (System.Xml.XmlNode node in document[VeltaLia.Cbi.Globals.ProductName]["Forms"]) {
                         if (node["Class"].InnerText != "VeltaLia.Gui.ControlCenterForm") continue;
                         System.Reflection.Assembly assembly = VeltaLia.Cbi.Globals.Assemblies[node["Assembly"].InnerText];
@@ -1231,7 +1232,7 @@ namespace VeltaLia.Gui
                         if (entry.Key is System.Windows.Forms.Form) {
                             // These forms are shared by all workspaces, so switching never hides
                             // or shows them.
-                            if (entry.Key.GetType() == typeof(VeltaLia.Data.ReplayControlCenter) || entry.Key.GetType() == typeof(VeltaLia.Data.SimulationControlCenter) || entry.Key.GetType().FullName == "VeltaLia.Gui.ControlCenterForm" || entry.Key.GetType().FullName == "VeltaLia.Mbt.NavigatorForm") continue;
+                            if (entry.Key.GetType() == typeof(VeltaLia.Data.ReplayControlCenter) || entry.Key.GetType() == typeof(VeltaLia.Data.SimulationControlCenter) || entry.Key.GetType().FullName == "VeltaLia.Gui.ControlCenterForm" || entry.Key.GetType().FullName == "VeltaLia.Mbt.NavigatorForm" || entry.Key.GetType().FullName == "VeltaLia.Code.OutputWindow" || entry.Key.GetType().FullName == "VeltaLia.Gui.AlertWindow" || entry.Key.GetType().FullName == "VeltaLia.Gui.Chart.ChartDataBox") continue;
                             if ((entry.Value as WorkspaceOptions).WorkspaceFilename != filename)
                                     (entry.Key as System.Windows.Forms.Form).Hide();
                                 else if ((entry.Value as WorkspaceOptions).WorkspaceFilename == filename) (entry.Key as System.Windows.Forms.Form).Show();
