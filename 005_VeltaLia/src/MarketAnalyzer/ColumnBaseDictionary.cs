@@ -54,9 +54,11 @@ namespace VeltaLia.MarketAnalyzer
 		public void Remove(ColumnBase columnBase)
 		{
 			lock(this) Dictionary.Remove(columnBase.Name);
-            // ArrayList.Remove shifts every later entry down by one, so positions after a removed
-            // column no longer match grid column indexes.
-            columnIndex2ColumnBase.Remove(columnBase);
+            // The slot is set to null rather than removed, so positions after a removed column
+            // still match grid column indexes.
+            int index = columnIndex2ColumnBase.IndexOf(columnBase);
+            if (index >= 0)
+                columnIndex2ColumnBase[index] = null;
 		}
 
         /// <summary>
@@ -66,11 +68,11 @@ namespace VeltaLia.MarketAnalyzer
 		public void Remove(string name)
 		{
 			lock(this) if(Dictionary.Contains(name)) Dictionary.Remove(name);
-            // RemoveAt inside a forward loop skips the element that moves into slot i. It also
-            // shifts later entries, as in Remove(ColumnBase).
+            // Matching slots are set to null, so later entries keep their grid column indexes,
+            // as in Remove(ColumnBase).
             for (int i = 0; i < columnIndex2ColumnBase.Count; i++)
                 if (columnIndex2ColumnBase[i] != null && ((ColumnBase)columnIndex2ColumnBase[i]).Name == name)
-                    columnIndex2ColumnBase.RemoveAt(i);
+                    columnIndex2ColumnBase[i] = null;
 		}
 		
 		/// <summary>
