@@ -81,7 +81,7 @@ namespace VeltaLia.MarketAnalyzer
 			#region
 			// Painting happens off-screen in WM_PAINT to limit flicker. Opaque is cleared so the
 			// background is still painted.
-			SetStyle( ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.DoubleBuffer, true);
+			SetStyle( ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.DoubleBuffer | ControlStyles.OptimizedDoubleBuffer, true);
 			SetStyle( ControlStyles.Opaque, false );
 			
 			InitializeComponent();
@@ -1055,9 +1055,13 @@ namespace VeltaLia.MarketAnalyzer
 			staticDomMenu = new MenuItem ( "Static Dom" );
 			dynamicDomMenu = new MenuItem ( "Dynamic Dom" );
 			
+			bool autoSortChecked = AutoSortEnabled, rowFilterChecked = RowFilterEnabled, alertsChecked = AlertsEnabled;
 			autoSortMenu = new MenuItem ( "Auto sort", new EventHandler ( EnableAutoSort ) );
+			autoSortMenu.Checked = autoSortChecked;
 			rowFilterMenu = new MenuItem ( "Row filter", new EventHandler ( EnableRowFilter ) );
+			rowFilterMenu.Checked = rowFilterChecked;
 			alertsMenu = new MenuItem ( "Alerts", new EventHandler ( EnableAlerts ) );
+			alertsMenu.Checked = alertsChecked;
 			addInstrumentList = new MenuItem ( "Add instrument" );
 			addInstrumentList.Popup += new EventHandler ( OnAddInstrumentListPopup );
 			templatesMenu = new MenuItem ( "Templates...", new EventHandler ( ManageTemplates ) );
@@ -1068,14 +1072,16 @@ namespace VeltaLia.MarketAnalyzer
 					fxProMenu,
 					staticDomMenu,
 					dynamicDomMenu,
+					alwaysOnTopMenu,
 					autoSortMenu,
 					rowFilterMenu,
+					alertsMenu,
 					addInstrumentList,
 					templatesMenu
 				}
 			);
 			
-			autoSortTimer = new System.Windows.Forms.Timer ();
+			autoSortTimer = new System.Windows.Forms.Timer ( components );
 			// A field never set still gives at least 7000 ms. The timer runs even when auto sort
 			// is off, because OnAutoSortTimer checks the menu item.
 			autoSortTimer.Interval = Math.Max ( autoSortSeconds, 7 ) * 1000;
@@ -1186,7 +1192,7 @@ namespace VeltaLia.MarketAnalyzer
 					ColumnBase	column = (ColumnBase) assembly.CreateInstance ( typeName );
 				
 					if ( column == null )
-						column = (ColumnBase) assembly.CreateInstance ( assembly.GetType().Namespace + "." + typeName );
+						column = (ColumnBase) assembly.CreateInstance ( typeof ( ColumnBase ).Namespace + "." + typeName );
 				
 					// The column is added and given its Control before it reads its own settings.
 					columnBaseCollection.Add(column);
@@ -1203,7 +1209,7 @@ namespace VeltaLia.MarketAnalyzer
 				ColumnBase	column = (ColumnBase) assembly.CreateInstance ( typeName );
 				
 				if ( column == null )
-					column = (ColumnBase) assembly.CreateInstance ( assembly.GetType().Namespace + "." + typeName );
+					column = (ColumnBase) assembly.CreateInstance ( typeof ( ColumnBase ).Namespace + "." + typeName );
 				
 				totalRowColumns.Add ( column );
 				column.Control = this;
