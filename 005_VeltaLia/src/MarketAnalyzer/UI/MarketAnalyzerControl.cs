@@ -1630,7 +1630,7 @@ namespace VeltaLia.MarketAnalyzer.UI
 					if (Gui.Globals.Progress.Aborted)
 					{
 						Gui.Globals.Progress.Terminate();
-						return;
+						break;
 					}
 				}
 
@@ -2134,6 +2134,9 @@ namespace VeltaLia.MarketAnalyzer.UI
 							for (int i = 0; i < this.labelListIndices.Count; i++)
 								if ((int) labelListIndices[i] > grid.ActiveRow.ListIndex)
 								    labelListIndices[i] = (int) labelListIndices[i] - 1;
+							for (int i = 0; i < this.emptyRowList.Count; i++)
+								if ((int) emptyRowList[i] > grid.ActiveRow.ListIndex)
+								    emptyRowList[i] = (int) emptyRowList[i] - 1;
 								
 							// Replace: the old columns are disposed and the row is deleted. A new
 							// row is added, the instrument is built into it through a temporary
@@ -2172,7 +2175,7 @@ namespace VeltaLia.MarketAnalyzer.UI
 							this.addEmptyRow = false;
 							AddInstrumentNow(instrument);
 							this.emptyRow = tmpRow;
-							if (emptyRowList.Count > 0 && emptyRowList.Contains(grid.ActiveCell.Row.Index))
+							if (emptyRowList.Count > 0 && emptyRowList.Contains(grid.ActiveCell.Row.ListIndex))
 								emptyRowList.Remove(grid.ActiveCell.Row.ListIndex);
 						}
 						else if (emptyRowList.Count > 0)
@@ -2540,8 +2543,9 @@ namespace VeltaLia.MarketAnalyzer.UI
 						foreach (ColumnBase column in columns.Values)
 						{
 							column.Running	= false;
-							if (loadBars.Contains(column))
-								loadBars.Remove(column);
+							lock (loadBars)
+								if (loadBars.Contains(column))
+									loadBars.Remove(column);
 
 							try { column.Dispose(); }
 							catch (Exception e1) { LogEventArgs.ProcessEventArgs(new LogEventArgs("Failed to call 'Dispose' method for market analyzer column '" + column.Name + "': " + e1.Message, LogLevel.Error)); }
