@@ -500,7 +500,8 @@ namespace VeltaLia.SampleAdapter
 
 				// Bars outside the requested From..To dates are dropped by date only, so a bar at
 				// any time on the To date is still kept.
-				if (time.Date < requestedBars.From || time.Date > requestedBars.To)
+				bool inRange = !(time.Date < requestedBars.From || time.Date > requestedBars.To);
+				if (!inRange && lastBar == false)
 					return;
 				
 				// A zero or negative volume is stored as 1, so every kept bar has a volume of at
@@ -510,9 +511,9 @@ namespace VeltaLia.SampleAdapter
 				
 				// A bar is kept only if low is the smallest and high the largest of the four
 				// prices. For example, open 10, high 12, low 9, close 11 passes, but a close of 13
-				// with high 12 is dropped. A dropped bar is never checked for lastBar, so the
-				// request is not closed even if that bar was the last one.
-				if (open >= low && high >= low && close >= low && open <= high && low <= high && close <= high)
+				// with high 12 is dropped. A dropped bar that is the last one still closes the
+				// request.
+				if (inRange && open >= low && high >= low && close >= low && open <= high && low <= high && close <= high)
 				{
 					requestedBars.Add(open, high, low, close, time, volume, 0, false);
 		
@@ -534,6 +535,13 @@ namespace VeltaLia.SampleAdapter
 						
 						requestedBars = null;
 					}
+				}
+				else if (lastBar == true)
+				{
+					Bars.ProcessEventArgs(new BarUpdateEventArgs(ErrorCode.NoError, string.Empty, Operation.Insert, requestedBars, 0, requestedBars.Count -1));
+					Gui.Globals.Progress.Terminate();
+					
+					requestedBars = null;
 				}
 			}
 			catch (Exception ex) { LogEventArgs.ProcessEventArgs(new LogEventArgs("SampleAdapter.OnBars: " +ex.Message, LogLevel.Error)); }
