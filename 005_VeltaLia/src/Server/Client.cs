@@ -113,7 +113,7 @@ namespace VeltaLia.Server
             try
             {
                 // now close thread in case tcpip didn't work
-				if(thread != null)
+				if(thread != null && thread != Thread.CurrentThread)
 					thread.Abort();
 				thread=null;
 			}
@@ -670,6 +670,7 @@ namespace VeltaLia.Server
 					}
 
 					ArrayList keys = new ArrayList();
+					multipleRequests.Clear();
 					if(bars.Instrument.MasterInstrument.InstrumentType == Cbi.InstrumentType.Future && bars.Instrument.Expiry == Globals.ContinousContractExpiry)
 					{
 						DateTime rollOverDate = toTime;
