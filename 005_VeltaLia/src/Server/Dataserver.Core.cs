@@ -283,8 +283,12 @@ namespace VeltaLia.Server
 						{
 							// After a failure, every client is dropped and the slot collection is
 							// replaced, so the next listener starts with no slots.
-							Slot[] slotsToClose = new Slot[slots.Count];
-							slots.CopyTo(slotsToClose, 0);
+							Slot[] slotsToClose;
+							lock (slots)
+							{
+								slotsToClose = new Slot[slots.Count];
+								slots.CopyTo(slotsToClose, 0);
+							}
 							foreach (Slot slot in slotsToClose)
 								slot.Close();
 							
@@ -358,11 +362,17 @@ namespace VeltaLia.Server
 
 		private void OnTimer(object sender, ElapsedEventArgs e)
 		{
+			Slot[] snapshot;
+			lock (slots)
+			{
+				snapshot = new Slot[slots.Count];
+				slots.CopyTo(snapshot, 0);
+			}
 			int i = 0;
-			while (i < slots.Count)
+			while (i < snapshot.Length)
 				try
 				{
-					Slot slot = slots[i];
+					Slot slot = snapshot[i];
 					// A slot that is busy sending is never timed out on this pass, so a long
 					// transfer is not cut off by a stale heartbeat.
 					if (slot.Sending)
@@ -376,9 +386,9 @@ namespace VeltaLia.Server
 					// timeout can run up to a minute past these limits.
 					if ((slot.ClientVersion == 0 && DateTime.Now.Subtract(slot.HeartBeat).TotalMinutes > maxHeartBeatTimeoutMinutes65) || (slot.ClientVersion > 0 && DateTime.Now.Subtract(slot.HeartBeat).TotalMinutes > maxHeartBeatTimeoutMinutes))
 					{
-						// A slot with a remote IP is closed, and i is not advanced in that branch.
+						// A slot with a remote IP is closed.
 						// A slot with no remote IP is only removed from the collection. In both
-						// cases the loop re-checks the same index afterwards.
+						// cases the loop moves on to the next slot in the snapshot.
 						if (slot.RemoteIP.Length > 0)
 						{
 							Trace.WriteLineIf(Cbi.Globals.TraceSwitch.Server, "Server.OnHeartBeatTimer: closing slot " + slot);
@@ -387,8 +397,10 @@ namespace VeltaLia.Server
 						else
 						{
 							Trace.WriteLineIf(Cbi.Globals.TraceSwitch.Server, "Server.OnHeartBeatTimer: removing slot " + slot);
-							slots.Remove(slot);
+							lock (slots)
+								slots.Remove(slot);
 						}
+						i++;
 						continue;
 					}
 					i++;

@@ -137,7 +137,7 @@ namespace VeltaLia.Server
       try { if (socket.Connected) socket.Close(); }
       catch {}
 
-      try { if (server.Slots.Contains(this)) server.Slots.Remove(this); }
+      try { lock (server.Slots) if (server.Slots.Contains(this)) server.Slots.Remove(this); }
       catch {}
 
       lock (server.licensesUsed)
