@@ -228,14 +228,8 @@ namespace VeltaLia.Server
         {
             get 
 			{ 
-                // The getter reads the filter from the menu check marks rather than from
-                // filterInstrumentType. It returns Unknown when "All" or nothing is checked.
-                foreach(ToolStripMenuItem menuItem in filterMenu.DropDown.Items)
-				{
-					if (menuItem.Checked && menuItem.Text != "All")
-						return (InstrumentType) Enum.Parse(typeof(InstrumentType), menuItem.Text);
-				}
-				return InstrumentType.Unknown;
+                // The getter returns the filter last set. It is Unknown when "All" is selected.
+				return filterInstrumentType;
 			}
             set
             {
@@ -426,8 +420,7 @@ namespace VeltaLia.Server
 				filterMenu.DropDown.Items.Add(item);
 			}  
 			
-			// filterAllMenu is checked after the type items, so FilterInstrumentType reads the
-			// states that were just rebuilt from filterInstrumentType.
+			// filterAllMenu is checked when no type filter is set.
 			filterAllMenu.Checked = FilterInstrumentType == InstrumentType.Unknown;
 			filterAllMenu.Click += new EventHandler(OnFilterMenuClick);
 
@@ -623,7 +616,7 @@ namespace VeltaLia.Server
 
                 // gather a list of items to delete
                 if (instrument.MasterInstrument.InstrumentType == InstrumentType.Future 
-                    && (instrument.Expiry.Month < ri.dtpFirstExpiry.Value.Month || instrument.Expiry.Month >= ri.dtpFirstExpiry.Value.AddMonths((int)ri.nudMonthsRecorded.Value).Month ))
+                    && (instrument.Expiry.Year * 12 + instrument.Expiry.Month < ri.dtpFirstExpiry.Value.Year * 12 + ri.dtpFirstExpiry.Value.Month || instrument.Expiry.Year * 12 + instrument.Expiry.Month >= ri.dtpFirstExpiry.Value.AddMonths((int)ri.nudMonthsRecorded.Value).Year * 12 + ri.dtpFirstExpiry.Value.AddMonths((int)ri.nudMonthsRecorded.Value).Month ))
                     removeList.Add((DictionaryEntry)pair);
                 
                 // gather a list of master instruments
