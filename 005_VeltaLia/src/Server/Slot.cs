@@ -334,7 +334,8 @@ namespace VeltaLia.Server
               if (clientVersion > 0 && !rollOverCollectionSent)
               {
                 rollOverCollectionSent = true;
-                Send(new RollOverReply(Math.Min(ar.Version, serverVersion)), false);
+                Send(new RollOverReply(Math.Min(ar.Version, serverVersion)), true);
+                return;
               }
             }
             // permit HeartBeatRequests from unknown licences (used for client startup license validation)
@@ -533,11 +534,21 @@ namespace VeltaLia.Server
                               }
 
                               ZipOutputStream	stream	= new ZipOutputStream(File.Create(fileName2 + ".zip"));
-                              stream.SetLevel(9); // maximum compression
-                              stream.PutNextEntry(new ZipEntry(new FileInfo(fileName2).Name));
-                              Cbi.Globals.Write2ZipStream(stream, tmpFileName);
-                              stream.Finish();
-                              stream.Close();
+                              try
+                              {
+                                stream.SetLevel(9); // maximum compression
+                                stream.PutNextEntry(new ZipEntry(new FileInfo(fileName2).Name));
+                                Cbi.Globals.Write2ZipStream(stream, tmpFileName);
+                                stream.Finish();
+                                stream.Close();
+                              }
+                              catch
+                              {
+                                try { stream.Close(); }
+                                catch {}
+                                File.Delete(fileName2 + ".zip");
+                                throw;
+                              }
                               fileName2	+= ".zip";
                         
                               File.Delete(tmpFileName);
@@ -643,11 +654,21 @@ namespace VeltaLia.Server
                             }
 
                             ZipOutputStream	stream	= new ZipOutputStream(File.Create(fileName + ".zip"));
-                            stream.SetLevel(9); // maximum compression
-                            stream.PutNextEntry(new ZipEntry(new FileInfo(fileName).Name));
-                            Cbi.Globals.Write2ZipStream(stream, tmpFileName);
-                            stream.Finish();
-                            stream.Close();
+                            try
+                            {
+                              stream.SetLevel(9); // maximum compression
+                              stream.PutNextEntry(new ZipEntry(new FileInfo(fileName).Name));
+                              Cbi.Globals.Write2ZipStream(stream, tmpFileName);
+                              stream.Finish();
+                              stream.Close();
+                            }
+                            catch
+                            {
+                              try { stream.Close(); }
+                              catch {}
+                              File.Delete(fileName + ".zip");
+                              throw;
+                            }
                             fileName	+= ".zip";
 
                             File.Delete(tmpFileName);
