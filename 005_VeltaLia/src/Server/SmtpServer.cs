@@ -602,7 +602,7 @@ namespace VeltaLia.Server
 								LogEventArgs.ProcessEventArgs(new LogEventArgs(subject + ": unable to convert limit price '" + splitOrder[splitOrder.Length - 3] + "'", LogLevel.Error, LogCategory.ATI));
 								return;
 							}
-							type					= OrderType.Stop;
+							type					= OrderType.StopLimit;
 							limitPrice				= stopPrice = parsedPrice;
 						}
 						else if (splitOrder[splitOrder.Length - 1].ToUpper() == "LIMIT")

@@ -58,5 +58,56 @@ namespace VeltaLia.Tests.Data
 				server.Close();
 			}
 		}
+
+		/// <summary>
+		/// With orders submitted as TradeStation sends them, a "Stop Limit" alert mail becomes a
+		/// stop-limit order at its price.
+		/// </summary>
+		[Fact]
+		public void StopLimitMailBecomesAStopLimitOrder()
+		{
+			TestEnvironment.Start();
+			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 480);
+			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
+			Order.ConfirmOrderPlacement = false;
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint) free.LocalEndpoint).Port;
+			free.Stop();
+			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
+
+			TSOrderHandling handling = SmtpServer.TSOptions.OrderHandling;
+			SmtpServer.TSOptions.OrderHandling = TSOrderHandling.SubmitAsIs;
+			SmtpServer server = new SmtpServer();
+			server.Connect();
+			try
+			{
+				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
+				ProgramStart.Run(delegate
+				{
+					Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					Order[] earlier = account.Orders.Cast<Order>().ToArray();
+					Task.Run(() => new SmtpClient("127.0.0.1", port).Send("alerts@localhost", "orders@localhost", "TradeStation - Active Order", "Order: Buy 100 MSFT @ 490 Stop Limit"));
+					Order order = null;
+					Assert.True(Ui.Until(() => (order = account.Orders.Cast<Order>().FirstOrDefault(o => !earlier.Contains(o) && o.Instrument == instrument)) != null, 15000));
+					try
+					{
+						Assert.Equal(OrderType.StopLimit, order.OrderType);
+						Assert.Equal(490, order.LimitPrice, 6);
+						Assert.Equal(490, order.StopPrice, 6);
+					}
+					finally
+					{
+						order.Cancel();
+						Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled, 15000), "order " + order.OrderState);
+					}
+				});
+			}
+			finally
+			{
+				SmtpServer.TSOptions.OrderHandling = handling;
+				server.Close();
+			}
+		}
 	}
 }
