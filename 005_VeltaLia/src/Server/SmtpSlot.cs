@@ -252,6 +252,7 @@ namespace VeltaLia.Server
 					break;
 				default:
 					LogEventArgs.ProcessEventArgs(new LogEventArgs("Unexpected SMTP command '" + line + "'", VeltaLia.Cbi.LogLevel.Error, VeltaLia.Cbi.LogCategory.ATI));
+					Send("502 Command not implemented\r\n");
 					break;
 			}
 		}
@@ -319,7 +320,11 @@ namespace VeltaLia.Server
 		{	
 			try
 			{
-				socket.EndReceive(result);
+				if (socket.EndReceive(result) == 0)
+				{
+					Close();
+					return;
+				}
 				lineBuffer.Add(currentByte[0]);
 
                 if (readData)

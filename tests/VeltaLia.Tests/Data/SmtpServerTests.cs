@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using VeltaLia.Cbi;
 using VeltaLia.Server;
@@ -106,6 +108,43 @@ namespace VeltaLia.Tests.Data
 			finally
 			{
 				SmtpServer.TSOptions.OrderHandling = handling;
+				server.Close();
+			}
+		}
+
+		/// <summary>
+		/// A command the server doesn't know (NOOP) is answered with 502, and a client that hangs
+		/// up frees its slot.
+		/// </summary>
+		[Fact]
+		public void UnknownCommandIsAnsweredAndAHangUpFreesTheSlot()
+		{
+			TestEnvironment.Start();
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint) free.LocalEndpoint).Port;
+			free.Stop();
+			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
+
+			SmtpServer server = new SmtpServer();
+			server.Connect();
+			try
+			{
+				TcpClient client = null;
+				Assert.True(TestEnvironment.WaitFor(() => { try { client = new TcpClient("127.0.0.1", port); return true; } catch { return false; } }, 15000));
+				using (client)
+				{
+					client.ReceiveTimeout = 5000;
+					StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+					Assert.StartsWith("220", reader.ReadLine());
+					byte[] noop = Encoding.ASCII.GetBytes("NOOP\r\n");
+					client.GetStream().Write(noop, 0, noop.Length);
+					Assert.StartsWith("502", reader.ReadLine());
+				}
+				Assert.True(TestEnvironment.WaitFor(() => server.SmtpSlots.Count == 0), "slots " + server.SmtpSlots.Count);
+			}
+			finally
+			{
 				server.Close();
 			}
 		}
