@@ -77,8 +77,7 @@ namespace VeltaLia.Strategy
 					if (value)
 					{
 						StartPrice = 0;
-						if (!ChaseIfTouched)
-							ChaseTriggered = false;
+						ChaseTriggered = ChaseIfTouched ? false : true;
 						if (Orders.Count > 0)
 							StartLimitPrice = Orders[0].LimitPrice;
 
