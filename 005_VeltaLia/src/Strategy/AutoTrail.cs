@@ -122,9 +122,9 @@ namespace VeltaLia.Strategy
 							{
 								// This counts how many whole Frequency steps price has gone beyond
 								// the trigger. For example, 27 ticks in with a trigger of 10 and a
-								// frequency of 4 gives floor(17 / 4) = 4. A Frequency of 0 divides
-								// by zero and yields Infinity.
-								multiple = Math.Floor(Math.Abs(buySellEntryTicks - Steps[i].ProfitTrigger) / Steps[i].Frequency);
+								// frequency of 4 gives floor(17 / 4) = 4. A Frequency of 0 counts
+								// no steps.
+								multiple = Steps[i].Frequency > 0 ? Math.Floor(Math.Abs(buySellEntryTicks - Steps[i].ProfitTrigger) / Steps[i].Frequency) : 0;
 								// The stop trails the last reached step by StopLoss. With the
 								// numbers above and a StopLoss of 6, a long stop goes to entry +
 								// (10 + 16 - 6) = entry + 20 ticks.
@@ -143,7 +143,7 @@ namespace VeltaLia.Strategy
 								
 								// This mirrors the tick formula, with each percent scaled by the
 								// entry price in ticks.
-								multiple = Math.Floor(Math.Abs(buySellEntryTicks - xProfitTrigger * averageEntryPriceTicks) / (xFrequency * averageEntryPriceTicks));
+								multiple = xFrequency > 0 ? Math.Floor(Math.Abs(buySellEntryTicks - xProfitTrigger * averageEntryPriceTicks) / (xFrequency * averageEntryPriceTicks)) : 0;
 								breakevenPriceTicks = Convert.ToInt32(averageEntryPriceTicks + entryDirection * (xProfitTrigger * averageEntryPriceTicks + multiple * xFrequency * averageEntryPriceTicks - xStopLoss * averageEntryPriceTicks));
 
 								triggerTicks = Convert.ToInt32(averageEntryPriceTicks + entryDirection * (xProfitTrigger * averageEntryPriceTicks + (multiple + 1) * xFrequency * averageEntryPriceTicks));										
@@ -476,8 +476,8 @@ namespace VeltaLia.Strategy
 		public double Frequency
 		{
 			get { return frequency; }
-			// Negative values are clamped to 0. A Frequency of 0 makes the division in Calculate
-			// produce Infinity.
+			// Negative values are clamped to 0. A Frequency of 0 makes Calculate count no
+			// further steps.
 			set { frequency = Math.Max(0, value); }
 		}
 
