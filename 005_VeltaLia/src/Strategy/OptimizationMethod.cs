@@ -357,6 +357,8 @@ namespace VeltaLia.Strategy
 					// instruments stay in step.
 					if (i >= Strategies.Count)
 						break;
+					if (performances[i] == null)
+						continue;
 					(performances[i] as StrategyBase).PerformanceValue = perfVal;
 					InsertStrategyByPerformance(Strategies[i], performances[i] as StrategyBase);
 				}
@@ -370,7 +372,8 @@ namespace VeltaLia.Strategy
 				else if (strat != null)
 					perfVal = strat.PerformanceValue;
 				
-				InsertStrategyByPerformance(activeStrategy, strat);
+				if (strat != null)
+					InsertStrategyByPerformance(activeStrategy, strat);
 			}
 			return perfVal;
 		}
