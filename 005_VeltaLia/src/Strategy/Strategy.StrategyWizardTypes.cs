@@ -203,10 +203,13 @@ namespace VeltaLia.Strategy
 				}
 				
 				// String values are stored with their surrounding quotes. Anything shorter than
-				// two characters cannot hold a quote pair and is returned as is. Note that a
-				// verbatim @"..." value keeps its leading @ plus quote after the cut.
+				// two characters cannot hold a quote pair and is returned as is. A verbatim
+				// @"..." value has its leading @ removed along with the quotes.
 				if (s.Length < 2)
 					return s;
+				
+				if (s.Length >= 3 && s[0] == '@' && s[1] == '"')
+					return s.Substring(2, s.Length-3);
 				
 				return s.Substring(1, s.Length-2);
 			}
