@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using VeltaLia.Cbi;
 using VeltaLia.Server;
@@ -52,6 +54,94 @@ namespace VeltaLia.Tests.Data
 					object sync = Ui.Field<Hashtable>(server, "orders2Sync")[order];
 					Assert.True(Ui.Until(() => Ui.Field<DateTime>(sync, "filled") != Globals.MinDate), "the server did not see the fill");
 				});
+			}
+			finally
+			{
+				server.Close();
+			}
+		}
+
+		/// <summary>
+		/// With orders submitted as TradeStation sends them, a "Stop Limit" alert mail becomes a
+		/// stop-limit order at its price.
+		/// </summary>
+		[Fact]
+		public void StopLimitMailBecomesAStopLimitOrder()
+		{
+			TestEnvironment.Start();
+			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 480);
+			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
+			Order.ConfirmOrderPlacement = false;
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint) free.LocalEndpoint).Port;
+			free.Stop();
+			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
+
+			TSOrderHandling handling = SmtpServer.TSOptions.OrderHandling;
+			SmtpServer.TSOptions.OrderHandling = TSOrderHandling.SubmitAsIs;
+			SmtpServer server = new SmtpServer();
+			server.Connect();
+			try
+			{
+				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
+				ProgramStart.Run(delegate
+				{
+					Account account = ProgramStart.ConnectSimulator().Accounts.FindByName(Connection.SimulationAccountName);
+					Order[] earlier = account.Orders.Cast<Order>().ToArray();
+					Task.Run(() => new SmtpClient("127.0.0.1", port).Send("alerts@localhost", "orders@localhost", "TradeStation - Active Order", "Order: Buy 100 MSFT @ 490 Stop Limit"));
+					Order order = null;
+					Assert.True(Ui.Until(() => (order = account.Orders.Cast<Order>().FirstOrDefault(o => !earlier.Contains(o) && o.Instrument == instrument)) != null, 15000));
+					try
+					{
+						Assert.Equal(OrderType.StopLimit, order.OrderType);
+						Assert.Equal(490, order.LimitPrice, 6);
+						Assert.Equal(490, order.StopPrice, 6);
+					}
+					finally
+					{
+						order.Cancel();
+						Assert.True(Ui.Until(() => order.OrderState == OrderState.Cancelled, 15000), "order " + order.OrderState);
+					}
+				});
+			}
+			finally
+			{
+				SmtpServer.TSOptions.OrderHandling = handling;
+				server.Close();
+			}
+		}
+
+		/// <summary>
+		/// A command the server doesn't know (NOOP) is answered with 502, and a client that hangs
+		/// up frees its slot.
+		/// </summary>
+		[Fact]
+		public void UnknownCommandIsAnsweredAndAHangUpFreesTheSlot()
+		{
+			TestEnvironment.Start();
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint) free.LocalEndpoint).Port;
+			free.Stop();
+			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
+
+			SmtpServer server = new SmtpServer();
+			server.Connect();
+			try
+			{
+				TcpClient client = null;
+				Assert.True(TestEnvironment.WaitFor(() => { try { client = new TcpClient("127.0.0.1", port); return true; } catch { return false; } }, 15000));
+				using (client)
+				{
+					client.ReceiveTimeout = 5000;
+					StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+					Assert.StartsWith("220", reader.ReadLine());
+					byte[] noop = Encoding.ASCII.GetBytes("NOOP\r\n");
+					client.GetStream().Write(noop, 0, noop.Length);
+					Assert.StartsWith("502", reader.ReadLine());
+				}
+				Assert.True(TestEnvironment.WaitFor(() => server.SmtpSlots.Count == 0), "slots " + server.SmtpSlots.Count);
 			}
 			finally
 			{
