@@ -853,8 +853,16 @@ namespace QUAREVIA.Trader.Domain.Instruments.Subscription
                 }
             }
             // Nothing is left to send, so the timer stops. The next enqueue or timeout starts it
-            // again.
-            _isOutboundResolutionRequestThrottlingTimerRunning = false;
+            // again; a request enqueued since the check above saw the timer still running, so it
+            // is started here for that one.
+            lock (_resolutionRequestQueue)
+            {
+                _isOutboundResolutionRequestThrottlingTimerRunning = false;
+                if (_resolutionRequestQueue.Count > 0)
+                {
+                    startProcessOutboundResolutionRequestTimer();
+                }
+            }
         }
 
         private void enqueueResolutionRequest(ResolutionRequestItem requestItem)
