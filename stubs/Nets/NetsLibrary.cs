@@ -93,7 +93,12 @@ namespace Nets
                 {
                     session.Close(0, false);
                 }
-                owner.MessageEvent.Close();
+                // under the queue's lock, so a session thread still failing doesn't set the closed event
+                lock (owner.Queue)
+                {
+                    owner.Stopped = true;
+                    owner.MessageEvent.Close();
+                }
             }
             unregister(subsystem);
         }
@@ -308,6 +313,7 @@ namespace Nets
             public MessageCallback Callback;
             public readonly AutoResetEvent MessageEvent = new AutoResetEvent(false);
             public readonly Queue<Message> Queue = new Queue<Message>();
+            public bool Stopped;
             private readonly Dictionary<uint, Session> _sessions = new Dictionary<uint, Session>();
             private uint _lastSessionId;
 
@@ -352,9 +358,13 @@ namespace Nets
             {
                 lock (Queue)
                 {
+                    if (Stopped)
+                    {
+                        return;
+                    }
                     Queue.Enqueue(new Message { SessionId = sessionId, Type = type, Data = data });
+                    MessageEvent.Set();
                 }
-                MessageEvent.Set();
             }
 
             public void Log(int severity, string message)
