@@ -160,10 +160,11 @@ namespace QUAREVIA.Trader.Core.ComponentFramework
                     logger.Info("Component manager has been configured.");
 
                     Container.RegisterInstance(typeof(IFrameworkLifecycle), "FrameworkLifecycle", new FrameworkLifecycleImpl(logger));
-                    // The lifecycle object is read back through the component home so Stop and
-                    // Shutdown act on the registered instance.
-                    _frameworkLifecycle = (FrameworkLifecycleImpl)ComponentHome<IFrameworkLifecycle>.GetComponent();
                 }
+                // The lifecycle object is read back through the component home so Stop and
+                // Shutdown act on the registered instance. Outside the lock: the home's lock is
+                // taken before this one by a late sender asking the home whether the framework works.
+                _frameworkLifecycle = (FrameworkLifecycleImpl)ComponentHome<IFrameworkLifecycle>.GetComponent();
 
                 // start all 'runnable' components
                 var runnableComponents = Container.ResolveAll<IRunnableComponent>();
