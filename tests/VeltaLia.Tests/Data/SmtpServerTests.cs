@@ -2,13 +2,13 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using VeltaLia.Cbi;
 using VeltaLia.Server;
+using VeltaLia.Tests.Adapters;
 using VeltaLia.Tests.Gui;
 using VeltaLia.Tests.Start;
 using Xunit;
@@ -31,10 +31,7 @@ namespace VeltaLia.Tests.Data
 
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint) free.LocalEndpoint).Port;
-			free.Stop();
+			int port = StandIn.FreePort();
 			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
 
 			SmtpServer server = new SmtpServer();
@@ -72,10 +69,7 @@ namespace VeltaLia.Tests.Data
 			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 480);
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint) free.LocalEndpoint).Port;
-			free.Stop();
+			int port = StandIn.FreePort();
 			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
 
 			TSOrderHandling handling = SmtpServer.TSOptions.OrderHandling;
@@ -120,10 +114,7 @@ namespace VeltaLia.Tests.Data
 		public void UnknownCommandIsAnsweredAndAHangUpFreesTheSlot()
 		{
 			TestEnvironment.Start();
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint) free.LocalEndpoint).Port;
-			free.Stop();
+			int port = StandIn.FreePort();
 			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
 
 			SmtpServer server = new SmtpServer();
