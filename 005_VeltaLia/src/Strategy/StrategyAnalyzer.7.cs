@@ -311,6 +311,7 @@ namespace VeltaLia.Strategy
 					if (strategy.InstrumentOrInstrumentList.Length > 1 && strategy.InstrumentOrInstrumentList.Substring(0,1) == "<") 
 					{
 						InstrumentList list = InstrumentList.GetObject(strategy.InstrumentOrInstrumentList.Substring(1, strategy.InstrumentOrInstrumentList.Length - 2));
+						if (list != null)
 						foreach(Instrument instrument in list.Instruments)
 						{
 							i.Add(instrument.ToString());
