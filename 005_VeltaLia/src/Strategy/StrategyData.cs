@@ -242,7 +242,7 @@ namespace VeltaLia.Strategy
 								strategy.Positions[0].Instrument = instrument;
 								strategy.BarsPeriods = new Period[1] {bp[0]};
 							}
-							else
+							else if (instrument != null)
 							{
 								// inInitialize is set around Add, presumably because Add checks
 								// for it. It is reset straight after.
@@ -524,7 +524,8 @@ namespace VeltaLia.Strategy
 					case "Strategies_":	{ // hack: support wilson custom-typecast lists
 											strategies.Clear();
 											foreach (StrategyData s in (IList) value)
-												strategies.Add(s.Strategy);
+												if (s.Strategy != null)
+													strategies.Add(s.Strategy);
 											break;
 										}
 					default:			throw new Exception("Invalid Member");

@@ -415,6 +415,51 @@ namespace VeltaLia.Strategy
 		}
 
 		/// <summary>
+		/// A strategy of the Strategies tab whose added series names an instrument that is gone
+		/// from the database (its stored name no longer matches one) is restored at the
+		/// workspace's load, with its own instrument.
+		/// </summary>
+		[Fact]
+		public void RestoredStrategyWhoseAddedInstrumentIsGoneKeepsItsOwnInstrument()
+		{
+			Compile("T99Added", "namespace VeltaLia.Strategy { public class T99Added : Strategy { protected override void Initialize() { Add(\"NQ 03-27\", new VeltaLia.Data.Period(VeltaLia.Data.PeriodType.Minute, 1, VeltaLia.Data.MarketDataType.Last)); } protected override void OnBarUpdate() {} } }");
+			ProgramStart.Run(() =>
+			{
+				ProgramStart.ConnectSimulator();
+				Control display = StrategyStartTests.StrategiesTab();
+				StrategyStartTests.NewStrategy(display, "T99Added", "ES 03-27", PeriodType.Minute);
+				UltraGrid grid = Ui.Field<UltraGrid>(display, "grdStrategies");
+				StrategyBase made = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
+				Wilson.ORMapper.SelectProcedure row = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "select userdata from nt_strategy where id = @id");
+				row.AddParameter("@id", made.Id);
+				string userData = null;
+				Assert.True(Ui.Until(() => global::VeltaLia.Db.Globals.Engine.GetDataSet(row).Tables[0].Rows.Cast<System.Data.DataRow>().Any(r => (userData = new UnicodeEncoding().GetString((byte[]) r[0])).Contains(">NQ 03-27 Globex<")), 10000), "saved with NQ 03-27: " + userData);
+				grid.Rows[0].Delete(false);
+				made.Dispose();
+				Wilson.ORMapper.SelectProcedure gone = new Wilson.ORMapper.SelectProcedure(typeof(StrategyData), "update nt_strategy set userdata = @userdata where id = @id");
+				gone.AddParameter("@userdata", new UnicodeEncoding().GetBytes(userData.Replace(">NQ 03-27 Globex<", ">XX 03-27 Globex<")));
+				gone.AddParameter("@id", made.Id);
+				global::VeltaLia.Db.Globals.Engine.ExecuteCommand(gone);
+				display.GetType().GetMethod("LoadStrategiesByWorkspace", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(display, new object[] { Path.GetFileNameWithoutExtension(WorkspaceOptions.GetCurrentFilename().Replace('\\', '/')) });
+				try
+				{
+					Assert.Equal(1, grid.Rows.Count);
+					StrategyBase restored = (StrategyBase) grid.Rows[0].Cells["ActualStrategy"].Value;
+					Assert.Equal(made.Id, restored.Id);
+					Assert.Equal("ES 03-27", restored.Instruments[0].FullName);
+				}
+				finally
+				{
+					if (grid.Rows.Count > 0)
+					{
+						grid.Selected.Rows.AddRange(grid.Rows.Cast<UltraGridRow>().ToArray());
+						Ui.Field<ToolStripMenuItem>(display, "removeMenu").PerformClick();
+					}
+				}
+			});
+		}
+
+		/// <summary>
 		/// "Close > Close 1 bar ago" made in the condition builder: Close picked in both trees,
 		/// Bars ago set in the right one's grid as the user edits it, the operator, OK.
 		/// </summary>
