@@ -152,9 +152,9 @@ public class StrategyWizardItem
 		#endregion
 		#region General methods
 		else if (MemberName == "GetRealizedProfitLoss")
-			code = "Performance.AllTrades.TradesPerformance." + Values[Parameters.IndexOf("type")].Replace("VeltaLia.Strategy.PerformanceUnit.", String.Empty) + ".CumProfit";
+			code = "Performance.AllTrades.TradesPerformance." + Values[Parameters.IndexOf("Type")].Replace("VeltaLia.Strategy.PerformanceUnit.", String.Empty) + ".CumProfit";
 		else if (MemberName == "GetUnrealizedProfitLoss")
-			code = "Position.GetProfitLoss(Close[0], " + Values[Parameters.IndexOf("type")].Replace("VeltaLia.Strategy.", String.Empty) + ")";
+			code = "Position.GetProfitLoss(Close[0], " + Values[Parameters.IndexOf("Type")].Replace("VeltaLia.Strategy.", String.Empty) + ")";
 		#endregion
 		else if (InputParameters.Contains(MemberName))
 		{
