@@ -5,6 +5,7 @@ using System.Configuration.Install;
 using System.IO;
 using IWshRuntimeLibrary;
 using VeltaLia.Cbi;
+using File = System.IO.File;
 
 namespace VeltaLia.Installer
 {
