@@ -14,6 +14,17 @@ namespace VeltaLia.Tests.Data
 {
 	public class HistoricalDataTests
 	{
+		/// <summary>The text, written to the file (named for its instrument and data type), imported as the historical data manager imports it.</summary>
+		private static TextImportType Import(string file, string text)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, text);
+			TextImportType import = new TextImportType();
+			import.FileNames = new string[] { file };
+			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			return import;
+		}
+
 		/// <summary>
 		/// Minute bars imported from text go into the data folder's bars files, are loaded back
 		/// from there, and the Historical Data Manager's Export tree lists the instrument and
@@ -28,12 +39,7 @@ namespace VeltaLia.Tests.Data
 				"20261207 143200;5000.5;5002;5000.25;5001.75;20\r\n" +
 				"20261208 150000;5002;5003;5001;5002.5;30\r\n";
 			string file = Path.Combine(Path.GetTempPath(), "t9-import", "NQ 12-26.Last.txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, text);
-
-			TextImportType import = new TextImportType();
-			import.FileNames = new string[] { file };
-			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			TextImportType import = Import(file, text);
 			Instrument instrument = Instrument.GetObject("NQ 12-26");
 			Assert.Contains(instrument, import.ImportedInstruments.ToArray());
 
@@ -89,12 +95,7 @@ namespace VeltaLia.Tests.Data
 			string text = string.Empty;
 			for (int i = 1; i <= 10; i++)
 				text += "20261118 1" + (400 + i).ToString("000") + "00;" + (24000 + i) + ";" + (24005 + i) + ";" + (23995 + i) + ";" + (24001 + i) + ";" + i + "\r\n";
-			string file = Path.Combine(Path.GetTempPath(), "five-import", "FDAX 12-26.Last.txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, text);
-			TextImportType import = new TextImportType();
-			import.FileNames = new string[] { file };
-			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			Import(Path.Combine(Path.GetTempPath(), "five-import", "FDAX 12-26.Last.txt"), text);
 
 			Instrument instrument = Instrument.GetObject("FDAX 12-26");
 			Bars bars = Bars.GetBars(instrument, new Period(PeriodType.Minute, 5, MarketDataType.Last), new DateTime(2026, 11, 17), new DateTime(2026, 11, 19), instrument.MasterInstrument.Session, false, false);
@@ -112,12 +113,7 @@ namespace VeltaLia.Tests.Data
 		public void BarOfFreshImportChangedAndExcludedAreSavedAndReadBack()
 		{
 			TestEnvironment.Start();
-			string file = Path.Combine(Path.GetTempPath(), "edit-import", "ZB 12-26.Last.txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, "20261116 143100;115;115.5;114.5;115.25;10\r\n20261116 143200;115.25;116;115;115.5;20\r\n20261116 143300;115.5;116.25;115.25;116;30\r\n");
-			TextImportType import = new TextImportType();
-			import.FileNames = new string[] { file };
-			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			Import(Path.Combine(Path.GetTempPath(), "edit-import", "ZB 12-26.Last.txt"), "20261116 143100;115;115.5;114.5;115.25;10\r\n20261116 143200;115.25;116;115;115.5;20\r\n20261116 143300;115.5;116.25;115.25;116;30\r\n");
 			DateTime changed = new DateTime(2026, 11, 16, 14, 31, 0), excluded = changed.AddMinutes(1);
 			ProgramStart.Run(delegate
 			{
@@ -177,12 +173,7 @@ namespace VeltaLia.Tests.Data
 		public void TickRowAddedInEditTabIsSaved()
 		{
 			TestEnvironment.Start();
-			string file = Path.Combine(Path.GetTempPath(), "tick-edit-import", "YM 12-26.Last.txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, "20261117 143105;48000;5\r\n20261117 143110;48001;7\r\n");
-			TextImportType import = new TextImportType();
-			import.FileNames = new string[] { file };
-			import.Import(false, MarketDataType.Last, TimeZoneInfo.Utc, false, false);
+			Import(Path.Combine(Path.GetTempPath(), "tick-edit-import", "YM 12-26.Last.txt"), "20261117 143105;48000;5\r\n20261117 143110;48001;7\r\n");
 			foreach (string period in new string[] { "day", "minute", "tick" })
 				Directory.CreateDirectory(global::VeltaLia.Cbi.Core.DbDir + period);
 			ProgramStart.Run(delegate

@@ -17,6 +17,16 @@ namespace VeltaLia.Tests.Data
 {
 	public class SmtpServerTests
 	{
+		/// <summary>The SMTP server connected on a free port of this machine, set as its port.</summary>
+		private static SmtpServer Started(out int port)
+		{
+			port = StandIn.FreePort();
+			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
+			SmtpServer server = new SmtpServer();
+			server.Connect();
+			return server;
+		}
+
 		/// <summary>
 		/// An alert mail sent to the SMTP server (on a free port of this machine), which runs
 		/// before the simulated feed connects from File > Connect as at the program's start, becomes
@@ -31,11 +41,8 @@ namespace VeltaLia.Tests.Data
 
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;
-			int port = StandIn.FreePort();
-			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
-
-			SmtpServer server = new SmtpServer();
-			server.Connect();
+			int port;
+			SmtpServer server = Started(out port);
 			try
 			{
 				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
@@ -69,13 +76,10 @@ namespace VeltaLia.Tests.Data
 			Instrument instrument	= Core.SimulationTests.Instrument("MSFT", 480);
 			new ConfigSerializer(new string[] { "Options", "ConfirmOrderPlacement" }, false).Serialize();
 			Order.ConfirmOrderPlacement = false;
-			int port = StandIn.FreePort();
-			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
-
 			TSOrderHandling handling = SmtpServer.TSOptions.OrderHandling;
 			SmtpServer.TSOptions.OrderHandling = TSOrderHandling.SubmitAsIs;
-			SmtpServer server = new SmtpServer();
-			server.Connect();
+			int port;
+			SmtpServer server = Started(out port);
 			try
 			{
 				Assert.True(TestEnvironment.WaitFor(() => { try { using (new TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
@@ -114,11 +118,8 @@ namespace VeltaLia.Tests.Data
 		public void UnknownCommandIsAnsweredAndAHangUpFreesTheSlot()
 		{
 			TestEnvironment.Start();
-			int port = StandIn.FreePort();
-			new ConfigSerializer(new string[] { "Servers", "SmtpPort" }, port.ToString()).Serialize();
-
-			SmtpServer server = new SmtpServer();
-			server.Connect();
+			int port;
+			SmtpServer server = Started(out port);
 			try
 			{
 				TcpClient client = null;
