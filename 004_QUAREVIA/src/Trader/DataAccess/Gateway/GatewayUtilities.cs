@@ -861,9 +861,7 @@ namespace QUAREVIA.Trader.DataAccess.Gateway
         /// </summary>
         public static void CheckREJECTStructure(GatewayReject message)
         {
-            // The Message field is cast to string, so a non-string value throws
-            // InvalidCastException instead of reporting a missing element.
-            if (string.IsNullOrEmpty((string)message.Message))
+            if (string.IsNullOrEmpty(message.Message))
             {
                 throw new ArgumentException("Missing element: REJECT.MSG");
             }

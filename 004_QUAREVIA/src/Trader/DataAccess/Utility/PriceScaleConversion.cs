@@ -371,7 +371,7 @@ namespace QUAREVIA.Trader.DataAccess.Utility
 				// give 99245.
 				result = (fractionalScale != 0) ? 
                     (long)((decimal)integral / PriceScaleConversion._decimalDivisors[_fractionalWidth[fractionalScale]] + (decimal)numerator) :
-				                   (long)integral;
+				                   integral;
 			}
 			else
 			{

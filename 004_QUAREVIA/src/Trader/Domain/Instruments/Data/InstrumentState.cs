@@ -507,7 +507,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data {
                 double price = pair.Price;
                 // A cleared pair is valid only with the not-set price and a zero volume. A normal
                 // pair needs a real price.
-                return price.Equals(QuoteBase.PriceNotSet) && (ulong) 0 == (ulong) pair.Volume;
+                return price.Equals(QuoteBase.PriceNotSet) && (ulong) 0 == pair.Volume;
             } else {
                 return !pair.Price.Equals(QuoteBase.PriceNotSet);
             }

@@ -344,7 +344,7 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService
 	        {
 	            checkBalanceParams(sessionInfo, callback);
 	
-	            performCommand(new BalanceClientCommand(clientROMNumber, sessionInfo, (QUAREVIA.Trader.DataAccess.AuthServiceWebReference.ServiceTypes)serviceTypeFlags,changeLocation,suppressException,callback, this), async);
+	            performCommand(new BalanceClientCommand(clientROMNumber, sessionInfo, serviceTypeFlags,changeLocation,suppressException,callback, this), async);
 	        }
 
         private void reauthenticate(int gwTraderId, string gwTraderName, string gwLocationName, uint previousROMNumber, bool suppressException, QUAREVIA.Trader.DataAccess.SessionManager.LoginServices.AuthService.AuthenticateCallback callback, bool async)
