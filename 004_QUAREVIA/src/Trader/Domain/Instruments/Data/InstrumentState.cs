@@ -549,7 +549,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data {
             InstrumentProperties instrumentProperties = new InstrumentProperties();
             // Offset 0 is today and Yesterday updates yesterday's bar. Any other offset is ignored
             // and returns empty properties.
-            if ((Int32) sessionMTData.DayOffset == 0) {
+            if (sessionMTData.DayOffset == DayOffsetType.Today) {
                 if (_todayBar != null) {
                     instrumentProperties.TodayBarProperties = _todayBar.Apply(sessionMTData);
                 }
@@ -573,7 +573,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data {
             InstrumentProperties instrumentProperties = new InstrumentProperties();
             // Nothing is cleared unless DataCleared is set, even when a day offset is given.
             if (clearMTData.DataCleared) {
-                if ((Int32) clearMTData.DayOffset == 0) {
+                if (clearMTData.DayOffset == DayOffsetType.Today) {
                     if (_todayBar != null) {
                         instrumentProperties.TodayBarProperties = _todayBar.ClearData();
                     }

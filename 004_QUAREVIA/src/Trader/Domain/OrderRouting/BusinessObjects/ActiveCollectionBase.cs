@@ -79,9 +79,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects
 				_isDataComplete = value;
 
 				if (firstTime)
-					OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.DataComplete, -1));
+					OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.DataComplete, UNDEFINED_ITEM_INDEX));
 
-				OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.Collection, -1));
+				OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.Collection, UNDEFINED_ITEM_INDEX));
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects
 		{
 			if (changedItem == null)
 			{
-				OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.Collection, -1));
+				OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.Collection, UNDEFINED_ITEM_INDEX));
 				return;
 			}
 

@@ -29,7 +29,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects
 			// replaces per-item moves.
 			GetData().Sort();
 			// once the collection is sorted, notify listeners of a collection change:
-			OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.Collection, -1));
+			OnChanged(new CollectionChangedEventArgs<TItem>(null, ChangeType.Collection, UNDEFINED_ITEM_INDEX));
 		}
 	}
 }

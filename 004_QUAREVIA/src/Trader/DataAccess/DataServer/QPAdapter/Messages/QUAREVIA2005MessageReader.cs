@@ -333,8 +333,8 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Messages {
 		/// </summary>
 		/// <param name="numBits">Amount of bits to skip</param>
 		public void SkipBits(int numBits) {
-			_byteOffset += numBits / 8;
-			_bitOffset += numBits % 8;
+			_byteOffset += numBits / BITS_PER_BYTE;
+			_bitOffset += numBits % BITS_PER_BYTE;
 			if (_bitOffset >= BITS_PER_BYTE) {
 				_bitOffset -= BITS_PER_BYTE;
 				++_byteOffset;

@@ -71,7 +71,7 @@ namespace QUAREVIA.Trader.Domain.Instruments.Data.Metadata
                                                                                   DisplayScale.TwoMinusEight, DisplayScale.TwoMinusNine, DisplayScale.TwoMinusTen, 
                                                                                   DisplayScale.QuarterSixtyFourths, DisplayScale.HalfSixtyFourths, DisplayScale.EighthThirtySeconds, DisplayScale.QuarterThirtySeconds, DisplayScale.HalfThirtySeconds };
 
-        private static readonly DisplayScale DEFAULT_METADATA_SCALE = _gatewayPriceToMetadata[2];
+        private static readonly DisplayScale DEFAULT_METADATA_SCALE = _gatewayPriceToMetadata[DEFAULT_SCALE];
         private const int DEFAULT_SCALE = 2;
         #endregion
 
