@@ -116,8 +116,8 @@ namespace QUAREVIA.Trader.Core.Utility
                 shortDatePattern = dateTimeFormatInfo.ShortDatePattern;
             }
 
-            string str = displayTime.ToString(shortDatePattern, dateTimeFormatInfo);
-            return string.Format("{0} {1}", str, displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo), dateTimeFormatInfo));
+            string datePart = displayTime.ToString(shortDatePattern, dateTimeFormatInfo);
+            return string.Format("{0} {1}", datePart, displayTime.ToString(getCustomTimeFormatPattern(false, dateTimeFormatInfo), dateTimeFormatInfo));
         }
 
 	    [SuppressMessage("Microsoft.Naming", "CA1308:NormalizeStringsToUppercase")]

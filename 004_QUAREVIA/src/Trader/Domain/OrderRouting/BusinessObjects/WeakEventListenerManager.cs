@@ -22,12 +22,12 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.BusinessObjects
 
 			while (count > 0)
 			{
-				var item2 = _listeners.Dequeue();
-				var eventListener = item2.Target as IEventListener;
+				var listenerReference = _listeners.Dequeue();
+				var eventListener = listenerReference.Target as IEventListener;
 
 				if (eventListener != null)
 				{
-					_listeners.Enqueue(item2);
+					_listeners.Enqueue(listenerReference);
 
 					eventListener.OnEvent(item);
 				}

@@ -270,9 +270,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.TradeMatching
                 return InitialTradePrice;
             if (_instrument == null || _instrument.InstrumentState == null)
                 return null;
-            var tmp = _instrument.YesterdayBarSettlementOrLast;
-            if (tmp != null)
-                return tmp.DecimalPrice;
+            var settlementOrLast = _instrument.YesterdayBarSettlementOrLast;
+            if (settlementOrLast != null)
+                return settlementOrLast.DecimalPrice;
             return null;
         }
 
