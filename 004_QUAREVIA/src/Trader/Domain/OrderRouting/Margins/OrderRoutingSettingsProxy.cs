@@ -109,11 +109,9 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
         /// </summary>
         private static void applyChangeAndNotify<TFiled>(TFiled newValue, ref TFiled field, Action handler)
         {
-            // Despite its name, changed is true when the values are equal; the handler runs only
-            // when it is false.
-            var changed = field.Equals(newValue);
+            var unchanged = field.Equals(newValue);
             field = newValue;
-            if (handler != null && !changed)
+            if (handler != null && !unchanged)
                 handler();
         }
         #endregion
