@@ -574,8 +574,8 @@ namespace VeltaLia.Cbi
 				// Instruments with an open position but no execution in memory are also loaded
 				// from the database.
 				foreach (Position position in this.Positions)
-					if (!instrument2Execution.Contains(((Position) position).Instrument.FullName))
-						missingInstruments.Add(((Position) position).Instrument.FullName, ((Position) position).Instrument);
+					if (!instrument2Execution.Contains(position.Instrument.FullName))
+						missingInstruments.Add(position.Instrument.FullName, position.Instrument);
 				if (additionalInstruments != null)
 					foreach (Instrument instrument in additionalInstruments)
 						if (!missingInstruments.Contains(instrument.FullName) && !instrument2Execution.Contains(instrument.FullName))

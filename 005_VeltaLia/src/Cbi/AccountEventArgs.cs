@@ -16,7 +16,7 @@ namespace VeltaLia.Cbi
 			// Simulation accounts always use the Simulator provider (as Db.Globals creates the special
 			// accounts) whatever the connection's provider is, so simulated and live accounts with
 			// the same name stay separate records.
-			Provider provider = (mode == Mode.Simulation) ? Provider.Simulator : ((Provider) connection.Options.Provider);
+			Provider provider = (mode == Mode.Simulation) ? Provider.Simulator : connection.Options.Provider;
 			// Single quotes are doubled because the name is put into the query text; a null name
 			// stays null and becomes an empty quoted string.
 			string escapedName = (name == null) ? null : name.Replace("'", "''");
@@ -112,8 +112,7 @@ namespace VeltaLia.Cbi
 		{
 			// The value is written out only in simulation mode and masked otherwise, so live
 			// balances never reach trace output.
-			string[] textArray1 = new string[] { "Account='", this.Account.Name, "' ItemType='", this.ItemType.ToString(), "' Currency='", this.Currency.ToString(), "' Value=", (this.Account.Mode == Mode.Simulation) ? this.Value.ToString() : "*****" };
-			return string.Concat(textArray1);
+			return string.Concat(new string[] { "Account='", this.Account.Name, "' ItemType='", this.ItemType.ToString(), "' Currency='", this.Currency.ToString(), "' Value=", (this.Account.Mode == Mode.Simulation) ? this.Value.ToString() : "*****" });
 		}
 
 		public Account Account

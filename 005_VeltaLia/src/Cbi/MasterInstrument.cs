@@ -550,7 +550,7 @@ namespace VeltaLia.Cbi
         public int GetTicks(double value)
         {
             Trace.Assert(TickSize > 0, ToString());
-            return (int)(((value < 0.0) ? -1 : 1) * (int) ((Math.Abs(value) + TickSize / 4) / TickSize));
+            return ((value < 0.0) ? -1 : 1) * (int) ((Math.Abs(value) + TickSize / 4) / TickSize);
         }
 
         public double High52Weeks
