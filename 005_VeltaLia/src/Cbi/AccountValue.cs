@@ -59,20 +59,20 @@ namespace VeltaLia.Cbi
 		/// <summary>
 		/// Equates to AccountItem Comparison 
 		/// </summary>
-		public static bool operator == (AccountValue accountItem1, AccountValue accountItem2)
+		public static bool operator == (AccountValue accountValue1, AccountValue accountValue2)
 		{
 			// Casting to object avoids recursing into this operator when testing for null; two
 			// nulls compare equal, one null never does.
-			if ((((object) accountItem1) == null) && (((object) accountItem2) == null))
+			if ((((object) accountValue1) == null) && (((object) accountValue2) == null))
 				return true;
 			
-			if ((((object) accountItem1) != null) && (((object) accountItem2) != null))
+			if ((((object) accountValue1) != null) && (((object) accountValue2) != null))
 			{
 				// Accounts match on value and currency only; the account item is not compared, so
 				// two values for different items can be equal.
-				if (accountItem1.Value != accountItem2.Value)
+				if (accountValue1.Value != accountValue2.Value)
 					return false;
-				if (accountItem1.Currency != accountItem2.Currency)
+				if (accountValue1.Currency != accountValue2.Currency)
 					return false;
 				
 				return true;
@@ -85,9 +85,9 @@ namespace VeltaLia.Cbi
 		/// <summary>
 		/// Not Equal to AccountItem Comparison 
 		/// </summary>
-		public static bool operator != (AccountValue accountItem1, AccountValue accountItem2)
+		public static bool operator != (AccountValue accountValue1, AccountValue accountValue2)
 		{
-			return !(accountItem1 == accountItem2);
+			return !(accountValue1 == accountValue2);
 		}
 
 		public override string ToString()
