@@ -498,13 +498,13 @@ namespace VeltaLia.Cbi
 					// updates keep it current in Update.
 					if (orderStatusEventArgs.Order.maxQuantitySeen < 0)
 					lock (orderStatusEventArgs.Order.History)
-					foreach (OrderStatusEventArgs eventArgs2 in orderStatusEventArgs.Order.History)
-						if (eventArgs2.Error == ErrorCode.NoError && (eventArgs2.OrderState == OrderState.Unknown || eventArgs2.OrderState == OrderState.Working)) orderStatusEventArgs.Order.maxQuantitySeen = Math.Max(orderStatusEventArgs.Order.maxQuantitySeen, eventArgs2.Quantity);
+					foreach (OrderStatusEventArgs historyEventArgs in orderStatusEventArgs.Order.History)
+						if (historyEventArgs.Error == ErrorCode.NoError && (historyEventArgs.OrderState == OrderState.Unknown || historyEventArgs.OrderState == OrderState.Working)) orderStatusEventArgs.Order.maxQuantitySeen = Math.Max(orderStatusEventArgs.Order.maxQuantitySeen, historyEventArgs.Quantity);
 
 					if (order.maxQuantitySeen < 0)
 					lock (order.History)
-					foreach (OrderStatusEventArgs eventArgs2 in order.History)
-						if (eventArgs2.Error == ErrorCode.NoError && (eventArgs2.OrderState == OrderState.Unknown || eventArgs2.OrderState == OrderState.Working)) order.maxQuantitySeen = Math.Max(order.maxQuantitySeen, eventArgs2.Quantity);
+					foreach (OrderStatusEventArgs historyEventArgs in order.History)
+						if (historyEventArgs.Error == ErrorCode.NoError && (historyEventArgs.OrderState == OrderState.Unknown || historyEventArgs.OrderState == OrderState.Working)) order.maxQuantitySeen = Math.Max(order.maxQuantitySeen, historyEventArgs.Quantity);
 
 					// Scales the OCO partner to the share of this order still open, rounded up and
 					// never below 1. Example: partner max 10, this order max 4 with 1 filled gives
