@@ -138,7 +138,7 @@ namespace VeltaLia.Cbi
 						}
 						catch (Exception)
 						{
-							defaultAccount = "Sim101";
+							defaultAccount = Connection.SimulationAccountName;
 							new ConfigSerializer(new string[] {"Options", "AutoTradeDefaultAccount"}, defaultAccount).Serialize(); 
 						}
 					}	
