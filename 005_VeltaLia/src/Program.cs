@@ -67,8 +67,7 @@ namespace VeltaLia
 			Gui.Globals.ApplicationStarted = true;
 
 			// Automated trading reads its option, watches its folder and takes its clients' calls; the SMTP order server and the news run as set.
-			bool autoTrade = AutoTrade.Enabled;
-			if (autoTrade)
+			if (AutoTrade.Enabled)
 				Cbi.Globals.AtiServer.Connect();
 			if (Server.SmtpServer.Enabled)
 			{
