@@ -59,7 +59,7 @@ namespace QUAREVIA.Framework.Core.Utility
         {
             // Pseudo-handles share the same constant value on every thread, so this comparison
             // does not tell threads apart.
-            get { return (IntPtr)_hCurrentThread == GetCurrentThread(); }
+            get { return _hCurrentThread == GetCurrentThread(); }
         }
 
         /// <summary>

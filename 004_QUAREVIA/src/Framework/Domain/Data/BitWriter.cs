@@ -659,7 +659,7 @@ namespace QUAREVIA.Framework.Domain.Data
                 byte significantByte = (byte)(val % leftShifter);
                 // The continuation bit is set when val has bits above this group, which is what
                 // val > significantByte tests.
-                if (val > significantByte) { significantByte |= (byte)leftShifter; }
+                if (val > significantByte) { significantByte |= leftShifter; }
 
                 val >>= bitsToCalcAndWriteSignificantByte;
 

@@ -51,7 +51,7 @@ namespace QUAREVIA.Framework.Core.Utility.Shell
             QUAREVIAUtils.VerifyArgumentNotNull(process, "process");
 
             ManagementObjectSearcher mosProcess = new ManagementObjectSearcher("select * from Win32_Process where ProcessId="
-                                                            + (int)process.Id);
+                                                            + process.Id);
             try
             {
                 foreach (ManagementObject moProces in mosProcess.Get())
