@@ -262,7 +262,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
         /// </summary>
         private void serialize(byte version, IBitWriter writer)
         {
-            int? num = _derivedInstrumentsCount;
+            int? derivedInstrumentsCount = _derivedInstrumentsCount;
             writer.WriteVarByteULong((ulong) _commodityId);
             writer.WriteUInt((uint) _instrumentType, INSTRUMENT_TYPE_WIDTH);
             writer.WriteVarByteULong((ulong) _instrumentId);
@@ -288,7 +288,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             writer.WriteString(_gatewayInstrumentName);
             // When the count is null, which RemoveDerivedInstrument sets after a removal on a
             // deserialized instance, the number of derived instruments held is written instead.
-            writer.WriteVarByteULong((ulong) (num ?? _derivedInstruments.Count));
+            writer.WriteVarByteULong((ulong) (derivedInstrumentsCount ?? _derivedInstruments.Count));
             // Three zero placeholders keep the slots that deserialize reads and discards, one
             // unconditional and two optional.
             writer.WriteVarByteULong(0ul);
@@ -807,9 +807,7 @@ namespace QUAREVIA.Market.Domain.Metadata.Instrument
             {
                 return false;
             }
-            int? num = _derivedInstrumentsCount;
-            int? num2 = ins._derivedInstrumentsCount;
-            if (num != num2)
+            if (_derivedInstrumentsCount != ins._derivedInstrumentsCount)
             {
                 return false;
             }
