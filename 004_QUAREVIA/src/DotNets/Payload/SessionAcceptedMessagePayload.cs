@@ -21,7 +21,7 @@ namespace QUAREVIA.DotNets.Payload
 
         public static bool IsValidMessage(NetsMessage msg)
         {
-            return msg.MsgType == 61953;
+            return msg.MsgType == Native.UnsafeNativeMethods.NETS_MSG_SESSION_ACCEPTED;
         }
 
         public Boolean IsIPC { get { return _nativeData.bIsIPC != 0; } }
