@@ -92,12 +92,12 @@ namespace QUAREVIA.Framework.Core.Utility
                 string firstLine = reader.ReadLine();
                 if (firstLine.StartsWith(LOG_HEADER_PREFIX))
                 {
-                    var str = DateTime.ParseExact(firstLine.Remove(0, LOG_HEADER_PREFIX.Length),
+                    var creationTime = DateTime.ParseExact(firstLine.Remove(0, LOG_HEADER_PREFIX.Length),
                                                 LOG_HEADER_DATE_FORMAT, CultureInfo.InvariantCulture,
                                                 DateTimeStyles.AllowWhiteSpaces
                                                 | DateTimeStyles.AllowInnerWhite
                                                 | DateTimeStyles.AssumeUniversal);
-                    return str.ToUniversalTime();
+                    return creationTime.ToUniversalTime();
                 }
                 throw new IncompatibleLogHeaderException("Application log doesn't have correct header");
             }
