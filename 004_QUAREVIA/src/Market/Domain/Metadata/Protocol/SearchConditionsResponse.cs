@@ -228,10 +228,10 @@ namespace QUAREVIA.Market.Domain.Metadata.Protocol
 				}
 			}
 
-			int length1 = (int)input.ReadVarByteULong();
+			int filterCount = (int)input.ReadVarByteULong();
 			// Filters come back as an array, so the deserialized list is fixed-size.
-			_filters = new FilterMetadata[length1];
-			for (int i = 0; i < length1; ++i) {
+			_filters = new FilterMetadata[filterCount];
+			for (int i = 0; i < filterCount; ++i) {
 				_filters[i] = new FilterMetadata(version, input.GetCountedReader());
 			}
 		}
