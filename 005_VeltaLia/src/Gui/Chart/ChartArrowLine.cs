@@ -193,7 +193,7 @@ namespace VeltaLia.Gui.Chart
 					{
 						hyp				= Math.Sqrt(Math.Pow(k, 2) + Math.Pow(k * slope, 2));
 						xProp			= k;
-						yProp			= (double) (k * slope);
+						yProp			= k * slope;
 					}
 				}
 				else
@@ -201,7 +201,7 @@ namespace VeltaLia.Gui.Chart
 					for (double k = 1; hyp < 15; k += 0.5)
 					{
 						hyp				= Math.Sqrt(Math.Pow(k, 2) + Math.Pow(k * invSlope, 2));
-						xProp			= (double) (k * invSlope);
+						xProp			= k * invSlope;
 						yProp			= k;
 					}
 				}

@@ -522,7 +522,7 @@ namespace VeltaLia.Gui.Chart
 						copy.Tag = "@" + GetNewAutoTag();
 
 						lock (chartObjects)
-							chartObjects.Add((ChartObject)copy);
+							chartObjects.Add(copy);
 					}
 					else if (bs.BarsData.ShowGlobalDrawObjects)
 						cdObject.Panel = bs.Panel;

@@ -227,7 +227,7 @@ namespace VeltaLia.Gui.Chart {
 						// Past the last real bar, the time is extrapolated by
 						// estimatedFutureBarTimeDiff seconds per virtual bar, then converted from
 						// net session time to gross time.
-						LastBarTimePainted = lastBarTime.Add(commonSession.GetGrossTimeDiff(lastBarTime, new TimeSpan(0, 0, (int)(estimatedFutureBarTimeDiff * (LastBarPainted - (BarsArray[0].Count - 1))))));
+						LastBarTimePainted = lastBarTime.Add(commonSession.GetGrossTimeDiff(lastBarTime, new TimeSpan(0, 0, estimatedFutureBarTimeDiff * (LastBarPainted - (BarsArray[0].Count - 1)))));
 					}
 				}
 				else if (value && BarsArray.Length == 1 && LastBarTimePainted != Globals.MinDate)
@@ -827,8 +827,8 @@ namespace VeltaLia.Gui.Chart {
 			// Baskets are fixed time slices of chartGrossTimePerBasket from the session start.
 			// Floor and ceiling include partial baskets at both ends, and the right margin widens
 			// the end.
-			int firstIdx	= (int)Math.Floor(Math.Max(0, firstTime.Subtract(commonSession.BarsMinTime).TotalHours / (double)chartGrossTimePerBasket.TotalHours));
-			int lastIdx		= (int)Math.Ceiling(Math.Max(0, (lastTime.Subtract(commonSession.BarsMinTime).TotalHours + GetRightMarginVirtBars()) / (double)chartGrossTimePerBasket.TotalHours));
+			int firstIdx	= (int)Math.Floor(Math.Max(0, firstTime.Subtract(commonSession.BarsMinTime).TotalHours / chartGrossTimePerBasket.TotalHours));
+			int lastIdx		= (int)Math.Ceiling(Math.Max(0, (lastTime.Subtract(commonSession.BarsMinTime).TotalHours + GetRightMarginVirtBars()) / chartGrossTimePerBasket.TotalHours));
 
 			// One extra slot holds basket 0, always searched first. Data baskets are stored
 			// shifted up by one. Example: firstIdx 2, lastIdx 4 gives {0,3,4,5}.

@@ -101,7 +101,7 @@ namespace VeltaLia.Gui.Chart
 					// The denominator is floored at 1 second so equal bar times can't divide by
 					// zero. With calculateWithRatio false the point is placed halfway between the
 					// two bars.
-					double ratio					= calculateWithRatio ? (((TimeSpan)commonSession.GetNetTimeDiff(actualTime, time.Subtract(actualTime))).TotalSeconds / (Math.Max(1, ((TimeSpan)commonSession.GetNetTimeDiff(actualTime, afterTime.Subtract(actualTime))).TotalSeconds))) : .5;
+					double ratio					= calculateWithRatio ? (commonSession.GetNetTimeDiff(actualTime, time.Subtract(actualTime)).TotalSeconds / (Math.Max(1, commonSession.GetNetTimeDiff(actualTime, afterTime.Subtract(actualTime)).TotalSeconds))) : .5;
 					return actualX + (int)(ratio * ((double)afterX - (double) actualX));
 				}
 				else
@@ -111,7 +111,7 @@ namespace VeltaLia.Gui.Chart
 					// session conversion used on the after side.
 					System.DateTime beforeTime		= barIdx - 1 < 0 ? bars.GetTimeEnd(0) : barIdx - 1 > bars.Count - 1 ? lastBarTime.Add(timeBefore) : bars.GetTimeEnd(barIdx -1);
 					int beforeX						= GetXByBarIdxOffbars(Math.Max(0, barIdx - 1));
-					double ratio					= calculateWithRatio ? (((TimeSpan)commonSession.GetNetTimeDiff(beforeTime, time.Subtract(beforeTime))).TotalSeconds / (Math.Max(1, ((TimeSpan)commonSession.GetNetTimeDiff(beforeTime, actualTime.Subtract(beforeTime))).TotalSeconds))) : .5;
+					double ratio					= calculateWithRatio ? (commonSession.GetNetTimeDiff(beforeTime, time.Subtract(beforeTime)).TotalSeconds / (Math.Max(1, commonSession.GetNetTimeDiff(beforeTime, actualTime.Subtract(beforeTime)).TotalSeconds))) : .5;
 					return beforeX + (int)(ratio * ((double)actualX  - (double) beforeX));
 				}
 			}
@@ -169,14 +169,14 @@ namespace VeltaLia.Gui.Chart
 						double ratio					= afterX == actualX ? 0 : ((double) x - (double) actualX) / ((double) afterX - (double) actualX);
 						// The fraction is applied to net session milliseconds, then converted back
 						// to gross time so the result skips session breaks.
-						return actualTime.Add(commonSession.GetGrossTimeDiff(actualTime, new TimeSpan(0, 0, 0 , 0 , (int) (ratio * ((TimeSpan)commonSession.GetNetTimeDiff(actualTime, afterTime.Subtract(actualTime))).TotalMilliseconds))));
+						return actualTime.Add(commonSession.GetGrossTimeDiff(actualTime, new TimeSpan(0, 0, 0 , 0 , (int) (ratio * commonSession.GetNetTimeDiff(actualTime, afterTime.Subtract(actualTime)).TotalMilliseconds))));
 					}
 					else
 					{
 						System.DateTime beforeTime		= barIdx - 1 < 0 ? actualTime : barIdx - 1 > bars.Count - 1 ? lastBarTime.Add(commonSession.GetGrossTimeDiff(lastBarTime, timeBefore)) : bars.GetTimeEnd(barIdx - 1);
 						int beforeX						= GetXByBarIdxOffbars(Math.Max(0, barIdx - 1));
 						double ratio					= beforeX == actualX ? 0 : ((double) x - (double) beforeX) / ((double) actualX - (double) beforeX);
-						return beforeTime.Add(commonSession.GetGrossTimeDiff(beforeTime, new TimeSpan(0, 0, 0 , 0 , (int) (ratio * ((TimeSpan)commonSession.GetNetTimeDiff(beforeTime, actualTime.Subtract(beforeTime))).TotalMilliseconds))));
+						return beforeTime.Add(commonSession.GetGrossTimeDiff(beforeTime, new TimeSpan(0, 0, 0 , 0 , (int) (ratio * commonSession.GetNetTimeDiff(beforeTime, actualTime.Subtract(beforeTime)).TotalMilliseconds))));
 					}
 				}
 			}
@@ -197,7 +197,7 @@ namespace VeltaLia.Gui.Chart
 				if (panelIndex < 0)
 					return FirstBarTimePainted == LastBarTimePainted ? LastBarTimePainted : FirstBarTimePainted;
 				else
-					return Data.Session.GetValidTime(TimeZoneInfo.Local, sessionsOnChart[panelIndex].beginTime.AddMilliseconds(((double)netTimeRatio) * (double) ((x - sessionsOnChart[panelIndex].x) * 1000)));
+					return Data.Session.GetValidTime(TimeZoneInfo.Local, sessionsOnChart[panelIndex].beginTime.AddMilliseconds(netTimeRatio * (double) ((x - sessionsOnChart[panelIndex].x) * 1000)));
 			}
 		}
 
@@ -517,7 +517,7 @@ namespace VeltaLia.Gui.Chart
 						{
 							float log	= tmpIndicator.Plots[i].Pen.Width;
 							ar.Add(log);
-							tmpIndicator.Plots[i].Pen.Width += addSensitivity ? (int) 10 : 0;
+							tmpIndicator.Plots[i].Pen.Width += addSensitivity ? 10 : 0;
 						}
 						
 						// The plot is shifted 3 px right.

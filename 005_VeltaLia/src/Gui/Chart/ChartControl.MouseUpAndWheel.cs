@@ -164,7 +164,7 @@ namespace VeltaLia.Gui.Chart
                                 // The ratio is the current visible bar count over the dragged bar
                                 // count. For example, 100 visible bars with a drag over 25 bars
                                 // gives a ratio of 4, so the zoom is 4x.
-                                ratio = ((double)(this.LastBarPainted - this.FirstBarPainted)) / ((double)Math.Abs((int)(mouseEndBar - mouseBeginBar)));
+                                ratio = ((double)(this.LastBarPainted - this.FirstBarPainted)) / ((double)Math.Abs(mouseEndBar - mouseBeginBar));
                             }
                             else
                             {
@@ -188,7 +188,7 @@ namespace VeltaLia.Gui.Chart
                             // of 4 gives 900 s.
                             if(this.ZoomInOutSmooth(this.saveBarSpace, this.saveBarWidthArray, ref ratio))
                             {
-                                this.NetTimePainted = new TimeSpan(0, 0, (int)(((double)this.saveNetTimePainted.TotalSeconds) / ratio));
+                                this.NetTimePainted = new TimeSpan(0, 0, (int)(this.saveNetTimePainted.TotalSeconds / ratio));
                             }
                             if (this.scrChart == null)
                                 Trace.WriteLine("ERROR in ChartControl.OnMouseUp(): tracepoint18");
@@ -665,7 +665,7 @@ namespace VeltaLia.Gui.Chart
                             // Scrolling forward may leave empty space to the right, but at most
                             // BarsPainted - 2 bars past the end of the data, so at least one bar
                             // stays visible.
-                            this.LastBarPainted = Math.Min((int)(this.LastBarPainted + scrollBars), (int)((this.BarsArray[0].Count + this.BarsPainted) - 2));
+                            this.LastBarPainted = Math.Min(this.LastBarPainted + scrollBars, (this.BarsArray[0].Count + this.BarsPainted) - 2);
                         }
                         else
                         {
@@ -691,7 +691,7 @@ namespace VeltaLia.Gui.Chart
                         {
                             // Scrolling back is limited so the first screen still fills, unless
                             // the series has fewer bars than the screen holds.
-                            this.LastBarPainted = Math.Max((int)(this.LastBarPainted - scrollBars), (int)(Math.Min(this.BarsArray[0].Count, this.BarsPainted) - 1));
+                            this.LastBarPainted = Math.Max(this.LastBarPainted - scrollBars, Math.Min(this.BarsArray[0].Count, this.BarsPainted) - 1);
                         }
                         else
                         {

@@ -82,7 +82,7 @@ namespace VeltaLia.Gui.Chart
 					// 5940 seconds.
 					if(barsCountMax == 2)	// BarsCount = 2 special case as only exactly first and last historical bars are retained
 						// simple case of just the min and max bars being loaded, so duration of loaded timespan is net time
-						NetTimePainted = new TimeSpan(0, 0, (int)(((TimeSpan)(commonSession.BarsMaxTime - commonSession.BarsMinTime)).TotalSeconds * (BarsPainted - 1)));
+						NetTimePainted = new TimeSpan(0, 0, (int)((commonSession.BarsMaxTime - commonSession.BarsMinTime).TotalSeconds * (BarsPainted - 1)));
 					else if(barsMinTimeMin != Globals.MinDate && LastBarTimePainted != Globals.MinDate && barsMinTimeMin < LastBarTimePainted)
 						// finding net time timespan from the gross timespan between start of series data and LastBarTimePainted
 						NetTimePainted = commonSession.GetNetTimeDiff(barsMinTimeMin, LastBarTimePainted.Subtract(barsMinTimeMin));

@@ -668,12 +668,12 @@ namespace VeltaLia.Gui.Chart
 			// 2,500,000 becomes "2500K", since 1e5 to 1e7 is shown in thousands.
 			if (Math.Abs(val) >= 10000000)
 			{
-				double millions = Math.Floor((double)val / 1000000);
+				double millions = Math.Floor(val / 1000000);
 				return millions + "M";
 			}
 			
 			if (Math.Abs(val) >= 100000)
-				return Math.Floor((double)val / 1000) + "K";
+				return Math.Floor(val / 1000) + "K";
 				
 			return val.ToString();
 		}

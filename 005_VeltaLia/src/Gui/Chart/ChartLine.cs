@@ -800,14 +800,14 @@ namespace VeltaLia.Gui.Chart
 			{
 				// near the end point?
 				if ((diffLine > 3 * pointSensitivity && diffEnd < pointSensitivity) || 
-					((diffLine <= 3 * pointSensitivity) && (diffEnd / (double) diffLine < 1d / 3)))
+					((diffLine <= 3 * pointSensitivity) && (diffEnd / diffLine < 1d / 3)))
 				{
 					move = Move.End;
 					return;
 				}
 				// near the start point?
 				if ((diffLine > 3 * pointSensitivity && diffStart < pointSensitivity) || 
-					((diffLine <= 3 * pointSensitivity) && (diffStart / (double) diffLine < 1d / 3)))
+					((diffLine <= 3 * pointSensitivity) && (diffStart / diffLine < 1d / 3)))
 				{
 					move = Move.Start;
 					return;

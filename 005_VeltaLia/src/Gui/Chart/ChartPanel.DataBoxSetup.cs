@@ -52,8 +52,8 @@ namespace VeltaLia.Gui.Chart
 			if (panel == 0)
 			{
 				row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {string.Empty, "Date", string.Empty});
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.BackColor	= Color.Black;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.ForeColor	= Color.White;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.BackColor	= Color.Black;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.ForeColor	= Color.White;
 				curRow		+= 1;
 			}
 
@@ -64,10 +64,10 @@ namespace VeltaLia.Gui.Chart
 				row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {"Panel", "Panel " + (panel + 1).ToString(), "Panel " + (panel + 1).ToString()});
 				Globals.ChartDataBox.SpanningRows.Add(row.Index);
 
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.BackColor				= Color.SlateGray;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.ForeColor				= Color.White;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.FontData.Bold			= DefaultableBoolean.True;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.BackColor				= Color.SlateGray;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.ForeColor				= Color.White;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.FontData.Bold			= DefaultableBoolean.True;
 				curRow		+= 1;
 
 				appended	= true;
@@ -85,8 +85,8 @@ namespace VeltaLia.Gui.Chart
 
 				row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {"Label", string.Empty, string.Empty});
 				Globals.ChartDataBox.SpanningRows.Add(row.Index);
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.BackColor				= SystemColors.Control;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.BackColor				= SystemColors.Control;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
 
 				// These indexes assume that rows added one after another get consecutive list
 				// indexes. For example, a label at 10 puts Time at 11, Volume at 17 and the
@@ -119,8 +119,8 @@ namespace VeltaLia.Gui.Chart
 				string seriesPrefix = "Execution|" + barsArray[i].Instrument.FullName;
 				row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {seriesPrefix + "|Label", "Execution", "Execution"});
 				Globals.ChartDataBox.SpanningRows.Add(row.Index);
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.BackColor				= SystemColors.Control;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.BackColor				= SystemColors.Control;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
 				CurIndex = row.Index;
 
 				temp.Add(CurIndex++); // Execution Row
@@ -184,10 +184,10 @@ namespace VeltaLia.Gui.Chart
 				{
 					row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {"Panel", "Panel " + (ind.Panel + 1).ToString(), "Panel " + (ind.Panel + 1).ToString()});
 					Globals.ChartDataBox.SpanningRows.Add(row.Index);
-					((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
-					((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.BackColor				= Color.SlateGray;
-					((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.ForeColor				= Color.White;
-					((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.FontData.Bold			= DefaultableBoolean.True;	
+					Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
+					Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.BackColor				= Color.SlateGray;
+					Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.ForeColor				= Color.White;
+					Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.FontData.Bold			= DefaultableBoolean.True;	
 					appended	= true;
 					curRow++;
 				}
@@ -197,8 +197,8 @@ namespace VeltaLia.Gui.Chart
 
 				row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {"Indicator|Label", string.Empty, string.Empty});
 				Globals.ChartDataBox.SpanningRows.Add(row.Index);
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
-				((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Appearance.BackColor				= SystemColors.Control;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.TextHAlign	= HAlign.Center;
+				Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Appearance.BackColor				= SystemColors.Control;
 
 				data.Add(row.Index);
 				indData.Add(row.Index); // Indicator Label
@@ -230,14 +230,14 @@ namespace VeltaLia.Gui.Chart
 						string label = showTimestamp ? "Indicator|Timestamp" : "Indicator";
 				
 						row = Globals.ChartDataBox.Grid.DataTable.Rows.Add(true, new object[3] {label, plotName, string.Empty});
-						((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.BackColor = plot.Pen.Color;
-						((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Cells["Item"].Appearance.ForeColor = chartControl.GetAxisBrush(plot.Pen.Color).Color;
+						Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.BackColor = plot.Pen.Color;
+						Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Cells["Item"].Appearance.ForeColor = chartControl.GetAxisBrush(plot.Pen.Color).Color;
 						indData.Add(row.Index);
 						// A transparent plot row is hidden and counted, but the indicator label
 						// row stays visible.
 						if (plot.Pen.Color == Color.Transparent)
 						{
-							((UltraGridRow)Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index)).Hidden = true;
+							Globals.ChartDataBox.Grid.Rows.GetRowWithListIndex(row.Index).Hidden = true;
 							invisibleIndicatorLines++;
 						}
 					}

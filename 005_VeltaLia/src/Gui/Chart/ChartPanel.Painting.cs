@@ -99,7 +99,7 @@ namespace VeltaLia.Gui.Chart
 					ColorSeries colorSeries = (chartSeries as ChartSeriesContainer).colorSeries;
 				
 					// bind source of color series
-					Bars src = indicator != null ? (Bars)indicator.BarsArray[0] : strategy != null ? (Bars)strategy.BarsArray[0] : null;
+					Bars src = indicator != null ? indicator.BarsArray[0] : strategy != null ? strategy.BarsArray[0] : null;
 
 					// A plain colour series is always drawn against the first chart series,
 					// whatever src was set to above.

@@ -179,7 +179,7 @@ namespace VeltaLia.Gui.Chart
 			{
 				// Linear case, for example with min 100, max 200, height 400 and bounds.Y 0: a
 				// value of 150 gives 0 + 400 - (0.5 + 0.5 * 400) = 199 after truncation.
-				return (int) (bounds.Y + bounds.Height - (0.5 + ((double) (val - minVal) / (double) ChartControl.MaxMinusMin(maxVal, minVal)) * (double) bounds.Height));
+				return (int) (bounds.Y + bounds.Height - (0.5 + ((val - minVal) / ChartControl.MaxMinusMin(maxVal, minVal)) * (double) bounds.Height));
 			}
 			
 			// The log endpoints are cached per min/max pair, so they are only recomputed when the

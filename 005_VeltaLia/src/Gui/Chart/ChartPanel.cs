@@ -788,8 +788,8 @@ namespace VeltaLia.Gui.Chart
 
                 if (chartControl.BarsArray.Length > 0 && chartControl.chartTrader.position != null)
                 {
-                    double entryPrice = (double)chartControl.chartTrader.position.AvgPrice;
-                    double exitPrice = (double)chartControl.chartTrader.position.AvgPrice;
+                    double entryPrice = chartControl.chartTrader.position.AvgPrice;
+                    double exitPrice = chartControl.chartTrader.position.AvgPrice;
 
                     double topGetValueByY = GetValueByY(GetYByValue(entryPrice, scaleJustification) - (chartControl.textHeight / 2), scaleJustification);
                     double btmGetValueByY = GetValueByY(GetYByValue(exitPrice, scaleJustification) + (chartControl.textHeight / 2), scaleJustification);

@@ -48,7 +48,7 @@ namespace VeltaLia.Gui.Chart
         {
             // Clone rebuilds from the time anchors, not bar indices, and copies the pen so the two
             // objects do not share one Pen.
-            return new ChartRectangle(Panel, AutoScale, (Pen)VeltaLia.Gui.Globals.Clone(Pen), Time, Y, EndTime, EndY, AreaColor, AreaOpacity)
+            return new ChartRectangle(Panel, AutoScale, VeltaLia.Gui.Globals.Clone(Pen), Time, Y, EndTime, EndY, AreaColor, AreaOpacity)
             {
                 AttachedTo = AttachedTo,
                 drawnByScript = drawnByScript,

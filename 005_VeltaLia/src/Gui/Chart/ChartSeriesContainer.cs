@@ -58,7 +58,7 @@ namespace VeltaLia.Gui.Chart
 				// Bars series draw one 8x8 marker centred on each stored outline point; strategies
 				// draw nothing.
 				foreach (Point point in outlinePoints)
-					graphics.FillRectangle(chartControl.axisBrush, (int) point.X - 4, (int) point.Y - 4, 8, 8);
+					graphics.FillRectangle(chartControl.axisBrush, point.X - 4, point.Y - 4, 8, 8);
 			}
 			else if (indicator != null && indicator.Values.Length > 0)
 			{

@@ -786,7 +786,7 @@ namespace VeltaLia.Gui.Chart
 
        	internal double middleBarDouble
 		{
-			get { return (double) middleBarIntern; }
+			get { return middleBarIntern; }
 			set
 			{
 				if (middleBarIntern != value)

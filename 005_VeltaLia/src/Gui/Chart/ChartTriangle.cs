@@ -211,7 +211,7 @@ namespace VeltaLia.Gui.Chart
         {
             // MiddleTime and MiddleY are set again in the initializer after construction, and
             // MiddleDefined is carried over because no constructor takes it.
-            return new ChartTriangle(this.Panel, this.AutoScale, (Pen) (VeltaLia.Gui.Globals.Clone(this.Pen) as Pen), this.Time, this.Y, this.MiddleTime, this.MiddleY, this.EndTime, this.EndY, this.AreaColor, this.AreaOpacity) { 
+            return new ChartTriangle(this.Panel, this.AutoScale, VeltaLia.Gui.Globals.Clone(this.Pen), this.Time, this.Y, this.MiddleTime, this.MiddleY, this.EndTime, this.EndY, this.AreaColor, this.AreaOpacity) { 
                 AttachedTo=this.AttachedTo,
                 drawnByScript=this.drawnByScript,
                 Locked=this.Locked,
@@ -333,7 +333,7 @@ namespace VeltaLia.Gui.Chart
             int bottom = Math.Max(yStart, Math.Max(yMiddle, yEnd));
             int left = Math.Min(xStart, Math.Min(xMiddle, xEnd));
             int right = Math.Max(xStart, Math.Max(xMiddle, xEnd));
-            return new Rectangle(left, top, Math.Abs((int) (right - left)), Math.Abs((int) (bottom - top)));
+            return new Rectangle(left, top, Math.Abs(right - left), Math.Abs(bottom - top));
         }
 
         internal override Cursor GetResizeMoveCursor(ChartControl chartControl, int x, int y)
@@ -443,7 +443,7 @@ namespace VeltaLia.Gui.Chart
                 path.AddLine(xMiddle, yMiddle, xEnd, yEnd);
                 // A 6x6 square at the centroid is added so the centre handle drawn by Plot can be
                 // hit too.
-                path.AddRectangle(new RectangleF((float) ((((xStart + xMiddle) + xEnd) / 3) - 3), (float) ((((yStart + yMiddle) + yEnd) / 3) - 3), (float) 6f, (float) 6f));
+                path.AddRectangle(new RectangleF((float) ((((xStart + xMiddle) + xEnd) / 3) - 3), (float) ((((yStart + yMiddle) + yEnd) / 3) - 3), 6f, 6f));
                 // The hit pen is at least 10 pixels wide, so thin outlines can still be clicked.
                 using (Pen pen = new Pen(Color.Black, Math.Max(this.Pen.Width, 10f)))
                 {

@@ -36,7 +36,7 @@ namespace VeltaLia.Gui.Chart
 
         public override object Clone()
         {
-            return new ChartVerticalLine(this.Panel, this.AutoScale, (Pen) (VeltaLia.Gui.Globals.Clone(this.Pen) as Pen), this.Time) { AttachedTo = this.AttachedTo, drawnByScript=this.drawnByScript,Locked=this.Locked,Tag=this.Tag};
+            return new ChartVerticalLine(this.Panel, this.AutoScale, VeltaLia.Gui.Globals.Clone(this.Pen), this.Time) { AttachedTo = this.AttachedTo, drawnByScript=this.drawnByScript,Locked=this.Locked,Tag=this.Tag};
         }
 
         /// <summary>
