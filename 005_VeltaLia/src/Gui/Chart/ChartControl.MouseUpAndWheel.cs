@@ -127,19 +127,19 @@ namespace VeltaLia.Gui.Chart
                             // Saves the current bar spacing, the bar widths, the last bar and the
                             // last time onto the zoom-out stack before anything changes, so
                             // zoom-out can restore this view.
-                            ZoomSaveSettings item = new ZoomSaveSettings();
-                            item.space = this.chartData.barSpace;
+                            ZoomSaveSettings zoomSaveSettings = new ZoomSaveSettings();
+                            zoomSaveSettings.space = this.chartData.barSpace;
                             foreach (VeltaLia.Data.Bars currentBars in this.BarsArray)
                             {
-                                if (item.widthArray == null)
+                                if (zoomSaveSettings.widthArray == null)
                                     Trace.WriteLine("ERROR in ChartControl.OnMouseUp(): tracepoint14");
                                 if (currentBars.barsData == null)
                                     Trace.WriteLine("ERROR in ChartControl.OnMouseUp(): tracepoint15");
                                 if (currentBars.barsData.ChartStyle == null)
                                     Trace.WriteLine("ERROR in ChartControl.OnMouseUp(): tracepoint16");
-                                item.widthArray.Add(currentBars.barsData.ChartStyle.BarWidth);
+                                zoomSaveSettings.widthArray.Add(currentBars.barsData.ChartStyle.BarWidth);
                             }
-                            item.lastBar = this.LastBarPainted;
+                            zoomSaveSettings.lastBar = this.LastBarPainted;
                             if (this.EquidistantBars)
                             {
                                 // LastBarTimePainted may be stale or outside the primary series.
@@ -150,9 +150,9 @@ namespace VeltaLia.Gui.Chart
                                     this.LastBarTimePainted = this.BarsArray[0].GetTimeEnd(this.LastBarPainted);
                                 }
                             }
-                            item.lastTime = this.LastBarTimePainted;
+                            zoomSaveSettings.lastTime = this.LastBarTimePainted;
 
-                            this.zoomSaveList.Add(item);
+                            this.zoomSaveList.Add(zoomSaveSettings);
                             this.doRefreshDrawingOrder = true;
 
                             this.btnZoomOut.Enabled = this.zoomOutMenuItem.Enabled = true;
@@ -341,8 +341,8 @@ namespace VeltaLia.Gui.Chart
                                 }
                                 else if (this.highlightNewPanelTop || (panelIdx != nbrNewPanel))
                                 {
-                                    ArrayList arr = new ArrayList();
-                                    arr.Add(indicator);
+                                    ArrayList movedIndicators = new ArrayList();
+                                    movedIndicators.Add(indicator);
                                     // Indicators that have no panel of their own (Panel < 0), take
                                     // this indicator as input, and share its current panel follow
                                     // it to the new panel. Matching is by ToString(), not by
@@ -355,11 +355,11 @@ namespace VeltaLia.Gui.Chart
                                                 Trace.WriteLine("ERROR in ChartControl.OnMouseUp(): tracepoint23");
                                             if (((otherIndicator.Panel < 0) && (otherIndicator.Input as DataSeriesHelper).DataSeries is IndicatorBase) && (((otherIndicator.Input as DataSeriesHelper).DataSeries as IndicatorBase).ToString() == indicator.ToString()) && (panelIdx == this.GetPanelIdx(otherIndicator)))
                                             {
-                                                arr.Add(otherIndicator);
+                                                movedIndicators.Add(otherIndicator);
                                             }
                                         }
                                     }
-                                    foreach (IndicatorBase movedIndicator in arr)
+                                    foreach (IndicatorBase movedIndicator in movedIndicators)
                                     {
                                         this.MoveIndicator(movedIndicator, this.GetPanelIdx(movedIndicator), nbrNewPanel);
                                         // -1 invalidates the cached input panel so the moved
@@ -381,7 +381,7 @@ namespace VeltaLia.Gui.Chart
                                                 // it, except objects an indicator drew on itself
                                                 // when that indicator draws on the price panel.
                                                 // Those stay where they are.
-                                                if (arr.Contains(chartObject.AttachedTo) && !(((chartObject.drawnByScript == chartObject.AttachedTo) && chartObject.drawnByScript is IndicatorBase) && (chartObject.drawnByScript as IndicatorBase).DrawOnPricePanel))
+                                                if (movedIndicators.Contains(chartObject.AttachedTo) && !(((chartObject.drawnByScript == chartObject.AttachedTo) && chartObject.drawnByScript is IndicatorBase) && (chartObject.drawnByScript as IndicatorBase).DrawOnPricePanel))
                                                 {
                                                     chartObject.Panel = nbrNewPanel;
                                                 }
@@ -426,7 +426,7 @@ namespace VeltaLia.Gui.Chart
                                             this.RelocateBarsToPanel(barsArray, nbrNewPanel);
                                         }
                                         barsArray.ScaleJustification = insertedObjectScaleJustification;
-                                        ArrayList list = new ArrayList();
+                                        ArrayList movedIndicators = new ArrayList();
                                         foreach (IndicatorBase otherIndicator in this.indicators)
                                         {
                                             if (otherIndicator.Input == null)
@@ -437,14 +437,14 @@ namespace VeltaLia.Gui.Chart
                                             // currently share its panel.
                                             if (((otherIndicator.Panel < 0) && (otherIndicator.Input as DataSeriesHelper).DataSeries is VeltaLia.Data.Bars) && (object.ReferenceEquals((otherIndicator.Input as DataSeriesHelper).DataSeries as VeltaLia.Data.Bars, barsArray) && (barsPanel == this.GetPanelIdx(otherIndicator))))
                                             {
-                                                list.Add(otherIndicator);
+                                                movedIndicators.Add(otherIndicator);
                                             }
                                             else if ((otherIndicator.Strategy != null) && (otherIndicator.BarsArray.Length > 0) && ((otherIndicator.BarsArray[0] != null) && object.ReferenceEquals(otherIndicator.BarsArray[0], barsArray)) && (barsPanel == this.GetPanelIdx(otherIndicator)))
                                             {
-                                                list.Add(otherIndicator);
+                                                movedIndicators.Add(otherIndicator);
                                             }
                                         }
-                                        foreach (IndicatorBase movedIndicator in list)
+                                        foreach (IndicatorBase movedIndicator in movedIndicators)
                                         {
                                             this.MoveIndicator(movedIndicator, this.GetPanelIdx(movedIndicator), nbrNewPanel);
                                             movedIndicator.cacheInputBarsPanel = -1;
@@ -458,7 +458,7 @@ namespace VeltaLia.Gui.Chart
                                                 // move with it. So do objects drawn by a strategy
                                                 // whose primary series is this one, even when they
                                                 // are attached elsewhere.
-                                                if (!ReferenceEquals(chartObject.AttachedTo, barsArray) && !list.Contains(chartObject.AttachedTo))
+                                                if (!ReferenceEquals(chartObject.AttachedTo, barsArray) && !movedIndicators.Contains(chartObject.AttachedTo))
                                                 {
                                                     if (((chartObject.drawnByScript != null) && (chartObject.drawnByScript is StrategyBase)) && (((chartObject.drawnByScript as StrategyBase).BarsArray.Length > 0) && ReferenceEquals((chartObject.drawnByScript as StrategyBase).BarsArray[0], barsArray)))
                                                     {
@@ -625,8 +625,8 @@ namespace VeltaLia.Gui.Chart
                     {
                         this.DoBringForward(panelIdx);
                     }
-                    ArrayList collection = ((this.BarsArray.Length == 0) || (this.GetPanel(this.actualMouseY) == null)) ? new ArrayList() : this.GetSortedObjectsForSelecting(this.GetBarsArrayInstruments(), this.GetPanel(this.actualMouseY).panel);
-                    ArrayList zOrderLevels = GetZOrderLevels(collection);
+                    ArrayList sortedObjects = ((this.BarsArray.Length == 0) || (this.GetPanel(this.actualMouseY) == null)) ? new ArrayList() : this.GetSortedObjectsForSelecting(this.GetBarsArrayInstruments(), this.GetPanel(this.actualMouseY).panel);
+                    ArrayList zOrderLevels = GetZOrderLevels(sortedObjects);
                     // Levels are shown counted from the top. For example, with 5 distinct z-orders
                     // and the object at list index 1, the text is "Level 4 of 5".
                     this.zOrderDisplayText = (zOrderLevels.Count == 0) ? string.Empty : string.Format("Level {0} of {1}", zOrderLevels.Count - zOrderLevels.IndexOf(this.selectedObject.ZOrder), zOrderLevels.Count);

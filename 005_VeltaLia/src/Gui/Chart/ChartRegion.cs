@@ -263,8 +263,8 @@ namespace VeltaLia.Gui.Chart
 			
             ChartPanel panel = chartControl.Panels[Panel];
 			
-            int num = 0;
-            Point[] array = null;
+            int pointIdx = 0;
+            Point[] points = null;
 			
 			
             // Smoothing is switched to anti-aliasing for the polygon and restored afterwards, so
@@ -279,7 +279,7 @@ namespace VeltaLia.Gui.Chart
                 // Two points per bar: the first series left to right, then the second series right
                 // to left, so the outline closes without crossing. For bars 10 to 14 that is 10
                 // points.
-                array = new Point[(end - start + 1) * 2];
+                points = new Point[(end - start + 1) * 2];
 
                 for (int i = start; i <= end; i++)
                 {
@@ -310,10 +310,10 @@ namespace VeltaLia.Gui.Chart
                     else
                         val1 = (series1 as DataSeries).Get(i);
 
-                    array[num].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(i) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, i));
+                    points[pointIdx].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(i) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, i));
                     // Values are clamped to the panel's min and max before conversion, so points
                     // off the scale sit on the panel edge instead of far off screen.
-                    array[num++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(val1, panel.GetMax(ScaleJustification))), ScaleJustification);
+                    points[pointIdx++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(val1, panel.GetMax(ScaleJustification))), ScaleJustification);
                 }
 
                 for (int i = end; i >= start; --i)
@@ -347,8 +347,8 @@ namespace VeltaLia.Gui.Chart
 
                     // X positions for the second series also use the first series' bars, so both
                     // edges share the same time axis.
-                    array[num].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(i) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, i));
-                    array[num++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(val2, panel.GetMax(ScaleJustification))), ScaleJustification);
+                    points[pointIdx].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(i) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, i));
+                    points[pointIdx++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(val2, panel.GetMax(ScaleJustification))), ScaleJustification);
                 }
             }
             else
@@ -357,7 +357,7 @@ namespace VeltaLia.Gui.Chart
             {
                 // One point per bar, plus two points on the price line, at the end bar and then
                 // the start bar, which close the shape back to the first point.
-                array = new Point[(end - start + 1) + 2];
+                points = new Point[(end - start + 1) + 2];
 
                 for (int i = start; i <= end; i++)
                 {
@@ -386,21 +386,21 @@ namespace VeltaLia.Gui.Chart
                     else
                         val1 = (series1 as DataSeries).Get(i);
 
-                    array[num].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(i) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, i));
-                    array[num++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(val1, panel.GetMax(ScaleJustification))), ScaleJustification);
+                    points[pointIdx].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(i) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, i));
+                    points[pointIdx++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(val1, panel.GetMax(ScaleJustification))), ScaleJustification);
                 }
 
-                array[num].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(end) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, end));
+                points[pointIdx].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(end) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, end));
                 // The fixed price is clamped to the visible scale just as the series values are.
-                array[num++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(price, panel.GetMax(ScaleJustification))), ScaleJustification);
+                points[pointIdx++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(price, panel.GetMax(ScaleJustification))), ScaleJustification);
 
-                array[num].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(start) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, start));
-                array[num++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(price, panel.GetMax(ScaleJustification))), ScaleJustification);
+                points[pointIdx].X = chartControl.EquidistantBars ? chartControl.GetXByBarIdxEquidistant(start) : chartControl.GetXByTime(bars1.GetTimeByBarIdx(chartControl, start));
+                points[pointIdx++].Y = panel.GetYByValue(Math.Max(panel.GetMin(ScaleJustification), Math.Min(price, panel.GetMax(ScaleJustification))), ScaleJustification);
             }
 
             // draw polygon
-            graphics.FillPolygon(brush, array);
-            graphics.DrawPolygon(pen, array);
+            graphics.FillPolygon(brush, points);
+            graphics.DrawPolygon(pen, points);
 			
             graphics.SmoothingMode = oldMode;			
 			

@@ -340,18 +340,18 @@ namespace VeltaLia.Gui.Chart
         {
             // UpdateMoveMode is only borrowed here to pick a cursor while hovering. The saved move
             // mode is restored in finally, so hovering never changes an ongoing drag.
-            Move move = this.move;
-            Cursor sizeAll;
+            Move savedMove = this.move;
+            Cursor cursor;
             try
             {
                 this.UpdateMoveMode(chartControl, x, y);
-                sizeAll = (this.move == Move.All) ? Cursors.SizeAll : Cursors.SizeNESW;
+                cursor = (this.move == Move.All) ? Cursors.SizeAll : Cursors.SizeNESW;
             }
             finally
             {
-                this.move = move;
+                this.move = savedMove;
             }
-            return sizeAll;
+            return cursor;
         }
 
         protected internal override bool IsAnchorOnChart(DateTime firstTimeOnChart, DateTime lastTimeOnChart)
