@@ -674,13 +674,11 @@ namespace VeltaLia.Gui.Chart
                             {
                                 maxSpan = TimeSpan.Zero;
                             }
-                            DateTime operand = this.commonSession.BarsMaxTime;
                             // On a time axis the furthest right edge is the last bar time plus the
                             // visible span minus one bar. The span is converted to gross time
                             // because the session can contain closed hours.
-                            DateTime maxTime = operand.Add(this.commonSession.GetGrossTimeDiff(this.commonSession.BarsMaxTime, maxSpan));
-                            operand = this.LastBarTimePainted;
-                            DateTime scrolledTime = operand.Add(this.commonSession.GetGrossTimeDiff(this.LastBarTimePainted, scrollTime));
+                            DateTime maxTime = this.commonSession.BarsMaxTime.Add(this.commonSession.GetGrossTimeDiff(this.commonSession.BarsMaxTime, maxSpan));
+                            DateTime scrolledTime = this.LastBarTimePainted.Add(this.commonSession.GetGrossTimeDiff(this.LastBarTimePainted, scrollTime));
                             this.LastBarTimePainted = new DateTime(Math.Min(scrolledTime.Ticks, maxTime.Ticks));
                         }
                         this.doRefreshDrawingOrder = true;
@@ -695,12 +693,10 @@ namespace VeltaLia.Gui.Chart
                         }
                         else
                         {
-                            DateTime operand = this.commonSession.BarsMinTime;
                             // The earliest allowed right edge is the first bar time plus one full
                             // visible span of session time.
-                            DateTime minTime = operand.Add(this.commonSession.GetGrossTimeDiff(this.commonSession.BarsMinTime, this.NetTimePainted));
-                            operand = this.LastBarTimePainted;
-                            DateTime scrolledTime = operand.Add(this.commonSession.GetGrossTimeDiff(this.LastBarTimePainted, -scrollTime));
+                            DateTime minTime = this.commonSession.BarsMinTime.Add(this.commonSession.GetGrossTimeDiff(this.commonSession.BarsMinTime, this.NetTimePainted));
+                            DateTime scrolledTime = this.LastBarTimePainted.Add(this.commonSession.GetGrossTimeDiff(this.LastBarTimePainted, -scrollTime));
                             this.LastBarTimePainted = new DateTime(Math.Max(scrolledTime.Ticks, minTime.Ticks));
                         }
                         this.doRefreshDrawingOrder = true;
