@@ -142,8 +142,8 @@ namespace VeltaLia.Gui.Chart
 					double m_cursorValue = panel.GetValueByY(mouseY);
 					// In mode 0 the side follows the cursor: above the reference price it sells,
 					// at or below it buys. Mode 2 always sells, and any other mode always buys.
-					if (OrderEntryMode == 0 && m_cursorValue > ask
-						|| OrderEntryMode == 2)
+					if (OrderEntryMode == OrderEntryModeType.Dynamic && m_cursorValue > ask
+						|| OrderEntryMode == OrderEntryModeType.Sell)
 						buySell = "Sell";
 
 					limitOrderMenuItem.Text = buySell + " Limit " + VeltaLia.Gui.Globals.FormatQuantity((int)ctrChartTraderControl.nudQuantity.Value, false) + " @ " + bars.Instrument.MasterInstrument.FormatPrice(m_cursorValue);

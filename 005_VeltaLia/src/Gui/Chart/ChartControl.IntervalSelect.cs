@@ -330,7 +330,7 @@ namespace VeltaLia.Gui.Chart
 
 					// Each copy gets its own auto tag and z-order.
 					cObj.Tag = "@" + GetNewAutoTag();
-					cObj.ZOrder = GetNewZOrder(3);
+					cObj.ZOrder = GetNewZOrder((int)ZOrdersDefaults.DrawObjects);
 					
 					lock (chartObjects) chartObjects.Add(cObj);
 				}

@@ -260,7 +260,7 @@ namespace VeltaLia.Gui.Chart
 					((FibonacciRetracements) chartObject).endBarDouble = barDouble;
 			}
 			chartObject.Tag		= GetNewAutoTag();
-			chartObject.ZOrder	= GetNewZOrder(3);
+			chartObject.ZOrder	= GetNewZOrder((int)ZOrdersDefaults.DrawObjects);
 
 			lock (ChartObjects)
 				ChartObjects.Add(chartObject);

@@ -221,7 +221,7 @@ namespace VeltaLia.Gui.Chart
                         if (ctrChartTraderControl == null)
                             Trace.WriteLine("ERROR in ChartControl.OnMouseUp(): tracepoint20");
                         double valueByY = panel.GetValueByY(e.Y);
-                        if (this.OrderEntryMode == 0)
+                        if (this.OrderEntryMode == OrderEntryModeType.Dynamic)
                         {
                             // Auto mode with the left button places a limit order. Clicking above
                             // the last price sells and clicking below buys, since a limit order
@@ -230,11 +230,11 @@ namespace VeltaLia.Gui.Chart
                             this.orderAction = action;
                             this.ctrChartTraderControl.SubmitOrder(action, valueByY, 0.0, VeltaLia.Cbi.OrderType.Limit, true);
                         }
-                        else if (this.OrderEntryMode == 1)
+                        else if (this.OrderEntryMode == OrderEntryModeType.Buy)
                         {
                             this.ctrChartTraderControl.SubmitOrder(VeltaLia.Cbi.OrderAction.Buy, valueByY, 0.0, VeltaLia.Cbi.OrderType.Limit, true);
                         }
-                        else if (this.OrderEntryMode == 2)
+                        else if (this.OrderEntryMode == OrderEntryModeType.Sell)
                         {
                             this.ctrChartTraderControl.SubmitOrder(VeltaLia.Cbi.OrderAction.Sell, valueByY, 0.0, VeltaLia.Cbi.OrderType.Limit, true);
                         }
@@ -534,7 +534,7 @@ namespace VeltaLia.Gui.Chart
                                 // order submission throws, the catch asks the user for a limit
                                 // offset at the click point instead.
                                 int offsetTicks = Convert.ToInt32(this.StopLimitOffset);
-                                if (this.OrderEntryMode == 0)
+                                if (this.OrderEntryMode == OrderEntryModeType.Dynamic)
                                 {
                                     // In stop entry the sides are reversed compared to limit
                                     // entry: above the market buys and below sells, because a stop
@@ -546,11 +546,11 @@ namespace VeltaLia.Gui.Chart
                                     // 100.00 with 2 ticks of 0.25 gets a limit of 100.50.
                                     this.ctrChartTraderControl.SubmitOrder(action, valueByY + (((valueByY > primarySeries.MarketData.Last.Price) ? 1 : -1) * (offsetTicks * primarySeries.Instrument.MasterInstrument.TickSize)), valueByY, VeltaLia.Cbi.OrderType.StopLimit, true);
                                 }
-                                else if (this.OrderEntryMode == 1)
+                                else if (this.OrderEntryMode == OrderEntryModeType.Buy)
                                 {
                                     this.ctrChartTraderControl.SubmitOrder(VeltaLia.Cbi.OrderAction.Buy, valueByY + (offsetTicks * primarySeries.Instrument.MasterInstrument.TickSize), valueByY, VeltaLia.Cbi.OrderType.StopLimit, true);
                                 }
-                                else if (this.OrderEntryMode == 2)
+                                else if (this.OrderEntryMode == OrderEntryModeType.Sell)
                                 {
                                     this.ctrChartTraderControl.SubmitOrder(VeltaLia.Cbi.OrderAction.Sell, valueByY - (offsetTicks * primarySeries.Instrument.MasterInstrument.TickSize), valueByY, VeltaLia.Cbi.OrderType.StopLimit, true);
                                 }
@@ -565,17 +565,17 @@ namespace VeltaLia.Gui.Chart
                         else
                         {
                             double valueByY = panel.GetValueByY(e.Y);
-                            if (this.OrderEntryMode == 0)
+                            if (this.OrderEntryMode == OrderEntryModeType.Dynamic)
                             {
                                 VeltaLia.Cbi.OrderAction action = (valueByY > primarySeries.MarketData.Last.Price) ? VeltaLia.Cbi.OrderAction.Buy : VeltaLia.Cbi.OrderAction.Sell;
                                 this.orderAction = action;
                                 this.ctrChartTraderControl.SubmitOrder(action, 0.0, valueByY, VeltaLia.Cbi.OrderType.Stop, true);
                             }
-                            else if (this.OrderEntryMode == 1)
+                            else if (this.OrderEntryMode == OrderEntryModeType.Buy)
                             {
                                 this.ctrChartTraderControl.SubmitOrder(VeltaLia.Cbi.OrderAction.Buy, 0.0, valueByY, VeltaLia.Cbi.OrderType.Stop, true);
                             }
-                            else if (this.OrderEntryMode == 2)
+                            else if (this.OrderEntryMode == OrderEntryModeType.Sell)
                             {
                                 this.ctrChartTraderControl.SubmitOrder(VeltaLia.Cbi.OrderAction.Sell, 0.0, valueByY, VeltaLia.Cbi.OrderType.Stop, true);
                             }

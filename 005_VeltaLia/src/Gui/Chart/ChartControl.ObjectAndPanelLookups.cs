@@ -263,16 +263,16 @@ namespace VeltaLia.Gui.Chart
 		internal int GetNewZOrder(int zOrderType)
 		{
 			// the highest z order for a bar series
-			if (zOrderType == 0 && maxZOrderBars >= 0)
+			if (zOrderType == (int)ZOrdersDefaults.BarSeries && maxZOrderBars >= 0)
 				return ++maxZOrderBars;
 			// the highest z order for an indicator or strategy
-			else if (zOrderType == 1 && maxZOrderIndicatorsStrategies >= 0)
+			else if (zOrderType == (int)ZOrdersDefaults.Indicator && maxZOrderIndicatorsStrategies >= 0)
 				return ++maxZOrderIndicatorsStrategies;
 			// the highest z order for a global drawing object
-			else if (zOrderType == 2 && maxZOrderGlobalObjects >= 0)
+			else if (zOrderType == (int)ZOrdersDefaults.GlobalDrawObjects && maxZOrderGlobalObjects >= 0)
 				return ++maxZOrderGlobalObjects;
 			// the highest z order for an instrument drawing object
-			else if (zOrderType == 3 && maxZOrderObjects >= 0)
+			else if (zOrderType == (int)ZOrdersDefaults.DrawObjects && maxZOrderObjects >= 0)
 				return ++maxZOrderObjects;
 			
 			// Cached z-order maximums start at -1 or were reset, so each band is rebuilt from its
@@ -312,11 +312,11 @@ namespace VeltaLia.Gui.Chart
 			
 			// After the rescan the counter is pre-incremented, so the returned value is one above
 			// the highest in use, e.g. bars at 1 and 7 give 8.
-			if (zOrderType == 0)
+			if (zOrderType == (int)ZOrdersDefaults.BarSeries)
 				return ++maxZOrderBars;
-			if (zOrderType == 1)
+			if (zOrderType == (int)ZOrdersDefaults.Indicator)
 				return ++maxZOrderIndicatorsStrategies;
-			if (zOrderType == 2)
+			if (zOrderType == (int)ZOrdersDefaults.GlobalDrawObjects)
 				return ++maxZOrderGlobalObjects;
 			return ++maxZOrderObjects;
 		}

@@ -518,7 +518,7 @@ namespace VeltaLia.Gui.Chart
 			// A pasted object gets a new tag and z-order so it cannot clash with the object it was
 			// copied from.
 			chartObject.Tag = GetNewAutoTag();
-			chartObject.ZOrder = GetNewZOrder(3);
+			chartObject.ZOrder = GetNewZOrder((int)ZOrdersDefaults.DrawObjects);
 
 			// Display chart object
 			lock (ChartObjects)

@@ -433,7 +433,7 @@ namespace VeltaLia.Gui.Chart
                             // A ZOrder of 0 means none was assigned, so a new one is taken from
                             // the layer numbered 3.
                             if (newObject.ZOrder == 0)
-                                newObject.ZOrder = GetNewZOrder(3);
+                                newObject.ZOrder = GetNewZOrder((int)ZOrdersDefaults.DrawObjects);
 
                             lock (ChartObjects)
 							{

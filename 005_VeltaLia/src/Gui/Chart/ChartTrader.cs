@@ -865,11 +865,11 @@ namespace VeltaLia.Gui.Chart
 			// Mode 0 puts the limit beyond the stop away from the last price; e.g. stop 100 above
 			// last 99, offset 2, tick 0.25 gives limit 100.5. Mode 1 always adds ticks (buy), mode
 			// 2 always subtracts (sell).
-			if (chartControl.OrderEntryMode ==  0)
+			if (chartControl.OrderEntryMode ==  ChartControl.OrderEntryModeType.Dynamic)
 				chartControl.ctrChartTraderControl.SubmitOrder(chartControl.orderAction, stopPrice + (stopPrice > bars.MarketData.Last.Price ? 1 : -1) * quantity * bars.Instrument.MasterInstrument.TickSize, stopPrice, OrderType.StopLimit, true);
-			else if (chartControl.OrderEntryMode ==  1)
+			else if (chartControl.OrderEntryMode ==  ChartControl.OrderEntryModeType.Buy)
 				chartControl.ctrChartTraderControl.SubmitOrder(OrderAction.Buy, stopPrice + quantity * bars.Instrument.MasterInstrument.TickSize, stopPrice, OrderType.StopLimit, true);
-			else if (chartControl.OrderEntryMode ==  2)
+			else if (chartControl.OrderEntryMode ==  ChartControl.OrderEntryModeType.Sell)
 				chartControl.ctrChartTraderControl.SubmitOrder(OrderAction.Sell, stopPrice - quantity * bars.Instrument.MasterInstrument.TickSize, stopPrice, OrderType.StopLimit, true);
 		}
 
