@@ -508,15 +508,15 @@ namespace VeltaLia.Gui.Chart
 					Graphics g = Graphics.FromImage(seriesHitTestBitmap);
 					g.Clear(Color.Empty);
 
-					System.Collections.ArrayList ar	= new System.Collections.ArrayList();
+					System.Collections.ArrayList savedPenWidths	= new System.Collections.ArrayList();
 					try
 					{
 						// Original pen widths are saved so the finally block can restore them even
 						// if DoPlot throws.
 						for (int i = 0; i < tmpIndicator.Plots.Length; i++)
 						{
-							float log	= tmpIndicator.Plots[i].Pen.Width;
-							ar.Add(log);
+							float penWidth	= tmpIndicator.Plots[i].Pen.Width;
+							savedPenWidths.Add(penWidth);
 							tmpIndicator.Plots[i].Pen.Width += addSensitivity ? 10 : 0;
 						}
 						
@@ -533,7 +533,7 @@ namespace VeltaLia.Gui.Chart
 					finally
 					{
 						for (int i = 0; i < tmpIndicator.Plots.Length; i++)
-							tmpIndicator.Plots[i].Pen.Width = (float) ar[i];
+							tmpIndicator.Plots[i].Pen.Width = (float) savedPenWidths[i];
 						g.Dispose();
 					}
 					if (x >= 0 && x < seriesHitTestBitmap.Width 

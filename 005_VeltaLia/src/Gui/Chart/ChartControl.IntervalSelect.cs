@@ -187,8 +187,7 @@ namespace VeltaLia.Gui.Chart
 
 					// Recorded only once a load is actually queued, so skipped series never block
 					// later ones.
-					object[] pair_ = new object[] { bd.InstrumentFullName, bd.Period };
-					alreadySeen.Add(pair_);
+					alreadySeen.Add(new object[] { bd.InstrumentFullName, bd.Period });
 					
 					// Incremented on the UI thread before queuing. While it is above zero, new
 					// interval selections are refused.
@@ -239,9 +238,8 @@ namespace VeltaLia.Gui.Chart
 
 			// save prev bars panel
 			Bars prev = null;
-			foreach (Bars test in BarsArray)
+			foreach (Bars t in BarsArray)
 			{
-				Bars t = test;
 				// The series being replaced is the one at the same series position as the loaded
 				// bars.
 				if (t.BarsData.barSeriesPosition == bars.BarsData.barSeriesPosition)
