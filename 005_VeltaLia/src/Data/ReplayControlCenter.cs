@@ -791,7 +791,7 @@ namespace VeltaLia.Data
 
 				// Past the end of the data, playback pauses and charts arrange at once. The time
 				// is then clamped to maxTimeAvailable.
-				if (value > maxTimeAvailable)	// Handle situation where the replay FROM specified in Clock Settings is LATER than the available time in the file.  Issue 21607.
+				if (value > maxTimeAvailable)	// Handle situation where the replay FROM specified in Clock Settings is LATER than the available time in the file.
 				{
 					throwPendingEvents		= true;
 					ReplaySpeed						= 0;
