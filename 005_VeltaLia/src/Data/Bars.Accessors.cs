@@ -514,8 +514,7 @@ namespace VeltaLia.Data
 					// next one.
 					if (r.Date > date)
 					{
-						DateTime rollOverDate = r.Date;
-						return rollOverDate;
+						return r.Date;
 					}
 				}
 			}

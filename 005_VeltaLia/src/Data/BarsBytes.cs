@@ -233,8 +233,7 @@ namespace VeltaLia.Data
                     adjustmentTime = Bars.GetTradingDayFromLocal(bars.poolBarsSession, large, time);
                 else
                 {
-                    DateTime tmpD = time.Date;
-                    adjustmentTime = tmpD.AddSeconds(doSplit ? -1 : 0);
+                    adjustmentTime = time.Date.AddSeconds(doSplit ? -1 : 0);
                 }
                 
                 if (bars.Instrument.MasterInstrument.InstrumentType == InstrumentType.Stock)
@@ -465,8 +464,7 @@ namespace VeltaLia.Data
                         }
                         else if (bars == null || bars.Session == null || bars.Session.SessionsOfDay.Length == 0)
                         {
-                            DateTime tmpA = time.Date;
-                            lastAdjustmentTime = tmpA.AddSeconds(doSplit ? -1 : 0);
+                            lastAdjustmentTime = time.Date.AddSeconds(doSplit ? -1 : 0);
                         }
                     }
 					// Split, dividend and offset factors are fetched again only when the

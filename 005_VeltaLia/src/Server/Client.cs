@@ -160,8 +160,7 @@ namespace VeltaLia.Server
             BarsRequest request = null;
             try
             {
-                int tmpId = nextId++;
-                request = new BarsRequest(Math.Min(clientVersion, ServerVersion), tmpId, instrument, fromType, marketDataType, fromTime, toTime);
+                request = new BarsRequest(Math.Min(clientVersion, ServerVersion), nextId++, instrument, fromType, marketDataType, fromTime, toTime);
                 lastRequestId = request.Id;
             }
             catch (Exception e)
