@@ -595,14 +595,14 @@ namespace VeltaLia.Data
                     if (bars.Count > 0 && bars.GetTime(0) < dayBeginForDataFrom)
                     {
                         var index = 0;
-                        var x1 = Globals.MinDate;
-                        for (var x2 = 0; x2 < bars.Count; ++x2)
+                        var barTime = Globals.MinDate;
+                        for (var barIdx = 0; barIdx < bars.Count; ++barIdx)
                         {
-                            x1 = bars.GetTime(x2);
+                            barTime = bars.GetTime(barIdx);
                             if (
                                 !(period.Id == PeriodType.Minute
-                                    ? x1 <= dayBeginForDataFrom
-                                    : x1 < dayBeginForDataFrom))
+                                    ? barTime <= dayBeginForDataFrom
+                                    : barTime < dayBeginForDataFrom))
                                 break;
                             ++index;
                         }
@@ -680,25 +680,25 @@ namespace VeltaLia.Data
                         {
                             // With no pool series, an empty placeholder pool entry is added so
                             // that later loads of the same data can attach to it.
-                            var x = new Bars(instrument, new Period(barsTypeTemplate.BuiltFrom, 1, period.MarketDataType),
+                            var placeholderPoolBar = new Bars(instrument, new Period(barsTypeTemplate.BuiltFrom, 1, period.MarketDataType),
                                 Globals.MinDate, Globals.MinDate, pSession, splitAdjusted,
                                 dividendAdjusted, false);
-                            bars.poolSource = x;
-                            lock (x.clientBars)
+                            bars.poolSource = placeholderPoolBar;
+                            lock (placeholderPoolBar.clientBars)
                             {
-                                x.clientBars.Add(bars);
+                                placeholderPoolBar.clientBars.Add(bars);
                             }
 
                             lock (poolBars.SyncRoot)
                             {
-                                poolBars.Add(x);
+                                poolBars.Add(placeholderPoolBar);
                             }
                         }
                     }
                 }
                 if (Globals.ReplayConnection != null)
                 {
-                    var flag3 = bars.BarsType.BuiltFrom == PeriodType.Minute || bars.Period.Id == PeriodType.Second ||
+                    var isBars1MinuteBased = bars.BarsType.BuiltFrom == PeriodType.Minute || bars.Period.Id == PeriodType.Second ||
                                 bars.Period.BasePeriodType == PeriodType.Second;
                     // During replay bars after the replay start are removed. For intraday series
                     // built from minutes or seconds, one second is added so a bar stamped exactly
@@ -706,7 +706,7 @@ namespace VeltaLia.Data
                     var removeBeginningOfDay = !bars.barsType.IsIntraday
                         ? (Globals.ReplayConnection.Options as ReplayOptions).FromTime.Date
                         : (Globals.ReplayConnection.Options as ReplayOptions).FromTime.AddSeconds(
-                            flag3 ? 1 : 0);
+                            isBars1MinuteBased ? 1 : 0);
                     if (removeBeginningOfDay != Globals.MinDate)
                     {
                         if (bars.UseMemBars)
