@@ -151,14 +151,14 @@ namespace VeltaLia.Data
             DateTime trendDate = Globals.MinDate;
             int line = 0;
             MarketDataBuf recorder = null;
-            string str2 = null;
-            for (; (str2 = streamReader.ReadLine()) != null; ++line)
+            string lineText = null;
+            for (; (lineText = streamReader.ReadLine()) != null; ++line)
             {
-                string[] elements = str2.Split(';');
+                string[] elements = lineText.Split(';');
                 if (elements.Length != 4)
                 {
                     streamReader.Close();
-                    throw new Exception(@"Line " + line + " in file '" + path + "' has wrong number of fields (" + elements.Length + "): " + str2);
+                    throw new Exception(@"Line " + line + " in file '" + path + "' has wrong number of fields (" + elements.Length + "): " + lineText);
                 }
                 MarketDataType marketDataType	= (MarketDataType) Convert.ToInt32(elements[0]);
                 DateTime datetime				= Globals.MinDate;
@@ -180,7 +180,7 @@ namespace VeltaLia.Data
                         else
                         {
                             streamReader.Close();
-                            throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp value (milli seconds): " + str2);
+                            throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp value (milli seconds): " + lineText);
                         }
 
                     datetime = new DateTime(Convert.ToInt32(elements[1].Substring(0, 4)), Convert.ToInt32(elements[1].Substring(4, 2)),
@@ -190,12 +190,12 @@ namespace VeltaLia.Data
                 catch (Exception x)
                 {
                     streamReader.Close();
-                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp '" + elements[1] + "': " + str2, x);
+                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp '" + elements[1] + "': " + lineText, x);
                 }
                 if (datetime < trendDate)
                 {
                     streamReader.Close();
-                    throw new Exception("Line " + line + " in file '" + path + "': time stamp '" + elements[1] + "' is smaller than previous one: " + str2);
+                    throw new Exception("Line " + line + " in file '" + path + "': time stamp '" + elements[1] + "' is smaller than previous one: " + lineText);
                 }
 
                 double price = 0;
@@ -203,14 +203,14 @@ namespace VeltaLia.Data
                 catch (Exception x)
                 {
                     streamReader.Close();
-                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid price value '" + elements[2] + "': " + str2, x);
+                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid price value '" + elements[2] + "': " + lineText, x);
                 }
 
                 long volume = 0;
                 try { volume = Convert.ToInt64(elements[3], culture); }
                 catch (Exception)
                 {
-                    LogEventArgs.ProcessEventArgs(new LogEventArgs("Line " + line + " in file '" + path + "' holds invalid volume '" + elements[3] + "': " + str2, LogLevel.Error));
+                    LogEventArgs.ProcessEventArgs(new LogEventArgs("Line " + line + " in file '" + path + "' holds invalid volume '" + elements[3] + "': " + lineText, LogLevel.Error));
                     continue;
                 }
 

@@ -186,14 +186,14 @@ namespace VeltaLia.Data
             DateTime trendDate = Globals.MinDate;
             int line = 0;
             MarketDepthBuf recorder = null;
-            string str2 = null;
-            for (; (str2 = streamReader.ReadLine()) != null; ++line)
+            string lineText = null;
+            for (; (lineText = streamReader.ReadLine()) != null; ++line)
             {
-                string[] elements = str2.Split(';');
+                string[] elements = lineText.Split(';');
                 if (elements.Length != 7)
                 {
                     streamReader.Close();
-                    throw new Exception(@"Line " + line + " in file '" + path + "' has wrong number of fields (" + elements.Length + "): " + str2);
+                    throw new Exception(@"Line " + line + " in file '" + path + "' has wrong number of fields (" + elements.Length + "): " + lineText);
                 }
                 Operation operation = (Operation)Convert.ToInt32(elements[2]);
                 int position = Convert.ToInt32(elements[3]);
@@ -223,7 +223,7 @@ namespace VeltaLia.Data
                         else
                         {
                             streamReader.Close();
-                            throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp value (milli seconds): " + str2);
+                            throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp value (milli seconds): " + lineText);
                         }
 
                     datetime = new DateTime(Convert.ToInt32(elements[1].Substring(0, 4)), Convert.ToInt32(elements[1].Substring(4, 2)),
@@ -233,12 +233,12 @@ namespace VeltaLia.Data
                 catch (Exception x)
                 {
                     streamReader.Close();
-                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp '" + elements[1] + "': " + str2, x);
+                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid time stamp '" + elements[1] + "': " + lineText, x);
                 }
                 if (datetime < trendDate)
                 {
                     streamReader.Close();
-                    throw new Exception("Line " + line + " in file '" + path + "': time stamp '" + elements[2] + "' is smaller than previous one: " + str2);
+                    throw new Exception("Line " + line + " in file '" + path + "': time stamp '" + elements[2] + "' is smaller than previous one: " + lineText);
                 }
 
                 double price = 0;
@@ -246,14 +246,14 @@ namespace VeltaLia.Data
                 catch (Exception x)
                 {
                     streamReader.Close();
-                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid price value '" + elements[5] + "': " + str2, x);
+                    throw new Exception("Line " + line + " in file '" + path + "' holds invalid price value '" + elements[5] + "': " + lineText, x);
                 }
 
                 long volume = 0;
                 try { volume = Convert.ToInt64(elements[6], culture); }
                 catch (Exception)
                 {
-                    LogEventArgs.ProcessEventArgs(new LogEventArgs("Line " + line + " in file '" + path + "' holds invalid volume '" + elements[6] + "': " + str2, LogLevel.Error));
+                    LogEventArgs.ProcessEventArgs(new LogEventArgs("Line " + line + " in file '" + path + "' holds invalid volume '" + elements[6] + "': " + lineText, LogLevel.Error));
                     continue;
                 }
 
