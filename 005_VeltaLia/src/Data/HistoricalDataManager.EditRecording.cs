@@ -49,15 +49,15 @@ namespace VeltaLia.Data
 
 				UltraGridRow updatedRow			= e.Cell.Row;
 				BarsEdit barsEdit				= new BarsEdit();
-				DateTime tempTime				= (DateTime) updatedRow.Cells["Date"].Value;
+				DateTime rowDate				= (DateTime) updatedRow.Cells["Date"].Value;
 				// Day series carry no time of day, so DateTime.MinValue is only a placeholder and
 				// is never read for Day.
-				DateTime tempTime2				= currentPeriodType == PeriodType.Day ? DateTime.MinValue : (DateTime) updatedRow.Cells["Time"].Value;
+				DateTime rowTime				= currentPeriodType == PeriodType.Day ? DateTime.MinValue : (DateTime) updatedRow.Cells["Time"].Value;
 							
 				barsEdit.Operation	 = Operation.Update;
 				// For intraday rows the calendar day comes from Date and the time of day from
 				// Time. For example, Date 2010-03-05 and Time 14:23:10 give 2010-03-05 14:23:10.
-				barsEdit.Time		 = currentPeriodType == PeriodType.Day ? (DateTime) updatedRow.Cells["Date"].Value : new DateTime(tempTime.Year, tempTime.Month, tempTime.Day, tempTime2.Hour, tempTime2.Minute, tempTime2.Second);
+				barsEdit.Time		 = currentPeriodType == PeriodType.Day ? (DateTime) updatedRow.Cells["Date"].Value : new DateTime(rowDate.Year, rowDate.Month, rowDate.Day, rowTime.Hour, rowTime.Minute, rowTime.Second);
 				barsEdit.OriginalTime= currentPeriodType == PeriodType.Day ? (DateTime) updatedRow.Cells["Date"].Value : (DateTime) updatedRow.Cells["Time"].Value;
 
 				// Tick rows hold a single price in the Price column. It travels in Open, and High,
