@@ -286,7 +286,7 @@ namespace VeltaLia.Data
                     {
                         // When requestFrom is a rollover day equal to the live start and the
                         // previous slice had a merge cut on an earlier date, the live start is
-                        // moved back to that cut if the session after it begins no later. This
+                        // moved back to that cut if the session after it ends no later. This
                         // covers sessions that do not begin at midnight, where the cut time is
                         // otherwise missed.
                         if (GetNextRolloverDate(instrument, requestFrom.AddDays(-1.0)) == requestFrom &&
@@ -295,12 +295,12 @@ namespace VeltaLia.Data
                             GetInstrumentByDate(instrument, requestFrom, false) ==
                             GetInstrumentByDate(instrument, DateTime.Now.Date, false))
                         {
-                            var minValue = Globals.MinDate;
-                            var beginLocalTime = Globals.MinDate;
+                            var cutSessionBegin = Globals.MinDate;
+                            var cutSessionEnd = Globals.MinDate;
                             // this is the case when we don't catch a mergecut ... this happens when the session begin <> 00:00:00
                             pSession.GetNextBeginEnd(earliestMergeCutTime.AddMinutes(1.0),
-                                period.Id == PeriodType.Minute, out minValue, out beginLocalTime);
-                            if (beginLocalTime <= earliestIntradayDataBegin)
+                                period.Id == PeriodType.Minute, out cutSessionBegin, out cutSessionEnd);
+                            if (cutSessionEnd <= earliestIntradayDataBegin)
                                 earliestIntradayDataBegin = earliestMergeCutTime;
                         }
                         live = true;
