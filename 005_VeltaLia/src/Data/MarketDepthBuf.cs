@@ -200,7 +200,7 @@ namespace VeltaLia.Data
                 string marketMaker = elements[4];
 
                 // The limit of 64 matches maxPositions, the 6-bit position field.
-                if (position >= 64)
+                if (position >= maxPositions)
                     continue;
 
                 MarketDataType marketDataType	= (MarketDataType) Convert.ToInt32(elements[0]);
