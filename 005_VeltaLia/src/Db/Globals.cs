@@ -457,13 +457,13 @@ namespace VeltaLia.Db
 					// This step re-saves every master instrument through the mapping for the older
 					// schema, so each row is written in that mapping's form. The previous engine
 					// and the master instrument cache are then restored and cleared.
-					ObjectSpace os2 = engine;
+					ObjectSpace previousEngine = engine;
 					engine = CreateEngine("VeltaLia.Db.VeltaLia65.config");
 					foreach (MasterInstrument masterInstrument in MasterInstrument.GetObjects())
 						Engine.PersistChanges(masterInstrument);
 					
 					engine.Dispose();
-					engine = os2;
+					engine = previousEngine;
 					MasterInstrument.cacheLoaded = false;
 					MasterInstrument.cache.Clear();
 					break;
