@@ -126,7 +126,7 @@ namespace VeltaLia.Data
 			
 			if (Globals.TraceSwitch.Strict)
 			{
-				Trace.Assert(time >= new DateTime(1800, 1,1) && time < new DateTime(2015, 1,1));
+				Trace.Assert(time >= Globals.MinDate && time < new DateTime(2015, 1,1));
 				if (Count > 0)
 				Trace.Assert(time >= GetTime(Count - 1));
 			}
