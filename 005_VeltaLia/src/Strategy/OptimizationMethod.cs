@@ -93,7 +93,7 @@ namespace VeltaLia.Strategy
 			{
 				// don't add it if it's already present to prevent multiple strat disposals.
 				// check on parameters object to make sure that they are actual duplicates with
-				// same parameters, but are a different instance (i#12416)
+				// same parameters, but are a different instance
 				int j;
 				for (j = 0; j < strategy.strategiesByPerformance.Count; j++)
 				{
