@@ -261,7 +261,7 @@ namespace VeltaLia.Gui
 			string formatQty = ((execution.Position > 0) ? Globals.FormatQuantity(execution.Position, false) : Globals.FormatQuantity(-execution.Position, false));
 			// Quantities ending in 'M' get a trailing space so the L/S suffix reads separately,
 			// for example "1M L" rather than "1ML".
-			if (formatQty.Length > 0 && formatQty[formatQty.Length-1] == (char)'M') formatQty+= " ";
+			if (formatQty.Length > 0 && formatQty[formatQty.Length-1] == 'M') formatQty+= " ";
 
 			// Newest-on-top inserts at index 0, so every earlier row shifts down one; row indices
 			// cached elsewhere go stale unless rebuilt after the insert.
@@ -818,7 +818,7 @@ namespace VeltaLia.Gui
 				eX = "Entry";
 
 			string formatQty = ((execution.Position > 0) ? Globals.FormatQuantity(execution.Position, false) : Globals.FormatQuantity(-execution.Position, false));
-			if (formatQty.Length > 0 && formatQty[formatQty.Length - 1] == (char)'M') formatQty += " ";
+			if (formatQty.Length > 0 && formatQty[formatQty.Length - 1] == 'M') formatQty += " ";
 
 			this.grdExecution.Rows[rowIndex].Cells["Instrument"].Value = execution.Instrument.FullName;
 			this.grdExecution.Rows[rowIndex].Cells["Action"].Value = (execution.MarketPosition == MarketPosition.Long) ? "Buy" : "Sell";

@@ -2912,7 +2912,7 @@ namespace VeltaLia.Gui
 			int x_axislabelheight_	= (int) axisFont.GetHeight();
 			
 			//width of one x-axis step.
-			double x_axisWidth = (double)(bounds.Width - (marginRight) - (marginLeft) - y_axislabelwidth_ - (double) axisPen.Width - (double) axisInactivePen.Width - (double) marginCanvasLeft - (double) marginCanvasRight) / Math.Max((int)xTicksCount, 1);
+			double x_axisWidth = (double)(bounds.Width - (marginRight) - (marginLeft) - y_axislabelwidth_ - (double) axisPen.Width - (double) axisInactivePen.Width - (double) marginCanvasLeft - (double) marginCanvasRight) / Math.Max(xTicksCount, 1);
 			// Integer widths keep bars evenly spaced; below 5 pixels flooring would lose too much
 			// of the axis, so the fraction is kept.
 			if (x_axisWidth > 5)

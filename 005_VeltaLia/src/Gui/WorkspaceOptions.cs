@@ -608,7 +608,7 @@ namespace VeltaLia.Gui
                         if (node["Class"].InnerText != "VeltaLia.Gui.ControlCenterForm") continue;
                         System.Reflection.Assembly assembly = VeltaLia.Cbi.Globals.Assemblies[node["Assembly"].InnerText];
                         System.Windows.Forms.Form instance = (System.Windows.Forms.Form)assembly.CreateInstance(node["Class"].InnerText, false, System.Reflection.BindingFlags.CreateInstance, null, new object[0], null, new object[0]);
-                        ((System.Windows.Forms.Form)instance).Show();
+                        instance.Show();
                         break;
                     }
                 } catch {
@@ -635,7 +635,7 @@ namespace VeltaLia.Gui
                     }
                     ((IWorkspacePersistance)instance2).WorkspaceOptions = new WorkspaceOptions(workspaceOptions.PersistanceId, (IWorkspacePersistance)instance2);
                 }
-                ((System.Windows.Forms.Form)instance2).Show();
+                instance2.Show();
             }
 
             // Is the workspace already listed in the menu?
@@ -659,28 +659,28 @@ namespace VeltaLia.Gui
 
                         if (workspaceName == "Default End of Day")
                         {
-                            System.Xml.XmlElement barsDataElement =  (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            System.Xml.XmlElement barsDataElement =  document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-ea0a7cec9d2440c5a9128d05106dc670"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-ea0a7cec9d2440c5a9128d05106dc670"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
                         }
 
                         else if (workspaceName == "Default Futures")
                         {
-                            System.Xml.XmlElement barsDataElement =  (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            System.Xml.XmlElement barsDataElement =  document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["SuperDom-e43e8d42ef3140d49781dbb3b60ff920"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["SuperDom-e43e8d42ef3140d49781dbb3b60ff920"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["MarketAnalyzer-6a5781991cbb4d5b871732c701f1a20a"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["MarketAnalyzer-6a5781991cbb4d5b871732c701f1a20a"];
                             foreach (System.Xml.XmlElement element in barsDataElement["Instruments"].ChildNodes ) {
                                 element["Column"].InnerText = UpdateExpiry(element["Column"].InnerText);
                             }
@@ -689,13 +689,13 @@ namespace VeltaLia.Gui
 
                         else if (workspaceName == "Default FX")
                         {
-                            System.Xml.XmlElement barsDataElement =  (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            System.Xml.XmlElement barsDataElement =  document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["MarketAnalyzer-b5fdb5da138c4cb4bddacbc57971f610"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["MarketAnalyzer-b5fdb5da138c4cb4bddacbc57971f610"];
                             foreach (System.Xml.XmlElement element in barsDataElement["Instruments"].ChildNodes ) {
                                 element["Column"].InnerText = UpdateExpiry(element["Column"].InnerText);
                             }
@@ -703,16 +703,16 @@ namespace VeltaLia.Gui
 
                         else if (workspaceName == "Default Multi-Asset")
                         {
-                            System.Xml.XmlElement barsDataElement =  (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            System.Xml.XmlElement barsDataElement =  document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-b4ab20788cdf4318bd27909f78604e46"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["SuperDom-e43e8d42ef3140d49781dbb3b60ff920"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["SuperDom-e43e8d42ef3140d49781dbb3b60ff920"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["ChartForm-694244e64dbb45039b4bb14e2dc79e15"]["Bars"]["Bars0"]["Bars"]["BarsData"];
                             barsDataElement["Instrument"].InnerText = UpdateExpiry(barsDataElement["Instrument"].InnerText);
 
-                            barsDataElement = (System.Xml.XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["MarketAnalyzer-6a5781991cbb4d5b871732c701f1a20a"];
+                            barsDataElement = document[VeltaLia.Cbi.Globals.ProductName]["Forms"]["MarketAnalyzer-6a5781991cbb4d5b871732c701f1a20a"];
                             foreach (System.Xml.XmlElement element in barsDataElement["Instruments"].ChildNodes ) {
                                 element["Column"].InnerText = UpdateExpiry(element["Column"].InnerText);
                             }
@@ -740,7 +740,7 @@ namespace VeltaLia.Gui
                                             }
                                             ((IWorkspacePersistance)instance2).WorkspaceOptions = new WorkspaceOptions(node.Name, (IWorkspacePersistance)instance2);
                                         }
-                                        ((System.Windows.Forms.Form)instance2).Show();
+                                        instance2.Show();
                                     }
                             } catch {return false;}
                         }

@@ -143,7 +143,7 @@ namespace VeltaLia.Strategy
 						strategy.LogAndPrint("Error on calling 'Dispose' method for strategy '" + strategy.strategiesByPerformance[1].GetType().Name + "': " + ex.Message, LogLevel.Error, LogCategory.Strategy);
 					}
 					// the strategy in 'strategiesByPerformance[0]' is kept for the user, so don't dispose that
-					if ((StrategyBase)toInsert != activeStrategy.strategiesByPerformance[0] as StrategyBase)
+					if (toInsert != activeStrategy.strategiesByPerformance[0] as StrategyBase)
 					{
 						// The inserted run is disposed unless it became the new leader of the
 						// active strategy's list, which stays intact for the user.

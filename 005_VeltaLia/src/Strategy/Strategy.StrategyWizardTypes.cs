@@ -88,7 +88,7 @@ namespace VeltaLia.Strategy
 			// parallel and equally long. If the name is not found, IndexOf returns -1 and indexing
 			// fails.
 			Type			parameterType	= (Type)			parameterTypes[parameters.IndexOf(parameterName)];
-			string			s				= (string)		values	  [parameters.IndexOf(parameterName)];
+			string			s				= values	  [parameters.IndexOf(parameterName)];
 
 			// check if the parameter is of type double or type int and if a mathwizard is supplied
 			// if so return the original custom mathwizard

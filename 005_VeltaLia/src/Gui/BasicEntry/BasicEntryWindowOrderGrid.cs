@@ -738,7 +738,7 @@ namespace VeltaLia.Gui.BasicEntry
 				{
 					AutoTrailStep autoTrailStep = null;
 					if (autoTrail.Steps.Count > 0)
-						autoTrailStep = (AutoTrailStep)autoTrail.Steps[0];
+						autoTrailStep = autoTrail.Steps[0];
 					
 					// Enabling is refused when there is no first step, or when that step's
 					// frequency, profit trigger and stop loss are all zero.
@@ -810,7 +810,7 @@ namespace VeltaLia.Gui.BasicEntry
 
 			if (autoTrail != null)
 			{
-				AutoTrailStep step = autoTrail.Steps.Count > 0 ? (AutoTrailStep)autoTrail.Steps[0] : new AutoTrailStep(0, 0, 0);
+				AutoTrailStep step = autoTrail.Steps.Count > 0 ? autoTrail.Steps[0] : new AutoTrailStep(0, 0, 0);
 
 				// The breakeven editor shows and saves one step. Saving replaces all steps with
 				// one step whose frequency is 0.
@@ -962,7 +962,7 @@ namespace VeltaLia.Gui.BasicEntry
 				{
 					AutoTrailStep autoTrailStep = null;
 					if (autoTrail.Steps.Count > 0)
-						autoTrailStep = (AutoTrailStep)autoTrail.Steps[0];
+						autoTrailStep = autoTrail.Steps[0];
 					
 					if (autoTrailStep == null || (autoTrailStep.Frequency == 0 && autoTrailStep.ProfitTrigger == 0 && autoTrailStep.StopLoss == 0))
 						MessageBox.Show(this, "Missing auto trail parameters.", "Warning");
@@ -1136,12 +1136,12 @@ namespace VeltaLia.Gui.BasicEntry
 			menu2Order.Clear();
 
 			// handles the case where there are no orders
-			if ((UltraGridRow)grdOrderEntry.ActiveRow == null)
+			if (grdOrderEntry.ActiveRow == null)
 				foreach (ToolStripMenuItem menu in menus)
 					grdOrderEntry.ContextMenuStrip.Items.Add(menu);
 			else
 			{
-				OrderGroup orderGroup = this.GetOrderGroup((UltraGridRow)grdOrderEntry.ActiveRow);
+				OrderGroup orderGroup = this.GetOrderGroup(grdOrderEntry.ActiveRow);
 	
 				ToolStripMenuItem menuItemOrder = null;
 				ToolStripMenuItem menuItemCancel = null;		
@@ -1156,7 +1156,7 @@ namespace VeltaLia.Gui.BasicEntry
 				// first in the menu.
 				for (int i = orderGroup.OrderCollection.Count - 1; i >= 0; i--)
 				{
-					Order order = (Order)orderGroup.OrderCollection[i];
+					Order order = orderGroup.OrderCollection[i];
 					menuItemOrder = new ToolStripMenuItem();
 					grdOrderEntry.ContextMenuStrip.Items.Add(menuItemOrder);
 					menuItemOrder.Text = order.OrderAction.ToString() + " " + Globals.FormatQuantity(order.Quantity - order.Filled, false) + " @ " + (order.OrderType == OrderType.Limit ? order.LimitPrice.ToString() : order.StopPrice.ToString()) + " " + order.LegacyName.ToString();

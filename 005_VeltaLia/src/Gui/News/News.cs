@@ -79,7 +79,7 @@ namespace VeltaLia.Gui.News
 			
 			XmlDocument document			= WorkspaceOptions.GetCurrentDocument();
 			if (document[VeltaLia.Cbi.Globals.ProductName]["News"] != null)
-				Restore(document, (XmlElement)document[VeltaLia.Cbi.Globals.ProductName]["News"]);
+				Restore(document, document[VeltaLia.Cbi.Globals.ProductName]["News"]);
 			
 			grdHeadlines.DataTable.Band.Columns.Add("Headline", 	typeof(string));
 			grdHeadlines.DataTable.Band.Columns.Add("Time", 		typeof(DateTime));

@@ -3397,7 +3397,7 @@ namespace VeltaLia.Gui.SuperDom
 				if (s.Orders.Count == 0)
 					s.Orders.InsertComplete += new CollectionEventHandler(Orders_InsertComplete);
 				else
-					UpdateOrder((Order) s.Orders[0]);
+					UpdateOrder(s.Orders[0]);
 			}
 		}
 		
@@ -3775,7 +3775,7 @@ namespace VeltaLia.Gui.SuperDom
 				// direction would act as an exit, so it is refused.
 				if(strategy.Position.MarketPosition == MarketPosition.Flat && (strategy.EntryOrders.Count > 0))
 				{
-					OrderAction oa = ((Order) strategy.EntryOrders[0]).OrderAction;
+					OrderAction oa = strategy.EntryOrders[0].OrderAction;
 					if(((oa == OrderAction.Buy || oa == OrderAction.BuyToCover) && (action == OrderAction.Sell || action == OrderAction.SellShort)) ||
 						((oa == OrderAction.Sell || oa == OrderAction.SellShort) && (action == OrderAction.Buy || action == OrderAction.BuyToCover)))
 					{

@@ -1499,7 +1499,7 @@ namespace VeltaLia.MarketAnalyzer.UI
 			get { return (LabelHAlign) this.labelAlignment; }
 			set
 			{
-				switch ((LabelHAlign) value)
+				switch (value)
 				{
 					case LabelHAlign.Left:
 					default:    this.labelAlignment	= Infragistics.Win.HAlign.Left; break;
