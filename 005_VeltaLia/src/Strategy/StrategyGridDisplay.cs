@@ -849,25 +849,25 @@ namespace VeltaLia.Strategy
 						strategiesToRemove.Add(entry.Key);
 				}
 				
-				foreach (StrategyBase count in strategiesToRemove)
+				foreach (StrategyBase strategy in strategiesToRemove)
 				{
 					// A workspace of "/" clears the terminal flag before the restored values are
 					// saved.
-					if ((count as StrategyBase).StrategyData.Workspace == "/")
-						(count as StrategyBase).StrategyData.Terminal = false;
+					if (strategy.StrategyData.Workspace == "/")
+						strategy.StrategyData.Terminal = false;
 					
 
-					(count as StrategyBase).StrategyData.Workspace = (string)strategy2OldWorkspaceProperty[count];
+					strategy.StrategyData.Workspace = (string)strategy2OldWorkspaceProperty[strategy];
 					
 					SelectProcedure saveTerminalProcedure = new SelectProcedure(typeof(StrategyData),
 						"update nt_strategy set terminal = @terminal, workspace = @workspace where id = @id");
 					
-					saveTerminalProcedure.AddParameter("@terminal", (count as StrategyBase).StrategyData.Terminal);
-					saveTerminalProcedure.AddParameter("@workspace", (count as StrategyBase).StrategyData.Workspace);
-					saveTerminalProcedure.AddParameter("@id", (count as StrategyBase).StrategyData.Id);
+					saveTerminalProcedure.AddParameter("@terminal", strategy.StrategyData.Terminal);
+					saveTerminalProcedure.AddParameter("@workspace", strategy.StrategyData.Workspace);
+					saveTerminalProcedure.AddParameter("@id", strategy.StrategyData.Id);
 					lock(Db.Globals.Engine) Db.Globals.Engine.ExecuteCommand(saveTerminalProcedure);
 					
-					strategy2OldWorkspaceProperty.Remove(count);
+					strategy2OldWorkspaceProperty.Remove(strategy);
 				}
 			}
 			
