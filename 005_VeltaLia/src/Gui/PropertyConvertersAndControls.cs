@@ -371,18 +371,18 @@ namespace VeltaLia.Gui
 				// The letter itself never reaches the text box.
 				e.Handled = true;
 
-				decimal num = 0;
-				try { num = Convert.ToDecimal(Text.Trim().Replace("M", string.Empty), VeltaLia.Cbi.Globals.CurrentCulture); }
+				decimal typedNumber = 0;
+				try { typedNumber = Convert.ToDecimal(Text.Trim().Replace("M", string.Empty), VeltaLia.Cbi.Globals.CurrentCulture); }
 				catch {}
 				
 				// Pressing M multiplies the typed number by a million, e.g. "2.5" gives 2,500,000.
 				// It is ignored if the text already has an M or the result exceeds Maximum. An
 				// unparsable text gives 0, which clamps up to Minimum. Only uppercase M is
 				// stripped before parsing. The cast to int truncates fractions.
-				if (!Text.Contains("M") && num * 1000000 <= Maximum)
+				if (!Text.Contains("M") && typedNumber * 1000000 <= Maximum)
 				{
-					Value = Math.Max((int)Minimum, (int)(num * 1000000));
-					Text = Globals.FormatQuantity(Math.Max((int)Minimum, (int)(num * 1000000)), false);
+					Value = Math.Max((int)Minimum, (int)(typedNumber * 1000000));
+					Text = Globals.FormatQuantity(Math.Max((int)Minimum, (int)(typedNumber * 1000000)), false);
 				}
 			}
 		}
