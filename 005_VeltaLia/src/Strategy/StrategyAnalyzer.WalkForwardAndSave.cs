@@ -301,8 +301,8 @@ namespace VeltaLia.Strategy
 		{
 			get
 			{
-				ArrayList i = new ArrayList();
-				ArrayList i2 = new ArrayList();
+				ArrayList instrumentNames = new ArrayList();
+				ArrayList instruments = new ArrayList();
 
 				if (trvItems.SelectedNode != null && trvItems.SelectedNode.Text == onTheFly && strategy != null)
 				{
@@ -314,8 +314,8 @@ namespace VeltaLia.Strategy
 						if (list != null)
 						foreach(Instrument instrument in list.Instruments)
 						{
-							i.Add(instrument.ToString());
-							i2.Add(instrument);						
+							instrumentNames.Add(instrument.ToString());
+							instruments.Add(instrument);						
 						}
 					}
 					else
@@ -327,8 +327,8 @@ namespace VeltaLia.Strategy
 						try { instrument = Instrument.GetObject(strategy.InstrumentOrInstrumentList.ToUpper()); }
 						catch (ArgumentException) {}	// a name GetObject refuses is unknown
 						if (instrument != null) {
-							i.Add(instrument.ToString());
-							i2.Add(instrument);
+							instrumentNames.Add(instrument.ToString());
+							instruments.Add(instrument);
 						}
 					}
 				}
@@ -338,24 +338,24 @@ namespace VeltaLia.Strategy
 					{
 						// Duplicates are detected by instrument name against the entries gathered
 						// so far.
-						if (!i.Contains(instrument.ToString()))
+						if (!instrumentNames.Contains(instrument.ToString()))
 						{
-							i.Add(instrument);
-							i2.Add(instrument);
+							instrumentNames.Add(instrument);
+							instruments.Add(instrument);
 						}
 					}
 
-				if (trvItems.SelectedNode != null && node2Object[trvItems.SelectedNode] is Instrument && !i.Contains((node2Object[trvItems.SelectedNode] as Instrument).ToString()))
+				if (trvItems.SelectedNode != null && node2Object[trvItems.SelectedNode] is Instrument && !instrumentNames.Contains((node2Object[trvItems.SelectedNode] as Instrument).ToString()))
 				{
-					i.Add((node2Object[trvItems.SelectedNode] as Instrument).ToString());
-					i2.Add(node2Object[trvItems.SelectedNode]);
+					instrumentNames.Add((node2Object[trvItems.SelectedNode] as Instrument).ToString());
+					instruments.Add(node2Object[trvItems.SelectedNode]);
 				}
 
 				// Sorting gives a stable order, which the walk-forward relies on to line up
 				// per-instrument results across windows.
-				i2.Sort(new CompareInstrument());
+				instruments.Sort(new CompareInstrument());
 
-				return i2;
+				return instruments;
 			}
 		}
 
