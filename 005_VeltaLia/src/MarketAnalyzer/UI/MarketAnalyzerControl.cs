@@ -363,15 +363,15 @@ namespace VeltaLia.MarketAnalyzer.UI
 
 			if (instrument == totalRowInstrument)
 			{
-				UltraDataRow tmp1 = grid.DataTable.Rows.Add(true);
-				newRow = grid.Rows.GetRowWithListIndex(tmp1.Index);
+				UltraDataRow dataRow = grid.DataTable.Rows.Add(true);
+				newRow = grid.Rows.GetRowWithListIndex(dataRow.Index);
 				newRow.Fixed = true;
 				addEmptyRow = false;
 			}
 			else if (!loaded)
 			{
-				UltraDataRow tmp1 = grid.DataTable.Rows.Add(true);
-				newRow = grid.Rows.GetRowWithListIndex(tmp1.Index);
+				UltraDataRow dataRow = grid.DataTable.Rows.Add(true);
+				newRow = grid.Rows.GetRowWithListIndex(dataRow.Index);
 			}
 			else if (emptyRowList.Count > 0 && addEmptyRow)
 			{
@@ -1220,27 +1220,27 @@ namespace VeltaLia.MarketAnalyzer.UI
 			// the emptyRow, which makes 10 rows. Otherwise one new emptyRow is appended.
 			if (TotalRowEnabled && grid.Rows.Count == 1 || !TotalRowEnabled && grid.Rows.Count == 0)
 			{
-				UltraDataRow tmp;
+				UltraDataRow dataRow;
 				for (int i = 0; i < 9; i++)
 				{
-					tmp	= grid.DataTable.Rows.Add(true);
-					emptyRowList.Add(tmp.Index);
-					grid.Rows.GetRowWithListIndex(tmp.Index).Appearance.BorderColor	= GridLineColor;
-					grid.Rows.GetRowWithListIndex(tmp.Index).Appearance.BackColor	= BackColor;
-					grid.Rows.GetRowWithListIndex(tmp.Index).Appearance.ForeColor	= ForeColor;
+					dataRow	= grid.DataTable.Rows.Add(true);
+					emptyRowList.Add(dataRow.Index);
+					grid.Rows.GetRowWithListIndex(dataRow.Index).Appearance.BorderColor	= GridLineColor;
+					grid.Rows.GetRowWithListIndex(dataRow.Index).Appearance.BackColor	= BackColor;
+					grid.Rows.GetRowWithListIndex(dataRow.Index).Appearance.ForeColor	= ForeColor;
 					// Every grid row needs an entry in rows, because the dictionary is indexed by
 					// list index in step with the data table.
 					rows.Add();
 				}
-				tmp		= grid.DataTable.Rows.Add(true);
-				emptyRow	= grid.Rows.GetRowWithListIndex(tmp.Index);
+				dataRow		= grid.DataTable.Rows.Add(true);
+				emptyRow	= grid.Rows.GetRowWithListIndex(dataRow.Index);
 				rows.Add();
 			}
 			else
 			{
-				UltraDataRow tmp;
-				tmp			= grid.DataTable.Rows.Add(true);
-				emptyRow	= grid.Rows.GetRowWithListIndex(tmp.Index);
+				UltraDataRow dataRow;
+				dataRow			= grid.DataTable.Rows.Add(true);
+				emptyRow	= grid.Rows.GetRowWithListIndex(dataRow.Index);
 				rows.Add();
 			}
 
@@ -1424,15 +1424,15 @@ namespace VeltaLia.MarketAnalyzer.UI
 
 		private void InsertBlankRow(bool insertion, int insertionIndex)
 		{
-			UltraDataRow tmp		= grid.DataTable.Rows.Add(true);
-			emptyRowList.Add(tmp.Index);
+			UltraDataRow dataRow		= grid.DataTable.Rows.Add(true);
+			emptyRowList.Add(dataRow.Index);
 			// Data table list indices and rows.ListIndex2Instrument must grow in step. A mismatch
 			// would make every later list-index lookup point at the wrong row, so it fails fast.
-			if (tmp.Index != rows.ListIndex2Instrument.Count)
+			if (dataRow.Index != rows.ListIndex2Instrument.Count)
 				throw new Exception("listIndices do not match");
 			rows.Add();
 
-			UltraGridRow newRow			= grid.Rows.GetRowWithListIndex(tmp.Index);
+			UltraGridRow newRow			= grid.Rows.GetRowWithListIndex(dataRow.Index);
 			if (insertion)
 				grid.Rows.Move(newRow, insertionIndex);
 			newRow.CellAppearance.TextHAlign	= Infragistics.Win.HAlign.Center;
@@ -1445,17 +1445,17 @@ namespace VeltaLia.MarketAnalyzer.UI
 		
 		private UltraGridRow InsertLabelRow(int index, string name)
 		{
-			UltraDataRow tmp		= grid.DataTable.Rows.Add(true);
-			if (tmp.Index != rows.ListIndex2Instrument.Count)
+			UltraDataRow dataRow		= grid.DataTable.Rows.Add(true);
+			if (dataRow.Index != rows.ListIndex2Instrument.Count)
 				throw new Exception("listIndices do not match");
 			rows.Add();
 			
 			// A non-null DefaultSortColumn is what marks a row as a label for ColSpan. The label
 			// number keeps these values distinct.
-			tmp.SetCellValue("DefaultSortColumn", "Label" + this.labelListIndices.Count.ToString());
+			dataRow.SetCellValue("DefaultSortColumn", "Label" + this.labelListIndices.Count.ToString());
 			// An empty name is shown as "Label".
-			tmp.SetCellValue(instrumentColumnName, (name == string.Empty ? "Label" : name));
-			UltraGridRow newRow			= grid.Rows.GetRowWithListIndex(tmp.Index);
+			dataRow.SetCellValue(instrumentColumnName, (name == string.Empty ? "Label" : name));
+			UltraGridRow newRow			= grid.Rows.GetRowWithListIndex(dataRow.Index);
 			grid.Rows.Move(newRow, index);
 
 			newRow.Appearance.BorderColor			= GridLineColor;
@@ -1464,8 +1464,8 @@ namespace VeltaLia.MarketAnalyzer.UI
 			newRow.Cells[instrumentColumnName].Appearance.BackColor	= this.LabelBackColor;
 			newRow.CellAppearance.TextHAlign			= this.labelAlignment;
 
-			if (!this.labelListIndices.Contains(tmp.Index))
-				this.labelListIndices.Add(tmp.Index);
+			if (!this.labelListIndices.Contains(dataRow.Index))
+				this.labelListIndices.Add(dataRow.Index);
 			
 			ResetLabelGroups();
 
@@ -2120,8 +2120,8 @@ namespace VeltaLia.MarketAnalyzer.UI
 
 							lock(rows.ListIndex2Instrument)
 							{
-								ColumnBaseDictionary resources = rows[(Instrument) rows.ListIndex2Instrument[grid.ActiveRow.ListIndex]];
-								foreach (ColumnBase column in resources.Values)
+								ColumnBaseDictionary columns = rows[(Instrument) rows.ListIndex2Instrument[grid.ActiveRow.ListIndex]];
+								foreach (ColumnBase column in columns.Values)
 								{
 									column.Running				= false;
 									try { column.Dispose(); }
@@ -2148,15 +2148,15 @@ namespace VeltaLia.MarketAnalyzer.UI
 							// use new logic to insert new instrument
 							UltraGridRow tmpEmptyRow = emptyRow;
 
-							UltraDataRow tmp;
-							tmp = grid.DataTable.Rows.Add(true);
-							emptyRow		= grid.Rows.GetRowWithListIndex(tmp.Index);
+							UltraDataRow dataRow;
+							dataRow = grid.DataTable.Rows.Add(true);
+							emptyRow		= grid.Rows.GetRowWithListIndex(dataRow.Index);
 							addEmptyRow		= false;
 							AddInstrumentNow(instrument);
 							grid.Rows.Move(emptyRow, tmpInt);
 							emptyRow		= tmpEmptyRow;
-							if (this.emptyRowList.Count > 0 && emptyRowList.Contains(tmp.Index))
-								this.emptyRowList.Remove(tmp.Index);
+							if (this.emptyRowList.Count > 0 && emptyRowList.Contains(dataRow.Index))
+								this.emptyRowList.Remove(dataRow.Index);
 							grid.UpdateData();
 
 							ResetLabelGroups();
