@@ -2669,12 +2669,12 @@ namespace VeltaLia.Gui.FXPro
 				// kept if it is still listed; otherwise the first account is selected, or none if
 				// the list is empty. The instrument is cleared in every case.
 				object selectedAccount = cboAccount.SelectedItem;
-				System.Collections.ArrayList accounts1 = new System.Collections.ArrayList();
+				System.Collections.ArrayList disconnectedAccounts = new System.Collections.ArrayList();
 				foreach (object o in cboAccount.Items)
 					if (o is Account && ((Account) o).Connection == e.Connection)
-						accounts1.Add(o);
+						disconnectedAccounts.Add(o);
 
-				foreach (Account account in accounts1)
+				foreach (Account account in disconnectedAccounts)
 					cboAccount.Items.Remove(account);
 
 				if (cboAccount.Items.Count > 0)
