@@ -131,10 +131,10 @@ namespace VeltaLia.Strategy
 
 						// All optimizer runs are kept before the check below, so an instrument
 						// with no results still adds nothing here.
-						foreach (StrategyBase tmptmpStrategy in tmpStrategy.strategiesByPerformance)
+						foreach (StrategyBase optimizerRun in tmpStrategy.strategiesByPerformance)
 						{
-							optimizerStrategies.Add(tmptmpStrategy);							
-							finalStrategy.Strategies.Add(tmptmpStrategy);
+							optimizerStrategies.Add(optimizerRun);							
+							finalStrategy.Strategies.Add(optimizerRun);
 						}
 
 						if (tmpStrategy.strategiesByPerformance.Count == 0) 
