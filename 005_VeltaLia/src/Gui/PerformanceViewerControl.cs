@@ -1847,13 +1847,13 @@ namespace VeltaLia.Gui
 					}
 
 				if (strategy.ZOrder == 0)
-					strategy.ZOrder = chartControl.GetNewZOrder(1);
+					strategy.ZOrder = chartControl.GetNewZOrder((int)ChartControl.ZOrdersDefaults.Indicator);
 				foreach (ChartObject chartObject in strategy.tag2ChartObject.Values)
 				{
 					//objects without a valid panel go to the main panel.
 					if (chartObject.Panel < 0)
 						chartObject.Panel = 0;
-					chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder(3) : strategy.ZOrder;
+					chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder((int)ChartControl.ZOrdersDefaults.DrawObjects) : strategy.ZOrder;
 					chartObjectCollection.Add(chartObject);
 				}
 

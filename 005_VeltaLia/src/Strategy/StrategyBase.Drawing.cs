@@ -141,7 +141,7 @@ namespace VeltaLia.Strategy
 			chartObject.CreatedOnTime    = this.BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
 			// A shape flagged SeparateZOrder gets a fresh z-order from the chart; any other shape
 			// shares the script's ZOrder.
-			chartObject.ZOrder           = chartObject.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+			chartObject.ZOrder           = chartObject.SeparateZOrder ? chartControl.GetNewZOrder((int)Gui.Chart.ChartControl.ZOrdersDefaults.DrawObjects) : ZOrder;
 			chartObject.drawnByScript    = this;
             // Locked shapes are owned by this script through drawnByScript and the tag, not by
             // hand edits on the chart.
@@ -301,7 +301,7 @@ namespace VeltaLia.Strategy
             // stack the same way.
             chartObject.CreatedOnBar = CurrentBarArray[0];
             chartObject.CreatedOnTime = this.BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
-            chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+            chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder((int)Gui.Chart.ChartControl.ZOrdersDefaults.DrawObjects) : ZOrder;
             chartObject.drawnByScript = this;
             chartObject.Locked = true;
             chartObject.AutoScale = autoScale;
@@ -431,7 +431,7 @@ namespace VeltaLia.Strategy
             // tag.
             chartObject.CreatedOnBar = CurrentBarArray[0];
             chartObject.CreatedOnTime = this.BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
-            chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+            chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder((int)Gui.Chart.ChartControl.ZOrdersDefaults.DrawObjects) : ZOrder;
             chartObject.drawnByScript = this;
             chartObject.Locked = true;
             chartObject.AutoScale = autoScale;
@@ -566,7 +566,7 @@ namespace VeltaLia.Strategy
             // Same bookkeeping as the other tools.
             chartObject.CreatedOnBar = CurrentBarArray[0];
             chartObject.CreatedOnTime = this.BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
-            chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+            chartObject.ZOrder = chartObject.SeparateZOrder ? chartControl.GetNewZOrder((int)Gui.Chart.ChartControl.ZOrdersDefaults.DrawObjects) : ZOrder;
             chartObject.drawnByScript = this;
             chartObject.Locked = true;
             chartObject.AutoScale = autoScale;
@@ -725,7 +725,7 @@ namespace VeltaLia.Strategy
 			chartObject.AutoScale        = autoScale;
 			chartObject.CreatedOnBar     = CurrentBarArray[0];
 			chartObject.CreatedOnTime    = this.BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
-			chartObject.ZOrder           = chartObject.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+			chartObject.ZOrder           = chartObject.SeparateZOrder ? chartControl.GetNewZOrder((int)Gui.Chart.ChartControl.ZOrdersDefaults.DrawObjects) : ZOrder;
 			chartObject.drawnByScript    = this;
             chartObject.Locked			 = true;
             chartObject.Tag				 = tag;

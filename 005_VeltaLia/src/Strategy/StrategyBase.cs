@@ -665,7 +665,7 @@ namespace VeltaLia.Strategy
 			line.AutoScale		= autoScale;
 			line.CreatedOnBar	= CurrentBarArray[0];
 			line.CreatedOnTime	= BarsArray[0].GetTimeEnd(CurrentBarArray[0]);
-			line.ZOrder			= line.SeparateZOrder ? chartControl.GetNewZOrder(3) : ZOrder;
+			line.ZOrder			= line.SeparateZOrder ? chartControl.GetNewZOrder((int)Gui.Chart.ChartControl.ZOrdersDefaults.DrawObjects) : ZOrder;
 			line.drawnByScript	= this;
 			line.Locked			= true;
 			line.Tag			= tag;
