@@ -689,7 +689,7 @@ namespace VeltaLia.Teltabex
 						return;
 					}
 
-					TimeInForce togOfIF	= timeInForce.ToUpper() == "DAY" ? TimeInForce.Day : TimeInForce.Gtc;
+					TimeInForce tif	= timeInForce.ToUpper() == "DAY" ? TimeInForce.Day : TimeInForce.Gtc;
 					// A tradeSide of 0 maps to Buy. Every other value maps to Sell.
 					Action		action	= (int)tradeSide == 0 ? Action.Buy : Action.Sell;
 					OrderType	type	= OrderType.Unknown;
@@ -753,23 +753,23 @@ namespace VeltaLia.Teltabex
 						// Limit orders and the stop price for Stop and StopLimit orders. The
 						// second part is the StopLimit limit price. A part that fails to parse
 						// stays 0.
-						string[] ltmStp = price.Trim().Split('/');
-						if (ltmStp.Length > 0)
+						string[] prices = price.Trim().Split('/');
+						if (prices.Length > 0)
 							try{
-								sp	= commodity.ToDouble(instrument, ltmStp[0].Trim(), true);
+								sp	= commodity.ToDouble(instrument, prices[0].Trim(), true);
 							}
 							catch (Exception exception)
 							{
-								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnOrderStatus: prices[0]='" + ltmStp[0].Trim() + "':" + exception.Message);
+								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnOrderStatus: prices[0]='" + prices[0].Trim() + "':" + exception.Message);
 							}
 
-						if (ltmStp.Length > 1)
+						if (prices.Length > 1)
 							try{
-								lmt		= commodity.ToDouble(instrument, ltmStp[1].Trim(), true);
+								lmt		= commodity.ToDouble(instrument, prices[1].Trim(), true);
 							}
 							catch (Exception exception)
 							{
-								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnOrderStatus: prices[1]='" + ltmStp[1].Trim() + "':" + exception.Message);
+								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnOrderStatus: prices[1]='" + prices[1].Trim() + "':" + exception.Message);
 							}
 
 						if (type == OrderType.Limit)
@@ -786,7 +786,7 @@ namespace VeltaLia.Teltabex
 					// The order is created as PendingSubmit with the stripped exchange number as
 					// its id. The teltabexBrokerAccept branch below then returns without raising a
 					// state.
-					order = account.CreateOrder(instrument, action, type, togOfIF, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, 0, OrderState.PendingSubmit, exchangeOrderNumber.Substring(accountNumber.Length + 1), string.Empty, null, null, true, string.Empty, null, false);
+					order = account.CreateOrder(instrument, action, type, tif, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, 0, OrderState.PendingSubmit, exchangeOrderNumber.Substring(accountNumber.Length + 1), string.Empty, null, null, true, string.Empty, null, false);
 				}
 
 				// The commodity is looked up again because an order found by id skipped the
@@ -1162,28 +1162,28 @@ namespace VeltaLia.Teltabex
 					double [,] volumes = new double[2, 5];
 					for (int index = 0; index < 2; index++)
 					{
-						int der = index == 0 ? 2 : 0;
+						int sideOffset = index == 0 ? 2 : 0;
 						for (int i = 0; i < 5; i++)
 						{
-							if (fields.Length < 5 + i * 4 + der + 1 - 1 || fields[5 + i * 4 + der + 1 - 1].Length == 0 || fields[5 + i * 4 + der + 1 + 1 - 1].Length == 0)
+							if (fields.Length < 5 + i * 4 + sideOffset + 1 - 1 || fields[5 + i * 4 + sideOffset + 1 - 1].Length == 0 || fields[5 + i * 4 + sideOffset + 1 + 1 - 1].Length == 0)
 								break;
 
 							try{
-								values[index, i]	= quote.ToDouble(fields[5 + i * 4 + der + 1 - 1]);
+								values[index, i]	= quote.ToDouble(fields[5 + i * 4 + sideOffset + 1 - 1]);
 							}
 							catch (Exception exception)
 							{
-								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedDataNow: field[" + (5 + i * 4 + der + 1 - 1) + "]='" + fields[5 + i * 4 + der + 1 - 1] + "' msg='" + msg + "':" + exception.Message);
+								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedDataNow: field[" + (5 + i * 4 + sideOffset + 1 - 1) + "]='" + fields[5 + i * 4 + sideOffset + 1 - 1] + "' msg='" + msg + "':" + exception.Message);
 							}
 
 							try{
-								volumes[index, i]	= Convert.ToDouble(fields[5 + i * 4 + der + 1 - 1 + 1], CultureInfo.InvariantCulture);
+								volumes[index, i]	= Convert.ToDouble(fields[5 + i * 4 + sideOffset + 1 - 1 + 1], CultureInfo.InvariantCulture);
 								if (quote.marketDepth.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency)
 									volumes[index, i] = volumes[index, i] * 10000;
 							}
 							catch (Exception exception)
 							{
-								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedDataNow: field[" + (5 + i * 4 + der + 1 - 1 + 1) + "]='" + fields[5 + i * 4 + der + 1 - 1 + 1] + "' msg='" + msg + "':" + exception.Message);
+								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedDataNow: field[" + (5 + i * 4 + sideOffset + 1 - 1 + 1) + "]='" + fields[5 + i * 4 + sideOffset + 1 - 1 + 1] + "' msg='" + msg + "':" + exception.Message);
 							}
 
 							// Parsing of a side stops at its first zero price or negative size.
@@ -1435,36 +1435,36 @@ namespace VeltaLia.Teltabex
 
 					for (int index = 0; index < 2; index++)
 					{
-						int der = index == 0 ? 2 : 0;
+						int sideOffset = index == 0 ? 2 : 0;
 						for (int i = 0; i < 5; i++)
 						{
 							// Depth pairs here start at field 6 for bids and field 8 for asks.
 							// Levels with empty or unparsable fields are skipped instead of ending
 							// the side, and each one raises Add past the current row count and
 							// Change otherwise.
-							if (fields.Length < 6 + i * 4 + der + 1 - 1)
+							if (fields.Length < 6 + i * 4 + sideOffset + 1 - 1)
 								break;
 
-							if (fields[6 + i * 4 + der + 1 - 1].Length == 0 || fields[6 + i * 4 + der + 1 + 1 - 1].Length == 0)
+							if (fields[6 + i * 4 + sideOffset + 1 - 1].Length == 0 || fields[6 + i * 4 + sideOffset + 1 + 1 - 1].Length == 0)
 								continue;
 
 							try{
-								value	= quote.ToDouble(fields[6 + i * 4 + der + 1 - 1]);
+								value	= quote.ToDouble(fields[6 + i * 4 + sideOffset + 1 - 1]);
 							}
 							catch (Exception exception)
 							{
-								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedQuoteNow: field[" + (6 + i * 4 + der + 1 - 1) + "]='" + fields[6 + i * 4 + der + 1 - 1] + "' msg='" + msg + "':" + exception.Message);
+								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedQuoteNow: field[" + (6 + i * 4 + sideOffset + 1 - 1) + "]='" + fields[6 + i * 4 + sideOffset + 1 - 1] + "' msg='" + msg + "':" + exception.Message);
 								continue;
 							}
 
 							try{
-								vol	= Convert.ToDouble(fields[6 + i * 4 + der + 1 - 1 + 1], CultureInfo.InvariantCulture);
+								vol	= Convert.ToDouble(fields[6 + i * 4 + sideOffset + 1 - 1 + 1], CultureInfo.InvariantCulture);
 								if (quote.marketDepth.Instrument.MasterInstrument.InstrumentType == InstrumentType.Currency)
 									vol = vol * 10000;
 							}
 							catch (Exception exception)
 							{
-								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedQuoteNow: field[" + (6 + i * 4 + der + 1 - 1 + 1) + "]='" + fields[6 + i * 4 + der + 1 - 1 + 1] + "' msg='" + msg + "':" + exception.Message);
+								Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnQuotesRecievedQuoteNow: field[" + (6 + i * 4 + sideOffset + 1 - 1 + 1) + "]='" + fields[6 + i * 4 + sideOffset + 1 - 1 + 1] + "' msg='" + msg + "':" + exception.Message);
 								continue;
 							}
 
@@ -2013,11 +2013,11 @@ namespace VeltaLia.Teltabex
 							continue;
 						}
 
-						TimeInForce signal	= TimeInForce.Day;
+						TimeInForce tif	= TimeInForce.Day;
 						if (fields[7].Trim() == "DAY")
-							signal = TimeInForce.Day;
+							tif = TimeInForce.Day;
 						else if (fields[7].Trim() == "GTC")
-							signal = TimeInForce.Gtc;
+							tif = TimeInForce.Gtc;
 						else
 						{
 							LogEventArgs.ProcessEventArgs(new LogEventArgs("Unknown time in force '" + fields[7].Trim() + "' for order message '" + line + "'", LogLevel.Error));
@@ -2055,23 +2055,23 @@ namespace VeltaLia.Teltabex
 						{
 							double sp	= 0;
 							double lmt	= 0;
-							string[] ltmStp = fields[5].Trim().Split('/');
-							if (ltmStp.Length > 0)
+							string[] prices = fields[5].Trim().Split('/');
+							if (prices.Length > 0)
 								try{
-									sp	= commodity.ToDouble(instrument, ltmStp[0].Trim(), true);
+									sp	= commodity.ToDouble(instrument, prices[0].Trim(), true);
 								}
 								catch (Exception exception)
 								{
-									Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: prices[0]='" + ltmStp[0].Trim() + "' line='" + line + "':" + exception.Message);
+									Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: prices[0]='" + prices[0].Trim() + "' line='" + line + "':" + exception.Message);
 								}
 
-							if (ltmStp.Length > 1)
+							if (prices.Length > 1)
 								try{
-									lmt		= commodity.ToDouble(instrument, ltmStp[1].Trim(), true);
+									lmt		= commodity.ToDouble(instrument, prices[1].Trim(), true);
 								}
 								catch (Exception exception)
 								{
-									Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: prices[1]='" + ltmStp[1].Trim() + "' line='" + line + "':" + exception.Message);
+									Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: prices[1]='" + prices[1].Trim() + "' line='" + line + "':" + exception.Message);
 								}
 
 							if (type == OrderType.Limit)
@@ -2109,7 +2109,7 @@ namespace VeltaLia.Teltabex
 						if (order != null && order.OrderId != fields[1].Trim())
 							Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: oldOrderId='" + fields[1].Trim() + "' newOrderId='" + order.OrderId + "'");
 						else if (order == null)
-							account.CreateOrder(instrument, action, type, signal, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, averageFillPrice, state, fields[1].Trim(), string.Empty, null, null, true, string.Empty, null, false);
+							account.CreateOrder(instrument, action, type, tif, (int)quantFloat, limitPrice, stopPrice, (int)qtyRemainingf, averageFillPrice, state, fields[1].Trim(), string.Empty, null, null, true, string.Empty, null, false);
 						else if (order.OrderState != state || System.Math.Abs(order.LimitPrice - limitPrice) > double.Epsilon || System.Math.Abs(order.StopPrice - stopPrice) > double.Epsilon || order.Quantity != quantFloat || order.Filled != qtyRemainingf || System.Math.Abs(order.AvgFillPrice - averageFillPrice) > double.Epsilon)
 							adapter.connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, fields[1].Trim(), limitPrice, stopPrice, (int)quantFloat, averageFillPrice, (int)qtyRemainingf, state, adapter.connection.Now));
 					}
@@ -2157,8 +2157,8 @@ namespace VeltaLia.Teltabex
 							double tick		= 0;
 							try{tick		= Convert.ToDouble(fields[6], CultureInfo.InvariantCulture);}
 							catch(Exception exception){Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: field[6]='" + fields[6] + "' line='" + line + "':" + exception.Message);continue;}
-							double valu		= 0;
-							try{valu		= Convert.ToDouble(fields[3], CultureInfo.InvariantCulture);}
+							double value		= 0;
+							try{value		= Convert.ToDouble(fields[3], CultureInfo.InvariantCulture);}
 							catch(Exception exception){Trace.WriteLine("(" + adapter.connection.Name + ") Teltabex.Callback.OnRefreshDataNow: field[3]='" + fields[3] + "' line='" + line + "':" + exception.Message);continue;}
 							string key		= string.Empty;
 							if (fields[5].Length > 0)
@@ -2187,7 +2187,7 @@ namespace VeltaLia.Teltabex
 							// The first definition of a symbol is kept. Later lines for the same
 							// symbol do not replace it.
 							if (!adapter.commodities.Contains(fields[1]))
-								adapter.commodities.Add(fields[1], new Adapter.Commodity(fields[1], fields[2], multi, valu, tick, fields.Length > 12 && fields[12].Length > 0 ? fields[12][0] : ' ', digits, key));
+								adapter.commodities.Add(fields[1], new Adapter.Commodity(fields[1], fields[2], multi, value, tick, fields.Length > 12 && fields[12].Length > 0 ? fields[12][0] : ' ', digits, key));
 						}
 					}
 					else if (line.IndexOf("^ts^") == 0)
