@@ -791,7 +791,7 @@ namespace VeltaLia.Hosted
 			// The account name must hold at least two '!' separators, as in "A1!F2!I3", which
 			// splits into accountName "A1", fcm "F2" and ib "I3"; with fewer parts the indexing
 			// throws IndexOutOfRangeException, and any parts after the third are dropped.
-			string[] split = account.Name.Split('!');
+			string[] split = account.Name.Split(Api.accountSeparator);
 			accountName = split[0];
 			fcm = split[1];
 			ib = split[2];
