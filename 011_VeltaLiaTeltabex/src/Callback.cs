@@ -115,7 +115,7 @@ namespace VeltaLia.Teltabex
 								Account account = adapter.connection.Accounts.FindByName((string)entry.Key);
 								Trace.Assert(account != null, "Teltabex.Callback.EventuallyConnected: account='" + entry.Key + "'");
 
-								foreach (Position position in ((entry.Value as ExecutionCollection).Positions as PositionCollection))
+								foreach (Position position in (entry.Value as ExecutionCollection).Positions)
 								{
 									Position position2 = account.Positions.FindByInstrument(position.Instrument);
 
@@ -551,7 +551,7 @@ namespace VeltaLia.Teltabex
 				{
 					// Error -7 is ignored while disconnecting or already disconnected. Other
 					// errors in that state fall through to the log.
-					if ((short)errorNumber == (short)-7)
+					if ((short)errorNumber == -7)
 						return;
 				}
 				
@@ -561,7 +561,7 @@ namespace VeltaLia.Teltabex
 					// (10057), timed out (10060) and refused (10061). During Connecting each one
 					// schedules another quotes logon through timerQuotesServer, until
 					// tryQuotesServer (initially 500) runs out.
-					if ((short)errorNumber == (short)11001 || (short)errorNumber == (short)10057 || (short)errorNumber == (short)10060 || (short)errorNumber == (short)10061)
+					if ((short)errorNumber == 11001 || (short)errorNumber == 10057 || (short)errorNumber == 10060 || (short)errorNumber == 10061)
 					{
 						if (--tryQuotesServer >= 0)
 						{
