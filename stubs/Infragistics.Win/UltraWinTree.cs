@@ -138,7 +138,7 @@ namespace Infragistics.Win.UltraWinTree
 		{
 			sort = Override.Sort;
 			IComparer comparer = Override.SortComparer;
-			for (UltraTreeNode p = parent; (sort == SortType.Default || comparer == null) && p != null; p = p.Parent as UltraTreeNode)
+			for (UltraTreeNode p = parent; (sort == SortType.Default || comparer == null) && p != null; p = p.Parent)
 			{
 				if (p.ParentNodes == null) break;
 				if (sort == SortType.Default) sort = p.ParentNodes.Override.Sort;
@@ -207,7 +207,7 @@ namespace Infragistics.Win.UltraWinTree
 		{
 			get
 			{
-				if (Parent is UltraTreeNode) return ((UltraTreeNode) Parent).Nodes;
+				if (Parent is UltraTreeNode) return Parent.Nodes;
 				return Tree == null ? null : Tree.Nodes;
 			}
 		}
