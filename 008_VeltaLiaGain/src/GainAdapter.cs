@@ -230,8 +230,7 @@ namespace VeltaLia.Gain
 		
         private GainOrder CreateGainOrder(VeltaLia.Cbi.Order order)
         {
-            GainOrder gainOrder = new GainOrder(order, accountLotSize);
-			return gainOrder;
+			return new GainOrder(order, accountLotSize);
        }
         
 		public void Disconnect()
