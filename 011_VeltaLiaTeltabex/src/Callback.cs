@@ -97,8 +97,8 @@ namespace VeltaLia.Teltabex
 						requestedCommodities =  true;
 						// RefreshCommodities takes its argument by ref, so it needs a local
 						// variable. An empty value is passed here.
-						string n = string.Empty;
-						((PFGTRADEAPI._PFGAPI)Adapter.teltabexServer).RefreshCommodities(ref n);
+						string exchange = string.Empty;
+						((PFGTRADEAPI._PFGAPI)Adapter.teltabexServer).RefreshCommodities(ref exchange);
 					}
 					// The connection is reported Connected only after every snapshot section has
 					// ended. Each seen flag is set by the matching "!END!" marker in
