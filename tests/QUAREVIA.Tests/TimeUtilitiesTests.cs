@@ -16,5 +16,22 @@ namespace QUAREVIA.Tests
             Assert.Equal(time, TimeUtilities.FromQUAREVIATimeAtoms(atoms));
             Assert.Equal(atoms + 1000, TimeUtilities.ToQUAREVIATimeAtoms(time.AddSeconds(1)));
         }
+
+        [Fact]
+        public void SynchronizedDelegatesTakeASubscriberBackAfterBothOnOneKeyWereRemoved()
+        {
+            var delegates = new SynchronizedDelegates();
+            var key = new object();
+            EventHandler first = (sender, e) => { };
+            EventHandler second = (sender, e) => { };
+            delegates.Add(key, null, first);
+            delegates.Add(key, null, second);
+            delegates.Remove(key, first);
+            delegates.Remove(key, second);
+
+            delegates.Add(key, null, first);
+
+            Assert.Equal(1, delegates.Count(key));
+        }
     }
 }

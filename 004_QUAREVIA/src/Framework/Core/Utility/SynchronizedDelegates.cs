@@ -167,16 +167,14 @@ namespace QUAREVIA.Framework.Core.Utility
                             // Only this subscriber's invocations are removed; the shared multicast
                             // delegate stays while other subscribers remain.
                             _instance.Delegate = (MulticastDelegate)Delegate.Remove(_instance.Delegate, _found);
-                            // The cross-references are dropped only when no delegate is left for
-                            // this key and synchronizer.
+                            // The synchronizer entry is dropped only when no delegate is left for
+                            // this key and synchronizer; this subscriber's own entry always goes.
                             if (_instance.Delegate == null)
-                            {
                                 _removeFromCrossList(key, _instance.Synchronizer);
 
-                                _method.Remove(_key);
-                                if (_method.Count == 0)
-                                    _delegates.Remove(_found);
-                            }
+                            _method.Remove(_key);
+                            if (_method.Count == 0)
+                                _delegates.Remove(_found);
                         }
                     }
                 }
