@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using QUAREVIA.Framework.Domain.Data;
+using QUAREVIA.Framework.Domain.Data.Metrics;
 using QUAREVIA.Framework.Domain.DataContract;
+using QUAREVIA.Framework.Domain.DataContract.Metrics;
 using QUAREVIA.Market.Domain.Data.Quote;
 using Xunit;
 
@@ -57,6 +60,18 @@ namespace QUAREVIA.Tests
             Assert.Equal(time.AddSeconds(-1), copy.CorrectedQuoteTime);
             Assert.Null(copy.CorrectionData);
             Assert.Equal(CorrectionOperationType.ExchangeDelete, copy.CorrectionOperationType);
+        }
+
+        [Fact]
+        public void DeserializedClientMetricValueIsFoundInAHashSet()
+        {
+            var metric = new MetricValue(7, new DateTime(2024, 3, 15, 14, 30, 5, DateTimeKind.Utc));
+            metric.SetValue(AggregatorType.ValueCurrent, 1.5);
+            var value = new ClientMetricValue(3, metric);
+
+            var copy = new ClientMetricValue(5, new BitReader(value.Serialize(5).Bytes));
+
+            Assert.Contains(copy, new HashSet<ClientMetricValue> { value });
         }
     }
 }

@@ -338,6 +338,15 @@ namespace QUAREVIA.Framework.Domain.Data.Metrics
             return true;
         }
 
+        public override int GetHashCode()
+        {
+            var result = 0;
+            // The hash combines the metric id and time, which Equals compares too.
+            result = result.hash(_metricId);
+            result = result.hash(_utcDateTime);
+            return result;
+        }
+
         #endregion
 
         /// <summary>
