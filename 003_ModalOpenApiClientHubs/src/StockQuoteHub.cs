@@ -102,17 +102,18 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<Stock, Task> subscription)
         {
-            // Each call adds another buffer subscriber and another hub handler. Disposing the
-            // returned handle removes only the hub handler; the buffer subscription stays in
-            // place.
-            _stockBuffer.Subscribe(async transport => await subscription(transport));
+            // Each call adds another buffer subscriber; the hub handler is added once, for the
+            // first. Disposing the returned handle removes its buffer subscriber, and the hub
+            // handler with the last one.
+            var subscribed = _stockBuffer.Subscribe(async transport => await subscription(transport));
 
             // The hub handler only feeds the buffer, and delivery to the subscription delegate
             // happens through the buffer. This lets snapshot handles hold back live pushes.
-            return HubConnection.On<Transport<Stock>>("ReceiveStock", async transport =>
+            _stockBuffer.Feed ??= HubConnection.On<Transport<Stock>>("ReceiveStock", async transport =>
             {
                 await _stockBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -122,12 +123,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<Quote, Task> subscription)
         {
-            _quoteBuffer.Subscribe(async transport => await subscription(transport));
+            var subscribed = _quoteBuffer.Subscribe(async transport => await subscription(transport));
 
-            return HubConnection.On<Transport<Quote>>("ReceiveQuote", async transport =>
+            _quoteBuffer.Feed ??= HubConnection.On<Transport<Quote>>("ReceiveQuote", async transport =>
             {
                 await _quoteBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -140,12 +142,13 @@ namespace Modal.OpenApi.Client.Hubs
             // The symbol is read from the first transport parameter. The `as string` cast yields
             // null when that parameter is not a string, and the index throws if no parameter was
             // sent.
-            _quoteStatusBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _quoteStatusBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<QuoteStatus>>("ReceiveQuoteStatus", async transport =>
+            _quoteStatusBuffer.Feed ??= HubConnection.On<Transport<QuoteStatus>>("ReceiveQuoteStatus", async transport =>
             {
                 await _quoteStatusBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -155,12 +158,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, QuoteOpenInterest, Task> subscription)
         {
-            _quoteOpenInterestBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _quoteOpenInterestBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<QuoteOpenInterest>>("ReceiveQuoteOpenInterest", async transport =>
+            _quoteOpenInterestBuffer.Feed ??= HubConnection.On<Transport<QuoteOpenInterest>>("ReceiveQuoteOpenInterest", async transport =>
             {
                 await _quoteOpenInterestBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -170,12 +174,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, QuoteSettlement, Task> subscription)
         {
-            _quoteSettlementBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _quoteSettlementBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<QuoteSettlement>>("ReceiveQuoteSettlement", async transport =>
+            _quoteSettlementBuffer.Feed ??= HubConnection.On<Transport<QuoteSettlement>>("ReceiveQuoteSettlement", async transport =>
             {
                 await _quoteSettlementBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -185,12 +190,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, Trade, Task> subscription)
         {
-            _tradeBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _tradeBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<Trade>>("ReceiveLastTrade", async transport =>
+            _tradeBuffer.Feed ??= HubConnection.On<Transport<Trade>>("ReceiveLastTrade", async transport =>
             {
                 await _tradeBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -200,12 +206,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, TheoreticalOpening, Task> subscription)
         {
-            _theoreticalOpeningBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _theoreticalOpeningBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<TheoreticalOpening>>("ReceiveTheoreticalOpening", async transport =>
+            _theoreticalOpeningBuffer.Feed ??= HubConnection.On<Transport<TheoreticalOpening>>("ReceiveTheoreticalOpening", async transport =>
             {
                 await _theoreticalOpeningBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -215,12 +222,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, OpeningPrice, Task> subscription)
         {
-            _openingPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _openingPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<OpeningPrice>>("ReceiveOpeningPrice", async transport =>
+            _openingPriceBuffer.Feed ??= HubConnection.On<Transport<OpeningPrice>>("ReceiveOpeningPrice", async transport =>
             {
                 await _openingPriceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -230,12 +238,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, QuoteVolume, Task> subscription)
         {
-            _quoteVolumeBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _quoteVolumeBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<QuoteVolume>>("ReceiveQuoteVolume", async transport =>
+            _quoteVolumeBuffer.Feed ??= HubConnection.On<Transport<QuoteVolume>>("ReceiveQuoteVolume", async transport =>
             {
                 await _quoteVolumeBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -245,12 +254,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, HighPrice, Task> subscription)
         {
-            _highPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _highPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<HighPrice>>("ReceiveHighPrice", async transport =>
+            _highPriceBuffer.Feed ??= HubConnection.On<Transport<HighPrice>>("ReceiveHighPrice", async transport =>
             {
                 await _highPriceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -260,12 +270,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, LowPrice, Task> subscription)
         {
-            _lowPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _lowPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<LowPrice>>("ReceiveLowPrice", async transport =>
+            _lowPriceBuffer.Feed ??= HubConnection.On<Transport<LowPrice>>("ReceiveLowPrice", async transport =>
             {
                 await _lowPriceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -275,12 +286,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, VWAPPrice, Task> subscription)
         {
-            _vWAPPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _vWAPPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<VWAPPrice>>("ReceiveVWAPPrice", async transport =>
+            _vWAPPriceBuffer.Feed ??= HubConnection.On<Transport<VWAPPrice>>("ReceiveVWAPPrice", async transport =>
             {
                 await _vWAPPriceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -290,12 +302,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, AuctionInbalance, Task> subscription)
         {
-            _auctionInbalanceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _auctionInbalanceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<AuctionInbalance>>("ReceiveAuctionInbalance", async transport =>
+            _auctionInbalanceBuffer.Feed ??= HubConnection.On<Transport<AuctionInbalance>>("ReceiveAuctionInbalance", async transport =>
             {
                 await _auctionInbalanceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -305,12 +318,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, ClosingPrice, Task> subscription)
         {
-            _closingPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _closingPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<ClosingPrice>>("ReceiveClosingPrice", async transport =>
+            _closingPriceBuffer.Feed ??= HubConnection.On<Transport<ClosingPrice>>("ReceiveClosingPrice", async transport =>
             {
                 await _closingPriceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -320,12 +334,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, AskOfferStats, Task> subscription)
         {
-            _askOfferStatsBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _askOfferStatsBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<AskOfferStats>>("ReceiveAskOfferStats", async transport =>
+            _askOfferStatsBuffer.Feed ??= HubConnection.On<Transport<AskOfferStats>>("ReceiveAskOfferStats", async transport =>
             {
                 await _askOfferStatsBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -335,12 +350,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, BidOfferStats, Task> subscription)
         {
-            _bidOfferStatsBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _bidOfferStatsBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<BidOfferStats>>("ReceiveBidOfferStats", async transport =>
+            _bidOfferStatsBuffer.Feed ??= HubConnection.On<Transport<BidOfferStats>>("ReceiveBidOfferStats", async transport =>
             {
                 await _bidOfferStatsBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -350,12 +366,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, Dictionary<string, PriceBand>, Task> subscription)
         {
-            _priceBandBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _priceBandBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<Dictionary<string, PriceBand>>>("ReceivePriceBands", async transport =>
+            _priceBandBuffer.Feed ??= HubConnection.On<Transport<Dictionary<string, PriceBand>>>("ReceivePriceBands", async transport =>
             {
                 await _priceBandBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         /// <summary>
@@ -365,12 +382,13 @@ namespace Modal.OpenApi.Client.Hubs
         /// <returns>訂閱取消物件</returns>
         public IDisposable Subscribe(Func<string, PreviousClosingPrice, Task> subscription)
         {
-            _previousClosingPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
+            var subscribed = _previousClosingPriceBuffer.Subscribe(async transport => await subscription(transport.Parameters[0] as string, transport));
 
-            return HubConnection.On<Transport<PreviousClosingPrice>>("ReceivePreviousClosingPrice", async transport =>
+            _previousClosingPriceBuffer.Feed ??= HubConnection.On<Transport<PreviousClosingPrice>>("ReceivePreviousClosingPrice", async transport =>
             {
                 await _previousClosingPriceBuffer.Add(transport);
             });
+            return subscribed;
         }
 
         #endregion

@@ -19,10 +19,19 @@ namespace Modal.OpenApi.Client.Buffer
         private long _received;
         private long _delivered;
 
-        public void Subscribe(Func<Transport<T>, Task> subscriber)
+        /// <summary>
+        /// 推播來源: 中樞為此緩衝接上的唯一處理常式，最後一個訂閱者取消時一併移除
+        /// </summary>
+        public IDisposable Feed { get; set; }
+
+        /// <summary>
+        /// 加入訂閱者，回傳的物件取消此訂閱者
+        /// </summary>
+        public IDisposable Subscribe(Func<Transport<T>, Task> subscriber)
         {
             lock (_subscribers)
                 _subscribers.Add(subscriber);
+            return new Subscription(this, subscriber);
         }
 
         public async Task Add(Transport<T> transport)
@@ -86,6 +95,28 @@ namespace Modal.OpenApi.Client.Buffer
             lock (_subscribers)
                 _subscribers.Clear();
             _held.Clear();
+        }
+
+        private sealed class Subscription : IDisposable
+        {
+            private readonly NoSeqNumBuffer<T> _buffer;
+            private readonly Func<Transport<T>, Task> _subscriber;
+
+            public Subscription(NoSeqNumBuffer<T> buffer, Func<Transport<T>, Task> subscriber)
+            {
+                _buffer = buffer;
+                _subscriber = subscriber;
+            }
+
+            public void Dispose()
+            {
+                lock (_buffer._subscribers)
+                    if (_buffer._subscribers.Remove(_subscriber) && _buffer._subscribers.Count == 0)
+                    {
+                        _buffer.Feed?.Dispose();
+                        _buffer.Feed = null;
+                    }
+            }
         }
     }
 

@@ -146,6 +146,20 @@ namespace Modal.Tests.StockQuote
         }
 
         [Fact]
+        public async Task TwoSubscriptionsGetEachPushOnceAndADisposedOneNone()
+        {
+            var first = _hub.Subscribe((string s, Trade v) => Record(_got, $"first {v.Price}"));
+            _hub.Subscribe((string s, Trade v) => Record(_got, $"second {v.Price}"));
+            await _hub.AddQuote(new QuoteRequest { Symbols = new[] { "2330" }, Type = QuoteSubscribeType.Trade }, false);
+            await Publish(FullQuote("2330", 700));
+            await Until(() => _got.Count >= 2);
+            first.Dispose();
+            await Publish(FullQuote("2330", 701));
+            await Until(() => _got.Contains("second 701"));
+            Assert.Equal(new[] { "first 700", "second 700", "second 701" }, _got);
+        }
+
+        [Fact]
         public async Task SnapshotHoldsBackLivePushesUntilItIsDelivered()
         {
             using var buffer = new NoSeqNumBuffer<Trade>();
