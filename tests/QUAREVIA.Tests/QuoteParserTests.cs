@@ -9,6 +9,7 @@ using QUAREVIA.Market.Service.QPAdapter.Parsers;
 using QUAREVIA.Market.Service.QPAdapterContract;
 using QUAREVIA.Market.Service.QPAdapterContract.InstrumentConfiguration;
 using Xunit;
+using TraderDataServer = QUAREVIA.Trader.DataAccess.DataServer;
 
 namespace QUAREVIA.Tests
 {
@@ -80,6 +81,33 @@ namespace QUAREVIA.Tests
             var ask = Assert.Single(book.Asks.List);
             Assert.Equal(100.40, ask.Price, 10);
             Assert.Equal(12UL, ask.Volume);
+        }
+
+        [Fact]
+        public void ADomBookAddsEachLaterPriceAsASignedStep()
+        {
+            // length 14, invariant id 5 (4 bytes, low first), sequence 1, no header flags; an ask at
+            // 10025 with volume 12, then a bid 25 below it with volume 7 (7-bit groups, low first,
+            // 0x80 marks the last, whose 0x40 is the sign).
+            var book = parseDom(14, 5, 0, 0, 0, 1, 0, 0x03, 0x29, 0x4E, 0x80, 0x8C, 0x02, 0xE7, 0x87);
+
+            var ask = Assert.Single(book.Asks.List);
+            Assert.Equal(100.25, ask.Price, 10);
+            Assert.Equal(12UL, ask.Volume);
+            var bid = Assert.Single(book.Bids.List);
+            Assert.Equal(100.00, bid.Price, 10);
+            Assert.Equal(7UL, bid.Volume);
+        }
+
+        private static TraderDataServer.QPAdapter.Data.DomQuote parseDom(params byte[] message)
+        {
+            var line = new DomLine();
+            new TraderDataServer.QPAdapter.Parsers.QUAREVIA2013DomQuoteParser(line, line).Start();
+            var reader = new TraderDataServer.QPAdapter.Messages.QUAREVIA2005MessageReader();
+            reader.SetMessage(message);
+            var args = new TraderDataServer.QPAdapter.ParseMessageArgs(line, reader, new ArrayList());
+            line.Parser(args);
+            return Assert.IsType<TraderDataServer.QPAdapter.Data.DomQuote>(Assert.Single(args.ParsedObjectList));
         }
 
         private static ParseMessageArgs parse(CapturingAdapter adapter, QUAREVIA2005MsgType type, byte[] message)
@@ -166,6 +194,31 @@ namespace QUAREVIA.Tests
             }
 
             public event EventHandler<ParserInstrumentChangedEventArgs> ParserInstrumentChanged;
+        }
+
+        /// <summary>The data line of the 2013 book parser, with one instrument: invariant id 5, prices in hundredths.</summary>
+        private sealed class DomLine : TraderDataServer.QPAdapter.IQPAdapter, TraderDataServer.IInstrumentParser,
+            TraderDataServer.IInstrumentParseData, TraderDataServer.QPAdapter.Messages.IPacketHeader
+        {
+            public TraderDataServer.QPAdapter.ParseMessageByType Parser;
+
+            public void RegisterParseMessage(QUAREVIA2005MsgType messageType, TraderDataServer.QPAdapter.ParseMessageByType messageParser) { Parser = messageParser; }
+            public void UnregisterParseMessage(object owner) { }
+            public void AddInstrumentData(TraderDataServer.IInstrumentParseData instrumentData) { }
+            public TraderDataServer.IInstrumentParseData GetInstrumentByContractNumber(uint contractNumber) { return null; }
+            public TraderDataServer.IInstrumentParseData GetInstrumentByContractNumberWithProcessingUnexpectedQuote(uint contractNumber) { return null; }
+            public TraderDataServer.IInstrumentParseData GetInstrumentByInvariantId(int invariantId) { return invariantId == 5 ? this : null; }
+            public void ProcessInvariantIdUpdate(TraderDataServer.QPAdapter.Data.InvariantIdUpdateData updateData) { }
+            public void ProcessContractNumberMove(TraderDataServer.QPAdapter.Data.NWayMoveData data) { }
+            public int InstrumentId { get { return 77; } }
+            public uint ContractNumber { get; set; }
+            public int InvariantId { get; set; }
+            public DisplayScale DisplayScale { get { return DisplayScale.TenMinusTwo; } }
+            public bool PriceCanBeNegative { get { return false; } }
+            public bool ContractVolumeForToday { get { return false; } }
+            public string FullName { get { return "EP"; } }
+            public bool AreQuotesExpected { get { return true; } }
+            public DateTime Timestamp { get { return new DateTime(2024, 3, 15, 14, 30, 5, DateTimeKind.Utc); } }
         }
     }
 }

@@ -139,7 +139,6 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
             quote.IsSnapshot = isFlagSet(flag, SNAPSHOT_HEADER_FLAG);
             quote.IsPriceBookChanged = isFlagSet(flag, PRICE_BOOK_CHANGED_HEADER_FLAG);
 
-            bool isFirstEntryPriceFieldInMessage = true;
             int cumulativePrice = 0;
             // Entries are read until the reader reaches the end offset computed from the length
             // byte.
@@ -147,11 +146,10 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
             {
                 int fieldFlags = reader.ReadByteField();
 
-                // Prices are delta-encoded: only the first entry is read as an absolute value, and
+                // Prices are delta-encoded and signed: only the first entry is an absolute value, and
                 // each later entry adds to the running total. For example, 1000, then -2, then -3
                 // gives 1000, 998 and 995.
-                cumulativePrice += reader.ReadVariableLengthField(isFirstEntryPriceFieldInMessage);
-                isFirstEntryPriceFieldInMessage = false;
+                cumulativePrice += reader.ReadVariableLengthField(true);
 
                 int? volume = null;
 
