@@ -99,6 +99,18 @@ namespace QUAREVIA.Tests
             Assert.Equal(7UL, bid.Volume);
         }
 
+        [Fact]
+        public void ADomEntryWithItsEntryCountLeavesTheNextEntryAligned()
+        {
+            // As above, the ask also carrying its number of entries (flag 0x08, value 1).
+            var book = parseDom(15, 5, 0, 0, 0, 1, 0, 0x0B, 0x29, 0x4E, 0x80, 0x8C, 0x81, 0x02, 0xE7, 0x87);
+
+            Assert.Equal(100.25, Assert.Single(book.Asks.List).Price, 10);
+            var bid = Assert.Single(book.Bids.List);
+            Assert.Equal(100.00, bid.Price, 10);
+            Assert.Equal(7UL, bid.Volume);
+        }
+
         private static TraderDataServer.QPAdapter.Data.DomQuote parseDom(params byte[] message)
         {
             var line = new DomLine();

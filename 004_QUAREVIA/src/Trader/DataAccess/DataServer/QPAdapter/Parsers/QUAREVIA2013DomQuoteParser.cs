@@ -162,8 +162,8 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
                 bool hasImpliedVolume = isFlagSet(fieldFlags, HAS_IMPLIED_VOLUME_MASK);
                 bool impliedVolumeIsZero = isFlagSet(fieldFlags, IMPLIED_VOLUME_IS_ZERO_MASK);
 
-                // Implied volume and order count are read only to advance the reader; skipping
-                // these reads would misalign every later field.
+                // Implied volume, order count and entry count are read only to advance the reader;
+                // skipping these reads would misalign every later field.
                 if (hasImpliedVolume && !impliedVolumeIsZero)
                 {
                     reader.ReadVariableLengthField(false);
@@ -176,6 +176,10 @@ namespace QUAREVIA.Trader.DataAccess.DataServer.QPAdapter.Parsers
                 }
 
                 bool hasNumEntries = isFlagSet(fieldFlags, HAS_NUMBER_OF_ENTRIES_MASK);
+                if (hasNumEntries)
+                {
+                    reader.ReadVariableLengthField(false);
+                }
 
                 // These values are truncated if they are not set.
                 bool entryHasNoMarketDepth = !hasCombinedVolume && !hasImpliedVolume && !hasNumEntries && !hasNumOrders;
