@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.AuthServiceWebReference;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.GatewayAuthentificationManager;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol.UEName;
 using QUAREVIA.Trader.DataAccess.Network;
 using QUAREVIA.Trader.DataAccess.Network.Unicaster;
@@ -17,6 +20,8 @@ using QUAREVIA.Trader.DataAccess.Network.Unicaster.FailoverStrategy;
 using QUAREVIA.Trader.DataAccess.SCWebService;
 using QUAREVIA.Trader.DataAccess.SessionManager;
 using QUAREVIA.Trader.DataAccess.SessionManager.ConnectionState;
+using QUAREVIA.Trader.Domain.OrderRouting.Margins;
+using QUAREVIA.Tests.Gateway;
 using Xunit;
 
 namespace QUAREVIA.Tests.DataAccess
@@ -61,6 +66,67 @@ namespace QUAREVIA.Tests.DataAccess
             Assert.All(channel.Sent.Skip(1), xml => Assert.Contains("<COLLINQ", xml));
             // Logging off drops the logon timeout still pending.
             session.Disconnect();
+        }
+
+        [Fact]
+        public void AMarginReportLateForATimedOutInquiryLeavesItsRetryInPlace()
+        {
+            DataAccessComponents.RegisterLogger();
+            Synchronizer.Context = null;
+            var sent = new List<CollateralsCommand>();
+            var gateway = (IGatewaySession)new Stand<IGatewaySession>((name, args) =>
+            {
+                if (name == "ExecuteCommand") sent.Add((CollateralsCommand)args[0]);
+                return name == "get_IsConnected" ? (object)true : null;
+            }).GetTransparentProxy();
+            var timer = new StepTimer();
+            var queue = new MarginInfoQueue(gateway, ComponentHome<ILogger>.GetComponent(), new NoMargins(), 0, 1000, 60000, timer, 10);
+            GatewayRig.OnContext(() =>
+            {
+                queue.StartDataUpdate(42);
+                timer.Fire(42); // the throttle delay ends and the inquiry is sent
+                // Its report is on its way to the context when the request times out.
+                sent[0].DispatchResponse(new GatewayCollateralReport { InquiryId = sent[0].InquiryId, AccountId = "42" });
+                timer.Fire(42);
+                return 0;
+            });
+            // The late report has been dropped by now; the retry still asks again.
+            Assert.Equal(2, GatewayRig.OnContext(() => { timer.Fire(42); return sent.Count; }));
+        }
+
+        private sealed class Stand<T> : RealProxy
+        {
+            private readonly Func<string, object[], object> _answer;
+            public Stand(Func<string, object[], object> answer) : base(typeof(T)) { _answer = answer; }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(_answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>A timer whose callbacks run when the test fires them.</summary>
+        private sealed class StepTimer : QUAREVIA.Trader.Core.Utility.ISharedTimer<int>
+        {
+            private readonly Dictionary<int, Action> _callbacks = new Dictionary<int, Action>();
+            public void AddCallback(int callbackId, SendOrPostCallback callback, object callbackState, TimeSpan timeout) { _callbacks.Add(callbackId, () => callback(callbackState)); }
+            public void Remove(int callbackId) { _callbacks.Remove(callbackId); }
+            public void Clear() { _callbacks.Clear(); }
+
+            public void Fire(int callbackId)
+            {
+                Action callback;
+                if (!_callbacks.TryGetValue(callbackId, out callback))
+                    return;
+                _callbacks.Remove(callbackId);
+                callback();
+            }
+        }
+
+        private sealed class NoMargins : IMarginDataListener
+        {
+            public void ProcessMarginDataResponse(int accountId, decimal? totalMargin, decimal? purchasingPower, decimal? profitLoss, string currency) { }
         }
 
         private sealed class RecordingChannel : IOutboundChannel

@@ -188,16 +188,16 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Margins
                 accountId = command.AccountId;
             }
 
-            // Stops the request timeout so it cannot fire after the report has been handled.
-            stopTimer(accountId);
-
             if (_activeCollateralsCommands.ContainsKey(accountId))
             {
+                // Stops the request timeout so it cannot fire after the report has been handled.
+                stopTimer(accountId);
                 _activeCollateralsCommands.Remove(accountId);
             }
             else
             {
-                // Reports for cancelled or timed-out commands end up here and are dropped.
+                // Reports for cancelled or timed-out commands end up here and are dropped, leaving
+                // the account's retry or throttle timer running.
                 logErrormessage(accountId, "Collateral report was received for the not-requested account.");
                 return;
             }
