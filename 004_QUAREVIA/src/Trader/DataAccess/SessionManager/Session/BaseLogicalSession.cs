@@ -234,7 +234,8 @@ namespace QUAREVIA.Trader.DataAccess.SessionManager.Session
 				return;
 			}
 			// ChangeLocation stays true only from ConfigureChannel until the next channel connect.
-			// It tells subclasses whether this logon follows a server change.
+			// Subclasses read it when the channel asks for reconfiguration: true means the servers
+			// given by ConfigureChannel never connected, so the balancing asks for a new location.
 			_changeLocation = false;
 			LoginModule.Logon();
 		}
