@@ -3,18 +3,24 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using QUAREVIA.Market.Domain.Data;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
+using QUAREVIA.Trader.Core.Logger;
 using QUAREVIA.Trader.DataAccess.Gateway;
+using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
+using QUAREVIA.Trader.Domain.Instruments.TimeManager;
 using QUAREVIA.Trader.Domain.Instruments.Data;
 using QUAREVIA.Trader.Domain.Instruments.Data.Metadata;
 using QUAREVIA.Trader.Domain.Instruments.Subscription;
 using QUAREVIA.Trader.Domain.OrderRouting.Account;
+using QUAREVIA.Trader.Domain.OrderRouting.Order;
+using QUAREVIA.Trader.Domain.OrderRouting.Order.NotificationPreferences;
+using QUAREVIA.Trader.Domain.OrderRouting.Queries;
 using QUAREVIA.Trader.Domain.OrderRouting.TradeMatching;
 using QUAREVIA.Trader.Domain.OrderRouting.Utility;
 
 namespace QUAREVIA.Tests.Domain
 {
     /// <summary>
-    /// What the position and matching tests need around the code under test: an account, a
+    /// What the position, matching and order tests need around the code under test: an account, a
     /// resolved instrument and a subscription manager that resolves at once. Interface members
     /// the tests do not reach throw.
     /// </summary>
@@ -86,6 +92,27 @@ namespace QUAREVIA.Tests.Domain
                 ((Action<InstrumentResolutionResponseEventArgs>) args[1])(new InstrumentResolutionResponseEventArgs(instrument, (string) args[0]));
                 return null;
             });
+        }
+
+        /// <summary>
+        /// A started order manager whose gateway session takes every message it sends; reject
+        /// raises the session's RejectMessage event.
+        /// </summary>
+        public static OrderManagerImpl OrderManager(out Action<RejectMessage> reject)
+        {
+            Action<RejectMessage> rejectHandler = null;
+            var session = create<IGatewaySession>((name, args) =>
+            {
+                if (name == "add_RejectMessage")
+                    rejectHandler = (Action<RejectMessage>) args[0];
+                return null;
+            });
+            Func<string, object[], object> takeAll = (name, args) => null;
+            var manager = new OrderManagerImpl(session, create<IQueryManager>(takeAll), create<IOrderNotificationMonitor>(takeAll),
+                create<ITimeManager>(takeAll), create<ILogger>(takeAll));
+            manager.Start();
+            reject = message => rejectHandler(message);
+            return manager;
         }
 
         private static int _tradeCounter;

@@ -4,18 +4,27 @@ using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
 using QUAREVIA.Trader.Domain.OrderRouting.Order;
 using Xunit;
+using OrderAction = QUAREVIA.Trader.DataAccess.Gateway.Protocol.OrderAction;
+using static QUAREVIA.Tests.Domain.DomainTestDoubles;
 
 namespace QUAREVIA.Tests.Domain
 {
+    [Collection("ComponentManager")]
     public class OrderStateTests
     {
+        private static readonly DateTime Time = new DateTime(2024, 12, 2, 14, 0, 0, DateTimeKind.Utc);
+
+        private static GatewayOrderStatus limitStatus(Guid guid, string gatewayId, OrderState state, GatewayCompoundOrder compound)
+        {
+            return new GatewayOrderStatus(7, OrderAggressive.Passive, null, 0, 0, OrderDuration.Day, Time, Time,
+                DateTime.MinValue, guid, false, string.Empty, Time, Time, ScaledPrice.CreateScaledPriceSafe(100m), true,
+                "order", GatewayId.Empty, gatewayId, Time, OrderSide.Buy, 2, 0, "trader", state, null, "F.US.EPZ24", false,
+                DateTime.MinValue, null, new GatewayTransaction[0], compound, OrderType.Limit, 2, OrderModifier.None);
+        }
+
         private static OrderImpl limitOrder(OrderState state)
         {
-            var time = new DateTime(2024, 12, 2, 14, 0, 0, DateTimeKind.Utc);
-            return new OrderImpl(new GatewayOrderStatus(7, OrderAggressive.Passive, null, 0, 0, OrderDuration.Day, time, time,
-                DateTime.MinValue, Guid.NewGuid(), false, string.Empty, time, time, ScaledPrice.CreateScaledPriceSafe(100m), true,
-                "order", GatewayId.Empty, "GW1", time, OrderSide.Buy, 2, 0, "trader", state, null, "F.US.EPZ24", false,
-                DateTime.MinValue, null, new GatewayTransaction[0], null, OrderType.Limit, 2, OrderModifier.None));
+            return new OrderImpl(limitStatus(Guid.NewGuid(), "GW1", state, null));
         }
 
         [Fact]
@@ -46,6 +55,21 @@ namespace QUAREVIA.Tests.Domain
             Assert.False(order.IsWorkingOrder());
             Assert.Throws<ChangeOrderException>(() => order.UpdateStateModify(3, null, null, null, order.Comment));
             Assert.Throws<ChangeOrderException>(() => order.UpdateStateCancel());
+        }
+
+        [Fact]
+        public void ARejectedCancelAllRollsBackEveryOrderItStartedOn()
+        {
+            var manager = OrderManager(out var reject);
+            var working = new[] { limitStatus(Guid.NewGuid(), "GW1", OrderState.InOrderBook, null), limitStatus(Guid.NewGuid(), "GW2", OrderState.InOrderBook, null) };
+            manager.applyOrderStatus(working, null, true);
+
+            var cancelAll = new OrderAction.CancelAllOrdersMessage(new[] { new OrderAction.AllOrdersFilter(7, false) }, Time);
+            manager.SendOrderAction(cancelAll);
+            reject(new RejectMessage(new GatewayReject { RejectCode = "1", OrderActionGuid = cancelAll.ActionGuid.ToString(),
+                OrderActionType = OATYPE.CANCELALL, OriginalClientOrderId = "GW1", When = Time.ToGatewayString(), Message = "Refused" }));
+
+            Assert.All(working, status => Assert.Equal(OrderState.InOrderBook, manager.GetOrderBiz(new OrderKey(status.GuidFromClient, 7)).State));
         }
     }
 }

@@ -646,8 +646,7 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         }
 
         /// <summary>
-        /// Applies the reject to the orders waiting for the rejected action,
-        /// up to the order the reject message refers to.
+        /// Applies the reject to every order waiting for the rejected action.
         /// </summary>
         /// <param name="message">reject message</param>
         private void findAllRejectedOrders(RejectMessage message, OrderStatusChangeTracker tracker)
@@ -668,14 +667,6 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                     onOrderRejected(internalOrder, message.RejectCode, message.MessageBody);
                     raiseAllOrdersCollectionChanged(internalOrder);
                 }
-
-
-
-                // The gateway reports rejects in order of arrival, so the scan stops once it
-                // reaches the order the reject refers to; orders after it in the dictionary are
-                // left untouched even if they carry the same action GUID.
-                if (internalOrder.GetMostRecentIdFromGateway() == message.OriginalClientOrderId)
-                    break;
             }
         }
 
