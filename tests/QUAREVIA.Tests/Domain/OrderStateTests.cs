@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using QUAREVIA.Trader.DataAccess.DataServer.Price;
 using QUAREVIA.Trader.DataAccess.Gateway;
 using QUAREVIA.Trader.DataAccess.Gateway.Protocol;
@@ -25,6 +26,16 @@ namespace QUAREVIA.Tests.Domain
         private static OrderImpl limitOrder(OrderState state)
         {
             return new OrderImpl(limitStatus(Guid.NewGuid(), "GW1", state, null));
+        }
+
+        private static GatewayCompoundOrder compound(Guid guid, params object[] items)
+        {
+            return new GatewayCompoundOrder(new GatewayPlaceCompoundOrder
+            {
+                PlaceCompoundOrderGuid = guid.ToString(),
+                CompoundOrderType = GatewayCompoundOrderType.OrderCancelsOrder,
+                CompoundOrders = items.Select((item, pos) => new CORDERType { pos = pos.ToString(), Item = item }).ToArray()
+            });
         }
 
         [Fact]
@@ -70,6 +81,21 @@ namespace QUAREVIA.Tests.Domain
                 OrderActionType = OATYPE.CANCELALL, OriginalClientOrderId = "GW1", When = Time.ToGatewayString(), Message = "Refused" }));
 
             Assert.All(working, status => Assert.Equal(OrderState.InOrderBook, manager.GetOrderBiz(new OrderKey(status.GuidFromClient, 7)).State));
+        }
+
+        [Fact]
+        public void AParentCompoundTakesARepeatedStatusAfterItsChildCompoundWasNested()
+        {
+            var manager = OrderManager(out _);
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid(), child = Guid.NewGuid(), parent = Guid.NewGuid();
+            manager.applyOrderStatus(new[] { limitStatus(first, "GW1", OrderState.InOrderBook, compound(child, new UWOType { poguid = first.ToString() })) }, null, false);
+            var secondStatus = limitStatus(second, "GW2", OrderState.InOrderBook,
+                compound(parent, new UWCOType { pcoguid = child.ToString() }, new UWOType { poguid = second.ToString() }));
+
+            manager.applyOrderStatus(new[] { secondStatus }, null, false);
+            manager.applyOrderStatus(new[] { secondStatus }, null, false);
+
+            Assert.Equal(parent, manager.GetOrderBiz(new OrderKey(first, 7)).OrderChain.Root.GuidFromClient);
         }
     }
 }

@@ -932,9 +932,10 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
         /// <param name="parentChain">Parent chain item</param>
         private void placeChainItemInCompound(int position, Guid gwguid, IOrderChain parentChain)
         {
-            // The dictionary indexer throws KeyNotFoundException when the GUID is not a stored
-            // root, so callers must pass the GUID of an existing root compound.
-            var compountItem = _allOrderChainRootsByGuid[gwguid] as CompoundChain;
+            // A compound that is no stored root, such as one a parent already holds, is left
+            // where it is.
+            _allOrderChainRootsByGuid.TryGetValue(gwguid, out var rootItem);
+            var compountItem = rootItem as CompoundChain;
             
             if (compountItem!=null)
             {
