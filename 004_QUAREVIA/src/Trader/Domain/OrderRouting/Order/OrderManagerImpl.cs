@@ -460,8 +460,8 @@ namespace QUAREVIA.Trader.Domain.OrderRouting.Order
                         break;
                     case PlaceOrderMessage _:
                         var orderMessage = (PlaceOrderMessage)leg;
-                        // This passes the leg's ActionGuid where other calls pass an order GUID,
-                        // so it only affects an order stored under that GUID.
+                        // A placed order is stored under its place message's ActionGuid, so the
+                        // leg's ActionGuid is the GUID of the order it creates.
                         startAction(orderMessage.ActionGuid, orderActionGuid, orderMessage.AccountId);
                         break;
                 }
