@@ -300,7 +300,7 @@ namespace VeltaLia.Gain
 		private bool MarketOrdersEntry( VeltaLia.Cbi.Order order ) 
 		{
 			// The counter acts as a one-slot gate. While one market order is pending, a second one
-			// gets false and Submit does not send it.
+			// waits in the queue and gets false, so Submit does not send it; MarketOrdersExit does.
 			lock (marketOrdersPendingLock)
 			{
                 if (marketOrdersPending < 1 )
@@ -309,6 +309,8 @@ namespace VeltaLia.Gain
 				}
 				else 
 				{
+					lock (orders2SubmitLock)
+						orders2Submit.Enqueue(order);
 					return false;
 				}
 			}
@@ -318,7 +320,9 @@ namespace VeltaLia.Gain
 		private void MarketOrdersExit() 
 		{
 			// Each successful entry must be matched by exactly one exit, made in
-			// OnDealRequestAtBest. An exit with nothing pending throws.
+			// OnDealRequestAtBest. An exit with nothing pending throws. The next queued market
+			// order takes the freed slot and is sent.
+			VeltaLia.Cbi.Order next = null;
 			lock (marketOrdersPendingLock)
 			{
 				if (marketOrdersPending > 0) 
@@ -327,7 +331,15 @@ namespace VeltaLia.Gain
 				} 
 				else
 					throw new Exception("500 ");
+				lock (orders2SubmitLock)
+					if (orders2Submit.Count > 0)
+					{
+						next = (VeltaLia.Cbi.Order) orders2Submit.Dequeue();
+						marketOrdersPending++;
+					}
 			}
+			if (next != null)
+				SubmitMarketOrder(next);
 		}
 
 		public void Request(Bars bars)

@@ -76,9 +76,10 @@ namespace VeltaLia.Tests.Adapters
 
 		/// <summary>
 		/// An order made and submitted to the connection's adapter as Account.CreateOrder and
-		/// Order.Submit do after their licence checks (the default licence is simulation only).
+		/// Order.Submit do after their licence checks (the default licence is simulation only);
+		/// with send false it is only made, for Send.
 		/// </summary>
-		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice, string name = "")
+		internal static Order Submit(Account account, Instrument instrument, OrderAction action, OrderType orderType, int quantity, double limitPrice, string name = "", bool send = true)
 		{
 			Order order = new Order();
 			VeltaLia.Db.Globals.Engine.StartTracking(order, Wilson.ORMapper.InitialState.Inserted);
@@ -99,8 +100,14 @@ namespace VeltaLia.Tests.Adapters
 				account.Orders.Add(order);
 			account.Connection.ProcessEventArgs(new OrderStatusEventArgs(order, ErrorCode.NoError, string.Empty, order.OrderId, order.LimitPrice, order.StopPrice, order.Quantity, order.AvgFillPrice, order.Filled, OrderState.Initialized, order.Time));
 			Pump(1000, () => order.History.Count > 0);
-			((VeltaLia.Adapter.IOrder) typeof(Connection).GetField("order", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(account.Connection)).Submit(order);
+			if (send)
+				Send(order);
 			return order;
+		}
+
+		internal static void Send(Order order)
+		{
+			((VeltaLia.Adapter.IOrder) typeof(Connection).GetField("order", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(order.Account.Connection)).Submit(order);
 		}
 
 		private static void Set(Connection connection, string field, object value)

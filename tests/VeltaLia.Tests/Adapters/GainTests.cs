@@ -146,6 +146,27 @@ namespace VeltaLia.Tests.Adapters
 		}
 
 		[Fact]
+		public void ASecondMarketOrderSentWhileTheFirstIsPendingIsFilledToo()
+		{
+			AdapterConnection.Run(() =>
+			{
+				Connection connection = Connect("demo", e => {});
+				try
+				{
+					Account		account		= connection.Accounts.FindByName("demo");
+					Instrument	instrument	= Currency(connection, "EURUSD");
+					// sent at once, so the buy is still pending; the sell brings the position back
+					Order buy	= AdapterConnection.Submit(account, instrument, OrderAction.Buy, OrderType.Market, 100000, 0, send: false);
+					Order sell	= AdapterConnection.Submit(account, instrument, OrderAction.Sell, OrderType.Market, 100000, 0, send: false);
+					AdapterConnection.Send(buy);
+					AdapterConnection.Send(sell);
+					Assert.True(AdapterConnection.Pump(5000, () => buy.OrderState == OrderState.Filled && sell.OrderState == OrderState.Filled));
+				}
+				finally { connection.Disconnect(); }
+			});
+		}
+
+		[Fact]
 		public void AWorkingOrderIsBackAfterAReconnect()
 		{
 			AdapterConnection.Run(() =>
