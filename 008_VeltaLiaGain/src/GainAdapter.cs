@@ -760,7 +760,7 @@ namespace VeltaLia.Gain
 
         /// <summary>
         /// Per-mode settings stored in an array indexed by ModeType, with COUNT_ giving its size.
-        /// Any mode that was never assigned returns null from Get.
+        /// The static constructor fills every mode, so Get never returns null.
         /// </summary>
         private class ConnectionConfig
         {
