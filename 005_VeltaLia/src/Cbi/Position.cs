@@ -336,6 +336,8 @@ namespace VeltaLia.Cbi
 						size += e.Quantity;
 					if ( size != Quantity )
 					{
+						// Create a fake execution for this position that will match the current size/direction in our NT system.
+						Execution exec = new Execution(Guid.NewGuid().ToString("N"), Account, Instrument, execution.Exchange, execution.Time.AddTicks(-1), MarketPosition, "Generated", Quantity, AvgPrice);
 						// Clear this position
 						AvgPrice = 0;
 						Quantity = 0;
@@ -344,8 +346,6 @@ namespace VeltaLia.Cbi
 						sumPrice = 0;
 						total = 0;
 						entryExecutions.Clear();
-						// Create a fake execution for this position that will match the current size/direction in our NT system.
-						Execution exec = new Execution(Guid.NewGuid().ToString("N"), Account, Instrument, execution.Exchange, execution.Time.AddTicks(-1), MarketPosition, "Generated", Quantity, AvgPrice);
 						AddExecution(exec);
 					}
 				}

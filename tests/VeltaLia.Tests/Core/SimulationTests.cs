@@ -1,3 +1,4 @@
+using System.Reflection;
 using VeltaLia.Cbi;
 using Xunit;
 
@@ -90,6 +91,22 @@ namespace VeltaLia.Tests.Core
 			double expected = (sell.AvgFillPrice - buy.AvgFillPrice) * instrument.MasterInstrument.PointValue;
 			Assert.True(TestEnvironment.WaitFor(() => System.Math.Abs(account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value - realized - expected) < 1e-6),
 				"realized " + account.GetAccountValue(AccountItem.RealizedProfitLoss, Currency.Unknown).Value + ", expected " + (realized + expected));
+		}
+
+		/// <summary>
+		/// A position loaded from the broker with a size keeps it when its first fill comes: a sell
+		/// of 3 on a loaded long 5 at 100 leaves long 2 at 100.
+		/// </summary>
+		[Fact]
+		public void FirstFillOnALoadedPositionBuildsOnItsSize()
+		{
+			Instrument instrument	= Instrument("ZB 09-27", 110);
+			Position position		= new Position(null, instrument, MarketPosition.Long, 5, Currency.UsDollar, 100);
+			Execution sell			= new Execution("t-p1", null, instrument, instrument.Exchange, System.DateTime.Now, MarketPosition.Short, "t-po1", 3, 101);
+			typeof(Position).GetMethod("AddExecution", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(Execution) }, null).Invoke(position, new object[] { sell });
+			Assert.Equal(MarketPosition.Long, position.MarketPosition);
+			Assert.Equal(2, position.Quantity);
+			Assert.Equal(100, position.AvgPrice);
 		}
 
 		[Fact]
