@@ -1877,7 +1877,7 @@ namespace VeltaLia.Db
 
 							// This classifies the fill against the prior position. If the prior
 							// position is flat or the fill is on the same side, it is an entry. If
-							// it is opposite and larger than the previous fill, it is both an
+							// it is opposite and larger than the prior position, it is both an
 							// entry and an exit. Otherwise it is an exit. For example, with a
 							// prior position of +2 and sell 5, the new position is -3.
 							if (dbExecutions[i].Position == 0)
@@ -1885,8 +1885,8 @@ namespace VeltaLia.Db
 							else if (dbExecutions[i].Position > 0 && execution.MarketPosition == MarketPosition.Long
 								|| dbExecutions[i].Position < 0 && execution.MarketPosition == MarketPosition.Short)
 								execution.Entry = true;
-							else if (dbExecutions[i].Position > 0 && execution.MarketPosition == MarketPosition.Short && execution.Quantity > dbExecutions[i].Quantity
-								|| dbExecutions[i].Position < 0 && execution.MarketPosition == MarketPosition.Long && execution.Quantity > dbExecutions[i].Quantity)
+							else if (dbExecutions[i].Position > 0 && execution.MarketPosition == MarketPosition.Short && execution.Quantity > dbExecutions[i].Position
+								|| dbExecutions[i].Position < 0 && execution.MarketPosition == MarketPosition.Long && execution.Quantity > Math.Abs(dbExecutions[i].Position))
 							{
 								execution.Entry = true;
 								execution.Exit = true;

@@ -174,6 +174,28 @@ namespace VeltaLia.Tests.Db
 		}
 	
 		/// <summary>
+		/// A broker's sell of 3 on a stored long of 5 (fills of 3 and 2) is an exit only: it is
+		/// weighed against the position, not against the last fill.
+		/// </summary>
+		[Fact]
+		public void RecoverTakesAPartialExitAsAnExitOnly()
+		{
+			Connection connection	= SimulationTests.Connect();
+			Account account			= connection.Accounts.FindByName(Connection.SimulationAccountName);
+			Instrument instrument	= SimulationTests.Instrument("NQ 12-27", 20000);
+			int n = 0;
+			foreach (MarketPosition side in new[] { MarketPosition.Long, MarketPosition.Long, MarketPosition.Short })
+			{
+				Execution execution = new Execution("t12-" + ++n, account, instrument, Exchange.Globex, connection.Now.AddSeconds(n), side, "t12-o" + n, n == 2 ? 2 : 3, 20000);
+				TestEnvironment.OnUiThread(delegate { account.Executions.Add(execution); Call("Recover", account); });
+			}
+
+			Assert.Equal(2, Count("select pos from nt_execution where executionid = 't12-3'"));
+			Assert.Equal(1, Count("select ext from nt_execution where executionid = 't12-3'"));
+			Assert.Equal(0, Count("select entry from nt_execution where executionid = 't12-3'"));
+		}
+
+		/// <summary>
 		/// Repair (which compacts where the provider can) rebuilds the running positions of the
 		/// stored executions, which the live fills leave unset.
 		/// </summary>
