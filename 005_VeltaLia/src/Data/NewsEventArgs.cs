@@ -259,7 +259,7 @@ namespace VeltaLia.Data
 					case RssProvider.Yahoo:
 					{
 						if (VeltaLia.Cbi.InstrumentList.GetObject("RSS") == null)
-							return;
+							break;
 
 						foreach (VeltaLia.Cbi.Instrument instrument in 
 							VeltaLia.Cbi.InstrumentList.GetObject("RSS").Instruments)
@@ -273,7 +273,7 @@ namespace VeltaLia.Data
 					case RssProvider.Google:
 					{
 						if (VeltaLia.Cbi.InstrumentList.GetObject("RSS") == null)
-							return;
+							break;
 
 						foreach (VeltaLia.Cbi.Instrument instrument in 
 							VeltaLia.Cbi.InstrumentList.GetObject("RSS").Instruments)

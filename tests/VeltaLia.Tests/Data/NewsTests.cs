@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
@@ -55,6 +56,45 @@ namespace VeltaLia.Tests.Data
 				{
 					timer.Dispose();
 					NewsEventArgs.News.News -= handler;
+				}
+		}
+
+		private static void Post(int port, string title, string pubDate)
+		{
+			NameValueCollection item = new NameValueCollection();
+			item["title"]		= title;
+			item["link"]		= "http://127.0.0.1/news/" + title.Replace(' ', '-');
+			item["description"]	= title + ", the story";
+			item["pubDate"]		= pubDate;
+			new WebClient().UploadValues("http://127.0.0.1:" + port + "/cepnews/wire/rss/top_news", item);
+		}
+
+		/// <summary>
+		/// With Yahoo chosen while there is no RSS instrument list, the economic news feed chosen
+		/// after it is still read and its story delivered.
+		/// </summary>
+		[Fact]
+		public void FeedsAfterYahooAreReadWithoutAnRssList()
+		{
+			TestEnvironment.Start();
+			int port = StandIn.FreePort();
+			new ConfigSerializer(new string[] { "Servers", "www.economicnews.ca" }, "127.0.0.1:" + port).Serialize();
+			NewsEventArgs.RssFeedOptions = new NewsEventArgs.RssProvider[] { NewsEventArgs.RssProvider.Yahoo, NewsEventArgs.RssProvider.EconomicNews };
+			InstrumentList.GetObjects();
+			Hashtable lists = (Hashtable) typeof(InstrumentList).GetField("cache", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			object rss = lists["RSS"];
+			lists.Remove("RSS");
+			using (new StandIn("RssFeeds", port, port.ToString()))
+				try
+				{
+					Post(port, "Rates on hold", "Mon, 14 Dec 2026 08:10:00 GMT");
+					typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null });
+					Assert.Contains(NewsEventArgs.News.Cast<NewsEventArgs>(), e => e.HeadLine == "Rates on hold");
+				}
+				finally
+				{
+					if (rss != null)
+						lists["RSS"] = rss;
 				}
 		}
 	}
