@@ -310,10 +310,12 @@ namespace VeltaLia.Data
 				}
 			}
 
-			// Every story gathered so far is delivered again on each run in time order.
-			// ProcessEventArgs drops ids it already holds.
+			// The stories gathered by this run are delivered in time order, then let go, so a
+			// story trimmed from News is not delivered again. ProcessEventArgs drops ids it
+			// already holds.
 			foreach (System.Collections.DictionaryEntry o in sortedNewsHeadlines)
 				ProcessEventArgs((NewsEventArgs) o.Value);
+			sortedNewsHeadlines.Clear();
 		}
 
 		/// <summary>

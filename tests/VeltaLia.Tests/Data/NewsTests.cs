@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
@@ -96,6 +97,49 @@ namespace VeltaLia.Tests.Data
 					if (rss != null)
 						lists["RSS"] = rss;
 				}
+		}
+
+		/// <summary>
+		/// A story that the news timer trimmed from the news (past 1000 stories) is not delivered
+		/// again by the timer's runs, once its feed no longer serves it.
+		/// </summary>
+		[Fact]
+		public void StoryTrimmedFromTheNewsIsNotDeliveredAgain()
+		{
+			TestEnvironment.Start();
+			int port = StandIn.FreePort();
+			new ConfigSerializer(new string[] { "Servers", "www.economicnews.ca" }, "127.0.0.1:" + port).Serialize();
+			NewsEventArgs.RssFeedOptions = new NewsEventArgs.RssProvider[] { NewsEventArgs.RssProvider.EconomicNews };
+			int delivered = 0;
+			NewsEventHandler handler = (sender, e) => { if (e.HeadLine == "Bonds steady") delivered++; };
+			NewsEventArgs.News.News += handler;
+			List<NewsEventArgs> others = new List<NewsEventArgs>();
+			try
+			{
+				using (new StandIn("RssFeeds", port, port.ToString()))
+				{
+					Post(port, "Bonds steady", "Tue, 15 Dec 2026 08:20:00 GMT");
+					typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null });
+				}
+				Assert.True(TestEnvironment.WaitFor(() => delivered == 1, 10000), "delivered");
+				for (int i = 0; i < 1000; i++)
+				{
+					others.Add(new NewsEventArgs(Guid.NewGuid().ToString("N"), NewsProvider.RssEconomicNews, DateTime.Now, "Story " + i, string.Empty));
+					NewsEventArgs.ProcessEventArgs(others[i]);
+				}
+				using (Timer timer = new Timer(3600000))
+					typeof(NewsEventArgs).GetMethod("OnNewsTimerElapsed", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { timer, null });
+				TestEnvironment.WaitFor(() => delivered > 1, 3000);
+				Assert.Equal(1, delivered);
+			}
+			finally
+			{
+				NewsEventArgs.News.News -= handler;
+				lock (NewsEventArgs.News)
+					foreach (NewsEventArgs other in others)
+						if (NewsEventArgs.News.Contains(other))
+							NewsEventArgs.News.Remove(other);
+			}
 		}
 	}
 }
