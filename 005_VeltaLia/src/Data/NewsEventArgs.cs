@@ -234,17 +234,18 @@ namespace VeltaLia.Data
 				NewsEventArgs eventArgs = new NewsEventArgs(newsId, provider, newsTime, headLine, newsText);
 				eventArgs.Url = newsURL;
 				
-				// The list is keyed by time, so only one story per publication time is kept, and
-				// stories are sorted oldest first.
-				if (!sortedNewsHeadlines.Contains(newsTime))
+				// The list is keyed by time and id, so stories are sorted oldest first and stories
+				// published at the same time are all kept.
+				string key = newsTime.Ticks.ToString("D19") + " " + newsId;
+				if (!sortedNewsHeadlines.Contains(key))
 				{
 					try
 					{
-						sortedNewsHeadlines.Add(newsTime, eventArgs);
+						sortedNewsHeadlines.Add(key, eventArgs);
 					}
 					catch
 					{
-						// trying to add duplicate newsTime
+						// trying to add duplicate key
 					}
 				}
 			}

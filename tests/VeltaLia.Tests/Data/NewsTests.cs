@@ -141,5 +141,25 @@ namespace VeltaLia.Tests.Data
 							NewsEventArgs.News.Remove(other);
 			}
 		}
+
+		/// <summary>
+		/// Two stories of the economic news feed published at the same time are both delivered.
+		/// </summary>
+		[Fact]
+		public void StoriesPublishedAtTheSameTimeAreBothDelivered()
+		{
+			TestEnvironment.Start();
+			int port = StandIn.FreePort();
+			new ConfigSerializer(new string[] { "Servers", "www.economicnews.ca" }, "127.0.0.1:" + port).Serialize();
+			NewsEventArgs.RssFeedOptions = new NewsEventArgs.RssProvider[] { NewsEventArgs.RssProvider.EconomicNews };
+			using (new StandIn("RssFeeds", port, port.ToString()))
+			{
+				Post(port, "Yen firms", "Wed, 16 Dec 2026 08:30:00 GMT");
+				Post(port, "Euro eases", "Wed, 16 Dec 2026 08:30:00 GMT");
+				typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null });
+			}
+			Assert.Contains(NewsEventArgs.News.Cast<NewsEventArgs>(), e => e.HeadLine == "Yen firms");
+			Assert.Contains(NewsEventArgs.News.Cast<NewsEventArgs>(), e => e.HeadLine == "Euro eases");
+		}
 	}
 }
