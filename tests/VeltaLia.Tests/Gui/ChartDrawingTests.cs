@@ -412,6 +412,44 @@ namespace VeltaLia.Tests.Gui
 		}
 
 		/// <summary>
+		/// A 1 tick candlestick chart with a second 1 tick series in OHLC bars on its panel, the
+		/// mouse left of the first bar, where the second series has no bar: the mini data box
+		/// shows that series' time and prices empty, each on its own row.
+		/// </summary>
+		[Fact]
+		public void MiniDataBoxShowsASeriesWithNoBarOnItsOwnRows()
+		{
+			Ui.Run(() =>
+			{
+				ChartForm form = ChartTests.Open("ES 03-27", 5000, new Period(PeriodType.Tick, 1, MarketDataType.Last), 4);
+				ChartControl chart = form.ChartControl;
+				ChartBars dialog = new ChartBars(chart, null);
+				dialog.Show();
+				Ui.Field<TextBox>(dialog, "txtInstrument").Text = "ES 03-27";
+				Ui.Field<Button>(dialog, "btnAdd").PerformClick();
+				BarsData data = (BarsData) Ui.Field<ListBox>(dialog, "lstSeries").SelectedItem;
+				data.Period = new Period(PeriodType.Tick, 1, MarketDataType.Last);
+				data.Panel = 0;
+				data.ChartStyleType = ChartStyleType.OHLC;
+				Ui.Field<Button>(dialog, "btnOk").PerformClick();
+				Assert.True(Ui.Until(() => chart.BarsArray.Length == 2 && chart.BarsArray[1].Count > 0, 20000), "second series");
+
+				int x = chart.GetXByBarIdx(chart.BarsArray[0], 0) - 3 * chart.BarSpace;
+				Mouse(chart, "OnMouseMove", x, Middle(chart), MouseButtons.None);
+				Assert.True(Ui.Field<int>(chart, "currentBar") < 0, "no bar");
+				MiniDataBox box = new MiniDataBox(chart);
+				typeof(MiniDataBox).GetMethod("UpdateMiniDataBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { chart, Ui.Field<object>(box, "currentPanel"), x });
+				Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(box, "grid").DataTable;
+				string shown = string.Empty;
+				for (int row = 7; row < 13; row++)
+					shown += table.Rows[row].GetCellValue("Value");
+				Assert.Equal("T: O: H: L: C: V: ", shown);
+				box.Dispose();
+				form.Close();
+			});
+		}
+
+		/// <summary>
 		/// Minutes of ES 03-27 imported as the Historical Data Manager imports them, 13:59-15:31,
 		/// charted at 1 Min with two sessions on their day, 14:00-14:30 and 14:45-15:30: each
 		/// minute stamped at a session's end is a bar of that session, each stamped at a session's

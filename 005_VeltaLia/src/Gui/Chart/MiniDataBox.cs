@@ -789,39 +789,38 @@ namespace VeltaLia.Gui.Chart
 							default :
 							{
 								grid.DataTable.Rows[0].SetCellValue("Value", "D: ");
-								grid.DataTable.Rows[1].SetCellValue("Value", "T: ");
+								grid.DataTable.Rows[row].SetCellValue("Value", "T: ");
 								break;
 							}
 							case PeriodType.Day :
 							{
 								grid.DataTable.Rows[0].SetCellValue("Value", "W: ");
-								grid.DataTable.Rows[1].SetCellValue("Value", "D: ");	
+								grid.DataTable.Rows[row].SetCellValue("Value", "D: ");	
 								break;
 							}
 							case PeriodType.Week :
 							{
 								grid.DataTable.Rows[0].SetCellValue("Value", "M: ");
-								grid.DataTable.Rows[1].SetCellValue("Value", "W: ");	
+								grid.DataTable.Rows[row].SetCellValue("Value", "W: ");	
 								break;
 							}
 							case PeriodType.Month :
 							{
 								grid.DataTable.Rows[0].SetCellValue("Value", "Y: ");
-								grid.DataTable.Rows[1].SetCellValue("Value", "M: ");
+								grid.DataTable.Rows[row].SetCellValue("Value", "M: ");
 								break;
 							}
 							case PeriodType.Year :
 							{
 								grid.Rows.GetRowWithListIndex(0).Hidden = true;
-								grid.DataTable.Rows[1].SetCellValue("Value", "Y: ");
+								grid.DataTable.Rows[row].SetCellValue("Value", "Y: ");
 								break;
 							}
 						}
 	
-						// Skips row 1 (the time row) when it has not been used yet, so the OHLC
-						// labels land on their own rows.
-						if(row == 1)
-							row++;
+						// Skips the series' time row (row 1 for the primary series, its own "Time"
+						// row for a secondary one), so the OHLC labels land on their own rows.
+						row++;
 						grid.DataTable.Rows[row++].SetCellValue("Value", "O: ");
 						grid.DataTable.Rows[row++].SetCellValue("Value", "H: ");
 						grid.DataTable.Rows[row++].SetCellValue("Value", "L: ");
