@@ -130,14 +130,14 @@ namespace VeltaLia.Data
 						// The signal host is a setting (Config.xml Servers/api.collective2.com), this machine by default.
 						string requestString =
 							@"http://" + Globals.Server2Address("api.collective2.com") + @"/cgi-perl/signal.mpl?cmd=signal&"
-							+ @"systemid=" + signal.systemId
-							+ @"&pw=" + signal.password
+							+ @"systemid=" + WebUtility.UrlEncode(signal.systemId)
+							+ @"&pw=" + WebUtility.UrlEncode(signal.password)
 							+ @"&action=" + (signal.order.OrderAction == OrderAction.Buy ? @"BTO" :
 								signal.order.OrderAction == OrderAction.BuyToCover ? @"BTC" :
 								signal.order.Instrument.MasterInstrument.InstrumentType == InstrumentType.Stock ? @"SSHORT" : @"STO")
 							+ @"&quant=" + signal.quantity
 							+ @"&instrument=" + instrumentType
-							+ @"&symbol=" + symbol
+							+ @"&symbol=" + WebUtility.UrlEncode(symbol)
 							+ @"&duration=" + (signal.order.TimeInForce == TimeInForce.Gtc ? @"GTC" : @"DAY")
 							+ @"&timestamprel=" + (int) (DateTime.Now.Subtract(signal.signalTime)).TotalMilliseconds
 							+ @"&sequence=" + signal.signalId
@@ -145,7 +145,7 @@ namespace VeltaLia.Data
 							+ @"&sourceversion=" + (version.Major * 100000 + version.Minor * 10000 + (version.Build < 10 ? version.Build * 100 : version.Build) + version.Revision);
 
 						// request string without the password, for tracing and logging
-						string logString = requestString.Replace(@"&pw=" + signal.password, @"&pw=********");
+						string logString = requestString.Replace(@"&pw=" + WebUtility.UrlEncode(signal.password), @"&pw=********");
 
 						if (Globals.TraceSwitch.Order)
 							Trace.WriteLine(@"(" + signal.order.Account.Connection.Name + @") Data.Collective2Adapter.Signal: requestString='" + logString + @"'");
