@@ -162,7 +162,10 @@ namespace VeltaLia.Data
 
 							XmlDocument xmlResponse = new XmlDocument();
 							xmlResponse.XmlResolver = null;
-							responseStream = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
+							// The response is closed, else it keeps one of the host's two connections and
+							// the third signal's requests time out.
+							using (webResponse)
+								responseStream = new StreamReader(webResponse.GetResponseStream()).ReadToEnd();
 							xmlResponse.LoadXml(responseStream);
 							// errortype is kept as the message that is logged if every attempt
 							// fails.
