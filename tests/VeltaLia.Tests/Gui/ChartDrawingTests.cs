@@ -413,8 +413,8 @@ namespace VeltaLia.Tests.Gui
 
 		/// <summary>
 		/// A 1 tick candlestick chart with a second 1 tick series in OHLC bars on its panel, the
-		/// mouse left of the first bar, where the second series has no bar: the mini data box
-		/// shows that series' time and prices empty, each on its own row.
+		/// middle button held left of the first bar, where the second series has no bar: the mini
+		/// data box shows that series' time and prices empty, each on its own row, until the release.
 		/// </summary>
 		[Fact]
 		public void MiniDataBoxShowsASeriesWithNoBarOnItsOwnRows()
@@ -435,16 +435,18 @@ namespace VeltaLia.Tests.Gui
 				Assert.True(Ui.Until(() => chart.BarsArray.Length == 2 && chart.BarsArray[1].Count > 0, 20000), "second series");
 
 				int x = chart.GetXByBarIdx(chart.BarsArray[0], 0) - 3 * chart.BarSpace;
-				Mouse(chart, "OnMouseMove", x, Middle(chart), MouseButtons.None);
+				Mouse(chart, "OnMouseDown", x, Middle(chart), MouseButtons.Middle);
+				Assert.True(Ui.Until(() => Ui.Field<MiniDataBox>(chart, "miniDataBox") != null && Ui.Field<MiniDataBox>(chart, "miniDataBox").Visible), "shown while the middle button is down");
+				Mouse(chart, "OnMouseMove", x, Middle(chart), MouseButtons.Middle);
 				Assert.True(Ui.Field<int>(chart, "currentBar") < 0, "no bar");
-				MiniDataBox box = new MiniDataBox(chart);
-				typeof(MiniDataBox).GetMethod("UpdateMiniDataBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { chart, Ui.Field<object>(box, "currentPanel"), x });
+				MiniDataBox box = Ui.Field<MiniDataBox>(chart, "miniDataBox");
 				Infragistics.Win.UltraWinDataSource.UltraDataSource table = Ui.Field<global::VeltaLia.Gui.Grid.NTGrid2>(box, "grid").DataTable;
 				string shown = string.Empty;
 				for (int row = 7; row < 13; row++)
 					shown += table.Rows[row].GetCellValue("Value");
 				Assert.Equal("T: O: H: L: C: V: ", shown);
-				box.Dispose();
+				Mouse(chart, "OnMouseUp", x, Middle(chart), MouseButtons.Middle);
+				Assert.Null(Ui.Field<MiniDataBox>(chart, "miniDataBox"));
 				form.Close();
 			});
 		}

@@ -31,6 +31,12 @@ namespace VeltaLia.Gui.Chart
 				contextMenuOnPanelIdx = panel == null ? 0 : panel.panel;
 				return;
 			}
+			// the middle button holds the mini data box open until its release
+			if (e.Button == MouseButtons.Middle && panel != null)
+			{
+				ShowMiniDataBox();
+				return;
+			}
 			if (e.Button != MouseButtons.Left || BarsArray.Length == 0 || panel == null)
 				return;
 
