@@ -60,16 +60,6 @@ namespace VeltaLia.Tests.Data
 				}
 		}
 
-		private static void Post(int port, string title, string pubDate)
-		{
-			NameValueCollection item = new NameValueCollection();
-			item["title"]		= title;
-			item["link"]		= "http://127.0.0.1/news/" + title.Replace(' ', '-');
-			item["description"]	= title + ", the story";
-			item["pubDate"]		= pubDate;
-			new WebClient().UploadValues("http://127.0.0.1:" + port + "/cepnews/wire/rss/top_news", item);
-		}
-
 		/// <summary>
 		/// With Yahoo chosen while there is no RSS instrument list, the economic news feed chosen
 		/// after it is still read and its story delivered.
@@ -88,7 +78,7 @@ namespace VeltaLia.Tests.Data
 			using (new StandIn("RssFeeds", port, port.ToString()))
 				try
 				{
-					Post(port, "Rates on hold", "Mon, 14 Dec 2026 08:10:00 GMT");
+					Gui.NewsTests.Post(port, "Rates on hold", "Mon, 14 Dec 2026 08:10:00 GMT");
 					typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null });
 					Assert.Contains(NewsEventArgs.News.Cast<NewsEventArgs>(), e => e.HeadLine == "Rates on hold");
 				}
@@ -118,7 +108,7 @@ namespace VeltaLia.Tests.Data
 			{
 				using (new StandIn("RssFeeds", port, port.ToString()))
 				{
-					Post(port, "Bonds steady", "Tue, 15 Dec 2026 08:20:00 GMT");
+					Gui.NewsTests.Post(port, "Bonds steady", "Tue, 15 Dec 2026 08:20:00 GMT");
 					typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null });
 				}
 				Assert.True(TestEnvironment.WaitFor(() => delivered == 1, 10000), "delivered");
@@ -154,8 +144,8 @@ namespace VeltaLia.Tests.Data
 			NewsEventArgs.RssFeedOptions = new NewsEventArgs.RssProvider[] { NewsEventArgs.RssProvider.EconomicNews };
 			using (new StandIn("RssFeeds", port, port.ToString()))
 			{
-				Post(port, "Yen firms", "Wed, 16 Dec 2026 08:30:00 GMT");
-				Post(port, "Euro eases", "Wed, 16 Dec 2026 08:30:00 GMT");
+				Gui.NewsTests.Post(port, "Yen firms", "Wed, 16 Dec 2026 08:30:00 GMT");
+				Gui.NewsTests.Post(port, "Euro eases", "Wed, 16 Dec 2026 08:30:00 GMT");
 				typeof(NewsEventArgs).GetMethod("ProcessRssNow", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { null });
 			}
 			Assert.Contains(NewsEventArgs.News.Cast<NewsEventArgs>(), e => e.HeadLine == "Yen firms");

@@ -17,7 +17,7 @@ namespace VeltaLia.Tests.Gui
 {
 	public class NewsTests
 	{
-		private static void Post(int port, string title, string pubDate)
+		internal static void Post(int port, string title, string pubDate)
 		{
 			NameValueCollection item = new NameValueCollection();
 			item["title"]		= title;
