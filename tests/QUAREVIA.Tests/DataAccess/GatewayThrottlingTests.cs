@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using QUAREVIA.Trader.Core.ComponentFramework;
 using QUAREVIA.Trader.Core.Logger;
@@ -74,11 +72,11 @@ namespace QUAREVIA.Tests.DataAccess
             DataAccessComponents.RegisterLogger();
             Synchronizer.Context = null;
             var sent = new List<CollateralsCommand>();
-            var gateway = (IGatewaySession)new Stand<IGatewaySession>((name, args) =>
+            var gateway = QUAREVIA.Tests.Domain.DomainTestDoubles.create<IGatewaySession>((name, args) =>
             {
                 if (name == "ExecuteCommand") sent.Add((CollateralsCommand)args[0]);
                 return name == "get_IsConnected" ? (object)true : null;
-            }).GetTransparentProxy();
+            });
             var timer = new StepTimer();
             var queue = new MarginInfoQueue(gateway, ComponentHome<ILogger>.GetComponent(), new NoMargins(), 0, 1000, 60000, timer, 10);
             GatewayRig.OnContext(() =>
@@ -92,18 +90,6 @@ namespace QUAREVIA.Tests.DataAccess
             });
             // The late report has been dropped by now; the retry still asks again.
             Assert.Equal(2, GatewayRig.OnContext(() => { timer.Fire(42); return sent.Count; }));
-        }
-
-        private sealed class Stand<T> : RealProxy
-        {
-            private readonly Func<string, object[], object> _answer;
-            public Stand(Func<string, object[], object> answer) : base(typeof(T)) { _answer = answer; }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                return new ReturnMessage(_answer(call.MethodName, call.Args), null, 0, call.LogicalCallContext, call);
-            }
         }
 
         /// <summary>A timer whose callbacks run when the test fires them.</summary>

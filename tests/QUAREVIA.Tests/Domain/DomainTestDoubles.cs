@@ -45,7 +45,7 @@ namespace QUAREVIA.Tests.Domain
             }
         }
 
-        private static T create<T>(Func<string, object[], object> answer)
+        internal static T create<T>(Func<string, object[], object> answer)
         {
             return (T) new Stand<T>(answer).GetTransparentProxy();
         }
