@@ -2241,12 +2241,13 @@ namespace VeltaLia.Teltabex
 
 				// The historic data server dropping while a request is outstanding ends the
 				// request. Whatever bars were already added are returned with an error and the
-				// server text.
+				// server text; the chunks buffered so far are dropped.
 				if (((string)msg).ToLower().IndexOf("disconnected from historic data server") >= 0 && adapter.requestedBars != null)
 				{
 					Bars bars = adapter.requestedBars;
 					adapter.requestedBars = null;
 					adapter.requestedBarsCommodity = null;
+					barsBuffer = new StringBuilder();
 
 					VeltaLia.Gui.Globals.Progress.Terminate();
 

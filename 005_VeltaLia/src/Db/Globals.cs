@@ -1828,9 +1828,13 @@ namespace VeltaLia.Db
 			SelectProcedure selectProcedure;
 			ExecutionCollection dbExecutions;
 			ExecutionCollection tempExecutions, accountExecutions;
+			OrderCollection accountHistoryOrders;
 			lock (Engine)
 			{
 				transaction = Engine.BeginTransaction(System.Data.IsolationLevel.Serializable);
+				// an exception before the commit rolls the transaction back and closes it
+				try
+				{
 				selectProcedure = new SelectProcedure(typeof(Execution), "select * from nt_execution where account = @account and executiontime >= @mintime and executiontime <= @maxtime order by executiontime, counterid");
 				selectProcedure.AddParameter("@account", account.Id);
 				// The execution lookback is one day, or three when the connection has extended
@@ -1960,7 +1964,7 @@ namespace VeltaLia.Db
 						account.Executions.Add(execution);
 				}
 
-				OrderCollection accountHistoryOrders = new OrderCollection();
+				accountHistoryOrders = new OrderCollection();
 				foreach (Cbi.Order order in account.Orders)
 					accountHistoryOrders.Add(order);
 				account.Orders.Clear();
@@ -2259,7 +2263,11 @@ namespace VeltaLia.Db
 	            // Order and execution changes are committed before strategies are read, because
 	            // strategy recovery enqueues its own sync jobs.
 	            transaction.Commit();
+				}
+				finally
+				{
 	            transaction.Dispose();
+				}
 
 				Cbi.StrategyCollection strategies = new Cbi.StrategyCollection();
 				selectProcedure = new SelectProcedure(typeof(VeltaLia.Strategy.StrategyData), "select * from nt_strategy where account = @account and terminal = @terminal and category = " + (int) VeltaLia.Strategy.Category.Regular);

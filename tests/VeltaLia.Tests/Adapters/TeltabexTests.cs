@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Threading;
 using VeltaLia.Cbi;
 using VeltaLia.Data;
 using Xunit;
@@ -87,6 +89,36 @@ namespace VeltaLia.Tests.Adapters
 					Bars ticks = new Bars(Es(connection), new Period(PeriodType.Tick, 1, MarketDataType.Last), new DateTime(2026, 12, 11), new DateTime(2026, 12, 11), false, false);
 					connection.IBars.Request(ticks);
 					Assert.True(AdapterConnection.Pump(5000, () => ticks.Count == 405));
+				}
+				finally { connection.Disconnect(); }
+			});
+		}
+
+		[Fact]
+		public void ARequestAfterTheHistoryServerDroppedMidRequestGetsOnlyItsOwnBars()
+		{
+			AdapterConnection.Run(() =>
+			{
+				Connection connection = Connect("demo", e => {});
+				try
+				{
+					object adapter = typeof(Connection).GetField("adapter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connection);
+					PFGTRADEAPI.PFGAPIClass server = (PFGTRADEAPI.PFGAPIClass) adapter.GetType().GetField("teltabexServer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+					Bars dropped = new Bars(Es(connection), new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 12, 7), new DateTime(2026, 12, 11), false, false);
+					connection.IBars.Request(dropped);
+					// the server sends a first chunk and then drops the historic data connection
+					string chunk = "!START!\nM20261207 0700,6000,6000.25,6000,6000.25,10\n", status = "Disconnected from historic data server";
+					((PFGTRADEAPI.TextEventHandler) typeof(PFGTRADEAPI.PFGAPIClass).GetField("HistoricQuotes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server))(ref chunk);
+					((PFGTRADEAPI.TextEventHandler) typeof(PFGTRADEAPI.PFGAPIClass).GetField("StatusMessage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server))(ref status);
+					ManualResetEvent sent = new ManualResetEvent(false);
+					typeof(PFGTRADEAPI.PFGAPIClass).GetMethod("Post", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(server, new object[] {(ThreadStart) (() => sent.Set())});
+					Assert.True(AdapterConnection.Pump(5000, () => sent.WaitOne(0)));
+					Assert.Equal(0, dropped.Count);
+
+					Bars minutes = new Bars(Es(connection), new Period(PeriodType.Minute, 1, MarketDataType.Last), new DateTime(2026, 12, 7), new DateTime(2026, 12, 11), false, false);
+					connection.IBars.Request(minutes);
+					Assert.True(AdapterConnection.Pump(5000, () => minutes.Count >= 5 * 405));
+					Assert.Equal(5 * 405, minutes.Count);
 				}
 				finally { connection.Disconnect(); }
 			});
